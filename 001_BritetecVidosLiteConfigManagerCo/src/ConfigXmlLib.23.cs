@@ -1,0 +1,242 @@
+using System;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager;
+using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
+namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
+{
+public class ConfigXmlLib : ConfigXmlLibBase
+{
+
+void HK_31E29017EEA7A1ADB3C21345246625D333CC9B51__OnValuesReceived()
+{
+if (ConvertToInt32(Get("EncoderChannel")) == 8) Enable(true, "InputFunction"); else Enable(false, "InputFunction");
+if (ConvertToInt32(Get("InputFunction")) == 1) Enable(false, "EncoderChannel"); else Enable(true, "EncoderChannel");
+}
+void HK_EC90C2413C45F107CD21A70D2C65113CF0554FDF__OnGuiAction()
+{
+if (ConvertToInt32(Get("InputFunction")) == 0) Enable(true, "EncoderChannel"); else Enable(false, "EncoderChannel");
+Enable(true, "$buttonset");
+}
+void HK_EFC41D191FBDD7D1B8A396362EF6C6CE1270B911__OnGuiAction()
+{
+if (ConvertToInt32(Get("DecoderChannel")) == 8) { Enable(true, "OutputFunction"); Set(1, "OutputFunction"); }
+else { Enable(false, "OutputFunction"); Set(0, "OutputFunction"); }
+Enable(true, "$buttonset");
+}
+void HK_398A88ACC93EE70F6C582B5E0907BA3481AA26FD__OnValuesReceived()
+{
+if (ConvertToInt32(Get("DecoderChannel")) == 8) Enable(true, "OutputFunction"); else Enable(false, "OutputFunction");
+}
+void HK_FB2ED420F7F2DAEF704A4554C7DE12635880AA70__OnSave()
+{
+if(ConvertToBool(ExecMethod("../MPEG_4_ENCODER_VJ8004_1_1","EncoderChanged"))) SetChanged(false,"ACTIVE_PROFILE_ENC_1","ACTIVE_PROFILE_ENC_2","ACTIVE_PROFILE_ENC_3","ACTIVE_PROFILE_ENC_4","ACTIVE_PROFILE_ENC_5","ACTIVE_PROFILE_ENC_6","ACTIVE_PROFILE_ENC_7","ACTIVE_PROFILE_ENC_8");
+}
+void HK_F37A636A32DAAE905233279412FA448786BF76B6__OnValuesReceived()
+{
+Set(Value, "../MPEG_4_ENCODER_VJ8004_1_1/MPEG4_ENCODER_PRESET");
+}
+void HK_09A31D8B747FA4947375004C8E41AA3215397D78__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_VJ8004_1_1/MPEG4_ENCODER_PRESET");
+Enable(true, "$buttonset");
+}
+void HK_778FC8BA0534B51E2407173C4CB8661B4558990B__OnValuesSended()
+{
+if(ConvertToBool(ExecMethod("EncoderChanged"))) Save("../ProfileSelection/ACTIVE_PROFILE_ENC_1","../ProfileSelection/ACTIVE_PROFILE_ENC_2","../ProfileSelection/ACTIVE_PROFILE_ENC_3","../ProfileSelection/ACTIVE_PROFILE_ENC_4","../ProfileSelection/ACTIVE_PROFILE_ENC_5","../ProfileSelection/ACTIVE_PROFILE_ENC_6","../ProfileSelection/ACTIVE_PROFILE_ENC_7","../ProfileSelection/ACTIVE_PROFILE_ENC_8");
+}
+void HK_632767BB2846BCA69543B5C6FC1699FFD2DC3318__OnGuiAction()
+{
+Set(true,"CONF_MPEG4_DEFAULTS");Save("CONF_MPEG4_DEFAULTS","../ProfileSelection/ACTIVE_PROFILE_ENC_1","../ProfileSelection/ACTIVE_PROFILE_ENC_2","../ProfileSelection/ACTIVE_PROFILE_ENC_3","../ProfileSelection/ACTIVE_PROFILE_ENC_4","../ProfileSelection/ACTIVE_PROFILE_ENC_5","../ProfileSelection/ACTIVE_PROFILE_ENC_6","../ProfileSelection/ACTIVE_PROFILE_ENC_7","../ProfileSelection/ACTIVE_PROFILE_ENC_8");
+}
+void HK_86FB214ACB8FF93B0A07D8F16E51F94655300F5E__OnSave()
+{
+if(ConvertToBool(ExecMethod("../MPEG_4_ENCODER_VJ8008_1_1","EncoderChanged"))) SetChanged(false,"ACTIVE_PROFILE_ENC_1","../ProfileSelectionStream2/ACTIVE_PROFILE_ENC_2");
+}
+void HK_75D2AF941A417F2BD04C91A4B2C5DB3827EA0B97__OnValuesReceived()
+{
+Set(Value, "../MPEG_4_ENCODER_VJ8008_1_1/MPEG4_ENCODER_PRESET");
+}
+void HK_D943D21FBC5D43B1A3F99BC14D394A1845CC2D79__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_VJ8008_1_1/MPEG4_ENCODER_PRESET");
+Enable(true, "$buttonset");
+}
+void HK_901565167937A5F65163119CD65C1DA5C1761D00__OnValuesSended()
+{
+if(ConvertToBool(ExecMethod("EncoderChanged"))) Save("../ProfileSelectionStream1/ACTIVE_PROFILE_ENC_1","../ProfileSelectionStream2/ACTIVE_PROFILE_ENC_2");
+}
+void HK_AB922D285964EC085A3437D502C4992FFFD58E51__OnGuiAction()
+{
+Set(true,"CONF_MPEG4_DEFAULTS");Save("CONF_MPEG4_DEFAULTS","../ProfileSelectionStream1/ACTIVE_PROFILE_ENC_1","../ProfileSelectionStream2/ACTIVE_PROFILE_ENC_2");
+}
+void HK_9268849308417C016FACF21A46BFF2FA6817F390__OnValuesReceived()
+{
+if (MultipleValue("ALARM_EMAIL_LAYOUT_VAL")) Enable(false,"ALARM_MAIL_CAMERAS");
+else if (ConvertToInt32(Get("ALARM_EMAIL_LAYOUT_VAL"))==1) Enable(true,"ALARM_MAIL_CAMERAS");
+else Enable(false,"ALARM_MAIL_CAMERAS");
+}
+void HK_D9FA0FF38B79E0597AC5FE794E7FC51D85EB0DE7__OnGuiAction()
+{
+if (ConvertToInt32(Get("ALARM_EMAIL_LAYOUT_VAL"))==1) Enable(true,"ALARM_MAIL_CAMERAS");
+else Enable(false,"ALARM_MAIL_CAMERAS");
+SetChanged(true,"ALARM_EMAIL_LAYOUT_VAL");
+SetChanged(true,"ALARM_MAIL_CAMERAS");
+Enable(true, "$buttonset");
+}
+void HK_1C73464CBAE66E3F9A10C602696621F0593B975B__OnGuiAction()
+{
+if (GetBool("ALARM_CONNECTION_USE_SSL")) Set(443, "ALARM_CONNECTION_DESTINATION_PORT");
+else Set(80, "ALARM_CONNECTION_DESTINATION_PORT");
+SetChanged(true, "ALARM_CONNECTION_DESTINATION_PORT");
+SetChanged(true, "ALARM_CONNECTION_USE_SSL");
+Enable(true, "$buttonset");
+}
+void HK_C0275A8C1AC05FEECD810B28736B1A2F68B2F4E0__OnSave()
+{
+if(ConvertToBool(ExecMethod("../MPEG_4_ENCODER_PROFILE_CONF_VJX20_3_0","EncoderChanged"))) SetChanged(false,"ENC_1_ACTIVE_PROFILE_STREAM_1_VC","ENC_1_ACTIVE_PROFILE_STREAM_2_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_1_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_2_VC");
+}
+void HK_CC814C34312BC71F7C489DFE67EC0A6628960018__OnValuesReceived()
+{
+SetValueMap(Get("CONF_MPEG4_NAME__COLLECTION", "viom_s1_value"), "ENC_1_ACTIVE_PROFILE_STREAM_1");
+if(MultipleValue("ENC_1_ACTIVE_PROFILE_STREAM_1_VC")) SetMultipleValue("ENC_1_ACTIVE_PROFILE_STREAM_1");
+else { Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_1_VC"),"ENC_1_ACTIVE_PROFILE_STREAM_1");Set(Value,"../MPEG_4_ENCODER_PROFILE_CONF_VJX20_3_0/MPEG4_ENCODER_PRESET"); }
+}
+void HK_C42F6742088F01DBA8B5D49C5135F262EB03A236__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_PROFILE_CONF_VJX20_3_0/MPEG4_ENCODER_PRESET");Enable(true, "$buttonset");
+Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_1"), "ENC_1_ACTIVE_PROFILE_STREAM_1_VC");
+SetChanged(true, "ENC_1_ACTIVE_PROFILE_STREAM_1_VC");
+}
+void HK_C013CAA2F5460B1BFABFBD19F981843F3F7E48B0__OnValuesReceived()
+{
+SetValueMap(Get("CONF_MPEG4_NAME__COLLECTION", "viom_s1_value"), "ENC_1_ACTIVE_PROFILE_STREAM_2");
+if(MultipleValue("ENC_1_ACTIVE_PROFILE_STREAM_2_VC")) SetMultipleValue("ENC_1_ACTIVE_PROFILE_STREAM_2");
+else { Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_2_VC"),"ENC_1_ACTIVE_PROFILE_STREAM_2"); }
+}
+void HK_5537AFD571528483F79AE0266DADC9E7414D00FF__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_PROFILE_CONF_VJX20_3_0/MPEG4_ENCODER_PRESET");Enable(true, "$buttonset");
+Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_2"), "ENC_1_ACTIVE_PROFILE_STREAM_2_VC");
+SetChanged(true, "ENC_1_ACTIVE_PROFILE_STREAM_2_VC");
+}
+void HK_D48C1DED3F3D9BE0F4574FC6C51FE9A7063CE0E6__OnValuesReceived()
+{
+SetValueMap(Get("../MPEG_4_ENCODER_PROFILE_SEL_VJX20_3_0/CONF_MPEG4_NAME__COLLECTION", "viom_s1_value"), "ENC_2_ACTIVE_PROFILE_STREAM_1");
+if(MultipleValue("ENC_2_ACTIVE_PROFILE_STREAM_1_VC")) SetMultipleValue("ENC_2_ACTIVE_PROFILE_STREAM_1");
+else { Set(Get("ENC_2_ACTIVE_PROFILE_STREAM_1_VC"),"ENC_2_ACTIVE_PROFILE_STREAM_1"); }
+}
+void HK_311B6819DCEBECCB9C27060219C3BCDE0491BCDC__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_PROFILE_CONF_VJX20_3_0/MPEG4_ENCODER_PRESET");Enable(true, "$buttonset");
+Set(Get("ENC_2_ACTIVE_PROFILE_STREAM_1"), "ENC_2_ACTIVE_PROFILE_STREAM_1_VC");
+SetChanged(true, "ENC_2_ACTIVE_PROFILE_STREAM_1_VC");
+}
+void HK_38F57A8156222EB3B618A3725A8ACA572B302A1C__OnValuesReceived()
+{
+SetValueMap(Get("../MPEG_4_ENCODER_PROFILE_SEL_VJX20_3_0/CONF_MPEG4_NAME__COLLECTION", "viom_s1_value"), "ENC_2_ACTIVE_PROFILE_STREAM_2");
+if(MultipleValue("ENC_2_ACTIVE_PROFILE_STREAM_2_VC")) SetMultipleValue("ENC_2_ACTIVE_PROFILE_STREAM_2");
+else { Set(Get("ENC_2_ACTIVE_PROFILE_STREAM_2_VC"),"ENC_2_ACTIVE_PROFILE_STREAM_2"); }
+}
+void HK_17E40CB65597B3F01AFE832EBE38B7A214C9A630__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_PROFILE_CONF_VJX20_3_0/MPEG4_ENCODER_PRESET");Enable(true, "$buttonset");
+Set(Get("ENC_2_ACTIVE_PROFILE_STREAM_2"), "ENC_2_ACTIVE_PROFILE_STREAM_2_VC");
+SetChanged(true, "ENC_2_ACTIVE_PROFILE_STREAM_2_VC");
+}
+void HK_54EDCCD39F03E2C0FD902DBA03964E013EACCFA3__OnValuesSended()
+{
+if(ConvertToBool(ExecMethod("EncoderChanged"))) Save("../Video1/ENC_1_ACTIVE_PROFILE_STREAM_1_VC","../Video1/ENC_1_ACTIVE_PROFILE_STREAM_2_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_1_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_2_VC");
+}
+bool HK_A06370F493A6C8607A0CD4DBED1FA6885E517787__EncoderChanged()
+{
+return Changed("CONF_MPEG4_NAME","CONF_MPEG4_BANDWIDTH_KBPS","CONF_MPEG4_BANDWIDTH_KBPS_SOFT_LIMIT","CONF_MPEG4_I_FRAME_QUANT","CONF_MPEG4_P_FRAME_QUANT","CONF_MPEG4_INTRA_FRAME_DISTANCE","CONF_MPEG4_FRAME_SKIP_RATIO","CONF_MPEG4_RESOLUTION");
+}
+void HK_F7D9641387E8F4906CE381719B1309E73277DEFB__OnGuiAction()
+{
+Set(true,"CONF_MPEG4_DEFAULTS");Save("CONF_MPEG4_DEFAULTS","../Video1/ENC_1_ACTIVE_PROFILE_STREAM_1_VC","../Video1/ENC_1_ACTIVE_PROFILE_STREAM_2_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_1_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_2_VC");
+}
+void HK_AC66EA2FF6653858E58BFC57C6FBB6DC1A28F52E__OnValuesReceived()
+{
+if (MultipleValue("M_ADDRESS_I3S1")) return;
+Boolean enabled = (Get("M_ADDRESS_I3S1") != "0.0.0.0");
+Set(enabled, "ENABLE_STREAMING_I3S1");
+SetAttribute((!enabled).ToString(), "readonly", "M_ADDRESS_I3S1", "M_PORT_I3S1", "CONF_VIDEO_ENC_STREAMING_I3S1");
+}
+void HK_C6E4FA0E9BD52F2B2DD8D1717E7184EA10383CB2__OnGuiAction()
+{
+Boolean enabled = !GetBool(CID);
+Set(enabled ? "0.0.0.0" : GetResponse("M_ADDRESS_I3S1"), "M_ADDRESS_I3S1");
+if (enabled) Set(false, "CONF_VIDEO_ENC_STREAMING_I3S1");
+SetAttribute(enabled.ToString(), "readonly", "M_ADDRESS_I3S1", "M_PORT_I3S1", "CONF_VIDEO_ENC_STREAMING_I3S1");
+Enable(true, "$buttonset");
+}
+void HK_30EC7CB5E061B6CE7E5DDDA1F164D79F19D512CF__OnValuesReceived()
+{
+if (MultipleValue("M_ADDRESS_I4S1")) return;
+Boolean enabled = (Get("M_ADDRESS_I4S1") != "0.0.0.0");
+Set(enabled, "ENABLE_STREAMING_I4S1");
+SetAttribute((!enabled).ToString(), "readonly", "M_ADDRESS_I4S1", "M_PORT_I4S1", "CONF_VIDEO_ENC_STREAMING_I4S1");
+}
+void HK_D09217712726D784E4FF1B21E668835C84408129__OnGuiAction()
+{
+Boolean enabled = !GetBool(CID);
+Set(enabled ? "0.0.0.0" : GetResponse("M_ADDRESS_I4S1"), "M_ADDRESS_I4S1");
+if (enabled) Set(false, "CONF_VIDEO_ENC_STREAMING_I4S1");
+SetAttribute(enabled.ToString(), "readonly", "M_ADDRESS_I4S1", "M_PORT_I4S1", "CONF_VIDEO_ENC_STREAMING_I4S1");
+Enable(true, "$buttonset");
+}
+void HK_56BCE7CE73C69050639084E537B42260C489DEA3__OnValuesReceived()
+{
+if (MultipleValue("M_ADDRESS_I3S2")) return;
+Boolean enabled = (Get("M_ADDRESS_I3S2") != "0.0.0.0");
+Set(enabled, "ENABLE_STREAMING_I3S2");
+SetAttribute((!enabled).ToString(), "readonly", "M_ADDRESS_I3S2", "M_PORT_I3S2", "CONF_VIDEO_ENC_STREAMING_I3S2");
+}
+void HK_A18FE17D5B6E09D48AFC27EBEA4B88A91F0DBD63__OnGuiAction()
+{
+Boolean enabled = !GetBool(CID);
+Set(enabled ? "0.0.0.0" : GetResponse("M_ADDRESS_I3S2"), "M_ADDRESS_I3S2");
+if (enabled) Set(false, "CONF_VIDEO_ENC_STREAMING_I3S2");
+SetAttribute(enabled.ToString(), "readonly", "M_ADDRESS_I3S2", "M_PORT_I3S2", "CONF_VIDEO_ENC_STREAMING_I3S2");
+Enable(true, "$buttonset");
+}
+void HK_D97B1F51253A25E837DBAAA5164F3B0B3EBBCAC9__OnValuesReceived()
+{
+if (MultipleValue("M_ADDRESS_I4S2")) return;
+Boolean enabled = (Get("M_ADDRESS_I4S2") != "0.0.0.0");
+Set(enabled, "ENABLE_STREAMING_I4S2");
+SetAttribute((!enabled).ToString(), "readonly", "M_ADDRESS_I4S2", "M_PORT_I4S2", "CONF_VIDEO_ENC_STREAMING_I4S2");
+}
+void HK_0031B66861EFA999072D48E907BC4BB1D87B4C6F__OnGuiAction()
+{
+Boolean enabled = !GetBool(CID);
+Set(enabled ? "0.0.0.0" : GetResponse("M_ADDRESS_I4S2"), "M_ADDRESS_I4S2");
+if (enabled) Set(false, "CONF_VIDEO_ENC_STREAMING_I4S2");
+SetAttribute(enabled.ToString(), "readonly", "M_ADDRESS_I4S2", "M_PORT_I4S2", "CONF_VIDEO_ENC_STREAMING_I4S2");
+Enable(true, "$buttonset");
+}
+void HK_520B2D979D10E16C950E95120E6A648D7F352EB1__OnSave()
+{
+if(ConvertToBool(ExecMethod("../MPEG_4_ENCODER_PROFILE_CONF_VIPX_3_0","EncoderChanged"))) SetChanged(false,"ENC_1_ACTIVE_PROFILE_STREAM_1_VC","ENC_1_ACTIVE_PROFILE_STREAM_2_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_1_VC","../Video2/ENC_2_ACTIVE_PROFILE_STREAM_2_VC","../Video3/ENC_3_ACTIVE_PROFILE_STREAM_1_VC","../Video3/ENC_3_ACTIVE_PROFILE_STREAM_2_VC","../Video4/ENC_4_ACTIVE_PROFILE_STREAM_1_VC","../Video4/ENC_4_ACTIVE_PROFILE_STREAM_2_VC");
+}
+void HK_F7A037A34E3A9F093863973F7D023876E120F5BF__OnValuesReceived()
+{
+SetValueMap(Get("CONF_MPEG4_NAME__COLLECTION", "viom_s1_value"), "ENC_1_ACTIVE_PROFILE_STREAM_1");
+if(MultipleValue("ENC_1_ACTIVE_PROFILE_STREAM_1_VC")) SetMultipleValue("ENC_1_ACTIVE_PROFILE_STREAM_1");
+else { Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_1_VC"),"ENC_1_ACTIVE_PROFILE_STREAM_1");Set(Value,"../MPEG_4_ENCODER_PROFILE_CONF_VIPX_3_0/MPEG4_ENCODER_PRESET"); }
+}
+void HK_5B2C55556E4519072C8D3A14BE0DFAE2E97D9497__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_PROFILE_CONF_VIPX_3_0/MPEG4_ENCODER_PRESET");Enable(true, "$buttonset");
+Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_1"), "ENC_1_ACTIVE_PROFILE_STREAM_1_VC");
+SetChanged(true, "ENC_1_ACTIVE_PROFILE_STREAM_1_VC");
+}
+void HK_476D540738FCE44AD49273E9BCAF525CADB14989__OnGuiAction()
+{
+Set(Value, "../MPEG_4_ENCODER_PROFILE_CONF_VIPX_3_0/MPEG4_ENCODER_PRESET");Enable(true, "$buttonset");
+Set(Get("ENC_1_ACTIVE_PROFILE_STREAM_2"), "ENC_1_ACTIVE_PROFILE_STREAM_2_VC");
+SetChanged(true, "ENC_1_ACTIVE_PROFILE_STREAM_2_VC");
+}
+}
+}

@@ -1,0 +1,18 @@
+namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte
+{
+    /// <summary>
+    /// Enumerator that represents a list of the byte ordering styles.
+    /// </summary>
+    public enum ByteOrder
+    {
+        /// <summary>
+        /// Specifies the less significant byte ordering before the greater significant byte.
+        /// </summary>
+        LittleEndian,
+
+        /// <summary>
+        /// Specifies the greater significant byte ordering before the less significant byte.
+        /// </summary>
+        BigEndian
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+using Ixdalin.VideoSDK.Live;
+using Ixdalin.VideoSDK.AutoConfig;
+using Britetec.VidosLite.ConfigManager.Properties;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Ixdalin.VideoSDK.AudioLib;
+using Britetec.VidosLite.ConfigManager.ModuleLog;
+
+
+namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TimeLine 
+{
+    /// <summary>
+    /// Enumerator for all available modes of the Timeline.
+    /// </summary>
+    public enum TLModeEn
+    {
+        /// <summary>
+        /// Timeline source: live video or recorded video.
+        /// </summary>
+        LiveVideo,
+        Recording
+    }
+}

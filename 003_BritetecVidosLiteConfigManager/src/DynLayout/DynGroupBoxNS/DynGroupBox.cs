@@ -1,0 +1,4 @@
+namespace Britetec.VidosLite.ConfigManager.DynLayout.DynGroupBoxNS
+{
+    public delegate void MessageControlButtonOkClickedEvent( FormsDynGroupBox dynGroupBox );
+}

@@ -1,0 +1,4 @@
+namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
+{
+    public delegate void Callback( bool success, StatusInfo statusInfo );
+}

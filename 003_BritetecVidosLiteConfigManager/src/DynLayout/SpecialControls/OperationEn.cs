@@ -1,0 +1,10 @@
+namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
+{
+    public enum OperationEn
+    {
+        None,
+        Check,
+        Browse,
+        Authenticate
+    }
+}

@@ -1,0 +1,14 @@
+namespace Britetec.VidosLite.ConfigManager.LayoutManagement
+{
+    public enum CSDropDownListColor
+    {
+        BackColorNotSelected,
+        BackColorSelected,
+        BackColorHover,
+        BackColorDisabled,
+        ForeColorNotSelected,
+        ForeColorSelected,
+        ForeColorHover,
+        ForeColorDisabled
+    }
+}

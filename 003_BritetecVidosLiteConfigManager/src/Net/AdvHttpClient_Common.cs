@@ -1,0 +1,4 @@
+namespace Britetec.VidosLite.ConfigManager.Net
+{
+    internal delegate void SendResponse( AdvHttpClientResponse response );
+}

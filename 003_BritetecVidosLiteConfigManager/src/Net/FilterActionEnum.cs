@@ -1,0 +1,9 @@
+namespace Britetec.VidosLite.ConfigManager.Net
+{
+    public enum FilterActionEnum
+    {
+        Unknown,
+        Allow,
+        Deny
+    }
+}

@@ -1,0 +1,9 @@
+namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
+{
+    public enum CheckUpdateStatus
+    {
+        UpdateAvailable,
+        UpToDate,
+        Error
+    }
+}

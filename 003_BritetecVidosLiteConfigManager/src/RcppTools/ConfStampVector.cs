@@ -1,0 +1,5 @@
+using Britetec.VidosLite.ConfigManager.Utility;
+
+namespace Britetec.VidosLite.ConfigManager.RcppTools
+{
+}

@@ -1,0 +1,31 @@
+// usage: dotnet run --project .ci/diag -- <project.csproj> [--all] [filter-regex]
+// --all: the files of the csproj's block of files out of the build are compiled too.
+// Prints file(line,col): id: message for every error, declarations and method bodies alike.
+using System.Diagnostics;
+using System.Text.RegularExpressions;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+
+var all = args.Contains("--all");
+args = args.Where(a => a != "--all").ToArray();
+var proj = Path.GetFullPath(args[0]);
+var argsFile = Path.GetTempFileName();
+var targets = Path.Combine(AppContext.BaseDirectory, "dump.targets");
+var psi = new ProcessStartInfo("dotnet", new[] { "build", proj, "-nologo", "-v:q", "-p:ProvideCommandLineArgs=true",
+    "-p:SkipCompilerExecution=true", "-p:CustomAfterMicrosoftCommonTargets=" + targets, "-p:DiagArgsFile=" + argsFile,
+    "-p:BuildProjectReferences=true", "-p:IncludeAll=" + (all ? "true" : "false") }) { RedirectStandardOutput = true };
+var p = Process.Start(psi)!; p.StandardOutput.ReadToEnd(); p.WaitForExit();
+var cscArgs = File.ReadAllLines(argsFile).Where(l => l.Length > 0).ToArray();
+var dir = Path.GetDirectoryName(proj)!;
+var cl = CSharpCommandLineParser.Default.Parse(cscArgs, dir, null);
+var trees = cl.SourceFiles.AsParallel().Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f.Path), cl.ParseOptions, f.Path)).ToList();
+var refs = cl.MetadataReferences.Select(r => MetadataReference.CreateFromFile(r.Reference)).ToList();
+var comp = CSharpCompilation.Create("diag", trees, refs, cl.CompilationOptions);
+var filter = args.Length > 1 ? new Regex(args[1]) : null;
+foreach (var d in comp.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error))
+{
+    var pos = d.Location.GetLineSpan();
+    var file = pos.Path.Length > 0 ? Path.GetRelativePath(dir, pos.Path) : "";
+    var line = $"{file}({pos.StartLinePosition.Line + 1},{pos.StartLinePosition.Character + 1}): {d.Id}: {d.GetMessage()}";
+    if (filter == null || filter.IsMatch(line)) Console.WriteLine(line);
+}

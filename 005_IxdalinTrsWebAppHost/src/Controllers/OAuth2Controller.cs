@@ -1,6 +1,5 @@
 using System.Text;
 using Ixdalin.Trs.WebApp.Host.Models;
-using Iqsight.CloudUpdate.Generated.Controllers;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 

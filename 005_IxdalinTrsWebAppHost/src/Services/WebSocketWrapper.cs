@@ -12,7 +12,7 @@ internal class WebSocketWrapper : IWebSocketWrapper, IDisposable
     private WebSocket webSocket;
     private RemoteCertificateValidationCallback remoteCertificateValidationCallback;
 
-    public WebSocketWrapper(WebSocket webSocket, RemoteCertificateValidationCallback remoteCertificateValidationCallback)
+    public WebSocketWrapper(WebSocket webSocket, RemoteCertificateValidationCallback remoteCertificateValidationCallback = null)
     {
         this.webSocket = webSocket;
         this.remoteCertificateValidationCallback = remoteCertificateValidationCallback;

@@ -1,5 +1,4 @@
 using Ixdalin.Trs.WebApp.Host;
-using Ixdalin.Trs.WebApp.Host.CustomAttributes;
 using Ixdalin.Trs.WebApp.Host.Extensions;
 using Ixdalin.Trs.WebApp.Host.Models;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions;

@@ -11,7 +11,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
     /// Listens on a named pipe for the sign-in redirect and raises OnResponse with each message
     /// until disposed.
     /// </summary>
-    public class BtUserHubForwarder : BtUserHub, IOAuth2, IDisposable
+    public class BtUserHubForwarder : BtUserHub, Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions.IOAuth2, IDisposable
     {
         private CancellationTokenSource m_cts = new CancellationTokenSource();
 

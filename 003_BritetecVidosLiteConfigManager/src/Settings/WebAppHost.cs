@@ -9,6 +9,7 @@ using Britetec.VidosLite.ConfigManager.Components.Telemetry;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Logging;
 using System.Security.Cryptography.X509Certificates;
+using ResourceView = Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop.ResourceView;
 
 
 #nullable enable

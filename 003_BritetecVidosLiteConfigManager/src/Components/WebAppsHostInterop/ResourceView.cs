@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using IDevice = Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions.IDevice;
 using IResourceView = Britetec.VidosLite.ConfigManager.Controls.IResourceView;
+using IGroup = Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions.IGroup;
 
 namespace Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop
 {

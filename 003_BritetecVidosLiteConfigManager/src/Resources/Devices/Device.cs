@@ -1574,11 +1574,27 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         }
 
-        public virtual Task<byte[]> DoRcppRequest(UInt32 opcode, int numericDescriptor, Stream body, CancellationToken cancellationToken)
+        public virtual Task<byte[]> DoRcppRequest(UInt32 opcode, int numericDescriptor, Stream body, CancellationToken cancellationToken = default)
         {
             var tcs = new TaskCompletionSource<byte[]>();
             tcs.RaiseException(tr("Not implemented"));
             return tcs.Task;
+        }
+
+        /// <summary>
+        /// Overwrite me. Null: the device gives no stream of this line.
+        /// </summary>
+        public virtual Task<IDisposable> Stream(int line, Action<byte[]> receiveFrame, CancellationToken cancellationToken)
+        {
+            return System.Threading.Tasks.Task.FromResult<IDisposable>(null);
+        }
+
+        /// <summary>
+        /// Overwrite me. Null: the device has no RTSP tunnel.
+        /// </summary>
+        public virtual Task<System.Net.WebSockets.WebSocket> GetRtspWebSocket(int line, CancellationToken cancellationToken)
+        {
+            return System.Threading.Tasks.Task.FromResult<System.Net.WebSockets.WebSocket>(null);
         }
 
         #endregion Connection

@@ -21,6 +21,7 @@ using Britetec.VidosLite.ConfigManager.RBTTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using IDevice = Britetec.VidosLite.ConfigManager.Resources.Devices.IDevice;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -113,6 +113,7 @@ namespace ConfigManager.Tests
             var demo = Directory.CreateDirectory(Path.Combine(root, "apps", "demo")).FullName;
             File.WriteAllText(Path.Combine(demo, "manifest.json"), Manifest("demo", "1.0.0", "{}"));
             File.WriteAllText(Path.Combine(demo, "index.html"), "demo app");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(demo, "js")).FullName, "app.js"), "app code");
             SignCatalog(demo, cert, key);
             var changed = Directory.CreateDirectory(Path.Combine(root, "apps", "changed")).FullName;
             File.WriteAllText(Path.Combine(changed, "manifest.json"), Manifest("changed", "1.0.0", "{}"));
@@ -139,6 +140,7 @@ namespace ConfigManager.Tests
             Assert.Equal(new[] { "demo" }, server.WebApps.Keys.ToArray());
             Assert.Equal("apps/demo", Plain(server.WebApps["demo"]));
             Assert.Equal("demo app", await http.GetStringAsync("apps/demo/index.html"));
+            Assert.Equal("app code", await http.GetStringAsync("apps/demo/js/app.js"));
             Assert.NotEqual(HttpStatusCode.OK, (await http.GetAsync("apps/changed/index.html")).StatusCode);
         }
 
@@ -271,11 +273,13 @@ namespace ConfigManager.Tests
         {
             const string ctlOid = "1.3.6.1.4.1.311.10.1";
             var entries = new Asn1EncodableVector();
-            foreach (var file in Directory.GetFiles(folder))
+            foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
             {
+                // Catalog paths are relative with Windows separators, e.g. "js\app.js".
+                var relative = file.Substring(folder.Length + 1).Replace('/', '\\');
                 var hash = SHA256.Create().ComputeHash(File.ReadAllBytes(file));
                 var name = new DerSequence(new DerObjectIdentifier("1.3.6.1.4.1.311.12.2.1"), new DerSet(new Asn1Encodable[] { new DerSequence(
-                    new DerBmpString("FilePath"), new DerInteger(0x10010001), new DerOctetString(Encoding.Unicode.GetBytes(Path.GetFileName(file) + "\0"))) }));
+                    new DerBmpString("FilePath"), new DerInteger(0x10010001), new DerOctetString(Encoding.Unicode.GetBytes(relative + "\0"))) }));
                 var digest = new DerSequence(new DerObjectIdentifier("1.3.6.1.4.1.311.2.1.4"), new DerSet(new Asn1Encodable[] { new DerSequence(
                     new DerSequence(new DerObjectIdentifier("1.3.6.1.4.1.311.2.1.25"), DerNull.Instance),
                     new DerSequence(new DerSequence(new DerObjectIdentifier("2.16.840.1.101.3.4.2.1"), DerNull.Instance), new DerOctetString(hash))) }));

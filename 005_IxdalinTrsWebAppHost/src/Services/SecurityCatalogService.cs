@@ -127,10 +127,10 @@ namespace Ixdalin.Trs.WebApp.Host.Services
             Dictionary<string, byte[]> catalogHashes = this.ExtractFilesHashes(catalogFileContent);
 
             // don't count the .cat file
-            ImmutableHashSet<string> targetFiles = this.fileSystem.Directory.GetFiles(targetFolder, "*", SearchOption.AllDirectories).Where(p => !p.EndsWith(".cat", StringComparison.OrdinalIgnoreCase)).Select(p => p.StartsWith(targetFolder, StringComparison.OrdinalIgnoreCase) ? p.Substring(targetFolder.Length + 1) : p).ToImmutableHashSet(StringComparer.OrdinalIgnoreCase);
+            ImmutableHashSet<string> targetFiles = this.fileSystem.Directory.GetFiles(targetFolder, "*", SearchOption.AllDirectories).Where(p => !p.EndsWith(".cat", StringComparison.OrdinalIgnoreCase)).Select(p => p.StartsWith(targetFolder, StringComparison.OrdinalIgnoreCase) ? p.Substring(targetFolder.Length + 1).Replace('/', '\\') : p).ToImmutableHashSet(StringComparer.OrdinalIgnoreCase);
             // Both sets compare paths ignoring case. Target paths are made relative by dropping
             // the folder and one separator, so "C:\app\bin\a.dll" under "C:\app" becomes
-            // "bin\a.dll", which is the form of the catalog's FilePath values.
+            // "bin\a.dll" (a "/" separator becomes "\"), which is the form of the catalog's FilePath values.
             ImmutableHashSet<string> catalogFiles = catalogHashes.Keys.ToImmutableHashSet(StringComparer.OrdinalIgnoreCase);
 
             lock (this.HashesPerApp)

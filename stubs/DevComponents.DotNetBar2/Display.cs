@@ -1,0 +1,119 @@
+// Stand-in for DevComponents.AdvTree.Display: the tree renderer's hook events, their arguments and NodeDisplay's cell geometry.
+using System;
+using System.Drawing;
+
+namespace DevComponents.AdvTree.Display
+{
+    public class ColumnHeaderRendererEventArgs : EventArgs
+    {
+        public ColumnHeaderRendererEventArgs(AdvTree tree, ColumnHeader header, Graphics graphics, Rectangle bounds)
+        {
+            Tree = tree;
+            ColumnHeader = header;
+            Graphics = graphics;
+            Bounds = bounds;
+        }
+
+        public AdvTree Tree { get; }
+
+        public ColumnHeader ColumnHeader { get; }
+
+        public Graphics Graphics { get; }
+
+        public Rectangle Bounds { get; }
+    }
+
+    public delegate void ColumnHeaderRendererEventHandler(object sender, ColumnHeaderRendererEventArgs e);
+
+    public class SelectionRendererEventArgs : EventArgs
+    {
+        public SelectionRendererEventArgs(Graphics graphics, Node node, Rectangle bounds, eSelectionStyle style)
+        {
+            Graphics = graphics;
+            Node = node;
+            Bounds = bounds;
+            SelectionBoxStyle = style;
+        }
+
+        public Graphics Graphics { get; }
+
+        public Node Node { get; }
+
+        public Rectangle Bounds { get; }
+
+        public eSelectionStyle SelectionBoxStyle { get; }
+    }
+
+    public delegate void SelectionRendererEventHandler(object sender, SelectionRendererEventArgs e);
+
+    public class NodeRendererEventArgs : EventArgs
+    {
+        public NodeRendererEventArgs(Graphics graphics, Node node, Rectangle bounds, DevComponents.DotNetBar.ElementStyle style)
+        {
+            Graphics = graphics;
+            Node = node;
+            NodeBounds = bounds;
+            Style = style;
+        }
+
+        public Graphics Graphics { get; }
+
+        public Node Node { get; }
+
+        public Rectangle NodeBounds { get; }
+
+        public DevComponents.DotNetBar.ElementStyle Style { get; }
+    }
+
+    public delegate void NodeRendererEventHandler(object sender, NodeRendererEventArgs e);
+
+    /// <summary>
+    /// Hook points of the tree's painting. Node background and column header handlers draw over
+    /// the default look; selection handlers replace the default highlight.
+    /// </summary>
+    public class TreeRenderer
+    {
+        public event ColumnHeaderRendererEventHandler RenderColumnHeader;
+        public event SelectionRendererEventHandler RenderSelection;
+        public event NodeRendererEventHandler RenderNodeBackground;
+
+        internal void OnRenderColumnHeader(ColumnHeaderRendererEventArgs e) => RenderColumnHeader?.Invoke(this, e);
+
+        /// <summary>
+        /// Returns false when no handler drew the selection.
+        /// </summary>
+        internal bool OnRenderSelection(SelectionRendererEventArgs e)
+        {
+            if (RenderSelection == null)
+            {
+                return false;
+            }
+            RenderSelection(this, e);
+            return true;
+        }
+
+        internal void OnRenderNodeBackground(NodeRendererEventArgs e) => RenderNodeBackground?.Invoke(this, e);
+    }
+
+    /// <summary>
+    /// Cell geometry of the last layout.
+    /// </summary>
+    public class NodeDisplay
+    {
+        /// <summary>
+        /// The rectangle of the cell's text moved by offset (the tree's scroll position), in the
+        /// tree's client coordinates; margin is added left of the text.
+        /// </summary>
+        internal static Rectangle GetCellTextRectangle(int margin, Cell cell, Point offset)
+        {
+            Rectangle r = cell.TextBounds;
+            if (r.IsEmpty)
+            {
+                return r;
+            }
+            AdvTree tree = cell.Parent?.TreeControl;
+            int header = tree != null ? tree.ColumnHeaderHeight : 0;
+            return new Rectangle(r.X + offset.X + margin, r.Y + offset.Y + header, r.Width - margin, r.Height);
+        }
+    }
+}

@@ -93,7 +93,7 @@ namespace DevComponents.AdvTree
             set
             {
                 m_sortDirection = value;
-                AdvTree?.Invalidate();
+                AdvTree?.RequestPaint();
             }
         }
 

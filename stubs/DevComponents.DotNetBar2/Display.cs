@@ -2,28 +2,11 @@
 using System;
 using System.Drawing;
 
-namespace DevComponents.AdvTree.Display
+namespace DevComponents.AdvTree
 {
-    public class ColumnHeaderRendererEventArgs : EventArgs
-    {
-        public ColumnHeaderRendererEventArgs(AdvTree tree, ColumnHeader header, Graphics graphics, Rectangle bounds)
-        {
-            Tree = tree;
-            ColumnHeader = header;
-            Graphics = graphics;
-            Bounds = bounds;
-        }
+    public delegate void ColumnHeaderRendererEventHandler(object sender, Display.ColumnHeaderRendererEventArgs e);
 
-        public AdvTree Tree { get; }
-
-        public ColumnHeader ColumnHeader { get; }
-
-        public Graphics Graphics { get; }
-
-        public Rectangle Bounds { get; }
-    }
-
-    public delegate void ColumnHeaderRendererEventHandler(object sender, ColumnHeaderRendererEventArgs e);
+    public delegate void NodeRendererEventHandler(object sender, Display.NodeRendererEventArgs e);
 
     public class SelectionRendererEventArgs : EventArgs
     {
@@ -45,6 +28,28 @@ namespace DevComponents.AdvTree.Display
     }
 
     public delegate void SelectionRendererEventHandler(object sender, SelectionRendererEventArgs e);
+}
+
+namespace DevComponents.AdvTree.Display
+{
+    public class ColumnHeaderRendererEventArgs : EventArgs
+    {
+        public ColumnHeaderRendererEventArgs(AdvTree tree, ColumnHeader header, Graphics graphics, Rectangle bounds)
+        {
+            Tree = tree;
+            ColumnHeader = header;
+            Graphics = graphics;
+            Bounds = bounds;
+        }
+
+        public AdvTree Tree { get; }
+
+        public ColumnHeader ColumnHeader { get; }
+
+        public Graphics Graphics { get; }
+
+        public Rectangle Bounds { get; }
+    }
 
     public class NodeRendererEventArgs : EventArgs
     {
@@ -64,8 +69,6 @@ namespace DevComponents.AdvTree.Display
 
         public DevComponents.DotNetBar.ElementStyle Style { get; }
     }
-
-    public delegate void NodeRendererEventHandler(object sender, NodeRendererEventArgs e);
 
     /// <summary>
     /// Hook points of the tree's painting. Node background and column header handlers draw over

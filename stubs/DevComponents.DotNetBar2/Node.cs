@@ -287,11 +287,7 @@ namespace DevComponents.AdvTree
 
         public void Invalidate()
         {
-            AdvTree tree = TreeControl;
-            if (tree != null && tree.IsHandleCreated)
-            {
-                tree.Invalidate();
-            }
+            TreeControl?.RequestPaint();
         }
 
         public void Remove()

@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.DBControls;
+using DevComponents.AdvTree;
+using Xunit;
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The device tree (DBTreeListView over the AdvTree stand-in) filled with nodes, shown under
+    /// Xvfb, selected and sorted as the user and the program do it.
+    /// </summary>
+    public class DevComponentsTreeTests
+    {
+        /// <summary>
+        /// Gives the test the mouse of a user.
+        /// </summary>
+        private class UserTree : DBTreeListView
+        {
+            public UserTree() : base(false)
+            {
+            }
+
+            public void Press(Point p)
+            {
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+            }
+
+            /// <summary>
+            /// Client point in the middle of the node's first cell.
+            /// </summary>
+            public Point RowPoint(Node node)
+            {
+                Rectangle b = node.Bounds;
+                return new Point(Columns[0].Bounds.X + 40, Columns[0].Bounds.Height + AutoScrollPosition.Y + b.Y + b.Height / 2);
+            }
+
+            public Point HeaderPoint(int column)
+            {
+                Rectangle b = Columns[column].Bounds;
+                return new Point(b.X + b.Width / 2, b.Height / 2);
+            }
+        }
+
+        private static void OnUiThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        private static void Pump(int milliseconds)
+        {
+            var watch = Stopwatch.StartNew();
+            do
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            while (watch.ElapsedMilliseconds < milliseconds);
+        }
+
+        private static string Order(UserTree tree)
+        {
+            return string.Join(",", tree.Nodes.Cast<DBTreeListViewNode>().Select(n => n.Text));
+        }
+
+        [Fact]
+        public void FilledDeviceTreeDrawsSelectsAndSortsItsRows()
+        {
+            OnUiThread(() =>
+            {
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserTree { Dock = DockStyle.Fill, MultiSelect = true, MultiSelectRule = eMultiSelectRule.AnyNode };
+                    form.Controls.Add(tree);
+                    tree.AddColumnHead("Name", 150, true);
+                    tree.AddColumnHead("Address", 120, false);
+                    var gamma = tree.AddNode(null, new DBTreeListViewNode("gamma", "g"));
+                    var alpha = tree.AddNode(null, new DBTreeListViewNode("alpha", "a"));
+                    var beta = tree.AddNode(null, new DBTreeListViewNode("beta", "b"));
+                    alpha.GetCellInfo(1).Text = "10.0.0.4";
+                    form.Show();
+                    tree.Refresh();
+                    Pump(100);
+
+                    // The node's second cell reaches the tree when the row is painted.
+                    Assert.True(alpha.Cells.Count > 1);
+                    Assert.Equal("10.0.0.4", alpha.Cells[1].Text);
+
+                    // A click selects the row under the mouse alone; the program adds more.
+                    tree.Press(tree.RowPoint(beta));
+                    Assert.Same(beta, tree.SelectedNode);
+                    gamma.Selected = true;
+                    Assert.Equal(2, tree.SelectedNodes.Count);
+                    tree.Press(tree.RowPoint(alpha));
+                    Assert.Equal(new Node[] { alpha }, tree.SelectedNodes.Cast<Node>().ToArray());
+
+                    // A hidden row cannot be selected.
+                    beta.Visible = false;
+                    tree.SelectedNode = beta;
+                    Assert.False(beta.Selected);
+                    beta.Visible = true;
+
+                    // A header click sorts by that column once no double click follows; a second
+                    // click reverses the order.
+                    tree.Press(tree.HeaderPoint(0));
+                    Pump(600);
+                    Assert.Equal("alpha,beta,gamma", Order(tree));
+                    Assert.Equal(eSortDirection.Ascending, tree.Columns[0].SortDirection);
+                    tree.Press(tree.HeaderPoint(0));
+                    Pump(600);
+                    Assert.Equal("gamma,beta,alpha", Order(tree));
+
+                    // The program re-sorts in the direction kept on the header.
+                    tree.AddNode(null, new DBTreeListViewNode("delta", "d"));
+                    tree.SortNodes(tree.Nodes, true);
+                    Assert.Equal("gamma,delta,beta,alpha", Order(tree));
+                    Assert.Same(alpha, tree.SelectedNode);
+                }
+            });
+        }
+    }
+}

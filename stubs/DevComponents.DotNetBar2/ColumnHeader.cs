@@ -58,11 +58,6 @@ namespace DevComponents.AdvTree
             Width = new ColumnWidth { Owner = this };
         }
 
-        public ColumnHeader(string text) : this()
-        {
-            Text = text;
-        }
-
         public string Text { get; set; } = "";
 
         public string Name { get; set; } = "";
@@ -103,8 +98,6 @@ namespace DevComponents.AdvTree
         public string StyleNormal { get; set; } = "";
 
         public Color CellsBackColor { get; set; } = Color.Empty;
-
-        public bool Editable { get; set; } = true;
 
         public bool Visible
         {
@@ -150,23 +143,6 @@ namespace DevComponents.AdvTree
         internal void RaiseMouseDown(MouseEventArgs e) => MouseDown?.Invoke(this, e);
         internal void RaiseMouseUp(MouseEventArgs e) => MouseUp?.Invoke(this, e);
 
-        /// <summary>
-        /// Sorts the tree's root nodes by this column in the current direction (Ascending when
-        /// None); children are sorted with them.
-        /// </summary>
-        public void Sort()
-        {
-            if (AdvTree == null)
-            {
-                return;
-            }
-            if (SortDirection == eSortDirection.None)
-            {
-                m_sortDirection = eSortDirection.Ascending;
-            }
-            AdvTree.SortByColumn(this, AdvTree.Nodes);
-        }
-
         public override string ToString()
         {
             return Text;
@@ -187,36 +163,12 @@ namespace DevComponents.AdvTree
 
         public ColumnHeader this[int index] => m_list[index];
 
-        public ColumnHeader this[string name] => m_list.Find(c => c.Name == name);
-
         public int Add(ColumnHeader column)
         {
-            Insert(m_list.Count, column);
-            return m_list.Count - 1;
-        }
-
-        public void AddRange(ColumnHeader[] columns)
-        {
-            foreach (ColumnHeader c in columns)
-            {
-                Add(c);
-            }
-        }
-
-        public void Insert(int index, ColumnHeader column)
-        {
             column.AdvTree = m_tree;
-            m_list.Insert(index, column);
+            m_list.Add(column);
             m_tree.InvalidateLayout();
-        }
-
-        public void Remove(ColumnHeader column)
-        {
-            int index = m_list.IndexOf(column);
-            if (index >= 0)
-            {
-                RemoveAt(index);
-            }
+            return m_list.Count - 1;
         }
 
         public void RemoveAt(int index)
@@ -237,8 +189,6 @@ namespace DevComponents.AdvTree
         }
 
         public int IndexOf(ColumnHeader column) => m_list.IndexOf(column);
-
-        public bool Contains(ColumnHeader column) => m_list.Contains(column);
 
         public IEnumerator<ColumnHeader> GetEnumerator() => m_list.GetEnumerator();
 

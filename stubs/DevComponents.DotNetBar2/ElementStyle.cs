@@ -131,17 +131,7 @@ namespace DevComponents.DotNetBar
     {
         private readonly System.Collections.Generic.List<ElementStyle> m_list = new System.Collections.Generic.List<ElementStyle>();
 
-        public int Count => m_list.Count;
-
-        public ElementStyle this[int index] => m_list[index];
-
-        public ElementStyle this[string name] => m_list.Find(s => s.Name == name);
-
         public void Add(ElementStyle style) => m_list.Add(style);
-
-        public void Remove(ElementStyle style) => m_list.Remove(style);
-
-        public bool Contains(ElementStyle style) => m_list.Contains(style);
 
         public System.Collections.Generic.IEnumerator<ElementStyle> GetEnumerator() => m_list.GetEnumerator();
 

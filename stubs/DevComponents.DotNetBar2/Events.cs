@@ -130,13 +130,10 @@ namespace DevComponents.AdvTree
 
     public class TreeDragFeedbackEventArgs : EventArgs
     {
-        public TreeDragFeedbackEventArgs(Node dragNode, Node parentNode)
+        public TreeDragFeedbackEventArgs(Node parentNode)
         {
-            DragNode = dragNode;
             ParentNode = parentNode;
         }
-
-        public Node DragNode { get; }
 
         public Node ParentNode { get; set; }
 
@@ -172,11 +169,6 @@ namespace DevComponents.AdvTree
         public override void Remove(Node node, eTreeAction action)
         {
             m_tree.DeselectNode(node, action);
-        }
-
-        public override void RemoveAt(int index)
-        {
-            m_tree.DeselectNode(this[index], eTreeAction.Code);
         }
 
         public override void Clear()

@@ -70,26 +70,6 @@ namespace DevComponents.AdvTree
             set { m_cells[0].Images.ImageIndex = value; Invalidate(); }
         }
 
-        public Image Image
-        {
-            get { return m_cells[0].Images.Image; }
-            set { m_cells[0].Images.Image = value; Invalidate(); }
-        }
-
-        public bool CheckBoxVisible
-        {
-            get { return m_cells[0].CheckBoxVisible; }
-            set { m_cells[0].CheckBoxVisible = value; }
-        }
-
-        public bool Checked
-        {
-            get { return m_cells[0].Checked; }
-            set { m_cells[0].Checked = value; }
-        }
-
-        public bool Editable { get; set; } = true;
-
         public bool Selectable { get; set; } = true;
 
         public bool Enabled { get; set; } = true;
@@ -238,10 +218,6 @@ namespace DevComponents.AdvTree
                 return;
             }
             AdvTree tree = TreeControl;
-            if (tree != null && !tree.OnBeforeExpandCollapse(this, expanded, action))
-            {
-                return;
-            }
             m_expanded = expanded;
             if (tree != null)
             {
@@ -359,19 +335,11 @@ namespace DevComponents.AdvTree
             }
         }
 
-        public object Tag { get; set; }
-
-        public string Name { get; set; } = "";
-
         public CellImages Images { get; } = new CellImages();
 
         public bool Enabled { get; set; } = true;
 
         public bool Selectable { get; set; } = true;
-
-        public bool Editable { get; set; } = true;
-
-        public bool CheckBoxVisible { get; set; }
 
         /// <summary>
         /// Mouse cursor over the cell; null keeps the default.
@@ -385,15 +353,9 @@ namespace DevComponents.AdvTree
         public bool Checked
         {
             get { return m_checked; }
-            set { CheckedByUser(value, eTreeAction.Code); }
-        }
-
-        internal void CheckedByUser(bool value, eTreeAction action)
-        {
-            if (m_checked != value)
+            set
             {
                 m_checked = value;
-                Parent?.TreeControl?.OnAfterCheck(this, action);
                 Parent?.Invalidate();
             }
         }
@@ -441,8 +403,6 @@ namespace DevComponents.AdvTree
         internal Rectangle LayoutBounds { get; set; }
 
         internal Rectangle TextBounds { get; set; }
-
-        internal Rectangle CheckBoxBounds { get; set; }
 
         public void EnsureVisible()
         {
@@ -585,7 +545,6 @@ namespace DevComponents.AdvTree
                 }
             }
             AdvTree tree = Tree;
-            tree?.OnBeforeNodeInsert(node, action);
             node.Parent = m_ownerNode;
             node.m_tree = m_ownerTree;
             List.Insert(index, node);
@@ -608,11 +567,6 @@ namespace DevComponents.AdvTree
             {
                 RemoveNodeAt(index, action);
             }
-        }
-
-        public virtual void RemoveAt(int index)
-        {
-            RemoveNodeAt(index, eTreeAction.Code);
         }
 
         private void RemoveNodeAt(int index, eTreeAction action)
@@ -669,11 +623,6 @@ namespace DevComponents.AdvTree
             Tree?.InvalidateLayout();
         }
 
-        public void Sort(IComparer comparer)
-        {
-            Sort(0, List.Count, comparer);
-        }
-
         public IEnumerator<Node> GetEnumerator() => List.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => List.GetEnumerator();
@@ -701,6 +650,8 @@ namespace DevComponents.AdvTree
         void IList.Insert(int index, object value) => Insert(index, (Node)value);
 
         void IList.Remove(object value) => Remove((Node)value);
+
+        void IList.RemoveAt(int index) => Remove(List[index]);
 
         void ICollection.CopyTo(Array array, int index) => ((ICollection)List).CopyTo(array, index);
     }

@@ -5,19 +5,12 @@ namespace DevComponents.DotNetBar.Rendering
 {
     public class LinearGradientColorTable
     {
-        public LinearGradientColorTable(Color color) : this(color, Color.Empty)
+        public LinearGradientColorTable(Color color)
         {
+            Start = color;
         }
 
-        public LinearGradientColorTable(Color start, Color end)
-        {
-            Start = start;
-            End = end;
-        }
-
-        public Color Start { get; set; }
-
-        public Color End { get; set; }
+        public Color Start { get; }
     }
 
     public class Office2007ScrollBarStateColorTable

@@ -21,26 +21,16 @@ namespace DevComponents.DotNetBar
 
     public class SuperTooltipInfo
     {
-        public SuperTooltipInfo()
-        {
-        }
-
         public SuperTooltipInfo(string headerText, string footerText, string bodyText, Image bodyImage, Image footerImage, eTooltipColor color)
         {
             HeaderText = headerText;
-            FooterText = footerText;
             BodyText = bodyText;
             BodyImage = bodyImage;
-            FooterImage = footerImage;
-            Color = color;
         }
 
         public string HeaderText { get; set; }
-        public string FooterText { get; set; }
         public string BodyText { get; set; }
         public Image BodyImage { get; set; }
-        public Image FooterImage { get; set; }
-        public eTooltipColor Color { get; set; }
     }
 
     /// <summary>
@@ -117,7 +107,7 @@ namespace DevComponents.DotNetBar
             HideTooltip();
         }
 
-        public void HideTooltip()
+        private void HideTooltip()
         {
             if (m_window != null)
             {

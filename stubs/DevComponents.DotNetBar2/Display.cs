@@ -104,8 +104,9 @@ namespace DevComponents.AdvTree.Display
     public class NodeDisplay
     {
         /// <summary>
-        /// The rectangle of the cell's text moved by offset (the tree's scroll position), in the
-        /// tree's client coordinates; margin is added left of the text.
+        /// The rectangle of the cell's text in content coordinates moved by offset (the tree's
+        /// scroll position); margin is added left of the text. AdvTree.GetScreenRectangle turns
+        /// it into client coordinates.
         /// </summary>
         internal static Rectangle GetCellTextRectangle(int margin, Cell cell, Point offset)
         {
@@ -114,9 +115,7 @@ namespace DevComponents.AdvTree.Display
             {
                 return r;
             }
-            AdvTree tree = cell.Parent?.TreeControl;
-            int header = tree != null ? tree.ColumnHeaderHeight : 0;
-            return new Rectangle(r.X + offset.X + margin, r.Y + offset.Y + header, r.Width - margin, r.Height);
+            return new Rectangle(r.X + offset.X + margin, r.Y + offset.Y, r.Width - margin, r.Height);
         }
     }
 }

@@ -1,0 +1,113 @@
+// Stand-in for the video SDK's media database layer (namespace Ixdalin.VideoSDK.MediaDatabase): time values, search sessions and results, playback control.
+using System;
+using Ixdalin.VideoSDK.GCALib;
+
+namespace Ixdalin.VideoSDK.MediaDatabase
+{
+    public class Time64 : ITime64
+    {
+        public DateTime UTC { get; set; }
+    }
+
+    public class Time64Class : Time64
+    {
+    }
+
+    public enum EventTypeEnum
+    {
+        eteNone,
+        eteVideoRecorded,
+        eteAudioRecorded,
+        eteMotion,
+        eteContact,
+        eteRelay,
+        eteSystem,
+        eteVideoLoss,
+        eteVideoSignal,
+        eteProtected,
+        eteBookmark,
+        eteOffline,
+        Recording
+    }
+
+    public enum SearchTypeEnum
+    {
+        eteEvent,
+        etePosition,
+        eteTimeline
+    }
+
+    public interface SearchResult
+    {
+        Time64 StartTime { get; }
+        Time64 EndTime { get; }
+        EventTypeEnum EventType { get; }
+        string Text { get; }
+    }
+
+    public interface TimelineRowInfo
+    {
+        EventTypeEnum EventType { get; }
+    }
+
+    public delegate void _ISearchSessionEvents_ResultAvailableEventHandler(SearchTypeEnum Type, SearchResult pResult, SearchSession pSearchSession);
+    public delegate void _ISearchSessionEvents_ProgressEventHandler(int Progress, SearchSession pSearchSession);
+
+    public interface SearchSession : ISearchSession2
+    {
+        event _ISearchSessionEvents_ResultAvailableEventHandler ResultAvailable;
+        event _ISearchSessionEvents_ProgressEventHandler Progress;
+    }
+
+    /// <summary>A search over the recordings of a media session; the stand-in has no recordings to find.</summary>
+    public interface MediaDatabase : IMediaDatabase
+    {
+        SearchSession CreateSearchSession();
+    }
+
+    public interface MediaSession
+    {
+        MediaDatabase MediaDatabase { get; }
+        PlaybackController PlaybackController { get; }
+        void Disconnect();
+    }
+
+    public delegate void _IPlaybackControllerEvents_PlaybackTimeEventHandler(Time64 CurrentPlaybackTime);
+    public delegate void _IPlaybackControllerEvents_PlaybackSpeedEventHandler(int Rate);
+
+    /// <summary>Controls replay: the speed and position it is given are kept and reported back.</summary>
+    public class PlaybackController : IDisposable
+    {
+        private Time64 m_position = new Time64Class();
+
+        public event _IPlaybackControllerEvents_PlaybackTimeEventHandler PlaybackTime;
+        public event _IPlaybackControllerEvents_PlaybackSpeedEventHandler PlaybackSpeed;
+
+        public int Speed { get; private set; }
+
+        public void Play(int speed)
+        {
+            Speed = speed;
+            PlaybackSpeed?.Invoke(speed);
+        }
+
+        public void Step(Time64 from, int steps)
+        {
+        }
+
+        public void Seek(Time64 time)
+        {
+            m_position = time;
+            PlaybackTime?.Invoke(time);
+        }
+
+        public Time64 GetCurrentDisplayTime()
+        {
+            return m_position;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,4 +1,4 @@
-// Stand-in for the video SDK's live-view layer (namespace Ixdalin.VideoSDK.Live): the VCA configurator control, camera control, media file writer and VCA value holders.
+// Stand-in for the video SDK's live-view layer (namespace Ixdalin.VideoSDK.Live): the VCA configurator control, camera control and media file writer.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -199,68 +199,5 @@ namespace Ixdalin.VideoSDK.Live
         {
             RecordingStopped?.Invoke(RecordingStoppedEnum.StreamFinished);
         }
-    }
-
-    /// <summary>A polygon in normalized coordinates.</summary>
-    public class DecimalPolygon
-    {
-        public List<PointF> Vertices { get; } = new List<PointF>();
-    }
-
-    /// <summary>Base of the polygon-shaped VCA settings: a detector id and up to a given number of vertices.</summary>
-    public class VcaConfigPolygon
-    {
-        private readonly uint[] m_x;
-        private readonly uint[] m_y;
-
-        public VcaConfigPolygon(byte maxVertices)
-        {
-            m_x = new uint[maxVertices];
-            m_y = new uint[maxVertices];
-        }
-
-        public byte DetectorId { get; set; }
-        public uint NumberOfVertices { get; private set; }
-
-        public void SetNumberOfVertices(uint count)
-        {
-            NumberOfVertices = Math.Min(count, (uint)m_x.Length);
-        }
-
-        public void SetVertexX(uint index, uint x) => m_x[index] = x;
-        public void SetVertexY(uint index, uint y) => m_y[index] = y;
-        public uint GetVertexX(uint index) => m_x[index];
-        public uint GetVertexY(uint index) => m_y[index];
-    }
-
-    public class VcaConfigImageArea : VcaConfigPolygon
-    {
-        public VcaConfigImageArea(byte maxVertices) : base(maxVertices) { }
-    }
-
-    public class VcaConfigLineSettings : VcaConfigPolygon
-    {
-        public enum DirectionMode
-        {
-            Any,
-            Left,
-            Right
-        }
-
-        public VcaConfigLineSettings(byte maxVertices) : base(maxVertices) { }
-
-        public DirectionMode Direction { get; set; }
-    }
-
-    public class VcaConfigLimits
-    {
-        public int MaximumNodes { get; set; }
-        public bool RectangleMode { get; set; }
-    }
-
-    public class VcaFrameResolution
-    {
-        public int Width { get; set; }
-        public int Height { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 using Ixdalin.VideoSDK;
 using Ixdalin.VideoSDK.AudioLib;
 using Ixdalin.VideoSDK.AxCameoLib;
-using Ixdalin.VideoSDK.Base;
 using Ixdalin.VideoSDK.CameoLib;
 using Ixdalin.VideoSDK.Device;
 using Ixdalin.VideoSDK.GCALib;

@@ -7,7 +7,6 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
   using System.IO;
   using System.Text;
   using Britetec.VidosLite.ConfigManager.Icons;
-  using Britetec.Utility;
   using Britetec.VidosLite.ConfigManager.Utility;
   using Britetec.VidosLite.ConfigManager.LayoutManagement;
 

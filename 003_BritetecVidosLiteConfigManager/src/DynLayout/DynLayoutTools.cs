@@ -11,8 +11,6 @@ using System.Net.Http;
 using System.Security;
 using System.Windows.Forms;
 using Britetec;
-using Britetec.DualView;
-using Britetec.Generated;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.DynLayout.Validation;
@@ -24,7 +22,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    using Ixdalin.Video.UserSettings.Instructions;
     using DevComponents.DotNetBar.Metro;
     using IPAddress = System.Net.IPAddress;
 

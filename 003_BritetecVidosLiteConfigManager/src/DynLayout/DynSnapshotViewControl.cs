@@ -1247,7 +1247,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
     {
         SupportVcaConfig = false,
         OverlayMode = (OverlayModeEnum)65535,
-        DetectorModes = Ixdalin.VideoSDK.GCALib.VcaConfig.DetectorModes.VcaOnly,
+        DetectorModes = Ixdalin.VideoSDK.Live.VcaConfig.DetectorModes.VcaOnly,
         VcaDisplayModes = VcaDisplayModes.NoDisplay,
         ContextMenuEnabled = true,
         ByteConfig = null,

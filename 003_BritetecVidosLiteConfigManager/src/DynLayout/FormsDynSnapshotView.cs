@@ -4,7 +4,6 @@ using System.IO;
 
 using Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions;
 
-using Ixdalin.VideoSDK.Digital;
 using Ixdalin.VideoSDK.Live;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -20,7 +20,6 @@ namespace Britetec.SystemData
     using System.Xml;
     using System.Xml.Linq;
 
-    using Britetec.SystemConfig;
 
     using Britetec.VidosLite.ConfigManager.Annotations;
     using Britetec.VidosLite.ConfigManager.Dialogs;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Net;
 using System.IO;
-using Ixdalin.Media.RtcpClientCpp.Types;
 using Britetec.VidosLite.ConfigManager.Resources;
 using System.Diagnostics.CodeAnalysis;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -1,4 +1,3 @@
-using Britetec.DevCon.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Resources;
@@ -10,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.Collections;
 using System.Diagnostics.CodeAnalysis;
 using Britetec.VidosLite.ConfigManager.Controls.CloseableTabControl;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.DevCon.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Forms;
 using Britetec.VidosLite.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -1,7 +1,4 @@
 using Ixdalin.VideoSDK.Device;
-using Britetec.DevCon.ConfigManager.Controls.Forms;
-using Britetec.DevCon.ConfigManager.Managers;
-using Britetec.DevCon.ConfigManager.Resources.Device.ActiveXBridge;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.CloseableTabControl;
@@ -22,11 +19,8 @@ using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.ObjectsTemporar
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Management;
 using System.Diagnostics.CodeAnalysis;
-using Britetec.DevCon.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using DevComponents.DotNetBar;
-using Britetec.DevCon.ConfigManager.Controls.Forms.WPFControls.DynLayout;
-using Britetec.DevCon.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.StatusTools;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DynSitemap;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Britetec.RcpPlus;
-using Britetec.Resources;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Protocol;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.Logging;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;

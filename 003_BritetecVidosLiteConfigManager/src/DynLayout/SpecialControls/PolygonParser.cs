@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.ComponentModel;
 using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.PolygonEditor;
-using Britetec.Resources;
 using Britetec.VidosLite.ConfigManager.HttpServer.Exceptions;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;

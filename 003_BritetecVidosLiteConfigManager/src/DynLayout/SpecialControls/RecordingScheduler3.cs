@@ -1,4 +1,3 @@
-using Ixdalin.VideoSDK.RcpLib;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.BiComTools;

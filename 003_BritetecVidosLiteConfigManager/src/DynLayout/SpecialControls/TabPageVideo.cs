@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Ixdalin.VideoSDK.Live;
 using Microsoft.Win32;
-using Britetec.Manifestations;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;

@@ -1,6 +1,6 @@
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
-    using Ixdalin.VCAConfiguration;
+    using static Ixdalin.VCAConfiguration;
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
     using System;
     using System.Collections;

@@ -4,7 +4,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Britetec.VidosLite.ConfigManager.Resources.Devices;
     using Britetec.VidosLite.ConfigManager.Utility;
     using Britetec.VidosLite.ConfigManager;
-    using Ixdalin.VCAConfiguration;
+    using static Ixdalin.VCAConfiguration;
 
     /// <summary>
     /// Control that keeps the manager object handed over as "Control" by VcaProfiles when it

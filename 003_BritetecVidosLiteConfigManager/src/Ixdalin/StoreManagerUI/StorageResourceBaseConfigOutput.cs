@@ -14,7 +14,6 @@ using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration;
-using Britetec.Logging;
 using ButtonX = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.Button;
 using TreeNode = Britetec.Forms.TreeNode;
 

@@ -9,8 +9,6 @@ using System.Windows.Forms.Design;
 using System.ComponentModel;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using Ixdalin.VCAConfiguration.VCAConfigPackaging.V1.Entities;
-using Ixdalin.VCAConfiguration.VCAConfigPackaging.V1.Entities.Static;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -43,7 +43,6 @@ using System.Net.Sockets;
 using Britetec.VidosLite.ConfigManager.Utility.Certificates;
 using Britetec.VidosLite.ConfigManager.Utility.MessageBoxes;
 using Britetec.VidosLite.ConfigManager.Windows.Controls.Events;
-using Iqsight.CloudUpdate.App.Model;
 using Microsoft.Web.WebView2.WinForms;
 
 // ReSharper disable once CheckNamespace

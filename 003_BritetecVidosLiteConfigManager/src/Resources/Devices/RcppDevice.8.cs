@@ -21,7 +21,6 @@ using Britetec.VidosLite.ConfigManager.Cloud.Delta;
 using System.Linq;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters;
-using Ixdalin.VideoSDK.Device.Audio;
 using Britetec.VidosLite.ConfigManager.Extensions.Rcpp;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Net;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Britetec.Options2002;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

@@ -8,7 +8,6 @@ using Britetec.VidosLite.ConfigManager.Attributes;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 
-using Britetec.Options2002;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Iscsi
 {

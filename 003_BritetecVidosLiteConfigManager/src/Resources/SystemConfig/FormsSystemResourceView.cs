@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
  
 using System.Xml.XPath;
-using Ixdalin.Vii;
 using Britetec.VidosLite.ConfigManager.Attributes;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DBControls;
@@ -13,7 +12,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Logic;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 
 
-using Britetec.Options2002;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.SystemConfig
 {

@@ -21,7 +21,6 @@ using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 
 
-using Britetec.Options2002;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.SystemConfig
 {

@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.Attributes;
 using Britetec.VidosLite.ConfigManager.Movie;
 using Britetec.VidosLite.ConfigManager.MovieServer;
 
-using Britetec.Options2002;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.SystemConfig
 {

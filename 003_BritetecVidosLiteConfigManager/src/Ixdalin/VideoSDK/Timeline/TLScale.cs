@@ -1,5 +1,3 @@
-using Ixdalin.VideoSDK.Layout;
-using Ixdalin.VideoSDK.Properties;
 using System;
 using System.Collections;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Ixdalin.VideoSDK.Live;
-using Ixdalin.VideoSDK.AutoConfig;
 using Britetec.VidosLite.ConfigManager.Properties;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DynLayout;

@@ -13,7 +13,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Device = Britetec.VidosLite.ConfigManager.Resources.Devices.Device;
-using Britetec.RcppTools.Enumerators;
 
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA

@@ -12,7 +12,6 @@ using Britetec.VidosLite.ConfigManager.Tools;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Controls.Navigation;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Configuration;

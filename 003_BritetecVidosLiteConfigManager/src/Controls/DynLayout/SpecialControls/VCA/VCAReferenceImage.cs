@@ -4,8 +4,6 @@ using System.Drawing;
 
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.RcppTools.DataModel;
-using Britetec.RcppTools;
-using Britetec.RcppTools.DataTypes;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Attributes;
 using Britetec.VidosLite.ConfigManager.DynLayout;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.ComponentModel;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Ixdalin.VideoSDK.Live;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA
 {

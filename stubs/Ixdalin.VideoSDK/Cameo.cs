@@ -105,8 +105,6 @@ namespace Ixdalin.VideoSDK.AxCameoLib
     /// </summary>
     public class AxCameo : Control, ISupportInitialize
     {
-        private DataStream m_stream;
-
         public AxCameo()
         {
             BackColor = Color.Black;
@@ -125,20 +123,18 @@ namespace Ixdalin.VideoSDK.AxCameoLib
         public bool EnableInWinPTZ { get; set; }
         public short VideoResolutionWidth { get; private set; }
         public short VideoResolutionHeight { get; private set; }
-        public bool Frozen { get; private set; }
 
         public void SetVideoStream(DataStream stream)
         {
-            m_stream = stream;
             if (stream != null)
                 VideoStatus?.Invoke(this, new _ICameoEvents_VideoStatusEvent(VideoStatusEnum.Started, null, null));
             else
                 VideoStatus?.Invoke(this, new _ICameoEvents_VideoStatusEvent(VideoStatusEnum.VideoStreamStopped, null, null));
         }
 
+        /// <summary>Nothing moves in the empty area, so freezing it changes nothing.</summary>
         public void FreezeFrame(bool freeze, bool withVca)
         {
-            Frozen = freeze;
         }
 
         public bool CaptureSingleFrame(string path)

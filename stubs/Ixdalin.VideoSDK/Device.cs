@@ -157,12 +157,9 @@ namespace Ixdalin.VideoSDK.Device
         public DeviceInfos(params DeviceInfo[] items) : base(items) { }
     }
 
-    public delegate void _IDeviceFinderEvents_DeviceDetectedEventHandler(DeviceInfo pDeviceInfo);
-    public delegate void _IDeviceFinderEvents_DeviceRemovedEventHandler(DeviceInfo pDeviceInfo);
-
     /// <summary>
-    /// The SDK's network device finder. The stand-in has no discovery protocol of its own: detection starts
-    /// and stops, and no device is found (the program's own RCP+ and ONVIF scans find the devices).
+    /// The SDK's network device finder. The stand-in has no discovery protocol of its own: it finds no
+    /// device (the program's own RCP+ and ONVIF scans find the devices).
     /// </summary>
     public class DeviceFinderClass
     {
@@ -170,17 +167,10 @@ namespace Ixdalin.VideoSDK.Device
 
         public bool IsDetecting { get; private set; }
         public DeviceInfos DeviceInfos { get; } = new DeviceInfos();
-        public event _IDeviceFinderEvents_DeviceDetectedEventHandler DeviceDetected;
-        public event _IDeviceFinderEvents_DeviceRemovedEventHandler DeviceRemoved;
 
         public void AddProgIDFilter(string progId)
         {
             m_filters.Add(progId);
-        }
-
-        public void StartDetect()
-        {
-            IsDetecting = true;
         }
 
         public void StopDetect()

@@ -59,17 +59,12 @@ namespace Ixdalin.VideoSDK.MediaDatabase
         event _ISearchSessionEvents_ProgressEventHandler Progress;
     }
 
-    /// <summary>A search over the recordings of a media session; the stand-in has no recordings to find.</summary>
     public interface MediaDatabase : IMediaDatabase
     {
-        SearchSession CreateSearchSession();
     }
 
     public interface MediaSession
     {
-        MediaDatabase MediaDatabase { get; }
-        PlaybackController PlaybackController { get; }
-        void Disconnect();
     }
 
     public delegate void _IPlaybackControllerEvents_PlaybackTimeEventHandler(Time64 CurrentPlaybackTime);

@@ -67,7 +67,6 @@ namespace PCSC
     public class SCardReaderState
     {
         public string ReaderName { get; set; }
-        public SCRState CurrentState { get; set; }
         public SCRState EventState { get; set; }
         public byte[] Atr { get; set; } = new byte[0];
     }

@@ -11,8 +11,6 @@ using System.Net.Http;
 using System.Security;
 using System.Windows.Forms;
 using Britetec;
-using Britetec.DualView;
-using Britetec.Generated;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.DynLayout.Validation;
@@ -25,7 +23,6 @@ using IDevice = Britetec.VidosLite.ConfigManager.Resources.Devices.IDevice;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    using Ixdalin.Video.UserSettings.Instructions;
     using DevComponents.DotNetBar.Metro;
     using IPAddress = System.Net.IPAddress;
 

@@ -11,9 +11,12 @@ args = args.Where(a => a != "--all").ToArray();
 var proj = Path.GetFullPath(args[0]);
 var argsFile = Path.GetTempFileName();
 var targets = Path.Combine(AppContext.BaseDirectory, "dump.targets");
+// The referenced projects are built for real first; the project itself is only evaluated.
+Process.Start(new ProcessStartInfo("dotnet", new[] { "msbuild", proj, "-restore", "-nologo", "-v:q",
+    "-t:ResolveProjectReferences", "-p:BuildProjectReferences=true" }) { RedirectStandardOutput = true })!.WaitForExit();
 var psi = new ProcessStartInfo("dotnet", new[] { "build", proj, "-nologo", "-v:q", "-p:ProvideCommandLineArgs=true",
     "-p:SkipCompilerExecution=true", "-p:CustomAfterMicrosoftCommonTargets=" + targets, "-p:DiagArgsFile=" + argsFile,
-    "-p:BuildProjectReferences=true", "-p:IncludeAll=" + (all ? "true" : "false") }) { RedirectStandardOutput = true };
+    "-p:BuildProjectReferences=false", "-p:IncludeAll=" + (all ? "true" : "false") }) { RedirectStandardOutput = true };
 var p = Process.Start(psi)!; p.StandardOutput.ReadToEnd(); p.WaitForExit();
 var cscArgs = File.ReadAllLines(argsFile).Where(l => l.Length > 0).ToArray();
 var dir = Path.GetDirectoryName(proj)!;

@@ -25,60 +25,60 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// </summary>
         public static void Init()
         {
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ACCOUNT_SETTINGS, new GetValueViewItemsDelegate(ConfAccountSettings.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ACCOUNT_SETTINGS), new GetValueViewItemsDelegate(ConfAccountSettings.GetValueViewItems));
             // Tagged configurations are first parsed into their wrapper object and then listed
             // through the shared TaggedConfig routine.
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ACCOUNT_SETTINGS2, new GetValueViewItemsDelegate(x => TaggedConfig.GetValueViewItems(new ConfAccountSettings2(x))));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_AVAILABLE_STORAGE_DEVICES, new GetValueViewItemsDelegate(StorageList.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_BULK_ENC_VIDEO_H264, new GetValueViewItemsDelegate(ConfVideoH264EncConfigBulk.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CG_DISCOVERY_DEVICE_LIST, new GetValueViewItemsDelegate(RcppDeviceIpAddress.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ACCOUNT_SETTINGS2), new GetValueViewItemsDelegate(x => TaggedConfig.GetValueViewItems(new ConfAccountSettings2(x))));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_AVAILABLE_STORAGE_DEVICES), new GetValueViewItemsDelegate(StorageList.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_BULK_ENC_VIDEO_H264), new GetValueViewItemsDelegate(ConfVideoH264EncConfigBulk.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CG_DISCOVERY_DEVICE_LIST), new GetValueViewItemsDelegate(RcppDeviceIpAddress.GetValueViewItems));
             // The three stamp attribute codes share one layout and so one decoder. The same
             // applies to the two record profile codes and the two DLC discovery codes below.
-            m_getValueViewItems.Add((ushort)OpCode.CONF_STAMP_ATTR_1, new GetValueViewItemsDelegate(ConfStampAttr.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_STAMP_ATTR_2, new GetValueViewItemsDelegate(ConfStampAttr.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_STAMP_ATTR_3, new GetValueViewItemsDelegate(ConfStampAttr.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_NETWORK_SERVICES, new GetValueViewItemsDelegate(ConfNetworkServices.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_SNMP_USER_PROFILE, new GetValueViewItemsDelegate(ConfSnmpUserProfile.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_SD_CARD_LIFESPAN, new GetValueViewItemsDelegate(ConfSDCardLifeSpanStatus.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_STAMP_ATTR_1), new GetValueViewItemsDelegate(ConfStampAttr.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_STAMP_ATTR_2), new GetValueViewItemsDelegate(ConfStampAttr.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_STAMP_ATTR_3), new GetValueViewItemsDelegate(ConfStampAttr.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_NETWORK_SERVICES), new GetValueViewItemsDelegate(ConfNetworkServices.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_SNMP_USER_PROFILE), new GetValueViewItemsDelegate(ConfSnmpUserProfile.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_SD_CARD_LIFESPAN), new GetValueViewItemsDelegate(ConfSDCardLifeSpanStatus.GetValueViewItems));
             // Same wrapping as the second account settings entry: parse into the settings object,
             // then list it through TaggedConfig.
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CLOUD_WATCH, new GetValueViewItemsDelegate(x => TaggedConfig.GetValueViewItems(new ConfCloudWatchSettings(x))));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ISCSI_MULTIPATH_STATUS, new GetValueViewItemsDelegate(ConfIscsiMultipathState.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_DECODER_GROUP, new GetValueViewItemsDelegate(ConfDecoderGroup.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_KBD_CONNECTION_PARAMS, new GetValueViewItemsDelegate(ConfKbdConnectParams.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_KBD_CONFIG, new GetValueViewItemsDelegate(ConfKbdConfig.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_KBD_CONFIG_CAMERA_STR, new GetValueViewItemsDelegate(ConfKbdConfigCameraStr.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_KBD_CONFIG_MONITOR_STR, new GetValueViewItemsDelegate(ConfKbdConfigMonitorStr.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_KBD_CONFIG_SALVO_2, new GetValueViewItemsDelegate(ConfKbdConfigSalvo2.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_JPEG_STREAM_SETUP_OPTIONS, new GetValueViewItemsDelegate(ConfJpegStreamSetupOptionsVerbose.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_JPEG_STREAM_FRAME_RATES, new GetValueViewItemsDelegate(ConfJpegStreamFrameRates.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_HD_RECORD_HOLIDAYS, new GetValueViewItemsDelegate(HDRecordHolidays.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ALARM_RECORD_PROFILE, new GetValueViewItemsDelegate(HDRecordProfiles.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_MOTION_RECORD_PROFILE, new GetValueViewItemsDelegate(HDRecordProfiles.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CAMERA_POSITION_CURRENT, new GetValueViewItemsDelegate(ConfCameraPosition.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CAMERA_POSITION_ORIENT, new GetValueViewItemsDelegate(ConfCameraOrientation.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CAMERA_SURROUNDING, new GetValueViewItemsDelegate(ConfCameraSurrounding.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CAMERA_POSITION_OPTIONS, new GetValueViewItemsDelegate(ConfCameraPositionOptions.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERTIFICATE, new GetValueViewItemsDelegate(ConfCertificate.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_OPTIONS, new GetValueViewItemsDelegate(ConfCertificateOptions.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_COUNT, new GetValueViewItemsDelegate(ConfCertificateList.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_USAGE_OPTIONS, new GetValueViewItemsDelegate(ConfCertificateUsageOptions.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_USAGE, new GetValueViewItemsDelegate(ConfCertificateUsage.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_TAG_COLLECTION, new GetValueViewItemsDelegate(ConfTagCollection.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_REQUEST_OPTS, new GetValueViewItemsDelegate(ConfCertificateRequestOptions.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CERT_PROGRESS, new GetValueViewItemsDelegate(ConfCertificateRequestProgress.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ADV_SETTINGS, new GetValueViewItemsDelegate(ConfAdvUserSettings.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ADV_SETTINGS_LIST, new GetValueViewItemsDelegate(ConfAdvUserSettingsList.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_ADV_OPTIONS, new GetValueViewItemsDelegate(ConfAdvUserOptions.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CTRL_AUTH_MODE, new GetValueViewItemsDelegate(ConfUserAuthMode.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CONFIG_SEALING_STATUS, new GetValueViewItemsDelegate(ConfConfigSealingStatus.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_BITRATE_STATISTICS, new GetValueViewItemsDelegate(ConfBitrateStatistics.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CG_SOCKET_KNOCKER_STATUS, new GetValueViewItemsDelegate(ConfSocketKnockerStatus.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_STAMP, new GetValueViewItemsDelegate(ConfStamp.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_CAMERA_LOCATION_SCENE, new GetValueViewItemsDelegate(ConfGetEncDynSceneCtrlInfo.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_SST_DEVICE_LIST, new GetValueViewItemsDelegate(ConfStreamingGatewayDevices.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_DLC_DISCOVERY_STATUS, new GetValueViewItemsDelegate(ConfLinkedDeviceDiscover.GetValueViewItems));
-            m_getValueViewItems.Add((ushort)OpCode.CONF_DLC_DISCOVERY_MODE_STATUS, new GetValueViewItemsDelegate(ConfLinkedDeviceDiscover.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CLOUD_WATCH), new GetValueViewItemsDelegate(x => TaggedConfig.GetValueViewItems(new ConfCloudWatchSettings(x))));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ISCSI_MULTIPATH_STATUS), new GetValueViewItemsDelegate(ConfIscsiMultipathState.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_DECODER_GROUP), new GetValueViewItemsDelegate(ConfDecoderGroup.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_KBD_CONNECTION_PARAMS), new GetValueViewItemsDelegate(ConfKbdConnectParams.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_KBD_CONFIG), new GetValueViewItemsDelegate(ConfKbdConfig.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_KBD_CONFIG_CAMERA_STR), new GetValueViewItemsDelegate(ConfKbdConfigCameraStr.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_KBD_CONFIG_MONITOR_STR), new GetValueViewItemsDelegate(ConfKbdConfigMonitorStr.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_KBD_CONFIG_SALVO_2), new GetValueViewItemsDelegate(ConfKbdConfigSalvo2.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_JPEG_STREAM_SETUP_OPTIONS), new GetValueViewItemsDelegate(ConfJpegStreamSetupOptionsVerbose.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_JPEG_STREAM_FRAME_RATES), new GetValueViewItemsDelegate(ConfJpegStreamFrameRates.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_HD_RECORD_HOLIDAYS), new GetValueViewItemsDelegate(HDRecordHolidays.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ALARM_RECORD_PROFILE), new GetValueViewItemsDelegate(HDRecordProfiles.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_MOTION_RECORD_PROFILE), new GetValueViewItemsDelegate(HDRecordProfiles.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CAMERA_POSITION_CURRENT), new GetValueViewItemsDelegate(ConfCameraPosition.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CAMERA_POSITION_ORIENT), new GetValueViewItemsDelegate(ConfCameraOrientation.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CAMERA_SURROUNDING), new GetValueViewItemsDelegate(ConfCameraSurrounding.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CAMERA_POSITION_OPTIONS), new GetValueViewItemsDelegate(ConfCameraPositionOptions.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERTIFICATE), new GetValueViewItemsDelegate(ConfCertificate.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_OPTIONS), new GetValueViewItemsDelegate(ConfCertificateOptions.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_COUNT), new GetValueViewItemsDelegate(ConfCertificateList.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_USAGE_OPTIONS), new GetValueViewItemsDelegate(ConfCertificateUsageOptions.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_USAGE), new GetValueViewItemsDelegate(ConfCertificateUsage.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_TAG_COLLECTION), new GetValueViewItemsDelegate(ConfTagCollection.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_REQUEST_OPTS), new GetValueViewItemsDelegate(ConfCertificateRequestOptions.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CERT_PROGRESS), new GetValueViewItemsDelegate(ConfCertificateRequestProgress.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ADV_SETTINGS), new GetValueViewItemsDelegate(ConfAdvUserSettings.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ADV_SETTINGS_LIST), new GetValueViewItemsDelegate(ConfAdvUserSettingsList.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_ADV_OPTIONS), new GetValueViewItemsDelegate(ConfAdvUserOptions.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CTRL_AUTH_MODE), new GetValueViewItemsDelegate(ConfUserAuthMode.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CONFIG_SEALING_STATUS), new GetValueViewItemsDelegate(ConfConfigSealingStatus.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_BITRATE_STATISTICS), new GetValueViewItemsDelegate(ConfBitrateStatistics.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CG_SOCKET_KNOCKER_STATUS), new GetValueViewItemsDelegate(ConfSocketKnockerStatus.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_STAMP), new GetValueViewItemsDelegate(ConfStamp.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_CAMERA_LOCATION_SCENE), new GetValueViewItemsDelegate(ConfGetEncDynSceneCtrlInfo.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_SST_DEVICE_LIST), new GetValueViewItemsDelegate(ConfStreamingGatewayDevices.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_DLC_DISCOVERY_STATUS), new GetValueViewItemsDelegate(ConfLinkedDeviceDiscover.GetValueViewItems));
+            m_getValueViewItems.Add(RcpPlusValue.GetRcppTagCode(OpCode.CONF_DLC_DISCOVERY_MODE_STATUS), new GetValueViewItemsDelegate(ConfLinkedDeviceDiscover.GetValueViewItems));
         }
 
         public static bool SupportTagCode(ushort tagCode)

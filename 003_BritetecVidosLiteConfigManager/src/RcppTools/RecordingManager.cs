@@ -52,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             // reinit only after both the profile mode and the ACR value are cached on the device.
             if (val != null && RcppUtil.IsEqualTag(id, OpCode.HDRecord_profilesMgrRunning) || RcppUtil.IsEqualTag(id, OpCode.ACR_profilesMgrRunning))
             {
-                RcpPlusValue profileMode = m_device.GetDeviceValue((ushort)OpCode.HD_PROFILE_MODE_CURR);
+                RcpPlusValue profileMode = m_device.GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.HD_PROFILE_MODE_CURR));
                 RcpPlusValue acrmgr = m_device.GetDeviceValue(OpCode.ACR_profilesMgrRunning);
                 if (profileMode != null && acrmgr != null)
                     Init(m_device, reinit:true) ;
@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 }
                 else
                 {
-                    RcpPlusValue profileMode = m_device.GetDeviceValue((ushort)OpCode.HD_PROFILE_MODE_CURR);
+                    RcpPlusValue profileMode = m_device.GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.HD_PROFILE_MODE_CURR));
                     RcpPlusValue acrmgr = m_device.GetDeviceValue(OpCode.ACR_profilesMgrRunning);
 
                     if (acrmgr != null && profileMode != null)

@@ -335,7 +335,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
         void RcpCallback(object o, RcpHeader h, RcpInputStream response)
         {
-            if (h.action == (int)Action.Success)
+            if (h.action == (int)Britetec.RcpPlus.Action.Success)
             {
                 int numBytes = response.available();
                 List<IJob> jobs = new List<IJob>();

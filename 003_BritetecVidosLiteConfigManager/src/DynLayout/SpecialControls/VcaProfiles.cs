@@ -9,6 +9,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using System.Text;
     using System.Xml;
     using Britetec.RcpPlus;
+    using Action = System.Action;
     using Britetec.VidosLite.ConfigManager;
     using Britetec.VidosLite.ConfigManager.RcppTools;
     using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -105,7 +105,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			// fills the plain date-time get tag.
 			var tagCode = RcpPlusValue.GetRcppTagCode(SWVersionInt >= 785
 				? OpCode.TimeHybrid
-				: (OpCode.Dt + OpCode.Get));
+				: (OpCode.Dt | OpCode.Get));
 			var valSet = (RcpPlusValue)m_rcpPlusValues[tagCode];
 			if (valSet != null && valSet.TryGetValue(0, out var dtObj))
 			{
@@ -593,7 +593,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					bool newIsDefaultIP = newUrl.Contains(NotConfiguredIP);
 					if (newIsDefaultIP)
 					{
-						AddRcppValue(OpCode.IpAddress + OpCode.Get);
+						AddRcppValue(OpCode.IpAddress | OpCode.Get);
 					}
 
 					TrySetName(oldIsDefaultIP || newIsDefaultIP || m_deviceName == null);

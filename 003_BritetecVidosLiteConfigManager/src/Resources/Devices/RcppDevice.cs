@@ -170,7 +170,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private void TrySetName(bool forceEvent = false)
         {
             string prev = Name;
-            RcpPlusValue v = GetDeviceValue((ushort)OpCode.DId);
+            RcpPlusValue v = GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.DId));
             string name = null;
             if (v != null)
             {
@@ -285,7 +285,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// </summary>
         internal ushort TryGetHttpPort()
         {
-            RcpPlusValue v = GetDeviceValue((ushort)OpCode.HTTPPort);
+            RcpPlusValue v = GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.HTTPPort));
             if (v != null)
             {
                 ushort port = v.GetUInt16(0);
@@ -306,7 +306,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// </summary>
         internal ushort TryGetHttpsPort()
         {
-            RcpPlusValue v = GetDeviceValue((ushort)OpCode.HTTPSPort);
+            RcpPlusValue v = GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.HTTPSPort));
             if (v != null)
             {
                 ushort port = v.GetUInt16(0);
@@ -374,7 +374,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             get
             {
-                RcpPlusValue v = GetDeviceValue((ushort)OpCode.HWVersion);
+                RcpPlusValue v = GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.HWVersion));
                 if (v != null)
                     return v.GetString(0);
                 return string.Empty;
@@ -386,7 +386,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 RcpPlusValue v = null;
                 lock (m_rcpPlusValues)
                 {
-                    v = (RcpPlusValue)m_rcpPlusValues[(ushort)OpCode.HWVersion];
+                    v = (RcpPlusValue)m_rcpPlusValues[RcpPlusValue.GetRcppTagCode(OpCode.HWVersion)];
                     if (v == null)
                     {
                         v = new RcpPlusValue(OpCode.HWVersion, this);
@@ -411,7 +411,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             get
             {
-                RcpPlusValue v = GetDeviceValue((ushort)OpCode.SWVersion);
+                RcpPlusValue v = GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.SWVersion));
                 if (v != null && !string.IsNullOrEmpty(v.GetString(0)))
                     return v.GetString(0);
                 return string.Empty;
@@ -421,7 +421,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 RcpPlusValue v = null;
                 lock (m_rcpPlusValues)
                 {
-                    v = (RcpPlusValue)m_rcpPlusValues[(ushort)OpCode.SWVersion];
+                    v = (RcpPlusValue)m_rcpPlusValues[RcpPlusValue.GetRcppTagCode(OpCode.SWVersion)];
                     if (v == null)
                     {
                         v = new RcpPlusValue(OpCode.SWVersion, this);
@@ -472,7 +472,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             get
             {
-                RcpPlusValue v = GetDeviceValue((ushort)OpCode.SerialNumber);
+                RcpPlusValue v = GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.SerialNumber));
                 if (v != null)
                 {
                     // An octet-array serial number is converted to text. Any other data type is

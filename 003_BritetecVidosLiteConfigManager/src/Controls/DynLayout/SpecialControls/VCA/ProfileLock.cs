@@ -4,7 +4,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Action = System.Action;
 
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA

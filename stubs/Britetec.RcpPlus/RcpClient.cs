@@ -6,7 +6,8 @@
 //   u32 length    bytes that follow this field (20 + payload)
 //   u32 opCode    the OpCode: tag << 16 | data type << 8 | 0x30 read / 0x31 write
 //   u16 num       numeric descriptor (line, camera, ...)
-//   u8  action    0 request, 1 reply, 2 notification (a message the device pushes), 3 error reply
+//   u8  action    0 request, 1 reply, 2 notification (a message the device pushes), 3 error reply,
+//                 0x81 one part of a reply that more parts follow
 //   u8  reserved  0
 //   u32 id        chosen by the client for a request and echoed in its reply; 0 in notifications
 //   u32 session   the client's session id (from the constructor), 0 if none
@@ -37,6 +38,7 @@ namespace Britetec.RcpPlus
     {
         private const int HeaderLength = 20;
         private const int DefaultTimeout = 10000;
+        private const int SplitMessage = 0x81;
 
         private readonly string m_host;
         private readonly int m_port;
@@ -376,7 +378,10 @@ namespace Britetec.RcpPlus
                     Pending p;
                     lock (m_lock)
                         m_pending.TryGetValue(id, out p);
-                    if (p != null)
+                    // A split message (action 0x81) is one part of a reply; more parts follow.
+                    if (p != null && hdr.action == SplitMessage)
+                        Dispatch(() => p.Callback?.Invoke(p.State, hdr, new RcpInputStream(payload)));
+                    else if (p != null)
                         Complete(p, hdr, payload);
                 }
             }

@@ -7,6 +7,8 @@
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
 // Scan (UDP): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
 // header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..
+// Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
+// come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
 // The values live in the data file beside the program (device.txt), so two stand-ins can differ.
 using System;
 using System.Collections.Generic;
@@ -37,7 +39,7 @@ namespace DeviceStandIn
         private readonly Dictionary<uint, byte[]> m_values = new Dictionary<uint, byte[]>();
         private readonly Dictionary<string, string> m_options = new Dictionary<string, string>();
         private TcpListener m_rcp;
-        private HttpListener m_http;
+        private TcpListener m_http;
         private UdpClient m_scan;
         private readonly List<TcpClient> m_connections = new List<TcpClient>();
         private MemoryStream m_firmware;
@@ -55,26 +57,18 @@ namespace DeviceStandIn
             d.Load(d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")));
 
             d.m_rcp = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("rcp-port", "0")));
-            d.m_rcp.Start();
+            d.m_http = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("http-port", "0")));
+            foreach (var listener in new[] { d.m_rcp, d.m_http })
+            {
+                listener.Start();
+                new Thread(() => d.AcceptLoop(listener)) { IsBackground = true }.Start();
+            }
             d.RcpPort = ((IPEndPoint)d.m_rcp.LocalEndpoint).Port;
-            new Thread(d.AcceptLoop) { IsBackground = true }.Start();
+            d.HttpPort = ((IPEndPoint)d.m_http.LocalEndpoint).Port;
 
             d.m_scan = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(d.Option("scan-port", "0"))));
             d.ScanPort = ((IPEndPoint)d.m_scan.Client.LocalEndPoint).Port;
             new Thread(d.ScanLoop) { IsBackground = true }.Start();
-
-            d.HttpPort = int.Parse(d.Option("http-port", "0"));
-            if (d.HttpPort == 0)
-            {
-                var free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                d.HttpPort = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
-            }
-            d.m_http = new HttpListener();
-            d.m_http.Prefixes.Add($"http://127.0.0.1:{d.HttpPort}/");
-            d.m_http.Start();
-            new Thread(d.HttpLoop) { IsBackground = true }.Start();
             d.Set(OpCode.HTTPPort, 0, Encode(OpCode.HTTPPort, d.HttpPort.ToString()));
             return d;
         }
@@ -85,12 +79,14 @@ namespace DeviceStandIn
         {
             m_rcp.Stop();
             m_scan.Close();
-            m_http.Close();
+            m_http.Stop();
             lock (m_connections)
                 m_connections.ForEach(c => c.Close());
         }
 
         #region Values
+
+        private const OpCode HttpTunnel = (OpCode)0xFFFF0020;
 
         private static uint Key(OpCode opCode, ushort num) => ((uint)opCode & 0xFFFF0000) | num;
 
@@ -161,16 +157,23 @@ namespace DeviceStandIn
 
         #region RCP+
 
-        private void AcceptLoop()
+        private void AcceptLoop(TcpListener listener)
         {
             try
             {
                 while (true)
                 {
-                    TcpClient c = m_rcp.AcceptTcpClient();
+                    TcpClient c = listener.AcceptTcpClient();
                     lock (m_connections)
                         m_connections.Add(c);
-                    new Thread(() => Serve(c)) { IsBackground = true }.Start();
+                    new Thread(() =>
+                    {
+                        var first = new byte[1];
+                        if (c.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] == 0)
+                            Serve(c);
+                        else
+                            ServeHttp(c);
+                    }) { IsBackground = true }.Start();
                 }
             }
             catch (Exception)
@@ -204,6 +207,13 @@ namespace DeviceStandIn
                         status = RcpStatus.InvalidAuthorizationLevel;
                     else if (hdr.opCode == RcpPlusDef.FIRMWARE_DATA)
                         ReceiveFirmware(new RcpInputStream(payload), stream);
+                    else if (hdr.opCode == HttpTunnel)
+                    {
+                        // The reply's status is the HTTP status, its payload the header lines and the body.
+                        var r = Http(payload);
+                        status = r.status;
+                        reply = Encoding.ASCII.GetBytes($"Content-Type: {r.type}\r\nContent-Length: {r.body.Length}\r\n\r\n").Concat(r.body).ToArray();
+                    }
                     else if (hdr.opCode == RcpPlusDef.CONNECT_VIDEO)
                         reply = new byte[16];   // port, changed, client type, clients: no media connection
                     else if (hdr.opCode == RcpPlusDef.LIVE_CHECK || hdr.opCode == RcpPlusDef.DISCONNECT_VIDEO)
@@ -215,7 +225,7 @@ namespace DeviceStandIn
                         reply = new byte[0];
                         status = RcpStatus.InvalidCommand;
                     }
-                    Send(stream, hdr.opCode, hdr.num, status == 0 ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
+                    Send(stream, hdr.opCode, hdr.num, status == 0 || hdr.opCode == HttpTunnel ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
                     if (hdr.opCode == RcpPlusDef.LOGIN)
                         Send(stream, OpCode.VersionInfo, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, Get(OpCode.SWVersion, 0) ?? new byte[0]);
                 }
@@ -305,41 +315,65 @@ namespace DeviceStandIn
 
         private static string SecurityElement(string s) => System.Security.SecurityElement.Escape(s);
 
-        private void HttpLoop()
+        /// <summary>One request per connection: request line, headers, a Content-Length body; then the answer.</summary>
+        private void ServeHttp(TcpClient client)
         {
-            while (m_http.IsListening)
+            try
             {
-                HttpListenerContext ctx;
-                try
+                Stream stream = client.GetStream();
+                var head = new List<byte>();
+                while (head.Count < 4 || head[head.Count - 1] != '\n' || head[head.Count - 3] != '\n')
                 {
-                    ctx = m_http.GetContext();
+                    int b = stream.ReadByte();
+                    if (b < 0)
+                        return;
+                    head.Add((byte)b);
                 }
-                catch (Exception)
-                {
-                    return;
-                }
-                try
-                {
-                    Answer(ctx);
-                }
-                catch (Exception ex)
-                {
-                    ctx.Response.StatusCode = 500;
-                    Write(ctx, "text/plain", Encoding.UTF8.GetBytes(ex.Message));
-                }
+                string text = Encoding.ASCII.GetString(head.ToArray());
+                var m = System.Text.RegularExpressions.Regex.Match(text, @"content-length:\s*(\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (text.IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                    stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
+                var body = new byte[m.Success ? int.Parse(m.Groups[1].Value) : 0];
+                for (int got = 0, n; got < body.Length && (n = stream.Read(body, got, body.Length - got)) > 0; got += n) { }
+                var r = Http(head.Concat(body).ToArray());
+                byte[] answer = Encoding.ASCII.GetBytes($"HTTP/1.1 {r.status} {(HttpStatusCode)r.status}\r\nContent-Type: {r.type}\r\n"
+                    + $"Content-Length: {r.body.Length}\r\nConnection: close\r\n\r\n");
+                stream.Write(answer, 0, answer.Length);
+                stream.Write(r.body, 0, r.body.Length);
             }
+            catch (Exception)
+            {
+                // The client went away.
+            }
+            client.Close();
+            lock (m_connections)
+                m_connections.Remove(client);
         }
 
-        private void Answer(HttpListenerContext ctx)
+        /// <summary>Answers an HTTP request given as its bytes (request line, headers, blank line, body).</summary>
+        private (int status, string type, byte[] body) Http(byte[] request)
         {
-            var request = ctx.Request;
-            switch (request.Url.AbsolutePath.ToLowerInvariant())
+            // Latin-1 keeps one char per byte, so positions in the text are positions in the bytes.
+            var latin1 = Encoding.GetEncoding("ISO-8859-1");
+            string text = latin1.GetString(request);
+            int headEnd = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            string[] lines = text.Substring(0, Math.Max(headEnd, 0)).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            string[] requestLine = lines[0].Split(' ');
+            string target = requestLine.Length > 1 ? requestLine[1] : "/";
+            int q = target.IndexOf('?');
+            string path = (q < 0 ? target : target.Substring(0, q)).ToLowerInvariant();
+            var query = (q < 0 ? "" : target.Substring(q + 1)).Split('&').Select(kv => kv.Split(new[] { '=' }, 2))
+                .Where(kv => kv.Length == 2).ToDictionary(kv => kv[0], kv => Uri.UnescapeDataString(kv[1]));
+            switch (path)
             {
                 case "/upload.htm":
-                    if (request.HttpMethod == "POST")
-                        Install(MultipartFile(request));
-                    Write(ctx, "text/html", Encoding.UTF8.GetBytes("<html><body><form method=\"post\" enctype=\"multipart/form-data\"><input type=\"file\" name=\"file\"/></form></body></html>"));
-                    break;
+                    if (requestLine[0] == "POST")
+                    {
+                        string contentType = lines.FirstOrDefault(l => l.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) ?? "";
+                        string boundary = "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' ');
+                        Install(latin1.GetBytes(MultipartFile(text.Substring(headEnd + 4), boundary)));
+                    }
+                    return (200, "text/html", Encoding.UTF8.GetBytes("<html><body><form method=\"post\" enctype=\"multipart/form-data\"><input type=\"file\" name=\"file\"/></form></body></html>"));
                 case "/snap.jpg":
                 case "/snap_any.jpg":
                     using (var bmp = new Bitmap(320, 240))
@@ -348,65 +382,44 @@ namespace DeviceStandIn
                         using (var g = Graphics.FromImage(bmp))
                             g.Clear(Color.Gray);
                         bmp.Save(ms, ImageFormat.Jpeg);
-                        Write(ctx, "image/jpeg", ms.ToArray());
+                        return (200, "image/jpeg", ms.ToArray());
                     }
-                    break;
                 case "/rcp.xml":
-                    Write(ctx, "text/xml", Encoding.UTF8.GetBytes(RcpXml(request.QueryString)));
-                    break;
+                    return (200, "text/xml", Encoding.UTF8.GetBytes(RcpXml(query)));
                 default:
-                    ctx.Response.StatusCode = 404;
-                    Write(ctx, "text/plain", new byte[0]);
-                    break;
+                    return (404, "text/plain", new byte[0]);
             }
-        }
-
-        private static void Write(HttpListenerContext ctx, string contentType, byte[] body)
-        {
-            ctx.Response.ContentType = contentType;
-            ctx.Response.ContentLength64 = body.Length;
-            ctx.Response.OutputStream.Write(body, 0, body.Length);
-            ctx.Response.Close();
         }
 
         /// <summary>The part named "file" of a multipart/form-data body.</summary>
-        private static byte[] MultipartFile(HttpListenerRequest request)
+        private static string MultipartFile(string body, string boundary)
         {
-            string boundary = "--" + request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1].Trim('"');
-            byte[] body;
-            using (var ms = new MemoryStream())
-            {
-                request.InputStream.CopyTo(ms);
-                body = ms.ToArray();
-            }
-            // Latin-1 keeps one char per byte, so indexes in the text are indexes in the body.
-            string text = Encoding.GetEncoding("ISO-8859-1").GetString(body);
-            foreach (string part in text.Split(new[] { boundary }, StringSplitOptions.None))
+            foreach (string part in body.Split(new[] { boundary }, StringSplitOptions.None))
             {
                 int headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                if (headerEnd < 0 || part.Substring(0, headerEnd).IndexOf("name=\"file\"", StringComparison.OrdinalIgnoreCase) < 0)
+                if (headerEnd < 0 || part.Substring(0, headerEnd).IndexOf("name=\"file\"", StringComparison.OrdinalIgnoreCase) < 0
+                    && part.Substring(0, headerEnd).IndexOf("name=file", StringComparison.OrdinalIgnoreCase) < 0)
                     continue;
                 string content = part.Substring(headerEnd + 4);
-                if (content.EndsWith("\r\n"))
-                    content = content.Substring(0, content.Length - 2);
-                return Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
+                return content.EndsWith("\r\n") ? content.Substring(0, content.Length - 2) : content;
             }
-            return new byte[0];
+            return "";
         }
 
         /// <summary>Reads or writes a value as the program's RcppCgiResponse reads it.</summary>
-        private string RcpXml(System.Collections.Specialized.NameValueCollection q)
+        private string RcpXml(Dictionary<string, string> query)
         {
             string[] types = { "F_FLAG", "T_OCTET", "T_WORD", "", "T_INT", "", "", "", "T_DWORD", "", "", "", "P_OCTET", "", "", "", "P_STRING", "", "", "", "P_UNICODE" };
-            uint command = Convert.ToUInt32(q["command"], 16);
-            int type = Array.IndexOf(types, q["type"]);
-            bool write = string.Equals(q["direction"], "WRITE", StringComparison.OrdinalIgnoreCase);
-            ushort num = ushort.Parse(q["num"] ?? "0");
+            string Q(string key) => query.TryGetValue(key, out var v) ? v : null;
+            uint command = Convert.ToUInt32(Q("command"), 16);
+            int type = Array.IndexOf(types, Q("type"));
+            bool write = string.Equals(Q("direction"), "WRITE", StringComparison.OrdinalIgnoreCase);
+            ushort num = ushort.Parse(Q("num") ?? "0");
             var opCode = (OpCode)(command << 16 | (uint)type << 8 | (write ? 0x31u : 0x30u));
             string result;
             if (write)
             {
-                Set(opCode, num, Encode(opCode, q["payload"] ?? ""));
+                Set(opCode, num, Encode(opCode, Q("payload") ?? ""));
                 result = "<result></result>";
             }
             else
@@ -417,7 +430,7 @@ namespace DeviceStandIn
                     : type >= 0x0C ? $"<result><str>{SecurityElement(text)}</str><len>{value.Length}</len></result>"
                     : $"<result><dec>{text}</dec></result>";
             }
-            return $"<rcp><command><hex>0x{command:x4}</hex><dec>{command}</dec></command><type>{q["type"]}</type>"
+            return $"<rcp><command><hex>0x{command:x4}</hex><dec>{command}</dec></command><type>{Q("type")}</type>"
                 + $"<direction>{(write ? "WRITE" : "READ")}</direction><num>{num}</num>{result}</rcp>";
         }
 

@@ -6,6 +6,8 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 
 	[Flags] public enum LoggingCategory : long
 	{
+        None                            = 0x00000000,
+        NONE                            = None,
         /// <summary>
         /// The bits 0x1, 0x8, 0x20000000 and 0x100000000 are unused; a new category can take one of
         /// them or the next free high bit.
@@ -67,6 +69,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
         /// <summary>
         /// Bit 52; long has room for bits up to 62 before the sign bit.
         /// </summary>
-        TelemetryVerbose = 0x10000000000000 // separate flag to avoid logging too much
+        TelemetryVerbose = 0x10000000000000, // separate flag to avoid logging too much
+        SSTStore                        = 0x20000000000000
 	}
 }

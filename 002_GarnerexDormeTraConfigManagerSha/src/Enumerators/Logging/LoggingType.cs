@@ -3,8 +3,8 @@ using System;
 namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging
 {
     /// <summary>
-    /// Flags, so members combine with bitwise or; each value is a single bit and bits 0x08, 0x40
-    /// and 0x4000 are unused.
+    /// Flags, so members combine with bitwise or; each value is a single bit and bits 0x40 and
+    /// 0x4000 are unused.
     /// </summary>
     [Flags]
     public enum LoggingType
@@ -30,5 +30,59 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging
         WriteError = 0x00002000,
 
         Message = 0x00008000,
+
+        /// <summary>
+        /// Takes the free bit 0x08. The members below it are other names the callers use for the
+        /// same kinds, so each maps to the bit of its kind.
+        /// </summary>
+        Warning = 0x00000008,
+
+        Information = Info,
+        information = Info,
+        INFO = Info,
+        General = Info,
+        System = Info,
+        Task = Info,
+        MainModule = Info,
+        Platform = Info,
+        UserIO = Info,
+        EventTrace = Info,
+        DeviceController = Info,
+        Database = Info,
+        FirmwareUpload = Info,
+        DevDiscovery = Info,
+        OperativeLow = Info,
+        IMPORTANT = Info,
+        DEBUG = Debug,
+        VERBOSE = Debug,
+        WARN = Warning,
+        NeedsAttention = Warning,
+        ERROR = Error,
+        error = Error,
+        LOG_APPL_ERROR = Error,
+        MajorError = Error,
+        Severe = Error,
+        VIDEO_ERROR = Error,
+        DebugError = Error,
+        DeviceIoBiComError = Error,
+        Exception = InternalError,
+        EXCEPTION = InternalError,
+
+        // Device I/O steps, as RcppDevice logs them.
+        NO_TYPE = None,
+        Ping = Request,
+        OutCom = Request,
+        READ_START = Request,
+        InCom = Received,
+        READ_DONE = Received,
+        RcppGetRelated = Received,
+        READ_FAILED = ReadError,
+        RcpWRelated = Write,
+        WRITE_START = Write,
+        RcpWReply = Written,
+        WRITE_SUCCESSFUL = Written,
+        WRITE_FAILED = WriteError,
+        WRITE_DONE_ERROR = WriteError,
+        MessageRelated = Message,
     }
 }

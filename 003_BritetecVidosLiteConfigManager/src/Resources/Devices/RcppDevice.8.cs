@@ -54,7 +54,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         private static System.Timers.Timer m_rcpCallbackWriteTimer = null;
 
-        internal static LoggingType IoErrorLogTypes = LoggingType.WebApi | LoggingType.ConfigManager;
+        internal static LoggingType IoErrorLogTypes = LoggingType.ReadError | LoggingType.WriteError;
 
         public delegate void RcpPlusValueWrittenEvent(IDevice source, string id, ValueOptions vo);
 

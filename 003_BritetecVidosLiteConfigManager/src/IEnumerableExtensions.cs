@@ -60,4 +60,12 @@ public static class IEnumerableExtensions
 
         return arrayList;
     }
+
+    /// <summary>
+    /// Creates an <see cref="ArrayList"/> from a typed sequence.
+    /// </summary>
+    public static ArrayList ToArrayList<T>(this IEnumerable<T> source)
+    {
+        return ToArrayList((IEnumerable)source);
+    }
 }

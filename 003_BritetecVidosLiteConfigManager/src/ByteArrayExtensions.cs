@@ -1,0 +1,22 @@
+using Britetec.VidosLite.ConfigManager.Utility;
+
+/// <summary>
+/// Numbers read from RCP+ data at an offset, most significant byte first (through ConvertArray).
+/// </summary>
+public static class ByteArrayExtensions
+{
+    public static ushort ToUInt16(this byte[] data, int offset)
+    {
+        return ConvertArray.ToUInt16(data, offset);
+    }
+
+    public static uint ToUInt32(this byte[] data, int offset)
+    {
+        return ConvertArray.ToUInt32(data, offset);
+    }
+
+    public static int ToInt32(this byte[] data, int offset)
+    {
+        return ConvertArray.ToInt32(data, offset);
+    }
+}

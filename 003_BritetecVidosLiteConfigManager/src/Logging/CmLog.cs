@@ -97,6 +97,9 @@ namespace Britetec.VidosLite.ConfigManager.Logging
         private static LoggingCategory ReadActive()
         {
             LoggingCategory active = LoggingCategory.Error;
+            // The RCP+ log has its switch from before the categories.
+            if (Config.GetBoolValue(Config.ConfigFile.AppConfig, "/config/logging/rcppLogging", false))
+                active |= LoggingCategory.Rcpp;
             foreach (LoggingCategory category in Enum.GetValues(typeof(LoggingCategory)))
             {
                 if (category != LoggingCategory.None

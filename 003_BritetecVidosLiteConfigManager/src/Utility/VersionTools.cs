@@ -62,7 +62,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return IsFirmwareVersion(ToValue(swVersion), op, ToValue(version));
         }
 
-        public static bool IsFirmwareVersion(uint swVersion, string op, uint version)
+        public static bool IsFirmwareVersion(this uint swVersion, string op, uint version)
         {
             switch (op.Trim())
             {

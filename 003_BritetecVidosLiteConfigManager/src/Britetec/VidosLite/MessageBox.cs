@@ -178,6 +178,14 @@ public static DialogResult Show(string text, string _caption, MessageBoxButtons 
 	return Show(text, _caption, buttons, null);
 }
 
+/// <summary>
+/// The callers' form of the framework's message box; this box shows no icon.
+/// </summary>
+public static DialogResult Show(string text, string _caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+{
+	return Show(text, _caption, buttons, null);
+}
+
 public static DialogResult Show(string text, string _caption, MessageBoxButtons buttons, string xpath)
 {
 	return Show(text, _caption, buttons, xpath, ContentAlignment.TopLeft);

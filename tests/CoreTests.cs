@@ -94,6 +94,18 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task SignInRedirectReachesTheListeningPipe()
+        {
+            string name = "CoreTests_" + System.Guid.NewGuid().ToString("N");
+            using (var pipe = new NamedPipe(name, System.Threading.CancellationToken.None))
+            {
+                var listening = pipe.Start();
+                NamedPipe.WriteToNamedPipe("/" + name + "/callback?code=42", name);
+                Assert.Equal("/" + name + "/callback?code=42", (await listening).Message);
+            }
+        }
+
+        [Fact]
         public void XmlValuesLoseTheCharactersXmlCannotHold()
         {
             Assert.Equal("ab", XmlStringValueController.RemoveEvilChars("<a&b\">", "<>|&\""));

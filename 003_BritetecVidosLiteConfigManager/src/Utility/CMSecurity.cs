@@ -274,7 +274,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         }
 
 
-        public enum SealIntegrity { CanNotCheck, Integral, Broken}
+        public enum SealIntegrity { CanNotCheck, Integral, Broken, Unknown = CanNotCheck }
        
         public static void CheckSealIntegrity(RcppDevice device, Action<SealIntegrity,String> action, bool sealSet)
         {
@@ -385,7 +385,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         };
 
 
-        public enum ConnectionReqStatus { Unknown=0, Failed, Success, Warning};
+        /// <summary>
+        /// Ordered: a status at or above Success (PassedUnsafe, CompleteOK) lets the connection
+        /// pass, Warning with a note about the missing encryption.
+        /// </summary>
+        public enum ConnectionReqStatus { Unknown=0, Failed, Success, Warning, PassedUnsafe = Success, CompleteOK = Success };
         /// <summary>
         /// True if encryption based on the protocol passes current settings configured
         /// </summary>

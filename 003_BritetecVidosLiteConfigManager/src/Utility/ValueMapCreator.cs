@@ -143,6 +143,24 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
+        public enum UIValueType
+        {
+            Signed
+        }
+
+        /// <summary>
+        /// All entries, ordered by their key as a signed number: "-1=Off|0=Auto|3=High".
+        /// </summary>
+        public string Create(UIValueType valueType)
+        {
+            return string.Join("|", m_countByValue.Keys.OrderBy(entry =>
+            {
+                long key;
+                long.TryParse(GetKey(entry), out key);
+                return key;
+            }));
+        }
+
         public string Create(int expectedCount)
         {
             string valueMap = "";

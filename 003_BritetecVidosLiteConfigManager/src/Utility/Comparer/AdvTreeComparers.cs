@@ -27,7 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             string xStr = CellText(x, m_col), yStr = CellText(y, m_col);
             if (xStr.Length == 0 || yStr.Length == 0)
                 return xStr.Length == yStr.Length ? 0 : (xStr.Length == 0 ? 1 : -1);
-            int orderMult = (m_columnHeader.SortDirection == eSortDirection.Descending) ? -1 : 1;
+            int orderMult = (m_columnHeader.SortDirection == eSortDirection.Ascending) ? 1 : -1;
             int result = string.Compare(xStr, yStr, StringComparison.CurrentCultureIgnoreCase);
             if (result == 0 && m_secondComparer != null)
                 return m_secondComparer.Compare(x, y);

@@ -1,6 +1,5 @@
 using System;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Interfaces;
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {
 	public partial class ConfigXmlLib:ConfigXmlLibBase

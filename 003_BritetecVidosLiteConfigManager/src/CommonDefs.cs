@@ -1,5 +1,4 @@
 using Garnerex.DormeTra.ConfigManager.Shared;
-using Britetec.VidosLite.ConfigManager.Security;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager {

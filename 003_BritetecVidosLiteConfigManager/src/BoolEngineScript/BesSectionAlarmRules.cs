@@ -10,7 +10,6 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 
-using Britetec.VidosLite.ConfigManager.RcppOpcTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 

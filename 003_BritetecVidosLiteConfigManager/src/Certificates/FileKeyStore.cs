@@ -1,4 +1,3 @@
-using Britetec.VidosLite.ConfigManager.AppStates;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
-using Britetec.VidosLite.ConfigManager.ModuleLog;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 {

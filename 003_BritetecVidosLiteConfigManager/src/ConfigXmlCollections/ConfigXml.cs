@@ -4,7 +4,6 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Library.Deserialized;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.HardwareManager.Discover;
-using Britetec.VidosLite.ConfigManager.OpModes;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 {

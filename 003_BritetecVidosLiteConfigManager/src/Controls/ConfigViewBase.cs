@@ -6,10 +6,7 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.Items;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Interfaces;
-using Garnerex.DormeTra.ConfigManager.Shared.DialogService;
 
 namespace Britetec.VidosLite.ConfigManager.Controls;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Data;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
@@ -11,7 +10,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Ixdalin.VideoSDK.CameoLib;
-using Britetec.VidosLite.ConfigManager.ModuleLog;
 
 
 namespace Britetec.VidosLite.ConfigManager.Controls

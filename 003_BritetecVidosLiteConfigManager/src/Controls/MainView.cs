@@ -9,7 +9,6 @@ using DevComponents.DotNetBar.SuperGrid;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Controls.MainViewResources;
-using Britetec.VidosLite.ConfigManager.Http;
 using System.Linq.Expressions;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost;
 using Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop;

@@ -15,10 +15,8 @@ using Britetec.VidosLite.ConfigManager.Resources.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.SystemManager;
 using Britetec.VidosLite.ConfigManager.SystemManager.Sql;
 using Britetec.VidosLite.ConfigManager.SystemManager.Xml;
-using Britetec.VidosLite.ConfigManager.SystemConfig.Xml;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

@@ -14,10 +14,8 @@ using DevComponents.DotNetBar.Controls;
 using System.Drawing.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using System.Runtime.InteropServices;
-using Britetec.VidosLite.ConfigManager.Controls.General;
 using Britetec.VidosLite.ConfigManager.Design;
 using System.Linq;
-using Britetec.VidosLite.ConfigManager.UI;
 using TextBox = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 
 

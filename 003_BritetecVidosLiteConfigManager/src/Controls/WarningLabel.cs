@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Icons;
-using Britetec.VidosLite.ConfigManager.VideoCompressor;
-using Britetec.VidosLite.ConfigManager.ConfigTool;
 namespace Britetec.VidosLite.ConfigManager.Controls
     {
     public class WarningLabel : UserControl, IDisposable

@@ -12,7 +12,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
-using Britetec.VidosLite.ConfigManager.Utils;
 using static Britetec.VidosLite.ConfigManager.DBControls.DBTreeListView;
 
 namespace Britetec.VidosLite.ConfigManager.DBControls

@@ -8,7 +8,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.ModelCharacteristics;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs

@@ -15,28 +15,19 @@ using System.Diagnostics;
 using Microsoft.CSharp;
 
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Design.LegacySupport;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Controls.Services;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.BoolEngineScript;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BasicControls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Controls.Util;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Dialogs;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.ListControls;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.RangeControl;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.StreamInfo;
-using Britetec.VidosLite.ConfigManager.BoolEngineScript.StatementInterface;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Utility.Compression;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -13,8 +13,6 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Globalization;
-using Britetec.VidosLite.ConfigManager.Interfaces;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources;

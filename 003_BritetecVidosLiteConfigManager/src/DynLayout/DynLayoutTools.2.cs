@@ -20,7 +20,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     using Britetec.VidosLite.ConfigManager.RcppTools;
     using Britetec.VidosLite.ConfigManager.Resources.Devices;
     using Britetec.VidosLite.ConfigManager.Utility;
-    using Britetec.VidosLite.Presentation;
 
     /// <summary>
     /// Provides helper methods for initializing dynamic layout controls based on

@@ -11,20 +11,15 @@ using System.Security.Cryptography.X509Certificates;
 
 using Britetec.VidosLite.ConfigManager.Collections.KeyValueTools.Device;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Collections.KeyValueTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.UpdateService;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
-using Britetec.VidosLite.ConfigManager.Collections.UpdateService;
 using Britetec.VidosLite.ConfigManager.Models.PortableLayout;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.DTO;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
-using Britetec.VidosLite.ConfigManager.LicenseManagement;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 
 using Britetec.RcpPlus;

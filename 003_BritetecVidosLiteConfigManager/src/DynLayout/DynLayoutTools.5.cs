@@ -11,7 +11,6 @@ using Britetec.VidosLite.ConfigManager.Components.NetApp;
 using Britetec.VidosLite.ConfigManager.Components.Platforroms.IO;
 using Britetec.VidosLite.ConfigManager.Components.Platforroms.VCA;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.MidTemplate;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RoutingConfig.Utils;
 using Britetec.VidosLite.ConfigManager.RcppTools;

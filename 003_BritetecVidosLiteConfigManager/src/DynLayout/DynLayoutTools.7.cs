@@ -10,15 +10,8 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Resources;
-using Britetec.VidosLite.ConfigManager.Exceptions;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Lan;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Recording;
-using Garnerex.DormeTra.ConfigManager.Shared.Models.Lan;
-using Garnerex.DormeTra.ConfigManager.Shared.Models.Recording;
-using Garnerex.DormeTra.ConfigManager.Shared.Models.Streaming;
-using Garnerex.DormeTra.ConfigManager.Shared.WebApp;
 using CM7_3 = Britetec.VidosLite.ConfigManager.RcppTools.SectionVideoEncoder.ChangableModification;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -4,16 +4,13 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Text.Json;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.WebApps;
 using Britetec.VidosLite.ConfigManager.WebApps.Client;
 using WebAppHostPlain.GeneralUseClasses;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceSpecific;
 using Britetec.VidosLite.ConfigManager.Logging;
 using static Britetec.VidosLite.ConfigManager.Logging.CmLog;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Basic;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

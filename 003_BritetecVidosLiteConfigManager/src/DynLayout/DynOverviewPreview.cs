@@ -9,7 +9,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.LiteLib.Rcpp;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigEncoding.ASN;
-using Britetec.VidosLite.ConfigManager.Controls.Forms.LiveVideo;
 using Britetec.VidosLite.ConfigManager.HttpServer.Exceptions;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -8,7 +8,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Config.Enumerators;
 using Britetec.VidosLite.ConfigManager.Config.Exceptions;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Utility.Extensions;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Garnerex.DormeTra.ConfigManager.Shared.Interfaces.Api.Requests;
 using Britetec.VidosLite.ConfigManager.Controls.Web;

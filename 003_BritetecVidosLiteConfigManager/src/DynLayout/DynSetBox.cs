@@ -11,8 +11,6 @@ using Britetec.VidosLite.ConfigManager.Config.Exceptions;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Resources.Features;
-using Britetec.VidosLite.ConfigManager.Resources.Types;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Garnerex.DormeTra.ConfigManager.Shared.DynData;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Config.UpdMgr;

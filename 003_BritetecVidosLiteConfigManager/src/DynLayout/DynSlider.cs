@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
-using Britetec.VidosLite.ConfigManager.Interfaces;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

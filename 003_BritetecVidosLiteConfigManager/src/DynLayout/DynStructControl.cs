@@ -9,9 +9,7 @@ using System.Windows.Forms;
 using RCPP.Targets;
 
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
-using Britetec.VidosLite.ConfigManager.Controls.Components;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.DynLayout.Basic;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -24,7 +22,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Data.AttributeLoaders;
 using Garnerex.DormeTra.ConfigManager.Shared.Data.AttributeLoaders.Rcpp;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Protocol;
 
 using TargetMode = Britetec.VidosLite.ConfigManager.Controls.TargetMode;
 using DataType = Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data.DataType;

@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
-using Britetec.VidosLite.ConfigManager.EventLogSystem;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.RcppTools.Definitions;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.FormsDevLib;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;

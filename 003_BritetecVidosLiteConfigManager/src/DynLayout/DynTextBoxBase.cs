@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Encoding;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.State;
 using Britetec.VidosLite.ConfigManager.Controls.Forms;
 using Timer = System.Windows.Forms.Timer;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;

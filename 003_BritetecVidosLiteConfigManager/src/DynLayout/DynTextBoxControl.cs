@@ -1,7 +1,6 @@
 using Britetec.VidosLite.ConfigManager.Collections;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Encoding;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.State;
 using Britetec.VidosLite.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using static Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;

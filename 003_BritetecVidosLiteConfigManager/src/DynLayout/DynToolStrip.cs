@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
-using Britetec.VidosLite.ConfigManager.Controls.Screens;
-using Britetec.VidosLite.ConfigManager.Controls.Widgets;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 

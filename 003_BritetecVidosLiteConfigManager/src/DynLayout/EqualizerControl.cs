@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Design.Widgets;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

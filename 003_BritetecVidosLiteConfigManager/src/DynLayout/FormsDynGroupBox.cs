@@ -3,7 +3,6 @@
 using System;
 using System.Windows.Forms;
 
-using Britetec.VidosLite.ConfigManager.DesignLayout;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 

@@ -13,8 +13,6 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.DynLayout.DynIndexTabNS;
-using Britetec.VidosLite.ConfigManager.DynLayout.DynTableLayoutPanelNS;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;

@@ -24,10 +24,7 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Dlm;
-using Britetec.VidosLite.ConfigManager.Resources.CoreCommands;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Interface;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -14,7 +14,6 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.RemoteVideoDevice;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Recording;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Dialogs;

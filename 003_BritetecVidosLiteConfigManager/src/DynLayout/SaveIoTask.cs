@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.PresentationConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using ST = Britetec.VidosLite.ConfigManager.ServiceTask;
 using System.Linq;

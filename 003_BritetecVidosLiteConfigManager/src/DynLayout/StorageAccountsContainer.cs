@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Britetec;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.UiTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Collections;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.Logger;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;

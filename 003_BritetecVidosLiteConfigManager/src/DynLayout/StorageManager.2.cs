@@ -10,14 +10,10 @@ using Britetec.VidosLite.ConfigManager.Audit.Events;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 using static Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement.StorageList;
-using Britetec.VidosLite.ConfigManager.Controls.TableLayout;
 using Britetec.VidosLite.ConfigManager.Controls.TableLayout.DevClassWrapper;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Helpers;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.RestAPI;
 using Britetec.VidosLite.ConfigManager.RestAPI.Models.Configuration;
-using Britetec.VidosLite.ConfigManager.Rights;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using iqTaskManager;
 

@@ -3,13 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using Britetec.VidosLite.ConfigManager.Basic;
 using System.Runtime.CompilerServices;
-using Britetec.VidosLite.ConfigManager.WebApps;
 using Britetec.VidosLite.ConfigManager.WebApps.Client;
 using WebAppHostPlain.GeneralUseClasses;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.UI;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

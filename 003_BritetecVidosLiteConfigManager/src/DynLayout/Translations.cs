@@ -1,6 +1,4 @@
 using Britetec.VidosLite.ConfigManager.Logging; 
-using Britetec.VidosLite.ConfigManager.Hardware; 
-using Britetec.VidosLite.ConfigManager.Basic; 
 using Britetec.VidosLite.ConfigManager.Resources.Devices; 
 using Britetec.VidosLite.ConfigManager.Resources; 
 using Britetec.VidosLite.ConfigManager.RcppTools; 

@@ -6,7 +6,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Britetec.VidosLite.ConfigManager.Resources.DeviceConnectionTools;
 
 namespace Britetec.VidosLite.ConfigManager.Net
 {

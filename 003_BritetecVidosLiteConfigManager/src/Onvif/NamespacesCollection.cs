@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Resources.Framework;
-using Britetec.VidosLite.ConfigManager.Resources.WebServices;
-using Britetec.VidosLite.ConfigManager.Scripting;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Utility;
 

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Resources.WebServices;
-using Britetec.VidosLite.ConfigManager.Scripting;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using CmLog = Britetec.VidosLite.ConfigManager.Logging.CmLog;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Xml.Xsl;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Plugins;
 using System.Security.Cryptography.X509Certificates;
 using Britetec.VidosLite.ConfigManager.ConfCertificate;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Data;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data;
 using System.Linq;

@@ -8,7 +8,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Linq;
 using System.Timers;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Enocean;
 using Britetec.VidosLite.ConfigManager;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 

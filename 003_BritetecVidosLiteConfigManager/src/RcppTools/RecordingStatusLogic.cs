@@ -8,11 +8,8 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using RcpPlusSharp;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.Localization;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.RcppTools.Mapper;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Utility.Logging;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {

@@ -11,7 +11,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Main;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using System.Collections.Concurrent;

@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using System.Security.Authentication;
 using System.Net.Http;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Resources;
 using Garnerex.DormeTra.ConfigManager.Shared;
 using System.Security.Cryptography.Xml;
 using System.Linq;

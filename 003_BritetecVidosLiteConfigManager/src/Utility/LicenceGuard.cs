@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using System.Web;
 
 using Britetec.VidosLite.ConfigManager.Components;
-using Britetec.VidosLite.ConfigManager.Devices;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 
 namespace Britetec.VidosLite.ConfigManager.Utility

@@ -7,7 +7,6 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Components.Telemetry;
-using Britetec.VidosLite.ConfigManager.Serialization;
 
 namespace Britetec.VidosLite.ConfigManager.Utility
 {

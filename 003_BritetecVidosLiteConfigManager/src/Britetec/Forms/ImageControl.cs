@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.I18n;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Shared.Model;

@@ -22,10 +22,7 @@ namespace Britetec.SystemData
 
     using Britetec.SystemConfig;
 
-    using Britetec.VidosLite.ConfigManager.Annotations;
     using Britetec.VidosLite.ConfigManager.Dialogs;
-    using Britetec.VidosLite.ConfigManager.DybSystem;
-    using Britetec.VidosLite.ConfigManager.StKeyboard;
 
 
     public class SystemDataFileClient : SystemDataXML, ISystemDataPriv, ISystemData, ISystemConfigExport, ISystemConfigEncrypt, ISystemConfigLocal

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Garnerex.DormeTra.ConfigManager.FirmwareUpload;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;

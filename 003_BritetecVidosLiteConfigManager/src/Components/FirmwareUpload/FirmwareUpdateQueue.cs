@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Britetec.Util;
-using Britetec.VidosLite.ConfigManager.Components.Devices;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload

@@ -8,10 +8,8 @@ using System.Linq;
 using System.Security.Principal;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Britetec.VidosLite.ConfigManager.Components.UpdateManager;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.RtcPasswords;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 

@@ -7,7 +7,6 @@ using System.IO;
 using System.Collections.Generic;
 
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Encryption;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository
 {

@@ -10,12 +10,8 @@ using System.Xml.Serialization;
 
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Components.Listeners;
-using Britetec.VidosLite.ConfigManager.Exceptions;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Encryption;
-using Britetec.VidosLite.ConfigManager.Resources.Conditions;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 

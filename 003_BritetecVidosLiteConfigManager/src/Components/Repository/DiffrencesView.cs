@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Components.Listeners;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository
 {

@@ -7,7 +7,6 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
-using Britetec.VidosLite.ConfigManager.Utility.Structs;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using System.Windows.Forms.VisualStyles;
-using Britetec.VidosLite.ConfigManager.Constants;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository

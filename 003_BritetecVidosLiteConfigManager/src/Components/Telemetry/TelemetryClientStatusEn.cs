@@ -3,7 +3,6 @@ using Forms = System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Ixdalin.VideoSDK.AudioLib;
-using Britetec.VidosLite.ConfigManager.DynLayout.CsExpression;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Telemetry

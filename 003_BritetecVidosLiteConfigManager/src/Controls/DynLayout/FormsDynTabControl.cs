@@ -11,7 +11,6 @@ using Britetec.Util;
 
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
-using Britetec.VidosLite.ConfigManager.FlatTabControl;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;

@@ -6,7 +6,6 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.DynLayout.TableLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 

@@ -1,7 +1,6 @@
 using System;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.XMLData;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout

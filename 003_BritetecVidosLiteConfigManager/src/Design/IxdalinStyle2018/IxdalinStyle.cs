@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Entities;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 
 namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018

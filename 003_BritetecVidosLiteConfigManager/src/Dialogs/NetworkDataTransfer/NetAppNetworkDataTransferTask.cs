@@ -12,7 +12,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.IscsiDb;
 using Britetec.VidosLite.ConfigManager.Net;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer

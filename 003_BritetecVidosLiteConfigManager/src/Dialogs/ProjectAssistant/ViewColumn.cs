@@ -8,17 +8,13 @@ using System.Windows.Forms;
 using static Britetec.VidosLite.ConfigManager.Controls.FormsMinimizedWindow;
 using Britetec.VidosLite.ConfigManager.Collections;
 using System.Diagnostics.CodeAnalysis;
-using Britetec.VidosLite.ConfigManager.Controls.CloseableTabControl;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.DevCon.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Forms;
 using Britetec.VidosLite.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Communication.Managers;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
-using Britetec.VidosLite.ConfigManager.WebAppsHost;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.StatusTools;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
 {

@@ -19,8 +19,6 @@ using Britetec.VidosLite.ConfigManager.Controls.PasswordEdit;
 using Britetec.VidosLite.ConfigManager.DynLayout.Design.DeviceSettings;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.DynLayoutControlPool;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.ControlManagerControlPool;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -10,7 +10,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 	using Britetec.RcpPlus;
 
-	using Britetec.VidosLite.ConfigManager.Extensions;
 	using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 	using Britetec.VidosLite.ConfigManager.RcppTools;

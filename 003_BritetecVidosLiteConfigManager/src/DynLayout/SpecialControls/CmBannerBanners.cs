@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;
 using Britetec.VidosLite.ConfigManager.Collections;
 using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.DynLayout.Controls;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.Base;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -14,7 +13,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Britetec.VidosLite.ConfigManager.StateMachine;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Timer = System.Timers.Timer;
 

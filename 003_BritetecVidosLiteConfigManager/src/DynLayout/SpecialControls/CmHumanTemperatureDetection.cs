@@ -11,11 +11,9 @@ using System.Windows.Forms;
 using Britetec;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.ServicesHtmlBridgeLib;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.DynLayout.Widgets;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 #endregion using

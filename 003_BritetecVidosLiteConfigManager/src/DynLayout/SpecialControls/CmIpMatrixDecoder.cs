@@ -6,8 +6,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Services;
-using Britetec.VidosLite.ConfigManager.Resources.Streaming;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.DynLayout.Info;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;

@@ -14,7 +14,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.VJE;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;

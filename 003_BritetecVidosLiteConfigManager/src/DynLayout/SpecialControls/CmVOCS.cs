@@ -8,7 +8,6 @@ using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using static Britetec.VidosLite.ConfigManager.RcppTools.VocsConfig;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.StringCollection;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {

@@ -7,7 +7,6 @@ using System.Linq;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Net.OnvifDevice2;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Collections;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections.Specialized;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Controls.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
@@ -16,7 +15,6 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
-using Britetec.VidosLite.ConfigManager.AppHost;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -8,7 +8,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Britetec.VidosLite.ConfigManager.Resources.Devices;
     using Britetec.VidosLite.ConfigManager.RcppTools;
     using Britetec.VidosLite.ConfigManager.Utility;
-    using Britetec.VidosLite.ConfigManager.Utility.Extensions;
 
     /// <summary>
     /// Settings control that reads and writes camera position, orientation and surrounding height

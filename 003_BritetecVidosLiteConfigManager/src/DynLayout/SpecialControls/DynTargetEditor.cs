@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TargetConfigCtrl;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.DynLayout.Interfaces;
 using Britetec.VidosLite.ConfigManager.DynLayout.Interfaces.IDynConfigView;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;

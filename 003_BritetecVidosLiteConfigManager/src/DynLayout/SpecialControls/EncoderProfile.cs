@@ -14,7 +14,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Schedules;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

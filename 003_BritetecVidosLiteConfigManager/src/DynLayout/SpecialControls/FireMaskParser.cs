@@ -4,7 +4,6 @@ using Britetec.RcpPlus;
 using Britetec.Resources;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Protocol;
 using System.Linq;
 
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using Britetec.VidosLite.ConfigManager.Isod;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 

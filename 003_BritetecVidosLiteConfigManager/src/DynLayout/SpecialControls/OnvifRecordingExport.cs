@@ -7,7 +7,6 @@ using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Datafile;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -10,7 +10,6 @@ using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Onvif;
-using Britetec.VidosLite.ConfigManager.Onvif.Responses;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 

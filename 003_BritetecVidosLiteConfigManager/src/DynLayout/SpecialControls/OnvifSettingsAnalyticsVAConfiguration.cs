@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Britetec.VidosLite.ConfigManager.Onvif;
-using Britetec.VidosLite.ConfigManager.Resources.Configuration;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Responses;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Collections;

@@ -6,7 +6,6 @@ using System.Xml;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Configuration;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 

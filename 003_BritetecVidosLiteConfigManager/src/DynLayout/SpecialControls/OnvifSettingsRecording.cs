@@ -1,9 +1,7 @@
 using System.Xml;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Datafile;
 using Britetec.VidosLite.ConfigManager.Onvif;
-using Britetec.VidosLite.ConfigManager.Contexts;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Dialogs;

@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using System.Timers;
-using Britetec.VidosLite.ConfigManager.Resources.Enums;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

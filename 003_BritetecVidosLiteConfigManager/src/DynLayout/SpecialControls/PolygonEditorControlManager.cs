@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Common;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Utility;
 

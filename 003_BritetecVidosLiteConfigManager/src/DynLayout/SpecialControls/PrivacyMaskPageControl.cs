@@ -1,4 +1,3 @@
-using Britetec.VidosLite.ConfigManager.S;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

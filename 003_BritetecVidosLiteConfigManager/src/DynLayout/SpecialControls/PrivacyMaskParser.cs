@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.DynLayout.Layout;
-using Britetec.VidosLite.ConfigBase;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

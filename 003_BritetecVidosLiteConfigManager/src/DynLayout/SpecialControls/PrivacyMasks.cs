@@ -14,8 +14,6 @@ using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Interfaces.ConfigManager;
 using Britetec.VidosLite.Resources.Project;
-using Britetec.VidosLite.ConfigManager.S;
-using Britetec.VidosLite.ConfigManager.Collections.CPP7;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.PrivacyMasks;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Garnerex.DormeTra.ConfigManager.Shared.Constants.BiCom;

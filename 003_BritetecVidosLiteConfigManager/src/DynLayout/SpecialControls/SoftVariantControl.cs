@@ -11,7 +11,6 @@ using Britetec.VidosLite.ConfigManager.Controls.Controls.DynControls;
 using Britetec.VidosLite.ConfigManager.Controls.Menu.MenuEntries;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Main;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;

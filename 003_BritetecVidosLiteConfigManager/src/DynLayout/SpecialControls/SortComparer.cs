@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.DBEntityTreeListView;
-using Britetec.VidosLite.ConfigManager.Module;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 

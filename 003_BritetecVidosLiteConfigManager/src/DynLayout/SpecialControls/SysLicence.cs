@@ -1,4 +1,3 @@
-using Britetec.VidosLite.ConfigManager.DynLayout.Interfaces;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

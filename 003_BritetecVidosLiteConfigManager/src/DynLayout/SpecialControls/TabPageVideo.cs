@@ -13,7 +13,6 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Defs;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Logging;

@@ -5,7 +5,6 @@ using System.Linq;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Configuration;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.AdapterProxys;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Data;
 using Britetec.VidosLite.ConfigManager.RcppTools;

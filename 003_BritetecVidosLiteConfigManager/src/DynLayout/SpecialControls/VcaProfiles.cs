@@ -12,7 +12,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Britetec.VidosLite.ConfigManager;
     using Britetec.VidosLite.ConfigManager.RcppTools;
     using Britetec.VidosLite.ConfigManager.Resources.Devices;
-    using Britetec.VidosLite.ConfigManager.RuleEngine;
     using Britetec.VidosLite.ConfigManager.Utility;
 
     /// <summary>

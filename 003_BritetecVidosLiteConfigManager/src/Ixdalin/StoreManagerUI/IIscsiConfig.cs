@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Components.IxdalinIpStorage.ESeries;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
-using Britetec.VidosLite.ConfigManager.Forms;
 using Britetec.VidosLite.ConfigManager.VRMC_Files.StagingConfig.Data;
 using Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -1,4 +1,3 @@
-using Britetec.VidosLite.ConfigManager.Resources.Pools;
 
 namespace Ixdalin.StoreManagerUI;
 

@@ -27,7 +27,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
-using Britetec.VidosLite.ConfigManager.Resources.DeviceBrowserInformation;
 using Britetec.VidosLite.ConfigManager.SystemConfig;         // VDB Server
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.VdnAppearance;

@@ -9,17 +9,12 @@ using System.Linq;
 
 using Britetec;
 using Britetec.Controls;
-using Britetec.VidosLite.ConfigManager.Core;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Icons;
-using Britetec.VidosLite.ConfigManager.Resources.Settings;
-using Britetec.VidosLite.ConfigManager.CMLib;
-using Britetec.VidosLite.ConfigManager.ConfigBase;
-using Britetec.VidosLite.ConfigManager.LogonManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -7,7 +7,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Converters;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.Util;
-using Britetec.VidosLite.ConfigManager.Devices;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -4,7 +4,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     using Ixdalin.StoreManagerUI.Storage;
     using HandlyTinkers;
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-    using Garnerex.DormeTra.ConfigManager.Shared.Json;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -5,7 +5,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     using RcpPlus.OpCodes;
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
     using Britetec.VidosLite.ConfigManager.DBControls;
-    using Britetec.VidosLite.ConfigManager.DCMs;
     using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
     using Britetec.VidosLite.ConfigManager.Net;
     using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-using Garnerex.DormeTra.ConfigManager.Shared.Logging;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Extensions;
 

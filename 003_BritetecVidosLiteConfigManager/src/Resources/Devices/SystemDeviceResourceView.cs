@@ -8,7 +8,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 
     using Britetec.VidosLite.ConfigManager.Controls;
-    using Britetec.VidosLite.ConfigManager.Reporting;
     using Britetec.VidosLite.ConfigManager.Settings;
     using Britetec.VidosLite.ConfigManager.SystemConfig;
 

@@ -4,7 +4,6 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.Resources.Logic;
 using Britetec.VidosLite.ConfigManager.Resources.SystemConfig;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager;

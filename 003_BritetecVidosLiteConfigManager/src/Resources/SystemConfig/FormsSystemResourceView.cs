@@ -4,12 +4,10 @@ using System.Windows.Forms;
  
 using System.Xml.XPath;
 using Ixdalin.Vii;
-using Britetec.VidosLite.ConfigManager.Attributes;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Logic;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 
 

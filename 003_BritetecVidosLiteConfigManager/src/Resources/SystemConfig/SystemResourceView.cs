@@ -5,9 +5,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Attributes;
-using Britetec.VidosLite.ConfigManager.Movie;
-using Britetec.VidosLite.ConfigManager.MovieServer;
 
 using Britetec.Options2002;
 

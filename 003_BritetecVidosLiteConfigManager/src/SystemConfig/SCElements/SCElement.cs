@@ -11,7 +11,6 @@ using Ixdalin.StoreManagerUI;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Storage;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
 {

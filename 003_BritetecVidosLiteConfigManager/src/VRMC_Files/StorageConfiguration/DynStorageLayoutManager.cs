@@ -10,11 +10,9 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 	using Ixdalin.StoreManagerUI.Storage.VrmDb;
 	using Config;
 	using Britetec.Util;
-	using Britetec.VidosLite.ConfigManager.Components.Iscsi;
 	using Britetec.VidosLite.ConfigManager.Components.NetApp;
 	using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 	using Britetec.VidosLite.ConfigManager.DynLayout;
-	using Britetec.VidosLite.ConfigManager.LicenseState;
 	using Britetec.VidosLite.ConfigManager.Resources.Devices;
 	using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 	using Britetec.VidosLite.ConfigManager.SystemConfig;

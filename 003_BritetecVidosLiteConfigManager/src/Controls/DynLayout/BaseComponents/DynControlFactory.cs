@@ -5,7 +5,6 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.OIDC;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Attributes = Britetec.VidosLite.ConfigManager.DynLayout.Attributes;
 

@@ -2,7 +2,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Garnerex.DormeTra.ConfigManager.PkiConfig;
 using System.Linq;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRating

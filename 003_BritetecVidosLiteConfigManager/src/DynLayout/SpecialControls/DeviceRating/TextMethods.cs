@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.DeviceSettings;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;

@@ -1,5 +1,4 @@
 using System;
-using Britetec.VidosLite.ConfigManager.Resources.BHost;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;

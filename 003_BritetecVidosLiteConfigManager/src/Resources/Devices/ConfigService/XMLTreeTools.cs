@@ -6,24 +6,15 @@ using System.Windows.Forms;
 using System.Xml;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService.ResourceManager;
-using Britetec.VidosLite.ConfigManager.RcppTools.Helper;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.SystemConfig.Abstractions;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Web;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.WebDevice;
 using System.Security;
-using Britetec.VidosLite.ConfigManager.SystemConfig.ConfigService;
-using Britetec.VidosLite.ConfigManager.ApplicationFlow;
 using net_config2.Drawing;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.RcppTools.Enumerators;
-using Britetec.VidosLite.ConfigManager.Helper;
 using Msg = Britetec.VidosLite.ConfigManager.SystemConfig.Abstractions.ConfigServiceMessages;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
-using Britetec.VidosLite.ConfigManager.Log;
 using System.Web.UI.WebControls;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService

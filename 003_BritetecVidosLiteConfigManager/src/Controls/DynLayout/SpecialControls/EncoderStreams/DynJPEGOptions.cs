@@ -5,9 +5,7 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Attributes=Britetec.VidosLite.ConfigManager.DynLayout.Attributes;
 using Britetec.VidosLite.ConfigManager.Controls.Encoder.StreamControls.Setup.Stream;
-using Britetec.VidosLite.ConfigManager.Forms;
 using Britetec.VidosLite.ConfigManager.Forms.Encoder;
-using Garnerex.DormeTra.ConfigManager.ContextObjects;
 
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.EncoderStreams

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Translation;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement
 {

@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.WebNodes;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.Translation;
 using Britetec.VidosLite.ConfigManager.Net;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.OptionsManagement;
 using System.Windows.Forms;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement

@@ -6,7 +6,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Ixdalin.VideoSDK.AudioLib;
-using Britetec.VidosLite.ConfigManager.ModuleLog;
 
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TimeLine

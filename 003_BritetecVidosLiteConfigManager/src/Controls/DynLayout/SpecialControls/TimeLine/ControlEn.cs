@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Ixdalin.VideoSDK.AudioLib;
-using Britetec.VidosLite.ConfigManager.ModuleLog;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TimeLine 
 {

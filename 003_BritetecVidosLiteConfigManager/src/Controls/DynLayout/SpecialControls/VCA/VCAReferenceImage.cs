@@ -7,13 +7,10 @@ using Garnerex.RcppTools.DataModel;
 using Britetec.RcppTools;
 using Britetec.RcppTools.DataTypes;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Attributes;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.FormControls;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.TCS;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 

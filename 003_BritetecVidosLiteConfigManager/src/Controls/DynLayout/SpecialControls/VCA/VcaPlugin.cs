@@ -6,8 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.AppData;
-using Britetec.VidosLite.ConfigManager.ControllingInfo;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.TabPageVideo;
 using Britetec.VidosLite.ConfigManager.Logging;

@@ -1,6 +1,5 @@
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.DeviceTypeCapability;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -17,8 +16,6 @@ using System.Timers;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.SearchIndex;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Base;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA
 {

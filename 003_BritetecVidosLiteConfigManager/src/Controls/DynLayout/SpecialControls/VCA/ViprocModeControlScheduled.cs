@@ -1,7 +1,6 @@
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.Resources.XMLSchema;
 using System;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -11,10 +10,8 @@ using System.Linq;
 using Ixdalin.VideoSDK.Live;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.SchedulesBindings;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Controls.Base;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Tags;
 

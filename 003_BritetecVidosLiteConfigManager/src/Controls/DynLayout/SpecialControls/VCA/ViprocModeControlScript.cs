@@ -2,7 +2,6 @@ using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.Resources.XMLSchema;
 using System;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Text;
@@ -14,10 +13,8 @@ using System.Linq;
 using Ixdalin.VideoSDK.Live;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.SchedulesBindings;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Controls.Base;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Tags;
 

@@ -10,12 +10,9 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Device;
 using Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.Controls;
-using Britetec.VidosLite.ConfigManager.Utility.ExtensionMethods;
-using Britetec.VidosLite.ConfigManager.Security;
 using System.Collections;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 

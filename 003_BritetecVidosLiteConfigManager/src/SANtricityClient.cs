@@ -7,7 +7,7 @@ using System.Text.Json;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 
 /// <summary>
 /// Holds one array session. Login must run first because it sets the base URL that every later

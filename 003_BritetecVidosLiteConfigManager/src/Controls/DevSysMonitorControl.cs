@@ -15,7 +15,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

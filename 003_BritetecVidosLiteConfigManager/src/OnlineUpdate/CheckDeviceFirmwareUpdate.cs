@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using static DeviceFirmwareXmlParser;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 using Britetec.VidosLite.ConfigManager.Logging;
 using System.Security.Cryptography;
 using EventArgs = System.EventArgs;

@@ -26,7 +26,7 @@ using System.Reflection;
 using System.Threading;
 using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Certificates.MicroCA;
+using static Britetec.VidosLite.ConfigManager.Certificates.MicroCA;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.OnlineUpdate;

@@ -21,7 +21,7 @@ using Britetec.VidosLite.ConfigManager.Dialogs.DevicePropertyDialog.MetaData;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Application.Forms;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes;
 using Britetec.VidosLite.ConfigManager.Tasks.Abstractions;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository

@@ -10,6 +10,13 @@ using Britetec.VidosLite.ConfigManager.Utility.Comparer;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Linq;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using TextBox = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository 
 {

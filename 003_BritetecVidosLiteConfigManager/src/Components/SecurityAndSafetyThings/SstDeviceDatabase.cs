@@ -1,5 +1,5 @@
 using Garnerex.DormeTra.ConfigManager.Shared.Extensions;
-using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.OnvifSettingsAppManagement;
+using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.OnvifSettingsAppManagement;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -4,7 +4,7 @@ using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.OnvifSettingsAppManagement;
+using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.OnvifSettingsAppManagement;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;

@@ -15,7 +15,7 @@ using Britetec.RcpPlus;
 using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
-using Britetec.VidosLite.ConfigManager.Controls.PasswordEdit;
+using static Britetec.VidosLite.ConfigManager.Controls.PasswordEdit;
 using Britetec.VidosLite.ConfigManager.DynLayout.Design.DeviceSettings;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.RcppTools;

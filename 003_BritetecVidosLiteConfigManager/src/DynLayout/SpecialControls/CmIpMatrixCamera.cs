@@ -12,7 +12,7 @@ using DevComponents.AdvTree;
 
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

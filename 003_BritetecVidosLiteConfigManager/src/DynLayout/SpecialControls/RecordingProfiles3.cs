@@ -14,7 +14,7 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.RcppTools.Recorder;
+using static Britetec.VidosLite.ConfigManager.RcppTools.Recorder;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
 using TextBox = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;

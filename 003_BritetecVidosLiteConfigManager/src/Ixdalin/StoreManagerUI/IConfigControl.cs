@@ -7,7 +7,7 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 using IxdalinStyle2018=Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Ixdalin.StoreManagerUI;

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Ixdalin.StoreManagerUI.Storage;
-using Ixdalin.StoreManagerUI.Storage.VrmDb;
+using static Ixdalin.StoreManagerUI.Storage.VrmDb;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.Controls;
 using Britetec.RcpPlus;

@@ -18,7 +18,7 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
-using Britetec.VidosLite.ConfigManager.Utility.JobInformation;
+using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.RcpPlus;

@@ -9,7 +9,7 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.BiComTools;
-using Britetec.VidosLite.ConfigManager.Components.Repository.SoftwareSeal;
+using static Britetec.VidosLite.ConfigManager.Components.Repository.SoftwareSeal;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Logging;

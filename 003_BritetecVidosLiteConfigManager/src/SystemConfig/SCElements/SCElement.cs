@@ -6,7 +6,7 @@ using System.Security;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Ixdalin.StoreManagerUI.Storage.VrmDb;
+using static Ixdalin.StoreManagerUI.Storage.VrmDb;
 using Ixdalin.StoreManagerUI;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -7,8 +7,8 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 	using System.Threading.Tasks;
 	using System.Windows.Forms;
 	using Ixdalin.StoreManagerUI;
-	using Ixdalin.StoreManagerUI.Storage.VrmDb;
-	using Config;
+	using static Ixdalin.StoreManagerUI.Storage.VrmDb;
+	using static Config;
 	using Britetec.Util;
 	using Britetec.VidosLite.ConfigManager.Components.NetApp;
 	using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;

@@ -3,7 +3,7 @@ using System.Text;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRating
 {

@@ -2,7 +2,7 @@ using System;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
+using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;

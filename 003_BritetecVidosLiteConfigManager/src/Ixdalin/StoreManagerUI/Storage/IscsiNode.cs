@@ -8,7 +8,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
+using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using FirmwareUpdateStatus = Britetec.VidosLite.ConfigManager.Resources.FirmwareUpdateStatus;
 

@@ -6,7 +6,7 @@ using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
+using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using XmlLibrary;

@@ -16,7 +16,7 @@ using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Onvif;
-using Britetec.VidosLite.ConfigManager.Onvif.StreamUriParams;
+using static Britetec.VidosLite.ConfigManager.Onvif.StreamUriParams;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.TabPageVideo;
+using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.TabPageVideo;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

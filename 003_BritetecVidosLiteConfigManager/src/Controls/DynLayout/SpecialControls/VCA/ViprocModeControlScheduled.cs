@@ -12,7 +12,7 @@ using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VCA;
+using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Tags;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA

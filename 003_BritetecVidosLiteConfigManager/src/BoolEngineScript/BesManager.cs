@@ -308,7 +308,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
         public static BesKeyword ParseKeywordStatic(ref string source, ref int index, ref BesSection besSection)
         {
             BesKeyword keyword = new BesKeyword();
-            keyword.Type = BesObjectType.Keyword;
+            keyword.Type = BesObject.BesObjectType.Keyword;
 
             if ((string.IsNullOrEmpty(source) == true) ||
                 (index >= source.Length) ||

@@ -15,6 +15,7 @@ using System.IO;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
+using static Britetec.VidosLite.ConfigManager.Certificates.Certificates;
 
 namespace Britetec.VidosLite.ConfigManager.Certificates
 {

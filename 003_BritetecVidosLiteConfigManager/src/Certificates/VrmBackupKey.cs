@@ -13,6 +13,7 @@ using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
+using static Britetec.VidosLite.ConfigManager.Certificates.Certificates;
 
 namespace Britetec.VidosLite.ConfigManager.Certificates
 {

@@ -806,7 +806,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             // Multiple mode shows a single overlay text in place of the bands. A non-Valid
             // EditStatus overrides the text that m_multiple sets.
             if (m_multiple) {
-                editText = DynLayout.Translations.Multiple;
+                editText = Britetec.VidosLite.ConfigManager.DynLayout.Translations.Multiple;
             }
 
             switch (EditStatus) {
@@ -817,7 +817,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     editText = tr("Remove requested");
                     break;
                 case Status.Multiple:
-                    editText = DynLayout.Translations.Multiple;
+                    editText = Britetec.VidosLite.ConfigManager.DynLayout.Translations.Multiple;
                     break;
             }
 

@@ -570,7 +570,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                                         ? resource.CurrentISystemConfig.ID
                                         : string.Empty;
 
-            GlobalState.Instance.MainWindow.TryGetGridView(out GridView.GridView gridView);
+            GlobalState.Instance.MainWindow.TryGetGridView(out Britetec.VidosLite.ConfigManager.DynLayout.GridView.GridView gridView);
                        
             // Save current selected target
             if (Config.GetBoolValue(Config.ConfigFile.AppConfig, RestoreLastSelected, false))

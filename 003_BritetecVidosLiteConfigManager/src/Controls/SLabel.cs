@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 
-namespace Britetec.VidosLite.ConfigManager.Controls
+namespace Britetec.VidosLite.ConfigManager.Controls.DeviceAccess
 {
     public class SLabel : UserControl
     {

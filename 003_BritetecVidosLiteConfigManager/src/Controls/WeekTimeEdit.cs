@@ -752,7 +752,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
       else
       {
         if (label.Text != labelText)
-          label.Text = DynLayout.Translations.Multiple;
+          label.Text = Britetec.VidosLite.ConfigManager.DynLayout.Translations.Multiple;
       }
     }
 

@@ -26,7 +26,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Controls.Util;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Utility.VersionTools;
+using static Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -12,7 +12,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Timers;
 using System.Net;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
+using static Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 using System.Linq;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
+using static Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Resources;
+using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using CM7_3 = Britetec.VidosLite.ConfigManager.RcppTools.SectionVideoEncoder.ChangableModification;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using DynLayoutTools;
+using static Britetec.VidosLite.ConfigManager.DynLayout.DynLayoutTools;
 using Sanford.Threading;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;

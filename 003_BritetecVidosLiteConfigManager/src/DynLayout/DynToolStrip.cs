@@ -9,7 +9,7 @@ using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public class DynToolStrip : ToolStrip, Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces.IDynToolStrip
+    public class DynToolStrip : ToolStrip, IDynToolStrip
     {
         public string SelectedID
         {

@@ -9,8 +9,8 @@ using Ixdalin.VideoSDK.Live;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-	public class FormsDynSnapshotView : DynSnapshotViewBase<Controls.DynSnapshotViewControl> { }
-	public class WebDynSnapshotView : DynSnapshotViewBase<Controls.WebDynSnapshotViewControl> { }
+	public class FormsDynSnapshotView : DynSnapshotViewBase<DynSnapshotViewControl> { }
+	public class WebDynSnapshotView : DynSnapshotViewBase<WebDynSnapshotViewControl> { }
 
 	public class DynSnapshotViewBase<T> : DynControl<T> where T : class, IDynSnapshotViewControl, new()
 	{

@@ -1670,7 +1670,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (!(dc.GetType() == typeof(FormsDynGroupBox)))
                 newColor = ColorScheme.ControlBackgroundColor;
 
-            if (c != null && !(c is ButtonBase) && !(c is FormsInfoMessageControl) &&
+            if (c != null && !(c is ButtonBase) && !(c is SpecialControls.FormsInfoMessageControl) &&
                 c.BackColor != newColor)
             {
                 c.BackColor = newColor;

@@ -61,7 +61,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public static readonly string AuditAttribute = "audit";
         public List<string> IoErrors;
 
-        protected Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PagePreLoader m_preLoader = new Util.PagePreLoader();
+        protected Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PagePreLoader m_preLoader = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PagePreLoader();
 
         //association between <CID,controlName> and list of groups/controls
         protected Dictionary<ReferenceInfo, List<Reference>> m_controlsReferences =

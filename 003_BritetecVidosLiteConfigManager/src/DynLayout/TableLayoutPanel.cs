@@ -7,8 +7,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     using System.Linq;
     using System.Windows.Forms;
     using System.Xml;
-    using EventArgs;
-    using Controls.TableLayoutPanel;
     using Forms;
     using System.Collections;
     using Britetec.VidosLite.ConfigManager.Controls.DynLayout;

@@ -160,7 +160,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             // Suspend any sys monitoring for currently selected device
             // so that we have the RCP+ session for ourselves.
             bool susp = false;
-            IResourceView resource = GlobalState.Instance.MainViewResource.GetSelectedIResourceView();
+            Controls.IResourceView resource = GlobalState.Instance.MainViewResource.GetSelectedIResourceView();
             if (resource != null && resource.IConfigView.DevSysMonitorControl != null)
             {
                 // The prior state is remembered so the restore step leaves monitoring suspended if

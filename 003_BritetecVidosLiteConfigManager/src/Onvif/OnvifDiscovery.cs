@@ -7,7 +7,7 @@ using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using static Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.Onvif {
     public class OnvifDiscovery : UdpDeviceDiscovery {

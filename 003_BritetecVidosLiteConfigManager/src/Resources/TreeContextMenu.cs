@@ -12,6 +12,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources
     using DynLayout;
     using Icons;
     using SystemConfig;
+    using Britetec.VidosLite.ConfigManager.SystemConfig;
     using Utility;
 
     public class TreeContextMenu
@@ -565,7 +566,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources
             // judged by the same rule.
             var isOnline = devlist.AllDevicesOnline(false);
             var isUnlocked = devlist.AllDevicesUnlocked(false);
-            var targetDevices = m_tree.Targets.SelectionMode == Controls.TargetMode.Devices ? true : false;
+            var targetDevices = m_tree.Targets.SelectionMode == Britetec.VidosLite.ConfigManager.Controls.TargetMode.Devices ? true : false;
             var isiSCSI = m_tree.Targets.Devices.Where(d => d is Resources.Devices.IscsiDevice).Count() >= 1 ? true : false;
             bool encryptionPassed = Utility.CMSecurity.EncryptionPassed (devlist);
             bool inForcePassMode = devlist.DeviceIsInForcePwdMode();

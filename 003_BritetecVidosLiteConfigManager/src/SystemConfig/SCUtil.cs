@@ -21,6 +21,7 @@ using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
 using AdvTree = DevComponents.AdvTree;
+using static Britetec.VidosLite.Config;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {

@@ -157,13 +157,13 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
                         {
                             // Log records are batched and sent every 5000 ms, so a record can
                             // reach the endpoint up to about five seconds after it is logged.
-                            processorOptions.BatchExportProcessorOptions = new OpenTelemetry.Logs.BatchExportLogRecordProcessorOptions { ScheduledDelayMilliseconds = 5000 };
+                            processorOptions.BatchExportProcessorOptions = new global::OpenTelemetry.Logs.BatchExportLogRecordProcessorOptions { ScheduledDelayMilliseconds = 5000 };
                         }
                     });
 
 
                 }));
-            OpenTelemetry.Trace.TracerProvider telemetry_trace_provider = OpenTelemetry.Sdk.CreateTracerProviderBuilder()
+            global::OpenTelemetry.Trace.TracerProvider telemetry_trace_provider = global::OpenTelemetry.Sdk.CreateTracerProviderBuilder()
                    .SetResourceBuilder(resourceBuilder)
                    .AddSource(activitySource.Name)
                    .AddOtlpExporter(exporterOptions =>

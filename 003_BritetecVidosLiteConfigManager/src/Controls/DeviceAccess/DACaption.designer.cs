@@ -61,7 +61,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DeviceAccess
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.permissionChecker1 = new DeviceAccess.DAPermissionChecker();
+			this.permissionChecker1 = new DAPermissionChecker();
 			this.label1 = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 

@@ -18,7 +18,7 @@ using Britetec.VidosLite.ConfigManager.Components.Repository;
 using static Britetec.VidosLite.ConfigManager.Controls.PasswordEdit;
 using Britetec.VidosLite.ConfigManager.DynLayout.Design.DeviceSettings;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
+using static Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

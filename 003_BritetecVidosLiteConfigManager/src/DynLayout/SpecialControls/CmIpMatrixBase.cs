@@ -124,7 +124,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             AlignStyle = DynAlignStyles.HFill;
 
             // display this special controll even with preview
-            DisableCondition &= ~Util.DisableConditionEnum.Preview;
+            DisableCondition &= ~Controls.DynLayout.Util.DisableConditionEnum.Preview;
         }
     }
     public class FormsInfoMessage : InfoMessageBase<FormsInfoMessageControl>

@@ -1053,7 +1053,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             return nodes;
         }
 
-        private void Editor_treeKeyUp(DoubleTreeEditor editor, DynTreeControl tree, KeyEventArgs e)
+        private void Editor_treeKeyUp(Controls.DoubleTreeEditor editor, DynTreeControl tree, KeyEventArgs e)
         {
             switch (e.KeyCode)
             {
@@ -1091,7 +1091,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// Double-clicking a left-tree device assigns only the first selected node to the lowest
         /// free slot. Nothing happens if all slots are taken.
         /// </summary>
-        private void Editor_treeMouseDoubleClick(DoubleTreeEditor editor, DynTreeControl tree, MouseEventArgs e)
+        private void Editor_treeMouseDoubleClick(Controls.DoubleTreeEditor editor, DynTreeControl tree, MouseEventArgs e)
         {
             switch (tree.Name)
             {

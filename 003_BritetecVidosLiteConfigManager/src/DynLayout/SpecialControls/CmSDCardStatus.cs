@@ -13,6 +13,7 @@ using Britetec.VidosLite.ConfigManager.InformationText.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using StorageManagement = Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

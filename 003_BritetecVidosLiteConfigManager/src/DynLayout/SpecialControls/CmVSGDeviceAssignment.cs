@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Utility;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

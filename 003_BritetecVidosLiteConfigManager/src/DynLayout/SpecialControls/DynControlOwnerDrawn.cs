@@ -76,7 +76,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 m_classInfo.createWebControl =
                 (Attributes a) =>
                 {
-                    return new Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement.WebRecordingStatus();
+                    return new Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.WebRecordingStatus();
                 };
             }
             return m_classInfo;

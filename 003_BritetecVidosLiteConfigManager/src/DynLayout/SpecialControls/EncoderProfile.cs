@@ -15,6 +15,7 @@ using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Collections;
+using ValueContainer = Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -1066,7 +1066,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_parent.LoadValues();
         }
 
-        private void OnOutputOptionTypeChanged(DynLayoutDefs.IDynControl idc)
+        private void OnOutputOptionTypeChanged(IDynControl idc)
         {
             if (m_init)
             {
@@ -1075,7 +1075,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SaveOutputOptionType();
         }
 
-        private void OnOutputOptionDataChanged(DynLayoutDefs.IDynControl idc)
+        private void OnOutputOptionDataChanged(IDynControl idc)
         {
             if (m_init)
             {
@@ -1084,7 +1084,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SaveOutputOptionData();
         }
 
-        private void OnOutputOptionDataAuxChanged(DynLayoutDefs.IDynControl idc) // used by slider and m_comboBoxOutputOptionDataAux
+        private void OnOutputOptionDataAuxChanged(IDynControl idc) // used by slider and m_comboBoxOutputOptionDataAux
         {
             if (m_init)
             {
@@ -1093,7 +1093,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SaveOutputOptionDataAux();
         }
 
-        private void OnRelaisNameChanged(DynLayoutDefs.IDynControl idc)
+        private void OnRelaisNameChanged(IDynControl idc)
         {
             if (m_init)
             {

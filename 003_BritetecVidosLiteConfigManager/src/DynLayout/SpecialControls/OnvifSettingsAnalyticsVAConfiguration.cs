@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

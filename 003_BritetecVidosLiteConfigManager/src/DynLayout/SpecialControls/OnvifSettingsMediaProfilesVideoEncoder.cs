@@ -9,7 +9,7 @@ using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Onvif.Controls.MediaProfiles;
 using Britetec.VidosLite.ConfigManager.Dialogs;

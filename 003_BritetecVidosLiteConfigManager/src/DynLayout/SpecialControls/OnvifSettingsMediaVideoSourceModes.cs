@@ -133,7 +133,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       m_liveVideoConnector    = new LiveVideoConnector(this, CIDs.LiveVideo);
     }
 
-    public static Britetec.VidosLite.ConfigManager.DynLayout.IOnvifSettings CreateOnvifSettings(OnvifBaseControl parent)
+    public static IOnvifSettings CreateOnvifSettings(OnvifBaseControl parent)
     {
       return new OnvifSettingsMediaVideoSourceModes(parent);
     }

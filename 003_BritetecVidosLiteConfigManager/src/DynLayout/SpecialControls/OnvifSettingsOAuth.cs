@@ -13,7 +13,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Onvif;
     using Resources.Devices;
     using Utility;
-    using static Collections.ValueContainer;
+    using Collections.ValueContainer;
     public class OnvifSettingsOAuth : DynLayout.SpecialControls.DynControlManager<object>
     {
         private Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.ValueContainer.StringValuePairContainer>> m_values = new Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.ValueContainer.StringValuePairContainer>>();
@@ -46,9 +46,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (iDynControl != m_index)
                 SetState(ControlState.Changed);
         }
-        void indexValueChanged(iDynControl idc, DynLayoutDefs.ValueChangedAction action, CancelEventArgs args)
+        void indexValueChanged(iDynControl idc, ValueChangedAction action, CancelEventArgs args)
         {
-            if (action == DynLayoutDefs.ValueChangedAction.Removed)
+            if (action == ValueChangedAction.Removed)
             {
                 foreach (IDevice dev in Info.IDynParentControl.IResourceView.Targets.Devices)
                 {
@@ -64,7 +64,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     m_index.SetAttribute("canAddTab", "true");
                 SetState(ControlState.Saving);
             }
-            else if (action == DynLayoutDefs.ValueChangedAction.Added)
+            else if (action == ValueChangedAction.Added)
                 UpdateIndex(true);
             SetValuesToControl();
         }

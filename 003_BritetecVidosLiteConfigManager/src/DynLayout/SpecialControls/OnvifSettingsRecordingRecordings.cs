@@ -7,9 +7,11 @@ using System.ComponentModel;
 using System.Xml;
 
 using Britetec.VidosLite.ConfigManager;
+using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.Collections;
+using ValueContainer = Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using System.Linq;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.Onvif;

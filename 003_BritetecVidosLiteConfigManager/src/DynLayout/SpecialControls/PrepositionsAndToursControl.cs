@@ -8,6 +8,7 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
+    using Controls = Britetec.Controls;
     public partial class PrepositionsAndToursControl : UserControl
     {
 

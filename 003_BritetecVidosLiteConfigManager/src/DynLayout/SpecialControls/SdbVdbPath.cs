@@ -6,7 +6,7 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+using static Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 
 

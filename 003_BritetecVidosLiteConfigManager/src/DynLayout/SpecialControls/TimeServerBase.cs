@@ -11,7 +11,7 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.VersionTools;
+using static Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using System;
 using System.Collections;
 using System.Collections.Generic;

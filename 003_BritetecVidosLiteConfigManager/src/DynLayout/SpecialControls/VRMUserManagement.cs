@@ -1,4 +1,4 @@
-using Garnerex.DormeTra.ConfigManager.Shared.Layout;
+using static Garnerex.DormeTra.ConfigManager.Shared.Layout;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

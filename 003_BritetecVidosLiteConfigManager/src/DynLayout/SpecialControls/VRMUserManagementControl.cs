@@ -213,7 +213,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             InitializeComponent();
             m_parent = parent;
-            ((m_tabControl as FlatTabControl.FlatTabControl)!).UseWindowDefBG = true;
+            ((m_tabControl as global::FlatTabControl.FlatTabControl)!).UseWindowDefBG = true;
 
             m_labelGroups.Text = tr("Groups");
             m_labelUsers.Text = tr("Users");
@@ -1839,7 +1839,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             this.m_textBoxPassword = new Britetec.VidosLite.ConfigManager.Controls.PasswordTextBox();
             this.m_textBoxPasswordConfirm = new Britetec.VidosLite.ConfigManager.Controls.PasswordTextBox();
             this.m_labelPassword = new System.Windows.Forms.Label();
-            this.m_tabControl = new FlatTabControl.FlatTabControl();
+            this.m_tabControl = new global::FlatTabControl.FlatTabControl();
             this.m_tabPageVRM = new System.Windows.Forms.TabPage();
             this.m_checkBoxUseTranscoder = new System.Windows.Forms.CheckBox();
             this.m_checkBoxDualAuthorization = new System.Windows.Forms.CheckBox();

@@ -91,7 +91,7 @@ namespace Ixdalin.StoreManagerUI
         public StorageResourceAddLun(IscsiNode iNode, ISystemConfig systemConfig)
         {
             m_systemConfig = systemConfig;
-            IFormsResourceView parentViewResource = (Britetec.VidosLite.ConfigManager.Controls.IFormsResourceView)GlobalState.Instance.MainViewResource.GetFormsIResourceView(Resources.CM_Resource.SystemDevices);
+            IFormsResourceView parentViewResource = (Britetec.VidosLite.ConfigManager.Controls.IFormsResourceView)GlobalState.Instance.MainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices);
 
             if (parentViewResource == null)
                 return;

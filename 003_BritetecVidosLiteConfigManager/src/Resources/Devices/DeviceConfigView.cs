@@ -645,7 +645,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                         {
                                             if (device.TypeInfo.Platform == DTPlatform.ISCSI)
                                             {
-                                                var dev = device as Britetec.VidosLite.ConfigManager.RcppTools.IscsiDevice;
+                                                var dev = device as IscsiDevice;
                                                 if (dev != null && dev.Driver != null && dev.Driver.AuthenticationFailed())
                                                 {
                                                     withAuthenticationRequest = true;

@@ -831,7 +831,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 };
             };
 
-            Britetec.VidosLite.ConfigManager.DeviceManager.SynchronizingObject.BeginInvoke( del, null ); 
+            DeviceManager.SynchronizingObject.BeginInvoke( del, null ); 
 
         }
 

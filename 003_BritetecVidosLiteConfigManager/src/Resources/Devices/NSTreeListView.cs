@@ -19,7 +19,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     using Britetec.VidosLite.ConfigManager.Utility.Comparer;
 
     using static RcppDevice;
-    using static SCTreeView;
+    using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 
     public class NSTreeListView : DBTreeListView
     {

@@ -35,7 +35,7 @@ using Microsoft.Web.WebView2.WinForms;
 // ReSharper disable once CheckNamespace
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
-	using DynLayout.SpecialControls.DateTime2;
+	using static DynLayout.SpecialControls.DateTime2;
 	using System.Collections.Concurrent;
 	using System.Timers;
 

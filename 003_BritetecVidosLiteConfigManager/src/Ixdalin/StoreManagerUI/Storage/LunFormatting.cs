@@ -14,7 +14,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
-using VrmDb;
+using static Ixdalin.StoreManagerUI.Storage.VrmDb;
 using Timer = System.Timers.Timer;
 
 namespace Ixdalin.StoreManagerUI.Storage

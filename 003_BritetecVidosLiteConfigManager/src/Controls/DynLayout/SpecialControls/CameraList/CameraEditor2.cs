@@ -20,7 +20,7 @@ using static Britetec.VidosLite.ConfigManager.Onvif.StreamUriParams;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.CameraList

@@ -5,6 +5,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using System.Windows.Forms;
 using DevComponents.DotNetBar.SuperGrid;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Net;

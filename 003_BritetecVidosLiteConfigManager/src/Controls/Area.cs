@@ -3,10 +3,6 @@ using System.Drawing;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
-	/// <summary>
-	/// delegate
-	/// </summary>
-	public delegate void PrivacyMaskValChanged(Area area, bool color);
 
 	/// <summary>
 	/// The privacy mask area

@@ -16,9 +16,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
-    public delegate void SelectedTargetChangedEvent(IIoTarget targets);
-    public delegate void SendStatusMsgEvent(int index, string msg);
-    public delegate void FreezeEvent(bool freeze);
 
     /// <summary>
     /// Base view over a set of selected devices: remembers the latest requested selection, loads

@@ -629,18 +629,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         void CreateRelays(int startIndex, int count);
     }
 
-    public interface ISetBoxControl : IControl
-    {
-        List<ValueMapItem> Items { get; }
-        List<ValueMapItem> SelectedItemsVM { get; }
-        string SelectedValue  { set; }
-        void Clear();
-        void SetValueMap(string valueMap);
-        string GetValueMapKeys();
-        bool SuppressEmpty { set; }
-        void Reset();
-    }
-
     public interface ISetBox : IDynControl
     {
         bool SuppressEmpty { get; }
@@ -668,7 +656,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     }
 
     public delegate void RenderableTextSet(String text);
-    public interface IDynRenderableTextInputControl : ITextBox
+    public partial interface IDynRenderableTextInputControl : ITextBox
     {
         RenderableTextInputLogic RenderableControlLogic { get; }
     }

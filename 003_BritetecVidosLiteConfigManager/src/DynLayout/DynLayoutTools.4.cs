@@ -19,7 +19,7 @@ using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public class DynLayoutTools
+    public partial class DynLayoutTools
     {
         #region Statics private for tools
 

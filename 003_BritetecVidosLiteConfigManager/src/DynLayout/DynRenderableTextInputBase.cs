@@ -10,7 +10,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public interface IDynRenderableTextInputControl : IControl, IMultipleValueFlag, IRenderableControl
+    public partial interface IDynRenderableTextInputControl : IControl, IMultipleValueFlag, IRenderableControl
     {
     }
 

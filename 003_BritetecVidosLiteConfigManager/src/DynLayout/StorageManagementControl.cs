@@ -2223,7 +2223,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_fwVersionBe560 = RcppTools.RcppUtil.IsDeviceFirmwareVersion(device, ">=", 0x560u);
 
             #region IPv4 Address - For Logic
-            if (m_device.URL.IPVersion == UrlUtil.IPVersion.IPv4)
+            if (m_device.URL.IPVersion == RcppTools.Url.IPVersionEn.IPv4)
             {
                 string ipv4 = "";
                 RcppTools.RcpPlusValue rValue = device.GetDeviceValue(DEVICE_IP_VALUE);

@@ -791,7 +791,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         // only to increases the possibility that we do not use the same device (but may be also not the same) and we have a unambiguous configuration
-        if (device.URL.IPVersion != Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Networking.IPVersion.IPv4 || device.URL.IsValidDomainName)
+        if (device.URL.IPVersion != Url.IPVersionEn.IPv4 || device.URL.IsValidDomainName)
           createDeviceGUID = true;
       }
 

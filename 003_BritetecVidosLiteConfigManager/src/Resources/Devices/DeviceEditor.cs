@@ -674,7 +674,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			m_textBoxURL.Text = m_textBoxURL.Text.Trim();
 
 			if ( !m_url.ParseUrl(m_textBoxURL.Text, true)
-					|| (int) m_url.IPVersion == (int) IPAddressVersion.IPv4 && IPv4OutOfRange() )
+					|| (int) m_url.IPVersion == (int) Url.IPVersionEn.IPv4 && IPv4OutOfRange() )
 			{
 				TopMostMessageBox.Show(
 					   tr("Invalid URL."), 

@@ -848,11 +848,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                             // the range would clash with a new address. One such device is enough
                             // to reject the range.
                             if (!ContainedInSelectedDevicesByIP(dev) &&
-                                (dev.URL.IPVersion == IPVersion.IPV4) &&
+                                (dev.URL.IPVersion == Url.IPVersionEn.IPv4) &&
                                 NetUtil.IsIpInNetwork(dev.URL.IpAddress, netAddress, m_subnetMask.Text))
                             {
                                 uint ip = 0;
-                                if (dev.URL.IPVersion == IPVersion.IPV4)
+                                if (dev.URL.IPVersion == Url.IPVersionEn.IPv4)
                                 {
                                     ip = NetUtil.GetIpAddressInt(dev.URL.IpAddress);
                                 }

@@ -48,7 +48,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 
             // get ip of device - discovery is only allowed if target ip differs from request ip (it's always != 0 for target devices)
             DevIP = 0x7F000001;
-            if (Device.URL.IPVersion == Net.IPVersion.V4)
+            if (Device.URL.IPVersion == Url.IPVersionEn.IPv4)
             {
                 // to whom is this device connected -> look for ethernet connection 1
                 string ip = "";

@@ -29,7 +29,6 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Shared.Helpers;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Device = Britetec.VidosLite.ConfigManager.Resources.Devices.Device;
 

@@ -5,7 +5,6 @@ using DevComponents.Collections;
 using DevComponents.Editors;
 using DevComponents.DotNetBar;
 
-using Garnerex.DormeTra.ConfigManager.Shared.Helpers.Resources;
 
 
 namespace Britetec.VidosLite.ConfigManager.Collections

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.Library.Deserialized;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.HardwareManager.Discover;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 {

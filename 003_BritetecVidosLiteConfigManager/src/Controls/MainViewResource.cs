@@ -15,8 +15,6 @@ using Britetec.VidosLite.ConfigManager.Resources.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.SystemManager.Sql;
-using Britetec.VidosLite.ConfigManager.SystemManager.Xml;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

@@ -1,4 +1,3 @@
-using Controls;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DynLayout;

@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.BritetecComponents.Controls;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -24,7 +24,6 @@ using Britetec.VidosLite.ConfigManager.BoolEngineScript;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Controls.Util;
 using Britetec.VidosLite.ConfigManager.Logging;
 using static Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using Britetec.VidosLite.ConfigManager.Dialogs;

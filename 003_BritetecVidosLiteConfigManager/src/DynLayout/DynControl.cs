@@ -3,8 +3,6 @@ using System.Linq;
 
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
-using Britetec.VidosLite.ConfigManager.Shared.Utility;
-using Britetec.VidosLite.ConfigManager.Shared.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;

@@ -9,22 +9,18 @@ using System.Windows.Forms;
 using System.Web;
 using System.Security.Cryptography.X509Certificates;
 
-using Britetec.VidosLite.ConfigManager.Collections.KeyValueTools.Device;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
-using Britetec.VidosLite.ConfigManager.Models.PortableLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.SystemConfig.Services.InuaService.DeviceOptionChecker;
-using Britetec.VidosLite.ConfigManager.SystemConfig.Services.InuaService.Dto;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.VidosLite.ConfigManager.Logging;

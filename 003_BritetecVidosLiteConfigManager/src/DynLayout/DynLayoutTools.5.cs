@@ -8,11 +8,8 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
-using Britetec.VidosLite.ConfigManager.Components.Platforroms.IO;
-using Britetec.VidosLite.ConfigManager.Components.Platforroms.VCA;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.RoutingConfig.Utils;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 

@@ -1,6 +1,5 @@
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
-using Britetec.VidosLite.ConfigManager.Configurations.AppSettings.Entity;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -4,8 +4,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Text.Json;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.WebApps.Client;
-using WebAppHostPlain.GeneralUseClasses;
 using Britetec.VidosLite.ConfigManager.Logging;
 using static Britetec.VidosLite.ConfigManager.Logging.CmLog;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;

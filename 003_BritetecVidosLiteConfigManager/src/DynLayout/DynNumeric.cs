@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
-using Britetec.VidosLite.ConfigManager.Controls.Forms.FormsLib2.InputControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.DynLayout.Util;

@@ -8,7 +8,6 @@ using Ixdalin.VideoSDK.CameoLib;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.LiteLib.Rcpp;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigEncoding.ASN;
 using Britetec.VidosLite.ConfigManager.HttpServer.Exceptions;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;

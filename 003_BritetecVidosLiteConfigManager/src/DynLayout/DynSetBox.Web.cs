@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Britetec.VidosLite.ConfigManager.Api.CommConfig.Datatypes;
-using Britetec.VidosLite.ConfigManager.Config.CmRenderer.Configurator.Targets;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Config.Enumerators;
-using Britetec.VidosLite.ConfigManager.Config.Exceptions;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Shared.Interfaces.Api.Requests;
 using Britetec.VidosLite.ConfigManager.Controls.Web;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

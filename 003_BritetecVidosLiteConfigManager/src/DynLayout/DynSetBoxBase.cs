@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
-using Britetec.VidosLite.ConfigManager.Config.UpdMgr;
-using Britetec.VidosLite.ConfigManager.Config.Exceptions;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;

@@ -2,13 +2,8 @@ using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using static Britetec.VidosLite.ConfigManager.DynLayout.DynLayoutDefs;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
-using Britetec.VidosLite.ConfigManager.Api.CommConfig.Datatypes;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.ApplicationModel.Appearance.Enums;
-using Britetec.VidosLite.ConfigManager.ApplicationModel.Appearance.Config;
-using Britetec.VidosLite.ConfigManager.ApplicationModel.Appearance.Util;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Api.FeatureSet;
 using static Britetec.VidosLite.ConfigManager.Api.FeatureSet.Util.ValueMap;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

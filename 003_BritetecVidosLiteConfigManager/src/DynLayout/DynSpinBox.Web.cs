@@ -1,7 +1,4 @@
 using System;
-using Britetec.VidosLite.ConfigManager.Config.Enumerators;
-using Britetec.VidosLite.ConfigManager.Config.Exceptions;
-using Britetec.VidosLite.ConfigManager.Config.UpdMgr;
 using Britetec.VidosLite.ConfigManager.Logging;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

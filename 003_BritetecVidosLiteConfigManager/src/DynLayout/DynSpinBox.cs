@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media.Animation;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
-using Britetec.VidosLite.ConfigManager.Controls.Forms.FormsLib2.InputControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -6,7 +6,6 @@ using System.Text;
 
 using System.Windows.Forms;
 
-using RCPP.Targets;
 
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -14,12 +13,7 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.Common.OperationResult;
 
-using Garnerex.DormeTra.ConfigManager.Shared.Controls.Components;
-using Garnerex.DormeTra.ConfigManager.Shared.Controls.Components.AttributeLoader;
-using Garnerex.DormeTra.ConfigManager.Shared.Data.AttributeLoaders;
-using Garnerex.DormeTra.ConfigManager.Shared.Data.AttributeLoaders.Rcpp;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 

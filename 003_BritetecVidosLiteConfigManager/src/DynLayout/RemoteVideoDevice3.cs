@@ -1,5 +1,4 @@
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.Net.ConnectionSetup;
 
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -1,7 +1,6 @@
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
-using Britetec.VidosLite.ConfigManager.UserManagement.Protocols;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

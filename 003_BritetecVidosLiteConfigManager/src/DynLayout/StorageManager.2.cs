@@ -1,21 +1,16 @@
 using Garnerex.DormeTra.ConfigManager;
-using ODPSharedLibrary.Infrastructure;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Britetec.VidosLite.ConfigManager.Audit.Events;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 using static Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement.StorageList;
-using Britetec.VidosLite.ConfigManager.Controls.TableLayout.DevClassWrapper;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.RestAPI.Models.Configuration;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using iqTaskManager;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

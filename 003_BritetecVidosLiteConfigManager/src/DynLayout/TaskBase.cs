@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using System.Runtime.CompilerServices;
-using Britetec.VidosLite.ConfigManager.WebApps.Client;
-using WebAppHostPlain.GeneralUseClasses;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

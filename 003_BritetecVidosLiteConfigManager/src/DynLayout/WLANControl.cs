@@ -14,9 +14,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
-using Britetec.VidosLite.ConfigManager.Devices.VDP;
 using Britetec.VidosLite.ConfigManager.VdnAppearance;
-using Britetec.VidosLite.ConfigManager.Devices.Encoders;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

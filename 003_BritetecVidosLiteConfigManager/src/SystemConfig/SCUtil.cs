@@ -11,8 +11,6 @@ using System.Text;
 using System.Timers;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Controls.UC.Dialogs;
-using Britetec.VidosLite.ConfigManager.Controls.UC.Dialogs.System;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Array;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte;
-using Garnerex.DormeTra.ConfigManager.Shared.Messages.Request;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Shared.Model;
 using Britetec.VidosLite.ConfigManager.VdnAppearance;
 
 namespace Britetec.Forms

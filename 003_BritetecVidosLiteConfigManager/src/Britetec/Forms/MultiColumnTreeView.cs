@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Shared.Model;
 
 namespace Britetec.Forms {
     /// <summary>

@@ -17,12 +17,9 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using System.IO;
-using Britetec.VidosLite.ConfigManager.Dialogs.DevicePropertyDialog.MetaData;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Application.Forms;
 using static Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes;
-using Britetec.VidosLite.ConfigManager.Tasks.Abstractions;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository
 {

@@ -13,7 +13,6 @@ using Britetec.DevCon.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
-using Britetec.VidosLite.ConfigManager.Communication.Managers;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant

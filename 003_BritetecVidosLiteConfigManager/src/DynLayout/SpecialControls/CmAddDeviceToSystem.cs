@@ -16,7 +16,6 @@ using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using static Britetec.VidosLite.ConfigManager.Controls.PasswordEdit;
-using Britetec.VidosLite.ConfigManager.DynLayout.Design.DeviceSettings;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using static Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 using Britetec.VidosLite.ConfigManager.Dialogs;

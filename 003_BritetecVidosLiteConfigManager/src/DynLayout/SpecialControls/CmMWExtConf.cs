@@ -5,7 +5,6 @@ using System.ComponentModel.Design;
 
 using Britetec;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.DynGui.Generic.Slave;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -2,8 +2,6 @@
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 
 using Ixdalin.StoreManagerUI;
-using DataClasses;
-using Designer;
 using Resources.Devices;
 using System;
 using System.Drawing;

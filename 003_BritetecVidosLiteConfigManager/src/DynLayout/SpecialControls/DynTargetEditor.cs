@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TargetConfigCtrl;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.DynLayout.Interfaces.IDynConfigView;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
@@ -14,8 +13,6 @@ using static Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfig;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
-    using Storage;
-    using TargetEditors;
 
     /// <summary>
     /// Dynamic control that edits the luns of an iSCSI target.

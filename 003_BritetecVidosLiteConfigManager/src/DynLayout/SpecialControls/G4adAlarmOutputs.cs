@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using DynControls;
-using UIControls;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -2,8 +2,6 @@ using System.Windows.Forms;
 
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Controls.Common.TextBoxes;
-using Britetec.VidosLite.ConfigManager.Controls.Common.ComboBoxes;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Utility;
 

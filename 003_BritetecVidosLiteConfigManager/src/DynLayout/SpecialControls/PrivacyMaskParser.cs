@@ -8,7 +8,6 @@ using Britetec;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Garnerex.DormeTra.ConfigManager.DynLayout.Layout;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

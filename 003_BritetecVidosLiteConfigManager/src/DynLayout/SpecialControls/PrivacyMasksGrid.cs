@@ -16,7 +16,6 @@ using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Utility;
 
-using Vidos.Controls.VidosMaskEditorBox.Other;
 using System.Management;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Xml;
-using Britetec.VidosLite.ConfigManager.Controls.Controls.DynControls;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.CoreV2.Common;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.WebEngine.System;
-using Britetec.VidosLite.ConfigManager.WebEngine.System.DigitalStorage;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

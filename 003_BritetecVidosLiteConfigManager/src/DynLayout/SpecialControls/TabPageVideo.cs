@@ -1,5 +1,4 @@
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
-using Garnerex.DormeTra.ConfigManager.Shared.Model.KeyValue;
 using DevComponents.DotNetBar;
 using System;
 using System.Collections;

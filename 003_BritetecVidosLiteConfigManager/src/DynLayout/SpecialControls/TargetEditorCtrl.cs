@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Britetec.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
-using Britetec.VidosLite.ConfigManager.Objects.ParametersExtension;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Ixdalin.StoreManagerUI.Storage;
 using Britetec.VidosLite.ConfigManager.DBControls;

@@ -1,7 +1,4 @@
-using Garnerex.DormeTra.ConfigManager.Design.Controls.UserControls.ColorPicker;
-using Garnerex.DormeTra.ConfigManager.Design.Controls.UserControls.Labels;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-using Garnerex.DormeTra.ConfigManager.Shared.Utilities.Helpers;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Components.IxdalinIpStorage.ESeries;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
-using Britetec.VidosLite.ConfigManager.VRMC_Files.StagingConfig.Data;
 using Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 

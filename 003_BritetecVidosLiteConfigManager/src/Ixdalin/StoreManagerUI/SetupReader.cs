@@ -1,6 +1,5 @@
 using System;
 
-using Britetec.VidosLite.ConfigManager.Components.IxdalinIpStorage.ESeries;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration;

@@ -23,7 +23,6 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
-using Britetec.VidosLite.ConfigManager.Security.PermissionManagement;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -16,7 +16,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
 
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Storage.iSCSI;
 
 namespace Ixdalin.StoreManagerUI
 {

@@ -8,7 +8,6 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Resources.Rcp.Protocol;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices

@@ -2,7 +2,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
     using Ixdalin.StoreManagerUI;
     using Ixdalin.StoreManagerUI.Storage;
-    using HandlyTinkers;
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
     using System;
     using System.Collections.Generic;

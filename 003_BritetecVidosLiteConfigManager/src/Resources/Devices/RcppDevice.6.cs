@@ -8,8 +8,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
     using Britetec.VidosLite.ConfigManager.Net;
     using Britetec.VidosLite.ConfigManager.RcppTools;
-    using Britetec.VidosLite.ConfigManager.Service.Tls;
-    using Britetec.VidosLite.ConfigManager.SharedResources.Abstractions;
     using Britetec.VidosLite.ConfigManager.SystemConfig;
     using Britetec.VidosLite.ConfigManager.Utility;
     using System;

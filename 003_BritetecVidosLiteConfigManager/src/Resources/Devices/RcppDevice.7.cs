@@ -18,17 +18,14 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using DevComponents.DotNetBar;
-using Britetec.VidosLite.ConfigManager.Windows.Forms;
 using System.Windows.Forms;
 using System.Reflection;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
-using Britetec.VidosLite.ConfigManager.RcppTools.Values.DynValues;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Microsoft.Win32;
 using Britetec.VidosLite.ConfigManager.Utility.AVenc7FirmwareUpdater;
 using System.Net.Sockets;
-using Britetec.VidosLite.ConfigManager.Windows.Controls.Events;
 using Iqsight.CloudUpdate.App.Model;
 using Microsoft.Web.WebView2.WinForms;
 

@@ -7,25 +7,20 @@ using System.Runtime.InteropServices;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Win32.COM;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Britetec.VidosLite.ConfigManager.Cloud.Delta;
 using System.Linq;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters;
 using Ixdalin.VideoSDK.Device.Audio;
-using Britetec.VidosLite.ConfigManager.Extensions.Rcpp;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using System.Threading.Tasks;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
-using Britetec.VidosLite.ConfigManager.Extensions.Display;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
-using Britetec.VidosLite.ConfigManager.Common.CertificateInstallation;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

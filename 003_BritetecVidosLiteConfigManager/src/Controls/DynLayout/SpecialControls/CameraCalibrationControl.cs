@@ -77,9 +77,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
             string appRootDir = Config.GetAppRootDirectory();
             string binPath = Config.GetBinPath();
             string tempPath = Britetec.VidosLite.ConfigManager.ConfigXmlCollections.ConfigXmlTools.GetTempPath();
-            string tmpPath = Britetec.VidosLite.ConfigManager.Config.GetTmpPath();
+            string tmpPath = Config.GetTmpPath();
 
-            string installDir = Britetec.VidosLite.ConfigManager.Config.VcaSamplePath;
+            string installDir = Config.VcaSamplePath;
             string calibrationDir = installDir + "\\calibration";
             string dataDir = calibrationDir + "\\data";
             string cacheDir = calibrationDir + "\\cache";

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.UI.Common;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRating;
 

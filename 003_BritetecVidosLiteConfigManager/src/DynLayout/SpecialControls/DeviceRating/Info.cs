@@ -5,7 +5,6 @@ using System.Security.Cryptography.X509Certificates;
 using Britetec.VidosLite.ConfigManager.Certificates;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRating;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.UI.Common;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRating

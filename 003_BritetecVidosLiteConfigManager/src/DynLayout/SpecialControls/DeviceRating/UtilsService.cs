@@ -1,7 +1,5 @@
 using Britetec.VidosLite.ConfigManager.Certificates;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.UC.Utility;
-using Britetec.VidosLite.ConfigManager.UI.FormTemplate;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.RcppTools;

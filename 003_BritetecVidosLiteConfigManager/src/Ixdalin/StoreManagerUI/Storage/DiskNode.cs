@@ -7,7 +7,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.LunItem;
-using TTComm.XmlConfigUtility;
 using Britetec.VidosLite.ConfigManager.Resources;
 
 namespace Ixdalin.StoreManagerUI.Storage

@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
-using XmlLibrary;
 
 namespace Ixdalin.StoreManagerUI.Storage
 {

@@ -2,9 +2,7 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Net;
 using System.Management;
 using System.Net.NetworkInformation;
-using Britetec.VidosLite.ConfigManager.Helper.DataStructures;
 using System.Net.Mime;
-using net_config2.Resources.Security;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService

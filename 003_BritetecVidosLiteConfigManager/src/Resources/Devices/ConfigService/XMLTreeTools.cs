@@ -1,4 +1,3 @@
-using net_config2.UpdateViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Web;
 using System.Security;
-using net_config2.Drawing;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Msg = Britetec.VidosLite.ConfigManager.SystemConfig.Abstractions.ConfigServiceMessages;
 using System.Xml.Linq;

@@ -1,11 +1,8 @@
 using System.Text;
 using System.Windows.Forms;
-using Garnerex.Helpers;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Attributes=Britetec.VidosLite.ConfigManager.DynLayout.Attributes;
-using Britetec.VidosLite.ConfigManager.Controls.Encoder.StreamControls.Setup.Stream;
-using Britetec.VidosLite.ConfigManager.Forms.Encoder;
 
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.EncoderStreams

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Drawing;
 
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-using Garnerex.RcppTools.DataModel;
 using Britetec.RcppTools;
 using Britetec.RcppTools.DataTypes;
 using Britetec.RcpPlus;

@@ -4,7 +4,6 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Sight.Actions;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System;
 using System.Collections;

@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
-using Britetec.VidosLite.ConfigManager.Security.Crypto;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
-using Britetec.VidosLite.ConfigManager.PropertyDescriptorExtensions.Converters;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Onvif.Dialogs
 {

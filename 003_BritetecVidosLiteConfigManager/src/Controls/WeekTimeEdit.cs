@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.RcppTools;
+using IxdalinStyle2018 = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

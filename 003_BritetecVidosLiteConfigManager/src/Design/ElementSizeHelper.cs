@@ -1,5 +1,3 @@
-using DWinFormButton = DevComponents.DotNetBar.ButtonItem;
-using DWinFormCombo = DevComponents.DotNetBar.ComboBoxItem;
 using System.Windows.Forms;
 using System.Drawing;
 namespace Britetec.VidosLite.ConfigManager.Design

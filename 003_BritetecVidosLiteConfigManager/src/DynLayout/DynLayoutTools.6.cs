@@ -13,6 +13,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Enumerators = Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -12,7 +12,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-using CM7_3 = Britetec.VidosLite.ConfigManager.RcppTools.SectionVideoEncoder.ChangableModification;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -19,7 +19,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 
 using TargetMode = Britetec.VidosLite.ConfigManager.Controls.TargetMode;
 using DataType = Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data.DataType;
-using EDataFormat = Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data.EDataFormat;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;
-using ST = Britetec.VidosLite.ConfigManager.ServiceTask;
 using System.Linq;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

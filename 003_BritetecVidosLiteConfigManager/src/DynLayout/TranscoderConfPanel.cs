@@ -6,6 +6,7 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Remote
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
+using IxdalinStyle2018 = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

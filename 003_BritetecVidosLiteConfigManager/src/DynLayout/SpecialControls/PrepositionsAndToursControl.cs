@@ -5,6 +5,7 @@ using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Dialogs;
+using IxdalinStyle2018 = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

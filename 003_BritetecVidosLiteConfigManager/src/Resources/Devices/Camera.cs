@@ -20,6 +20,7 @@ using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.RcpPlus;
 using System.Drawing.Drawing2D;
 using System.Threading;
+using Enumerators = Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
@@ -228,9 +229,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     // On these platforms m_name is returned even when it is empty. There is no
                     // fallback to "Camera n".
-                    if ((m_device.Type != Enumerators.Devices.DeviceType.none && m_device.TypeInfo.Platform == Enumerators.Devices.DTPlatform.DivarAnalog) ||
-                        m_device.TypeInfo.Platform == Enumerators.Devices.DTPlatform.DivarAN3k5k || m_device.TypeInfo.Platform == Enumerators.Devices.DTPlatform.DiBos ||
-                        m_device.TypeInfo.Platform == Enumerators.Devices.DTPlatform.Onvif)
+                    if ((m_device.Type != Enumerators.Devices.DeviceType.none && m_device.TypeInfo.Platform == DTPlatform.DivarAnalog) ||
+                        m_device.TypeInfo.Platform == DTPlatform.DivarAN3k5k || m_device.TypeInfo.Platform == DTPlatform.DiBos ||
+                        m_device.TypeInfo.Platform == DTPlatform.Onvif)
                     {
                         return m_name;
                     }

@@ -2,6 +2,7 @@ using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using System;
 using System.Collections;
+using Enumerators = Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

@@ -264,7 +264,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 // The page filter is set before the selection is posted, so it is already in place
                 // when the selected devices' pages are built.
-                Controls.DynLayout.LogicDynTabControl.PageFilter = absoluteCID;
+                LogicDynTabControl.PageFilter = absoluteCID;
             }
 
             // Selection touches the UI, so it is marshalled onto the device manager's

@@ -10,7 +10,6 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Web;
 using System.Security;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Msg = Britetec.VidosLite.ConfigManager.SystemConfig.Abstractions.ConfigServiceMessages;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
 using System.Web.UI.WebControls;

@@ -1,5 +1,3 @@
-extern alias MainControl_golive;
-extern alias AnalyticWrapperPluginComponents;
 
 using System;
 using System.Collections;
@@ -15,9 +13,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Utility;
 using DEF = Britetec.VidosLite.ConfigManager.Configuration.DEF_InitialUI;
-using RetCode = Britetec.VidosLite.ConfigManager.Utility.RetCode;
-using FuncState = Britetec.VidosLite.ConfigManager.Utility.FunctionState;
-using ConfState = Britetec.VidosLite.ConfigManager.Configuration.FXConfiguration.State;
 using Britetec.RcpPlus;
 using Ixdalin.VideoSDK.Live;
 using static Britetec.VidosLite.ConfigManager.Controls.Navigation.PlayerNavigator;

@@ -124,7 +124,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             foreach (Control c in m_content.Control.Controls)
             {
                // Labels do not take focus, so they are left out of the tab order.
-               if (c is Label)
+               if (c is System.Windows.Forms.Label)
                   continue;
 
                c.TabStop = true;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Design;
+using ToolStripButton = Britetec.VidosLite.ConfigManager.Design.ToolStripButton;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

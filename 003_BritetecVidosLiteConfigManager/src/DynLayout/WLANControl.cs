@@ -15,6 +15,7 @@ using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Britetec.VidosLite.ConfigManager.VdnAppearance;
+using Appearance = Britetec.VidosLite.ConfigManager.VdnAppearance.Appearance;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 
 using Britetec.VidosLite.ConfigManager.VdnAppearance;
+using Appearance = Britetec.VidosLite.ConfigManager.VdnAppearance.Appearance;
 
 namespace Britetec.Forms
 {

@@ -15,6 +15,7 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;
 using Britetec.Forms;
+using ImageButton = Britetec.Forms.ImageButton;
 using Britetec.VidosLite.ConfigManager.Controls;
 using System.Linq;
 using System;

@@ -8,6 +8,7 @@ using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.LunItem;
 using Britetec.VidosLite.ConfigManager.Resources;
+using LunType = Britetec.VidosLite.ConfigManager.Utility.JobInformation.LunType;
 
 namespace Ixdalin.StoreManagerUI.Storage
 {

@@ -9,6 +9,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
+using LunType = Britetec.VidosLite.ConfigManager.Utility.JobInformation.LunType;
 
 namespace Ixdalin.StoreManagerUI.Storage
 {

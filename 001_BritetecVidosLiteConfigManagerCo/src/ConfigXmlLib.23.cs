@@ -5,7 +5,7 @@ using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {
-public class ConfigXmlLib : ConfigXmlLibBase
+public partial class ConfigXmlLib : ConfigXmlLibBase
 {
 
 void HK_31E29017EEA7A1ADB3C21345246625D333CC9B51__OnValuesReceived()

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Garnerex.DormeTra.ConfigManager;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
-	public class ConfigXmlLib : ConfigXmlLibBase {
+	public partial class ConfigXmlLib : ConfigXmlLibBase {
 		#region Hook code (Do not change!)
 		// Hook Entry Points
 

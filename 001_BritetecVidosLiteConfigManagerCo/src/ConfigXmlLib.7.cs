@@ -4,7 +4,7 @@ using Britetec.VidosLite.Utils;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {
-    public class ConfigXmlLib : ConfigXmlLibBase
+    public partial class ConfigXmlLib : ConfigXmlLibBase
     {
         /// <param name="state">"ON", "OFF" or empty (default)</param>
         private void HK_4601498C11F0CAD21441CA1908E242563ECC20BF__UpdateLock(string state)

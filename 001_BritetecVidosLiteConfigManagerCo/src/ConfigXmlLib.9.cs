@@ -1,7 +1,3 @@
-using Garnerex.Core.Data;
-using Garnerex.Core.ServerClientFramework;
-using Garnerex.Data.Definition;
-using Garnerex.DataAccess.Xml;
 using Garnerex.DormeTra.ConfigManager;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
-	public class ConfigXmlLib : ConfigXmlLibBase {
+	public partial class ConfigXmlLib : ConfigXmlLibBase {
 		public override string Signature { get { return "79F289B5EE73DF408EE28C584140F7BC83064752"; } }
 
 		public ConfigXmlLib() {

@@ -12,10 +12,10 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using StorageManagement = Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
+    using StorageManagement = Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
     public class CmSDCardStatus : DynControlManager<object>
     {
         private static ClassInfo m_classInfo;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Timers;
 using System.Windows.Forms;
-using FlatTabControl.FlatTabControl.TabPages;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;

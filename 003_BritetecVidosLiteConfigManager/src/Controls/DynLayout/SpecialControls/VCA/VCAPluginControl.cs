@@ -25,8 +25,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 {
 	public class VCAPluginControl : UserControl
 	{
-		public static int PluginDefaultPropertyPanelHeight = (int)(570.4f * Scale.WinScale);
-		public static int PluginDefaultPropertyPanelWidth = (int)(315f * Scale.WinScale);
+		public static int PluginDefaultPropertyPanelHeight = (int)(570.4f * Design.IxdalinStyle2018.Scale.WinScale);
+		public static int PluginDefaultPropertyPanelWidth = (int)(315f * Design.IxdalinStyle2018.Scale.WinScale);
 
 		static string[] locationParameterArray = { "X", "Y", "Z" };
 		static HashSet<string> locationParameter = new HashSet<string>(locationParameterArray);

@@ -4,7 +4,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Settings;
-using static Britetec.VidosLite.ConfigManager.Api.FeatureSet.Util.ValueMap;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -1,6 +1,5 @@
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    using Controls.TableLayoutPanel;
     using System.Windows.Forms;
 
     /// <summary>

@@ -88,7 +88,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
                 {
                     Credentials = null,
                     PreAuthenticate = false,
-                    Proxy = ProxyConfig.Instance.ProxyMode == ProxyMode.None ? null : ProxyConfig.Instance.Proxy
+                    Proxy = ProxyConfig.Instance.ProxyMode == ProxyConfig.ProxyModes.Off ? null : ProxyConfig.Instance.Proxy
                 };
                 return new HttpClient(handler);
             };

@@ -10,7 +10,6 @@ using System.Resources;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Drawing;
-using static Britetec.VidosLite.ConfigManager.Resources.IO.MacroManagement;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;

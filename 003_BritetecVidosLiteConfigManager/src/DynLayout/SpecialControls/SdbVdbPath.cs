@@ -84,7 +84,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         // If checking the target fails, the save stops before the setting is
                         // changed and no value-saved event is sent.
                         TopMostMessageBox.Show(ex.Message, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        m_parent.SetStatus(ControlStatus.Error, "Cannon access file", null);
+                        m_parent.SetStatus(Design.IxdalinStyle2018.ControlStatus.Error, "Cannon access file", null);
                         return;
                     }
                     

@@ -16,7 +16,7 @@ using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost;
-using static Britetec.VidosLite.ConfigManager.DBControls.NSTreeListView;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.NSTreeListView;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

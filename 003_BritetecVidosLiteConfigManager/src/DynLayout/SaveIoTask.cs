@@ -227,7 +227,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_tabPage.DynTabControl.Enabled = false;
             }
 
-            Util.Logger.LogInfo("Save values.");
+            Britetec.Util.Logger.LogInfo("Save values.");
 
             ExecuteGeneratedMethodResult res = null;
 

@@ -98,9 +98,9 @@ public class PolicyInfo : UserControl
     {
         InitializeComponent();
 
-        DynLayout.DynImageButton.TryGetIxdalinIcon("ok_16x16.png", out OKImage);
-        DynLayout.DynImageButton.TryGetIxdalinIcon("ok_gray16x16.png", out OKGrayImage);
-        DynLayout.DynImageButton.TryGetIxdalinIcon("StateErrorRed_24", out ErrorImage);
+        Britetec.VidosLite.ConfigManager.DynLayout.DynImageButton.TryGetIxdalinIcon("ok_16x16.png", out OKImage);
+        Britetec.VidosLite.ConfigManager.DynLayout.DynImageButton.TryGetIxdalinIcon("ok_gray16x16.png", out OKGrayImage);
+        Britetec.VidosLite.ConfigManager.DynLayout.DynImageButton.TryGetIxdalinIcon("StateErrorRed_24", out ErrorImage);
         this.minlen = minlen;
         // Owner-drawn and double buffered; ResizeRedraw makes the wrapped text re-layout on every
         // resize.

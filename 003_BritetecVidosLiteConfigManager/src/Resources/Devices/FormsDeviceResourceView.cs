@@ -501,7 +501,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             TaskFactory.Instance.Factory.StartNew(() =>
             {
-                Britetec.VidosLite.ConfigManager.RcppTools.NetworkScanRcpPlusDevices.Scan();
+                NetworkScanRcpPlusDevices.Scan();
             });
             
         }

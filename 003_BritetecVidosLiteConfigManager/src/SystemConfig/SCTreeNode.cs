@@ -7,7 +7,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
-using static Britetec.VidosLite.ConfigManager.Resources.CmResources;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {

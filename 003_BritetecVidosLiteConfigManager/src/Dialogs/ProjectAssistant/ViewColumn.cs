@@ -1,15 +1,12 @@
-using Britetec.DevCon.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Windows.Forms;
-using static Britetec.VidosLite.ConfigManager.Controls.FormsMinimizedWindow;
 using Britetec.VidosLite.ConfigManager.Collections;
 using System.Diagnostics.CodeAnalysis;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.DevCon.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Controls.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;

@@ -1,7 +1,4 @@
 using Ixdalin.VideoSDK.Device;
-using Britetec.DevCon.ConfigManager.Controls.Forms;
-using Britetec.DevCon.ConfigManager.Managers;
-using Britetec.DevCon.ConfigManager.Resources.Device.ActiveXBridge;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
@@ -18,11 +15,8 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Management;
 using System.Diagnostics.CodeAnalysis;
-using Britetec.DevCon.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using DevComponents.DotNetBar;
-using Britetec.DevCon.ConfigManager.Controls.Forms.WPFControls.DynLayout;
-using Britetec.DevCon.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using static GCA.Rcpp.XmlConstants;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

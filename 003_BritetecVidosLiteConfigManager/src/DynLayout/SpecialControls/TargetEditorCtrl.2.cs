@@ -8,7 +8,6 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Target
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using static Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TargetConfigCtrl.TargetConfigEvents;
 using Button = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.Button;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -16,7 +16,6 @@ using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Icons.Points;
 using DeviceType = Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

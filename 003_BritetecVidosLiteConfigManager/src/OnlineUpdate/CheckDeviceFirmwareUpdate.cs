@@ -135,7 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
             // response is pending sees CheckRunning and returns.
             Status = CheckUpdateStatus.CheckRunning;
             if (m_httpClient == null)
-                m_httpClient = new AdvHttpClient(new NetworkCredential(), new CertificateValidation(CertificateValidation.ValidateStrictMode), false);
+                m_httpClient = new AdvHttpClient(new NetworkCredential(), new CertificateValidation(ValidateStrictMode), false);
 
             m_httpClient.GetAsync(ServerURL + ServerIndexPath, OnResponse);
         }

@@ -207,9 +207,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             {
                 chain.ChainPolicy.ExtraStore.AddRange(TrustedCACerts.ToArray());
             }
-            if (CertificateInfo.Certificate != null)
+            if (MicroCA.CertificateInfo.Certificate != null)
             {
-                chain.ChainPolicy.ExtraStore.Add(CertificateInfo.Certificate);
+                chain.ChainPolicy.ExtraStore.Add(MicroCA.CertificateInfo.Certificate);
             }
             return chain;
         }
@@ -225,9 +225,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 chain.ChainPolicy.ExtraStore.AddRange(chainOfCertficates.ToArray());
             }
 
-            if (CertificateInfo.Certificate != null)
+            if (MicroCA.CertificateInfo.Certificate != null)
             {
-                chain.ChainPolicy.ExtraStore.Add(CertificateInfo.Certificate);
+                chain.ChainPolicy.ExtraStore.Add(MicroCA.CertificateInfo.Certificate);
             }
             chain.ChainPolicy.VerificationTime = DateTime.Now;
             chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 0, 3);
@@ -1077,7 +1077,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 // Ignore Untrusted root if we are validating against our own CA
                 if (certificateVerificationLevel == X509CertificateVerification.IssuedByThisCA)
                 {
-                    return RootMatching(chain, CertificateInfo.Certificate);
+                    return RootMatching(chain, MicroCA.CertificateInfo.Certificate);
                 } else if (certificateVerificationLevel <  X509CertificateVerification.Trusted)
                     {
                         return true;

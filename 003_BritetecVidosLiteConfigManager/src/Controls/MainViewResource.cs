@@ -15,10 +15,6 @@ using Britetec.VidosLite.ConfigManager.Resources.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.SystemManager;
-using Britetec.VidosLite.ConfigManager.SystemManager.Sql;
-using Britetec.VidosLite.ConfigManager.SystemManager.Xml;
-using Britetec.VidosLite.ConfigManager.SystemConfig.Xml;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
@@ -572,7 +568,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                                         ? resource.CurrentISystemConfig.ID
                                         : string.Empty;
 
-            GlobalState.Instance.MainWindow.TryGetGridView(out GridView.GridView gridView);
+            GlobalState.Instance.MainWindow.TryGetGridView(out Britetec.VidosLite.ConfigManager.DynLayout.GridView.GridView gridView);
                        
             // Save current selected target
             if (Config.GetBoolValue(Config.ConfigFile.AppConfig, RestoreLastSelected, false))

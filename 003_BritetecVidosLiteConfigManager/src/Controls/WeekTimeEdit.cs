@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.RcppTools;
+using IxdalinStyle2018 = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
@@ -752,7 +753,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
       else
       {
         if (label.Text != labelText)
-          label.Text = DynLayout.Translations.Multiple;
+          label.Text = Britetec.VidosLite.ConfigManager.DynLayout.Translations.Multiple;
       }
     }
 

@@ -3,8 +3,6 @@ using System.Linq;
 
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
-using Britetec.VidosLite.ConfigManager.Shared.Utility;
-using Britetec.VidosLite.ConfigManager.Shared.DynLayout;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
@@ -13,8 +11,6 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Globalization;
-using Britetec.VidosLite.ConfigManager.Interfaces;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Resources;

@@ -8,8 +8,6 @@ using Ixdalin.VideoSDK.CameoLib;
 using Ixdalin.VideoSDK.Live;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigEncoding.ASN;
-using Britetec.VidosLite.ConfigManager.Controls.Forms.LiveVideo;
 using Britetec.VidosLite.ConfigManager.HttpServer.Exceptions;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -5,14 +5,9 @@ using System.Text;
 using System.Windows.Forms;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 using Britetec;
-using Britetec.VidosLite.ConfigManager.Api.CommConfig.Datatypes;
-using Britetec.VidosLite.ConfigManager.Config.Enumerators;
-using Britetec.VidosLite.ConfigManager.Config.Exceptions;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Resources.Features;
-using Britetec.VidosLite.ConfigManager.Resources.Types;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 

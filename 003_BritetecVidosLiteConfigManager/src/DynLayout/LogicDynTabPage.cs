@@ -23,10 +23,7 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Dlm;
-using Britetec.VidosLite.ConfigManager.Resources.CoreCommands;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Interface;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
@@ -63,7 +60,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public static readonly string AuditAttribute = "audit";
         public List<string> IoErrors;
 
-        protected Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PagePreLoader m_preLoader = new Util.PagePreLoader();
+        protected Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PagePreLoader m_preLoader = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PagePreLoader();
 
         //association between <CID,controlName> and list of groups/controls
         protected Dictionary<ReferenceInfo, List<Reference>> m_controlsReferences =

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.Logger;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
@@ -17,8 +16,6 @@ using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Icons.Points;
-using Britetec.VidosLite.ConfigManager.Grouping.IscsiGroup;
 using DeviceType = Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
@@ -2224,7 +2221,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_fwVersionBe560 = RcppTools.RcppUtil.IsDeviceFirmwareVersion(device, ">=", 0x560u);
 
             #region IPv4 Address - For Logic
-            if (m_device.URL.IPVersion == UrlUtil.IPVersion.IPv4)
+            if (m_device.URL.IPVersion == RcppTools.Url.IPVersionEn.IPv4)
             {
                 string ipv4 = "";
                 RcppTools.RcpPlusValue rValue = device.GetDeviceValue(DEVICE_IP_VALUE);

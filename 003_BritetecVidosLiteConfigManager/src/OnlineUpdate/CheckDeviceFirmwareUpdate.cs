@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using static DeviceFirmwareXmlParser;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 using Britetec.VidosLite.ConfigManager.Logging;
 using System.Security.Cryptography;
 using EventArgs = System.EventArgs;
@@ -135,7 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
             // response is pending sees CheckRunning and returns.
             Status = CheckUpdateStatus.CheckRunning;
             if (m_httpClient == null)
-                m_httpClient = new AdvHttpClient(new NetworkCredential(), new CertificateValidation(CertificateValidation.ValidateStrictMode), false);
+                m_httpClient = new AdvHttpClient(new NetworkCredential(), new CertificateValidation(ValidateStrictMode), false);
 
             m_httpClient.GetAsync(ServerURL + ServerIndexPath, OnResponse);
         }

@@ -12,20 +12,14 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
-using Britetec.VidosLite.ConfigManager.ConstDefines;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.Users;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using System.IO;
-using Britetec.VidosLite.ConfigManager.Logs;
-using Britetec.VidosLite.ConfigManager.Dialogs.DevicePropertyDialog.MetaData;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Application.Forms;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes;
-using Britetec.VidosLite.ConfigManager.Tasks.Abstractions;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository
 {

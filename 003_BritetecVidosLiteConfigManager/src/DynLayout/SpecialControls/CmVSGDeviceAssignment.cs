@@ -7,12 +7,12 @@ using System.Linq;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Net.OnvifDevice2;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Utility;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -6,14 +6,10 @@ using System.ComponentModel;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Resources.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.TargetTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.MetaData;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.PropGrid;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
@@ -1070,7 +1066,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_parent.LoadValues();
         }
 
-        private void OnOutputOptionTypeChanged(DynLayoutDefs.IDynControl idc)
+        private void OnOutputOptionTypeChanged(IDynControl idc)
         {
             if (m_init)
             {
@@ -1079,7 +1075,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SaveOutputOptionType();
         }
 
-        private void OnOutputOptionDataChanged(DynLayoutDefs.IDynControl idc)
+        private void OnOutputOptionDataChanged(IDynControl idc)
         {
             if (m_init)
             {
@@ -1088,7 +1084,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SaveOutputOptionData();
         }
 
-        private void OnOutputOptionDataAuxChanged(DynLayoutDefs.IDynControl idc) // used by slider and m_comboBoxOutputOptionDataAux
+        private void OnOutputOptionDataAuxChanged(IDynControl idc) // used by slider and m_comboBoxOutputOptionDataAux
         {
             if (m_init)
             {
@@ -1097,7 +1093,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SaveOutputOptionDataAux();
         }
 
-        private void OnRelaisNameChanged(DynLayoutDefs.IDynControl idc)
+        private void OnRelaisNameChanged(IDynControl idc)
         {
             if (m_init)
             {

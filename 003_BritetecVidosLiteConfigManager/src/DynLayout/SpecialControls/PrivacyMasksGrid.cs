@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Britetec.Controls;
-using Britetec.Controls.Dialogs;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -17,7 +16,6 @@ using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Utility;
 
-using Vidos.Controls.VidosMaskEditorBox.Other;
 using System.Management;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -7,14 +7,12 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 	using System.Threading.Tasks;
 	using System.Windows.Forms;
 	using Ixdalin.StoreManagerUI;
-	using Ixdalin.StoreManagerUI.Storage.VrmDb;
-	using Config;
+	using static Ixdalin.StoreManagerUI.Storage.VrmDb;
+	using static Config;
 	using Britetec.Util;
-	using Britetec.VidosLite.ConfigManager.Components.Iscsi;
 	using Britetec.VidosLite.ConfigManager.Components.NetApp;
 	using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 	using Britetec.VidosLite.ConfigManager.DynLayout;
-	using Britetec.VidosLite.ConfigManager.LicenseState;
 	using Britetec.VidosLite.ConfigManager.Resources.Devices;
 	using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 	using Britetec.VidosLite.ConfigManager.SystemConfig;

@@ -3,15 +3,11 @@ using System.Linq;
 using System.Drawing;
 
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-using Garnerex.RcppTools.DataModel;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Attributes;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.FormControls;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.TCS;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 

@@ -792,10 +792,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         string Protocol { get; }
         void LoadValue(IDynControl dynControl, IIoTarget ioTarget);
-        void LoadValue(string id, ValueOptions vo, IIoTarget ioTarget, IDynControl dynControl = null);
+        void LoadValue(string id, ValueOptions vo, IIoTarget ioTarget = null, IDynControl dynControl = null);
         void SaveValue(object val, IDynControl dynControl);
         void SaveValue(object val, IDynControl dynControl, IIoTarget ioTarget);
-        void SaveValue(object val, string id, ValueOptions vo, IIoTarget ioTarget, IDynControl dynControl = null);
+        void SaveValue(object val, string id, ValueOptions vo, IIoTarget ioTarget = null, IDynControl dynControl = null);
         void Flush();
         /// <summary>
         /// Timeout used for an IO task, chosen by the control's sID.

@@ -10,6 +10,7 @@ using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Settings;
+using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Onvif.OnvifEventManager;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -839,6 +839,13 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
     public class ConfCertificateUsage : IValueView, IReflectionAware
     {
+        /// <summary>Tags of the certificate usage payload, as ConfTagCollection.AddTag takes them.</summary>
+        public static class ConfTags
+        {
+            public const ushort ID = (ushort)ConfCertificateUsageTagEn.CertUsageID;
+            public const ushort CertificateKeyLabel = (ushort)ConfCertificateUsageTagEn.CertificateKeyLabel;
+        }
+
         private uint m_certUsageID;
         private List<string> m_certificateKeyLabel = new List<string>();
 

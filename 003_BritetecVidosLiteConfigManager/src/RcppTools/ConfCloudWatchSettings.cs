@@ -38,7 +38,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             Region = 11,
             Streamname = 14,
             Group = 16,
-            Enable = 17
+            Enable = 17,
+            Access_Key = AccessKey,
+            Access_Key_Secret = AccessKeySecret
         }
 
         public ConfCloudWatchSettings(byte[] data) : base(data) { }

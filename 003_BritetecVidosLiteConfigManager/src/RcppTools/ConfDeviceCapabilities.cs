@@ -606,7 +606,16 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             /// <summary>
             /// <para> VCA_OVERLAY_PERSONS</para>
             /// </summary>
-            Persons = 0x20
+            Persons = 0x20,
+            FullAnonymization = 0x40,
+            FaceAnonymization = 0x80,
+            NONE = 0x0,
+            ON = On,
+            PIXEL_BLOCK = PrivacyMode,
+            VEHICLE_ANONYMIZATION = Vehicles,
+            PEOPLE_ANONYMIZATION = Persons,
+            FULL_ANONYMIZATION = FullAnonymization,
+            FACE_ANONYMIZATION = FaceAnonymization
         }
 
         /// <summary>

@@ -19,6 +19,17 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     /// </summary>
     public class RcpPlusValue
     {
+        /// <summary>Tag codes (the upper half of the opcode) of the values that are looked up by tag.</summary>
+        public enum RcppTagCodeEnum : ushort
+        {
+            CAM_ETH1_LINK_STATUS = (ushort)((uint)OpCode.CAM_ETH1_LINK_STATUS >> 16),
+            CAM_WLAN_OPERATING_MODE = (ushort)((uint)OpCode.CAM_WLAN_OPERATING_MODE >> 16),
+            CAM_WLAN_REGION_CODE = (ushort)((uint)OpCode.CAM_WLAN_REGION_CODE >> 16),
+            CAM_WLAN_SSID = (ushort)((uint)OpCode.CAM_WLAN_SSID >> 16),
+            CAM_WLAN_WPA_PSK = (ushort)((uint)OpCode.CAM_WLAN_WPA_PSK >> 16),
+            CAM_WLAN_RX_RAMP_CONTROL_CTRL_INFO = (ushort)((uint)OpCode.CTRL_CAM_WLAN_RX_RAMP_CONTROL_CTRL_REQ >> 16),
+        }
+
         static string s_rcppProt = "rcpp:";
         static char s_rcppN = 'n';
         static uint s_maxDesc = 64;

@@ -245,7 +245,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         Ipv4SubnetMask = 0x02,
         Ipv4Gateway = 0x04,
         Ipv6Address = 0x08,
-        Ipv6Gateway = 0x10
+        Ipv6Gateway = 0x10,
+        IPV4_ADDRESS = Ipv4Address,
+        IPV4_SUBNETMASK = Ipv4SubnetMask,
+        IPV4_GATEWAY = Ipv4Gateway,
+        IPV4_ADDR_SUBNET_AND_GATEWAY = Ipv4Address | Ipv4SubnetMask | Ipv4Gateway
     }
 
     #region VSConnectConstants

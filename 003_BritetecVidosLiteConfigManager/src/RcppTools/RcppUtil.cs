@@ -21,6 +21,17 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     public class RcppUtil
     {
+        // Firmware versions as the devices report them (0x0300 is 3.00)
+        public const uint VIPX_FW_VER_768 = 768;
+        public const uint VIPX_FW_VER_880 = 880;
+        public const uint VIPX_FW_VER_1600 = 1600;
+        public const uint VIPX_FW_VER_1888 = 1888;
+
+        public enum RcppIDVersionMajorMinor : uint
+        {
+            V551 = 0x0551
+        }
+
         private static object m_lock                        = new object();
         private static uint   m_sessionID                   = 0;
 

@@ -15,6 +15,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     /// </summary>
     public class RecordingManager : IDisposable, IMessageConsumer
     {
+        public const OpCode RTP_RMNG_MODE_READ = (OpCode)0x0A890130;
+        public const OpCode RTP_RMNG_MODE_WRITE = (OpCode)0x0A890131;
+        public const OpCode RTP_FS_SPAN = RcppOpCodes.CONF_FORMAT_FS_SPAN_r;
 
         private RecordingManagerRecording[] m_recording;
         private int m_recordingCount;

@@ -14,7 +14,41 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
         sl = 0x06,
         a = 0x07,
         @as = 0x08,
-        al = 0x09
+        al = 0x09,
+        auto = 0x0A,
+        StringArray = 0x0B,
+
+        // The same types under the names the callers use
+        UInt16 = us,
+        ushort16 = us,
+        UShortConst = us,
+        sInt16 = ss,
+        Int16 = ss,
+        sshort16 = ss,
+        ShortConst = ss,
+        UInt8 = uc,
+        uchar = uc,
+        String = s,
+        cstring = s,
+        StringValue = s,
+        UInt32 = ul,
+        ulong32 = ul,
+        UIntConst = ul,
+        sInt32 = sl,
+        Int32 = sl,
+        slong32 = sl,
+        IntConst = sl,
+        Array = a,
+        vectoroct = a,
+        OctetValue = a,
+        ByteRaw = a,
+        ArrayShort = @as,
+        vectorshort = @as,
+        UInt16Array = @as,
+        NumberArray = @as,
+        ArrayLong = al,
+        vectorlong = al,
+        UInt32Array = al
     }
 
     public enum BiComDeviceType
@@ -149,6 +183,31 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
 
         // unknown device type
         Unknown = 0xFF,
+        Undefined = 0x00,
+
+        // The first and last id of the VG4 AutoDome family (0x03xx to 0x05xx)
+        AutoDomeGen4 = VG4AutoDome,
+        AutoDome7000Gen4 = 0x05FF,
+
+        // Types the callers tell apart whose ids are not known: free ids
+        AR633DM3 = 0x7F01,
+        AR633DM3_5 = 0x7F02,
+        AR633DM4 = 0x7F03,
+        AR633DM4_5 = 0x7F04,
+        ARHD3400DM2 = 0x7F05,
+        ARHD3400DM2_5 = 0x7F06,
+        ARHD3400DM3 = 0x7F07,
+        ARHD3400DM3_5 = 0x7F08,
+        FLEXIDOMEHDDM2 = 0x7F09,
+        FLEXIDOMEHDDM2_5 = 0x7F0A,
+        FLEXIDOMEHDDM3 = 0x7F0B,
+        FLEXIDOMEHDDM3_5 = 0x7F0C,
+        BIC_DEVICE_ALARM_TRACE_VIP_10 = 0x7F0D,
+        BIC_DEVICE_CLASS_6_VIP_10 = 0x7F0E,
+        BIC_DEVICE_CLASS_8_VIP_10 = 0x7F0F,
+        BIC_DEVICE_MEDIA_PORTAL_VIP_10 = 0x7F10,
+        LantronixXPort = 0x7F11,
+        LantroniDevicePort = 0x7F12,
     }
 
     /// <summary>

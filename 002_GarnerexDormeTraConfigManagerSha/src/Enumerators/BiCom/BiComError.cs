@@ -18,5 +18,8 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
         RcpPlusWriteError = 0xF0,
         RepositoryReadFailed = 0xF1,
         RepositoryWriteFailed = 0xF2,
+        IllegalObjectID = IllegalObjectId,
+        IllegalMemberID = IllegalMemberId,
+        OsdActive = OSDActive,
     }
 }

@@ -15,5 +15,6 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
 
         Intern = 0x16,
         Factory = 0x18,
+        Analytics = VCA,
     }
 }

@@ -25,5 +25,17 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
 
         CMCApp = 9,
         CMCBoot = 10,
+
+        ActiveComponent = CurrentActiveSubcomp,
+        SysCtrl = SystemController,
+        SysCtrlBootLoader = SystemCBootloader,
+        Cam = Camera,
+        Fpga = FPGA,
+        ExtComm = ExtCommunication,
+        LangLoader = LanguageLoader,
+        VcaApp = VCA,
+        VcaBootLoader = VCABootloader,
+        Cmc = CMCApp,
+        CmcBoot = CMCBoot,
     }
 }

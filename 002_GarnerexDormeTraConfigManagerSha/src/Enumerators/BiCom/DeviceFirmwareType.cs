@@ -7,6 +7,11 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
     {
         VIPX = 0,
         Ambarella = 1,
+        Rcpp = 2,
+        BiCom = 3,
+        BE560 = 4,
+        FW5 = Rcpp,
+        FW7 = BiCom,
     }
 
 }

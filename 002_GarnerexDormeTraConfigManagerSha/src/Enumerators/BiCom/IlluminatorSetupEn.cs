@@ -11,5 +11,9 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
         VisibleWhiteLightAvailable = 3,
         IRandVisibleWhiteLightAvailable = 4,
         ILx300lluminator = 5,
+        Illuminator850 = 6,
+        FixedIlluminator300 = 7,
+        VariableIlluminator300 = 8,
+        Ild0300 = ILx300lluminator,
     }
 }

@@ -10,5 +10,10 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
         ImagePipeFeatures = 0,
         ValuesRange = 1,
         TargetValue = 2,
+        Finished = 3,
+        Created = Off,
+        Begin = ImagePipeFeatures,
+        AllowedValues = ValuesRange,
+        CurrentValue = TargetValue,
     }
 }

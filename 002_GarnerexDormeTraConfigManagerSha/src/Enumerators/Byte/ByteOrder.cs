@@ -13,6 +13,13 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte
         /// <summary>
         /// Specifies the greater significant byte ordering before the less significant byte.
         /// </summary>
-        BigEndian
+        BigEndian,
+
+        Unknown,
+        MSB_First = BigEndian,
+        MSByte_First = BigEndian,
+        Msb2Lsb = BigEndian,
+        HiLoByte = BigEndian,
+        MfOrder4321 = BigEndian
     }
 }

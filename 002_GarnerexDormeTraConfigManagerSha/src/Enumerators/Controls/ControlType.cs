@@ -7,6 +7,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Controls
         /// </summary>
         None = 0x00,
         DataGridViewRow,
-        ListViewItem
+        ListViewItem,
+        ListView
     }
 }

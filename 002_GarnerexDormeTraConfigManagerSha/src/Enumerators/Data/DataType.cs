@@ -131,5 +131,31 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data
         /// User-defined data type.  A custom serializer might be needed when exchanging such elements.
         /// </summary>
         Custom,
+
+        ListOfUInt8Values,
+
+        // The same types under the names the callers use
+        Boolean = Bool,
+        BOOL = Bool,
+        SINT8 = Int8,
+        UINT8 = UInt8,
+        SINT16 = Int16,
+        UINT16 = UInt16,
+        UWORD = UInt16,
+        SINT32 = Int32,
+        UINT32 = UInt32,
+        U32 = UInt32,
+        RCPP_UINT32 = UInt32,
+        DEG32 = Deg32,
+        UINT64 = UInt64,
+        STR = String,
+        STRING = String,
+        PString = String,
+        ASCII = String,
+        StringUTF8 = UTF8,
+        UnicodeString = UTF16BE,
+        STRUNICODE = Unicode,
+        IPADDRESS = IpAddress,
+        KeyValueArrayParser = Parser,
     }
 }

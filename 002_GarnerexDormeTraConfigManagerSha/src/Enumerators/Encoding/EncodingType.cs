@@ -25,6 +25,8 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Encoding
         /// <summary>
         /// Specifies ASCII encoding or code page.
         /// </summary>
-        Default
+        Default,
+
+        ASCII
     }
 }

@@ -21,6 +21,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         Locked     = 1 << 4,
         Multiple   = 1 << 5,
         Disabled   = 1 << 6,
+        Information = 1 << 7,
         
         /// <summary>
         /// Bit 7 is left unused, so Error sits at bit 8, value 256.
@@ -31,6 +32,13 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         /// 0xFF covers bits 0 to 7 only. Error (256) lies outside it, so masking with Any clears
         /// Error. For example, Error | Warning (258) &amp; Any gives Warning (2).
         /// </summary>
-        Any = 0xFF
+        Any = 0xFF,
+
+        None = Default,
+        NONE = Default,
+        Normal = Default,
+        Ok = Default,
+        OK = Default,
+        WarningMinor = Warning
     }
 }

@@ -164,7 +164,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         Available,
         Done,
         Error,
-        Aborted
+        Aborted,
+        Prepare = Inited,
+        Waiting = Running,
+        WaitingForReboot = Booting,
+        Complete = Done,
+        Finished = Done
     }
 
     public interface ITLS
@@ -578,7 +583,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     public enum PingProtocolEn
     {
         Default,
-        BiCom
+        BiCom,
+        Ping
     }
 
     /// <summary>
@@ -588,6 +594,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     [System.Flags]
     public enum DTProtocol : uint
     {
+        Unknown = 0x00,
         RcpPlus = 0x01,     // 0000 0001
         BiCom = 0x02,     // 0000 0010
         ESeries = 0x04     // 0000 0100
@@ -607,7 +614,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         Camera = 0x10,
         PTZ = 0x20,
         VCA = 0x40,
-        WLAN = 0x80
+        WLAN = 0x80,
+        None = 0,
+        Unknown = 0,
+        MaxValue = int.MaxValue
     }
 
     /// <summary>
@@ -640,7 +650,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     {
         Unreachable = 0x00,
         Online = 0x01,
-        Authenticated = 0x02
+        Authenticated = 0x02,
+        AuthenticationFailure = 0x03,
+        Unknown = Unreachable,
+        Undefined = Unreachable,
+        None = Unreachable,
+        Disconnected = Unreachable,
+        Active = Online,
+        Idle = Online,
+        Authorization = 0x04
     }
 
     /// <summary>
@@ -656,7 +674,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         DiBos,
         Gartevo,
         Onvif,
-        Iscsi
+        Iscsi,
+        LegacyDevice,
+        ISight,
+        Orion,
+        StreamServer,
+        Gen4Dome,
+        ALSeriesCamera
     }
 
     /// <summary>
@@ -669,14 +693,23 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         Loading,
         PartialComplete,
         LoadFailed,
-        Complete
+        Complete,
+        None = Off,
+        NotLoaded = Off,
+        Requested = Loading,
+        ReceivingInitialValues = Loading,
+        Received = Complete
     }
 
     public enum LoadInitialValuesMode
     {
         All,
         MissingValuesOnly,
-        NewDevicesOlny
+        NewDevicesOlny,
+        NewestValuesOnly,
+        LoadAllValues = All,
+        LoadMetadataAndUntilNowValues = MissingValuesOnly,
+        WholeDevice = All
     }
 
     /// <summary>
@@ -744,7 +777,36 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         Onvif = 2005,
         ISCSI = 2006,
         VRM = 2007,
-        DEC = 2008
+        DEC = 2008,
+        /// <summary>
+        /// Platforms that no device reports as a raw byte: CPPn takes 1000 + n as id.json does, the
+        /// others free values of their range.
+        /// </summary>
+        CPP1 = 1001,
+        CPP8 = 1008,
+        CPP9 = 1009,
+        CPP10 = 1010,
+        CPP11 = 1011,
+        CPP12 = 1012,
+        CPP17 = 1017,
+        CPP71 = 1071,
+        CPP9_CO = 1109,
+        CPP14_PTZ = 1114,
+        CPP14c = 1115,
+        CPP_PANO = 1120,
+        CPP_PANO_CO = 1121,
+        CPPLL32 = 1132,
+        Vip = 258,
+        ConferenceStation = 2009,
+        AndroidVisual5Client = 2010,
+        AndroidVisual5ARMClient = 2011,
+        AndroidVisual7Client = 2012,
+        AndroidVisual7ARMClient = 2013,
+        AndroidVisual8Client = 2014,
+        AndroidVisual9Client = 2015,
+        AndroidVisualPlayerX = 2016,
+        UnknownAndroidVisual = 2017,
+        Invalid = -1
     }
 
     /// <summary>

@@ -22,5 +22,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
             /// against 768 matches either bit.
             /// </summary>
             HdRecordingActive  =   HdRecordingActive1 | HdRecordingActive2,
+            None = 0,
+            ExternalControl = 1 << 4,
+            NotMultihostDevice = 1 << 5,
+            DCE_TargetsReadOnly = 1 << 6,
+            RecordingAutoActive = HdRecordingActive1,
+            RecordingMDActive = HdRecordingActive2,
+            Always = MultipleDevices | Protected | HdRecordingActive | ExternalControl | NotMultihostDevice | DCE_TargetsReadOnly,
         }
 }

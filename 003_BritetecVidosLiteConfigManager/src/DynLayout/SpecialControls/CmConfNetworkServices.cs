@@ -14,6 +14,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     /// </summary>
     public class CmConfNetworkServices : DynControlManager<object>
     {
+        /// <summary>CONF_NETWORK_SERVICES, read and write.</summary>
+        public class Codes
+        {
+            public const OpCode Id_DeviceAccessServices = (OpCode)0x0C620C30;
+            public const OpCode Id_DeviceAccessServices_Save = (OpCode)0x0C620C31;
+        }
+
         public class CIDs
         {
             public const string Label = "Label";

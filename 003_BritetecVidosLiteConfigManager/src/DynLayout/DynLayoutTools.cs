@@ -33,6 +33,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     /// </summary>
     public partial class DynLayoutTools
     {
+        public static string tr(string text)
+        {
+            return Translator.Translate("DynLayoutTools", text);
+        }
+
+        public static string tr(string context, string text)
+        {
+            return Translator.Translate(context, text);
+        }
+
         /// <summary>
         /// Set the exclude filter.
         /// </summary>

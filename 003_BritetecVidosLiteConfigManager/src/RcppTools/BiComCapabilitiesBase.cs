@@ -23,7 +23,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         protected static byte[] FixByteOrder(byte[] arr)
         {
-            return arr == null ? null : arr.Reverse().ToArray();
+            return arr == null ? null : Enumerable.Reverse(arr).ToArray();
         }
 
         /// <summary>The 4-bit field at the given shift (0 or 4) of byte index; 0 when the field was not sent.</summary>

@@ -20,6 +20,11 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {
     public class SystemConfigServer : SystemConfig
     {
+        private static string tr(string text)
+        {
+            return Translator.Translate("SystemConfigServer", text);
+        }
+
         RcppDevice m_device;
         VrmLicenseInformation m_vrmLicenseInformation = new VrmLicenseInformation();
         SystemDataServerClient m_server;

@@ -206,6 +206,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         string HWVersion { get; }
 
+        string Name { get; }
+
+        string MacAddress { get; }
+
+        string CTN { get; }
+
         bool StatusAvailable { get; }
 
         void SendPropertyChangedEvent(params DBControls.DBProperty[] properties);
@@ -226,6 +232,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         event Action<IDevice, string> valueMissingInCache;
 
         DeviceClassType DeviceClassType { get; }
+
+        string GUID { get; }
+
+        bool ReadOnly { get; }
 
         RcppDevice RcppDeviceClass { get; }
 

@@ -2313,6 +2313,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <param name="device"></param>
         /// <param name="devType"></param>
         /// <returns></returns>
+        public static bool ContainsDevicePlatform(ArrayList devices, string platformType)
+        {
+            return ContainsDevicePlatform(devices, new[] { platformType });
+        }
+
         public static bool ContainsDevicePlatform(ArrayList devices, string[] platformType)
         {
             if (devices.Count == 0) // no device

@@ -184,6 +184,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom
         // unknown device type
         Unknown = 0xFF,
         Undefined = 0x00,
+        ND = Unknown,
 
         // The first and last id of the VG4 AutoDome family (0x03xx to 0x05xx)
         AutoDomeGen4 = VG4AutoDome,

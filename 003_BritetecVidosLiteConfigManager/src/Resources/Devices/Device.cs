@@ -1,4 +1,5 @@
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Extensions;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions;
 using System;

@@ -646,7 +646,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         if (device.Unconfigured == false)
                             error = InitialPasswordNotSet;
                     }
-                    else if ((device.InitialValuesState != Device.InitialValuesStateEnum.NotStarted) &&
+                    else if ((device.InitialValuesState != InitialValuesState.Off) &&
                                 (device.Type != DeviceType.NONE) &&
                                 (device.Status == DeviceStatus.Online))
                         error = InvalidAuthentication;

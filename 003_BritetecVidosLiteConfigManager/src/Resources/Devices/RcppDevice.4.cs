@@ -841,7 +841,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             bool doBiComFrontendReading = true;
             // Only a Type of 0xFF keeps full loading; missing properties, or any other Type, mean
             // only missing values are read.
-            if (this.m_biComDeviceProperties is null || m_biComDeviceProperties.Type != 0xFF)
+            if (this.m_biComDeviceProperties is null || m_biComDeviceProperties.IntType != 0xFF)
             {
                 loadInitialValuesMode = LoadInitialValuesMode.MissingValuesOnly;
             }

@@ -197,8 +197,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return;
             // While a firmware update is between backup and finish, the device is not queried and
             // the event is raised at once.
-            if (FirmwareUpdate.State >= DeviceFirmwareUpdateState.BackupFirmware &&
-                FirmwareUpdate.State < DeviceFirmwareUpdateState.Finished)
+            if (FirmwareUpdate.State >= FirmwareUpdateState.BackupFirmware &&
+                FirmwareUpdate.State < FirmwareUpdateState.Finished)
             {
                 SendInitialValuesReceivedEvent();
                 return;

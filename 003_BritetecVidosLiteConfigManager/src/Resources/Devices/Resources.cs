@@ -166,6 +166,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         Error,
         Aborted,
         Prepare = Inited,
+        BackupFirmware = Inited,
         Waiting = Running,
         WaitingForReboot = Booting,
         Complete = Done,

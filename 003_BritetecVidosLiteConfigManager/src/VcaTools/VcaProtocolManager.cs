@@ -90,7 +90,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
 
             vo.CommandID = id;
 
-            foreach (var camera in ioTarget.Cameras)
+            foreach (Camera camera in ioTarget.Cameras)
             {
                 uint profile = 0;
                 // An ID needs more than 15 characters with 'p' at index 14 to carry an explicit

@@ -674,7 +674,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         public void OnValueSaved(IEnumerable<IDynControl> controls = null)      // This is to force an update
         {
-            foreach (var camera in SharedSettings.Targets.Cameras)
+            foreach (Camera camera in SharedSettings.Targets.Cameras)
             {
                 camera.VcaConfigReset();            // Device Cached Data must be updated!
             }

@@ -1089,7 +1089,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         if (scDevice.VariantID >= 0)
                         {
                             string device_type_GUI = null;
-                            new_dev.RcppDeviceClass.AddRcppValue((OpCode)0x0B070C30, 0, scDevice.TypesIDs, device_type_GUI, false);
+                            new_dev.RcppDeviceClass.AddRcppValue((OpCode)0x0B070C30, 0, scDevice.TypesIDs, null, false);
                         }
                         else
                         {

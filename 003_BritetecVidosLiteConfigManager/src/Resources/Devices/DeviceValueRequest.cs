@@ -36,6 +36,13 @@ public partial class DeviceValueRequest
     }
 
     /// <summary>
+    /// Marks what travels with a request besides its value; the device reads it by its type.
+    /// </summary>
+    public interface IAttachment
+    {
+    }
+
+    /// <summary>
     /// Lets a plain name-value map be sent as the request attachment.
     /// </summary>
     public class Parameters : Dictionary<string, string>, IAttachment

@@ -15,6 +15,7 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
+using ImagePipeType = System.UInt16;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

@@ -117,7 +117,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         ON,
         OFF,
         REC,
-        UNKNOWN
+        UNKNOWN,
+        NoLicense,
+        NoValidLicense,
+        LicenseIssue,
+        LicenseInvalid
     }
 
     public enum LedStatusEn : byte
@@ -208,7 +212,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     public enum RMAction
     {
         StartRecording,
-        StopRecording
+        StopRecording,
+        AutoStartRecording = StartRecording
     }
 
     #region Value Event

@@ -88,7 +88,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             Pool = 14,
             Site = 15,
             Locked = 16,
-            Error = 17
+            Error = 17,
+            MainCamera = Camera,
+            MainCameraPTZ = DomeCamera,
+            PTZCamera = DomeCamera
         }
 
         public delegate void StatusChangedEvent(IDevice device, DeviceStatus status);

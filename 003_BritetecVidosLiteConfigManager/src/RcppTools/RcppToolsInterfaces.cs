@@ -117,7 +117,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         ON,
         OFF,
         REC,
-        UNKNOWN
+        UNKNOWN,
+        NoLicense,
+        NoValidLicense,
+        LicenseIssue,
+        LicenseInvalid
     }
 
     public enum LedStatusEn : byte
@@ -208,7 +212,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     public enum RMAction
     {
         StartRecording,
-        StopRecording
+        StopRecording,
+        AutoStartRecording = StartRecording
     }
 
     #region Value Event
@@ -245,7 +250,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         Ipv4SubnetMask = 0x02,
         Ipv4Gateway = 0x04,
         Ipv6Address = 0x08,
-        Ipv6Gateway = 0x10
+        Ipv6Gateway = 0x10,
+        IPV4_ADDRESS = Ipv4Address,
+        IPV4_SUBNETMASK = Ipv4SubnetMask,
+        IPV4_GATEWAY = Ipv4Gateway,
+        IPV4_ADDR_SUBNET_AND_GATEWAY = Ipv4Address | Ipv4SubnetMask | Ipv4Gateway
     }
 
     #region VSConnectConstants

@@ -87,7 +87,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             Pool = 14,
             Site = 15,
             Locked = 16,
-            Error = 17
+            Error = 17,
+            MainCamera = Camera,
+            MainCameraPTZ = DomeCamera,
+            PTZCamera = DomeCamera
         }
 
         public delegate void StatusChangedEvent(IDevice device, DeviceStatus status);
@@ -1088,7 +1091,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         if (scDevice.VariantID >= 0)
                         {
                             string device_type_GUI = null;
-                            new_dev.RcppDeviceClass.AddRcppValue((OpCode)0x0B070C30, 0, scDevice.TypesIDs, device_type_GUI, false);
+                            new_dev.RcppDeviceClass.AddRcppValue((OpCode)0x0B070C30, 0, scDevice.TypesIDs, null, false);
                         }
                         else
                         {

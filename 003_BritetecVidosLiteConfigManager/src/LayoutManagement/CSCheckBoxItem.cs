@@ -1,6 +1,4 @@
 using System.Xml.Serialization;
-using Britetec.VidosLite.ConfigManager.Forms.Controls.Checkboxes;
-using Britetec.VidosLite.ConfigManager.OnScreenControls;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.LayoutManagement

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Xml.Serialization;
-using Britetec.VidosLite.ConfigManager.OnScreenControls;
 using Britetec.VidosLite.ConfigManager.Utility;
 namespace Britetec.VidosLite.ConfigManager.LayoutManagement
 {

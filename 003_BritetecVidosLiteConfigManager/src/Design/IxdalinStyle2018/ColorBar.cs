@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.VdnAppearance;
+using Appearance = Britetec.VidosLite.ConfigManager.VdnAppearance.Appearance;
 
 namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 {

@@ -94,7 +94,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             if( width != 0 && height != 0 )
                 {
                 resizedImage = new Bitmap(width, height);
-                resizedImage.SetResolution(WinUtil.ScreenPPI, WinUtil.ScreenPPI);
+                resizedImage.SetResolution((float)WinUtil.ScreenPPI, (float)WinUtil.ScreenPPI);
                 using( Graphics g = Graphics.FromImage(resizedImage) )
                     {
                     g.CompositingMode = CompositingMode.SourceCopy;
@@ -116,7 +116,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             if( width != 0 && height != 0 )
                 {
                 resizedImage = new Bitmap(width, height);
-                resizedImage.SetResolution(WinUtil.ScreenPPI, WinUtil.ScreenPPI);
+                resizedImage.SetResolution((float)WinUtil.ScreenPPI, (float)WinUtil.ScreenPPI);
                 using( Graphics g = Graphics.FromImage(resizedImage) )
                     {
                     g.CompositingMode = CompositingMode.SourceCopy;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Entities;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 
 namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
@@ -592,7 +591,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             public Color Color;
             public BorderStyle Style;
             public int Radius;
-            public BorderInfo(BorderStyle style, Color color, int size, int radius = 0)
+            public BorderInfo(BorderStyle style, Color color, int size = 1, int radius = 0)
                 {
                 Size = size;
                 Style = style;

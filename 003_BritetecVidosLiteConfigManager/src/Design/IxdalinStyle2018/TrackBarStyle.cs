@@ -9,7 +9,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
     public class TrackBarStyle : IxdalinStyle
     {
         public float LineHeight = WinUtil.LU(2); // Line _height of _progress line
-        public float PaddingLR = WinUtil.REM_0_75;
+        public int PaddingLR = WinUtil.REM_0_75;
         public float MarkerSize = WinUtil.REM_1_5; // Size of _thumb/_marker
         public float ReactPrimeTrackHeight = WinUtil.LU(3);
         public float ReactPrimeHandleSize = WinUtil.REM_1_25;

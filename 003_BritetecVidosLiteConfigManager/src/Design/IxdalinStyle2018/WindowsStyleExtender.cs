@@ -7,6 +7,8 @@ using System.Drawing;
 
 namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 {
+    using ToolStrip = System.Windows.Forms.ToolStrip;
+
     /// <summary>
     /// Colour table handed to the base of all three renderers; it only takes effect where they fall
     /// back to base drawing. Border and content panel are transparent so the renderers' own fills

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using TextBox = System.Windows.Forms.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager
 {

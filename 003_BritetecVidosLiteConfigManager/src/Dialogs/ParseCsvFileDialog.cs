@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Britetec;
 using Britetec.Controls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Utility;
 

@@ -3,6 +3,9 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using CheckBox = System.Windows.Forms.CheckBox;
+using Label = System.Windows.Forms.Label;
+using TextBox = System.Windows.Forms.TextBox;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Logging;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

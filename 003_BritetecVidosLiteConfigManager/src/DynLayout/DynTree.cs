@@ -8,6 +8,7 @@ using DevComponents.Editors;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using DevComponents.AdvTree;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
 using Britetec.VidosLite.ConfigManager.Controls.Web;
 

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Design.Widgets;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

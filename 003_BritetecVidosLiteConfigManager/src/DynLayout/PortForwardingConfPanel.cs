@@ -4,6 +4,8 @@ using System.Drawing;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.RemoteVideoDevice;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
+using TextBox = System.Windows.Forms.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -18,6 +18,7 @@ using Britetec.VidosLite.ConfigManager.Users;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using DateTimePicker = System.Windows.Forms.DateTimePicker;
 using System.IO;
 using Britetec.VidosLite.ConfigManager.Logs;
 using Britetec.VidosLite.ConfigManager.Dialogs.DevicePropertyDialog.MetaData;

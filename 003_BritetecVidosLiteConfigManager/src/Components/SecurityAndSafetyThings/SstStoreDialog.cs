@@ -2,6 +2,8 @@ using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Button = System.Windows.Forms.Button;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.OnvifSettingsAppManagement;

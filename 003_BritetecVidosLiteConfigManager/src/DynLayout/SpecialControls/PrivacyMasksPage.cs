@@ -8,6 +8,7 @@ using System.Windows.Forms;
 
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using CheckBox = System.Windows.Forms.CheckBox;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

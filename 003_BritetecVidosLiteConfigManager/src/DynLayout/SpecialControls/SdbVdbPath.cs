@@ -6,7 +6,6 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 
 
@@ -16,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     /// Text box holding the folder of the system database. The stored setting is the folder plus
     /// "\vdb.xml"; the box shows only the folder.
     /// </summary>
-    public class SdbVdbPathControl : Design.GalvoBex.TextBox
+    public class SdbVdbPathControl : Design.IxdalinStyle2018.TextBox
     {
         private SdbVdbPath m_parent;
 

@@ -10,6 +10,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Britetec.VidosLite.ConfigManager.Controls;
     using Britetec.VidosLite.ConfigManager.Design;
     using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+    using CheckBox = System.Windows.Forms.CheckBox;
     using Britetec.VidosLite.ConfigManager.Dialogs;
     using Britetec.VidosLite.ConfigManager.SystemConfig;
     using Britetec.VidosLite.ConfigManager.Utility;

@@ -17,6 +17,7 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;

@@ -2300,7 +2300,7 @@ namespace Ixdalin.VideoSDK.Timeline
             // Scrolls the client area sideways by x pixels and invalidates the uncovered strip, so
             // the scale and the lines scroll together.
             Microsoft.Win32.Api.ScrollWindowEx(this.Handle, -x, 0, recClip, recClip, IntPtr.Zero, null,
-                                                Microsoft.Win32.ScrollWindowFlags.SW_INVALIDATE);
+                                                Microsoft.Win32.ScrollFlags.SW_INVALIDATE);
         }
 
         private void scale_Scroll(int x)

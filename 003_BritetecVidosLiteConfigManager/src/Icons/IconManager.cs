@@ -10,12 +10,12 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 namespace Britetec.VidosLite.ConfigManager.Icons
 {
     /// <summary>
-    /// Images and icons of the program: pictures embedded under Icons/Images, glyphs of the icon
+    /// Images and icons of the program: pictures embedded beside this class (Icons/*.png, .gif, .ico), glyphs of the icon
     /// font drawn into bitmaps, and plain colour squares. Loaded images are cached by name.
     /// </summary>
     public static class IconManager
     {
-        private const string Prefix = "Britetec.VidosLite.ConfigManager.Icons.Images.";
+        private const string Prefix = "Britetec.VidosLite.ConfigManager.Icons.";
         private const string AppIconResource = "Britetec.VidosLite.ConfigManager.ConfigManager.ico";
 
         private static readonly Dictionary<string, Image> s_images = new Dictionary<string, Image>(StringComparer.OrdinalIgnoreCase);

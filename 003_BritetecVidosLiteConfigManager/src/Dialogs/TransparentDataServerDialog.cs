@@ -8,6 +8,7 @@ using Britetec.RcpPlus;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs {
 using Design.IxdalinStyle2018;
+using Label = System.Windows.Forms.Label;
 using LayoutManagement;
 using Icons;
 using Resources.Devices;

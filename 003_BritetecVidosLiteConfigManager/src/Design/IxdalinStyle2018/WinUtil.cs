@@ -189,13 +189,11 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             {
                 if(s_ppi <= 0)
                 {
-                    IntPtr hDc = GetDC(System.IntPtr.Zero);
-                    if (hDc != System.IntPtr.Zero)
+                    // The screen's horizontal DPI, read through GDI+ so that it also works where
+                    // user32 is not available (Mono); the vertical one is taken to be the same.
+                    using (Graphics g = Graphics.FromHwnd(System.IntPtr.Zero))
                     {
-                        s_ppi = GetDeviceCaps(hDc, LOGPIXELSX);
-                        // Only the horizontal DPI is read; the vertical one is taken to be the
-                        // same.
-                        ReleaseDC(System.IntPtr.Zero, hDc);
+                        s_ppi = g.DpiX;
                     }
                 }
                 return s_ppi;

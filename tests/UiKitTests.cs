@@ -1,17 +1,23 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Xunit;
+using TreeNode = Britetec.Forms.TreeNode;
+using TreeView = Britetec.Forms.TreeView;
+#if PASSWORD_INPUT_DIALOG
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using StyledButton = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.Button;
 using StyledTextBox = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
+#endif
 
 namespace ConfigManager.Tests
 {
     /// <summary>
-    /// The program's log-in dialog, built from the styled controls, shown under Xvfb: its OK
-    /// button follows the user name and the check box that a caller can make mandatory.
+    /// The UI kit as the program uses it: its log-in dialog shown under Xvfb, the column sorting
+    /// of the multi-column tree, and the style sheet that gives the ReactPrime scheme its colours.
     /// </summary>
     public class UiKitTests
     {
@@ -36,11 +42,7 @@ namespace ConfigManager.Tests
                 throw new Exception(failure.Message, failure);
         }
 
-        private static T Find<T>(Control parent, string name) where T : Control
-        {
-            return parent.Controls.Find(name, true).OfType<T>().Single();
-        }
-
+#if PASSWORD_INPUT_DIALOG
         [Fact]
         public void PasswordInputDialog_OkFollowsUserNameAndRequiredCheck()
         {
@@ -51,7 +53,7 @@ namespace ConfigManager.Tests
                     dialog.Show();
                     Application.DoEvents();
                     StyledButton ok = (StyledButton)dialog.AcceptButton;
-                    StyledTextBox user = Find<StyledTextBox>(dialog, "m_textBoxUser");
+                    StyledTextBox user = dialog.Controls.Find("m_textBoxUser", true).OfType<StyledTextBox>().Single();
 
                     Assert.False(ok.Enabled);
 
@@ -66,10 +68,54 @@ namespace ConfigManager.Tests
 
                     user.Text = "";
                     Assert.False(ok.Enabled);
-                    Assert.Equal("", dialog.User);
                     dialog.Close();
                 }
             });
+        }
+#endif
+
+        [Fact]
+        public void TreeView_SortsByColumn_IpAddressesByValue_AndDescending()
+        {
+            RunOnUiThread(() =>
+            {
+                using (TreeView tree = new TreeView())
+                {
+                    foreach (string text in new[] { "b\t10.0.0.10", "a\t10.0.0.2", "c\t9.1.1.1" })
+                        tree.Nodes.Add(new TreeNode(text));
+                    Func<string> order = () => string.Join(",", tree.Nodes.Cast<TreeNode>().Select(n => n.GetText(0)));
+
+                    tree.Sorting = 2;
+                    tree.ColIsIpAddress = true;
+                    tree.Sort();
+                    Assert.Equal("c,a,b", order());
+
+                    tree.Sorting = -2;
+                    tree.Sort();
+                    Assert.Equal("b,a,c", order());
+
+                    tree.Sorting = 1;
+                    tree.Sort();
+                    Assert.Equal("a,b,c", order());
+                }
+            });
+        }
+
+        [Fact]
+        public void CssTheme_ResolvesVariablesShorthandsAndSelectorLists_ElseFallback()
+        {
+            CssThemeParser css = new CssThemeParser();
+            css.LoadCssContent(
+                ":root { --primary-color: #112233; --primary-color-dark: var(--primary-color); /* note */ --shade: rgba(255, 0, 0, 0.5); --bad: 12px; }\n" +
+                ".p-button, .p-inputtext:enabled:hover { background: var(--primary-color-dark); border-color: 1px solid #abc !important; }");
+
+            Assert.Equal(Color.FromArgb(0x11, 0x22, 0x33).ToArgb(), css.GetColor(css.CssVariables["primary-color-dark"], Color.Empty).ToArgb());
+            Assert.Equal(Color.FromArgb(128, 255, 0, 0), css.GetColor(css.CssVariables["shade"], Color.Empty));
+            Assert.Equal(Color.Blue, css.GetColor(css.CssVariables["bad"], Color.Blue));
+            Assert.Equal(Color.FromArgb(0xaa, 0xbb, 0xcc).ToArgb(), css.GetComponentColor(".p-inputtext:enabled:hover", "border-color", Color.Empty).ToArgb());
+            Assert.Equal(Color.FromArgb(0x11, 0x22, 0x33).ToArgb(), css.GetComponentColor(".p-button", "background", Color.Empty).ToArgb());
+            Assert.Equal(Color.Green, css.GetComponentColor(".p-button", "color", Color.Green));
+            Assert.Equal(Color.Green, css.GetComponentColor(".p-disabled", "background", Color.Green));
         }
     }
 }

@@ -12,7 +12,7 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 {
     /// <summary>
-    /// Text box of the 2018 style: a caption (Label), a watermark shown while empty, icon buttons
+    /// Text box of the 2018 style: a caption (Label) and a watermark shown while empty, icon buttons
     /// on the right that raise ButtonClicked, an icon on the left, and a status (warning, error)
     /// that colours the bottom border.
     /// </summary>
@@ -356,9 +356,11 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
         private void DrawDecoration(Graphics g)
         {
-            if (string.IsNullOrEmpty(Text) && !string.IsNullOrEmpty(m_watermark) && !Focused)
+            // While the box is empty its caption stands in for a missing watermark.
+            string hint = string.IsNullOrEmpty(m_watermark) ? m_label : m_watermark;
+            if (string.IsNullOrEmpty(Text) && !string.IsNullOrEmpty(hint) && !Focused)
             {
-                TextRenderer.DrawText(g, m_watermark, Font, ClientRectangle, ColorScheme.TextHint, BackColor,
+                TextRenderer.DrawText(g, hint, Font, ClientRectangle, ColorScheme.TextHint, BackColor,
                     TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
             }
             for (uint ix = 0; ix < m_buttonStates.Length; ix++)

@@ -16,6 +16,7 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using DateTimePicker = System.Windows.Forms.DateTimePicker;
 using System.IO;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.RcppTools;

@@ -1,9 +1,31 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Security;
 using System.Windows.Forms;
+using Britetec.SystemData;
+using Britetec.VidosLite.ConfigManager.Components.Repository;
+using Britetec.VidosLite.ConfigManager.Components.SecurityAndSafetyThings;
+using Britetec.VidosLite.ConfigManager.Components.Telemetry;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant;
+using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.Onvif;
+using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
 using GridView = Britetec.VidosLite.ConfigManager.DynLayout.GridView.GridView;
+using Items = Britetec.VidosLite.ConfigManager.MainNavigation.MenuItems;
 
 namespace Britetec.VidosLite.ConfigManager
 {
@@ -11,12 +33,18 @@ namespace Britetec.VidosLite.ConfigManager
     /// The program's shell: navigation bar, resource pane (trees) on the left, config pane on the
     /// right, status bar below. Sets up what the views expect at start and takes it down at close.
     /// </summary>
-    public partial class ConfigManagerMainWindow : IxdalinForm
+    public class ConfigManagerMainWindow : IxdalinForm
     {
         /// <summary>
         /// URL scheme of a launch through a link; the rest is a device host or an OpenID callback.
         /// </summary>
         public const string paramUrl = "btcm://";
+
+        /// <summary>
+        /// Orientation of the navigation bar (System.Windows.Forms.Orientation); read at start.
+        /// </summary>
+        public const string PositionPath = "/config/ConfigManager/MainWindow/Position";
+        private const string LastPIDPath = "/config/ConfigManager/MainWindow/PID";
 
         public static MultiLogWriter LogWriterHttp;
         public static MultiLogWriter LogWriterOnvif;
@@ -54,21 +82,322 @@ namespace Britetec.VidosLite.ConfigManager
 
         public MainNavigation MainNavigation { get; private set; }
 
+        private readonly SplitContainer m_split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
+        private readonly StatusStrip m_statusBar = new StatusStrip();
+        private readonly ToolStripStatusLabel[] m_statusFields = Enumerable.Range(0, 4).Select(i => new ToolStripStatusLabel { Spring = i == 0, TextAlign = ContentAlignment.MiddleLeft }).ToArray();
+        private MainViewResource m_mainViewResource;
+        private MainViewConfig m_mainViewConfig;
         private GridView m_gridView;
+        private readonly HashSet<IResourceView> m_shownViews = new HashSet<IResourceView>();
 
         public ConfigManagerMainWindow(string[] args)
         {
+            ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading settings"));
+            if (!Config.OpenConfigFile(Config.ConfigFile.AppConfig))
+            {
+                KilledInConstructor = true;
+                return;
+            }
+            Config.OpenConfigFile(Config.ConfigFile.System);
+            LastPID = Config.GetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, 0);
+            Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, Process.GetCurrentProcess().Id);
+            SystemDataFileClient.OnPasswordRequest = RequestPassword;
+
+            ColorScheme.Init(ColorSchemeEn.CM);
+            CommonDefs.Init();
+            DeviceTypes.Init();
+            TimeZoneInformationCollection.Init();
+            CMSecurity.Init();
+            LogWriterHttp = new MultiLogWriter(Config.GetLogHttpPath());
+            LogWriterOnvif = new MultiLogWriter(Config.GetLogOnvifPath());
+            LogWriterDiscovery = new MultiLogWriter(Config.GetLogDiscoveryPath());
+
+            Text = "Configuration Manager";
+            Size = new Size(1280, 800);
+            StartPosition = FormStartPosition.CenterScreen;
+            m_statusBar.Items.AddRange(m_statusFields);
+            MainNavigation = new MainNavigation((Orientation)Config.GetInt32Value(Config.ConfigFile.AppConfig, PositionPath, (int)Orientation.Vertical));
+            Controls.Add(m_split);
+            Controls.Add(MainNavigation.FormsControl);
+            Controls.Add(m_statusBar);
+            m_split.SplitterDistance = WinUtil.REM(22);
+
+            DeviceManager.Init(this);
+            DeviceTools.Init(this);
+            LiveVideoDialogLoader.Init();
+            IcmpPingManager.Init();
+            IcmpPingManager.Start();
+
+            ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading device descriptions"));
+            ConfigXmlCollectionFactory.Instance.LoadAll();
+
+            ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Opening the database"));
+            SystemConfigCollection.ReplaceRootServerAndConnect(false);
+            RemoteControl.Instance = new RemoteControl();
+
+            // The config pane first: the resource views add their config views to it.
+            m_mainViewConfig = new MainViewConfig { Dock = DockStyle.Fill };
+            m_mainViewResource = new MainViewResource { Dock = DockStyle.Fill };
+            m_split.Panel2.Controls.Add(m_mainViewConfig);
+            m_split.Panel1.Controls.Add(m_mainViewResource);
+            m_mainViewResource.ResourceIndexChanged += OnResourceIndexChanged;
+            m_mainViewResource.SendStatusMsg += OnSendStatusMsg;
+            WireMenu();
+            MainNavigation.SetVisible(false, Items.fwUpload, Items.ExpandTree);
+            MainNavigation.SetVisibleControlsFromConfig();
+            SetSaveButtonState(false);
+
+            m_mainViewResource.LoadResource();
+
+            if (!MainStartup.ExternalDevicesMode)
+            {
+                NetworkScanRcpPlusDevices.Scan();
+            }
+
+            MainStartup.Options.ConfigureWebAppHost();
+            _ = MainStartup.Options.WebAppHost.StartWebserver(m_mainViewResource, TelemetryLogger.Instance);
             AppStarting = false;
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            LogCheck.Check(LogCheck.CheckType.Startup);
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (e.Cancel)
+                return;
+
+            m_mainViewResource.SaveSettings();
+            GlobalState.Instance.IsShutdown = true;
+            GlobalState.Instance.SendShutdownEvent(this, EventArgs.Empty);
+            foreach (var done in GlobalState.Instance.ShutdownDoneResetEvents)
+                done.WaitOne(5000);
+
+            foreach (var view in m_shownViews)
+                view.Shutdown();
+            NetworkScanVSDK.Shutdown();
+            NetworkScanESeriesDevice.Shutdown();
+            IcmpPingManager.Shutdown();
+            LiveVideoDialogLoader.Shutdown();
+            SstStore.Shutdown();
+            CameraCalibrationControl.Shutdown();
+            DeviceManager.Shutdown = true;
+
+            SnapshotListDialog.CloseSnapshotListDialog();
+            DevSysMonitorDialog.CloseDevSysMonitorDialog();
+            OutputDialog.CloseOutputDialog();
+            OnvifRequestDialog.CloseOnvifRequestDialog();
+            DbgDialog.CloseDbgDialog();
+            HttpClientTestTool.CloseDbgDialog();
+
+            (MainStartup.Options.WebAppHost?.WebServer as IDisposable)?.Dispose();
+            LogWriterHttp.Stop();
+            LogWriterOnvif.Stop();
+            LogWriterDiscovery.Stop();
+
+            LogCheck.Check(LogCheck.CheckType.Shutdown);
+            Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, 0);
+            Config.Shutdown();
+        }
+
+        /// <summary>
+        /// Asks for the password of an encrypted database file until check accepts it or the
+        /// user gives up.
+        /// </summary>
+        private bool RequestPassword(Func<SecureString, bool> check)
+        {
+            string error = null;
+            while (true)
+            {
+                using (var dialog = new PasswordInputDialog("", "", tr("Database password"), false, false, this, label: error))
+                {
+                    if (dialog.ShowDialog(this) != DialogResult.OK)
+                        return false;
+                    if (check(SecureStringTools.SecureString(dialog.Password)))
+                        return true;
+                }
+                error = InvalidPass;
+            }
+        }
+
+        private IResourceView SelectedView
+        {
+            get { return m_mainViewResource.GetSelectedIResourceView(); }
+        }
+
+        private IEnumerable<IDevice> SelectedDevices
+        {
+            get { return SelectedView?.Targets?.Devices ?? Enumerable.Empty<IDevice>(); }
+        }
+
+        private void OnSelectedDevice(Action<IDevice> action)
+        {
+            var device = SelectedDevices.FirstOrDefault();
+            if (device != null)
+                action(device);
+        }
+
+        private void WireMenu()
+        {
+            var handlers = new Dictionary<string, Action>
+            {
+                [Items.cbsConnect] = ConnectToCBS,
+                [Items.network] = () => m_mainViewResource.SetActiveView(CM_Resource.Devices),
+                [Items.devices] = () => m_mainViewResource.SetActiveView(CM_Resource.SystemDevices),
+                [Items.preferences] = () => m_mainViewResource.SetActiveView(CM_Resource.Preferences),
+
+                [Items.cbsLogout] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
+                [Items.exportVDB] = ExportVdb,
+                [Items.close] = Close,
+
+                [Items.reload] = () => SelectedView?.IConfigView?.ReloadValues(),
+                [Items.save] = () => SelectedView?.Save(false),
+                [Items.info] = () => OnSelectedDevice(d => DeviceTools.DeviceInfo(d, SelectedView.CurrentISystemConfig)),
+                [Items.liveVideo] = () => DeviceTools.ShowLiveVideoDialog(SelectedView.Targets),
+                [Items.configRepository] = () => BaseLineView.ShowRepository(SelectedDevices),
+                [Items.tableView] = ToggleGridView,
+                [Items.export] = () => ExportImportGridView(false),
+                [Items.import] = () => ExportImportGridView(true),
+                [Items.ExpandTree] = () => m_mainViewResource.SystemDeviceResourceView.Collapsed = false,
+                [Items.setSessionAuth] = () => m_mainViewResource.GetFormsIResourceView()?.Tree?.SetSessionAuthentication(),
+
+                [Items.deviceAllocator] = ShowDeviceAllocationEditor,
+                [Items.ToolsDeviceAllocationEditor] = ShowDeviceAllocationEditor,
+                [Items.snapshotList] = SnapshotListDialog.ShowSnapshotListDialog,
+                [Items.ToolsSnapshotList] = SnapshotListDialog.ShowSnapshotListDialog,
+                [Items.devSysMonitor] = DevSysMonitorDialog.ShowDevSysMonitorDialog,
+                [Items.ToolsDevSysMonitor] = DevSysMonitorDialog.ShowDevSysMonitorDialog,
+                [Items.storeSettings] = StoreSystemImage,
+                [Items.ToolStripMenuItemStoreSettings] = StoreSystemImage,
+                [Items.CSVimport] = () => new ImportCsvToDatabaseDialog().ShowDialog(this),
+                [Items.ToolsImportCSVToolStripMenuItem] = () => new ImportCsvToDatabaseDialog().ShowDialog(this),
+                [Items.PaImport] = () => new ProjectAssistantImport(this).ShowDialog(this),
+                [Items.ToolsImportProjectAssistantTSI] = () => new ProjectAssistantImport(this).ShowDialog(this),
+
+                [Items.showDevValues] = () => OnSelectedDevice(DeviceTools.ShowDeviceValueViewer),
+                [Items.objectBrowser] = () => ObjectBrowserDialogLoader.Load(this),
+                [Items.ToolsObjectBrowser] = () => ObjectBrowserDialogLoader.Load(this),
+                [Items.deviceConsole] = () => DeviceTools.StartDeviceConsole(SelectedDevices, SelectedView?.CurrentISystemConfig),
+                [Items.output] = OutputDialog.ShowOutputDialog,
+                [Items.ToolsOutputDialog] = OutputDialog.ShowOutputDialog,
+                [Items.libBuilder] = BuildConfigLibs,
+                [Items.Builid] = BuildConfigLibs,
+                [Items.devTypes] = DeviceTypeListEditor.ShowDeviceTypeListEditor,
+                [Items.ToolsDeviceTypeListEditor] = DeviceTypeListEditor.ShowDeviceTypeListEditor,
+                [Items.onvifReq] = OnvifRequestDialog.ShowOnvifRequestDialog,
+                [Items.ToolsVerifyTranslationFiles] = TranslationFileTools.Verify,
+                [Items.ToolsShowTranslationFileDiff] = TranslationFileTools.Diff,
+                [Items.ToolsDisassembleOnvifLogFile] = () => OpenFile(OnvifToolsShared.DisassembleOnvifLogFile),
+                [Items.ToolsOnvifXmlGrabber] = OnvifXmlGrabber.ShowOnvifXmlGrabber,
+                [Items.ToolsDebugDlg] = DbgDialog.ShowDbgDialog,
+                [Items.ToolsShowHttpClientTestTool] = HttpClientTestTool.ShowDbgDialog,
+                [Items.ToolsHexViewer] = () => new HexViewer().Show(this),
+                [Items.ToolsRcppTools] = () => new RcppToolsDialog().Show(this),
+                [Items.ToolsRcppLoggingTools] = () => new RcppLoggingToolsDialog().Show(this),
+
+                [Items.EditReloadDatabase] = SystemConfigCollection.ReconnectRootServer,
+                [Items.EditViewCurrentDatabaseXml] = () => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig),
+                [Items.EditViewAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3, true, false).Show(this),
+                [Items.EditEditConfigFile] = () => new TextViewer(Config.GetConfigFileFullName(Config.ConfigFile.AppConfig), 3, true, true).Show(this),
+                [Items.EditOpenAppConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig }.Show(this),
+                [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System }.Show(this),
+                [Items.EditOpenDefaultDatabaseXML] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
+                [Items.AddDevices] = DeviceTools.AddDevicesToDeviceManager,
+
+                [Items.about] = () => new InfoDialog().ShowDialog(this),
+            };
+            foreach (var handler in handlers)
+            {
+                Action action = handler.Value;
+                MainNavigation.EventHandler(handler.Key, (s, e) => action());
+            }
+        }
+
+        private void OpenFile(Action<string> action)
+        {
+            using (var dialog = new OpenFileDialog())
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    action(dialog.FileName);
+            }
+        }
+
+        /// <summary>
+        /// "Save System Image": the settings of every device of My Devices into the repository.
+        /// </summary>
+        private void StoreSystemImage()
+        {
+            DownloadToRepoDialog.Show(m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices).Tree.RetrieveDevicesFromStructure());
+        }
+
+        private void ShowDeviceAllocationEditor()
+        {
+            m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices)?.ShowDeviceAllocationEditor();
+        }
+
+        /// <summary>
+        /// Builds the page libraries of the devices and of the preferences into the program's folder;
+        /// they are loaded at the next start.
+        /// </summary>
+        private void BuildConfigLibs()
+        {
+            string bin = Config.GetBinDirectory();
+            bool ok = ConfigXmlCollection.BuildConfigLibs(CollectionType.Devices, bin, bin)
+                & ConfigXmlCollection.BuildConfigLibs(CollectionType.Preferences, bin, bin);
+            TopMostMessageBox.Show(ok ? tr("The configuration libraries were built.") : tr("Building the configuration libraries failed."), Text, MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Error);
+        }
+
+        private void ExportVdb()
+        {
+            var client = Config.GetConfigFileRef(Config.ConfigFile.System) as SystemDataFileClient;
+            if (client == null)
+                return;
+            using (var fileDialog = new SaveFileDialog { Filter = "XML (*.xml)|*.xml", InitialDirectory = Config.GetExportDatabasePath() })
+            {
+                if (fileDialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                using (var passwordDialog = new PasswordInputDialog("", "", tr("Password of the exported file"), true, false, this))
+                {
+                    if (passwordDialog.ShowDialog(this) == DialogResult.OK)
+                        client.Export(fileDialog.FileName, SecureStringTools.SecureString(passwordDialog.Password));
+                }
+            }
+        }
+
+        private void OnResourceIndexChanged(IResourceView view, Action<IResourceView> continueAction)
+        {
+            if (m_gridView != null)
+                CloseGridView();
+            m_shownViews.Add(view);
+            MainNavigation.Select(view.Resource, true);
+            continueAction?.Invoke(view);
+        }
+
+        private void OnSendStatusMsg(int index, string msg)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<int, string>(OnSendStatusMsg), index, msg);
+                return;
+            }
+            if (index >= 0 && index < m_statusFields.Length)
+                m_statusFields[index].Text = msg;
         }
 
         public void SuspendUI(IResourceView view)
         {
-            SuspendLayout();
+            Cursor = Cursors.WaitCursor;
+            m_split.SuspendLayout();
         }
 
         public void ResumeUI(IResourceView view)
         {
-            ResumeLayout();
+            m_split.ResumeLayout();
+            Cursor = Cursors.Default;
         }
 
         public bool TryGetGridView(out GridView gridView)
@@ -77,9 +406,58 @@ namespace Britetec.VidosLite.ConfigManager
             return gridView != null;
         }
 
+        /// <summary>
+        /// Shows the Table View of the selected tree in place of the config pane, or closes it.
+        /// </summary>
+        private void ToggleGridView()
+        {
+            if (m_gridView != null)
+            {
+                CloseGridView();
+                return;
+            }
+            m_gridView = GridView.Create(m_mainViewResource.GetFormsIResourceView());
+            if (m_gridView == null)
+            {
+                MainNavigation.SelectWithoutEvent(Items.tableView, false);
+                return;
+            }
+            m_gridView.Dock = DockStyle.Fill;
+            m_split.Panel2.Controls.Add(m_gridView);
+            m_mainViewConfig.Visible = false;
+        }
+
+        private void CloseGridView()
+        {
+            GridView gridView = m_gridView;
+            m_gridView = null;
+            MainNavigation.SelectWithoutEvent(Items.tableView, false);
+            gridView.Release(() =>
+            {
+                m_split.Panel2.Controls.Remove(gridView);
+                gridView.Dispose();
+                m_mainViewConfig.Visible = true;
+            });
+        }
+
+        private void ExportImportGridView(bool import)
+        {
+            if (m_gridView == null)
+                return;
+            using (var dialog = new ExportSettingsDialog(Text, Config.GetExportPath(), import))
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                if (import)
+                    m_gridView.ImportData(dialog.FileName, dialog.Encoding, dialog.ColumnDelimiter, dialog.DecimalPointDelimiter);
+                else
+                    m_gridView.ExportData(dialog.FileName, dialog.Encoding, dialog.ColumnDelimiter, dialog.DecimalPointDelimiter);
+            }
+        }
+
         public void SetSaveButtonState(bool value)
         {
-            MainNavigation?.SetEnabled(MainNavigation.MenuItems.save, value);
+            MainNavigation?.SetEnabled(Items.save, value);
         }
 
         public void SetSaveButtonActive(bool active)
@@ -89,19 +467,31 @@ namespace Britetec.VidosLite.ConfigManager
 
         public void ShowFWUpdateButton(bool visible)
         {
-            MainNavigation?.SetVisible(visible, MainNavigation.MenuItems.fwUpload);
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<bool>(ShowFWUpdateButton), visible);
+                return;
+            }
+            MainNavigation.SetVisible(visible, Items.fwUpload);
         }
 
         public void CollapseResourceView()
         {
+            m_split.Panel1Collapsed = true;
         }
 
         public void ExpandResourceView()
         {
+            m_split.Panel1Collapsed = false;
         }
 
+        /// <summary>
+        /// Makes the Remote Portal the root database and shows its devices.
+        /// </summary>
         public void ConnectToCBS()
         {
+            SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigCBS(), true);
+            m_mainViewResource.SetActiveView(CM_Resource.SystemDevices);
         }
     }
 }

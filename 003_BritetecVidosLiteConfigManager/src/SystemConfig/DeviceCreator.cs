@@ -16,6 +16,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
+using static Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 

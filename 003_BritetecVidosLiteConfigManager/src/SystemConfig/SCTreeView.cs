@@ -492,7 +492,7 @@ public class SCTreeView : DBTreeListView
     /// </summary>
     private string GetPathAfterSelectedSystemConfigServer()
     {
-        List<DBTreeListViewNode> listNodes = GetSelectedNodes(null, SCTreeNodeType.AllNodesMask);
+        List<DBTreeListViewNode> listNodes = GetSelectedNodes(null, (uint)SCTreeNodeType.AllNodesMask);
 
         if (listNodes.Count != 1)
         {
@@ -705,7 +705,7 @@ public class SCTreeView : DBTreeListView
         SCTreeNode lastNode = parent;
         foreach (string elem in stripped)
         {
-            SCTreeNode tmp = new SCTreeNode(elem, SCTreeNodeType.Group, scElement);
+            SCTreeNode tmp = new SCTreeNode(elem, (uint)SCTreeNodeType.Group, scElement);
             node = AddNode(lastNode, tmp, true) as SCTreeNode;
             node.ImageIndex = imageIndex;
             // The select group is derived from the base plus the nesting depth, so folders at the
@@ -723,7 +723,7 @@ public class SCTreeView : DBTreeListView
         foreach (var group in groups)
         {
 
-            SCTreeNode tmp = new SCTreeNode((group as SCDeviceGroup).Name, SCTreeNodeType.Group, null);
+            SCTreeNode tmp = new SCTreeNode((group as SCDeviceGroup).Name, (uint)SCTreeNodeType.Group, null);
             tmp.ID = (group as SCDeviceGroup).ID;
             SCTreeNode node = AddNode(nodeParent, tmp, true) as SCTreeNode;
             node.ImageIndex = folderIconIndex;
@@ -749,7 +749,7 @@ public class SCTreeView : DBTreeListView
         node.PoolID = poolID;
         // A pool is a group node with the pool flag added. Its select group is keyed on the
         // runtime ID alone, not on its depth.
-        node.Type |= SCTreeNodeType.Pool;
+        node.Type |= (uint)SCTreeNodeType.Pool;
         node.SelectGroupID = m_selectGroupIDMap.Get(systemConfig.RuntimeID, node.Type);
 
         return node;
@@ -759,7 +759,7 @@ public class SCTreeView : DBTreeListView
     {
         SCTreeNode node = CreateGroupNode(systemConfig, null, nodeParent, tr("Storage Systems"), IconList.getFolderIndex(), systemConfig.RuntimeID);
         node.ID = nodeID;
-        node.Type |= SCTreeNodeType.VirtualStorageSystemsRootNode;
+        node.Type |= (uint)SCTreeNodeType.VirtualStorageSystemsRootNode;
         node.SelectGroupID = m_selectGroupIDMap.Get(systemConfig.RuntimeID, node.Type);
 
         return node;
@@ -769,7 +769,7 @@ public class SCTreeView : DBTreeListView
     {
         SCTreeNode node = CreateGroupNode(systemConfig, null, nodeParent, tr("Devices"), IconList.getFolderIndex(), systemConfig.RuntimeID);
         node.ID = nodeID;
-        node.Type |= SCTreeNodeType.VirtualDevicesRootNode;
+        node.Type |= (uint)SCTreeNodeType.VirtualDevicesRootNode;
         node.SelectGroupID = m_selectGroupIDMap.Get(systemConfig.RuntimeID, node.Type);
         return node;
     }
@@ -778,7 +778,7 @@ public class SCTreeView : DBTreeListView
     {
         // The node ID combines the device URL ID and the camera ID with '|', so that cameras of
         // different devices never collide.
-        SCTreeNode node = new SCTreeNode(scCamera, camera.Name, camera.Device.URL.ID + "|" + camera.ID.ToString(), SCTreeNodeType.VideoInput);
+        SCTreeNode node = new SCTreeNode(scCamera, camera.Name, camera.Device.URL.ID + "|" + camera.ID.ToString(), (uint)SCTreeNodeType.VideoInput);
         node.GroupID = nodeParent.GroupID;
         // Adding 100 to the node type keeps the video input select-group key apart from the other
         // node types under the same runtime ID.
@@ -968,7 +968,7 @@ public class SCTreeView : DBTreeListView
                     // A non-root config is skipped unless it already has a node in the tree or
                     // appears as a device in the root config. This avoids reloading a child server
                     // that has no place to hang in the tree.
-                    if (!systemConfig.IsRootConfig && GetNode(systemConfig.ID, SCTreeNodeType.TreeNodeSchnapschuss) == null && (systemConfig.Device == null || GetNode(systemConfig.Device) == null))
+                    if (!systemConfig.IsRootConfig && GetNode(systemConfig.ID, (uint)SCTreeNodeType.TreeNodeSchnapschuss) == null && (systemConfig.Device == null || GetNode(systemConfig.Device) == null))
                     {
                         SCDevice device = rootSystemConfig.GetDeviceByUrlID(systemConfig.ID);
                         if (device == null)
@@ -1034,7 +1034,7 @@ public class SCTreeView : DBTreeListView
                 }
                 else
                 {
-                    if (GetNode(systemConfig.ID, SCTreeNodeType.TreeNodeSchnapschuss) == null)
+                    if (GetNode(systemConfig.ID, (uint)SCTreeNodeType.TreeNodeSchnapschuss) == null)
                     {
                         removeableConfigs.Add(systemConfig);
                     }
@@ -1189,7 +1189,7 @@ public class SCTreeView : DBTreeListView
 
     private void ReloadTreeModeDevices(ISystemConfig systemConfig)
     {
-        SCTreeNode node = GetNode(systemConfig.ID, SCTreeNodeType.TreeNodeDeviceBaum);
+        SCTreeNode node = GetNode(systemConfig.ID, (uint)SCTreeNodeType.TreeNodeDeviceBaum);
 
         if (node != null)
         {
@@ -1201,7 +1201,7 @@ public class SCTreeView : DBTreeListView
         if (systemConfig.IsRootConfig && systemConfig.Type == SCDBType.Server && systemConfig.Device != null && systemConfig.Device.IsStorageManagerFamily)
         {
             IDevice device = systemConfig.Device;
-            SCTreeNode tmp = new SCTreeNode((SCElementBase)null, device, systemConfig.RuntimeID, m_selectGroupIDMap.Get(systemConfig.RuntimeID, SCTreeNodeType.TreeNodeSchnapschuss | SCTreeNodeType.TreeNodeDeviceBaum), false, false, GetCellValues(device), m_viewStyle);
+            SCTreeNode tmp = new SCTreeNode((SCElementBase)null, device, systemConfig.RuntimeID, m_selectGroupIDMap.Get(systemConfig.RuntimeID, (uint)(SCTreeNodeType.TreeNodeSchnapschuss | SCTreeNodeType.TreeNodeDeviceBaum)), false, false, GetCellValues(device), m_viewStyle);
 
             lock (m_enumeratorLock)
             {
@@ -1239,7 +1239,7 @@ public class SCTreeView : DBTreeListView
             return;
         }
 
-        SCTreeNode nodeRootTreeNodeDeviceBaum = GetNode(systemConfig.ID, SCTreeNodeType.TreeNodeDeviceBaum);
+        SCTreeNode nodeRootTreeNodeDeviceBaum = GetNode(systemConfig.ID, (uint)SCTreeNodeType.TreeNodeDeviceBaum);
         bool createVirtualDevicesRoot = systemConfig.Type == SCDBType.Server && nodeRootTreeNodeDeviceBaum == null;
 
         // When pools exist but the config has no device node, nothing is shown. Without pools,
@@ -1323,7 +1323,7 @@ public class SCTreeView : DBTreeListView
             {
                 // iSCSI systems already in the tree are skipped, so a partial reload does not
                 // duplicate them.
-                if (GetNode(iSCSI.ID, SCTreeNodeType.iSCSI) == null)
+                if (GetNode(iSCSI.ID, (uint)SCTreeNodeType.iSCSI) == null)
                 {
                     List<string> Discoverytargetportals = new List<string>();
                     if (iSCSI.ManagementIP != "")
@@ -1529,7 +1529,7 @@ public class SCTreeView : DBTreeListView
             return null;
         }
 
-        SCTreeNode newNode = new SCTreeNode(scClement, device, systemConfig.RuntimeID, m_selectGroupIDMap.Get(systemConfig.RuntimeID, SCTreeNodeType.TreeNodeDeviceBaum), true, false, GetCellValues(device), m_viewStyle);
+        SCTreeNode newNode = new SCTreeNode(scClement, device, systemConfig.RuntimeID, m_selectGroupIDMap.Get(systemConfig.RuntimeID, (uint)SCTreeNodeType.TreeNodeDeviceBaum), true, false, GetCellValues(device), m_viewStyle);
         AddNode(destFolder, newNode, true, index);
 
         SendChangedForDb(newNode);
@@ -1584,7 +1584,7 @@ public class SCTreeView : DBTreeListView
 
         // If the device already has a node, only its transcoder substreams are refreshed, and no
         // second node is added.
-        SCTreeNode deviceNode = isEmpty ? null : GetNode(device.URL.ID, nodeRootDevices, SCTreeNodeType.TreeNodeDeviceBaum, systemConfig.RuntimeID);
+        SCTreeNode deviceNode = isEmpty ? null : GetNode(device.URL.ID, nodeRootDevices, (uint)SCTreeNodeType.TreeNodeDeviceBaum, systemConfig.RuntimeID);
 
         if (deviceNode != null)
         {
@@ -1624,7 +1624,7 @@ public class SCTreeView : DBTreeListView
             }
         }
 
-        deviceNode = new SCTreeNode(scDevice, device, systemConfig.RuntimeID, m_selectGroupIDMap.Get(systemConfig.RuntimeID, SCTreeNodeType.TreeNodeDeviceBaum), false, true, GetCellValues(device), m_viewStyle);
+        deviceNode = new SCTreeNode(scDevice, device, systemConfig.RuntimeID, m_selectGroupIDMap.Get(systemConfig.RuntimeID, (uint)SCTreeNodeType.TreeNodeDeviceBaum), false, true, GetCellValues(device), m_viewStyle);
 
         if (device is RcppDevice)
         {
@@ -2585,7 +2585,7 @@ public class SCTreeView : DBTreeListView
         // Only a child config's subtree is emptied. The snapshot node itself stays.
         if (systemConfig != null && systemConfig.IsRootConfig == false && !rootSystemConfig)
         {
-            SCTreeNode node = GetNode(systemConfig.ID, SCTreeNodeType.TreeNodeSchnapschuss);
+            SCTreeNode node = GetNode(systemConfig.ID, (uint)SCTreeNodeType.TreeNodeSchnapschuss);
             if (node != null)
             {
                 RemoveChildNodes(node, systemConfig);
@@ -2651,7 +2651,7 @@ public class SCTreeView : DBTreeListView
                 int.TryParse(pool.ID, out poolIDnumber);
                 string nodeID = systemConfig.ID + "_" + pool.ID + "_" + SCTreeNodeType.Pool.ToString();
 
-                SCTreeNode nodeRootDevices = GetNode(systemConfig.ID, SCTreeNodeType.TreeNodeDeviceBaum);
+                SCTreeNode nodeRootDevices = GetNode(systemConfig.ID, (uint)SCTreeNodeType.TreeNodeDeviceBaum);
                 SCTreeNode nodePool = GetGroupNodeByID(nodeRootDevices, nodeID, systemConfig);
 
                 if (nodePool == null)
@@ -2685,7 +2685,7 @@ public class SCTreeView : DBTreeListView
                     return;
                 }
 
-                SCTreeNode node = GetNode(scdevice.URL.ID, null, SCTreeNodeType.TreeNodeDeviceBaum, systemConfig.RuntimeID);
+                SCTreeNode node = GetNode(scdevice.URL.ID, null, (uint)SCTreeNodeType.TreeNodeDeviceBaum, systemConfig.RuntimeID);
                 if (node == null)
                 {
                     return;
@@ -2761,16 +2761,16 @@ public class SCTreeView : DBTreeListView
     public void SelectGroup()
     {
         LockSelectedIndexChangedEvent = true;
-        List<DBTreeListViewNode> nodeList = GetSelectedNodes(null, SCTreeNodeType.Group);
+        List<DBTreeListViewNode> nodeList = GetSelectedNodes(null, (uint)SCTreeNodeType.Group);
         SelectedNodes.Clear();
         foreach (var node in nodeList)
         {
             // Selecting a group selects every device in it that shares the select group of its
             // first device.
-            DBTreeListViewNode target = GetNode(node, SCTreeNodeType.TreeNodeDeviceBaum, DirectionEn.Down);
+            DBTreeListViewNode target = GetNode(node, (uint)SCTreeNodeType.TreeNodeDeviceBaum, DirectionEn.Down);
             if (target != null)
             {
-                SelectNodes(node, SCTreeNodeType.TreeNodeDeviceBaum, target.SelectGroupID);
+                SelectNodes(node, (uint)SCTreeNodeType.TreeNodeDeviceBaum, target.SelectGroupID);
             }
         }
 
@@ -2844,7 +2844,7 @@ public class SCTreeView : DBTreeListView
         }
         else
         {
-            SCTreeNode nodeNew = new SCTreeNode(retStringSafe, SCTreeNodeType.Group, null);
+            SCTreeNode nodeNew = new SCTreeNode(retStringSafe, (uint)SCTreeNodeType.Group, null);
             node = (SCTreeNode)AddNode(selectedNode, nodeNew, true);
             node.ImageIndex = IconList.getFolderIndex();
 
@@ -2885,7 +2885,7 @@ public class SCTreeView : DBTreeListView
         }
         else
         {
-            SCTreeNode nodeNew = new SCTreeNode(retStringSafe, SCTreeNodeType.Group, null);
+            SCTreeNode nodeNew = new SCTreeNode(retStringSafe, (uint)SCTreeNodeType.Group, null);
             node = (SCTreeNode)AddNode(selectedNode, nodeNew, true);
 
             SendChangedForDb(node);
@@ -2956,7 +2956,7 @@ public class SCTreeView : DBTreeListView
 
                     deviceEditor.Dispose();
 
-                    SCTreeNode destFolder = (SCTreeNode)GetNode(parentSCNode, SCTreeNodeType.VirtualDevicesRootNode, DirectionEn.Up);
+                    SCTreeNode destFolder = (SCTreeNode)GetNode(parentSCNode, (uint)SCTreeNodeType.VirtualDevicesRootNode, DirectionEn.Up);
                     ISystemConfig sysConfig = GetSystemConfig(parentSCNode);
 
                     AddDevicePermittedResult permissionResult = null;
@@ -3064,11 +3064,11 @@ public class SCTreeView : DBTreeListView
             }
             else if (m_targets.Devices.Count() == 0)
             {
-                DBTreeListViewNode nodeParent = GetSelectedNode(null, SCTreeNodeType.Group);
+                DBTreeListViewNode nodeParent = GetSelectedNode(null, (uint)SCTreeNodeType.Group);
                 if (nodeParent != null)
                 {
                     SCTreeNode s = (SCTreeNode)nodeParent;
-                    if (s != null && s.IsType(SCTreeNodeType.VirtualStorageSystemsRootNode | 4096u))
+                    if (s != null && s.IsType((uint)SCTreeNodeType.VirtualStorageSystemsRootNode | 4096u))
                     {
                         // The database ID is the part of the node ID before the first '_'. For
                         // example, "A_2_VirtualStorageSystemsRootNode" gives "A".

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using SCElements = Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 
 #endregion
 

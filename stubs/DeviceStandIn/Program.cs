@@ -1,0 +1,439 @@
+// Device stand-in: a fake camera on 127.0.0.1 that answers the RCP+ scan, RCP+ and HTTP; no video, no real firmware.
+//
+//   mono DeviceStandIn.exe --rcp-port 17560 --http-port 17580 --scan-port 17570 --user service --password secret [--data device.txt]
+//
+// RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
+// gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
+// writes store the payload so a later read returns it, and a command without a value gets status 0x40.
+// Scan (UDP): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
+// header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..
+// Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
+// come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
+// The values live in the data file beside the program (device.txt), so two stand-ins can differ.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Britetec.RcpPlus;
+
+namespace DeviceStandIn
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            var device = Device.Start(args);
+            Console.WriteLine($"Device stand-in: RCP+ 127.0.0.1:{device.RcpPort}, HTTP {device.HttpPort}, scan UDP {device.ScanPort}");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    public class Device : IDisposable
+    {
+        private readonly Dictionary<uint, byte[]> m_values = new Dictionary<uint, byte[]>();
+        private readonly Dictionary<string, string> m_options = new Dictionary<string, string>();
+        private TcpListener m_rcp;
+        private TcpListener m_http;
+        private UdpClient m_scan;
+        private readonly List<TcpClient> m_connections = new List<TcpClient>();
+        private MemoryStream m_firmware;
+
+        public int RcpPort { get; private set; }
+        public int HttpPort { get; private set; }
+        public int ScanPort { get; private set; }
+
+        /// <summary>Starts the listeners; a port of 0 (or none given) takes a free one.</summary>
+        public static Device Start(string[] args)
+        {
+            var d = new Device();
+            for (int i = 0; i + 1 < args.Length; i += 2)
+                d.m_options[args[i].TrimStart('-')] = args[i + 1];
+            d.Load(d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")));
+
+            d.m_rcp = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("rcp-port", "0")));
+            d.m_http = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("http-port", "0")));
+            foreach (var listener in new[] { d.m_rcp, d.m_http })
+            {
+                listener.Start();
+                new Thread(() => d.AcceptLoop(listener)) { IsBackground = true }.Start();
+            }
+            d.RcpPort = ((IPEndPoint)d.m_rcp.LocalEndpoint).Port;
+            d.HttpPort = ((IPEndPoint)d.m_http.LocalEndpoint).Port;
+
+            d.m_scan = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(d.Option("scan-port", "0"))));
+            d.ScanPort = ((IPEndPoint)d.m_scan.Client.LocalEndPoint).Port;
+            new Thread(d.ScanLoop) { IsBackground = true }.Start();
+            d.Set(OpCode.HTTPPort, 0, Encode(OpCode.HTTPPort, d.HttpPort.ToString()));
+            return d;
+        }
+
+        private string Option(string name, string defaultValue) => m_options.TryGetValue(name, out var v) ? v : defaultValue;
+
+        public void Dispose()
+        {
+            m_rcp.Stop();
+            m_scan.Close();
+            m_http.Stop();
+            lock (m_connections)
+                m_connections.ForEach(c => c.Close());
+        }
+
+        #region Values
+
+        private const OpCode HttpTunnel = (OpCode)0xFFFF0020;
+
+        private static uint Key(OpCode opCode, ushort num) => ((uint)opCode & 0xFFFF0000) | num;
+
+        private void Set(OpCode opCode, ushort num, byte[] value)
+        {
+            lock (m_values)
+                m_values[Key(opCode, num)] = value;
+        }
+
+        private byte[] Get(OpCode opCode, ushort num)
+        {
+            lock (m_values)
+                return m_values.TryGetValue(Key(opCode, num), out var v) ? v : null;
+        }
+
+        private string GetText(OpCode opCode) => Decode(opCode, Get(opCode, 0) ?? new byte[0]);
+
+        /// <summary>Lines "opcode(hex) num value"; '#' starts a comment line.</summary>
+        private void Load(string path)
+        {
+            foreach (var line in File.ReadAllLines(path).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
+            {
+                string[] p = line.Split(new[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                var opCode = (OpCode)Convert.ToUInt32(p[0], 16);
+                Set(opCode, ushort.Parse(p[1]), Encode(opCode, p.Length > 2 ? p[2] : ""));
+            }
+        }
+
+        /// <summary>Text to payload by the opcode's data type: numbers, hex bytes (P_OCTET) or text.</summary>
+        private static byte[] Encode(OpCode opCode, string text)
+        {
+            var os = new RcpOutputStream();
+            switch (((uint)opCode >> 8) & 0xFF)
+            {
+                case 0x00:
+                case 0x01: os.writeOctet(byte.Parse(text)); break;
+                case 0x02: os.writeUShort(ushort.Parse(text)); break;
+                case 0x04: os.writeInt(int.Parse(text)); break;
+                case 0x08: os.writeULong(uint.Parse(text)); break;
+                case 0x10: os.writeString(text); break;
+                case 0x14: os.writeWString(text); break;
+                default:
+                    string hex = text.Replace(" ", "").Replace("-", "");
+                    for (int i = 0; i + 1 < hex.Length; i += 2)
+                        os.writeOctet(Convert.ToByte(hex.Substring(i, 2), 16));
+                    break;
+            }
+            return os.ToArray();
+        }
+
+        private static string Decode(OpCode opCode, byte[] data)
+        {
+            var s = new RcpInputStream(data);
+            switch (((uint)opCode >> 8) & 0xFF)
+            {
+                case 0x00:
+                case 0x01: return s.readOctet().ToString();
+                case 0x02: return s.readUShort().ToString();
+                case 0x04: return s.readInt().ToString();
+                case 0x08: return s.readULong().ToString();
+                case 0x10: return s.readString();
+                case 0x14: return s.readWString();
+                default: return string.Join(" ", data.Select(b => b.ToString("x2")));
+            }
+        }
+
+        #endregion
+
+        #region RCP+
+
+        private void AcceptLoop(TcpListener listener)
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient c = listener.AcceptTcpClient();
+                    lock (m_connections)
+                        m_connections.Add(c);
+                    new Thread(() =>
+                    {
+                        var first = new byte[1];
+                        if (c.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] == 0)
+                            Serve(c);
+                        else
+                            ServeHttp(c);
+                    }) { IsBackground = true }.Start();
+                }
+            }
+            catch (Exception)
+            {
+                // The listener was stopped.
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            Stream stream = client.GetStream();
+            int level = 0;
+            try
+            {
+                while (true)
+                {
+                    byte[] payload = RcpClient.ReadFrame(stream, out RcpHeader hdr, out uint id, out uint session);
+                    if (payload == null)
+                        break;
+                    int status = 0;
+                    byte[] reply = new byte[0];
+                    if (hdr.opCode == RcpPlusDef.LOGIN)
+                    {
+                        var p = new RcpInputStream(payload);
+                        bool ok = p.readString() == Option("user", "service") && p.readString() == Option("password", "");
+                        level = ok ? 2 : 0;
+                        status = ok ? 0 : RcpStatus.InvalidAuthorizationLevel;
+                        reply = new[] { (byte)level };
+                    }
+                    else if (level == 0)
+                        status = RcpStatus.InvalidAuthorizationLevel;
+                    else if (hdr.opCode == RcpPlusDef.FIRMWARE_DATA)
+                        ReceiveFirmware(new RcpInputStream(payload), stream);
+                    else if (hdr.opCode == HttpTunnel)
+                    {
+                        // The reply's status is the HTTP status, its payload the header lines and the body.
+                        var r = Http(payload);
+                        status = r.status;
+                        reply = Encoding.ASCII.GetBytes($"Content-Type: {r.type}\r\nContent-Length: {r.body.Length}\r\n\r\n").Concat(r.body).ToArray();
+                    }
+                    else if (hdr.opCode == RcpPlusDef.CONNECT_VIDEO)
+                        reply = new byte[16];   // port, changed, client type, clients: no media connection
+                    else if (hdr.opCode == RcpPlusDef.LIVE_CHECK || hdr.opCode == RcpPlusDef.DISCONNECT_VIDEO)
+                        reply = new byte[0];
+                    else if (((uint)hdr.opCode & 1) != 0)
+                        Set(hdr.opCode, hdr.num, payload);
+                    else if ((reply = Get(hdr.opCode, hdr.num)) == null)
+                    {
+                        reply = new byte[0];
+                        status = RcpStatus.InvalidCommand;
+                    }
+                    Send(stream, hdr.opCode, hdr.num, status == 0 || hdr.opCode == HttpTunnel ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
+                    if (hdr.opCode == RcpPlusDef.LOGIN)
+                        Send(stream, OpCode.VersionInfo, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, Get(OpCode.SWVersion, 0) ?? new byte[0]);
+                }
+            }
+            catch (Exception)
+            {
+                // The client went away.
+            }
+            client.Close();
+            lock (m_connections)
+                m_connections.Remove(client);
+        }
+
+        private static void Send(Stream stream, OpCode opCode, ushort num, Britetec.RcpPlus.Action action, uint id, uint session, int status, byte[] payload)
+        {
+            byte[] frame = RcpClient.Frame(opCode, num, (int)action, id, session, status, payload);
+            lock (stream)
+                stream.Write(frame, 0, frame.Length);
+        }
+
+        /// <summary>Collects FIRMWARE_DATA parts, reporting progress with BVIP_UPLOAD_* messages; total 0 aborts.</summary>
+        private void ReceiveFirmware(RcpInputStream p, Stream stream)
+        {
+            uint offset = p.readULong(), total = p.readULong();
+            if (total == 0)
+            {
+                m_firmware = null;
+                Send(stream, RcpPlusDef.BVIP_UPLOAD_FAIL, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, 0, 0, new byte[4]);
+                return;
+            }
+            if (offset == 0)
+            {
+                m_firmware = new MemoryStream();
+                Send(stream, RcpPlusDef.BVIP_UPLOAD_INIT, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, 0, 0, new byte[4]);
+            }
+            byte[] data = new byte[p.available()];
+            p.read(data, 0, data.Length);
+            m_firmware?.Write(data, 0, data.Length);
+            long done = m_firmware?.Length ?? 0;
+            Send(stream, RcpPlusDef.BVIP_UPLOAD_PROGRESS, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, 0, 0, new RcpULong((uint)(done * 100 / total)).ToArray());
+            if (done >= total)
+            {
+                Install(m_firmware.ToArray());
+                Send(stream, RcpPlusDef.BVIP_UPLOAD_COMPLETE, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, 0, 0, new byte[4]);
+            }
+        }
+
+        /// <summary>Takes the version field of the firmware file's header (offset 12) as the new software version.</summary>
+        private void Install(byte[] file)
+        {
+            if (file.Length >= 16)
+                Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, BitConverter.ToString(file, 12, 4).Replace("-", "")));
+        }
+
+        #endregion
+
+        #region Scan and HTTP
+
+        private void ScanLoop()
+        {
+            try
+            {
+                while (true)
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    m_scan.Receive(ref from);
+                    byte[] xml = Encoding.UTF8.GetBytes(ScanXml());
+                    m_scan.Send(xml, xml.Length, from);
+                }
+            }
+            catch (Exception)
+            {
+                // The socket was closed.
+            }
+        }
+
+        /// <summary>The scan reply as RcppTools/XmlDeviceDetails reads it.</summary>
+        public string ScanXml()
+        {
+            string mac = string.Join("-", (Get(OpCode.ECP_Ethernet_MAC, 0) ?? new byte[6]).Select(b => b.ToString("X2")));
+            return "<root><device>"
+                + $"<unitName>{SecurityElement(GetText(OpCode.DId))}</unitName><unitIPAddress>127.0.0.1</unitIPAddress>"
+                + $"<physAddress>{mac}</physAddress><serialNumber>{GetText(OpCode.HWVersion)}:{GetText(OpCode.SWVersion)}</serialNumber>"
+                + $"<RCPPort>{RcpPort}</RCPPort><HTTPPort>{HttpPort}</HTTPPort><HTTPSPort>0</HTTPSPort><Flags>0</Flags>"
+                + "</device></root>";
+        }
+
+        private static string SecurityElement(string s) => System.Security.SecurityElement.Escape(s);
+
+        /// <summary>One request per connection: request line, headers, a Content-Length body; then the answer.</summary>
+        private void ServeHttp(TcpClient client)
+        {
+            try
+            {
+                Stream stream = client.GetStream();
+                var head = new List<byte>();
+                while (head.Count < 4 || head[head.Count - 1] != '\n' || head[head.Count - 3] != '\n')
+                {
+                    int b = stream.ReadByte();
+                    if (b < 0)
+                        return;
+                    head.Add((byte)b);
+                }
+                string text = Encoding.ASCII.GetString(head.ToArray());
+                var m = System.Text.RegularExpressions.Regex.Match(text, @"content-length:\s*(\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (text.IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                    stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
+                var body = new byte[m.Success ? int.Parse(m.Groups[1].Value) : 0];
+                for (int got = 0, n; got < body.Length && (n = stream.Read(body, got, body.Length - got)) > 0; got += n) { }
+                var r = Http(head.Concat(body).ToArray());
+                byte[] answer = Encoding.ASCII.GetBytes($"HTTP/1.1 {r.status} {(HttpStatusCode)r.status}\r\nContent-Type: {r.type}\r\n"
+                    + $"Content-Length: {r.body.Length}\r\nConnection: close\r\n\r\n");
+                stream.Write(answer, 0, answer.Length);
+                stream.Write(r.body, 0, r.body.Length);
+            }
+            catch (Exception)
+            {
+                // The client went away.
+            }
+            client.Close();
+            lock (m_connections)
+                m_connections.Remove(client);
+        }
+
+        /// <summary>Answers an HTTP request given as its bytes (request line, headers, blank line, body).</summary>
+        private (int status, string type, byte[] body) Http(byte[] request)
+        {
+            // Latin-1 keeps one char per byte, so positions in the text are positions in the bytes.
+            var latin1 = Encoding.GetEncoding("ISO-8859-1");
+            string text = latin1.GetString(request);
+            int headEnd = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            string[] lines = text.Substring(0, Math.Max(headEnd, 0)).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            string[] requestLine = lines[0].Split(' ');
+            string target = requestLine.Length > 1 ? requestLine[1] : "/";
+            int q = target.IndexOf('?');
+            string path = (q < 0 ? target : target.Substring(0, q)).ToLowerInvariant();
+            var query = (q < 0 ? "" : target.Substring(q + 1)).Split('&').Select(kv => kv.Split(new[] { '=' }, 2))
+                .Where(kv => kv.Length == 2).ToDictionary(kv => kv[0], kv => Uri.UnescapeDataString(kv[1]));
+            switch (path)
+            {
+                case "/upload.htm":
+                    if (requestLine[0] == "POST")
+                    {
+                        string contentType = lines.FirstOrDefault(l => l.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) ?? "";
+                        string boundary = "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' ');
+                        Install(latin1.GetBytes(MultipartFile(text.Substring(headEnd + 4), boundary)));
+                    }
+                    return (200, "text/html", Encoding.UTF8.GetBytes("<html><body><form method=\"post\" enctype=\"multipart/form-data\"><input type=\"file\" name=\"file\"/></form></body></html>"));
+                case "/snap.jpg":
+                case "/snap_any.jpg":
+                    using (var bmp = new Bitmap(320, 240))
+                    using (var ms = new MemoryStream())
+                    {
+                        using (var g = Graphics.FromImage(bmp))
+                            g.Clear(Color.Gray);
+                        bmp.Save(ms, ImageFormat.Jpeg);
+                        return (200, "image/jpeg", ms.ToArray());
+                    }
+                case "/rcp.xml":
+                    return (200, "text/xml", Encoding.UTF8.GetBytes(RcpXml(query)));
+                default:
+                    return (404, "text/plain", new byte[0]);
+            }
+        }
+
+        /// <summary>The part named "file" of a multipart/form-data body.</summary>
+        private static string MultipartFile(string body, string boundary)
+        {
+            foreach (string part in body.Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                int headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (headerEnd < 0 || part.Substring(0, headerEnd).IndexOf("name=\"file\"", StringComparison.OrdinalIgnoreCase) < 0
+                    && part.Substring(0, headerEnd).IndexOf("name=file", StringComparison.OrdinalIgnoreCase) < 0)
+                    continue;
+                string content = part.Substring(headerEnd + 4);
+                return content.EndsWith("\r\n") ? content.Substring(0, content.Length - 2) : content;
+            }
+            return "";
+        }
+
+        /// <summary>Reads or writes a value as the program's RcppCgiResponse reads it.</summary>
+        private string RcpXml(Dictionary<string, string> query)
+        {
+            string[] types = { "F_FLAG", "T_OCTET", "T_WORD", "", "T_INT", "", "", "", "T_DWORD", "", "", "", "P_OCTET", "", "", "", "P_STRING", "", "", "", "P_UNICODE" };
+            string Q(string key) => query.TryGetValue(key, out var v) ? v : null;
+            uint command = Convert.ToUInt32(Q("command"), 16);
+            int type = Array.IndexOf(types, Q("type"));
+            bool write = string.Equals(Q("direction"), "WRITE", StringComparison.OrdinalIgnoreCase);
+            ushort num = ushort.Parse(Q("num") ?? "0");
+            var opCode = (OpCode)(command << 16 | (uint)type << 8 | (write ? 0x31u : 0x30u));
+            string result;
+            if (write)
+            {
+                Set(opCode, num, Encode(opCode, Q("payload") ?? ""));
+                result = "<result></result>";
+            }
+            else
+            {
+                byte[] value = Get(opCode, num);
+                string text = value == null ? null : type == 0x0C ? string.Concat(value.Select(b => b.ToString("x2"))) : Decode(opCode, value);
+                result = value == null ? "<result><err>0x40</err></result>"
+                    : type >= 0x0C ? $"<result><str>{SecurityElement(text)}</str><len>{value.Length}</len></result>"
+                    : $"<result><dec>{text}</dec></result>";
+            }
+            return $"<rcp><command><hex>0x{command:x4}</hex><dec>{command}</dec></command><type>{Q("type")}</type>"
+                + $"<direction>{(write ? "WRITE" : "READ")}</direction><num>{num}</num>{result}</rcp>";
+        }
+
+        #endregion
+    }
+}

@@ -375,6 +375,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             var changed = ChangedCollections(xpath);
             if (m_dbIsOpen)
             {
+                if (changed.ContainsKey(SCNodeType.devices))
+                    RestoreDeviceUrls();
                 foreach (var type in changed.Keys)
                     FetchCollection(type);
             }
@@ -420,26 +422,35 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         /// <summary>
-        /// Device URLs of a password-protected file are cleared from memory after reading
-        /// (SCDevice.UpdateURL); they are put back for the write and cleared again after it.
+        /// SCDevice clears the URL text of a password-protected device from the file's document
+        /// once read (UpdateURL); the URLs are put back before the devices are read again or the
+        /// file is written, and cleared again after the write.
         /// </summary>
         private bool OnFileWrite(SystemDataXML.WriteConfigAction action, ISystemDataPriv target)
         {
+            if (action == SystemDataXML.WriteConfigAction.Before)
+            {
+                RestoreDeviceUrls();
+                return true;
+            }
+
             foreach (SCDevice device in m_scDeviceCollection.Devices)
             {
-                if (device.DbXML == null || device.URL.SecurePassword.Length == 0)
-                    continue;
-
-                XmlNode urlNode = device.DbXML.SelectSingleNode("url");
-                if (urlNode == null)
-                    continue;
-
-                if (action == SystemDataXML.WriteConfigAction.Before)
-                    device.URL.SecureURL.UseUnsafe(url => urlNode.InnerText = string.Copy(url));
-                else
+                XmlNode urlNode = device.DbXML?.SelectSingleNode("url");
+                if (urlNode != null && device.URL.SecurePassword.Length > 0)
                     urlNode.InnerText.Overwrite();
             }
             return true;
+        }
+
+        private void RestoreDeviceUrls()
+        {
+            foreach (SCDevice device in m_scDeviceCollection.Devices)
+            {
+                XmlNode urlNode = device.DbXML?.SelectSingleNode("url");
+                if (urlNode != null && urlNode.InnerText.IsOverwriten())
+                    device.URL.SecureURL.UseUnsafe(url => urlNode.InnerText = string.Copy(url));
+            }
         }
 
         #endregion

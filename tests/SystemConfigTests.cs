@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using Britetec.SystemData;
+using Britetec.VidosLite;
+using Britetec.VidosLite.ConfigManager.Collections;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Xunit;
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The file database of "My Devices" (vdb.xml) through SystemConfigCollection, written the
+    /// way DeviceCreator and SCEditor write it: device and group XML at their xpaths.
+    /// </summary>
+    public class SystemConfigTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "vdb_" + Guid.NewGuid().ToString("N"));
+        private string Path0 => Path.Combine(m_dir, "vdb.xml");
+
+        public SystemConfigTests()
+        {
+            Directory.CreateDirectory(m_dir);
+        }
+
+        public void Dispose()
+        {
+            SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
+            SystemDataFileClient.Password = new SecureString();
+            SystemDataFileClient.OnPasswordRequest = null;
+            Directory.Delete(m_dir, true);
+        }
+
+        private static string DeviceXml(string id, int n, string name) =>
+            $"<device id='{id}'><url>rcpp://service:pw{n}@127.0.0.{n}</url><name>{name}</name><group></group></device>";
+
+        private static string PasswordOf(SCDevice device)
+        {
+            string password = null;
+            SecureStringTools.UseUnsafe(device.URL.SecurePassword, p => password = string.Copy(p));
+            return password;
+        }
+
+        private ISystemConfig Open()
+        {
+            var systemConfig = new SystemConfig(Path0);
+            SystemConfigCollection.ReplaceRootServerAndConnect(systemConfig, true);
+            return systemConfig;
+        }
+
+        [Fact]
+        public void DevicesAndGroupsAreEditedSavedAndReloaded()
+        {
+            var opened = new List<string>();
+            var aggregated = 0;
+            SystemConfig.ConnectionStateChangedEvent onState = (id, e) => { if (e.Status == Config.DbStatus.Opened) opened.Add(id); };
+            SystemConfigCollection.DBChangedAggregatedEvent onChanged = c => aggregated++;
+            SystemConfigCollection.connectionStateChanged += onState;
+            SystemConfigCollection.dbChangedAggregated += onChanged;
+            try
+            {
+                ISystemConfig sc = Open();
+                Assert.True(sc.IsDBOpen && sc.IsRootConfig && File.Exists(Path0));
+                Assert.Equal(new[] { Path0 }, opened);
+                Assert.Same(sc, SystemConfigCollection.Get(Path0));
+
+                sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+                sc.SetValue("/system/devices/device[@id='dev2']", DeviceXml("dev2", 2, "Cam 2"));
+                Assert.Equal(2, sc.SCDeviceCollection.Count);
+                Assert.Equal("Cam 2", sc.GetDeviceByUrlID("127.0.0.2").Name);
+                Assert.True(aggregated > 0);
+
+                XmlElementGroups(sc, "g1", "Group 1");
+                Assert.Equal("Group 1", sc.SCDeviceGroupCollection.GetGroup("g1").Name);
+
+                sc.SetEscapedValue("/system/devices/device[@id='dev1']/name", "Cam <1> & Co");
+                sc.SetValue("/system/devices/device[@id='dev1']/group", "g1");
+                sc.RemoveValue("/system/devices/device[@id='dev2']");
+                Assert.Equal("Cam <1> & Co", sc.SCDeviceCollection["dev1"].Name);
+                Assert.Equal("g1", sc.SCDeviceCollection["dev1"].Group);
+                Assert.Null(sc.SCDeviceCollection["dev2"]);
+                // Every change rebuilds the devices; the password-bearing URL must survive that.
+                Assert.Equal("pw1", PasswordOf(sc.GetDeviceByUrlID("127.0.0.1")));
+
+                sc.Flush(true);
+                ISystemConfig reloaded = Open();
+                Assert.False(sc.IsDBOpen);
+                SCDevice dev1 = reloaded.SCDeviceCollection["dev1"];
+                Assert.Equal(1, reloaded.SCDeviceCollection.Count);
+                Assert.Equal("Cam <1> & Co", dev1.Name);
+                Assert.Equal("g1", dev1.Group);
+                Assert.Equal("pw1", PasswordOf(dev1));
+                Assert.Equal("Group 1", reloaded.SCDeviceGroupCollection.GetGroup("g1").Name);
+            }
+            finally
+            {
+                SystemConfigCollection.connectionStateChanged -= onState;
+                SystemConfigCollection.dbChangedAggregated -= onChanged;
+            }
+        }
+
+        private static void XmlElementGroups(ISystemConfig sc, string id, string name)
+        {
+            var root = SCFactory.Instance.Doc.CreateElement("deviceGroups");
+            var group = new CNode();
+            group.ID = id;
+            group.Name = name;
+            SCDeviceGroupTools.CreateDeviceGroupsInnerXml(root, group);
+            sc.SetValue("/system/deviceGroups", root.InnerXml);
+        }
+
+        [Fact]
+        public void PasswordProtectedFileOpensOnlyWithItsPassword()
+        {
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+            SystemDataFileClient.Password = SecureStringTools.SecureString("secret");
+            sc.Flush(true);
+            SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
+            byte[] header = File.ReadAllBytes(Path0);
+            Assert.Equal((byte)'P', header[5]);
+
+            // The master password is not known yet: the password request is asked.
+            SystemDataFileClient.Password = new SecureString();
+            var tried = new List<bool>();
+            SystemDataFileClient.OnPasswordRequest = check =>
+            {
+                tried.Add(check(SecureStringTools.SecureString("wrong")));
+                tried.Add(check(SecureStringTools.SecureString("secret")));
+                return tried[1];
+            };
+            ISystemConfig reopened = Open();
+            Assert.Equal(new[] { false, true }, tried);
+            Assert.True(reopened.IsDBOpen);
+            Assert.Equal("pw1", PasswordOf(reopened.SCDeviceCollection["dev1"]));
+            SystemDataFileClient.Password = SecureStringTools.SecureString("secret");
+            SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
+
+            // Without the password (and with no backup to fall back on) the database stays closed.
+            File.Delete(Path.ChangeExtension(Path0, ".bak"));
+            File.Delete(Path.ChangeExtension(Path0, ".bak1"));
+            SystemDataFileClient.Password = new SecureString();
+            SystemDataFileClient.OnPasswordRequest = check => check(SecureStringTools.SecureString("wrong"));
+            Config.DbStatus? status = null;
+            SystemConfig.ConnectionStateChangedEvent onState = (id, e) => status = e.Status;
+            SystemConfigCollection.connectionStateChanged += onState;
+            try
+            {
+                ISystemConfig locked = Open();
+                Assert.False(locked.IsDBOpen);
+                Assert.Equal(Config.DbStatus.OpenError, status);
+            }
+            finally
+            {
+                SystemConfigCollection.connectionStateChanged -= onState;
+            }
+        }
+
+        [Fact]
+        public void SuspendedChangesAreReportedOnceAsModified()
+        {
+            ISystemConfig sc = Open();
+            var actions = new List<SCDBChangedEventArgs.ActionEn>();
+            var aggregated = 0;
+            SystemConfig.SCDBChangedEvent onChanged = (id, e) => actions.Add(e.Action);
+            SystemConfigCollection.DBChangedAggregatedEvent onAggregated = c => aggregated++;
+            SystemConfigCollection.scDBChanged += onChanged;
+            SystemConfigCollection.dbChangedAggregated += onAggregated;
+            try
+            {
+                SystemConfigCollection.SuspendDbChangedEvent(true);
+                sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+                sc.SetValue("/system/devices/device[@id='dev1']/name", "Cam 2");
+                Assert.Equal(1, actions.FindAll(a => a == SCDBChangedEventArgs.ActionEn.MODIFIED).Count);
+                Assert.Equal(0, aggregated);
+
+                SystemConfigCollection.SuspendDbChangedEvent(false);
+                SystemConfigCollection.OnDBCollectiveChanged(new List<string> { sc.ID });
+                Assert.Equal(1, aggregated);
+            }
+            finally
+            {
+                SystemConfigCollection.SuspendDbChangedEvent(false);
+                SystemConfigCollection.scDBChanged -= onChanged;
+                SystemConfigCollection.dbChangedAggregated -= onAggregated;
+            }
+        }
+    }
+}

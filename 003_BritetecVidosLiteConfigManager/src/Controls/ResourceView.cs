@@ -11,15 +11,11 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.BRITETEC;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
-    public delegate void SelectedTargetChangedEvent(IIoTarget targets);
-    public delegate void SendStatusMsgEvent(int index, string msg);
-    public delegate void FreezeEvent(bool freeze);
 
     /// <summary>
     /// Base view over a set of selected devices: remembers the latest requested selection, loads

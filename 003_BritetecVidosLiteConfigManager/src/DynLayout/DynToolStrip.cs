@@ -4,14 +4,13 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces;
-using Britetec.VidosLite.ConfigManager.Controls.Screens;
-using Britetec.VidosLite.ConfigManager.Controls.Widgets;
 using Britetec.VidosLite.ConfigManager.Design;
+using ToolStripButton = Britetec.VidosLite.ConfigManager.Design.ToolStripButton;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public class DynToolStrip : ToolStrip, Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces.IDynToolStrip
+    public class DynToolStrip : ToolStrip, IDynToolStrip
     {
         public string SelectedID
         {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Timers;
 using System.Windows.Forms;
-using FlatTabControl.FlatTabControl.TabPages;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
@@ -13,8 +12,6 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.DynLayout.DynIndexTabNS;
-using Britetec.VidosLite.ConfigManager.DynLayout.DynTableLayoutPanelNS;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
@@ -1672,7 +1669,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (!(dc.GetType() == typeof(FormsDynGroupBox)))
                 newColor = ColorScheme.ControlBackgroundColor;
 
-            if (c != null && !(c is ButtonBase) && !(c is FormsInfoMessageControl) &&
+            if (c != null && !(c is ButtonBase) && !(c is SpecialControls.FormsInfoMessageControl) &&
                 c.BackColor != newColor)
             {
                 c.BackColor = newColor;

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.PresentationConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
-using ST = Britetec.VidosLite.ConfigManager.ServiceTask;
 using System.Linq;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
@@ -229,7 +227,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_tabPage.DynTabControl.Enabled = false;
             }
 
-            Util.Logger.LogInfo("Save values.");
+            Britetec.Util.Logger.LogInfo("Save values.");
 
             ExecuteGeneratedMethodResult res = null;
 

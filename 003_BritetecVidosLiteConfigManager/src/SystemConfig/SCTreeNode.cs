@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Security;
-using Britetec.VidosLite.ConfigManager.Localization;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.RcppTools.Cdirs.Items;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
-using static Britetec.VidosLite.ConfigManager.RcppTools.Cdirs.Items.CdirStreamArchivConfigItem;
-using static Britetec.VidosLite.ConfigManager.Resources.CmResources;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {

@@ -1,4 +1,3 @@
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Device;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using System;
@@ -12,22 +11,15 @@ using System.Text;
 using System.Timers;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Config;
-using Britetec.VidosLite.ConfigManager.Controls.UC.Dialogs;
-using Britetec.VidosLite.ConfigManager.Controls.UC.Dialogs.System;
-using Britetec.VidosLite.ConfigManager.DataBase;
-using Britetec.VidosLite.ConfigManager.Enumerator;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.MediaPort;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Rcpp;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Resources.ConfigurationManager;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
 using AdvTree = DevComponents.AdvTree;
+using static Britetec.VidosLite.Config;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {
@@ -797,7 +789,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         // only to increases the possibility that we do not use the same device (but may be also not the same) and we have a unambiguous configuration
-        if (device.URL.IPVersion != Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Networking.IPVersion.IPv4 || device.URL.IsValidDomainName)
+        if (device.URL.IPVersion != Url.IPVersionEn.IPv4 || device.URL.IsValidDomainName)
           createDeviceGUID = true;
       }
 

@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using System.Security.Authentication;
 using System.Net.Http;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Resources;
 using Garnerex.DormeTra.ConfigManager.Shared;
 using System.Security.Cryptography.Xml;
 using System.Linq;
@@ -27,7 +26,7 @@ using System.Reflection;
 using System.Threading;
 using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Certificates.MicroCA;
+using static Britetec.VidosLite.ConfigManager.Certificates.MicroCA;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.OnlineUpdate;
@@ -208,9 +207,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             {
                 chain.ChainPolicy.ExtraStore.AddRange(TrustedCACerts.ToArray());
             }
-            if (CertificateInfo.Certificate != null)
+            if (MicroCA.CertificateInfo.Certificate != null)
             {
-                chain.ChainPolicy.ExtraStore.Add(CertificateInfo.Certificate);
+                chain.ChainPolicy.ExtraStore.Add(MicroCA.CertificateInfo.Certificate);
             }
             return chain;
         }
@@ -226,9 +225,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 chain.ChainPolicy.ExtraStore.AddRange(chainOfCertficates.ToArray());
             }
 
-            if (CertificateInfo.Certificate != null)
+            if (MicroCA.CertificateInfo.Certificate != null)
             {
-                chain.ChainPolicy.ExtraStore.Add(CertificateInfo.Certificate);
+                chain.ChainPolicy.ExtraStore.Add(MicroCA.CertificateInfo.Certificate);
             }
             chain.ChainPolicy.VerificationTime = DateTime.Now;
             chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 0, 3);
@@ -274,7 +273,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         }
 
 
-        public enum SealIntegrity { CanNotCheck, Integral, Broken}
+        public enum SealIntegrity { CanNotCheck, Integral, Broken, Unknown = CanNotCheck }
        
         public static void CheckSealIntegrity(RcppDevice device, Action<SealIntegrity,String> action, bool sealSet)
         {
@@ -385,7 +384,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         };
 
 
-        public enum ConnectionReqStatus { Unknown=0, Failed, Success, Warning};
+        /// <summary>
+        /// Ordered: a status at or above Success (PassedUnsafe, CompleteOK) lets the connection
+        /// pass, Warning with a note about the missing encryption.
+        /// </summary>
+        public enum ConnectionReqStatus { Unknown=0, Failed, Success, Warning, PassedUnsafe = Success, CompleteOK = Success };
         /// <summary>
         /// True if encryption based on the protocol passes current settings configured
         /// </summary>
@@ -1078,7 +1081,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 // Ignore Untrusted root if we are validating against our own CA
                 if (certificateVerificationLevel == X509CertificateVerification.IssuedByThisCA)
                 {
-                    return RootMatching(chain, CertificateInfo.Certificate);
+                    return RootMatching(chain, MicroCA.CertificateInfo.Certificate);
                 } else if (certificateVerificationLevel <  X509CertificateVerification.Trusted)
                     {
                         return true;

@@ -21,10 +21,7 @@ namespace Britetec.SystemData
     using System.Xml.Linq;
 
 
-    using Britetec.VidosLite.ConfigManager.Annotations;
     using Britetec.VidosLite.ConfigManager.Dialogs;
-    using Britetec.VidosLite.ConfigManager.DybSystem;
-    using Britetec.VidosLite.ConfigManager.StKeyboard;
 
 
     public class SystemDataFileClient : SystemDataXML, ISystemDataPriv, ISystemData, ISystemConfigExport, ISystemConfigEncrypt, ISystemConfigLocal

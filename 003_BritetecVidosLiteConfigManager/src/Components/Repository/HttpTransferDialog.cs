@@ -7,10 +7,16 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
-using Britetec.VidosLite.ConfigManager.Utility.Structs;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Linq;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using TextBox = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Repository 
 {

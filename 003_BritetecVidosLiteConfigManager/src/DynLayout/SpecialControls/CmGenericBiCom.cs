@@ -3,9 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.Base;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections;
+using ValueContainer = Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -14,7 +14,6 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Byte;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Britetec.VidosLite.ConfigManager.StateMachine;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Timer = System.Timers.Timer;
 

@@ -12,7 +12,7 @@ using DevComponents.AdvTree;
 
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Collections;
-using Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -1053,7 +1053,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             return nodes;
         }
 
-        private void Editor_treeKeyUp(DoubleTreeEditor editor, DynTreeControl tree, KeyEventArgs e)
+        private void Editor_treeKeyUp(Controls.DoubleTreeEditor editor, DynTreeControl tree, KeyEventArgs e)
         {
             switch (e.KeyCode)
             {
@@ -1091,7 +1091,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// Double-clicking a left-tree device assigns only the first selected node to the lowest
         /// free slot. Nothing happens if all slots are taken.
         /// </summary>
-        private void Editor_treeMouseDoubleClick(DoubleTreeEditor editor, DynTreeControl tree, MouseEventArgs e)
+        private void Editor_treeMouseDoubleClick(Controls.DoubleTreeEditor editor, DynTreeControl tree, MouseEventArgs e)
         {
             switch (tree.Name)
             {

@@ -9,14 +9,13 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.InformationText.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Translate;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
+    using StorageManagement = Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
     public class CmSDCardStatus : DynControlManager<object>
     {
         private static ClassInfo m_classInfo;

@@ -10,13 +10,11 @@ using System.Resources;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System.Drawing;
-using Britetec.VidosLite.ConfigManager.Resources.IO;
-using static Britetec.VidosLite.ConfigManager.Resources.IO.MacroManagement;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.General;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;
 using Britetec.Forms;
+using ImageButton = Britetec.Forms.ImageButton;
 using Britetec.VidosLite.ConfigManager.Controls;
 using System.Linq;
 using System;
@@ -78,7 +76,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 m_classInfo.createWebControl =
                 (Attributes a) =>
                 {
-                    return new Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement.WebRecordingStatus();
+                    return new Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.WebRecordingStatus();
                 };
             }
             return m_classInfo;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Protocol;
 using System.Linq;
 
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -1,5 +1,4 @@
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
-using Garnerex.DormeTra.ConfigManager.Shared.Model.KeyValue;
 using DevComponents.DotNetBar;
 using System;
 using System.Collections;
@@ -12,7 +11,6 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Defs;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Logging;

@@ -18,7 +18,7 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
-using Britetec.VidosLite.ConfigManager.Utility.JobInformation;
+using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.RcpPlus;
@@ -91,7 +91,7 @@ namespace Ixdalin.StoreManagerUI
         public StorageResourceAddLun(IscsiNode iNode, ISystemConfig systemConfig)
         {
             m_systemConfig = systemConfig;
-            IFormsResourceView parentViewResource = (Britetec.VidosLite.ConfigManager.Controls.IFormsResourceView)GlobalState.Instance.MainViewResource.GetFormsIResourceView(Resources.CM_Resource.SystemDevices);
+            IFormsResourceView parentViewResource = (Britetec.VidosLite.ConfigManager.Controls.IFormsResourceView)GlobalState.Instance.MainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices);
 
             if (parentViewResource == null)
                 return;

@@ -1,4 +1,5 @@
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Extensions;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost.Abstractions;
 using System;
@@ -27,7 +28,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
-using Britetec.VidosLite.ConfigManager.Resources.DeviceBrowserInformation;
 using Britetec.VidosLite.ConfigManager.SystemConfig;         // VDB Server
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.VdnAppearance;

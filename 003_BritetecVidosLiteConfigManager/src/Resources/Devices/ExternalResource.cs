@@ -9,21 +9,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.Auth;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.DBControls.DBListEditor;
-using Britetec.VidosLite.ConfigManager.Devices;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigurationManager;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.iSCSI;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.Update;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -270,7 +264,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 // The page filter is set before the selection is posted, so it is already in place
                 // when the selected devices' pages are built.
-                Controls.DynLayout.LogicDynTabControl.PageFilter = absoluteCID;
+                LogicDynTabControl.PageFilter = absoluteCID;
             }
 
             // Selection touches the UI, so it is marshalled onto the device manager's

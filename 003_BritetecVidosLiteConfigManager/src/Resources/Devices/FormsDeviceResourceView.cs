@@ -9,7 +9,6 @@ using System.Timers;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.DBControls.ConfigurationManager;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
@@ -17,7 +16,7 @@ using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.WebAppsHost;
-using static Britetec.VidosLite.ConfigManager.DBControls.NSTreeListView;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.NSTreeListView;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
@@ -502,7 +501,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             TaskFactory.Instance.Factory.StartNew(() =>
             {
-                Britetec.VidosLite.ConfigManager.RcppTools.NetworkScanRcpPlusDevices.Scan();
+                NetworkScanRcpPlusDevices.Scan();
             });
             
         }

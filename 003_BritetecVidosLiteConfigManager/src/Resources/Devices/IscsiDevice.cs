@@ -2,9 +2,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
     using Ixdalin.StoreManagerUI;
     using Ixdalin.StoreManagerUI.Storage;
-    using HandlyTinkers;
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-    using Garnerex.DormeTra.ConfigManager.Shared.Json;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -10,45 +10,28 @@ using System.IO;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
 
-using Britetec.VidosLite.ConfigManager.BiCom;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.DeviceList;
-using Britetec.VidosLite.ConfigManager.MapUpdate;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Premium;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.ServerTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using DevComponents.DotNetBar;
-using Britetec.VidosLite.ConfigManager.MainForm;
-using Britetec.VidosLite.ConfigManager.Windows.Forms;
 using System.Windows.Forms;
 using System.Reflection;
-using Garnerex.DormeTra.ConfigManager.Utility;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Onvif;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.RCPPlus;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
-using Britetec.VidosLite.ConfigManager.Resources.XmlFileReader;
-using Britetec.VidosLite.ConfigManager.RcppTools.Values.DynValues;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Fields;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Microsoft.Win32;
-using Britetec.VidosLite.ConfigManager.Utility.HaikuENCManager;
 using Britetec.VidosLite.ConfigManager.Utility.AVenc7FirmwareUpdater;
 using System.Net.Sockets;
-using Britetec.VidosLite.ConfigManager.Utility.Certificates;
-using Britetec.VidosLite.ConfigManager.Utility.MessageBoxes;
-using Britetec.VidosLite.ConfigManager.Windows.Controls.Events;
 using Microsoft.Web.WebView2.WinForms;
 
 // ReSharper disable once CheckNamespace
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
-	using DynLayout.SpecialControls.DateTime2;
+	using static DynLayout.SpecialControls.DateTime2;
 	using System.Collections.Concurrent;
 	using System.Timers;
 

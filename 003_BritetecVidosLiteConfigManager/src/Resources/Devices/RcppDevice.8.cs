@@ -6,38 +6,20 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Resources.Charts;
-using Britetec.VidosLite.ConfigManager.Resources.Elements;
-using Britetec.VidosLite.ConfigManager.Resources.Items;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Win32.COM;
-using Britetec.VidosLite.ConfigManager.Resources.UI;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Unicode;
-using Britetec.VidosLite.ConfigManager.RcppTools.Tvs;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.RCP;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Otp;
-using Britetec.VidosLite.ConfigManager.Cloud.Delta;
 using System.Linq;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using Garnerex.DormeTra.ConfigManager.Shared.Converters;
-using Britetec.VidosLite.ConfigManager.Extensions.Rcpp;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
-using Britetec.VidosLite.ConfigManager.RcppTools.Utility;
 using System.Threading.Tasks;
-using Britetec.VidosLite.ConfigManager.Extensions;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Events;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
-using Britetec.VidosLite.ConfigManager.Extensions.Display;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Commissioning;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Hcm;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
-using Britetec.VidosLite.ConfigManager.Common;
-using Britetec.VidosLite.ConfigManager.Common.CertificateInstallation;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
@@ -53,7 +35,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         private static System.Timers.Timer m_rcpCallbackWriteTimer = null;
 
-        internal static LoggingType IoErrorLogTypes = LoggingType.WebApi | LoggingType.ConfigManager;
+        internal static LoggingType IoErrorLogTypes = LoggingType.ReadError | LoggingType.WriteError;
 
         public delegate void RcpPlusValueWrittenEvent(IDevice source, string id, ValueOptions vo);
 

@@ -6,12 +6,11 @@ using System.Security;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Ixdalin.StoreManagerUI.Storage.VrmDb;
+using static Ixdalin.StoreManagerUI.Storage.VrmDb;
 using Ixdalin.StoreManagerUI;
 using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Storage;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
 {

@@ -1,15 +1,14 @@
 using System;
-using Britetec.VidosLite.ConfigManager.Resources.BHost;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
+using static Britetec.VidosLite.ConfigManager.SystemConfig.SCTreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.JobInformation;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.LunItem;
-using TTComm.XmlConfigUtility;
 using Britetec.VidosLite.ConfigManager.Resources;
+using LunType = Britetec.VidosLite.ConfigManager.Utility.JobInformation.LunType;
 
 namespace Ixdalin.StoreManagerUI.Storage
 {

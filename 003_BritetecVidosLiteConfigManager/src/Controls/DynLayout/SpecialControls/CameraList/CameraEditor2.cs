@@ -16,11 +16,11 @@ using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Onvif;
-using Britetec.VidosLite.ConfigManager.Onvif.StreamUriParams;
+using static Britetec.VidosLite.ConfigManager.Onvif.StreamUriParams;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
+using static Britetec.VidosLite.ConfigManager.Resources.Devices.OnvifDevice;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.CameraList

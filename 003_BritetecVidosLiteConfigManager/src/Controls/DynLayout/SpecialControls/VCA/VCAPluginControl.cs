@@ -1,5 +1,3 @@
-extern alias MainControl_golive;
-extern alias AnalyticWrapperPluginComponents;
 
 using System;
 using System.Collections;
@@ -8,24 +6,15 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
-using Britetec.VidosLite.ConfigManager.Tools;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
-using Britetec.VidosLite.ConfigManager.Controls.Navigation;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.Configuration;
 using Britetec.VidosLite.ConfigManager.Utility;
 using DEF = Britetec.VidosLite.ConfigManager.Configuration.DEF_InitialUI;
-using Britetec.VidosLite.ConfigManager.Configuration.RcpPlus;
-using RetCode = Britetec.VidosLite.ConfigManager.Utility.RetCode;
-using FuncState = Britetec.VidosLite.ConfigManager.Utility.FunctionState;
-using ConfState = Britetec.VidosLite.ConfigManager.Configuration.FXConfiguration.State;
 using Britetec.RcpPlus;
 using Ixdalin.VideoSDK.Live;
 using static Britetec.VidosLite.ConfigManager.Controls.Navigation.PlayerNavigator;
-using VidosLite.Controls.DynLayout.SpecialControls.VCA;
-using DynLayout.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Dialogs;
@@ -35,8 +24,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 {
 	public class VCAPluginControl : UserControl
 	{
-		public static int PluginDefaultPropertyPanelHeight = (int)(570.4f * Scale.WinScale);
-		public static int PluginDefaultPropertyPanelWidth = (int)(315f * Scale.WinScale);
+		public static int PluginDefaultPropertyPanelHeight = (int)(570.4f * Design.IxdalinStyle2018.Scale.WinScale);
+		public static int PluginDefaultPropertyPanelWidth = (int)(315f * Design.IxdalinStyle2018.Scale.WinScale);
 
 		static string[] locationParameterArray = { "X", "Y", "Z" };
 		static HashSet<string> locationParameter = new HashSet<string>(locationParameterArray);

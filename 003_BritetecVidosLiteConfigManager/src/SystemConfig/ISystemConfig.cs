@@ -49,6 +49,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         void Connect();
         Task<Config.DbStatus> ConnectAsync();
         void Disconnect();
+        void Disconnect(bool silent);
         void Flush(bool force = false);
         void FetchConfig(bool checkChildServer = false);
 

@@ -1954,7 +1954,7 @@ public class SCTreeView : DBTreeListView
                 var deviceListWithScElements = new List<KeyValuePair<IDevice, SCDevice>>();
                 if (this.SelectedNodes != null)
                 {
-                    var deviceNodes = GetNodesFromCollection(this.SelectedNodes, SCTreeNodeType.Device);
+                    var deviceNodes = GetNodesFromCollection(this.SelectedNodes, (uint)SCTreeNodeType.Device);
                     foreach (var deviceNode in deviceNodes)
                     {
                         if (deviceNode.Device != null && deviceNode.ScElement != null && deviceNode.ScElement is SCDevice)

@@ -62,6 +62,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             }
         }
 
+        /// <summary>
+        /// The database with the runtime ID (a tree node's group ID).
+        /// </summary>
+        public static ISystemConfig Get(uint runtimeID)
+        {
+            return SystemDataServerDictionary.Values.FirstOrDefault(sc => sc.RuntimeID == runtimeID);
+        }
+
         public static ISystemConfig GetByURL(IUrl url)
         {
             return url == null ? null : Get(url.ID);

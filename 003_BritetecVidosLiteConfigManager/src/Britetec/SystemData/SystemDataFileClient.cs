@@ -21,6 +21,7 @@ namespace Britetec.SystemData
     using System.Xml.Linq;
 
 
+    using Britetec.VidosLite.ConfigManager.Annotations;
     using Britetec.VidosLite.ConfigManager.Dialogs;
 
 

@@ -390,7 +390,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 return false;
             }
 
-            return SCUtil.AddDevicePermitted(device, systemConfigSrc, systemConfigDest, moveNode, m_treeViewSys.GetSystemConfigListByDeviceUrlID(device.URL.ID), out result);
+            return SCUtil.AddDevicePermitted(device, systemConfigSrc, systemConfigDest, moveNode, m_treeViewSys.GetSystemConfigListByDeviceUrlID(device.URL.ID, null), out result);
         }
 
         private bool DragDropAllowedOnNSTree(DragEventArgs e)
@@ -1894,7 +1894,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 m_treeViewNS.GetDevicesFromDeviceManager();
                 // all devices from DM
                 m_devices = Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.GetDeviceList(
-                    Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceClassType.Rcpp
+                    new[] { Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceClassType.Rcpp }
                     );
                 Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.LoadInitialValues(
                     DevicesForInitVal,
@@ -1915,7 +1915,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 // update if tree has changed
                 m_filterControlNS.Filter(false);
             }
-            m_treeViewNS.SortNodes(m_treeViewNS.Nodes);
+            m_treeViewNS.SortNodes(m_treeViewNS.Nodes, true);
         }
 
         private void SCEditor_Load(object sender, EventArgs e)

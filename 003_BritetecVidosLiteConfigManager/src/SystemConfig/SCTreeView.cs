@@ -1955,7 +1955,7 @@ public class SCTreeView : DBTreeListView
                 if (this.SelectedNodes != null)
                 {
                     var deviceNodes = GetNodesFromCollection(this.SelectedNodes, (uint)SCTreeNodeType.Device);
-                    foreach (var deviceNode in deviceNodes)
+                    foreach (SCTreeNode deviceNode in deviceNodes)
                     {
                         if (deviceNode.Device != null && deviceNode.ScElement != null && deviceNode.ScElement is SCDevice)
                         {
@@ -2230,7 +2230,7 @@ public class SCTreeView : DBTreeListView
         // The column index i is passed to each comparer before it is incremented, so the comparers
         // must be created in the order the columns appear.
         int i = 0;
-        AdvTreeColumnHeader head = (AdvTreeColumnHeader)AddColumnHead(Britetec.VidosLite.ConfigManager.DBControls.DBProperty.Name, tr("Name"), ColumnWidth(i++, m_columnsWidth, s_defaultColumnHeadNameWidth));
+        AdvTreeColumnHeader head = (AdvTreeColumnHeader)AddColumnHead(Britetec.VidosLite.ConfigManager.DBControls.DBProperty.Name, tr("Name"), ColumnWidth(i++, m_columnsWidth, s_defaultColumnHeadNameWidth), true);
         head.TripleState = true;
 
         head = new AdvTreeColumnHeader();

@@ -198,13 +198,18 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         public virtual void Disconnect()
         {
-            Disconnect(false);
+            Close(false);
         }
 
         /// <summary>
         /// Closes the database; silent sends no close notification.
         /// </summary>
         public virtual void Disconnect(bool silent)
+        {
+            Close(silent);
+        }
+
+        private void Close(bool silent)
         {
             bool wasOpen = m_dbIsOpen;
             CloseDB();
@@ -240,7 +245,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 return;
 
             m_disposed = true;
-            Disconnect(true);
+            Close(true);
             m_scDeviceCollection.Clear();
         }
 

@@ -176,7 +176,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         /// <summary>
-        /// Connects and completes once the database is opened or closed.
+        /// Connects and completes once the database is opened or closed (at once for the file).
         /// </summary>
         public virtual Task<Config.DbStatus> ConnectAsync()
         {
@@ -187,7 +187,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             lock (m_connectWaiters)
                 m_connectWaiters.Add(waiter);
 
-            Task.Run(() => Connect());
+            Connect();
             return waiter.Task;
         }
 
@@ -216,7 +216,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
             if (m_file != null)
             {
-                m_file.WriteSync(false);
+                Flush();
                 m_file.DatabaseChanged -= OnDBChanged;
                 m_file.ExternalDatabaseChanged -= OnFileChangedByExternal;
                 m_file.Disconnect();

@@ -21,6 +21,17 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     public class RcppUtil
     {
+        // Firmware versions as the devices report them (0x0300 is 3.00)
+        public const uint VIPX_FW_VER_768 = 768;
+        public const uint VIPX_FW_VER_880 = 880;
+        public const uint VIPX_FW_VER_1600 = 1600;
+        public const uint VIPX_FW_VER_1888 = 1888;
+
+        public enum RcppIDVersionMajorMinor : uint
+        {
+            V551 = 0x0551
+        }
+
         private static object m_lock                        = new object();
         private static uint   m_sessionID                   = 0;
 
@@ -2302,6 +2313,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <param name="device"></param>
         /// <param name="devType"></param>
         /// <returns></returns>
+        public static bool ContainsDevicePlatform(ArrayList devices, string platformType)
+        {
+            return ContainsDevicePlatform(devices, new[] { platformType });
+        }
+
         public static bool ContainsDevicePlatform(ArrayList devices, string[] platformType)
         {
             if (devices.Count == 0) // no device

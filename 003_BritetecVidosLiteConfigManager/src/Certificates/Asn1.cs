@@ -16,6 +16,7 @@ public enum Asn1Types
     Integer = 0x02,
     BitStream = 0x03,
     OctetString = 0x04,
+    Null = 0x05,
     /// <summary>
     /// Sequence 0x30 and Set 0x31 are tags 0x10 and 0x11 plus the Constructed bit 0x20; Version
     /// 0xA0 is ContextSpecific|Constructed|0.

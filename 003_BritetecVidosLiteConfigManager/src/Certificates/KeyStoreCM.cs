@@ -1943,7 +1943,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             {
                 m_store.storeListChanged -= OnStoreListChanged;
                 m_store.keyListChanged -= OnStoreKeyListChanged;
-                m_store.Close(force: false);
+                m_store.Close(false);
 			}
 			base.Dispose();
 		}

@@ -199,7 +199,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                                                       string keyID,
                                                       DateTime from, DateTime to,
                                                       string password,
-                                                      bool isCA,
+                                                      bool isCA = false,
                                                       CngKeyUsages cngKeyUsage = CngKeyUsages.Signing)
         {
             X509Certificate2 certificate = null;
@@ -737,7 +737,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     c.valueChanged += valChanged;
                 });
 
-                var r = EditMultipleValuesDialog.CreateGenericAutoSizeDialog(tr("Generate and sign key pair"),
+                var dialogResult = EditMultipleValuesDialog.CreateGenericAutoSizeDialog(tr("Generate and sign key pair"),
                                                                          subject.Control,
                                                                          cm.GetSlave(SubjectCreate),
                                                                          cm.GetSlave(SubjectCancel), tabPage);
@@ -753,7 +753,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 // The store-list handler is removed after the dialog. When there is no subject
                 // table, it stays attached.
                 Store.Instance.storeListChanged -= action;
-                if (r != DialogResult.OK)
+                if (dialogResult != DialogResult.OK)
                 {
                     return null;
                 }

@@ -23,7 +23,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         /// For StartApp the stored progress grows by 5 per call, so after four calls it is 20;
         /// other types always report 0.
         /// </summary>
-        public static void SendProgressEvent(ProgressManagerEventType type, string message)
+        public static void SendProgressEvent(ProgressManagerEventType type, string message = null)
         {
             int progress = 0;
 

@@ -44,7 +44,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 		/// <param name="buttons"></param>
 		public MessageIxdalinDialog(string message, string headline, MessageBoxButtons buttons, MessageBoxIcon icon, DialogExtension dlgExt = null, Dictionary<DialogResult, string> buttonsMap = null)
 		{
-			m_buttonsMap = buttonsMap;
+			m_buttonsMap = buttonsMap ?? CustomDialogButtons.Current;
 			m_dialogExtension = dlgExt;
 
 			SizeF headlineSize = new SizeF();

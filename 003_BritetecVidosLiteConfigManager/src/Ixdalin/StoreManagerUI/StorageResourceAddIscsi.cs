@@ -703,7 +703,7 @@ namespace Ixdalin.StoreManagerUI
                 return StorageCheckResult.Too_Less_Mgmt_IPs;
             }
 
-            IESeriesDevice esd = new ESeriesDevice();
+            IESeriesDevice esd = new ESeriesDeviceSY();
             if (!esd.connect(mgmtips[0], password))
             {
                 errorString = esd.getLastError();
@@ -779,7 +779,7 @@ namespace Ixdalin.StoreManagerUI
                 if (newMgmtIp != origMgmtIp)
                 {
                     // connect via new ip to detect also faulty management addresses
-                    IESeriesDevice newESD = new ESeriesDevice();
+                    IESeriesDevice newESD = new ESeriesDeviceSY();
                     bool success = newESD.connect(newMgmtIp, password);
                     newESD.disconnect();
                     if (!success)

@@ -631,7 +631,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             // A placeholder keeps the table's position among the group's children; the real layout
             // element is built only after all cells are parsed, because it needs the final row and
             // column counts.
-            ConfigXmlElement fakeParent = new ConfigXmlElement(null);
+            ConfigXmlElement fakeParent = new ConfigXmlElement((XmlNode)null);
             group.ConfigXmlChildNodes.Add(fakeParent);
             foreach (XmlNode row in table.ChildNodes)
             {

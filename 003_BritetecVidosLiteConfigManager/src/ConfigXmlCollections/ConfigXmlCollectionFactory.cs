@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 
 		private void DoLoad(CollectionType collectionType)
 		{
-			m_configXmlCollection[(int)collectionType] = ConfigXmlCollection.Create(collectionType, keep: true, debug: false);
+			m_configXmlCollection[(int)collectionType] = ConfigXmlCollection.Create(collectionType, true, false);
 		}
 	}
 }

@@ -44,7 +44,8 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		public enum Status
 		{
 			Success,
-			Error
+			Error,
+			Ok = Success
 		}
 
 		public enum ActionType
@@ -682,7 +683,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			var baseFramerate = !string.IsNullOrEmpty(baseFrameRateCID) && Exists(baseFrameRateCID) && !string.IsNullOrEmpty(Get(baseFrameRateCID)) ? GetInt(baseFrameRateCID) : 0;
 			var baseInputFormat = !string.IsNullOrEmpty(optionalInputFormatCID) && Exists(optionalInputFormatCID) && !string.IsNullOrEmpty(Get(optionalInputFormatCID)) ? GetInt(optionalInputFormatCID) : 0;
 			var baseSamplingMode = !string.IsNullOrEmpty(optionalSamplingModeCID) && Exists(optionalSamplingModeCID) && !string.IsNullOrEmpty(Get(optionalSamplingModeCID, "SR")) ? GetInt(optionalSamplingModeCID, "SR") : 0;
-			var rate = DynLayoutTools.GetBaseRate(Devices, baseFramerate, baseInputFormat, baseSamplingMode, defaultRate);
+			float rate = DynLayoutTools.GetBaseRate(Devices, baseFramerate, baseInputFormat, baseSamplingMode, defaultRate);
 			if (!string.IsNullOrEmpty(frameRateCID))
 			{
 				var frameRateControl = GetControlByCID(frameRateCID);
@@ -850,7 +851,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 		protected string GetSelectedVideoLine()
 		{
-			return DynLayoutTools.GPV_selectedvideoline(DeviceArrayList, m_parentControl.IResourceView);
+			return DynLayoutTools.GPV_selectedvideoline(DeviceArrayList, m_parentControl.IResourceView, "");
 		}
 
 		protected string GetWhiteBalanceModesMap()

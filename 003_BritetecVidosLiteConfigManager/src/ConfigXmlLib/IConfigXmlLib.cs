@@ -44,6 +44,8 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         OnGuiAction = 8,
         OnAction = 9,
         OnIndexChanged = 10,
-        OnMessageReceived = 11
+        OnMessageReceived = 11,
+        OnPostLoad = 12,
+        OnPostSave = 13
     }
 }

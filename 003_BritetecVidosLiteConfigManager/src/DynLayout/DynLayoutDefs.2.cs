@@ -206,6 +206,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         SaveValues = 2,
         ResetValues = 3,
         Action = 4,
+        SetValues = 5,
+        SetValuesCc = 6,
         Unknown = 128
     }
 
@@ -232,7 +234,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         Changed,
         Added,
         Removed,
-        TextChanged
+        TextChanged,
+        None
     }
 
     public enum InfoLineIcon

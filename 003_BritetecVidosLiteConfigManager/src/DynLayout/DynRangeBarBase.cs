@@ -114,7 +114,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// This static method is used by CPP Layout Parser to actually create a new DynProgressBar instance. This function is mapped to the function pointer provided with
         /// the 'ClassInfo' object.
         /// </summary>
-        static public IDynControl CreateDynControl(DynAttributes.Attributes a)
+        static public IDynControl CreateDynControl(Attributes a)
         {
             // Whatever the generic argument, the factory always returns a DynProgressBar.
             return new DynProgressBar();

@@ -314,7 +314,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// This static method is used by CPP Layout Parser to actually create a new DynRenderableTextInput instance. This function is mapped to the function pointer provided with
         /// the 'ClassInfo' object.
         /// </summary>
-        static public new IDynControl CreateDynControl(Britetec.VidosLite.ConfigManager.DynLayout.DynAttributes.Attributes a)
+        static public new IDynControl CreateDynControl(Attributes a)
         {
             return new DynRenderableTextInput();
         }
@@ -338,7 +338,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// This static method is used by CPP Layout Parser to actually create a new WebDynRenderableTextInput instance. This function is mapped to the function pointer provided with
         /// the 'ClassInfo' object.
         /// </summary>
-        static public new IDynControl CreateDynControl(Britetec.VidosLite.ConfigManager.DynLayout.DynAttributes.Attributes a)
+        static public new IDynControl CreateDynControl(Attributes a)
         {
             return new WebDynRenderableTextInput();
         }

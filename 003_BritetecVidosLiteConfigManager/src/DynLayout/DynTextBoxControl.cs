@@ -11,7 +11,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     /// The text box used by the desktop form, with a bottom border and a warning rectangle by
     /// default.
     /// </summary>
-    public class DynTextBoxControl : TextBox
+    public class DynTextBoxControl : TextBox, IDynTextBoxControl
     {
         public DynTextBoxControl() : base(null, IxdalinStyle.Size.Standard, TextStyle.BottomBorder | TextStyle.WarningRect)
         {

@@ -1411,7 +1411,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (Sync.InvokeRequired)
             {
-                Sync.BeginInvoke(new Action<Action<LogicDynTabPage>>(LoadValues), afterLoad);
+                Sync.BeginInvoke(new Action<Action<LogicDynTabPage>>(LoadValues), new object[] { afterLoad });
                 return;
             }
 

@@ -135,7 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_protocolManager.Add(new OnvifProtocolManager(resourceView));
             m_protocolManager.Add(new WinRegProtocolManager(resourceView)); 
             m_protocolManager.Add(new CgidrhProtocolManager(resourceView));
-            m_protocolManager.Add(new VrmCustomProtocolManager(resourceView));
+            m_protocolManager.Add(new CustomProtocolManager(resourceView));
             m_protocolManager.Add(new DevicePropertyProtocolManager(resourceView));
             m_protocolManager.Add(new VcaProtocolManager(resourceView));
             m_protocolManager.Add(new ESeriesProtocolManager(resourceView));

@@ -46,7 +46,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private string m_errorMessage = "";
         private bool m_needReset = false;
         private bool m_simpleMode = false;
-        public SaveIoTask(LogicDynTabPage tabPage, bool needReset, bool simpleMode) : base(tabPage)
+        public SaveIoTask(LogicDynTabPage tabPage, bool needReset, bool simpleMode = false) : base(tabPage)
         {
             m_needReset = needReset;
             m_taskType = TaskType.SaveValues;

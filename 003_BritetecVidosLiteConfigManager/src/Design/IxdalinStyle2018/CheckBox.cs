@@ -11,7 +11,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
     /// Check box of the 2018 style. With IsRadioButton it draws a round mark; the choice between
     /// several such boxes stays with the form that holds them.
     /// </summary>
-    public class CheckBox : System.Windows.Forms.CheckBox, IIxdalinControl, IControl, IStatus
+    public class CheckBox : System.Windows.Forms.CheckBox, IIxdalinControl, IControl, IStatus, DynLayout.IDynCheckBoxControl
     {
         private class CheckBoxStyle : IxdalinStyle
         {

@@ -190,6 +190,8 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         /// </summary>
         public bool Trim { get; set; }
 
+        public bool IsPassPreviewActive => m_hiddenPasswordChar != '\0';
+
         public ControlStatus Status
         {
             get { return m_status; }

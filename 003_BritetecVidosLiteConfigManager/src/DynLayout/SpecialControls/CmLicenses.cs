@@ -72,7 +72,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         string GetLicense(out bool multiple)
         {
             Int32ValueContainer vc = new Int32ValueContainer();
-            foreach (Resources.Devices.IDevice device in IDynParentControl.IResourceView.Targets.Devices)
+            foreach (Resources.Devices.IDevice device in Info.IDynParentControl.IResourceView.Targets.Devices)
             {
                 Britetec.VidosLite.ConfigManager.RcppTools.RcpPlusValue rcpPlusValue;
                 // Devices at software version 1587 or later answer the license-list query; older
@@ -132,7 +132,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         string GetLicensesVm()
         {
             Dictionary<int, string> licensesDict = new Dictionary<int, string>();
-            foreach (Resources.Devices.IDevice device in IDynParentControl.IResourceView.Targets.Devices)
+            foreach (Resources.Devices.IDevice device in Info.IDynParentControl.IResourceView.Targets.Devices)
             {
                 Britetec.VidosLite.ConfigManager.RcppTools.RcpPlusValue rcpPlusValue;
                 if (device.SWVersionInt >= 1587)
@@ -230,8 +230,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             // One read is expected per target device; RequestCount is set before any read starts
             // so that completion is counted against the full number.
-            RequestCount = IDynParentControl.IResourceView.Targets.Devices.Count();
-            foreach (Resources.Devices.IDevice device in IDynParentControl.IResourceView.Targets.Devices)
+            RequestCount = Info.IDynParentControl.IResourceView.Targets.Devices.Count();
+            foreach (Resources.Devices.IDevice device in Info.IDynParentControl.IResourceView.Targets.Devices)
             {
                 if (device.SWVersionInt >= 1587)
                     device.ReadDeviceValue(VIP_LICENSE_LIST, 0, GetValueOptions(null));

@@ -2720,6 +2720,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Status,
         }
 
+        /// <summary>The two recordings of a profile, as array indices.</summary>
+        public enum Recording
+        {
+            PrimaryRec = 0,
+            SecondaryRec = 1,
+        }
+
+        /// <summary>Stream choices; a stream's value is its number in the stream value map.</summary>
+        public enum Stream
+        {
+            AllStreams = 0,
+            Stream1Only = 1,
+            Stream2Only = 2,
+        }
+
         public enum MasterMode
         {
             Standalone,

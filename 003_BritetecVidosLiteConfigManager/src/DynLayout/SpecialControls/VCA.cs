@@ -26,6 +26,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Sm_P1_10
         };
 
+        /// <summary>Device messages the VCA pages react to.</summary>
+        public static class RM
+        {
+            public static class Opcodes
+            {
+                public const OpCode VCADINState = (OpCode)0x01C00030;
+                public const OpCode VCAVirtualAlarmState = (OpCode)0x0A8B0030;
+                public const OpCode VCADayNightSwitch = (OpCode)0x0AA20030;
+                public const OpCode VCAOperationProfile = (OpCode)0x0A3F0830;
+                public const OpCode VcaId = (OpCode)0x08030C30;
+                /// <summary>The state message of the boolean engine script.</summary>
+                public const OpCode VidDecDinState = (OpCode)0x09F30C30;
+            }
+        }
+
         public class SharedSettingsVCA
         {
             /// <summary>

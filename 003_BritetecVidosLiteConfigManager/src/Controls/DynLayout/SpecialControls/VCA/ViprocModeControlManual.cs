@@ -75,6 +75,22 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         private const string ViprocMotionDebounceTime = "rcpp:0ACB0130n0";
         private const string ViprocDetectorParams = "rcpp:0C960C30n0";
 
+        /// <summary>Tag and block numbers in the VCA configuration.</summary>
+        private static class Ids
+        {
+            public const uint DetectorParamsContainer = VcaConfiguration.DetectorParamsId;
+            public const uint SodSampleCollection = (uint)VcaConfigTag.TagEnum.SodSampleCollection;
+            public const uint TrackingSettings = (uint)VcaConfigTag.TagEnum.TrackingSettings;
+        }
+
+        /// <summary>Tag codes of the device values above.</summary>
+        private static class Opcodes
+        {
+            public const ushort AlarmMask = 0x0A23;
+            public const ushort AlarmAggregationTime = 0x0ACA;
+            public const ushort DoubleCounter = 0x0ACB;
+        }
+
         private enum LoadValuesMode { Unknown, Initial, InitialInit, Done };
         private LoadValuesMode m_loadValuesMode = LoadValuesMode.Unknown;
         private int m_receivedCount = 0;

@@ -157,9 +157,12 @@ namespace Ixdalin.VideoSDK.Device
         public DeviceInfos(params DeviceInfo[] items) : base(items) { }
     }
 
+    public delegate void _IDeviceFinderEvents_DeviceDetectedEventHandler(DeviceInfo pDeviceInfo);
+    public delegate void _IDeviceFinderEvents_DeviceRemovedEventHandler(DeviceInfo pDeviceInfo);
+
     /// <summary>
     /// The SDK's network device finder. The stand-in has no discovery protocol of its own: it finds no
-    /// device (the program's own RCP+ and ONVIF scans find the devices).
+    /// device (the program's own RCP+ and ONVIF scans find the devices), so its events never fire.
     /// </summary>
     public class DeviceFinderClass
     {
@@ -167,6 +170,16 @@ namespace Ixdalin.VideoSDK.Device
 
         public bool IsDetecting { get; private set; }
         public DeviceInfos DeviceInfos { get; } = new DeviceInfos();
+
+#pragma warning disable CS0067
+        public event _IDeviceFinderEvents_DeviceDetectedEventHandler DeviceDetected;
+        public event _IDeviceFinderEvents_DeviceRemovedEventHandler DeviceRemoved;
+#pragma warning restore CS0067
+
+        public void StartDetect()
+        {
+            IsDetecting = true;
+        }
 
         public void AddProgIDFilter(string progId)
         {

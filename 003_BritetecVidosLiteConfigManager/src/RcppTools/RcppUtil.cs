@@ -1781,7 +1781,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <param name="device">The device to check</param>
         /// <param name="_params">parameter from the xml file</param>
         /// <returns></returns>
-        public static bool AllDeviceFamilyMatch(IDevice device, string[] _params)
+        public static bool AllDeviceFamilyMatch(IDevice device, params string[] _params)
         {
             ArrayList devices = new ArrayList();
             devices.Add(device);

@@ -331,7 +331,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // second, try onvif support information for transport layer security support
                 if (m_device.OnvifDeviceClass != null)
                 {
-                    if (m_device.OnvifDeviceClass.OnvifDeviceInfo.TLS == Onvif.Onvif.DeviceServices.GetHttpsEn.No)
+                    if (m_device.OnvifDeviceClass.OnvifDeviceInfo.TLS == OnvifDeviceInfo.TLSEn.None)
                     {
                         return 0;
                     }

@@ -2350,7 +2350,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     cameras.Add(cam.Key, c);                      // VCAM index is 0 based, some systems also use 10010 as base nr.
 
                     // ensure to synchronize VRM
-                    SCUtil.SynchronizeVDBDeviceCameraName(this, (ushort)cam.Key, cam.Value);
+                    SCUtil.SynchronizeVDBDeviceCameraName(this, (ushort)cam.Key, cam.Value, true);
                 }
 
                 UpdateCameras(cameras);
@@ -2366,7 +2366,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         if (c.Name != cam.Value)
                         {
                             c.Name = cam.Value;
-                            SCUtil.SynchronizeVDBDeviceCameraName(this, (ushort)cam.Key, cam.Value);
+                            SCUtil.SynchronizeVDBDeviceCameraName(this, (ushort)cam.Key, cam.Value, true);
                             c.SendPropertyChangedEvent(DBProperty.Name);
                         } // else no change
                     }

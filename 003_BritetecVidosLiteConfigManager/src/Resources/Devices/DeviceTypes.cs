@@ -656,7 +656,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
          // assigning a proper name
          if (typeName != null)
          {
-            switch (DeviceTypeInfo.GetTypeScheme(dt))
+            switch (Devices.DeviceTypeInfo.GetTypeScheme(dt))
             {
                case TypeSchemeEn.RcppDeviceFormerScheme:
                   typeName = "0x" + string.Format("{0:X8}", hwVersion & 0xFF000000); // RCPPID
@@ -666,7 +666,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                   typeName = "0x" + string.Format("{0:X8}", hwVersion & 0x0000ff00); // RCPPID
                   break;
                default:
-                  typeName = "0x" + string.Format("{0:X8}", DeviceTypeInfo.GetRcppHwID(dt));
+                  typeName = "0x" + string.Format("{0:X8}", Devices.DeviceTypeInfo.GetRcppHwID(dt));
                   break;
             }
          }

@@ -37,6 +37,30 @@ public class NetworkScanVSDK
     try { DeviceFinder.AddProgIDFilter(filter); } catch (Exception ex) { CmLog.Log(LoggingType.Error, "NetworkScanVSDK.Start: Failed AddProgIDFilter " + filter + ", " + ex.Message); }
   }
 
+  /// <summary>
+  /// Creates the finder on first use, with a filter for each device proxy the program handles,
+  /// and starts detecting; detected devices are kept in Devices until the SDK removes them.
+  /// </summary>
+  public static void Start()
+  {
+    lock (m_lock)
+    {
+      if (m_shutdown) return;
+      if (m_deviceFinder == null)
+      {
+        m_deviceFinder = new DeviceFinderClass();
+        DeviceFinder.DeviceDetected += OnDeviceDetected;
+        DeviceFinder.DeviceRemoved += OnDeviceRemoved;
+        AddFilter("GCA.VIP.DeviceProxy");
+        AddFilter("GCA.DiBos.DeviceProxy");
+        if (Settings.Settings.NetworkScanVSDKVsdkNsEnabledONVIF)
+          AddFilter("GCA.ONVIF.DeviceProxy");
+      }
+      m_freeze = false;
+      try { if (!DeviceFinder.IsDetecting) DeviceFinder.StartDetect(); } catch (Exception ex) { CmLog.Log(LoggingType.Error, "NetworkScanVSDK.Start: " + ex.Message); }
+    }
+  }
+
   public static void Stop()
   {
     lock (m_lock)

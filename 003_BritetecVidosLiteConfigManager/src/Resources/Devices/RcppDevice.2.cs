@@ -567,6 +567,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// Disconnect the device
         /// </summary>
         /// <param name="unsubscribe"></param>
+        /// <summary>Set while the connection failed at network level; a disconnect clears it.</summary>
+        public bool NetworkError { get; protected set; }
+
+        private string HostName => URL.Host;
+
         protected void DisconnectLocal(bool unsubscribe)
         {
             // Unsubscribes before disconnecting, and only when asked. The id is cleared first so
@@ -600,7 +605,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// <param name="numDescr"></param>
         /// <param name="val"></param>
         /// <returns></returns>
-        public RcpPlusValue AddRcppValue(OpCode opCode, ushort numDescr, object val, ValueOptions vo = null, bool generateEvent = true)
+        public RcpPlusValue AddRcppValue(OpCode opCode, ushort numDescr = 0, object val = null, ValueOptions vo = null, bool generateEvent = true)
         {
             if (vo == null)
             {
@@ -680,7 +685,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// and BritetecConfigManagerCore.SaveOemDevice(...) must be called.
         /// </summary>
         /// <param name="oemDeviceName">OemDeviceName name or null if there is no reservation</param>
-        public void CreateNewDeviceType(string oemDeviceName)
+        public void CreateNewDeviceType(string oemDeviceName = null)
         {
             GetDeviceTypeIDs(out var hardwareId, out var productId);
             Type = DeviceTypes.CreateNewDeviceType(HWVersion, hardwareId, productId, oemDeviceName, m_xmlDeviceDetails, m_deviceCapability);
@@ -1022,7 +1027,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     status = 576
                 };
                 LogNet(LoggingType.Error, hdr, null, vo);
-                ReplayRWError(isCmdError: true, OpCode.None, numDescr, hdr, vo);
+                ReplayRWError(true, OpCode.None, numDescr, hdr, vo);
             }
             else
             {
@@ -1070,7 +1075,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     num = numDescr,
                     status = status
                 };
-                ReplayRWError(isCmdError: false, opCode, numDescr, h, vo);
+                ReplayRWError(false, opCode, numDescr, h, vo);
                 return;
             }
             // The pending counter goes up before the null check, because the null-value path

@@ -255,7 +255,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // HWVersion is parsed as ASCII hex, and the result only decides which opcode the
             // variant comes from.
             uint hw = Ut.ParseAsciiHex(this.HWVersion, 0, 0);
-            if (this.IsStorageManagerFamilyT(hw))
+            if (IsStorageManagerFamilyT(hw))
             {
                 RcpPlusValue value = this.GetDeviceValue(Britetec.RcpPlus.OpCode.eProductIDs);
                 variantID = value.GetUInt32(0);
@@ -295,7 +295,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             variantID = 0;
 
             uint hw = Ut.ParseAsciiHex(this.HWVersion, 0, 0);
-            if (this.IsStorageManagerFamilyT(hw))
+            if (IsStorageManagerFamilyT(hw))
             {
                 RcpPlusValue value = this.GetDeviceValue(Britetec.RcpPlus.OpCode.eProductIDs);
                 variantID = value.GetUInt32(0);

@@ -16,6 +16,7 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
+using URLID = System.String;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

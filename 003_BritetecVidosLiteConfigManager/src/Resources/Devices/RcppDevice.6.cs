@@ -2,7 +2,7 @@
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
     using RcpPlus;
-    using RcpPlus.OpCodes;
+    using static RcpPlus.OpCodes;
     using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
     using Britetec.VidosLite.ConfigManager.DBControls;
     using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;

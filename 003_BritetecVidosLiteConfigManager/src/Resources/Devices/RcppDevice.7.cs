@@ -24,8 +24,8 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Microsoft.Win32;
-using Britetec.VidosLite.ConfigManager.Utility.AVenc7FirmwareUpdater;
 using System.Net.Sockets;
+using SSLConnLevel = Britetec.VidosLite.ConfigManager.Utility.CMSecurity.TrustLevel;
 using Microsoft.Web.WebView2.WinForms;
 
 // ReSharper disable once CheckNamespace
@@ -75,7 +75,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			// first camera.
 			if (camId == 0) camId = 1;
 
-			if (TryGetCamera(camId, out var camera))
+			if (TryGetCamera(camId, out Camera camera))
 			{
 				camera.CheckAndSendRcpNamePropertyChange(rcppValue);
 			}

@@ -168,6 +168,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
         }
 
+        public override void LoadInitialValues(LoadInitialValuesMode mode = LoadInitialValuesMode.All, System.ComponentModel.ISynchronizeInvoke sync = null)
+        {
+            LoadInitialValuesAsync(mode);
+        }
+
         /// <summary>
         /// Starts loading the device configuration. Every early exit still raises the
         /// initial-values event so waiting callers do not hang.
@@ -296,6 +301,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 ReadDeviceValue(OpCode.AsciiAll, 0, GetValueOption());
                 ReadDeviceValue(OpCode.BinaryAll, 0, GetValueOption());
+                ReadDeviceValue(OpCode.HWVersion, 0, GetValueOption());
+                ReadDeviceValue(OpCode.SWVersion, 0, GetValueOption());
 
                 load = true;
             }

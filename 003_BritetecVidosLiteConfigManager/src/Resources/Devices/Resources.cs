@@ -208,9 +208,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         string Name { get; }
 
-        string MacAddress { get; }
+        string MacAddress { get; set; }
 
-        string CTN { get; }
+        string CTN { get; set; }
 
         bool StatusAvailable { get; }
 
@@ -434,6 +434,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         void ResetCapabilities();
 
         void Reconnect();
+
+        System.Threading.Tasks.Task Connect();
 
         Func<IDevice, System.Threading.Tasks.Task> PreConnect { set; }
 

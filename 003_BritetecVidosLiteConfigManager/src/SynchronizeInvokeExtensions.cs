@@ -1,13 +1,26 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 
-/// <summary>
-/// Lets the arguments of BeginInvoke on a synchronizing object be given one by one, or left out.
-/// </summary>
-public static class SynchronizeInvokeExtensions
+namespace Britetec.VidosLite.ConfigManager
 {
-    public static IAsyncResult BeginInvoke(this ISynchronizeInvoke sync, Delegate method, params object[] args)
+    public static class SynchronizeInvokeExtensions
     {
-        return sync.BeginInvoke(method, args);
+        /// <summary>
+        /// Runs a delegate without arguments on the thread of the synchronizing object, as
+        /// Control.BeginInvoke(Delegate) does.
+        /// </summary>
+        public static IAsyncResult BeginInvoke(this ISynchronizeInvoke sync, Delegate method)
+        {
+            return sync.BeginInvoke(method, null);
+        }
+
+        /// <summary>
+        /// Runs a delegate on the thread of the synchronizing object with its arguments given one by one.
+        /// </summary>
+        public static IAsyncResult BeginInvoke(this ISynchronizeInvoke sync, Delegate method, object arg, params object[] args)
+        {
+            return sync.BeginInvoke(method, new[] { arg }.Concat(args).ToArray());
+        }
     }
 }

@@ -49,7 +49,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			{
 				foreach (var cam in cameras)
 				{
-					if(TryGetCamera(cam.IDNum, out var device))
+					if(TryGetCamera(cam.IDNum, out Camera device))
 						device.Name = cam.Name;
 				}
 			}

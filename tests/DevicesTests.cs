@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Xunit;
+#if DEVICES_IN_BUILD
+using Britetec.VidosLite.ConfigManager.Onvif;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using StandIn = DeviceStandIn.Device;
+#endif
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The network scan and the RCP+ device against the device stand-in on 127.0.0.1, and the
+    /// scan reply's rules.
+    /// </summary>
+    public class DevicesTests
+    {
+        [Fact]
+        public void ScanReplyGivesHardwareAndSoftwareVersionTypeIdsAndPorts()
+        {
+            var details = XmlDeviceDetails.ParseXmlDeviceDetails("<root><device><unitName>Gate</unitName><unitIPAddress>10.0.0.7</unitIPAddress>"
+                + "<serialNumber>f0001300:0000061a</serialNumber><deviceTypeIDs>0000012300000045000000AB</deviceTypeIDs>"
+                + "<RCPPort>1800</RCPPort><Flags>1</Flags></device></root>");
+            Assert.Equal("F0001300", details.HWVersion);
+            Assert.Equal("0000061A", details.SWVersion);
+            Assert.Equal(0x123u, details.ProductID);
+            Assert.Equal(0xABu, details.BicomID);
+            Assert.Equal(1800, details.RCPPort);
+            Assert.Equal(80, details.HTTPPort);
+
+            // A serial number too short to hold both versions gives zeros; no root gives no device.
+            Assert.Equal("00000000", XmlDeviceDetails.ParseXmlDeviceDetails("<root><device><serialNumber>F0001300</serialNumber></device></root>").HWVersion);
+            Assert.Null(XmlDeviceDetails.ParseXmlDeviceDetails("<scan/>"));
+        }
+
+#if DEVICES_IN_BUILD
+        private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
+
+        static DevicesTests()
+        {
+            DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+        }
+
+        private static StandIn StartStandIn()
+        {
+            return StandIn.Start(new[] { "--user", "service", "--password", "pw" });
+        }
+
+        [Fact]
+        public async Task TheNetworkScanFindsTheDeviceWithItsNameTypeAndVersions()
+        {
+            using (var standIn = StartStandIn())
+            {
+                NetworkScanRcpPlusDevices.Port = standIn.ScanPort;
+                var list = new OnvifDiscoveryUnicast.ScanList();
+                list.Add(BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes().Reverse().ToArray(), 0));
+                OnvifDiscoveryUnicast.Instance.ExtendedScanList = list;
+                var done = new TaskCompletionSource<IEnumerable<IDevice>>();
+                NetworkScanRcpPlusDevices.NetworkScanDoneEvent handler = d => done.TrySetResult(d);
+                NetworkScanRcpPlusDevices.networkScanDone += handler;
+                try
+                {
+                    NetworkScanRcpPlusDevices.Scan();
+                    var devices = await done.Task;
+                    IDevice device = devices.Single(d => d.URL.ID == "127.0.0.1:" + standIn.RcpPort);
+                    Assert.IsType<RcppDevice>(device);
+                    Assert.Equal("FakeCam", device.Name);
+                    Assert.Equal("F0001300", device.HWVersion);
+                    Assert.Equal("00000610", device.SWVersion);
+                    Assert.Equal(DeviceTypes.GetDeviceType(0xF0001300, 0, 0, null), device.Type);
+                    Assert.Equal("00-07-5F-00-00-01", device.MacAddress);
+                    Assert.Equal(0, device.ZombieTTL);
+                    Assert.NotEqual(DateTime.MinValue, NetworkScanRcpPlusDevices.DateTimeOfLastScan);
+                }
+                finally
+                {
+                    NetworkScanRcpPlusDevices.networkScanDone -= handler;
+                    OnvifDiscoveryUnicast.Instance.ExtendedScanList = null;
+                }
+            }
+        }
+
+        private static Task<ValueOptions> Request(Action<ValueOptions> send)
+        {
+            var tcs = new TaskCompletionSource<ValueOptions>();
+            send(new ValueOptions((id, val, vo) => tcs.TrySetResult(vo)) { Sync = null });
+            return tcs.Task;
+        }
+
+        [Fact]
+        public async Task AnRcppDeviceConnectsReadsItsVersionsAndWritesItsName()
+        {
+            using (var standIn = StartStandIn())
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                await device.Connect();
+                Assert.Equal("F0001300", device.HWVersion);
+                Assert.Equal("00000610", device.SWVersion);
+                Assert.Equal(0x0610u, device.SWVersionInt);
+
+                var written = await Request(vo => device.WriteDeviceValue("rcpp:00241431n0", "Entrance", vo));
+                Assert.False(written.Error, written.ErrorMessage);
+                var read = await Request(vo => device.ReadDeviceValue("rcpp:00241430n0", vo));
+                Assert.False(read.Error, read.ErrorMessage);
+                Assert.Equal("Entrance", device.GetDeviceValue(RcpPlusValue.GetRcppTagCode(Britetec.RcpPlus.OpCode.DId)).GetString(0));
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task AWrongPasswordIsRefused()
+        {
+            using (var standIn = StartStandIn())
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:nope@127.0.0.1:{standIn.RcpPort}"));
+                await Assert.ThrowsAnyAsync<Exception>(() => device.Connect());
+                Assert.Equal(InitialValuesState.LoadFailed, device.InitialValuesState);
+                Assert.Equal("", device.HWVersion);
+                device.Dispose();
+            }
+        }
+#endif
+    }
+}

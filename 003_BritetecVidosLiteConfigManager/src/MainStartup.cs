@@ -65,10 +65,10 @@ namespace Britetec.VidosLite.ConfigManager
             get
             {
                 string executablePath = Application.ExecutablePath;
-                int separatorIndex = executablePath.LastIndexOf('\\');
+                int separatorIndex = executablePath.LastIndexOfAny(new[] { '\\', '/' });
                 string fileName = separatorIndex > 0 ? executablePath.Substring(separatorIndex + 1) : executablePath;
                 // Drops the last four characters, the ".exe" extension, so the result matches what
-                // Process.GetProcessesByName expects. A path without a backslash is used whole.
+                // Process.GetProcessesByName expects. A path without a separator is used whole.
                 return fileName.Substring(0, fileName.Length - 4);
             }
         }
@@ -101,8 +101,8 @@ namespace Britetec.VidosLite.ConfigManager
             try
             {
                 // SetDefaultDllDirectories exists in kernel32 only from Windows 8 (6.2) on, so
-                // calling it on older systems would fail with an entry point error.
-                if (Environment.OSVersion.Version >= Windows8)
+                // calling it on older systems, or outside Windows, would fail.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= Windows8)
                 {
                     // Limits later DLL loads to the application folder and System32, keeping the
                     // current directory and PATH out of the search.

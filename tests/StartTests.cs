@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Britetec.VidosLite;
+using Britetec.VidosLite.ConfigManager;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Xunit;
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The program's start: MainStartup.Main opens the main window under Xvfb and it closes
+    /// cleanly; the command line and the AppConfig template the start rests on. The conf folder is
+    /// redirected to a temporary one, so the user's settings stay untouched.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        private static readonly string s_binConf = Path.Combine(Path.GetDirectoryName(typeof(ConfigManagerMainWindow).Assembly.Location), "conf");
+        private readonly string m_conf = Path.Combine(Path.GetTempPath(), "cm-start-" + Guid.NewGuid().ToString("N"));
+
+        public StartTests()
+        {
+            Directory.CreateDirectory(m_conf);
+            Config.RedirectConfPath(m_conf, "");
+        }
+
+        public void Dispose()
+        {
+            Config.Shutdown();
+            Config.RedirectConfPath("", "");
+            Directory.Delete(m_conf, true);
+        }
+
+        private string AppConfigValue(string element)
+        {
+            return XDocument.Load(Path.Combine(m_conf, "AppConfig.xml")).Descendants(element).Select(e => e.Value).FirstOrDefault();
+        }
+
+        [Fact]
+        public void Main_OpensWindowWithNavigation_AndClosesCleanly()
+        {
+            ConfigManagerMainWindow shown = null;
+            string[] items = null;
+            string pidWhileRunning = null;
+            string failure = null;
+            Thread ui = new Thread(() =>
+            {
+                MethodInfo main = typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main");
+                main.Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } });
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+
+            DateTime end = DateTime.Now.AddSeconds(90);
+            while (DateTime.Now < end && ui.IsAlive && shown == null)
+            {
+                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
+                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                    shown = window;
+                Thread.Sleep(200);
+            }
+            if (shown != null)
+            {
+                shown.Invoke(new Action(() =>
+                {
+                    items = new[] { MainNavigation.MenuItems.network, MainNavigation.MenuItems.devices, MainNavigation.MenuItems.preferences }
+                        .Where(key => shown.MainNavigation.Item(key) != null).ToArray();
+                    pidWhileRunning = AppConfigValue("PID");
+                    shown.Close();
+                }));
+            }
+            else
+            {
+                // A start that failed shows its message box; its text is the failure, and closing
+                // it lets Main return.
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    failure += form.Text + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
+                    form.BeginInvoke(new Action(form.Close));
+                }
+            }
+            Assert.True(ui.Join(TimeSpan.FromSeconds(60)), "Main did not return after the window was closed");
+            Assert.True(shown != null, "no main window: " + failure);
+
+            Assert.False(shown.KilledInConstructor);
+            Assert.False(shown.AppStarting);
+            Assert.Equal(3, items.Length);
+            Assert.Equal(System.Diagnostics.Process.GetCurrentProcess().Id.ToString(), pidWhileRunning);
+            // A clean end leaves no process ID behind, so the next start does not report a crash.
+            Assert.Equal("0", AppConfigValue("PID"));
+        }
+
+        [Fact]
+        public void CommandLine_SlashOptionsAndRepeatedDevices()
+        {
+            string[] args = CommandLineOptions.PreprocessCommandLineArgs(new[]
+            {
+                "/lang:de", "--device", "rcpp://127.0.0.1:17560", "--device=rcpp://127.0.0.1:17561", "/dontCheckConcurrentApp"
+            });
+
+            Assert.Equal(new[] { "--lang", "de", "--dontCheckConcurrentApp", "--device", "rcpp://127.0.0.1:17560,rcpp://127.0.0.1:17561" }, args);
+            CommandLineOptions options = null;
+            CommandLine.Parser.Default.ParseArguments<CommandLineOptions>(args).WithParsed(o => options = o);
+            Assert.Equal(new[] { "rcpp://127.0.0.1:17560", "rcpp://127.0.0.1:17561" }, options.Devices);
+            Assert.True(options.DontCheckConcurrentApp);
+        }
+
+        [Fact]
+        public void ExternalUrl_BecomesDeviceWithCameraLine()
+        {
+            CommandLineOptions options = new CommandLineOptions();
+
+            options.ParseExternalUrl("https://192.0.2.10/?btcmLine=2&mac=00:07:5f&btcmPage=vca");
+
+            Assert.Equal("vca", options.Page);
+            Assert.True(options.DontCheckConcurrentApp);
+            string device = options.Devices.Single();
+            Assert.Contains("192.0.2.10", device);
+            Assert.Contains("line=2", device);
+            Assert.DoesNotContain("mac", device);
+        }
+
+        [Fact]
+        public void AppConfigTemplate_IsCopiedOnce_AndLetsPlainConnectionsThrough()
+        {
+            Assert.True(File.Exists(Path.Combine(s_binConf, "AppConfig.xml")));
+
+            Assert.True(Config.Init());
+            Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
+            CMSecurity.Init();
+            Assert.Equal(CMSecurity.EncryptionEn.Optional, CMSecurity.EncryptConnection);
+            Assert.Equal(CMSecurity.ConnectionReqStatus.Success, CMSecurity.EncryptionPassed("rcpp"));
+
+            // The user's copy is kept at the next start.
+            Config.SetInt32Value(Config.ConfigFile.AppConfig, "/config/ConfigManager/Security/Encryption", (int)CMSecurity.EncryptionEn.Required);
+            Config.Shutdown();
+            Assert.True(Config.Init());
+            Assert.Equal("2", AppConfigValue("Encryption"));
+            Assert.True(File.Exists(Path.Combine(m_conf, "vdb.xml")));
+        }
+    }
+}

@@ -10,6 +10,7 @@ using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Britetec.VidosLite.ConfigManager.Components.SecurityAndSafetyThings;
 using Britetec.VidosLite.ConfigManager.Components.Telemetry;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
@@ -92,6 +93,8 @@ namespace Britetec.VidosLite.ConfigManager
 
         public ConfigManagerMainWindow(string[] args)
         {
+            // The views and libraries created below reach the window through GlobalState already.
+            GlobalState.Instance.MainWindow = this;
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading settings"));
             if (!Config.OpenConfigFile(Config.ConfigFile.AppConfig))
             {
@@ -163,6 +166,10 @@ namespace Britetec.VidosLite.ConfigManager
         {
             base.OnShown(e);
             LogCheck.Check(LogCheck.CheckType.Startup);
+            // The page collections and libraries gather their errors while the program starts.
+            string errors = ConfigXmlCollection.Errors.ToString() + ConfigXmlLibLoader.Errors.ToString();
+            if (errors.Length > 0)
+                new TextViewer(errors, 3, false, false) { Text = tr("Errors at start") }.Show(this);
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

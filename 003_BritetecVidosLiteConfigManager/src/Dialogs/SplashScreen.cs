@@ -172,6 +172,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         {
             switch (type)
             {
+                case ProgressManagerEventType.StartApp:
                 case ProgressManagerEventType.StatusChanged:
                     m_labelStatus.Text = message;
                     m_labelStatus.Refresh();

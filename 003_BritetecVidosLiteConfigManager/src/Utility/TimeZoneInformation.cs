@@ -189,7 +189,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility {
 						ArrayList n = new ArrayList();
 						using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Time Zones")) {
 
-							string[] sNames = rk.GetSubKeyNames();
+							// Outside Windows the key is missing and there are no zones to list.
+							string[] sNames = rk?.GetSubKeyNames() ?? new string[0];
 
 							foreach (string sName in sNames) {
 

@@ -10,6 +10,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
     /// Horizontal navigation bar: the items of the top menu on the left, those of the centre menu
     /// after them, those of the bottom menu at the right end, and the device monitor beside them.
     /// Sub-menus open from their item. The bar that exists last is reachable as TopMenuControl.
+    /// Each end is a flow panel, so MainNavigation orders the items by their child index.
     /// </summary>
     public class TopMenu : UserControl, INavMenu
     {
@@ -18,8 +19,8 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         public DevSysMonitorControl m_devSysMonitorControl;
 
         private readonly Dictionary<string, ListItem> m_items = new Dictionary<string, ListItem>();
-        private readonly List<ListItem> m_leftItems = new List<ListItem>();
-        private readonly List<ListItem> m_rightItems = new List<ListItem>();
+        private readonly FlowLayoutPanel m_left = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, Margin = Padding.Empty, Padding = Padding.Empty };
+        private readonly FlowLayoutPanel m_right = new FlowLayoutPanel { Dock = DockStyle.Right, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false, Margin = Padding.Empty, Padding = Padding.Empty };
 
         public TopMenu(Dictionary<string, MenuInfo> topMenu, Dictionary<string, MenuInfo> centerMenu, Dictionary<string, MenuInfo> bottomMenu)
         {
@@ -28,12 +29,14 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             Dock = DockStyle.Top;
             Height = WinUtil.REM_3_0;
 
-            m_leftItems.AddRange(CreateItems(topMenu));
-            m_leftItems.AddRange(CreateItems(centerMenu));
-            m_rightItems.AddRange(CreateItems(bottomMenu));
+            CreateItems(topMenu, m_left);
+            CreateItems(centerMenu, m_left);
+            CreateItems(bottomMenu, m_right);
 
             m_devSysMonitorControl = new DevSysMonitorControl(CustomBorder.BorderStyleEn.None, false, false, true);
-            m_devSysMonitorControl.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            m_devSysMonitorControl.Dock = DockStyle.Right;
+            Controls.Add(m_left);
+            Controls.Add(m_right);
             Controls.Add(m_devSysMonitorControl);
             ResumeLayout();
 
@@ -41,18 +44,21 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             UpdateSize();
         }
 
-        private IEnumerable<ListItem> CreateItems(Dictionary<string, MenuInfo> menu)
+        private void CreateItems(Dictionary<string, MenuInfo> menu, FlowLayoutPanel panel)
         {
-            List<ListItem> created = new List<ListItem>();
             foreach (KeyValuePair<string, MenuInfo> entry in menu)
             {
                 ListItem item = CreateItem(entry.Key, entry.Value);
                 item.ExpandDir = ListItem.ExpandDirection.Down;
                 item.m_orientation = Orientation.Horizontal;
-                Controls.Add(item);
-                created.Add(item);
+                item.Margin = Padding.Empty;
+                panel.Controls.Add(item);
             }
-            return created;
+        }
+
+        private IEnumerable<ListItem> BarItems
+        {
+            get { return m_left.Controls.OfType<ListItem>().Concat(m_right.Controls.OfType<ListItem>()); }
         }
 
         private ListItem CreateItem(string key, MenuInfo info)
@@ -77,7 +83,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
         public int MaxWidth
         {
-            get { return m_leftItems.Concat(m_rightItems).Where(i => i.Visible).Sum(i => i.Width) + m_devSysMonitorControl.Width; }
+            get { return BarItems.Where(i => i.Visible).Sum(i => i.Width) + m_devSysMonitorControl.Width; }
         }
 
         public ExpandedState ExpandedState
@@ -95,38 +101,20 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         /// </summary>
         public void ShowItems()
         {
-            foreach (ListItem item in m_leftItems.Concat(m_rightItems))
+            foreach (ListItem item in BarItems)
                 item.Visible = true;
             UpdateSize();
         }
 
         /// <summary>
-        /// Lays the visible items out from the left and from the right end.
+        /// Gives every item the bar's height; the flow panels place them.
         /// </summary>
         public void UpdateSize()
         {
             SuspendLayout();
-            int x = 0;
-            foreach (ListItem item in m_leftItems.Where(i => i.Visible))
-            {
-                item.SetBounds(x, 0, item.Width, Height);
-                x += item.Width;
-            }
-            int right = Width - m_devSysMonitorControl.Width;
-            m_devSysMonitorControl.SetBounds(right, 0, m_devSysMonitorControl.Width, Height);
-            foreach (ListItem item in Enumerable.Reverse(m_rightItems).Where(i => i.Visible))
-            {
-                right -= item.Width;
-                item.SetBounds(right, 0, item.Width, Height);
-            }
+            foreach (ListItem item in BarItems)
+                item.Height = Height;
             ResumeLayout();
-        }
-
-        protected override void OnResize(System.EventArgs e)
-        {
-            base.OnResize(e);
-            if (m_devSysMonitorControl != null)
-                UpdateSize();
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 // PAGEDAT:CONFIG_DIGITAL_OPTION:OnValuesReceived
 private void HK_7316716D1ED900229C23B29E3686A64170FA52F9__OnValuesReceived( ConfigXmlLibBase.Status status )
 {
-   if ( status == ConfigXmlLibBase.Status.success )
+   if ( status == ConfigXmlLibBase.Status.Success )
    {
       // Mixed values across the selected devices show no single encryption state, so the key
       // controls stay disabled, just as on failure.

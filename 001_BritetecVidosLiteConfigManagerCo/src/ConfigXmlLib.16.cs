@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager;
-using Britetec.VidosLite.ConfigManager.Xml;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 //#CODEGENERATION# using
-using Britetec.VidosLite.ConfigManager.Server;
 //#CODEGENERATION_END#
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib

@@ -4,7 +4,6 @@ using System.Text;
 using System.IO;
 using System.Security.Cryptography;
 using System.Xml;
-using ConfigManager;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib; 
 
 

@@ -363,15 +363,15 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		/// </summary>
 		private void HK_FA5EBFACBA9C7B040CF13ACFE00F0BA3D9E746D6__OnValuesReceived()
 		{
-			string fpsValueMap = GetFpsMap("CONF_VIN_BASE_FRAMERATE", "CONF_VIN_FORMAT", userMax: 30);
+			string fpsValueMap = GetFpsMap("CONF_VIN_BASE_FRAMERATE", "CONF_VIN_FORMAT", defaultRate: 30);
 			SetValueMap(fpsValueMap, "1/FrameRate");
 			SetValueMap(fpsValueMap, "2/FrameRate");
 			// The I-frame map is set as an attribute on the H264 stream node one level up, not on
 			// a field of this page.
-			string IFrameDistanceValueMap = GetIFrameDistnaceMap("", "CONF_VIN_BASE_FRAMERATE", "1/FrameRate", "CONF_VIN_FORMAT", userMax: 30);
+			string IFrameDistanceValueMap = GetIFrameDistnaceMap("", "CONF_VIN_BASE_FRAMERATE", "1/FrameRate", "CONF_VIN_FORMAT", defaultRate: 30);
 			string[] sets13 = { "../H264/1/IFrameDistance",  };
 			SetAttribute(IFrameDistanceValueMap, "valuemap", sets13);
-			string IFrameDistanceValueMap_1 = GetIFrameDistnaceMap("", "CONF_VIN_BASE_FRAMERATE", "2/FrameRate", "CONF_VIN_FORMAT", userMax: 30);
+			string IFrameDistanceValueMap_1 = GetIFrameDistnaceMap("", "CONF_VIN_BASE_FRAMERATE", "2/FrameRate", "CONF_VIN_FORMAT", defaultRate: 30);
 			string[] sets14 = { "../H264/2/IFrameDistance",  };
 			SetAttribute(IFrameDistanceValueMap_1, "valuemap", sets14);
 		}
@@ -385,9 +385,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		/// </summary>
 		private void HK_15FEE5D79814DA4D1B57C69F6B0CE3D8C5EAD4E4__OnValuesReceived()
 		{
-			string fpsValueMap = GetFpsMap("/Video/CONF_VIN_BASE_FRAMERATE", "/Video/CONF_VIN_FORMAT", userMax: 30);
+			string fpsValueMap = GetFpsMap("/Video/CONF_VIN_BASE_FRAMERATE", "/Video/CONF_VIN_FORMAT", defaultRate: 30);
 			SetValueMap(fpsValueMap, "FrameRate");
-			SetValueMap(GetIFrameDistnaceMap("", "/Video/CONF_VIN_BASE_FRAMERATE", "FrameRate", "/Video/CONF_VIN_FORMAT", userMax: 30), "IFrameDistance");
+			SetValueMap(GetIFrameDistnaceMap("", "/Video/CONF_VIN_BASE_FRAMERATE", "FrameRate", "/Video/CONF_VIN_FORMAT", defaultRate: 30), "IFrameDistance");
 		}
 		private void HK_4756C1BD21BBCD0BCC0F2B6BA709FE40B78710DD__OnGuiAction()
 		{
@@ -426,7 +426,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		}
 		private void HK_8C608608A48CC163D2A8879177F4C94EFCC4A397__OnValuesReceived()
 		{
-			string fpsValueMap = GetFpsMap("CONF_VIN_BASE_FRAMERATE", "CONF_VIN_FORMAT", userMax: 30);
+			string fpsValueMap = GetFpsMap("CONF_VIN_BASE_FRAMERATE", "CONF_VIN_FORMAT", defaultRate: 30);
 			SetValueMap(fpsValueMap, "FrameRate");
 		}
 		/// <summary>

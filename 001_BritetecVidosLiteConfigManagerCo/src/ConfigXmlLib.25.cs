@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 
 
-using Britetec.VidosLite.Common;
-using Britetec.VidosLite.ConfigManager.ConfigScripts;
 
 
 /////////////////////////////////////////////////////////////////////////////////////////////

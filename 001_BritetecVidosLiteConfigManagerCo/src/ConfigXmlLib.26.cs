@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml.XPath;
 using System.Windows.Forms;
-using Britetec.VidosLite.ConfigManager.ConfigHelperLib;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

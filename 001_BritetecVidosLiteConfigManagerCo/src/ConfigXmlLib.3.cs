@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using System.Xml.Schema;
-using Britetec.VidosLite.ConfigManager.ConfigDeviceLib;
-using Britetec.VidosLite.ConfigManager.LetterBoxLib;
 using System.Windows.Forms;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
@@ -459,7 +457,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
     private void HK_D3B598A3CE99346D0347A71EC19C48C5DF99E180__OnLoad()
     {
       // On this firmware both tours start idle, so each tour button opens in its start state.
-      if (ConvertToBool(GetSysVal(new string[] { "$fw_version_be(551)" })))
+      if (ConvertToBool(GetSysVal("$fw_version_be(551)")))
       {
         Set("IDLE", "STATE_TOUR_A");
         Set("IDLE", "STATE_TOUR_B");

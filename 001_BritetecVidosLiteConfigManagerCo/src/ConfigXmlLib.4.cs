@@ -526,7 +526,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         /// </summary>
         private void HK_24B1BEBF5D70C85EACE75549EC0EDDAE32B6D5E2__OnValuesReceived(Status status)
         {
-                if ( status == Status.OK )
+                if ( status == Status.Ok )
                 {
                     Enable( false,"OrientationDeviation" ); // No deviation if not set yet
                     Set( tr("No reference position is set."), "OrientationDeviation");

@@ -140,7 +140,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 #region HK/PAGE/SECURITY/ENCRYPTION/ENCRYPTION/RCPEncryptionSet/OnValuesReceived
 		private void HK_4272CD16F715D9932D615D7A9E963D4BC0621EBD__OnValuesReceived(ConfigXmlLibBase.Status status)
 		{
-			if (status == ConfigXmlLibBase.Status.OK)
+			if (status == ConfigXmlLibBase.Status.Ok)
 			{
 				// The capability flag takes precedence over the option bits.
 				if(GetSysValBool("$DevCap.RcpUdpPayloadEncryption"))

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Britetec.VidosLite.Utils;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

@@ -45,7 +45,10 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		{
 			Success,
 			Error,
-			Ok = Success
+			Ok = Success,
+			STANDBY,
+			REQUEST,
+			CommunicationError
 		}
 
 		public enum ActionType
@@ -428,7 +431,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			return "";
 		}
 
-		protected byte GetByte(string cid, int index)
+		protected byte GetByte(string cid, int index = 0)
 		{
 			string str;
 			str = GetStringValueByCID(cid);
@@ -1830,9 +1833,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			return false;
 		}
 
-		protected bool MultipleValue(string cid)
+		protected bool MultipleValue(string names)
 		{
-			if ((GetControlByCID(cid).MultipleValue))
+			if ((GetControlByCID(names).MultipleValue))
 			{
 				return true;
 			}
@@ -1992,7 +1995,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		/// <returns><c>true</c> if provided platform type(s) matches; otherwise, <c>false</c>.</returns>
 		/// <seealso cref="Britetec.VidosLite.ConfigManager.ConfigXmlLib.IConfigXmlLib"/>
 		/// ///
-		protected bool ContainsDevicePlatform(string[] platformType)
+		protected bool ContainsDevicePlatform(params string[] platformType)
 		{
 			return RcppUtil.ContainsDevicePlatform(DeviceArrayList, platformType);
 		}
@@ -2004,7 +2007,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		/// <returns><c>true</c> if provided product id(s) matches; otherwise, <c>false</c>.</returns>
 		/// <seealso cref="Britetec.VidosLite.ConfigManager.ConfigXmlLib.IConfigXmlLib"/>
 		/// ///
-		protected bool ContainsProductID(int[] pid)
+		protected bool ContainsProductID(params int[] pid)
 		{
 			return RcppUtil.ContainsProductID(DeviceArrayList, pid);
 		}
@@ -3016,24 +3019,24 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		/// <summary>
 		/// Converts to int32.
 		/// </summary>
-		/// <param name="val">The val.</param>
+		/// <param name="objectToConvert">The value.</param>
 		/// <returns></returns>
-		public int ConvertToInt32(object val)
+		public int ConvertToInt32(object objectToConvert)
 		{
-			if ((val == null))
+			if ((objectToConvert == null))
 			{
 				return 0;
 			}
 
 			int nVal = 0;
-			if (val is string)
+			if (objectToConvert is string)
 			{
-				if ((string.IsNullOrEmpty(val as string)))
+				if ((string.IsNullOrEmpty(objectToConvert as string)))
 				{
 					return nVal;
 				}
 
-				if (int.TryParse((val as string), out nVal))
+				if (int.TryParse((objectToConvert as string), out nVal))
 				{
 					return nVal;
 				}
@@ -3041,7 +3044,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 			try
 			{
-				nVal = Convert.ToInt32(val);
+				nVal = Convert.ToInt32(objectToConvert);
 			}
 			catch
 			{

@@ -549,7 +549,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     return (false);
                 }
 
-                if (rcppCapabilities.FireDetection == VCAFirePackFlags.None)
+                if (rcppCapabilities.FireDetection == ConfDeviceCapabilities.FireDetectionEn.No)
                 {
                     return (false);
                 }

@@ -1,3 +1,4 @@
+using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
@@ -121,7 +122,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 }
                 else
                 {
-                    ConfVideoOutStandardOptionsItem[] items = op.Get();
+                    List<ConfVideoOutStandardOptionsItem> items = op.Get();
                     foreach (ConfVideoOutStandardOptionsItem item in items)
                     {
                         // Only the item with ID 0 decides, and only through flag bit 0x04. Once a
@@ -602,17 +603,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 bool baseTypeIndicatesFlexidome = false;
                 switch (baseType)
                 {
-                    case (byte)DeviceType.VIP_X40_W_XF24:
-                    case (byte)DeviceType.VIP_X40_W_XF36:
-                    case (byte)DeviceType.VIP_X80_XFM4:
+                    case unchecked((byte)DeviceType.VIP_X40_W_XF24):
+                    case unchecked((byte)DeviceType.VIP_X40_W_XF36):
+                    case unchecked((byte)DeviceType.VIP_X80_XFM4):
                         baseTypeIndicatesFlexidome = true;
                         break;
                     default: break;
                 }
 
-                if (baseType == (byte)DeviceType.SURVEILLANCE_GENERIC_ONVIF_CAMERA)
+                if (baseType == unchecked((byte)DeviceType.SURVEILLANCE_GENERIC_ONVIF_CAMERA))
                     baseTypeIndicatesFlexidome = true;
-                if (baseType == (byte)DeviceType.SURVEILLANCE_PLAYER)   //332767 (RCT-25605, RCT-25610, RCT-25607, RCT-25613)
+                if (baseType == unchecked((byte)DeviceType.SURVEILLANCE_PLAYER))   //332767 (RCT-25605, RCT-25610, RCT-25607, RCT-25613)
                     baseTypeIndicatesFlexidome = true;
                 // A "flexidome" name excludes the device even when its base type is in the list
                 // above. Every device must pass for True.

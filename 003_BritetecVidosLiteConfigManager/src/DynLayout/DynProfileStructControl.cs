@@ -361,8 +361,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 						if (TargetMode == TargetMode.VideoInputs)
 						{
-							it.Cameras = new List<ISubDevice>();
-							it.Cameras.Add(cam);
+							it.Cameras = new List<ISubDevice> { cam };
 							ValueOptions vo2	= GetValueOptions();
 							vo2.Tag				= ConvertByteArrayToObject(value);
 							// The request count is raised before each write so the confirmations

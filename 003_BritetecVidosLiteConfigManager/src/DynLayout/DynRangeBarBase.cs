@@ -101,7 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_init--;                                           // we are done
 
                 // set 'multiple' state in parent and display (visualization device dependent -> implementation of 'ControlState' and 'ControlStatus')
-                SetStatus(ControlState.StatusInfo.Multiple, true);
+                SetStatus(StatusInfo.Multiple, true);
                 // Setting the multiple flag also counts as loading the control, so the state
                 // becomes Loaded as it does in the ValueString setter.
                 SetState(ControlState.Loaded);

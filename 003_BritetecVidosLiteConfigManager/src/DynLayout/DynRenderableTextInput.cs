@@ -22,6 +22,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             get { return m_logic; }
         }
 
+        public bool MultipleValue { get; set; }
+
         ///<inheritdoc/>
         public void OnTextChangedManual(object sender, EventArgs args)
         {
@@ -217,6 +219,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             get { return m_logic; }
         }
+
+        public bool MultipleValue { get; set; }
 
         /// <summary>Default constructor.</summary>
         public WebDynRenderableTextInputControl()

@@ -21,6 +21,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public bool SuppressEmpty
         { set { m_suppressEmpty = value; } }
 
+        public bool MultipleValue { get; set; }
+
         bool m_suppressEmpty;
 
         public string SelectedValue

@@ -376,7 +376,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                                     {
                                         if (c.Device.URL.ID == device.URL.ID && c.ID == cID)
                                         {
-                                            camera = c;
+                                            camera = (Camera)c;
                                             break;
                                         }
                                     }
@@ -1127,7 +1127,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     if (c.Device.URL.ID == id && c.ID == vl)
                     {
                         device = c.Device;
-                        camera = c;
+                        camera = (Camera)c;
                         return true;
                     }
                 }

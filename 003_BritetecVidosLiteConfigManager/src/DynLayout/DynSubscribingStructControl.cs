@@ -249,7 +249,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 // Execute after all the registered DynControls have processed the push data
                 // This fires off the on_message_received to allow authors to do post processing after
                 // the controls have been updated (in case user wants to alter the controls manually)
-                this.ExecuteScript(Methods.OnMessageReceived, true);
+                this.ExecuteScript(Methods.OnMessageReceived, new object[] { true });
             }
         }
 
@@ -315,7 +315,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             // Only read failures run the script, with false, so a failed read looks to the script
             // like a message that did not arrive. Write failures only reach the base handling.
             if (vo.IsReadOperation)
-                this.ExecuteScript(Methods.OnMessageReceived, false);
+                this.ExecuteScript(Methods.OnMessageReceived, new object[] { false });
         }
 
         /// <summary>

@@ -883,6 +883,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         internal class DynTableHeader : DynControl<Label>
         {
+            private static readonly ClassInfo s_classInfo = new ClassInfo("tableheader", a => new DynTableHeader(), null);
+
+            public override ClassInfo ClassInfo => s_classInfo;
+
             public DynTableHeader()
             {
                 var label = new Label();

@@ -20,7 +20,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     /// </summary>
     public interface IMultipleValueFlag
     {
-        bool MultipleValue { get; set; }
+        bool MultipleValue { set; }
     }
 
     /// <summary>

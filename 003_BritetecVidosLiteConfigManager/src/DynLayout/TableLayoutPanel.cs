@@ -15,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     /// Generic table that places dynamic controls by column and row; T supplies the concrete table
     /// (DControl), so the web variant is just this class with a WebTable behind it.
     /// </summary>
-    public class TableLayoutPanel<T> : DynControl<T>, IDynTableLayoutPanel, IDynControlFactory
+    public class TableLayoutPanel<T> : DynControl<T>, IDynTableLayoutPanel, IDynControlFactory, IDynControlGroup
         where T : class, ITableControl, new()
     {
         /// <summary>
@@ -364,7 +364,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         ConfigXmlNode resolvedGroup = null;
                         resolvedGroup = ConfigXmlNode.Construct(
                                     groupElements[i] as ConfigXmlGroup,
-                                    resolveAnyway: true);
+                                    copyChild: true);
                         if (null != resolvedGroup && !m_existingControls.Contains(resolvedGroup.AbsoluteCID))
                         {
                             for (int ci = 0; ci < resolvedGroup.ConfigXmlChildNodes.Count; ++ci)
@@ -381,7 +381,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                                 child.SetAttribute("tlplocation", string.Format("../../{0},{1},{2}", Info.ControlID, colString, i));
                             }
                             bool controlWasCreated = false;
-                            var rowControl = Info.IDynParentControl.CreateControl(resolvedGroup, this, ref controlWasCreated, createEmptySections: true);
+                            var rowControl = Info.IDynParentControl.CreateControl(resolvedGroup, this, ref controlWasCreated, createChildControls: true);
                             if (null != rowControl)
                             {
                                 m_existingControls.Add(rowControl.Info.AbsoluteCID);
@@ -404,7 +404,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 return null;
             }
             bool controlWasCreated = false;
-            var rowControl = Info.IDynParentControl.CreateControl(element, this, ref controlWasCreated, createEmptySections: true);
+            var rowControl = Info.IDynParentControl.CreateControl(element, this, ref controlWasCreated, createChildControls: true);
             if (null == rowControl)
             {
                 return null;
@@ -469,11 +469,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     ConfigXmlNode element = null;
                     if (e is ConfigXmlElement)
                     {
-                        element = ConfigXmlNode.Construct(e as ConfigXmlElement, resolveAnyway: true);
+                        element = ConfigXmlNode.Construct(e as ConfigXmlElement, copyChild: true);
                     }
                     if (e is ConfigXmlGroup)
                     {
-                        element = ConfigXmlNode.Construct(e as ConfigXmlGroup, resolveAnyway: true);
+                        element = ConfigXmlNode.Construct(e as ConfigXmlGroup, copyChild: true);
                     }
                     if (null != element)
                     {
@@ -511,11 +511,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     ConfigXmlNode element = null;
                     if (e is ConfigXmlElement)
                     {
-                        element = ConfigXmlNode.Construct(e as ConfigXmlElement, resolveAnyway: true);
+                        element = ConfigXmlNode.Construct(e as ConfigXmlElement, copyChild: true);
                     }
                     if (e is ConfigXmlGroup)
                     {
-                        element = ConfigXmlNode.Construct(e as ConfigXmlGroup, resolveAnyway: true);
+                        element = ConfigXmlNode.Construct(e as ConfigXmlGroup, copyChild: true);
                     }
                     if (null != element)
                     {

@@ -172,7 +172,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return (o != null && (bool)o);
         }
 
-        public byte[] GetByteArray(ushort numDescr)
+        public byte[] GetByteArray(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
             return (o != null) ? GetValueAsByteArray(o, DataType) : null;

@@ -3,7 +3,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces
     /// <summary>
     /// A tool strip of a dynamic layout (buttons that select one of several views).
     /// </summary>
-    public interface IToolStrip
+    public interface IToolStrip : IControl
     {
     }
 }

@@ -22,6 +22,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     /// </summary>
     public class TabPageRecScheduler : ScheduleControlBase<MultiProfile>
     {
+        /// <summary>Recording profiles of the default schedule.</summary>
+        private enum SpecialDay : byte
+        {
+            WorkDay = 0,
+            AlarmDay = 1,
+            WeekEnd = 2
+        }
+
         /// <summary>
         /// Start or stop updating of this control
         /// </summary>
@@ -78,7 +86,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     Action<byte, byte> setProfile = (rec, vca) =>
                     {
                         if (!m_profilesList.RecordingProfileNames.ContainsKey(rec))
-                            m_profilesList.UpdateRecordingValueMap(rec, RecordingProfiles3.GetProfileName(rec));
+                            m_profilesList.UpdateRecordingValueMap(rec, RecordingProfiles3.GetProfileName(rec, false));
                         // Passing true forces the profile group to be created even when no
                         // interval uses it yet.
                         m_profilesList.GetProfileControl(rec, vca, 0, true); //this is used to force creation of group
@@ -661,7 +669,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         for (var i = 0; i < len; ++i)
                         {
                             if (!m_profilesList.RecordingProfileNames.ContainsKey(profiles[i]))
-                                m_profilesList.UpdateRecordingValueMap(profiles[i], RecordingProfiles3.GetProfileName(profiles[i]));
+                                m_profilesList.UpdateRecordingValueMap(profiles[i], RecordingProfiles3.GetProfileName(profiles[i], false));
 
                             config[i] = GetIndex(profiles[i], 0, 0);
                             m_profilesList.GetProfileControl(profiles[i], 0, 0, true); //this is used to force creation of group
@@ -699,7 +707,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     for (var i = 0; i < len; ++i)
                     {
                         if (!m_profilesList.RecordingProfileNames.ContainsKey(schedules[0][i]))
-                            m_profilesList.UpdateRecordingValueMap(schedules[0][i], RecordingProfiles3.GetProfileName(schedules[0][i]));
+                            m_profilesList.UpdateRecordingValueMap(schedules[0][i], RecordingProfiles3.GetProfileName(schedules[0][i], false));
 
                         // A VCA value that the device does not list is still shown, under an
                         // invalid-profile name. It disables VCA editing and triggers one message
@@ -782,7 +790,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     for (var j = 0; j < profile.Length; ++j)
                     {
                         if (!m_profilesList.RecordingProfileNames.ContainsKey(profile[j]))
-                            m_profilesList.UpdateRecordingValueMap(profile[j], RecordingProfiles3.GetProfileName(profile[j]));
+                            m_profilesList.UpdateRecordingValueMap(profile[j], RecordingProfiles3.GetProfileName(profile[j], false));
 
                         var sm = GetIndex(profile[j], vca, scene);
                         config[index*profile.Length + j] = sm;

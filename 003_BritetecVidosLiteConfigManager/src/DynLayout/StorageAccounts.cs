@@ -6,7 +6,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     /// The storage accounts page: the tags of an account in CONF_ACCOUNT_SETTINGS2
     /// (ConfAccountSettings2), named as the page's controls are, and the default account names.
     /// </summary>
-    public partial class StorageAccounts
+    public class StorageAccounts
     {
         /// <summary>
         /// Tag ids 1 to 15 are the device's account fields; the others name page controls that

@@ -550,7 +550,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
         }
 
-        public static new IDynControl CreateDynControl(DynControlFacade.Attributes a)
+        public static new IDynControl CreateDynControl(Attributes a)
         {
             return new VCA();
         }

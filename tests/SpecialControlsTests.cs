@@ -1,0 +1,177 @@
+using System.Linq;
+using Britetec.VidosLite.ConfigManager;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Tags;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Xunit;
+
+namespace ConfigManager.Tests
+{
+    public class SpecialControlsTests
+    {
+        /// <summary>A polygon area as the polygon editor encodes it: header bytes, then big-endian vertices padded to maxNodes.</summary>
+        private static byte[] EditorArea(int maxNodes, bool rect, params ushort[] xy)
+        {
+            var arr = new byte[2 + maxNodes * 4];
+            BitTools.SetBits(arr, 0, 0, 6, (byte)(xy.Length / 2 - 3));
+            if (rect)
+                BitTools.SetBit(arr, 1, 7, true);
+            for (int i = 0; i < xy.Length; i++)
+            {
+                arr[2 + i * 2] = (byte)(xy[i] >> 8);
+                arr[3 + i * 2] = (byte)xy[i];
+            }
+            return arr;
+        }
+
+        private static VcaConfiguration EditorConfiguration()
+        {
+            var config = new VcaConfiguration(331522u);
+            var mask = new VcaSensitivityMaskPolygonBased(2, 8);
+            mask.SetPolygon(0, EditorArea(8, false, 10, 20, 300, 20, 150, 400));
+            mask.SetPolygon(1, EditorArea(8, true, 0, 0, 640, 0, 640, 480, 0, 480));
+            config.AddTag(new VcaConfigLimits { MaximumNodes = 8, RectangleMode = true });
+            config.AddTag(new VcaFrameResolution { Width = 640, Height = 480 });
+            config.AddTag(mask);
+            return config;
+        }
+
+        [Fact]
+        public void PolygonMaskConfigurationReadsBackFromItsBuffer()
+        {
+            var parsed = new VcaConfiguration(EditorConfiguration().Buffer);
+
+            Assert.Equal(331522u, parsed.Id);
+            var mask = parsed.GetTag(68) as VcaSensitivityMaskPolygonBased;
+            Assert.NotNull(mask);
+            Assert.Equal(2, mask.NumberOfImageAreas);
+            Assert.Equal(3u, mask.NumberOfVertices(0));
+            Assert.Equal(4u, mask.NumberOfVertices(1));
+            Assert.Equal(150u, mask.VertexX(0, 2));
+            Assert.Equal(400u, mask.VertexY(0, 2));
+            Assert.Equal(640u, mask.VertexX(1, 2));
+            Assert.Equal(480u, mask.VertexY(1, 3));
+            Assert.True((mask.Payload[mask.GetImageAreaPos(1) + 1] & 0x80) != 0);
+            var limits = (VcaConfigLimits)parsed.GetTag((uint)VcaConfigTag.TagEnum.Limits);
+            Assert.Equal(8, limits.MaximumNodes);
+            Assert.True(limits.RectangleMode);
+            Assert.Equal(480, ((VcaFrameResolution)parsed.GetTag((uint)VcaConfigTag.TagEnum.FrameResolution)).Height);
+        }
+
+        [Fact]
+        public void DeviceProfileCacheSplitsTheBufferIntoTheSameTags()
+        {
+            var config = EditorConfiguration();
+            var profile = new VCAConfigProfile();
+
+            profile.Load(config.Buffer);
+
+            Assert.Equal(new uint[] { 0x22, 0x23, 0x44 }, profile.VcaTags.Keys.ToArray());
+            Assert.Equal(config.GetTag(0x44).Payload, profile.VcaTags[0x44]);
+        }
+
+        [Fact]
+        public void JoinedViprocAndOperatorBlocksSplitAgain()
+        {
+            var viproc = new VcaConfiguration(0x00050F02u);
+            viproc.AddTag(new VcaTrackingSettings { TrackingMode = 6 });
+            var op = new VcaConfiguration(0x00050F02u);
+            op.AddTag(new VcaConfigTag(0x0200, new byte[] { 1, 2, 3 }));
+            var joined = new VcaConfiguration(viproc.Id);
+            joined.AddContainer(viproc);
+            joined.AddContainer(op);
+
+            var parsed = new VcaConfiguration(joined.Buffer);
+
+            Assert.True(parsed.HasContainer());
+            Assert.Equal(viproc.Buffer, parsed.GetViproc().Buffer);
+            Assert.Equal(op.Buffer, parsed.GetOperator().Buffer);
+            var tracking = (VcaTrackingSettings)parsed.GetTag((uint)VcaConfigTag.TagEnum.TrackingSettings, parsed.Id);
+            Assert.Equal(6, tracking.TrackingMode);
+            tracking.TrackingMode = (byte)VcaTrackingSettings.TrackingModeTypes.Tracking2D;
+            parsed.InsertTag(tracking, parsed.Id);
+            Assert.Equal(1, ((VcaTrackingSettings)parsed.GetViproc().GetTag((uint)VcaConfigTag.TagEnum.TrackingSettings)).TrackingMode);
+            Assert.Equal(op.Buffer, parsed.GetOperator().Buffer);
+
+            var plain = new VcaConfiguration(viproc.Buffer);
+            Assert.False(plain.HasContainer());
+            Assert.Same(plain, plain.GetViproc());
+            Assert.Null(plain.GetOperator());
+        }
+
+        [Fact]
+        public void BuiltContainerKeepsTheViprocBlockAndOneDetectorBlock()
+        {
+            var plain = EditorConfiguration().Buffer;
+            var config = new VcaConfiguration(plain);
+
+            config.BuildContainer();
+            config.BuildContainer();
+            config.SetAlarmMask(new byte[] { 0x82, 0, 0xFF, 0xFF });
+            config.AddContainer(new VcaConfiguration(new byte[] { 2, 0, 0, 1, 0, 0, 0, 0 }));
+            var detector = new VcaConfiguration(VcaConfiguration.DetectorParamsId);
+            detector.AddTag(new VcaConfigTag(0x0300, new byte[] { 9 }));
+            config.AddContainer(detector);
+
+            var parsed = new VcaConfiguration(config.Buffer);
+            Assert.Equal(plain, parsed.GetViproc().Buffer);
+            Assert.Equal(new byte[] { 0x82, 0, 0xFF, 0xFF }, parsed.GetAlarmMask().Mask);
+            Assert.Equal(detector.Buffer, parsed.GetContainer(VcaConfiguration.DetectorParamsId).Buffer);
+            Assert.Null(parsed.GetOperator());
+            Assert.NotNull(parsed.GetTag(68));
+        }
+
+        [Fact]
+        public void FireMaskAreasAreFoundPastVerificationTimeEntries()
+        {
+            // Two areas as the fire mask editor writes them: a smoke verification triangle with one
+            // verification time entry, then a quadrangle without entries.
+            byte[] payload =
+            {
+                2,
+                0, (3 << 4) | 1, 0, 1, 0, 2, 0, 3, 0, 4, 0, 5, 0, 6, (1 << 4) | 1, 30,
+                1, 1 << 4, 0, 7, 0, 8, 0, 9, 0, 10, 0, 11, 0, 12, 0, 13, 0, 14
+            };
+            var config = new VcaConfiguration((uint)VcaConfigTag.TargetEnum.CompatibilityLayer, new byte[0]);
+            config.InsertTag(new VcaFireDetectionMask(payload));
+            config.InsertTag(new VcaConfigFlameDetection(new VcaConfigTag((uint)VcaConfigTag.TagEnum.ImgFireFlameDetection, new byte[3])));
+            var flame = (VcaConfigFireDetection)config.GetTag((uint)VcaConfigTag.TagEnum.ImgFireFlameDetection);
+            flame.DetectionEnabled = true;
+            flame.VerificationTime = 12;
+            config.InsertTag(flame);
+
+            var parsed = new VcaConfiguration((uint)VcaConfigTag.TargetEnum.CompatibilityLayer, config.Buffer.Skip(4).ToArray());
+
+            var mask = (VcaFireDetectionMask)parsed.GetTag((uint)VcaConfigTag.TagEnum.ImgFireDetectionMask);
+            Assert.Equal(2u, mask.NumberOfAreas);
+            Assert.Equal(1, mask.GetImageAreaPos(0));
+            Assert.Equal(17, mask.GetImageAreaPos(1));
+            Assert.Equal(4, mask.Payload[mask.GetImageAreaPos(1)] + 3);
+            var parsedFlame = (VcaConfigFlameDetection)parsed.GetTag((uint)VcaConfigTag.TagEnum.ImgFireFlameDetection);
+            Assert.True(parsedFlame.DetectionEnabled);
+            Assert.Equal(12, parsedFlame.VerificationTime);
+            Assert.True(parsed.IsFire());
+            Assert.False(parsed.IsMotion());
+        }
+
+        [Fact]
+        public void SensitiveAreasAreReadFromMaskAndTamperPayloads()
+        {
+            // The sensitive area payload of the mask page: polygon flag, count, one triangle.
+            byte[] area = { 128, 1, 0, 0, 0, 5, 0, 6, 0, 7, 0, 8, 0, 9, 0, 10 };
+            // A device item: tag 0x4D with its size, as the tagged config carries it.
+            byte[] item = new byte[] { 0, 0x4D, 0, (byte)area.Length }.Concat(area).ToArray();
+
+            var sensitive = new VcaSensitiveArea(new VcaConfigTag(item, 0u));
+            Assert.True(sensitive.UsePolygon);
+            Assert.Equal(3u, sensitive.SensitivityPolygonMask.NumberOfVertices(0));
+            Assert.Equal(10u, sensitive.SensitivityPolygonMask.VertexY(0, 2));
+
+            // Tamper detection 4: five values (12 enable flags, so two flag bytes), then the area.
+            byte[] tamper = new byte[] { 12, 0, 0, 0, 0, 0xFF, 0x0F }.Concat(area).ToArray();
+            var tamper4 = new VcaConfigTamperDetection4(new VcaConfigTag((uint)VcaConfigTag.TagEnum.TamperDetection4, tamper));
+            Assert.Equal(2, tamper4.BytesForEnableFlags);
+            Assert.Equal(7u, tamper4.SensitiveArea.SensitivityPolygonMask.VertexX(0, 1));
+        }
+    }
+}

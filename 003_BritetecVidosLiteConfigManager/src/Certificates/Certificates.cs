@@ -1473,7 +1473,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     {
                         if (valueCol != null)
                         {
-                            ValueCollection item;
+                            Certificates.ValueCollection item;
                             item = valueCol;
                             if (item.CertificateList != null)
                             {
@@ -1495,7 +1495,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             public int GetCertCount(IDevice dev)
             {
                 int count = 0;
-                ValueCollection certificateCollection = null;
+                Certificates.ValueCollection certificateCollection = null;
                 if (this.TryGetValue(dev, out certificateCollection))
                 {
                     count = certificateCollection.CertificateList.Count;

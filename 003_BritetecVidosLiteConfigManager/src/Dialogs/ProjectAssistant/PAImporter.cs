@@ -89,7 +89,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
             using (var aes = Aes.Create())
             {
                 int ivLength = aes.BlockSize / 8;
-                if (data.Length < SaltLength + ivLength + ivLength)
+                int cipherLength = data.Length - SaltLength - ivLength;
+                if (cipherLength <= 0 || cipherLength % ivLength != 0)
                     return null;
                 var salt = new byte[SaltLength];
                 var iv = new byte[ivLength];
@@ -99,7 +100,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
                     aes.Key = key.GetBytes(32);
                 aes.IV = iv;
                 using (var decryptor = aes.CreateDecryptor())
-                    return decryptor.TransformFinalBlock(data, SaltLength + ivLength, data.Length - SaltLength - ivLength);
+                    return decryptor.TransformFinalBlock(data, SaltLength + ivLength, cipherLength);
             }
         }
     }

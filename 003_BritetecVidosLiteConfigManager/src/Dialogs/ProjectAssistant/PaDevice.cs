@@ -1,8 +1,10 @@
+using System.Security;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
 {
@@ -15,7 +17,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
         private string m_ip;
 
         public string MAC { get; }
-        public string Password { get; }
+        public SecureString Password { get; }
         public bool OverDHCP { get; }
         public uint SealDateTime { get; }
         public uint SealRandom { get; }
@@ -26,7 +28,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
         {
             m_ip = device.GetAttribute("ip");
             MAC = device.GetAttribute("mac");
-            Password = device.GetAttribute("password");
+            Password = SecureStringTools.SecureString(device.GetAttribute("password"), true);
             bool.TryParse(device.GetAttribute("dhcp"), out bool dhcp);
             OverDHCP = dhcp;
             uint.TryParse(device.GetAttribute("sealDateTime"), out uint sealDateTime);

@@ -1,4 +1,3 @@
-using static Garnerex.DormeTra.ConfigManager.Shared.Layout;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
@@ -60,7 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public override void LoadValues()
         {
             // While frozen nothing is reloaded, so the values on screen stay as they are.
-            if (State == Garnerex.DormeTra.ConfigManager.Shared.Layout.ControlState.Freeze)
+            if (State == ControlState.Freeze)
                 return;
             Reset();
             // On a failed load the state stays as Reset left it and is never set to Loaded; only
@@ -70,7 +69,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 ReadWriteError = true;
                 return;
             }
-            SetState(Garnerex.DormeTra.ConfigManager.Shared.Layout.ControlState.Loaded);
+            SetState(ControlState.Loaded);
         }
         public override void ValueWritten(string id, Utility.ValueOptions vo)
         {

@@ -113,7 +113,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 		{
 			CreateLabel = 1,
 			CreateFilter = 2,
-			CreateButtonBar = 4
+			CreateButtonBar = 4,
+			CreateButtons = CreateButtonBar,
+			CreateErrorLabel = 8,
+			IsSorted = 16,
+			Enabled = 32,
+			Rename = 64
 		}
 
 		public class DlgButton

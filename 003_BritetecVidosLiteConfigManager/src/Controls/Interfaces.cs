@@ -360,6 +360,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
     {
         Devices,
         VideoInputs,
-        Unknown
+        Unknown,
+        Streams
     }
 }

@@ -67,6 +67,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         Loaded = 5,
         Changed = 6,
         Saving = 7,
+        ReadOnly = 8,
+        Locked = 9,
     }
 
     /// <summary>
@@ -126,6 +128,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         UserPrivileges = 8,
         CoverGroupOnError = 4194304,
         ValueString = 2,
+        NeedsOwnTable = 1,
     }
 
     [Flags]

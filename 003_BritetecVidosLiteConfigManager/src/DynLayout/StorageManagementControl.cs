@@ -1398,9 +1398,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         return;
                     }
                 }
-                // An OK LUN unknown to the device is assumed to be locked to another association.
+                // A locked LUN unknown to the device belongs to another association.
                 // Declining the unlock aborts the add.
-                if (!microVrm && newLun.State == SM_IscsiDevice.IscsiLun.LunState.OK)
+                if (!microVrm && newLun.State == SM_IscsiDevice.IscsiLun.LunState.LOCKED)
                 {
                     String msg = tr("Click 'Yes' to unlock the current LUN and release the recordings association.") + "\n";
                     msg += tr("Click 'No' to leave the current LUN locked and keep the recordings association.") + "\n";

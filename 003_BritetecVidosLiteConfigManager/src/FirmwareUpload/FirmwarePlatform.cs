@@ -22,5 +22,6 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
         CPP15 = 0x0000000D,
         CPP16 = 0x0000000E,
         CPP_ENC = 0x0000000F,
+        PlatformReserved = 0x00000010,
     }
 }

@@ -9,6 +9,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// Explicit values; keep them fixed.
         /// </summary>
         Icon    = 0,
-        LedBar  = 1        
+        LedBar  = 1,
+        AdvancedStatus = 2
     }
 }

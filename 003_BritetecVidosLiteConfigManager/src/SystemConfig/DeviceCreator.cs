@@ -463,7 +463,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     {
                         // Initial values are loaded once before creation; their arrival calls
                         // Create again, which then skips this step.
-                        if (m_device.InitialValuesState == RcppDevice.valuesState.None && m_connectToDevice)
+                        if (m_device.InitialValuesState == InitialValuesState.None && m_connectToDevice)
                         {
                             LoadInitialValues();
                             return;

@@ -152,7 +152,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             if (m_connectionStatus != SCDBConnectionStatus.Disconnected)
                 Disconnect();
 
-            if (m_device.InitialValuesState == InitialValues.LoadState.NotLoaded)
+            if (m_device.InitialValuesState == InitialValuesState.NotLoaded)
                 m_device.LoadInitialValues(LoadInitialValuesMode.All);
 
             // Set before the client is created because the feedback callback may run during

@@ -45,6 +45,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
         public enum SealStatus
         {
             Disabled = 0,
+            None = Disabled,
             Enabled = 1,
             Broken = 2,
             Unknown = 0xfc,

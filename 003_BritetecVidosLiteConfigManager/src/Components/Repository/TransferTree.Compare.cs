@@ -241,7 +241,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
             Applying,
             Completed,
             Error,
-            Discovering
+            Discovering,
+            Inactive
         }
         #endregion
     }

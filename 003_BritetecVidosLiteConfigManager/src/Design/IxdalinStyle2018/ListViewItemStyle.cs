@@ -15,7 +15,9 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             /// colour set.
             /// </summary>
             SubItem = Item,
-            TabItem
+            TabItem,
+            Action,
+            Link
         }
 
         private ItemTypeEnum m_itemType = ItemTypeEnum.Item;

@@ -308,7 +308,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
             Transfering,
             Done,
             Error,
-            Canceled
+            Canceled,
+            NotStarted,
+            FileNotFound,
+            Fail,
+            DeviceNotConnected
         }
 
         public enum TaskTypeEn

@@ -558,7 +558,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if ((passwordEdit != null && dynPasswordPolicy != null) && whenInForcePasswordModeSelectedDevices)
             {
                 passwordEdit.DControl.PolicyCheckEnabled = true;
-                dynPasswordPolicy.DControl.Init(passwordEdit, InvalidStatus.EmptyPassword, PolicyCheck.NullOrEmptyPassword);
+                dynPasswordPolicy.DControl.Init(passwordEdit);
             }
 
             User.Visible = userVisibleDefault;

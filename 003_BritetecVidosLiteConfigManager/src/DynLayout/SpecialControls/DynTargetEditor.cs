@@ -233,7 +233,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         //for every event including e.g. the first list update the lunItem.Update() function is called within UpdateLunInfo.
                         UpdateLuns(m_targetNode);
 
-                        if (status == Ixdalin.StoreManagerUI.IscsiDiscovery.Status.OK)
+                        if (status == Ixdalin.StoreManagerUI.IscsiDiscovery.Status.Success)
                         {
                             UpdateLunInfo(iNode, status);//keep current information like if the lun is raid member or child.
                         }
@@ -269,7 +269,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// <param name="status">Result of the iSCSI discovery</param>
         private void UpdateLunInfo(Ixdalin.StoreManagerUI.Storage.IscsiNode iNode, Ixdalin.StoreManagerUI.IscsiDiscovery.Status status)
         {
-            if (status == Ixdalin.StoreManagerUI.IscsiDiscovery.Status.OK)
+            if (status == Ixdalin.StoreManagerUI.IscsiDiscovery.Status.Success)
             {
                 // update the target's luns.
                 foreach (Ixdalin.StoreManagerUI.Storage.TargetNode tNode in iNode.TargetNodes)

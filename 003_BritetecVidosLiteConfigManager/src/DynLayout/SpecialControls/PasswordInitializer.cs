@@ -50,7 +50,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 // Only the password field registered under the key "Password" is bound to the
                 // policy control. Other registrations are passed to the base class only.
-                DControl.Init(m_passwordEdit, PasswordEdit.InvalidStatus.DomainAndLength, PasswordEdit.PolicyCheck.RestartPwdPolicy);
+                DControl.Init(m_passwordEdit);
                 var forcePwdDevices = Info.IDynParentControl.IResourceView.Targets.Devices.Where(d => d.Capabilities.IsInForcePwdMode);
                 var username = "service";
                 // Label user name: "srvadmin" if every forced-password device is a storage

@@ -1514,6 +1514,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public enum VcaMode : byte
         {
+            VCA_Mode_Configured = 251,
+            VCA_Mode_Live = 252,
             OFF = 253,
             SCHEDULED = 254,
             EVENT_TRIGGERED = 255

@@ -905,7 +905,7 @@ namespace Ixdalin.StoreManagerUI
                 // This fills m_alternativeIps. The multipath check and the saved targets use those
                 // values later.
                 StorageResourceAddIscsi.StorageCheckResult result = StorageResourceAddIscsi.CheckiSCSIParams(ref iscsiDbInfo.deviceType, m_ipDiscover, iscsiDbInfo.mgmtips, SecureStringTools.GetString(iscsiDbInfo.securePassword), out errorString, out m_alternativeIps);
-                if (result != StorageResourceAddIscsi.StorageCheckResult.NoError)
+                if (result != StorageResourceAddIscsi.StorageCheckResult.No_Error)
                 {
                     showError(tr("Adding of LUNs is not possible at the moment.") + "\n" + errorString);
                     return;

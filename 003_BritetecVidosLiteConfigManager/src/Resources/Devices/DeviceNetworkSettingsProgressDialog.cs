@@ -50,16 +50,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 m_headers = new List<Header>();
                 AdvTreeColumnHeader ipHeader = new AdvTreeColumnHeader();
                 ipHeader.SortingEnabled = false;
-                ipHeader.SortComparer = new IpAddressAdvTreeComparer(ipHeader, TreeViewCol.IpAddress); 
+                ipHeader.SortComparer = new IpAddressAdvTreeComparer(ipHeader, 2); 
                 AdvTreeColumnHeader ipTargetHeader = new AdvTreeColumnHeader();
                 ipTargetHeader.SortingEnabled = false;
-                ipTargetHeader.SortComparer = new IpAddressAdvTreeComparer(ipTargetHeader, TreeViewCol.IpAddressTarget);
+                ipTargetHeader.SortComparer = new IpAddressAdvTreeComparer(ipTargetHeader, 3);
 
-                m_headers.Add(new Header(DBProperty.Name, tr("Name"), 225, false, GetHeader(TreeViewCol.Name)));
-                m_headers.Add(new Header(DBProperty.MacAddress, tr("MAC address"), 110, false, GetHeader(TreeViewCol.MacAddress)));
+                m_headers.Add(new Header(DBProperty.Name, tr("Name"), 225, false, GetHeader(0)));
+                m_headers.Add(new Header(DBProperty.MacAddress, tr("MAC address"), 110, false, GetHeader(1)));
                 m_headers.Add(new Header(TreeViewCol.IpAddress, tr("Current IP address"), 200, true, ipHeader));
                 m_headers.Add(new Header(TreeViewCol.IpAddressTarget, tr("Target IP address"), 200, true, ipTargetHeader));
-                m_headers.Add(new Header(TreeViewCol.Status, tr("Status"), 205, false, GetHeader(TreeViewCol.Status)));
+                m_headers.Add(new Header(TreeViewCol.Status, tr("Status"), 205, false, GetHeader(4)));
                 return m_headers;
             }
         }

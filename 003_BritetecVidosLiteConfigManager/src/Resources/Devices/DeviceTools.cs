@@ -1095,7 +1095,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			SystemConsole sconsole = new SystemConsole();
 			sconsole.Device = devices.First();
 			sconsole.SystemConfig = systemConfig;
-			sconsole.DestDevices = (devices.Count() > 1) ? SystemConsole.DestDevicesEn.all : SystemConsole.DestDevicesEn.single;
+			sconsole.DestDevices = (devices.Count() > 1) ? SystemConsole.DestDevicesEn.SelectedDevices : SystemConsole.DestDevicesEn.Device;
 			sconsole.Show();
 		}
 

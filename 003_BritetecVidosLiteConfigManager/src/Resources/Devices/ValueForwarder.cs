@@ -519,6 +519,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
     public class ForwarderValue
     {
+        public const int opWrite = 1;
         public OpCode OpCode;
         public int Sleep;
         public Dictionary<int, object> Payload; //If we want to send Payload-data in valueForwarderTask

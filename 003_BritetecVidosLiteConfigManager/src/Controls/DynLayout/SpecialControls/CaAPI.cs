@@ -13,6 +13,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
         // Desc.flags
         public const UInt64 FLAG_USE_CJK_SYSTEM_FONTS_VIA_LOCALE = 0x00000001;
 
+        public const int WM_DESTROY = 0x0002;
+
 
         // At the moment all functions must be called from the UI thread.
         private const String CaAPI_LibraryPath = @"Ixdalin.CameraCalibration\bin64\CameraCalibration.dll";

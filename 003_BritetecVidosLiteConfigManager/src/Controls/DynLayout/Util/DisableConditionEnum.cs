@@ -26,6 +26,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
             ExternalControl = 1 << 4,
             NotMultihostDevice = 1 << 5,
             DCE_TargetsReadOnly = 1 << 6,
+            Preview = 1 << 7,
             RecordingAutoActive = HdRecordingActive1,
             RecordingMDActive = HdRecordingActive2,
             Always = MultipleDevices | Protected | HdRecordingActive | ExternalControl | NotMultihostDevice | DCE_TargetsReadOnly,

@@ -8,6 +8,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
         /// <summary>
         /// Multiple marks a service that has different states across several entries.
         /// </summary>
-        Multiple
+        Multiple,
+        Enabled = On,
+        Disabled = Off
     }
 }

@@ -36,7 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
             ushort minVersion = 0x0103;
             foreach (IDevice dev in se.Devices)
             {
-                var cipherlist = dev.GetDeviceValue(OpCodes.DIPPSOCKS_SECURITY_CHIPHERLIST);
+                var cipherlist = dev.GetDeviceValue(OpCodes.TLSVersion);
                 if (cipherlist != null)
                 {
                     // The first 16-bit word of the cipher list is read as the minimum protocol
@@ -176,7 +176,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
             ServiceStatusEnum result = ServiceStatusEnum.Unknown;
             foreach (IDevice dev in se.Devices)
             {
-                var EAPOL = dev.GetDeviceValue(OpCodes.DIPPSOCKS_EAPOL);
+                var EAPOL = dev.GetDeviceValue(OpCodes.Auth802_1x);
                 ushort EAPOL_Value = 0;
                 // A device that does not report a value is counted as disabled.
                 if (EAPOL != null)

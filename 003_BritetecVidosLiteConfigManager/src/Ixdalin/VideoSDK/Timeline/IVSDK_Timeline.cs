@@ -149,6 +149,7 @@ namespace Ixdalin.VideoSDK.Timeline
     {
         Big,
         Small,
+        Normal,
     }
 
     /// <summary>

@@ -13,7 +13,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Re
 			IDLE = 0x02,
 			PEND = 0x03,
 			RUNNING = 0x04,
-			ERROR = 0x05
+			ERROR = 0x05,
+			RECORDING = 0x06,
+			READY = 0x07,
+			INITIALIZING = 0x08
 		}
 		public static string tr(string text)
 		{

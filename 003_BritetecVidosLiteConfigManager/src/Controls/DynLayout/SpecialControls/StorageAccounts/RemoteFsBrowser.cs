@@ -58,7 +58,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 
 
         #region Private fields
-        private ConfAccountSettingsTypeEn m_type = ConfAccountSettingsTypeEn.NONE;
+        private ConfAccountSettingsTypeEn m_type = ConfAccountSettingsTypeEn.None;
         private RemoteFsClient m_remoteFsClient = null;
         private DBTreeListViewNode m_selectedNode;
         private Dictionary<string, GetFileListItem> m_getFileListItems = new Dictionary<string, GetFileListItem>();

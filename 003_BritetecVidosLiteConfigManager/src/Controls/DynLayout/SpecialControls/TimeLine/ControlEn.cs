@@ -18,7 +18,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ti
         Stop,
         LiveVideo,
         Recording,
-        Timeline
+        Timeline,
+        None
     }
    
 }

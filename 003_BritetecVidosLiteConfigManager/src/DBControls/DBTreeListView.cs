@@ -1947,7 +1947,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             SendSelectionChangedEvent();
         }
 
-        public DevComponents.AdvTree.ColumnHeader AddColumnHead(String label, int labelWidth, bool isMaster, DevComponents.AdvTree.ColumnHeader columnHeader = null)
+        public DevComponents.AdvTree.ColumnHeader AddColumnHead(String label, int labelWidth, bool isMaster = false, DevComponents.AdvTree.ColumnHeader columnHeader = null)
         {
             return AddColumnHead(DBProperty.Undefined, label, labelWidth, true, isMaster, columnHeader);
         }

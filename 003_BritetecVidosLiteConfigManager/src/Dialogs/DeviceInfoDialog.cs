@@ -1819,7 +1819,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 var node2 = m_treeListViewCapabilities.AddNode(node1, new DBTreeListViewNode(tr("Section video")));
                 node2.ImageIndex = 0;
 
-                foreach (var video in confCapabilityList.sectionVideo)
+                foreach (SectionVideo video in confCapabilityList.sectionVideo)
                 {
                     if (video == null)
                     {
@@ -1849,7 +1849,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 node2 = m_treeListViewCapabilities.AddNode(node1, new DBTreeListViewNode(tr("Section audio")));
                 node2.ImageIndex = 0;
 
-                foreach (var audio in confCapabilityList.sectionAudio)
+                foreach (SectionAudio audio in confCapabilityList.sectionAudio)
                 {
                     if (audio == null)
                     {
@@ -1873,7 +1873,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 node2 = m_treeListViewCapabilities.AddNode(node1, new DBTreeListViewNode(tr("Section serial")));
                 node2.ImageIndex = 0;
 
-                foreach (var serial in confCapabilityList.sectionSerial)
+                foreach (SectionSerial serial in confCapabilityList.sectionSerial)
                 {
                     if (serial == null)
                     {
@@ -1894,7 +1894,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 node2 = m_treeListViewCapabilities.AddNode(node1, new DBTreeListViewNode(tr("Section I/O")));
                 node2.ImageIndex = 0;
 
-                foreach (var io in confCapabilityList.sectionIO)
+                foreach (SectionIO io in confCapabilityList.sectionIO)
                 {
                     if (io == null)
                     {
@@ -1915,7 +1915,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 node2 = m_treeListViewCapabilities.AddNode(node1, new DBTreeListViewNode(tr("Section camera data")));
                 node2.ImageIndex = 0;
 
-                foreach (var data in confCapabilityList.sectionCameraData)
+                foreach (SectionCameraData data in confCapabilityList.sectionCameraData)
                 {
                     if (data == null)
                     {
@@ -2293,12 +2293,12 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             switch (m_device.DeviceClassType)
             {
                 case DeviceClassType.Iscsi:
-                    dbPath = m_systemConfig.GetValue("/system/storage");
+                    dbPath = m_systemConfig.GetValue("/system/storage", "");
                     deviceTag = "iscsi";
                     deviceId = m_device.URL.IpAddress;
                     break;
                 default:
-                    dbPath = m_systemConfig.GetValue("/system/devices");
+                    dbPath = m_systemConfig.GetValue("/system/devices", "");
                     deviceTag = "device";
                     var scDevice = m_systemConfig.SCDeviceCollection.GetDeviceByUrlID(m_device.URL.ID);
                     if (scDevice == null)

@@ -67,6 +67,11 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
         
         public FileInfo FileInfo => m_fileInfo;
 
+        // Entry of the firmware server's list (FFType.None): file name, download URL and checksum
+        public string Name { get; set; }
+        public string URL { get; set; }
+        public string SHA256Checksum { get; set; }
+
         // Functions
         public FirmwareFile(FFType ffType, FileInfo fileInfo)
         {

@@ -2357,7 +2357,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <param name="devices"></param>
         /// <param name="devType"></param>
         /// <returns></returns>
-        public static bool ContainsDevice(ArrayList devices, DeviceType[] devType)
+        public static bool ContainsDevice(ArrayList devices, params DeviceType[] devType)
         {
             if (devices.Count == 0) // no device
                 return false;

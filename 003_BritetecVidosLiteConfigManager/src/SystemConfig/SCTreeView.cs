@@ -3542,6 +3542,13 @@ public class SCTreeView : DBTreeListView
     {
         private static int id;
         public string DatabaseID;
+        public string TypeName { get; }
+
+        public CustomDeviceNode(string name, string id, string typeName, SCElementBase scElement = null)
+            : base(scElement, name, id, 0u)
+        {
+            TypeName = typeName;
+        }
 
         public static string tr(string text)
         {

@@ -153,6 +153,15 @@ namespace Britetec.Forms
             }
         }
 
+        /// <summary>
+        /// The strip of state images, as SetImage takes it.
+        /// </summary>
+        public Image ImageSet
+        {
+            get { return m_images.RawImageSet; }
+            set { SetImage(value); }
+        }
+
         //
         // Button Properties
         //

@@ -707,12 +707,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       TreeViewDialog dialog = new TreeViewDialog(false);
       dialog.Width = 1000;
       dialog.Text = tr("Connected devices overview");
-      dialog.TreeListView.AddColumnHead("Host device", 25, columnFill: true);
-      dialog.TreeListView.AddColumnHead("Device type", 20, columnFill: false);
-      dialog.TreeListView.AddColumnHead("Device name", 22, columnFill: false);
-      dialog.TreeListView.AddColumnHead("Version", 8, columnFill: false);
-      dialog.TreeListView.AddColumnHead("IP address", 10, columnFill: false);
-      dialog.TreeListView.AddColumnHead("MAC address", 12, columnFill: false);
+      dialog.TreeListView.AddColumnHead("Host device", 25, false, true);
+      dialog.TreeListView.AddColumnHead("Device type", 20, false, false);
+      dialog.TreeListView.AddColumnHead("Device name", 22, false, false);
+      dialog.TreeListView.AddColumnHead("Version", 8, false, false);
+      dialog.TreeListView.AddColumnHead("IP address", 10, false, false);
+      dialog.TreeListView.AddColumnHead("MAC address", 12, false, false);
       foreach (var pair in m_deviceValueCollection)
       {
         DBTreeListViewNode node = new DBTreeListViewNode(pair.Key.Name + " (" + pair.Key.URL.IpAddress + ")");
@@ -744,9 +744,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       TreeViewDialog dialog = new TreeViewDialog(false);
       dialog.Width = 1000;
       dialog.Text = tr("Error overview");
-      dialog.TreeListView.AddColumnHead("Device name", 30, columnFill: true);
-      dialog.TreeListView.AddColumnHead("URL", 20, columnFill: false);
-      dialog.TreeListView.AddColumnHead("Status", 45, columnFill: false);
+      dialog.TreeListView.AddColumnHead("Device name", 30, false, true);
+      dialog.TreeListView.AddColumnHead("URL", 20, false, false);
+      dialog.TreeListView.AddColumnHead("Status", 45, false, false);
       foreach (var pair in m_deviceValueCollection)
       {
         DBTreeListViewNode node = new DBTreeListViewNode(pair.Key.Name);

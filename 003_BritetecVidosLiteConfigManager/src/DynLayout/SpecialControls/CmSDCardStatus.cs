@@ -688,8 +688,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             };
 
             dialog.TreeListView.AddColumnHead("Device name", 30, false, true);
-            dialog.TreeListView.AddColumnHead("URL", 20);
-            dialog.TreeListView.AddColumnHead("SD card", 12);
+            dialog.TreeListView.AddColumnHead("URL", 20, false, false);
+            dialog.TreeListView.AddColumnHead("SD card", 12, false, false);
             
             switch (sdi)
             {
@@ -709,8 +709,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void CreateSDInfoDialogContent(TreeViewDialog treeViewDialog)
         {            
-            treeViewDialog.TreeListView.AddColumnHead("Lifespan check", 15);
-            treeViewDialog.TreeListView.AddColumnHead("Lifespan alarm", 15);
+            treeViewDialog.TreeListView.AddColumnHead("Lifespan check", 15, false, false);
+            treeViewDialog.TreeListView.AddColumnHead("Lifespan alarm", 15, false, false);
 
             foreach (var dev in m_devices)
             {
@@ -739,11 +739,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             treeViewDialog.Text = treeViewDialog.Text + " - " + string.Format(tr("SD Card {0}"), sdi);
             
-            treeViewDialog.TreeListView.AddColumnHead("Manufacturer", 15);
-            treeViewDialog.TreeListView.AddColumnHead("Product", 15);
-            treeViewDialog.TreeListView.AddColumnHead("Size", 10);
-            treeViewDialog.TreeListView.AddColumnHead("State", 10);
-            treeViewDialog.TreeListView.AddColumnHead("Lifespan", 17);
+            treeViewDialog.TreeListView.AddColumnHead("Manufacturer", 15, false, false);
+            treeViewDialog.TreeListView.AddColumnHead("Product", 15, false, false);
+            treeViewDialog.TreeListView.AddColumnHead("Size", 10, false, false);
+            treeViewDialog.TreeListView.AddColumnHead("State", 10, false, false);
+            treeViewDialog.TreeListView.AddColumnHead("Lifespan", 17, false, false);
 
             foreach (var dev in m_devices)
             {

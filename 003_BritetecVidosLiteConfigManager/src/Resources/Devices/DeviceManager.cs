@@ -694,8 +694,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public static IDevice GetDeviceByIpAddress(
             string ipAddress,
             ushort rcppPort,
-            ushort httpPort,
-            ushort httpsPort)
+            ushort httpPort = 0,
+            ushort httpsPort = 0)
         {
             return m_deviceByIpAddress.Get(ipAddress, rcppPort, httpPort, httpsPort);
         }

@@ -1731,7 +1731,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			return user;
 		}
 
-		public static string GetDefaultDeviceAdminUser(DeviceClassType deviceClassType, DeviceType deviceType, string manufacturer)
+		public static string GetDefaultDeviceAdminUser(DeviceClassType deviceClassType, DeviceType deviceType, string manufacturer = "")
 		{
 			string user = string.Empty;
 

@@ -338,14 +338,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             header = new AdvTreeColumnHeader();
             header.SortingEnabled = false;
             header.SortComparer = new IpAddressAdvTreeComparer(header, index);
-            AddColumnHead(DBProperty.UrlID, "URL", ColumnWidth(index++, m_columnsWidth, 90), headerTag: header);
+            AddColumnHead(DBProperty.UrlID, "URL", ColumnWidth(index++, m_columnsWidth, 90), false, header);
 
             header = new AdvTreeColumnHeader();
             header.SortingEnabled = false;
             // The type column falls back to the comparer from its own newly created header when
             // two types compare equal.
             header.SortComparer = new StringAdvTreeComparer(header, index, (IComparer)header.SortComparer);
-            AddColumnHead(DBProperty.Type, tr("Type"), ColumnWidth(index++, m_columnsWidth, 160), headerTag: header);
+            AddColumnHead(DBProperty.Type, tr("Type"), ColumnWidth(index++, m_columnsWidth, 160), false, header);
 
             switch(m_headerStyle)
             {
@@ -353,23 +353,23 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     header = new AdvTreeColumnHeader();
                     header.SortingEnabled = false;
                     header.SortComparer = new StringAdvTreeComparer(header, index);
-                    AddColumnHead(DBProperty.MacAddress, tr("MAC address"), ColumnWidth(index++, m_columnsWidth, 110), headerTag: header);
+                    AddColumnHead(DBProperty.MacAddress, tr("MAC address"), ColumnWidth(index++, m_columnsWidth, 110), false, header);
 
                     header = new AdvTreeColumnHeader();
                     header.SortingEnabled = false;
                     header.SortComparer = new StringAdvTreeComparer(header, index);
-                    AddColumnHead(DBProperty.HWVersion, tr("HW version"), ColumnWidth(index++, m_columnsWidth, 80), headerTag: header);
+                    AddColumnHead(DBProperty.HWVersion, tr("HW version"), ColumnWidth(index++, m_columnsWidth, 80), false, header);
 
                     header = new AdvTreeColumnHeader();
                     header.SortingEnabled = false;
                     header.SortComparer = new StringAdvTreeComparer(header, index);
-                    AddColumnHead(DBProperty.SWVersion, tr("FW version"), ColumnWidth(index++, m_columnsWidth, 80), headerTag: header);
+                    AddColumnHead(DBProperty.SWVersion, tr("FW version"), ColumnWidth(index++, m_columnsWidth, 80), false, header);
                     if (s_showPlatform)
                     {
                         header = new AdvTreeColumnHeader();
                         header.SortingEnabled = false;
                         header.SortComparer = new StringAdvTreeComparer(header, index);
-                        AddColumnHead(DBProperty.Platform, "Platform", ColumnWidth(index++, m_columnsWidth, 160), headerTag: header);
+                        AddColumnHead(DBProperty.Platform, "Platform", ColumnWidth(index++, m_columnsWidth, 160), false, header);
                     }
 
                     if (s_showPCN)
@@ -377,7 +377,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         header = new AdvTreeColumnHeader();
                         header.SortingEnabled = false;
                         header.SortComparer = new StringAdvTreeComparer(header, index);
-                        AddColumnHead(DBProperty.ProjectCodeName, "PCN", ColumnWidth(index++, m_columnsWidth, 160), headerTag: header);
+                        AddColumnHead(DBProperty.ProjectCodeName, "PCN", ColumnWidth(index++, m_columnsWidth, 160), false, header);
                     }
                     break;
 
@@ -565,7 +565,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // scroll-to-top does not override the scroll position that is restored below.
             treeFiltered -= NSTreeListView_treeFiltered;
             if (m_filter != null) m_filter.Filter(true);
-            SortNodes(Nodes);
+            SortNodes(Nodes, true);
             RefreshItems();
             // The selection-changed event is sent only when the selection was touched and the view
             // is in grid mode.

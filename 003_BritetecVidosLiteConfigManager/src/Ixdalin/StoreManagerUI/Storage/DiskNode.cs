@@ -117,7 +117,7 @@ namespace Ixdalin.StoreManagerUI.Storage
 
 			DatabaseID = databaseID;
 
-			ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Device.IconIndexSet.Lun, FirmwareUpdateStatus.None);
+			ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Britetec.VidosLite.ConfigManager.Resources.Devices.Device.IconIndexSet.Lun, FirmwareUpdateStatus.None);
 
 			m_id = diskID;
 			// The ID is zero-padded to three digits, for example "7" becomes "Disk 007".
@@ -295,11 +295,11 @@ namespace Ixdalin.StoreManagerUI.Storage
 			if (madeItWarning)
 			{
 				//Make the warning: Icon
-				ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.Locked, Device.IconIndexSet.Lun, FirmwareUpdateStatus.None);
+				ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.Locked, Britetec.VidosLite.ConfigManager.Resources.Devices.Device.IconIndexSet.Lun, FirmwareUpdateStatus.None);
 			}
 			else
 			{
-				ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Device.IconIndexSet.Lun, FirmwareUpdateStatus.None);
+				ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Britetec.VidosLite.ConfigManager.Resources.Devices.Device.IconIndexSet.Lun, FirmwareUpdateStatus.None);
 			}
 
             // Column 1 shows the message. It is cleared when the state is READY.

@@ -88,7 +88,7 @@ namespace Ixdalin.StoreManagerUI.Storage
             FirmwareUpdateStatus fus = FirmwareUpdateStatus.None;
 
             IconList.GetDeviceInfo(device, out dsi, out dsf, out fus);
-            ImageIndex = IconList.MapIndex(dsi, dsf, Device.IconIndexSet.iSCSI, fus);
+            ImageIndex = IconList.MapIndex(dsi, dsf, Britetec.VidosLite.ConfigManager.Resources.Devices.Device.IconIndexSet.iSCSI, fus);
 
             // Node type code used for iSCSI arrays.
             Type = 256u;

@@ -44,7 +44,7 @@ namespace Ixdalin.StoreManagerUI.Storage
 		{
 			ID = targetId;
 
-			ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Device.IconIndexSet.Target, FirmwareUpdateStatus.None);
+			ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Britetec.VidosLite.ConfigManager.Resources.Devices.Device.IconIndexSet.Target, FirmwareUpdateStatus.None);
 
 			// Registers the target with the parent's device. Convert.ToInt32 throws if targetId is
 			// not numeric.
@@ -68,7 +68,7 @@ namespace Ixdalin.StoreManagerUI.Storage
 
 			m_dataSource = new IscsiTarget(null, Convert.ToInt32(targetId));
 
-			ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Device.IconIndexSet.Target, FirmwareUpdateStatus.None);
+			ImageIndex = IconList.MapIndex(CM_DeviceStatusIcon.Online, DeviceStatusFlag.None, Britetec.VidosLite.ConfigManager.Resources.Devices.Device.IconIndexSet.Target, FirmwareUpdateStatus.None);
 			NodeData.TargetId = targetId;
 
 			DatabaseID = databaseID;

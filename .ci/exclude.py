@@ -38,6 +38,19 @@ def main():
     pdir = os.path.dirname(proj)
     removed = read_block(open(proj).read())[3] if "--keep" in sys.argv else set()
     reasons = {}
+    if "--keep" not in sys.argv:
+        # One in-process pass of the compiler (.ci/diag --fixpoint) finds most of the block at once;
+        # the build rounds below then only confirm it.
+        diag = os.path.join(os.path.dirname(os.path.abspath(__file__)), "diag")
+        out = subprocess.run(["dotnet", "run", "--project", diag, "--", proj, "--all", "--fixpoint"],
+                             capture_output=True, text=True).stdout
+        for line in out.splitlines():
+            parts = line.split("\t")
+            if len(parts) == 3 and parts[0] == "OUT" and parts[1].startswith("src"):
+                removed.add(parts[1])
+                m = re.match(r"[^:]*: (CS\d+): (.*)$", parts[2])
+                if m:
+                    reasons[parts[1]] = short_reason(m.group(1), m.group(2))
     write_block(proj, removed)
     subprocess.run(["dotnet", "restore", proj], stdout=subprocess.DEVNULL, check=False)
     for round_no in range(1, 200):

@@ -1,13 +1,16 @@
 // usage: dotnet run --project .ci/diag -- <project.csproj> [--all] [filter-regex]
 // --all: the files of the csproj's block of files out of the build are compiled too.
 // Prints file(line,col): id: message for every error, declarations and method bodies alike.
+// --fixpoint (with --all): removes every file that has an error and compiles again until none is left,
+// then prints "OUT<tab>file<tab>first error" for each removed file (.ci/exclude.py uses it).
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 
 var all = args.Contains("--all");
-args = args.Where(a => a != "--all").ToArray();
+var fixpoint = args.Contains("--fixpoint");
+args = args.Where(a => a != "--all" && a != "--fixpoint").ToArray();
 var proj = Path.GetFullPath(args[0]);
 var argsFile = Path.GetTempFileName();
 var targets = Path.Combine(AppContext.BaseDirectory, "dump.targets");
@@ -24,11 +27,30 @@ var cl = CSharpCommandLineParser.Default.Parse(cscArgs, dir, null);
 var trees = cl.SourceFiles.AsParallel().Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f.Path), cl.ParseOptions, f.Path)).ToList();
 var refs = cl.MetadataReferences.Select(r => MetadataReference.CreateFromFile(r.Reference)).ToList();
 var comp = CSharpCompilation.Create("diag", trees, refs, cl.CompilationOptions);
-var filter = args.Length > 1 ? new Regex(args[1]) : null;
-foreach (var d in comp.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error))
+string Describe(Diagnostic d)
 {
     var pos = d.Location.GetLineSpan();
     var file = pos.Path.Length > 0 ? Path.GetRelativePath(dir, pos.Path) : "";
-    var line = $"{file}({pos.StartLinePosition.Line + 1},{pos.StartLinePosition.Character + 1}): {d.Id}: {d.GetMessage()}";
+    return $"{file}({pos.StartLinePosition.Line + 1},{pos.StartLinePosition.Character + 1}): {d.Id}: {d.GetMessage()}";
+}
+if (fixpoint)
+{
+    var reasons = new SortedDictionary<string, string>(StringComparer.Ordinal);
+    while (true)
+    {
+        var bad = comp.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error && d.Location.SourceTree != null)
+            .GroupBy(d => d.Location.SourceTree!).ToList();
+        if (bad.Count == 0) break;
+        foreach (var g in bad) reasons[Path.GetRelativePath(dir, g.Key.FilePath)] = Describe(g.First());
+        comp = comp.RemoveSyntaxTrees(bad.Select(g => g.Key));
+        Console.Error.WriteLine($"fixpoint: {bad.Count} more files out");
+    }
+    foreach (var (file, why) in reasons) Console.WriteLine($"OUT\t{file}\t{why}");
+    return;
+}
+var filter = args.Length > 1 ? new Regex(args[1]) : null;
+foreach (var d in comp.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error))
+{
+    var line = Describe(d);
     if (filter == null || filter.IsMatch(line)) Console.WriteLine(line);
 }

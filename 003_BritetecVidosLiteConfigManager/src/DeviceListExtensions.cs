@@ -114,6 +114,11 @@ public static class DeviceListExtensions
         DeviceTools.StartDeviceConsole(devices, systemConfig);
     }
 
+    public static void ShowLiveVideoDialog(this Britetec.VidosLite.ConfigManager.DynLayout.IIoTarget target)
+    {
+        DeviceTools.ShowLiveVideoDialog(target);
+    }
+
     public static void WriteURLsToFile(this IEnumerable<IDevice> devices)
     {
         DeviceTools.WriteURLsToFile(devices);

@@ -343,6 +343,30 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             return Translator.Translate ("LiveVideo", text);
         }
 
+        /// <summary>
+        /// Live video of a camera; sync is the owner whose thread the VCA configuration uses.
+        /// Connect starts the stream.
+        /// </summary>
+        public LiveVideo (ISynchronizeInvoke sync, Camera camera, ISystemConfig systemConfig)
+        {
+            m_camera = camera;
+            SystemConfig = systemConfig;
+            m_url = camera?.Device?.URL ?? new Url ();
+            m_videoInput = camera?.ID ?? 1;
+            m_stream = 1;
+            m_vca = new ConfigHelper (sync, camera);
+            InitializeComponent ();
+            m_deviceConnector = new DeviceConnectorClass ();
+            m_deviceConnector.ConnectResult += OnConnectResult;
+            m_audioReceiver = new AudioReceiver ();
+            m_menuItemAudio = new ToolStripMenuItem (tr ("Audio"));
+            m_menuItemAudio.Click += m_menuItemAudio_Click;
+            m_menuFreezeVideo = new ToolStripMenuItem (tr ("Freeze video"));
+            m_menuFreezeVideo.Click += m_menuFreezeVideo_Click;
+            m_menu = new ContextMenuStrip ();
+            m_menu.Items.AddRange (new ToolStripItem[] { m_menuItemAudio, m_menuFreezeVideo });
+        }
+
         /// <summary> 
         /// Bereinigung aller verwendeten Ressourcen.
         /// </summary>
@@ -988,6 +1012,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 }
                 catch (System.Runtime.InteropServices.COMException) { }
             }
+        }
+
+        /// <summary>
+        /// Shows the stream of the video input and adds the audio of the same input.
+        /// </summary>
+        private void OnConnectResultFinish (ConnectResultEnum result, string url, DeviceProxy deviceProxy)
+        {
+            m_ds = deviceProxy.VideoInputs[m_videoInput].Stream;
+            m_display?.SetVideoStream (m_ds);
+            ConnectAudioStream ();
         }
 
         private void ApplySmoothness(ILiveDataStream liveDataStream, int smoothness)

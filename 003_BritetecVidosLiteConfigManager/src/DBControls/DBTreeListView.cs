@@ -1957,6 +1957,12 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             return AddColumnHead(property, label, labelWidth, true, isMaster, columnHeader);
         }
 
+        /// <summary>A column that is not the master column, with the header given.</summary>
+        public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, DevComponents.AdvTree.ColumnHeader headerTag)
+        {
+            return AddColumnHead(property, label, labelWidth, true, false, headerTag);
+        }
+
         public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, bool labelAbsolute, bool isMaster)
         {
             return AddColumnHead(property, label, labelWidth, labelAbsolute, isMaster, null);

@@ -15,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
         /// <summary>
         /// resp is passed in, so the caller supplies the response object that gets filled.
         /// </summary>
-        void SendAsync( HttpRequestMessage request, AdvHttpClient.Response callback, AdvHttpClientResponse resp, CancellationToken token );
-        Task<AdvHttpClientResponse> SendAsyncTask( HttpRequestMessage request, AdvHttpClient.Response callback, AdvHttpClientResponse resp, CancellationToken token );
+        void SendAsync( HttpRequestMessage request, AdvHttpClient.Response callback, AdvHttpClientResponse resp, CancellationToken token = default );
+        Task<AdvHttpClientResponse> SendAsyncTask( HttpRequestMessage request, AdvHttpClient.Response callback, AdvHttpClientResponse resp, CancellationToken token = default );
     }
 }

@@ -341,6 +341,23 @@ namespace Britetec.VidosLite.ConfigManager.Net
         }
 
         HttpMethod lastMethod;
+
+        /// <summary>As SendAsync; the task ends with the completed response.</summary>
+        public Task<AdvHttpClientResponse> SendAsyncTask(HttpRequestMessage request, AdvHttpClient.Response callback, AdvHttpClientResponse response, CancellationToken token)
+        {
+            var tcs = new TaskCompletionSource<AdvHttpClientResponse>();
+            if (token.IsCancellationRequested)
+                tcs.TrySetCanceled();
+            else
+                SendAsync(request, r =>
+                {
+                    callback?.Invoke(r);
+                    if (r.Completed)
+                        tcs.TrySetResult(r);
+                }, response, token);
+            return tcs.Task;
+        }
+
         public void SendAsync(HttpRequestMessage request, AdvHttpClient.Response callback, AdvHttpClientResponse response, CancellationToken token)
         {
             if (token.IsCancellationRequested)

@@ -430,7 +430,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     parts,
                     (List<StringPairObject>)null
                     ),
-                OnUploadFirmware, this, null, cancellationToken: m_cts.Token);
+                OnUploadFirmware, this, null, ct: m_cts.Token);
 
             // The timer keeps firing until SendFirmwareUploadStatus sees Failed or Upgraded, or
             // until Dispose.

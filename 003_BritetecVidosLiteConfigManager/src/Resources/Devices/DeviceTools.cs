@@ -1,6 +1,5 @@
 using DevComponents.DotNetBar;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Security.CertificateConfig;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using System;
@@ -37,7 +36,6 @@ using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Windows.Forms;
 using static Garnerex.DormeTra.ConfigManager.Shared.Definitions.DeviceConst;
-using static Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Security.SecurityEnums;
 using System.Management.Instrumentation;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
@@ -1095,7 +1093,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			SystemConsole sconsole = new SystemConsole();
 			sconsole.Device = devices.First();
 			sconsole.SystemConfig = systemConfig;
-			sconsole.DestDevices = (devices.Count() > 1) ? SystemConsole.DestDevicesEn.all : SystemConsole.DestDevicesEn.single;
+			sconsole.DestDevices = (devices.Count() > 1) ? SystemConsole.DestDevicesEn.SelectedDevices : SystemConsole.DestDevicesEn.Device;
 			sconsole.Show();
 		}
 

@@ -464,7 +464,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 
                 Url arg_url = new Url(RemoteControl.Command("ConnectToDbServer"));
                 string serverIpAddress = arg_url.IpAddress;
-                Garnerex.DormeTra.ConfigManager.Shared.Devices.IDevice dev = DeviceManager.GetDeviceByIpAddress(serverIpAddress);
+                IDevice dev = DeviceManager.GetDeviceByIpAddress(serverIpAddress);
                 if (dev != null && dev.StatusAvailable) {
                     dev.URL.Username = arg_url.Username;
                     dev.URL.SecurePassword = arg_url.SecurePassword;
@@ -519,7 +519,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 
         #region Networing handlers
 
-        protected override void NetworkScanDone(IEnumerable<Garnerex.DormeTra.ConfigManager.Shared.Devices.IDevice> devices) {
+        protected override void NetworkScanDone(IEnumerable<IDevice> devices) {
             if(!m_activeView)
                 return;
             Action a = () => base.NetworkScanDone(devices);

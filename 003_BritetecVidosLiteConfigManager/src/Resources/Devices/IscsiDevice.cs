@@ -197,7 +197,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public IscsiDevice(DeviceType type, ISCSIDeviceType iscsiDeviceType, string mgmtAddress, Url url) :
             base(type, mgmtAddress, url)
         {
-            IconSet = Device.IconIndexSet.iSCSI;
+            IconSet = IconIndexSet.iSCSI;
             m_progID = "";
             m_controller = this;
             m_type = TypeCollection.get(iscsiDeviceType).Devicetype;
@@ -428,7 +428,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     IsReadOperation = true,
                     CommandID = "init",
                     Device = this,
-                    ProtocolManagerTag = new ESeriesProtocolManager.ValueOptionTag(),
+                    ProtocolManagerTag = new ESeriesProtocolManager.ValueOptionTag(null),
                 };
 
                 // For ESeries, completion is reported through OnOwnValueResponse; only a failed

@@ -565,7 +565,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // scroll-to-top does not override the scroll position that is restored below.
             treeFiltered -= NSTreeListView_treeFiltered;
             if (m_filter != null) m_filter.Filter(true);
-            SortNodes(Nodes);
+            SortNodes(Nodes, true);
             RefreshItems();
             // The selection-changed event is sent only when the selection was touched and the view
             // is in grid mode.

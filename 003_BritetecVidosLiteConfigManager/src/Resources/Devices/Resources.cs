@@ -206,7 +206,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         string HWVersion { get; }
 
-        string Name { get; }
+        string Name { get; set; }
 
         string MacAddress { get; set; }
 

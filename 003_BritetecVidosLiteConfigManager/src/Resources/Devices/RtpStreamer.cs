@@ -3,7 +3,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System;
 using System.Threading;
-using static Britetec.VidosLite.ConfigManager.Resources.ResourceHelper;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

@@ -183,5 +183,34 @@ namespace Ixdalin.StoreManagerUI.Storage
 			// Targets hold no device values, so this always returns the default of T.
 			return default(T);
 		}
+	
+
+		// The web API reaches a target through the device it belongs to, as it reaches a camera.
+		public string UuidHashBase => Device.UuidHashBase;
+
+		public System.Threading.Tasks.Task<byte[]> GetSnapshot(int line, string size, System.Threading.CancellationToken cancellationToken)
+		{
+			return Device.GetSnapshot(line, size, cancellationToken);
+		}
+
+		public System.Threading.Tasks.Task<System.Drawing.Image> GetDeviceImage(System.Threading.CancellationToken cancellationToken)
+		{
+			return Device.GetDeviceImage(cancellationToken);
+		}
+
+		public System.Threading.Tasks.Task<byte[]> DoRcppRequest(uint opcode, int numericDescriptor, System.IO.Stream body, System.Threading.CancellationToken cancellationToken)
+		{
+			return Device.DoRcppRequest(opcode, numericDescriptor, body, cancellationToken);
+		}
+
+		public System.Threading.Tasks.Task<IDisposable> Stream(int line, Action<byte[]> receiveFrame, System.Threading.CancellationToken cancellationToken)
+		{
+			return Device.Stream(line, receiveFrame, cancellationToken);
+		}
+
+		public System.Threading.Tasks.Task<WebSocket> GetRtspWebSocket(int line, System.Threading.CancellationToken cancellationToken)
+		{
+			return Device.GetRtspWebSocket(line, cancellationToken);
+		}
 	}
 }

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Britetec.VidosLite.ConfigManager.RcppTools;
 using Xunit;
 #if DEVICES_IN_BUILD
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
@@ -21,6 +21,7 @@ namespace ConfigManager.Tests
     /// </summary>
     public class DevicesTests
     {
+#if DEVICES_IN_BUILD
         [Fact]
         public void ScanReplyGivesHardwareAndSoftwareVersionTypeIdsAndPorts()
         {
@@ -39,7 +40,6 @@ namespace ConfigManager.Tests
             Assert.Null(XmlDeviceDetails.ParseXmlDeviceDetails("<scan/>"));
         }
 
-#if DEVICES_IN_BUILD
         private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
 
         static DevicesTests()

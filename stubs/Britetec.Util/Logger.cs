@@ -19,6 +19,12 @@ namespace Britetec.Util
             Write("INFO", source + ": " + message);
         }
 
+        /// <summary>A line of the program's log type (e.g. Error, Info) as its level.</summary>
+        public static void Log(Enum type, string message)
+        {
+            Write(type.ToString().ToUpperInvariant(), message);
+        }
+
         public static void LogInfo(string message)
         {
             Write("INFO", message);

@@ -25,7 +25,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// Returns null when the text is valid, otherwise an error message. When several content
         /// flags are set, matching any one of them is enough, so the flags act as OR alternatives.
         /// </summary>
-        public static string Check(ContentType m_allowedContent, string curText, Regex allowOnlyChars, List<RangeInt> rangeInt)
+        public static string Check(ContentType m_allowedContent, string curText, Regex allowOnlyChars = null, List<RangeInt> rangeInt = null)
         {
             if (m_allowedContent != 0)
             {

@@ -18,7 +18,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         /// <summary>
         /// The VIP X family are the VideoJet encoders and decoders.
         /// </summary>
-        public static bool IsVipXFamily(DeviceTypeInfo typeInfo)
+        public static bool IsVipXFamily(this DeviceTypeInfo typeInfo)
         {
             return typeInfo.Platform == DTPlatform.VideoJet || typeInfo.Platform == DTPlatform.VideoJetDecoder;
         }

@@ -32,8 +32,8 @@ namespace ConfigManager.Tests
             Assert.Equal("0000061A", details.SWVersion);
             Assert.Equal(0x123u, details.ProductID);
             Assert.Equal(0xABu, details.BicomID);
-            Assert.Equal(1800, details.RCPPort);
-            Assert.Equal(80, details.HTTPPort);
+            Assert.Equal((ushort)1800, details.RCPPort);
+            Assert.Equal((ushort)80, details.HTTPPort);
 
             // A serial number too short to hold both versions gives zeros; no root gives no device.
             Assert.Equal("00000000", XmlDeviceDetails.ParseXmlDeviceDetails("<root><device><serialNumber>F0001300</serialNumber></device></root>").HWVersion);
@@ -122,7 +122,7 @@ namespace ConfigManager.Tests
                 var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:nope@127.0.0.1:{standIn.RcpPort}"));
                 await Assert.ThrowsAnyAsync<Exception>(() => device.Connect());
                 Assert.Equal(InitialValuesState.LoadFailed, device.InitialValuesState);
-                Assert.Equal("", device.HWVersion);
+                Assert.True(string.IsNullOrEmpty(device.HWVersion));
                 device.Dispose();
             }
         }

@@ -102,9 +102,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return this.FirstOrDefault(p => p.Token == token);
             }
 
-            public IEnumerable<OnvifMediaProfile> GetProfiles()
+            /// <summary>Name and token of each profile.</summary>
+            public List<OCNameToken> GetProfiles()
             {
-                return this;
+                return this.Select(p => new OCNameToken(p.Name, p.Token)).ToList();
             }
 
             /// <summary>The distinct video inputs the profiles use.</summary>
@@ -202,11 +203,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
         }
 
-        public List<OnvifOperation> GetCopyOfOnvifOperationList()
+        /// <summary>The operations by "Service/Operation", as a copy.</summary>
+        public Dictionary<string, OnvifOperation> GetCopyOfOnvifOperationList()
         {
             lock (m_operations)
             {
-                return m_operations.Values.ToList();
+                return new Dictionary<string, OnvifOperation>(m_operations);
             }
         }
 

@@ -21,7 +21,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Logging;
 using System.Reflection;
 using Britetec.VidosLite.ConfigManager.Components.Testing;
-using Britetec.VidosLite.ConfigManager.DBControls.Columns;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Settings;
 using System.Linq;
@@ -1955,6 +1954,12 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
         public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, bool isMaster, DevComponents.AdvTree.ColumnHeader columnHeader = null)
         {
             return AddColumnHead(property, label, labelWidth, true, isMaster, columnHeader);
+        }
+
+        /// <summary>A column that is not the master column, with the header given.</summary>
+        public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, DevComponents.AdvTree.ColumnHeader headerTag)
+        {
+            return AddColumnHead(property, label, labelWidth, true, false, headerTag);
         }
 
         public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, bool labelAbsolute, bool isMaster)

@@ -1,6 +1,5 @@
 using DevComponents.DotNetBar;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
-using Garnerex.DormeTra.ConfigManager.Security.CertificateConfig;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
 using System;
@@ -37,7 +36,6 @@ using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Windows.Forms;
 using static Garnerex.DormeTra.ConfigManager.Shared.Definitions.DeviceConst;
-using static Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Security.SecurityEnums;
 using System.Management.Instrumentation;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices

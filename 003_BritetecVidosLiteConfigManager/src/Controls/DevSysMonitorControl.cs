@@ -770,7 +770,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             if (width != 0 && height != 0)
             {
                 destImage = new Bitmap(width, height);
-                destImage.SetResolution(WinUtil.ScreenPPI, WinUtil.ScreenPPI);
+                destImage.SetResolution((float)WinUtil.ScreenPPI, (float)WinUtil.ScreenPPI);
 
                 using (Graphics graphics = Graphics.FromImage(destImage))
                 {

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Timers;
 using Britetec.VidosLite.ConfigManager;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators;
+using Data = Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Data;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
@@ -888,10 +889,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                 byte[] arr = tagValueStream.ToArray();
 
-                BinUtil.Converters[Data.DataType.Uint16](tagID, ms); //Tag ID
+                BinUtil.Converters[Data.DataType.UInt16](tagID, ms); //Tag ID
                 // The payload length is written in a 16-bit field, so a payload longer than 65535
                 // bytes cannot be represented.
-                BinUtil.Converters[Data.DataType.Uint16](arr.Length, ms); //Tag Length
+                BinUtil.Converters[Data.DataType.UInt16](arr.Length, ms); //Tag Length
 
                 ms.Write(arr);
 

@@ -176,7 +176,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
         /// </summary>
         /// <param name="ct"></param>
         /// <returns></returns>
-        public async Task GetSealStatus(CancellationToken ct)
+        public async Task GetSealStatus(CancellationToken ct = default)
         {
             // A fresh semaphore, so this call waits only for its own read to finish.
             await GetSealStatus(ct, new SemaphoreSlim(0, 1));

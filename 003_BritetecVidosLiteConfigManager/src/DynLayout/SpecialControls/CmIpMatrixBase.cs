@@ -6,6 +6,7 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Layout = Britetec.VidosLite.ConfigManager.DynLayout;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

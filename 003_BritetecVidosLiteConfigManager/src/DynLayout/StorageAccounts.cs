@@ -1,13 +1,45 @@
 using System;
+using System.Linq;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
     /// <summary>
-    /// The storage accounts page: the tags of an account in CONF_ACCOUNT_SETTINGS2
-    /// (ConfAccountSettings2), named as the page's controls are, and the default account names.
+    /// The storage accounts page. Its controls are keyed by the tag names of an account in
+    /// CONF_ACCOUNT_SETTINGS2 (ConfAccountSettings2) and load and save their values themselves;
+    /// the page shows the controls that the chosen account type uses.
     /// </summary>
-    public class StorageAccounts
+    public class StorageAccounts : DynControlManager<object>
     {
+        private static ClassInfo m_classInfo;
+
+        public StorageAccounts()
+        {
+            m_control = new object();
+        }
+
+        public override ClassInfo ClassInfo
+        {
+            get { return GetClassInfo(); }
+        }
+
+        public static ClassInfo GetClassInfo()
+        {
+            return m_classInfo ?? (m_classInfo = new ClassInfo("storageaccounts", a => new StorageAccounts()));
+        }
+
+        protected override void OnValueChanged(IDynControl iDynControl)
+        {
+            base.OnValueChanged(iDynControl);
+            var page = new StorageAccountsPage(m_registeredControlsByKey);
+            ConfAccountSettingsTypeEn type;
+            if (iDynControl != page[TagID.Type] || !Enum.TryParse(iDynControl.ValueString, out type))
+                return;
+            var shown = page.GetControlsByAccount(type).Values;
+            foreach (IDynControl control in page.All())
+                control.Visible = shown.Contains(control);
+        }
+
         /// <summary>
         /// Tag ids 1 to 15 are the device's account fields; the others name page controls that
         /// hold no device value.

@@ -743,12 +743,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             /// coder-list stages and the multicast stage therefore share a single instance per
             /// device.
             /// </summary>
-            public ValueCollection CreateAddValueCollection(IDevice device)
+            public CmMulticast.ValueCollection CreateAddValueCollection(IDevice device)
             {
-                ValueCollection vc = null;
+                CmMulticast.ValueCollection vc = null;
                 if (!TryGetValue(device, out vc))
                 {
-                    vc = new ValueCollection(device);
+                    vc = new CmMulticast.ValueCollection(device);
                     Add(device, vc);
                 }
                 return vc;

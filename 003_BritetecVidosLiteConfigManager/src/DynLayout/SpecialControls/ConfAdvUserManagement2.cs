@@ -3,11 +3,28 @@ using System.Security.Cryptography.X509Certificates;
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
     /// <summary>
-    /// The user management page: the texts that the certificate pages share and the lookup of a
-    /// certificate's issuer.
+    /// The user management page: a group of setting controls that load and save their own
+    /// values, the texts that the certificate pages share and the lookup of a certificate's issuer.
     /// </summary>
-    public class ConfAdvUserManagement2
+    public class ConfAdvUserManagement2 : DynControlManager<object>
     {
+        private static ClassInfo m_classInfo;
+
+        public ConfAdvUserManagement2()
+        {
+            m_control = new object();
+        }
+
+        public override ClassInfo ClassInfo
+        {
+            get { return GetClassInfo(); }
+        }
+
+        public static ClassInfo GetClassInfo()
+        {
+            return m_classInfo ?? (m_classInfo = new ClassInfo("confadvusermanagement2", a => new ConfAdvUserManagement2()));
+        }
+
         public static readonly string NotYetSaved = tr("Not yet saved on all devices.");
         public static readonly string NotYetDeleted = tr("Not yet deleted on all devices.");
         public static readonly string UsedForCurrentSession = tr("Used for the current session; it cannot be deleted.");

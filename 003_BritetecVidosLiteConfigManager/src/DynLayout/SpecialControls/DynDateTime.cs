@@ -5,11 +5,28 @@ using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
     /// <summary>
-    /// The device date and time: the check that marks a device whose clock differs from the
-    /// computer's.
+    /// The device date and time page: a group of setting controls that load and save their own
+    /// values, and the check that marks a device whose clock differs from the computer's.
     /// </summary>
-    public class DynDateTime
+    public class DynDateTime : DynControlManager<object>
     {
+        private static ClassInfo m_classInfo;
+
+        public DynDateTime()
+        {
+            m_control = new object();
+        }
+
+        public override ClassInfo ClassInfo
+        {
+            get { return GetClassInfo(); }
+        }
+
+        public static ClassInfo GetClassInfo()
+        {
+            return m_classInfo ?? (m_classInfo = new ClassInfo("DynDateTime", a => new DynDateTime()));
+        }
+
         /// <summary>A device clock this far from the computer's counts as wrong.</summary>
         public static readonly TimeSpan MaxTimeOffset = TimeSpan.FromMinutes(1);
 

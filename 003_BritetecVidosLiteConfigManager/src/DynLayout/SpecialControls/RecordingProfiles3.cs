@@ -846,7 +846,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             if( this.Info.Sync.InvokeRequired )
             {
-                this.Info.Sync.BeginInvoke(new Action<IDevice, ValueForwarderEventArgs>(ValueForwarderDoneReadCheck), device, args);
+                this.Info.Sync.BeginInvoke(new Action<IDevice, ValueForwarderEventArgs>(ValueForwarderDoneReadCheck), new object[] { device, args });
                 return;
             }
 

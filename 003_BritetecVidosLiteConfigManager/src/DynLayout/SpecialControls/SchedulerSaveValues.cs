@@ -131,7 +131,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // original list is caught by the count comparison first.
                     if (originalSceneModes.Count != newSceneModes.Count || originalSceneModes[0] != newSceneModes[0])
                     {
-                        _ = device.WriteBiComValue(BiComValue.SetOperation("bicom:0004020001us", 2), newSceneModes[0], new ValueOptions());
+                        device.WriteBiComValue(BiComValue.SetOperation("bicom:0004020001us", 2), newSceneModes[0], new ValueOptions());
                     }
                 }
             }
@@ -213,7 +213,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         sharedSettings.ViprocModeByVideoLine.TryGetValue(camera, out currentViprocMode);
                         if (currentViprocMode != viprocMode)
                         {
-                            _ = device.WriteDeviceValue(RcpPlusDefines.OpCode_ViprocModePerVideoLine_set, encoderLine, viprocMode, new ValueOptions(ctrl));
+                            device.WriteDeviceValue(RcpPlusDefines.OpCode_ViprocModePerVideoLine_set, encoderLine, viprocMode, new ValueOptions(ctrl));
                         }
 
                         // If VCA line in scheduler but VCA profile switched to "Off", set schedule to Off.
@@ -334,7 +334,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     sharedSettings.ViprocModeByVideoLine.TryGetValue(cam, out currentViprocMode);
                     if (currentViprocMode != viprocMode)
                     {
-                        _ = cam.Device.WriteDeviceValue(RcpPlusDefines.OpCode_ViprocModePerVideoLine_set, camID, viprocMode, new ValueOptions(ctrl));
+                        cam.Device.WriteDeviceValue(RcpPlusDefines.OpCode_ViprocModePerVideoLine_set, camID, viprocMode, new ValueOptions(ctrl));
                     }
 
                     byte[] updatedValues = lineHolidays.Get();

@@ -774,7 +774,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             switch (RcppUtil.ConvertValueIDTo0(id))
             {
                 case Viproc_DLL_Name:
-                    if (vo.Device.TryGetCamera((int)lineNumber, out var cam))
+                    if (vo.Device.TryGetCamera((int)lineNumber, out Camera cam))
                     {
                         cam.VCAAlgorithm = (string)val;
                     }

@@ -67,10 +67,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             base.OnValueChanged(iDynControl);
 
-            if (iDynControl == this.bhi)
+            if (iDynControl == this.m_base)
             {
                 ValueMap vm = null;
-                var o = this.bhi.Get(s_valueMap);
+                var o = this.m_base.Get(s_valueMap);
                 if (o != null) {
                     if ( o is ValueMap) {
                         vm = o as ValueMap;
@@ -260,15 +260,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 m_registeredControlsByKey[iDynControl.IndexCtrl.IdIndex.ToString()] = iDynControl;
                 iDynControl.AddValue("Control", this, null);
-                // Removing before adding keeps exactly one handler on bhi, however often a control
+                // Removing before adding keeps exactly one handler on the base, however often a control
                 // registers.
-                bhi.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
-                bhi.valueChanged += new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
+                m_base.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
+                m_base.valueChanged += new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
             }
             else if (s_tabControlAttributes.Contains(attibuteName))
             {
-                bhi.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
-                bhi.valueChanged += new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
+                m_base.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
+                m_base.valueChanged += new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
             }
             else
             {
@@ -291,11 +291,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (key == "Master")
             {
                 m_registeredControlsByKey[iDynControl.IndexCtrl.IdIndex.ToString()] = null;
-                if (this.bhi != null) this.bhi.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
+                if (this.m_base != null) this.m_base.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
             }
             else if (s_tabControlAttributes.Contains(attibuteName))
             {
-                if (this.bhi != null) this.bhi.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
+                if (this.m_base != null) this.m_base.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
             }
         }
 

@@ -703,7 +703,7 @@ namespace Ixdalin.VideoSDK.Timeline
                 // stored but leaves the previous height unchanged.
                 switch (value)
                 {
-                    case Dimension.Normal:
+                    case Dimension.Big:
                         this.timelineItemHeightValue = 24;
                         break;
                     case Dimension.Small:
@@ -754,7 +754,7 @@ namespace Ixdalin.VideoSDK.Timeline
                 this.timlineItemMarginDimension = value;
                 switch (value)
                 {
-                    case Dimension.Normal:
+                    case Dimension.Big:
                         this.timelineItemMarginValue = 6;
                         break;
                     case Dimension.Small:

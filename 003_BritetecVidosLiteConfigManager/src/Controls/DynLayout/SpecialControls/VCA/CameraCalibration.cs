@@ -134,12 +134,11 @@ public class CameraCalibration : DynControl<CameraCalibrationControl>
     {
         if (!IsSupported())
         {
-            // RTF shown in place of the page when the graphics requirements are not met;
-            // allowPopup lets the control show it as a popup.
+            // RTF shown in place of the page when the graphics requirements are not met.
             string message = "{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0\\fswiss Segoe UI;}}{\\colortbl ;\\red0\\green102\\blue204;}\r\n\\f0\\fs20\r\n{\\b\\fs30 Graphics card not supported by calibration page.}\\par\r\n\\par\r\n{\\b Minimum Requirements:}\\par\r\n\\u8226? Direct3D 11 Feature Level 10.1\\par\r\n\\par\r\n{\\b Supported GPUs:}\\par\r\n\\u8226? Intel HD Graphics >= Gen6\\par\r\n\\u8226? NVidia GeForce/Quadro >= Fermi series (2010+)\\par\r\n\\u8226? AMD Radeon >= HD3000 series (2010+)\\par\r\n\\par\r\nNote: Hyper-V is only supported with vGPU enabled\\par\r\n\\par\r\n\\u8226? {\\b  What is a \"Feature Level\"?}\\par\r\nA feature level is a hardware characteristic of your graphics card. Even if you have the latest software (DirectX 12) installed, your hardware may be limited to an older feature level such as 10.1 or 11.0.\\par\r\n\\par\r\n\\u8226? {\\b How to Fix Error Messages}\\par\r\nTry the following steps:\\par\r\n\\par\r\n1. Update your graphics driver: Install the latest drivers directly from the manufacturer's website (NVIDIA, AMD, or Intel). Often, only an updated driver unlocks support for certain feature levels.\\par\r\n\\par\r\n2. Run Windows Update: DirectX updates are delivered exclusively through {\\field{\\*\\fldinst{HYPERLINK \"https://support.microsoft.com/en-us/windows/which-version-of-directx-is-on-your-pc-3c688307-6c44-2ff5-9df7-d90d92bf5239\"}}{\\fldrslt{\\ul\\cf1 Windows Update}}} on Windows 10 and 11.\\par\r\n\\par\r\n3. DirectX End-User Runtimes: Install the {\\field{\\*\\fldinst{HYPERLINK \"https://www.microsoft.com/en-za/download/details.aspx?id=35\"}}{\\fldrslt{\\ul\\cf1 DirectX End-User Runtime Web Installer}}} package from Microsoft. It adds missing libraries that many games require.\\par\r\n\\par\r\n4. Hardware Check: Press Windows key + R, type dxdiag, and check the Feature Levels section in the Display tab. If 10.1 is not listed there, your current graphics card does not technically support this requirement.\\par\r\n\\par\r\nImportant Note: If your graphics card is physically too old (e.g., only supports Feature Level 10.0), this cannot be changed through software downloads. In this case, only a hardware upgrade will help.\\par\r\n}";
             if (base.m_control is CameraCalibrationControl cameraCalibrationControl)
             {
-                cameraCalibrationControl.SetInfoMessage(message, allowPopup: true);
+                cameraCalibrationControl.SetInfoMessage(message, isRTF: true);
             }
         }
         else

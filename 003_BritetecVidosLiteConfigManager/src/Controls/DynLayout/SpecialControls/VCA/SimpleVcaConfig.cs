@@ -53,7 +53,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			{
 				m_displayMode = value;
 				if (m_config != null)
-					m_config.DisplayMode = (int)m_displayMode;
+					m_config.DisplayMode = m_displayMode;
 			}
 		}
 
@@ -64,13 +64,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				// Always returns a new object. Its buffer stays unset when no config is attached.
 				Ixdalin.VideoSDK.VcaConfigData retVal = new Ixdalin.VideoSDK.VcaConfigDataClass();
 				if (m_config != null)
-					retVal.Buffer = m_config.Configuration;
+					retVal.Buffer = m_config.Configuration.Buffer;
 				return retVal;
 			}
 			set
 			{
 				if (m_config != null)
-					m_config.Configuration = value.Buffer;
+					m_config.Configuration = value;
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			{
 				m_viprocId = viprocId;
 				m_config.DetectorMode = (VcaConfig.DetectorModes)mode;
-				m_config.DisplayMode = (int)m_displayMode;
+				m_config.DisplayMode = m_displayMode;
 				ChangeState(VcaConfigStates.stateConfigStop);
 				return;
 			}

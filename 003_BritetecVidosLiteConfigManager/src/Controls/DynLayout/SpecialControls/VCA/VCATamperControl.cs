@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					return;
 				// Edit mode uses display mode 0xffff and view mode uses 0xff, matching the values
 				// chosen in CreateVCAConfiguration.
-				m_vcaConfig.DisplayMode = value == false ? 0xff : 0xffff;
+				m_vcaConfig.DisplayMode = (VcaDisplayModes)(value == false ? 0xff : 0xffff);
 			}
 		}
 		
@@ -92,7 +92,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			{
 				if (m_vcaConfig == null)
 					return null;
-				return m_vcaConfig.Configuration;
+				return m_vcaConfig.Configuration.Buffer;
 			}
 			set
 			{
@@ -100,7 +100,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				// when CreateVCAConfiguration runs.
 				m_configuration = value;
 				if (m_vcaConfig != null)
-					m_vcaConfig.Configuration = value;
+					m_vcaConfig.Configuration = new Ixdalin.VideoSDK.VcaConfigDataClass { Buffer = value };
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			m_configuration = null;
 			if (m_vcaConfig != null)
 			{
-				m_vcaConfig.Configuration = new byte[0];
+				m_vcaConfig.Configuration = new Ixdalin.VideoSDK.VcaConfigDataClass { Buffer = new byte[0] };
 			}
 		}
 
@@ -188,10 +188,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			
 			if(m_referenceImage != null)
 				m_vcaConfig.BackgroundImage = m_referenceImage;
-			m_vcaConfig.Configuration    = m_configuration;
+			m_vcaConfig.Configuration    = new Ixdalin.VideoSDK.VcaConfigDataClass { Buffer = m_configuration };
 			m_vcaConfig.DetectorMode     = VcaConfig.DetectorModes.KIND_OF_CAMERA_TAMPERING;
             // Editing is shown only when edit mode is on and editing is allowed.
-            m_vcaConfig.DisplayMode      = ((m_editMode && m_editPossible) ? 0xffff : 0xff );
+            m_vcaConfig.DisplayMode      = (VcaDisplayModes)((m_editMode && m_editPossible) ? 0xffff : 0xff );
 			if (m_videoHeight == 0 || m_videoWidth == 0)
 				UpdateSize();
 			// The check prevents adding the editor twice when this method is called again.
@@ -256,7 +256,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 		{
 			if (vcaConfigurationChanged != null)
 			{
-				m_configuration = m_vcaConfig.Configuration;
+				m_configuration = m_vcaConfig.Configuration.Buffer;
 				vcaConfigurationChanged(m_configuration);
 			}
 		}
@@ -296,7 +296,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         {
             // The event data is ignored, and the editor's full current configuration is sent
             // instead.
-            var vcaConfiguration = m_vcaConfig.Configuration;
+            var vcaConfiguration = m_vcaConfig.Configuration.Buffer;
             vcaConfigurationChanged?.Invoke(vcaConfiguration);
         }
 

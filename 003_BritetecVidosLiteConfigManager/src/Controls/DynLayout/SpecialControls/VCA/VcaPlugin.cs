@@ -223,7 +223,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             // before touching controls.
             if (Info.Sync.InvokeRequired)
             {
-                Info.Sync.BeginInvoke(new Device.ValueResponseEvent(OnValueResponseConfig), id, value, vo);
+                Info.Sync.BeginInvoke(new Device.ValueResponseEvent(OnValueResponseConfig), new object[] { id, value, vo });
                 return;
             }
             if (vo.Error)

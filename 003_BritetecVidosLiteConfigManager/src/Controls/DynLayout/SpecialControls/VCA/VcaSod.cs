@@ -809,7 +809,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			else
 			{
 				var status = m_timeline?.GetStatus();
-				if (status.Mode == VcaConfig.StreamMode.LIVE)
+				if (status.Mode == TLModeEn.LiveVideo)
 				{
 					// XOR removes these flags from MaskAll, which assumes they are set in MaskAll.
 					m_video.Vca.VcaDisplayModes = VcaDisplayModes.MaskAll ^ VcaDisplayModes.GridOverlay ^ VcaDisplayModes.FrameNumber ^ VcaDisplayModes.Timestamp ^ VcaDisplayModes.ForensicsLevel;
@@ -1080,7 +1080,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			}
 			else
 			{
-				if (status.Mode == VcaConfig.StreamMode.LIVE && controlEventArgs.Control == ControlEn.Play)
+				if (status.Mode == TLModeEn.LiveVideo && controlEventArgs.Control == ControlEn.Play)
 				{
 					m_video.Vca.VcaDisplayModes = VcaDisplayModes.MaskAll ^ VcaDisplayModes.GridOverlay ^ VcaDisplayModes.FrameNumber ^ VcaDisplayModes.Timestamp ^ VcaDisplayModes.ForensicsLevel;
 				}

@@ -484,7 +484,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 {
                     m_comboBoxScenario.AddValue(null, (object)pair.Value.TemplateScenario);
                 }
-                m_comboBoxScenario.SetStatus(ControlStatus.Warning);
+                m_comboBoxScenario.SetStatus(ControlStatus.Warning, null);
             }
         }
 

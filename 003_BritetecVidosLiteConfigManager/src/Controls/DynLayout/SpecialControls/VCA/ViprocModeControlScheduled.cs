@@ -107,7 +107,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 {
                     return;
                 }
-                foreach (var camera in parent.VCAControl.SharedSettings.Targets.Cameras)
+                foreach (Camera camera in parent.VCAControl.SharedSettings.Targets.Cameras)
                 {
                     // Only messages from a target camera on the same device and with the same ID
                     // update the alarm label.

@@ -2,6 +2,7 @@ using System.Linq;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Tags;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Xunit;
 
@@ -172,6 +173,39 @@ namespace ConfigManager.Tests
             var tamper4 = new VcaConfigTamperDetection4(new VcaConfigTag((uint)VcaConfigTag.TagEnum.TamperDetection4, tamper));
             Assert.Equal(2, tamper4.BytesForEnableFlags);
             Assert.Equal(7u, tamper4.SensitiveArea.SensitivityPolygonMask.VertexX(0, 1));
+        }
+
+        [Fact]
+        public void RecordingProfileKeepsFlagsStreamsAndTimesInItsSlot()
+        {
+            var profile = new HDRecordProfile
+            {
+                ContinuousPreAlarmFlag = true,
+                MetaRecordingDisableFlag = true,
+                AlarmRecordingPreAlarmBufferFlag = true,
+                PreAlarmStream = 2,
+                PostAlarmStream = 1,
+                ProfileName = "Night",
+                PreAlarmTime = 10,
+                PostAlarmTime = 300,
+                AlarmInput = 0x05
+            };
+            byte[] profiles = new byte[2 * HDRecordProfile.ProfileSize];
+            System.Array.Copy(profile.Get(), 0, profiles, HDRecordProfile.ProfileSize, HDRecordProfile.ProfileSize);
+
+            var read = new HDRecordProfile(profiles, 1);
+
+            Assert.Equal(0x15, profiles[HDRecordProfile.ProfileSize]);
+            Assert.True(read.ContinuousPreAlarmFlag);
+            Assert.False(read.AudioRecordingDisableFlag);
+            Assert.True(read.MetaRecordingDisableFlag);
+            Assert.False(read.AlarmFileBackupFlag);
+            Assert.True(read.AlarmRecordingPreAlarmBufferFlag);
+            Assert.Equal(2, read.PreAlarmStream);
+            Assert.Equal(1, read.PostAlarmStream);
+            Assert.Equal("Night", read.ProfileName);
+            Assert.Equal(300, read.PostAlarmTime);
+            Assert.Equal(5u, read.AlarmInput);
         }
     }
 }

@@ -346,6 +346,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
+        public static bool ToBool(byte[] arr)
+        {
+            return ToBool(arr, 0);
+        }
+
         public static bool ToBool(byte[] arr, int start)
         {
             if (arr == null || (arr.Length < start + 1))

@@ -61,6 +61,19 @@ namespace Britetec.Forms
       }
     }
 
+    /// <summary>
+    /// An image strip given as an image instead of a resource name; magenta is transparent.
+    /// </summary>
+    [System.ComponentModel.Browsable(false)]
+    public Image ImageSet
+    {
+      set
+      {
+        this.m_images.SetRawImageSet(value, Color.Magenta);
+        this.OnImagesChanged();
+      }
+    }
+
     [System.ComponentModel.Editor(typeof(ImageEditor), typeof(UITypeEditor))]
     [System.ComponentModel.Description("Resourcename of a imagestrip")]
     public string Images

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
@@ -23,6 +26,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public static ClassInfo GetClassInfo()
         {
             return m_classInfo ?? (m_classInfo = new ClassInfo("confadvusermanagement2", a => new ConfAdvUserManagement2()));
+        }
+
+        /// <summary>The user lists of the devices (CONF_ADV_USER_SETTINGS_LIST), by device.</summary>
+        public class DeviceValueCollection : Dictionary<IDevice, ConfAdvUserSettingsList>
+        {
+            /// <summary>The settings of the user on the device, or null.</summary>
+            public ConfAdvUserSettings GetUserSettings(IDevice device, string userName)
+            {
+                ConfAdvUserSettingsList list;
+                return TryGetValue(device, out list) ? list.GetConfAdvUserSettings(userName) : null;
+            }
         }
 
         public static readonly string NotYetSaved = tr("Not yet saved on all devices.");

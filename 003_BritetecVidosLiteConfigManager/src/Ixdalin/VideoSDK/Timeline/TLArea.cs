@@ -36,6 +36,11 @@ namespace Ixdalin.VideoSDK.Timeline
         /// <remarks>The UIRC can change the playing speed, step frame-wise, changed the displayed position in the Timeline and sets the PlaybackScale of the Timeline.
         ///  <para>This is done via the PlaybackContoller.</para></remarks>
         private PlaybackController m_playbackController;
+        public PlaybackController PlaybackController
+        {
+            get { return m_playbackController; }
+            set { m_playbackController = value; }
+        }
 
         private TLAppearance m_tlAppearance;
         private TLAppearanceProvider m_tlAppearanceProvider;

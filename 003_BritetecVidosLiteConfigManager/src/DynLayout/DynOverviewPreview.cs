@@ -13,7 +13,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using static Britetec.VidosLite.ConfigManager.RcppTools.VcaConfigHelper;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

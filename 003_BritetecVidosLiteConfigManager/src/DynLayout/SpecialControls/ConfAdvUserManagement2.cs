@@ -1,13 +1,44 @@
+using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
     /// <summary>
-    /// The user management page: the texts that the certificate pages share and the lookup of a
-    /// certificate's issuer.
+    /// The user management page: a group of setting controls that load and save their own
+    /// values, the texts that the certificate pages share and the lookup of a certificate's issuer.
     /// </summary>
-    public class ConfAdvUserManagement2
+    public class ConfAdvUserManagement2 : DynControlManager<object>
     {
+        private static ClassInfo m_classInfo;
+
+        public ConfAdvUserManagement2()
+        {
+            m_control = new object();
+        }
+
+        public override ClassInfo ClassInfo
+        {
+            get { return GetClassInfo(); }
+        }
+
+        public static ClassInfo GetClassInfo()
+        {
+            return m_classInfo ?? (m_classInfo = new ClassInfo("confadvusermanagement2", a => new ConfAdvUserManagement2()));
+        }
+
+        /// <summary>The user lists of the devices (CONF_ADV_USER_SETTINGS_LIST), by device.</summary>
+        public class DeviceValueCollection : Dictionary<IDevice, ConfAdvUserSettingsList>
+        {
+            /// <summary>The settings of the user on the device, or null.</summary>
+            public ConfAdvUserSettings GetUserSettings(IDevice device, string userName)
+            {
+                ConfAdvUserSettingsList list;
+                return TryGetValue(device, out list) ? list.GetConfAdvUserSettings(userName) : null;
+            }
+        }
+
         public static readonly string NotYetSaved = tr("Not yet saved on all devices.");
         public static readonly string NotYetDeleted = tr("Not yet deleted on all devices.");
         public static readonly string UsedForCurrentSession = tr("Used for the current session; it cannot be deleted.");

@@ -21,7 +21,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Logging;
 using System.Reflection;
 using Britetec.VidosLite.ConfigManager.Components.Testing;
-using Britetec.VidosLite.ConfigManager.DBControls.Columns;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Settings;
 using System.Linq;

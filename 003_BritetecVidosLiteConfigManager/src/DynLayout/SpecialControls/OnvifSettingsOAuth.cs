@@ -14,7 +14,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Resources.Devices;
     using Utility;
     using Collections.ValueContainer;
-    public class OnvifSettingsOAuth : DynLayout.SpecialControls.DynControlManager<object>
+    public class OnvifSettingsOAuth : DynControlManager<object>
     {
         private Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.ValueContainer.StringValuePairContainer>> m_values = new Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.AutoDictionary<Britetec.VidosLite.ConfigManager.Collections.ValueContainer.StringValuePairContainer>>();
 

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Xunit;
+#if DYNLAYOUT_IN_BUILD
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using StandIn = DeviceStandIn.Device;
+#endif
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// Settings pages built from the page files shipped in conf/ (DynLayout, ConfigXml) and the
+    /// hook libraries DeviceConfig.dll and SystemConfig.dll beside the program.
+    /// </summary>
+    public class DynLayoutTests
+    {
+#if DYNLAYOUT_IN_BUILD
+        private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
+
+        static DynLayoutTests()
+        {
+            DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+            if (DynControlCollection.Control.Count == 0)
+            {
+                DynControlCollection.LoadControls();
+            }
+            ConfigXmlCollectionFactory.Instance.LoadAll();
+        }
+
+        private static Task Run(Action<Action<LogicDynTabPage>> step)
+        {
+            var done = new TaskCompletionSource<bool>();
+            step(p => done.TrySetResult(true));
+            return done.Task;
+        }
+
+        [Fact]
+        public async Task TheDevicePageOfTheStandInReadsAndWritesTheUnitName()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                await device.Connect();
+                ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                ConfigXmlPage general = configXml.ConfigXmlPages.Single(p => p.Name == "General");
+
+                var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), general, configXml.ConfigXmlPageGroups, Sync);
+                page.CreatePage();
+                await Run(page.LoadValues);
+                IDynControl unitName = page.GetControlByCID("/general/ident/UnitName");
+                Assert.Equal("FakeCam", unitName.ValueString);
+                Assert.Equal("Camera 1", page.GetControlByCID("/general/ident/CameraName1").ValueString);
+                Assert.Equal(device.MacAddress, page.GetControlByCID("/general/version/Mac").ValueString);
+
+                unitName.GuiValue = "Entrance";
+                unitName.IsValueChanged = true;
+                await Run(page.SaveValues);
+                await Run(page.LoadValues);
+                Assert.Equal("Entrance", page.GetControlByCID("/general/ident/UnitName").ValueString);
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public void PageKeysPickTheDevicePageTheMessagePageOrNone()
+        {
+            ConfigXmlCollection devices = ConfigXmlCollectionFactory.ConfigXmlCollection;
+            Assert.Contains(devices.GetConfigXml("hwF0001300-sw00000610").ConfigXmlPages, p => p.Name == "General");
+            Assert.Contains(devices.GetConfigXml("cert_message").ConfigXmlPages, p => p.Name == "Information");
+            // A hardware version that is not 8 hex digits gives the empty key, which no page matches.
+            Assert.Null(devices.GetConfigXml(""));
+            Assert.Null(devices.GetConfigXml("hwF00013-sw00000610"));
+            Assert.Contains(ConfigXmlCollectionFactory.ConfigXmlCollectionPreferences.GetConfigXml("Applications_ConfigManager").ConfigXmlPages, p => p.Name == "Security");
+        }
+
+        [Fact]
+        public void EachCollectionLoadsItsHookLibraryFromTheProgramFolder()
+        {
+            Assert.Equal("79F289B5EE73DF408EE28C584140F7BC83064752", ConfigXmlCollectionFactory.ConfigXmlCollection.ConfigXmlLib.Signature);
+            Assert.Equal("A7EE80382B25658117425954E28CB29C9A700B0D", ConfigXmlCollectionFactory.ConfigXmlCollectionPreferences.ConfigXmlLib.Signature);
+        }
+
+        [Fact]
+        public void AHookSnippetIsBuiltIntoALibraryUnderTheHashOfItsText()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "dynlayout-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                const string snippet = "void OnGuiAction() { Enable(true, \"$buttonset\"); }";
+                File.WriteAllText(Path.Combine(dir, "page.xml"), "<config match=\"^x$\"><page name=\"P\"><group name=\"G\">"
+                    + "<textbox id=\"rcpp:00241430n0\" cid=\"UnitName\"><label>Name</label><cssrc>" + snippet + "</cssrc></textbox></group></page></config>");
+                var collection = new ConfigXmlCollection(new[] { dir });
+                string program = typeof(ConfigXmlLibBase).Assembly.Location;
+                Assert.True(ConfigXmlLibLoader.CreateLib(null, collection, dir, dir, CollectionType.Devices, program), ConfigXmlLibLoader.Errors.ToString());
+
+                // Built against a library (.dll) rather than the program (.exe), the file is L_DeviceConfig.dll.
+                string file = ConfigXmlTools.ComposeFileNamePrefix(program.EndsWith(".dll"), CollectionType.Devices) + ".dll";
+                Type lib = Assembly.LoadFile(Path.Combine(dir, file)).GetType("Britetec.VidosLite.ConfigManager.ConfigXmlLib.ConfigXmlLib");
+                string hook = "HK_" + Cryptography.ComputeSHA1(snippet) + "__OnGuiAction";
+                Assert.NotNull(lib.GetMethod(hook, BindingFlags.Instance | BindingFlags.NonPublic));
+                Assert.Equal(collection.Signature, ((IConfigXmlLib)Activator.CreateInstance(lib)).Signature);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+#endif
+    }
+}

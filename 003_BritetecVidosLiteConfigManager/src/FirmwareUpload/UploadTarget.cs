@@ -24,6 +24,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
         UPLOAD_TARGET_VIP_X_VARIANT				= 0x00000004,
         UPLOAD_TARGET_VIP_X_NEGLIST				= 0x00000005,
         UPLOAD_TARGET_VIP_X_WITH_BW_LIST        = 0x00000006,
+        UPLOAD_TARGET_FACTORY_DEFAULT           = 0x00000007,
                                                 
         UPLOAD_TARGET_ARM_PLATFORM_IPBACKEND	= 0x00000100,
         UPLOAD_TARGET_ARM_PLATFORM_AMBARELLA	= 0x00000101,
@@ -50,6 +51,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 	    UPLOAD_TARGET_ARM_PLATFORM_BOOTLOADER_S3L_ = 0x00000111,
 	    UPLOAD_TARGET_ARM_PLATFORM_BOOTLOADER_S3LM = 0x00000112,
 	    UPLOAD_TARGET_ARM_PLATFORM_AMBARELLA_S3Lx_AES = 0x00000116,
+	    UPLOAD_TARGET_ARM_PLATFORM_CONVERGENT_FOR_ADDITIONAL_AOS = 0x00000117,
                                                 
         UPLOAD_TARGET_TI_LINUX_PLATFORM			= 0x00000200,
         UPLOAD_TARGET_TI_LINUX_PLATFORM_V2		= 0x00000201,
@@ -86,6 +88,13 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
         /// <summary>
         /// 0x610 sits apart from the run 0x600 to 0x607 above.
         /// </summary>
-        UPLOAD_TARGET_LINUX_COMMON = 0x00000610
+        UPLOAD_TARGET_LINUX_COMMON = 0x00000610,
+
+        /// <summary>
+        /// The header values of these two targets are not known here; these numbers only keep them
+        /// apart from the others.
+        /// </summary>
+        UPLOAD_TARGET_FACTORY_DEFAULT = 0x00000700,
+        UPLOAD_TARGET_ARM_PLATFORM_CONVERGENT_FOR_ADDITIONAL_AOS = 0x00000701
     }
 }

@@ -133,6 +133,7 @@ namespace Britetec.VidosLite.ConfigManager
 
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading device descriptions"));
             ConfigXmlCollectionFactory.Instance.LoadAll();
+            DynLayout.DynControlCollection.LoadControls();
 
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Opening the database"));
             SystemConfigCollection.ReplaceRootServerAndConnect(false);

@@ -1341,7 +1341,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         // LUN reports the duplicate message, not the limit message.
                         if (newLun.CompareTo(sItem.Descriptor))
                         {
-                            MessageBox.Show(this, tr("Medium has already been added."), tr("Information"));
+                            System.Windows.Forms.MessageBox.Show(this, tr("Medium has already been added."), tr("Information"));
                             return;
                         }
 
@@ -1362,7 +1362,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         // iSCSI and micro VRM are limited separately.
                         if ((iscsiCount > 1 && !microVrm) || (microVrmCount > 1 && microVrm))
                         {
-                            MessageBox.Show(this, tr("Only up to 2 iSCSI media can be added."), tr("Information"));
+                            System.Windows.Forms.MessageBox.Show(this, tr("Only up to 2 iSCSI media can be added."), tr("Information"));
                             return;
                         }
                     }
@@ -1379,7 +1379,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         if (!StorageList.StorageDescriptor.IsIscsiUnmanagedAndNotOwned(v2.Value1, newLun, m_device.URL.IpAddress))
                         {
-                            MessageBox.Show(this, tr("The iSCSI device is managed by VRM."), tr("Information"));
+                            System.Windows.Forms.MessageBox.Show(this, tr("The iSCSI device is managed by VRM."), tr("Information"));
                             return;
                         }
                     }
@@ -1495,7 +1495,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 StorageListViewItem sItem = item as StorageListViewItem;
                 if (sItem != null && sItem.Descriptor.type == t)
                 {
-                    MessageBox.Show(this, tr("Medium has already been added."));
+                    System.Windows.Forms.MessageBox.Show(this, tr("Medium has already been added."));
                     return;
                 }
             }

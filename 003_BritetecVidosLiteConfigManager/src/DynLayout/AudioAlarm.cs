@@ -1,3 +1,4 @@
+using Ixdalin.VideoSDK.AudioLib;
 using System.Collections.Generic;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -1,5 +1,6 @@
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using System;
 

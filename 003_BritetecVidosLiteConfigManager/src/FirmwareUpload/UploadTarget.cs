@@ -88,13 +88,6 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
         /// <summary>
         /// 0x610 sits apart from the run 0x600 to 0x607 above.
         /// </summary>
-        UPLOAD_TARGET_LINUX_COMMON = 0x00000610,
-
-        /// <summary>
-        /// The header values of these two targets are not known here; these numbers only keep them
-        /// apart from the others.
-        /// </summary>
-        UPLOAD_TARGET_FACTORY_DEFAULT = 0x00000700,
-        UPLOAD_TARGET_ARM_PLATFORM_CONVERGENT_FOR_ADDITIONAL_AOS = 0x00000701
+        UPLOAD_TARGET_LINUX_COMMON = 0x00000610
     }
 }

@@ -179,5 +179,34 @@ namespace Ixdalin.VideoSDK.AudioLib
         {
             m_streams.Remove(stream);
         }
+
+        private object m_url;
+        private int m_line;
+        private bool m_connected;
+
+        /// <summary>Receives the audio line of the device at url (the program passes its own URL object); the stand-in only keeps them.</summary>
+        public void Connect(object url, int line)
+        {
+            m_url = url;
+            m_line = line;
+            Connect();
+        }
+
+        /// <summary>Connects again to the last device and line given.</summary>
+        public void Connect()
+        {
+            m_connected = m_url != null;
+        }
+
+        public void Disconnect()
+        {
+            m_connected = false;
+        }
+
+        public void Dispose()
+        {
+            Disconnect();
+            m_streams.Clear();
+        }
     }
 }

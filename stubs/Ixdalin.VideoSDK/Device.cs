@@ -52,6 +52,7 @@ namespace Ixdalin.VideoSDK.Device
     {
         VideoInputs VideoInputs { get; }
         AudioInputs AudioInputs { get; }
+        Ixdalin.VideoSDK.MediaDatabase.MediaDatabase MediaDatabase { get; }
         void Disconnect();
     }
 
@@ -70,6 +71,7 @@ namespace Ixdalin.VideoSDK.Device
         public bool IsConnected { get; private set; } = true;
         public VideoInputs VideoInputs { get; }
         public AudioInputs AudioInputs { get; }
+        public Ixdalin.VideoSDK.MediaDatabase.MediaDatabase MediaDatabase { get; } = new Ixdalin.VideoSDK.MediaDatabase.MediaDatabaseClass();
 
         public void Disconnect()
         {

@@ -34,6 +34,7 @@ namespace Ixdalin.VideoSDK.GCALib
 
     public interface IMediaDatabase
     {
+        SearchSession CreateSearchSession();
     }
 
     public interface IGCACollection

@@ -191,9 +191,24 @@ namespace Ixdalin.VideoSDK.Live
     public delegate void _IMediaFileWriterEvents_RecordingStoppedEventHandler(RecordingStoppedEnum Reason);
 
     /// <summary>Writes the streams of a device to a media file; the stand-in's streams carry no media.</summary>
+    public delegate void _IMediaFileWriterEvents_NewFileCreatedEventHandler(string Filename);
+
     public class MediaFileWriter
     {
         public event _IMediaFileWriterEvents_RecordingStoppedEventHandler RecordingStopped;
+        public event _IMediaFileWriterEvents_NewFileCreatedEventHandler NewFileCreated;
+
+        private readonly System.Collections.Generic.List<Ixdalin.VideoSDK.DataStream> m_streams = new System.Collections.Generic.List<Ixdalin.VideoSDK.DataStream>();
+
+        public void AddStream(Ixdalin.VideoSDK.DataStream stream)
+        {
+            m_streams.Add(stream);
+        }
+
+        /// <summary>Starts writing the added streams to fileName; with no media in the streams no file is written.</summary>
+        public void StartRecording(string fileName, MediaFileFormatEnum format)
+        {
+        }
 
         public void StopRecording()
         {

@@ -63,6 +63,56 @@ namespace Ixdalin.VideoSDK.MediaDatabase
     {
     }
 
+    /// <summary>The media database of a connected device; the stand-in holds no recordings.</summary>
+    public class MediaDatabaseClass : MediaDatabase
+    {
+        public SearchSession CreateSearchSession()
+        {
+            return new SearchSessionClass();
+        }
+    }
+
+    /// <summary>
+    /// A search over the media database. With no recordings behind it, Start finds nothing and reports
+    /// completion (100) afterwards on the caller's synchronization context, as the real session reports
+    /// on the UI thread.
+    /// </summary>
+    public class SearchSessionClass : SearchSession
+    {
+        public event _ISearchSessionEvents_ResultAvailableEventHandler ResultAvailable;
+        public event _ISearchSessionEvents_ProgressEventHandler Progress;
+
+        public Time64 StartTimeFilter { get; set; }
+        public Time64 EndTimeFilter { get; set; }
+        public long TimelineGranularity { get; set; }
+
+        public void AddEventFilter(EventTypeEnum eventType)
+        {
+        }
+
+        public void ClearEventFilter()
+        {
+        }
+
+        public void AddIdentifierFilter(int identifier)
+        {
+        }
+
+        public void Start(int maxResults)
+        {
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SendOrPostCallback raise = s => Progress?.Invoke(100, this);
+            if (context != null)
+                context.Post(raise, null);
+            else
+                System.Threading.ThreadPool.QueueUserWorkItem(_ => raise(null));
+        }
+
+        public void Stop()
+        {
+        }
+    }
+
     public interface MediaSession
     {
     }

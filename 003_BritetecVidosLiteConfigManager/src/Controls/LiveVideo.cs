@@ -715,6 +715,21 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 m_menu.Items.Add (item);
         }
 
+        public void StartFileRecording (string fileName, MediaFileFormatEnum format)
+        {
+            // A running recording is stopped first; the writer takes the video and audio streams
+            // of the current connection.
+            StopFileRecording ();
+            m_mediaFileWriter = new MediaFileWriter ();
+            m_mediaFileWriter.RecordingStopped += M_mediaFileWriter_RecordingStopped;
+            m_mediaFileWriter.NewFileCreated += M_mediaFileWriter_NewFileCreated;
+            if (m_ds != null)
+                m_mediaFileWriter.AddStream (m_ds);
+            if (m_audioStream != null)
+                m_mediaFileWriter.AddStream (m_audioStream);
+            m_mediaFileWriter.StartRecording (fileName, format);
+        }
+
         public void StopFileRecording ()
         {
             if (m_mediaFileWriter != null)

@@ -122,7 +122,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             }
             else if (Vca != null && Vca.ConnectionState != VcaConfigStates.Downloading && this.configurationChanged != null && ParentDynControl.State != ControlState.Freeze)
             {
-                this.configurationChanged(force: true);
+                this.configurationChanged(setValueChanged: true);
             }
         }
         // The base handler runs for every message, handled or not.
@@ -536,7 +536,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
         }
         if (flag)
         {
-            Vca.ReloadPlugin(attachDisplayPlugin: false);
+            Vca.ReloadPlugin(forceDownload: false);
         }
         else if (flag2)
         {
@@ -839,7 +839,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
                 {
                     ShowAsForm();
                 }
-                m_dialog?.SetSize(maximize: true);
+                m_dialog?.SetSize(maximized: true);
                 break;
             case VideoButtons.Actions.ShowPTZ:
                 {
@@ -850,7 +850,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
                     break;
                 }
             case VideoButtons.Actions.SetStandardSize:
-                m_dialog?.SetSize(maximize: false);
+                m_dialog?.SetSize(maximized: false);
                 break;
             case VideoButtons.Actions.Play:
                 liveVideo.FreezeFrame = false;
@@ -960,8 +960,8 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             }
         }
         m_videoButtons?.SetVideoControl(m_liveVideo);
-        m_videoButtons?.Freeze(on: false);
-        m_videoButtons?.SetPlaybackActive(playBackActive: true);
+        m_videoButtons?.Freeze(freeze: false);
+        m_videoButtons?.SetPlaybackActive(active: true);
     }
 
     public void Cleanup()
@@ -1016,7 +1016,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
         // dialog.
         if (control != null && control.Parent == this)
         {
-            m_dialog = new SingleVideoDialog(floating: true, m_liveVideo);
+            m_dialog = new SingleVideoDialog(defaultLocation: true, m_liveVideo);
             m_dialog.FormClosed += DialogClosed;
             m_dialog.fullScreenModeChanged += SetButtonSatusFromDialog;
             if (m_videoButtons != null)
@@ -1081,6 +1081,33 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             jpegSize = value2;
         }
         return GetDevice()?.GetSnapshotURL(m_videoInput, jpegSize, result);
+    }
+
+    public void Connect()
+    {
+        // JPEG takes the size-dependent snapshot URL, a given Url is used as set, otherwise the
+        // camera's stream is connected.
+        if (m_liveVideo == null || GetDevice() == null)
+        {
+            return;
+        }
+        ISubDevice camera = GetCamera();
+        if (camera == null)
+        {
+            return;
+        }
+        if (m_monitorEncoder == MonitorEncoder.JPEG)
+        {
+            m_liveVideo.Connect(camera, new Url(GetSnapshotURL()), null);
+        }
+        else if (m_url != null)
+        {
+            m_liveVideo.Connect(camera, m_url, null);
+        }
+        else
+        {
+            m_liveVideo.Connect(camera, m_stream);
+        }
     }
 
     public void Disconnect()

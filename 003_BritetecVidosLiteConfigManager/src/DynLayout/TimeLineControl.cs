@@ -46,6 +46,63 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return Britetec.Translator.Translate("TimeLineControl", text);
         }
 
+        /// <summary>
+        /// The playback buttons belong to the video button bar; the timeline takes over their
+        /// events. Step buttons step while held, the fast buttons double the speed per click.
+        /// </summary>
+        public TimeLineControl(Britetec.VidosLite.ConfigManager.Controls.LiveVideo liveVideo, Britetec.VidosLite.ConfigManager.Resources.Devices.ISubDevice camera,
+            DynImageButtonControl buttonBackward, DynImageButtonControl buttonForward, DynImageButtonControl buttonFastBackward,
+            DynImageButtonControl buttonFastForward, DynImageButtonControl buttonPlayPause, DynImageButtonControl buttonTimeLine)
+        {
+            m_camera = camera as Britetec.VidosLite.ConfigManager.Resources.Devices.Camera;
+            m_buttonBackward = buttonBackward;
+            m_buttonForward = buttonForward;
+            m_buttonFastBackward = buttonFastBackward;
+            m_buttonFastForward = buttonFastForward;
+            m_buttonPlayPause = buttonPlayPause;
+            m_buttonTimeLine = buttonTimeLine;
+            m_buttonBackward.MouseDown += ButtonBackward_MouseDown;
+            m_buttonBackward.MouseUp += ButtonBackward_MouseUp;
+            m_buttonForward.MouseDown += ButtonForward_MouseDown;
+            m_buttonForward.MouseUp += ButtonForward_MouseUp;
+            m_buttonFastBackward.Click += Fastback_Click;
+            m_buttonFastForward.Click += Fastforward_Click;
+            m_buttonPlayPause.Click += ButtonPlayPause_Click;
+
+            m_currentTimeStart = new Label() { AutoSize = true };
+            m_currentSpeed = new Label() { AutoSize = true };
+            m_errorLabel = new Label() { AutoSize = true, ForeColor = System.Drawing.Color.Red };
+            FlowLayoutPanel labels = new FlowLayoutPanel() { Dock = DockStyle.Top, AutoSize = true };
+            labels.Controls.Add(m_currentTimeStart);
+            labels.Controls.Add(m_currentSpeed);
+            labels.Controls.Add(m_errorLabel);
+
+            m_timeline = new Ixdalin.VideoSDK.Timeline.TLPanel() { Dock = DockStyle.Fill };
+            m_timeline.SteppingStarted += M_timeline_SteppingStarted;
+            m_timeline.StepPerformed += M_timeline_StepPerformed;
+            m_timeline.SeekPerformed += M_timeline_SeekPerformed;
+            m_timeline.MouseDown += M_timeline_MouseDown;
+            m_timeline.MouseUp += M_timeline_MouseUp;
+            Controls.Add(m_timeline);
+            Controls.Add(labels);
+            Height = Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.WinUtil.REM(8.0);
+
+            m_timer = new System.Windows.Forms.Timer() { Interval = 100 };
+            m_timer.Tick += PlaybackTimer;
+            m_steptimer = new System.Windows.Forms.Timer() { Interval = 300 };
+            m_steptimer.Tick += StepTimer;
+
+            m_deviceConnectorRtsp = new DeviceConnectorClass();
+            m_deviceConnectorRtsp.ConnectResult += RtspDeviceConnector_ConnectResult;
+            m_deviceConnector = new DeviceConnectorClass();
+            m_deviceConnector.ConnectResult += DeviceConnector_ConnectResult;
+
+            m_recordingStart = new Time64Class() { UTC = new DateTime(Time64UninitializedTicks) };
+            m_recordingEnd = new Time64Class() { UTC = new DateTime(Time64UninitializedTicks) };
+            RecControlsEnabled = false;
+            SetLiveVideo(liveVideo);
+        }
+
         bool isFileRecording()
         {
             // Stream numbers above 9 are treated as file recordings, which loop and are zoomed to
@@ -149,6 +206,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             get
             {
                 return m_expanded;
+            }
+            set
+            {
+                // Collapsing while a recording is shown returns to live video.
+                if (m_expanded && !value && m_mode == TLModeEn.Recording)
+                {
+                    ConnectLiveVideo();
+                }
+                m_expanded = value;
             }
         }
 
@@ -791,6 +857,147 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             DisposeObjects();
             // Clearing the timeline lines last leaves no track from the old source shown.
             this.Timeline.Lines.Clear();
+        }
+
+        /// <summary>
+        /// Opens the replay of the recording line through the device's RTSP tunnel; the device
+        /// itself is connected once the tunnel stands.
+        /// </summary>
+        private void StartReplay(uint replay)
+        {
+            string format = m_ctspecial ? urlResultFormatCT : urlResultFormat;
+            string progId = m_camera.Device.ProgID;
+            m_url.Use(url => m_deviceConnectorRtsp.ConnectAsync(string.Format(format, url.TrimEnd('/'), 1, m_recordingLine, replay), progId));
+        }
+
+        /// <summary>
+        /// Connects the recording source: the file of a file recording, otherwise the device (or
+        /// the system device of a storage manager) for its media database.
+        /// </summary>
+        private void ConnectDeviceConnector()
+        {
+            string progId = m_camera.Device.ProgID;
+            if (isFileRecording())
+            {
+                m_deviceConnector.ConnectAsync(m_recordingFile, progId);
+            }
+            else
+            {
+                m_url.Use(url => m_deviceConnector.ConnectAsync(url, progId));
+            }
+        }
+
+        private void DeviceConnector_ConnectResult(ConnectResultEnum ConnectResult, string URL, DeviceProxy pDeviceProxy)
+        {
+            Log("DynTimeLineBase.DeviceConnectResult: " + ConnectResult.ToString());
+            if (ConnectResult != ConnectResultEnum.Success && ConnectResult != ConnectResultEnum.Reconnected && ConnectResult != ConnectResultEnum.Tunnelled)
+            {
+                pDeviceProxy?.Disconnect();
+                Error("DynTimeLineBase.ConnectResult: " + ConnectResult.ToString(), tr("Cannot connect"));
+                return;
+            }
+            m_deviceProxy = pDeviceProxy;
+            m_mediaDatabase = pDeviceProxy.MediaDatabase;
+            m_cameoConnected = true;
+
+            // The replay picture comes through the tunnel when there is one.
+            DeviceProxy videoProxy = m_deviceProxyRtsp ?? m_deviceProxy;
+            m_videoStream = videoProxy.VideoInputs[1].Stream;
+            m_videoStream.ConnectionStateChanged += M_videoStream_ConnectionStateChanged;
+            m_playbackController = new PlaybackController();
+            m_playbackController.PlaybackTime += PlaybackController_PlaybackTime;
+            Timeline.PlaybackControler = m_playbackController;
+            m_display?.SetVideoStream(m_videoStream);
+            m_mode = TLModeEn.Recording;
+
+            // A storage manager keeps the camera under its track ID, a device under its line.
+            int track = m_trackid != 0 ? (int)m_trackid : (int)m_recordingLine;
+            TLTrackCollection tracks = new TLTrackCollection();
+            tracks.Add(new TLTrack(m_mediaDatabase, track));
+            Timeline.Lines.Add(new TLLine(m_camera.Name, tracks));
+
+            m_trackSearchStatus = TrackSearchStatus.Searching;
+            m_firstRecordingResult = true;
+            m_recordingSearch = m_mediaDatabase.CreateSearchSession();
+            m_recordingSearch.ResultAvailable += TrackSearchSession_ResultAvailable;
+            m_recordingSearch.ResultAvailable += RecSearchSession_ResultAvailable;
+            m_recordingSearch.Progress += RecSearchSession_Progress;
+            m_recordingSearch.Progress += SearchSession_Progress;
+            m_recordingSearch.AddIdentifierFilter(track);
+            m_recordingSearch.AddEventFilter(EventTypeEnum.Recording);
+            m_recordingSearch.Start(5000);
+        }
+
+        private SearchSession m_recordingSearch;
+
+        private void TrackSearchSession_ResultAvailable(SearchTypeEnum Type, SearchResult pResult, SearchSession pSearchSession)
+        {
+            // The first result shows the track has recordings.
+            m_trackSearchStatus = TrackSearchStatus.Found;
+            if (firstTrack)
+            {
+                firstTrack = false;
+                SetTrackAvailable();
+            }
+        }
+
+        private void DisconnectDeviceProxy()
+        {
+            try
+            {
+                m_deviceProxy?.Disconnect();
+            }
+            catch (System.Runtime.InteropServices.COMException ex)
+            {
+                Log("DynTimeLineBase.DisconnectDeviceProxy: " + ex.Message);
+            }
+            m_deviceProxy = null;
+            m_cameoConnected = false;
+        }
+
+        private void DisconnectRTSP()
+        {
+            try
+            {
+                m_deviceProxyRtsp?.Disconnect();
+            }
+            catch (System.Runtime.InteropServices.COMException ex)
+            {
+                Log("DynTimeLineBase.DisconnectRTSP: " + ex.Message);
+            }
+            m_deviceProxyRtsp = null;
+        }
+
+        /// <summary>
+        /// Drops the objects of the last recording: search, playback controller, stream and
+        /// database; the timeline is back in live video mode.
+        /// </summary>
+        private void DisposeObjects()
+        {
+            if (m_recordingSearch != null)
+            {
+                m_recordingSearch.ResultAvailable -= TrackSearchSession_ResultAvailable;
+                m_recordingSearch.ResultAvailable -= RecSearchSession_ResultAvailable;
+                m_recordingSearch.Progress -= RecSearchSession_Progress;
+                m_recordingSearch.Progress -= SearchSession_Progress;
+                m_recordingSearch.Stop();
+                m_recordingSearch = null;
+            }
+            if (m_playbackController != null)
+            {
+                m_playbackController.PlaybackTime -= PlaybackController_PlaybackTime;
+                Timeline.PlaybackControler = null;
+                m_playbackController.Dispose();
+                m_playbackController = null;
+            }
+            if (m_videoStream != null)
+            {
+                m_videoStream.ConnectionStateChanged -= M_videoStream_ConnectionStateChanged;
+                m_videoStream = null;
+            }
+            m_mediaDatabase = null;
+            m_trackSearchStatus = TrackSearchStatus.Unknown;
+            m_mode = TLModeEn.LiveVideo;
         }
 
         private static string urlResultFormatCT = "{0}/rtsp_tunnel?rec={1}&line={2}&inst={3}";

@@ -721,7 +721,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 // from the cache during that call schedule a forwarder load, and later cache
                 // misses are not handled here.
                 device.Device.valueMissingInCache += Device_valueMissingInCache;
-                var numStreamsDev = DynLayoutTools.GetStreams(devArray, (List<IVarInstance>)null, string.Empty);
+                var numStreamsDev = DynLayoutTools.GetStreams(devArray, (IResourceView)null, string.Empty);
                 device.Device.valueMissingInCache -= Device_valueMissingInCache;
                 if (numStreamsDev > numStreams)
                     numStreams = numStreamsDev;

@@ -204,6 +204,104 @@ namespace Ixdalin.VideoSDK.Timeline
         int m_tlWidth;
         bool m_searchAlarms = false;
 
+        /// <summary>
+        /// Reads the marks of track index from the media database: the timeline search runs per
+        /// visible range, the recording search once for the precise recording spans.
+        /// </summary>
+        public TLDatabaseReader(Ixdalin.VideoSDK.GCALib.IMediaDatabase mdb, int index)
+        {
+            this.mdb = mdb;
+            this.index = index;
+            marksVideoRecorded = new TLMarkCollection();
+            marksMotion = new TLMarkCollection();
+            marksAudioRecorded = new TLMarkCollection();
+            marksContact = new TLMarkCollection();
+            marksNone = new TLMarkCollection();
+            marksProtected = new TLMarkCollection();
+            marksRelay = new TLMarkCollection();
+            marksSystem = new TLMarkCollection();
+            marksVideoLoss = new TLMarkCollection();
+            marksVideoSignal = new TLMarkCollection();
+            marksOffline = new TLMarkCollection();
+            marksVideoRecordedPrecise = new TLMarkCollection();
+            lastCheck = DateTime.Now;
+            m_hopSearch = new TLHopSearch(mdb, index, this);
+
+            if (PlaybackControlRequested != null)
+            {
+                m_playbackController = PlaybackControlRequested();
+                if (m_playbackController != null)
+                    m_playbackController.PlaybackTime += PlaybackController_PlaybackTime;
+            }
+            if (mdb == null)
+                return;
+
+            ssTimeline = mdb.CreateSearchSession();
+            ssTimeline.Progress += OnTimelineProgress;
+            AddAllTimelineEventFilterBesideAlarm();
+
+            ssRecording = mdb.CreateSearchSession();
+            ssRecording.ResultAvailable += SsRecording_ResultAvailable;
+            ssRecording.Progress += SsRecording_Progress;
+            ssRecording.Progress += OnTimelineProgress;
+            try
+            {
+                ssRecording.AddIdentifierFilter(index);
+                ssRecording.AddEventFilter(EventTypeEnum.eteVideoRecorded);
+                ssRecording.Start(5000);
+            }
+            catch (Exception ee)
+            {
+                Logger.LogMessage(this.GetType().Name, "TLDatabaseReader", ee.Message, ee.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Starts a position search for the marks of the given types between start and end; the
+        /// marks go to the line set through Line. A running search is stopped first.
+        /// </summary>
+        public void startEventSearch(MarkTypes type, Time64 start, Time64 end)
+        {
+            stopEventSearch();
+            if (mdb == null)
+                return;
+            try
+            {
+                SearchSession ss = mdb.CreateSearchSession();
+                ss.ResultAvailable += eventSS_ResultAvailable;
+                ss.Progress += eventSS_Progress;
+                ss.AddIdentifierFilter(index);
+                ss.StartTimeFilter = start;
+                ss.EndTimeFilter = end;
+                if ((type & MarkTypes.NormalRecording) != 0)
+                    ss.AddEventFilter(EventTypeEnum.eteVideoRecorded);
+                if ((type & MarkTypes.MotionRecording) != 0)
+                    ss.AddEventFilter(EventTypeEnum.eteMotion);
+                if ((type & MarkTypes.InputAlarmRecording) != 0)
+                {
+                    ss.AddEventFilter(EventTypeEnum.eteContact);
+                    ss.AddEventFilter(EventTypeEnum.eteRelay);
+                }
+                if ((type & MarkTypes.VideoLossRecording) != 0)
+                {
+                    ss.AddEventFilter(EventTypeEnum.eteVideoLoss);
+                    ss.AddEventFilter(EventTypeEnum.eteSystem);
+                    ss.AddEventFilter(EventTypeEnum.eteVideoSignal);
+                }
+                if ((type & MarkTypes.Audio) != 0)
+                    ss.AddEventFilter(EventTypeEnum.eteAudioRecorded);
+                if ((type & MarkTypes.Protected) != 0)
+                    ss.AddEventFilter(EventTypeEnum.eteProtected);
+                essProgress = 0;
+                ess = ss;
+                ss.Start(5000);
+            }
+            catch (Exception ee)
+            {
+                Logger.LogMessage(this.GetType().Name, "startEventSearch", ee.Message, ee.ToString());
+            }
+        }
+
         ~TLDatabaseReader()
         {
             Dispose(false);

@@ -236,6 +236,124 @@ namespace Ixdalin.VideoSDK.Timeline
         }
 
         private TLDatabaseReader m_parent;
+
+        /// <summary>
+        /// Searches the hop marks of one track, backward and forward from the replay position.
+        /// </summary>
+        public TLHopSearch(IMediaDatabase mdb, int trackIndex, TLDatabaseReader parent)
+        {
+            m_mdb = mdb;
+            m_trackIndex = trackIndex;
+            m_parent = parent;
+            m_hopBuffer = new TLMarkCollection();
+            m_hopBufferSorted = new Dictionary<Object, TLMarkCollection>();
+            m_hopBufferNew = new TLMarkCollection();
+            m_hopBufferSortedNew = new Dictionary<Object, TLMarkCollection>();
+            m_minTimeInit = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            m_maxTimeInit = DateTime.UtcNow.AddDays(1);
+            m_minTime = m_minTimeInit;
+            m_maxTime = m_maxTimeInit;
+            if (m_mdb != null)
+            {
+                Ixdalin.VideoSDK.MediaDatabase.SearchSession backward = m_mdb.CreateSearchSession();
+                backward.ResultAvailable += SliceSearch_ResultAvailableRequired;
+                backward.Progress += SliceSearch_ProgressRequired;
+                m_ssBackwardRequired = backward;
+                Ixdalin.VideoSDK.MediaDatabase.SearchSession forward = m_mdb.CreateSearchSession();
+                forward.ResultAvailable += SliceSearch_ResultAvailableRequired;
+                forward.Progress += SliceSearch_ProgressRequired;
+                m_ssForwardRequired = forward;
+            }
+            HopFilterChanged += TLHopSearch_HopFilterChanged;
+            if (s_playbackController != null)
+                s_playbackController.PlaybackTime += s_playbackController_PlaybackTime;
+        }
+
+        /// <summary>
+        /// Starts the backward search up to the replay position and the forward search from it
+        /// into fresh buffers that replace the visible ones
+        /// when both finish. The filters are rebuilt first when they changed.
+        /// </summary>
+        private void DoSliceSearch()
+        {
+            lock (m_ssTimeSliceLock)
+            {
+                if (m_ssBackwardRequired == null || m_ssForwardRequired == null)
+                    return;
+                m_ssTimeSliceFinished = false;
+                try
+                {
+                    m_ssBackwardRequired.Stop();
+                    m_ssForwardRequired.Stop();
+                    m_hopBufferNew = new TLMarkCollection();
+                    m_hopBufferSortedNew = new Dictionary<Object, TLMarkCollection>();
+                    m_firstEvent = null;
+                    m_lastEvent = null;
+                    if (m_ssTimeSliceUpdateFilters)
+                    {
+                        AddEventFilter(m_ssBackwardRequired, m_searchAlarms);
+                        AddEventFilter(m_ssForwardRequired, m_searchAlarms);
+                        m_ssBackwardRequired.AddIdentifierFilter(m_trackIndex);
+                        m_ssForwardRequired.AddIdentifierFilter(m_trackIndex);
+                        m_ssTimeSliceUpdateFilters = false;
+                    }
+                    Ixdalin.VideoSDK.MediaDatabase.Time64 min = new Ixdalin.VideoSDK.MediaDatabase.Time64Class();
+                    min.UTC = m_minTime;
+                    Ixdalin.VideoSDK.MediaDatabase.Time64 pos = new Ixdalin.VideoSDK.MediaDatabase.Time64Class();
+                    pos.UTC = m_curReplayPos;
+                    Ixdalin.VideoSDK.MediaDatabase.Time64 max = new Ixdalin.VideoSDK.MediaDatabase.Time64Class();
+                    max.UTC = m_maxTime;
+                    m_ssBackwardRequired.StartTimeFilter = min;
+                    m_ssBackwardRequired.EndTimeFilter = pos;
+                    m_ssForwardRequired.StartTimeFilter = pos;
+                    m_ssForwardRequired.EndTimeFilter = max;
+                    lock (m_lhBackwardRequired)
+                    {
+                        m_lhBackwardRequired.Running = true;
+                        m_lhBackwardRequired.NoResults = 0;
+                    }
+                    lock (m_lhForwardRequired)
+                    {
+                        m_lhForwardRequired.Running = true;
+                        m_lhForwardRequired.NoResults = 0;
+                    }
+                    m_ssBackwardRequired.Start(5000);
+                    m_ssForwardRequired.Start(5000);
+                }
+                catch (Exception ex)
+                {
+                    PrintMessage(ex.ToString() + ": DoSliceSearch");
+                }
+                finally
+                {
+                    m_ssTimeSliceFinished = true;
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            HopFilterChanged -= TLHopSearch_HopFilterChanged;
+            if (s_playbackController != null)
+                s_playbackController.PlaybackTime -= s_playbackController_PlaybackTime;
+            var backward = m_ssBackwardRequired as Ixdalin.VideoSDK.MediaDatabase.SearchSession;
+            if (backward != null)
+            {
+                backward.ResultAvailable -= SliceSearch_ResultAvailableRequired;
+                backward.Progress -= SliceSearch_ProgressRequired;
+                backward.Stop();
+            }
+            var forward = m_ssForwardRequired as Ixdalin.VideoSDK.MediaDatabase.SearchSession;
+            if (forward != null)
+            {
+                forward.ResultAvailable -= SliceSearch_ResultAvailableRequired;
+                forward.Progress -= SliceSearch_ProgressRequired;
+                forward.Stop();
+            }
+            m_ssBackwardRequired = null;
+            m_ssForwardRequired = null;
+        }
+
         private void DoHopSearch(DateTime curReplayPos)
         {
             // Without a database nothing is searched, and the buffers stay as they are.

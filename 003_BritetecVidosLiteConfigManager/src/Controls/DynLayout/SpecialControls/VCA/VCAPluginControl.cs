@@ -14,7 +14,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using DEF = Britetec.VidosLite.ConfigManager.Configuration.DEF_InitialUI;
 using Britetec.RcpPlus;
 using Ixdalin.VideoSDK.Live;
-using static Britetec.VidosLite.ConfigManager.Controls.Navigation.PlayerNavigator;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Dialogs;
@@ -673,7 +672,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					showstates = profile.ToLower() == bool.TrueString.ToLower();
 				}
 
-				m_videoButtons.SetModes(showstates, showAnalytics: true, replayActive: true, recordingActive: m_videoButtons.Recording, exportActive: m_videoButtons.Export, deleteActive: m_videoButtons.Delete, openActive: m_videoButtons.OpenFile);
+				m_videoButtons.SetModes(showstates, true, true, m_videoButtons.Recording, m_videoButtons.Export, m_videoButtons.Delete, m_videoButtons.OpenFile);
 				m_videoButtons.BringToFront();
 			}
 			finally

@@ -87,6 +87,31 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         }
 
         /// <summary>
+        /// Builds the week editor with the profile list below it and the button row. A weekday
+        /// sheet gets its seven fixed rows; addInline puts an add row into a sheet without them.
+        /// </summary>
+        public ScheduleControlBase(int maxRowsWithoutScroll, SheetModeEnum sheetMode, int size, int timePeriodsCount, bool moveAllowed, bool removeAllowed, bool supportsEnabling, bool addInline = false)
+        {
+            InitializeComponent();
+            SheetMode = sheetMode;
+            m_profilesList = new T();
+            m_weekTimeEdit = new WeekTimeEdit(maxRowsWithoutScroll, size, sheetMode == SheetModeEnum.Weekdays, true,
+                m_profilesList.GetColor, moveAllowed, removeAllowed, supportsEnabling, addInline);
+            InitTimePeriods(timePeriodsCount);
+
+            m_weekTimeEdit.valueChanged += new WeekTimeEdit.ValueChangedEvent(OnValueChanged);
+            m_weekTimeEdit.SizeChanged += new EventHandler(OnChildSizeChanged);
+            m_profilesList.SizeChanged += new EventHandler(OnChildSizeChanged);
+            m_profilesList.selectionChanged += new Action<int>(ProfileSelectionChanged);
+            m_profilesList.valueChanged += new Action(OnValueChanged);
+
+            Controls.Add(m_weekTimeEdit);
+            Controls.Add(m_profilesList);
+            Controls.Add(m_buttonsPanel);
+            OnChildSizeChanged(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Keeps this panel exactly tall enough for the editor, profile list and buttons, including
         /// their margins, and as wide as the editor.
         /// </summary>

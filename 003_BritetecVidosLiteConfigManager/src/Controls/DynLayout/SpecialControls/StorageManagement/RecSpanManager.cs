@@ -444,6 +444,47 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
                 RemoteDeviceReadDone(this, true, m_remoteDevices);
         }
 
+        /// <summary>
+        /// Answers of the span list (recording 1 or 2 as descriptor, kept in slot 0 or 1) and of
+        /// the remote device addresses (slots 1 to 8). When the last address is in, the secondary
+        /// data of each remote device is read if asked for, else the read is reported done.
+        /// </summary>
+        private void OnValueResponseRead(string id, object val, ValueOptions vo)
+        {
+            int num = RcppUtil.GetValueNumDescr(id);
+            if (RcppUtil.IsEqualTag(id, (OpCode)0x0a360c30))
+            {
+                byte[] data = vo.Error ? null : val as byte[];
+                RecSpanMgrData[] spans = new RecSpanMgrData[data == null ? 0 : data.Length / RecSpanMgrData.len];
+                for (int i = 0; i < spans.Length; i++)
+                {
+                    spans[i] = RecSpanMgrData.FromByteArray(data, i * RecSpanMgrData.len);
+                    spans[i].recording = (ushort)num;
+                }
+                if (!vo.Error && num >= 1 && num <= m_spans.Length)
+                    m_spans[num - 1] = spans;
+                if (RecSpanReadDone != null)
+                    RecSpanReadDone(this, !vo.Error, spans, (ushort)num, m_device);
+            }
+            else if (RcppUtil.IsEqualTag(id, (OpCode)0x0a851030) && num >= 1 && num <= m_remoteDevices.Length)
+            {
+                m_remoteDevices[num - 1] = new RemoteDevice(vo.Error || val == null ? "" : val.ToString(), num);
+                if (++m_receivedIps < m_remoteDevices.Length)
+                    return;
+                if (!m_readSecondary)
+                {
+                    if (RemoteDeviceReadDone != null)
+                        RemoteDeviceReadDone(this, true, m_remoteDevices);
+                    return;
+                }
+                foreach (RemoteDevice rd in m_remoteDevices)
+                {
+                    rd.SecondaryDataReadDone += OnInitiatorNameReceived;
+                    rd.ReadSecondaryData();
+                }
+            }
+        }
+
         private void OnValueResponseWrite(string id, object val, ValueOptions vo)
         {
             // The response id tells a span write apart from a remote-address write; any other id

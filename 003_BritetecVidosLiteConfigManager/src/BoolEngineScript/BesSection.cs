@@ -174,7 +174,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 		/// <param name="key">The key to store the value under.</param>
 		/// <param name="val">The value to store.</param>
 		/// <param name="quote">Whether or not quotes should be added around val.</param>
-		public void SetValue(string key, string val, bool quote)
+		public void SetValue(string key, string val, bool quote = false)
 		{
 			// The key needs at least three dot-separated parts; the first is ignored, the second
 			// names the keyword and the third the parameter, otherwise indexing throws.

@@ -1951,7 +1951,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             return AddColumnHead(DBProperty.Undefined, label, labelWidth, true, isMaster, columnHeader);
         }
 
-        public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, bool isMaster, DevComponents.AdvTree.ColumnHeader columnHeader = null)
+        public DevComponents.AdvTree.ColumnHeader AddColumnHead(DBProperty property, String label, int labelWidth, bool isMaster = false, DevComponents.AdvTree.ColumnHeader columnHeader = null)
         {
             return AddColumnHead(property, label, labelWidth, true, isMaster, columnHeader);
         }

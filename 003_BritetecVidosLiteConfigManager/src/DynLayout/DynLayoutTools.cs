@@ -621,7 +621,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// <returns>
         ///   <c>true</c> if VCA is available; otherwise, <c>false</c>.
         /// </returns>
-        public static bool IsVCAAvailable(ArrayList devices, Controls.IResourceView iResourceView, string key)
+        public static bool IsVCAAvailable(ArrayList devices, Controls.IResourceView iResourceView = null, string key = null)
         {
             // An empty selection counts as not available. Otherwise every device must support VCA,
             // and one failure hides the feature.

@@ -1794,7 +1794,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <param name="devices">Device list to the test</param>
         /// <param name="_params">device family parameters as string : vipx_v101 NBC vipx nbc vipx_v100 NBC_v107  </param>
         /// <returns></returns>
-        public static bool AllDeviceFamilyMatch(ArrayList devices, string[] _params)
+        public static bool AllDeviceFamilyMatch(ArrayList devices, params string[] _params)
         {
             if (devices.Count == 0) // no device
                 return false;

@@ -904,7 +904,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     case "1":
                         {
-                            foreach (IDynControl slave2 in GetSlaves("LocationX", "LocationY", "LocationZ"))
+                            foreach (IDynControl slave2 in GetSlaves2("LocationX", "LocationY", "LocationZ"))
                             {
                                 slave2.SetAttribute("decimalplaces", "5");
                                 slave2.SetAttribute("minval", "-32767");
@@ -916,7 +916,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // FixDegreeFloat on save, while height keeps the metre range.
                     case "2":
                         {
-                            foreach (IDynControl slave3 in GetSlaves("LocationX", "LocationY"))
+                            foreach (IDynControl slave3 in GetSlaves2("LocationX", "LocationY"))
                             {
                                 slave3.SetAttribute("decimalplaces", "12");
                                 slave3.SetAttribute("minval", "0");
@@ -962,7 +962,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return;
             }
-            foreach (IDynControl slave2 in GetSlaves("LocationX", "LocationY", "LocationZ"))
+            foreach (IDynControl slave2 in GetSlaves2("LocationX", "LocationY", "LocationZ"))
             {
                 slave2.Reset();
             }
@@ -985,7 +985,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return;
             }
-            foreach (IDynControl slave2 in GetSlaves("MountPositionTilt", "MountPositionRoll"))
+            foreach (IDynControl slave2 in GetSlaves2("MountPositionTilt", "MountPositionRoll"))
             {
                 slave2.Reset();
             }
@@ -1090,7 +1090,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 // Pan is hidden together with the location fields, even though the mount controls
                 // manage its enabled state.
-                SetControlVisibleByKey(new string[5] { "Location", "LocationX", "LocationY", "LocationZ", "MountPositionPan" }, flag: false);
+                SetControlVisibleByKey(new string[5] { "Location", "LocationX", "LocationY", "LocationZ", "MountPositionPan" }, visible: false);
                 return;
             }
             GetSlave("Location").Visible = true;
@@ -1151,7 +1151,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return;
             }
-            IEnumerable<IDynControl> slaves = GetSlaves("MountPositionPan", "MountPositionTilt", "MountPositionRoll");
+            IEnumerable<IDynControl> slaves = GetSlaves2("MountPositionPan", "MountPositionTilt", "MountPositionRoll");
             if (slave2.MultipleValue)
             {
                 foreach (IDynControl slave3 in slaves)
@@ -1174,7 +1174,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // Preset mounts fix tilt and roll, so only pan can be edited, and only if
                     // calibration allows it.
                     GetSlave("MountPositionPan").AlwaysDisabled = !m_mpPTZEnabled[0];
-                    foreach (IDynControl slave5 in GetSlaves("MountPositionTilt", "MountPositionRoll"))
+                    foreach (IDynControl slave5 in GetSlaves2("MountPositionTilt", "MountPositionRoll"))
                     {
                         slave5.AlwaysDisabled = true;
                     }

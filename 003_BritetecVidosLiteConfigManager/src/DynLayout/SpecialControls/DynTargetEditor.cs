@@ -50,7 +50,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 message += "\n" + tr("Formatting a disk will erase all data. Do you want to continue anyway?"); 
             }
-            DialogResult res = MessageBox.Show(DControl, message, tr("Warning"), MessageBoxButtons.YesNo);
+            DialogResult res = System.Windows.Forms.MessageBox.Show(DControl, message, tr("Warning"), MessageBoxButtons.YesNo);
             if (res == DialogResult.Yes)
             {
                 // Changes are applied only after the user confirms with Yes.
@@ -279,7 +279,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         continue;
                     }
-                    Ixdalin.StoreManagerUI.Storage.DiskNode[] disks = tNode.GetDisks();
+                    Ixdalin.StoreManagerUI.Storage.DiskNode[] disks = tNode.GetDisks().ToArray();
                     foreach (Ixdalin.StoreManagerUI.Storage.DiskNode lNode in disks)
                     {
                         LunItem lunItem;

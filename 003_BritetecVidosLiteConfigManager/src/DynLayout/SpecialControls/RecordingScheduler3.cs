@@ -143,7 +143,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             uint opCode = 0;
             ushort length = 0;
-            if (!RcpPlusValue.ParseControlId(id, out opCode, out length))
+            if (!RcpPlusValue.ParseControlId(id, ref opCode, ref length))
             {
                 return;
             }
@@ -182,7 +182,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             uint opCode = 0;
             ushort length = 0;
-            if (!RcpPlusValue.ParseControlId(id, out opCode, out length))
+            if (!RcpPlusValue.ParseControlId(id, ref opCode, ref length))
             {
                 return;
             }

@@ -13,7 +13,6 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Net;
-using static Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

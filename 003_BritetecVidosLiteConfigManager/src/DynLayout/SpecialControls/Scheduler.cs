@@ -7,7 +7,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     /// </summary>
     public class Scheduler
     {
-        static string tr(string text) => Translator.Translate(nameof(RecordingScheduler2), text);
+        static string tr(string text) => Translator.Translate("RecordingScheduler2", text);
 
         public static ClassInfo GetClassInfo()
         {

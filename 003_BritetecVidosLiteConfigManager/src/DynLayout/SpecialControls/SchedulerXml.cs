@@ -99,7 +99,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public bool SetSchedulerValuesHolidays(SharedSettingsRS settings)
         {
             var ret = true;
-            foreach (var cam in settings.Target.Cameras)
+            foreach (Camera cam in settings.Target.Cameras)
             {
                 Func<bool> isIntervalAvailable = () => true;
                 List<Controls.HolidaysPeriod> holidaysPeriods = new List<Controls.HolidaysPeriod>();
@@ -299,7 +299,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var recByDayBytes = HDRecordScheduleItem.BytesCount * 2 * 7;
             int[] profilesByDay = new int[recByDayBytes];
             bool firstColumn = true;
-            foreach (var cam in settings.Target.Cameras)
+            foreach (Camera cam in settings.Target.Cameras)
             {
                 bool isDome = false;
                 var cams = new[] { settings.WeekRec(cam), settings.WeekVCA(cam, out isDome), settings.WeekScene(cam) };

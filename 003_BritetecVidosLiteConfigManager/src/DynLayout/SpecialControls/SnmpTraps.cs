@@ -4,7 +4,6 @@ using System.Linq;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
-using static Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;

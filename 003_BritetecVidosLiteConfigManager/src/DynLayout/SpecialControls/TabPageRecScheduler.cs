@@ -478,7 +478,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// can collide. For example, recording 3, vca 2 and scene 1 give
         /// (2&lt;&lt;8)|(3&lt;&lt;4)|1 = 561.
         /// </summary>
-        internal static int GetIndex(byte recordingProfile, byte vca, byte sceneMode)
+        internal static int GetIndex(byte recordingProfile, byte vca, byte sceneMode = 0)
         {
             return ((vca & 0xff) << 8) | ((recordingProfile & 0xf) << 4) | (sceneMode & 0xf);
         }

@@ -1,5 +1,4 @@
 using DevComponents.DotNetBar;
-using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Cameras;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 using System;
 using System.Collections;

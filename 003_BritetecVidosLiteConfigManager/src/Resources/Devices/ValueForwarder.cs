@@ -569,7 +569,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             RcpPlusValueStatus = new RcpPlusValueStatus(opCode);
         }
-        public ForwarderValue(OpCode opCode, int numDescrStart, uint numDescrCount, int timeout = 5000, int sleep = 0)
+        public ForwarderValue(OpCode opCode, int numDescrStart, uint numDescrCount = 1, int timeout = 5000, int sleep = 0)
         {
             OpCode = opCode;
             m_numDescrStart = numDescrStart;

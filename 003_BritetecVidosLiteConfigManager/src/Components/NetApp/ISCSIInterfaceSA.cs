@@ -25,7 +25,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
         public ISCSIInterfaceSA(SANtricity.Iscsi iscsi, SANtricity.SANtricityValueCollection valueCollection, int controllerSlot)
         {
             Channel = iscsi.channel;
-            LinkStatus = NetAppTools.GetLinkStatus(iscsi.interfaceData.ethernetData.linkStatus);
+            LinkStatus = (int)NetAppTools.GetLinkStatus(iscsi.interfaceData.ethernetData.linkStatus);
             CurrentInterfaceSpeed = iscsi.interfaceData.ethernetData.currentInterfaceSpeed;
             MaximumInterfaceSpeed = iscsi.interfaceData.ethernetData.maximumInterfaceSpeed;
             SupportedInterfaceSpeeds = iscsi.interfaceData.ethernetData.supportedInterfaceSpeeds;

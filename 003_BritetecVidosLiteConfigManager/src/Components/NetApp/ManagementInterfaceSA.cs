@@ -21,7 +21,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
         public ManagementInterfaceSA(SANtricity.Ethernet ethernet)
         {
             Channel = ethernet.channel;
-            LinkStatus = NetAppTools.GetLinkStatus(ethernet.linkStatus);
+            LinkStatus = (int)NetAppTools.GetLinkStatus(ethernet.linkStatus);
             InterfaceName = ethernet.interfaceName;
             Alias = ethernet.alias;
             Ip = ethernet.ipv4Address;

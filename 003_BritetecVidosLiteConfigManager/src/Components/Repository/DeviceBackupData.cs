@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 
         public bool HasSeal
         {
-            get { return SealStatus == (uint)ConfigSealingStatus.Ok;}
+            get { return SealStatus == (uint)ConfConfigSealingStatus.StatusEn.SealingOnAndSealValid;}
         }
 
         private bool FileExists(string file)

@@ -414,7 +414,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 				}
 				else
 				{
-					var timestamp = Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/Repository/PwdConfirmation");
+					var timestamp = Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/Repository/PwdConfirmation", null);
 					// The stored password must be re-entered when the confirmation time is
 					// missing, cannot be parsed, or is older than 7 days. The value is written and
 					// parsed as local time.

@@ -1,4 +1,3 @@
-using Britetec.RcpPlus.Lib;
 using Forms = System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

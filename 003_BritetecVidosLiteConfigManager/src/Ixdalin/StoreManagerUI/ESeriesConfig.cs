@@ -310,7 +310,7 @@ namespace Ixdalin.StoreManagerUI
 			{
 				throw new InvalidOperationException("Device doesn't support CHAP password configuration");
 			}
-			bool success = driver.SetChapPassword(password);
+			bool success = SecureStringTools.Use(password, driver.SetChapPassword);
 			if (!success)
 			{
 				throw new Exception("Drive returned error");

@@ -9,6 +9,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 using IxdalinStyle2018=Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
+using IscsiInfo = Britetec.VidosLite.ConfigManager.Resources.Devices.IscsiDbInfo;
 
 namespace Ixdalin.StoreManagerUI;
 

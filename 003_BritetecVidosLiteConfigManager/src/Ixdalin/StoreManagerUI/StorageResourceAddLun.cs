@@ -436,7 +436,7 @@ namespace Ixdalin.StoreManagerUI
 
                 switch (tag)
                 {
-                    case (ushort)Types.ListType.OPERATION_STATUS:
+                    case (ushort)IscsiTypes.ListType.OPERATION_STATUS:
                         {
                             if (input.available() >= 4)
                             {
@@ -451,7 +451,7 @@ namespace Ixdalin.StoreManagerUI
                             }
                             break;
                         }
-                    case (ushort)Types.ListType.SESSION_IQN:
+                    case (ushort)IscsiTypes.ListType.SESSION_IQN:
                         {
                             iqn = input.readString();
                             // The length includes a terminator byte, so a valid IQN string is one

@@ -241,7 +241,7 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
         bool flag = num != 0;
         if (flag)
         {
-          DiskNode.formatCapacity((int)num, formatKB: true, ref text, ref unit);
+          DiskNode.formatCapacity((int)num, eseries: true, ref text, ref unit);
           m_layout.displayCapacity(text, unit);
         }
         else if (showMessageBox)

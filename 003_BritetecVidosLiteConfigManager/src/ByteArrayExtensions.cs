@@ -1,7 +1,8 @@
 using Britetec.VidosLite.ConfigManager.Utility;
 
 /// <summary>
-/// Numbers read from RCP+ data at an offset, most significant byte first (through ConvertArray).
+/// Numbers read from RCP+ data at an offset, most significant byte first (through ConvertArray),
+/// and the data as hex text.
 /// </summary>
 public static class ByteArrayExtensions
 {
@@ -18,5 +19,14 @@ public static class ByteArrayExtensions
     public static int ToInt32(this byte[] data, int offset)
     {
         return ConvertArray.ToInt32(data, offset);
+    }
+
+    /// <summary>
+    /// Two hex digits per byte, e.g. { 0x0A, 0xFF } gives "0AFF", or "0aff" with lowerCase.
+    /// </summary>
+    public static string ToBinAscii(this byte[] data, bool lowerCase = false)
+    {
+        string hex = ConvertArray.ToBinAscii(data);
+        return lowerCase ? hex.ToLowerInvariant() : hex;
     }
 }

@@ -29,6 +29,11 @@ public static class DeviceListExtensions
         DeviceTools.ShowUploadLLM(devices, owner);
     }
 
+    public static void Download(this ArrayList devices, Control owner)
+    {
+        DeviceTools.Download(devices, owner);
+    }
+
     public static void ShowNetworkSettingsDialog(this ArrayList devices, string currentDatabaseID = null)
     {
         DeviceTools.ShowNetworkSettingsDialog(devices, currentDatabaseID);
@@ -112,11 +117,6 @@ public static class DeviceListExtensions
     public static void StartDeviceConsole(this IEnumerable<IDevice> devices, ISystemConfig systemConfig)
     {
         DeviceTools.StartDeviceConsole(devices, systemConfig);
-    }
-
-    public static void ShowLiveVideoDialog(this Britetec.VidosLite.ConfigManager.DynLayout.IIoTarget target)
-    {
-        DeviceTools.ShowLiveVideoDialog(target);
     }
 
     public static void WriteURLsToFile(this IEnumerable<IDevice> devices)

@@ -1261,15 +1261,15 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			}
 			else if (id.StartsWith("rcpp:"))
 			{
-				// RCP+ and BiCom values are formatted with the data swap applied, in decimal or
+				// RCP+ and BiCom values are formatted with array contents printed, in decimal or
 				// hex according to the Hex button. The last value is kept for the copy button.
-				m_receivedValue = StringTools.ToString(val, m_valueBaseDecimal, swapData: true);
+				m_receivedValue = StringTools.ToString(val, m_valueBaseDecimal, printArrayContent: true);
 				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (id.StartsWith("bicom:"))
 			{
-				m_receivedValue = ((val != null) ? StringTools.ToString(val, m_valueBaseDecimal, swapData: true) : "");
+				m_receivedValue = ((val != null) ? StringTools.ToString(val, m_valueBaseDecimal, printArrayContent: true) : "");
 				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
@@ -1412,7 +1412,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
 		private void m_toolStripButtonBatch_Click(object sender, EventArgs e)
 		{
-			TextViewer textViewer = new TextViewer("", 3u, appendNewLine: false, readOnly: false);
+			TextViewer textViewer = new TextViewer("", 3u, readFile: false, saveFileOnOk: false);
 			textViewer.Text = "Batch";
 			DialogResult dialogResult = textViewer.ShowDialog();
 			string text = "";

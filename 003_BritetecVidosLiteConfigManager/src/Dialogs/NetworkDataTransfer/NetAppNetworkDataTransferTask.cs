@@ -338,7 +338,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
                     else
                     {
                         // we got a file name, need to update transfer option for target path execute download request
-                        m_transferOptions.DownloadFile = new TargetFile(jResponse.Filename);
+                        m_transferOptions.DownloadFile = new TargetFile(jResponse.Filename, m_transferOptions.DownloadFile?.FolderPath ?? "");
                         SendStatusChanged(tr("Downloading file..."));
 
                         m_processingStatus = ProcessingStatusEn.DownloadFile;

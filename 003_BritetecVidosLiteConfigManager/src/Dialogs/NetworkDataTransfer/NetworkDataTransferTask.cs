@@ -125,7 +125,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
             transferProgressChanged?.Invoke(m_url.ID, progress, bytesReceived);
         }
 
-        protected virtual void SendOperationFinished(NetworkDataTransferDialog.StateEn state, string error, MemoryStream stream)
+        protected virtual void SendOperationFinished(NetworkDataTransferDialog.StateEn state, string error, MemoryStream stream = null)
         {
             CmLog.Log(LoggingCategory.NetworkDataTransferTask, "Transfer task finished: " + Name + " (" + URL.URL + ")");
             // The dialog treats this as the task's completion and counts it to free a concurrency

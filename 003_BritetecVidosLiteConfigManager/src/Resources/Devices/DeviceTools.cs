@@ -1378,6 +1378,45 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			dlg.Dispose();
 		}
 
+		/// <summary>
+		/// Downloads the maintenance log of each selected device into a folder the user picks: the
+		/// support data bundle from iSCSI storage systems, the log file over HTTP from the others.
+		/// Each file is saved as "&lt;URL ID&gt;_&lt;file name&gt;".
+		/// </summary>
+		public static void Download(ArrayList devices, System.Windows.Forms.Control owner)
+		{
+			string folder;
+			using (FolderBrowserDialog folderDlg = new FolderBrowserDialog())
+			{
+				folderDlg.Description = tr("Select directory:");
+				if (folderDlg.ShowDialog(owner) != DialogResult.OK)
+					return;
+				folder = folderDlg.SelectedPath;
+			}
+
+			var tasks = new Dictionary<IDevice, NetworkDataTransferDialog.TaskOptions>();
+			foreach (IDevice device in devices)
+			{
+				tasks.Add(device, device.DeviceClassType == DeviceClassType.Iscsi
+					? new NetworkDataTransferDialog.TaskOptions(NetworkDataTransferDialog.TaskTypeEn.NetApp)
+					: new NetworkDataTransferDialog.TaskOptions(MaintenanceLogUrlPath));
+			}
+
+			NetworkDataTransferDialog dlg = new NetworkDataTransferDialog();
+			dlg.Text = tr("Maintenance Log Download");
+			dlg.TransferOptions.Mode = NetworkDataTransferOptions.ModeEn.Download;
+			dlg.TransferOptions.DownloadFile = new TargetFile(MaintenanceLogFileName, folder);
+			dlg.SetDevices(tasks);
+			dlg.ShowDialog(owner);
+			dlg.Dispose();
+		}
+
+		/// <summary>
+		/// Path on a device's web server that serves its maintenance log, and the name it is saved under.
+		/// </summary>
+		private const string MaintenanceLogUrlPath = "maintenance_log.txt";
+		private const string MaintenanceLogFileName = "maintenance_log.txt";
+
 		public static void ShowUploadStampingBitmap(ArrayList devices, System.Windows.Forms.Control owner)
 		{
 			string name = Britetec.VidosLite.ConfigManager.Utility.FileTools.ShowOpenFileDialog(

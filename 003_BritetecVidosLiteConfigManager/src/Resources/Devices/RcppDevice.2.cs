@@ -888,7 +888,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// <param name="numericDescriptor"></param>
         /// <param name="body">Request (data) in octets, can be null</param>
         /// <returns>Promise that will be resolved, containing the Rcpp reponse payload</returns>
-        public override Task<byte[]> DoRcppRequest(uint opcode, int numericDescriptor, Stream body, CancellationToken cancellationToken)
+        public override Task<byte[]> DoRcppRequest(uint opcode, int numericDescriptor, Stream body, CancellationToken cancellationToken = default)
         {
             TaskCompletionSource<byte[]> promise = new TaskCompletionSource<byte[]>();
             // Cancelling only completes the task; the request itself is still sent and any late

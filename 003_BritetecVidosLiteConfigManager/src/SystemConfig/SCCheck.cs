@@ -208,7 +208,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 				scDevice.Type = device.TypeInfo.Name;
                 if (device.RcppDeviceClass != null)
 				{
-                    scDevice.HardwareID = DeviceTypes.GetRcppHwId(Utility.ParseAsciiHex(device.HWVersion));
+                    scDevice.HardwareID = DeviceTypes.GetRcppHwId(Utility.Ut.ParseAsciiHex(device.HWVersion));
 
                     // For the storage manager family, VariantID comes from
                     // GetVariantIdOrSubmodelType and ProductID is left as it is.

@@ -316,7 +316,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
           // Change events from other writes carry a different tag and are ignored.
           if (tag == null || tag != sem) return;
 
-          if (args.Action == SCDBSetAction.Set && args.Xpath == "/system/users")
+          if (args.Action == SCDBChangedEventArgs.ActionEn.ChangeReplyO && args.Xpath == "/system/users")
           {
             systemConfig.scDBChanged -= onChanged;
             // The count check stops a repeated event from pushing the count past its maximum of 1,

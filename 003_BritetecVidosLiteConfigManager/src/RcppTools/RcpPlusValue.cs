@@ -124,7 +124,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return (o != null) ? (byte)o : (byte)0;
         }
 
-        public ushort GetUInt16(ushort numDescr)
+        public ushort GetUInt16(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
             return (o != null) ? Convert.ToUInt16(o) : (ushort)0;
@@ -136,13 +136,13 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return (o != null) ? Convert.ToInt32(o) : 0;
         }
 
-        public uint GetUInt32(ushort numDescr)
+        public uint GetUInt32(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
             return (o != null) ? Convert.ToUInt32(o) : (uint)0;
         }
 
-        public string GetString(ushort numDescr)
+        public string GetString(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
 

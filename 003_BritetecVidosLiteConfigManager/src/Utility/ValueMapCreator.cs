@@ -161,7 +161,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }));
         }
 
-        public string Create(int expectedCount)
+        public string Create(int expectedCount = 0)
         {
             string valueMap = "";
             foreach (KeyValuePair<string, int> item in m_countByValue)
@@ -291,6 +291,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
 
             return maxCount;
+        }
+
+        /// <summary>
+        /// All entries, whatever their count; 0 when the map is empty.
+        /// </summary>
+        public int GetItemsCount()
+        {
+            return m_countByValue.Count;
         }
 
         public int GetItemsCount(int expectedCount)

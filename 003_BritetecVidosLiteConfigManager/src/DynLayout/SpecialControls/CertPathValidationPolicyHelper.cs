@@ -161,7 +161,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// only subjects found on every device are offered, and each is keyed by its subject,
         /// because ids differ between devices.
         /// </summary>
-        internal string getValueMap(bool hasPrivateKey)
+        internal string getValueMap(bool hasPrivateKey = false)
         {
             var sb = new StringBuilder();
             bool first = true;
@@ -262,7 +262,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// The value map is set first so that the value assigned next can be found among its
         /// entries.
         /// </summary>
-        public void Set(IDynControl dc, StringValuePairContainer values, bool needsPrivateKey)
+        public void Set(IDynControl dc, StringValuePairContainer values, bool needsPrivateKey = false)
         {
             dc.SetAttribute("valuemap", getValueMap(needsPrivateKey));
             if (Info.Count == 1)

@@ -441,7 +441,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             return false;
         }
 
-        protected void SaveValue(string path, StringPairObject[] nodes)
+        protected void SaveValue(string path, params StringPairObject[] nodes)
         {
             // The namespace prefix comes from the service named in the ONVIF path, and each pair
             // becomes a prefixed element in the order given. Everything is sent as one request for

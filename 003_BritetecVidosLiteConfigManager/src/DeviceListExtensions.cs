@@ -84,6 +84,11 @@ public static class DeviceListExtensions
         return RcppUtil.IsDeviceFirmwareVersion(devices, versionOperator, version);
     }
 
+    public static bool IsDeviceFirmwareVersion(this IDevice device, string versionOperator, uint version)
+    {
+        return RcppUtil.IsDeviceFirmwareVersion(device, versionOperator, version);
+    }
+
     public static bool HasFamily(this IEnumerable<IDevice> devices, DTPlatform family)
     {
         return DeviceTools.HasFamily(devices, family);

@@ -24,5 +24,17 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         {
             return null;
         }
+
+        /// <summary> The portal's sign-in client; none, as the portal is never reached. </summary>
+        public Net.Oauth2 OAuth2 => null;
+
+        /// <summary>
+        /// Asks the portal for the technical password of an account; done gets the password and
+        /// null, or null and an error. The portal is not available, so done gets the error.
+        /// </summary>
+        public void GetTechnicalPassword(string remoteID, System.Action<string, string> done)
+        {
+            done(null, tr("The remote portal is not available."));
+        }
     }
 }

@@ -20,6 +20,15 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
         public const OpCode SetVcaLine = (OpCode)0x130;
 
         public const OpCode StartViprocEditing = (OpCode)0x0a380830;
+
+        /// <summary>
+        /// Value ids of the recorder's user database. No page or opcode table carries the schema
+        /// version's id, so the id is its name.
+        /// </summary>
+        public class User
+        {
+            public const string DB_SCHEMA_VERSION = "DB_SCHEMA_VERSION";
+        }
     }
 
     class TagHeader

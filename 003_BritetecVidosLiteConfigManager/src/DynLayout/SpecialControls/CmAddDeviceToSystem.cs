@@ -171,7 +171,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             RequestCount += ieDevices.Count();
 
             Hashtable forwarders = new Hashtable();
-            forwarders.Add(RcpPlusValue.GetRcppTagCode(OpCode.READ_ACCESSORY_CONF_ADV_USER_OPTIONS), new ForwarderValue(OpCode.READ_ACCESSORY_CONF_ADV_USER_OPTIONS));
+            forwarders.Add(RcpPlusValue.GetRcppTagCode(OpCode.READ_ACCESSORY_CONF_ADV_USER_OPTIONS), new ForwarderValue(OpCode.READ_ACCESSORY_CONF_ADV_USER_OPTIONS, 0, 1));
 
             foreach (RcppDevice device in ieDevices)
             {
@@ -1368,7 +1368,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 ISystemData sd = systemConfig.GetConfigFileRef();
                                 if (sd != null)
                                 {
-                                    INode node = sd.GetElementAsNode("/system/devices/device[@id='" + d.ID + "']");
+                                    var node = sd.GetElementAsNode("/system/devices/device[@id='" + d.ID + "']");
 
                                     if (node != null)
                                     {

@@ -16,6 +16,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Controls;
 
 using Britetec.RcpPlus;
+using BritetecDynLayout = Britetec.VidosLite.ConfigManager.DynLayout;
 
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

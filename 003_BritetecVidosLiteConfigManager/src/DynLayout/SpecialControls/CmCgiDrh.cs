@@ -18,6 +18,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         #region Variables
 
         static ClassInfo m_classInfo;
+        /// <summary>
+        /// Reads per target counted by BeginLoad: none, as LoadValues counts one request per
+        /// device itself.
+        /// </summary>
+        const int ReadRCPValueAllOf = 0;
         protected List<IDevice> m_devices;
         protected CGIParams m_cgiParams = new CGIParams();
         DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();

@@ -22,6 +22,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         #region Variables
 
         static ClassInfo m_classInfo;
+        /// <summary>
+        /// Reads per target counted by BeginLoad: the one forwarded read, filtered by group ID.
+        /// </summary>
+        const int ReadRCPValueFilteredByGroupId = 1;
         private List<IDevice> m_devices;
         private DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
         private Dictionary<TagID, string> m_ctrlIdByTag = new Dictionary<TagID, string>();

@@ -28,6 +28,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             public const string Port = "Port";
         };
 
+        /// <summary>
+        /// Bounds of the platforms whose RCP service change needs a reset: those after Unknown
+        /// and before CPP7, i.e. CPP3 to CPP6.
+        /// </summary>
+        static class Platform
+        {
+            public const DTPlatform Undef = DTPlatform.Unknown;
+            public const DTPlatform Undef7 = DTPlatform.CPP7;
+        }
+
         public class DeviceValueCollection : DeviceValueCollectionBase<ValueCollection>
         {
             public Dictionary<string, Int32> ControlIdByServiceLabel = new Dictionary<string, Int32>();

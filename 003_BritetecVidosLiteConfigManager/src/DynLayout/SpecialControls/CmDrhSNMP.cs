@@ -370,7 +370,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				}
 			}
 			SetValmapControls(valueMapCreator.Create());
-			m_deviceValueCollection.TrapKeys = valueMapCreator.GetKeys();
+			m_deviceValueCollection.TrapKeys = valueMapCreator.GetKeys(0);
 
             // Trap server and port controls are reset before being refilled from their own control
             // IDs further down.

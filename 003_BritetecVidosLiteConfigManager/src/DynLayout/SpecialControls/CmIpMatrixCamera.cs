@@ -1226,3 +1226,138 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
     }
 }
+
+namespace Britetec.VidosLite.ConfigManager.Dialogs
+{
+    using Britetec.VidosLite.ConfigManager.Onvif;
+    using RtspStreamInfo = Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.CmIpMatrixCamera.RtspStreamInfo;
+
+    /// <summary>
+    /// Lets the user pick the media profile and the transport of an ONVIF camera's stream for the
+    /// IP matrix decoder. The stream address of a choice is asked from the camera; OK is possible
+    /// once it is known, and RtspInfo then holds the choice with its target URL.
+    /// </summary>
+    public class GetStreamUriDialog : IxdalinDialog
+    {
+        private readonly IDevice m_device;
+        private readonly bool m_useOnvifUrl;
+        private readonly System.Windows.Forms.ComboBox m_profiles = new System.Windows.Forms.ComboBox();
+        private readonly System.Windows.Forms.ComboBox m_protocols = new System.Windows.Forms.ComboBox();
+        private readonly System.Windows.Forms.Label m_status = new System.Windows.Forms.Label();
+
+        /// <summary> The chosen stream; set when the dialog closes with OK. </summary>
+        public RtspStreamInfo RtspInfo { get; private set; }
+
+        static string tr(string text) { return Translator.Translate("GetStreamUriDialog", text); }
+
+        public GetStreamUriDialog(IDevice device, IDevice decoder, bool useOnvifUrl)
+        {
+            m_device = device;
+            m_useOnvifUrl = useOnvifUrl;
+
+            this.SuspendLayout();
+            Width = WinUtil.REM(28);
+            Title = tr("Stream of") + " " + device.Name;
+
+            var labels = new[] { tr("Profile"), tr("Transport") };
+            var boxes = new[] { m_profiles, m_protocols };
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                Controls.Add(new System.Windows.Forms.Label { Text = labels[i], Bounds = new System.Drawing.Rectangle(REM_1_5, m_dividerY + REM_1 + i * REM_2_5, WinUtil.REM(7), REM_2) });
+                boxes[i].DropDownStyle = ComboBoxStyle.DropDownList;
+                boxes[i].DisplayMember = "Name";
+                boxes[i].SetBounds(WinUtil.REM(9), m_dividerY + REM_1 + i * REM_2_5, WinUtil.REM(17.5), REM_2);
+                boxes[i].SelectedIndexChanged += (s, e) => UpdateStreamUrl();
+                Controls.Add(boxes[i]);
+            }
+            m_status.Bounds = new System.Drawing.Rectangle(REM_1_5, m_dividerY + REM_1 + 2 * REM_2_5, WinUtil.REM(25), REM_2);
+            Controls.Add(m_status);
+            Height = m_status.Bottom + REM_1 + m_buttonHigh + m_buttonMarginBottom;
+
+            Dictionary<string, DialogResult> buttonMap = new Dictionary<string, DialogResult>();
+            buttonMap.Add(tr("Cancel"), DialogResult.Cancel);
+            buttonMap.Add(tr("OK"), DialogResult.OK);
+            AddButtons(buttonMap);
+            m_buttons[DialogResult.OK].Enabled = false;
+
+            foreach (var profile in device.OnvifDeviceClass.MediaProfiles.GetProfiles())
+                m_profiles.Items.Add(profile);
+            foreach (var protocol in device.OnvifDeviceClass.GetStreamProtocols())
+                m_protocols.Items.Add(protocol);
+            if (m_profiles.Items.Count == 0)
+                m_status.Text = tr("The device has no media profile.");
+            else
+                m_profiles.SelectedIndex = 0;
+            if (m_protocols.Items.Count > 0)
+                m_protocols.SelectedIndex = 0;
+
+            this.ResumeLayout(true);
+        }
+
+        /// <summary>
+        /// OK is enabled when the chosen profile and transport have a stream address; one not
+        /// asked for yet is asked from the device, and this runs again when the answer is in.
+        /// </summary>
+        private void UpdateStreamUrl()
+        {
+            var profile = m_profiles.SelectedItem as OCNameToken;
+            var protocol = m_protocols.SelectedItem as StringPairObject;
+            // The first choice is looked up once the dialog is shown, so that the answer finds a
+            // window to come back to.
+            if (!IsHandleCreated || IsDisposed || profile == null || protocol == null)
+                return;
+
+            Url url = m_device.OnvifDeviceClass.GetStreamUrl(profile.Token, protocol.Value);
+            m_buttons[DialogResult.OK].Enabled = url != null;
+            if (url != null)
+            {
+                m_status.Text = "";
+                return;
+            }
+
+            m_status.Text = tr("Receiving the stream address...");
+            m_device.OnvifDeviceClass.LoadStreamUri(profile.Token, protocol.Value, (bool successfull) =>
+            {
+                if (IsDisposed || !IsHandleCreated)
+                    return;
+                BeginInvoke(new Action(() =>
+                {
+                    // The answer may belong to a choice the user has left meanwhile.
+                    if (profile != m_profiles.SelectedItem || protocol != m_protocols.SelectedItem)
+                        return;
+                    if (successfull)
+                        UpdateStreamUrl();
+                    else
+                        m_status.Text = tr("The device gave no stream address.");
+                }));
+            });
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            UpdateStreamUrl();
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (DialogResult == DialogResult.OK)
+            {
+                var profile = (OCNameToken)m_profiles.SelectedItem;
+                var protocol = (StringPairObject)m_protocols.SelectedItem;
+                var info = new RtspStreamInfo
+                {
+                    RtspUrl = m_device.OnvifDeviceClass.GetStreamUrl(profile.Token, protocol.Value).URL,
+                    ProfileName = profile.Name,
+                    ProfileToken = profile.Token,
+                    ProtocolName = protocol.Name,
+                    Protocol = protocol.Value,
+                    Secure = (m_device as IDeviceBase).URL.Protocol == "https",
+                };
+                DynLayout.SpecialControls.CmIpMatrixCamera.CreateStreamURL(m_device, info, m_useOnvifUrl);
+                RtspInfo = info;
+            }
+            base.OnFormClosing(e);
+        }
+    }
+}

@@ -249,9 +249,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         void Add()
         {
             HashSet<ushort> _keys = new HashSet<ushort>();
-            foreach (ConfKbdConfigSalvo2 salvo in m_valueCollection.KbdConfig.Salvos)
+            foreach (ConfKbdConfigSalvo2 existing in m_valueCollection.KbdConfig.Salvos)
             {
-                _keys.Add(salvo.Key);
+                _keys.Add(existing.Key);
             }
 
             ushort salvoKey = 0;

@@ -49,7 +49,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       {
         get
         {
-          foreach (KeyValuePair<IDevice, ValueCollection> pair in this)
+          foreach (KeyValuePair<IDevice, CmLinkedDevice.ValueCollection> pair in this)
           {
             if (pair.Value.SaveStage == SaveStageEn.StageError)
             {

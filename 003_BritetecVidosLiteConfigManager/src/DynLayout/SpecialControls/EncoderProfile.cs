@@ -312,7 +312,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var devices = new ArrayList();
             foreach (var d in Target.Devices)
                 devices.Add(d);
-            var streams = DynLayoutTools.GetStreams(devices);
+            var streams = DynLayoutTools.GetStreams(devices, null, null);
             foreach (var cam in Target.Cameras)
             {
                 if (EncoderStreamsControlManager.GetIndividualCoderMode(cam.Device))
@@ -1759,7 +1759,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             try
             {
                 int intVal = Convert.ToInt32(val);
-                sb.Append(DynLayoutTools.GetFpsMap(Target.Devices,intVal, maxval: maxFrameRate));
+                sb.Append(DynLayoutTools.GetFpsMap(Target.Devices,intVal, defaultRate: maxFrameRate));
             }
             catch
             {

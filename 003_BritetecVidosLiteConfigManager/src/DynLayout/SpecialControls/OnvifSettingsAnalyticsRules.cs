@@ -167,7 +167,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                         // The control label is the SimpleItem name. A missing item is created in
                         // the ONVIF schema namespace; an existing one only has its Value replaced.
-                        var node = OnvifTools.GetNode(config.Xml.FirstChild.ChildNodes, "SimpleItem", "Name", control.Info.Label);
+                        var node = OnvifTools.GetNode(config.Xml.FirstChild.ChildNodes, "SimpleItem", "Name", control.Info.Label, false);
                         if (node == null)
                         {
                             node = config.Xml.OwnerDocument.CreateElement("SimpleItem", "http://www.onvif.org/ver10/schema");
@@ -322,7 +322,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     strBuilder.Append(OnvifRules.CreateXmlNode(prefix + ":ConfigurationToken", videoAnalyticsConfiguration.Token));
                 }
-                strBuilder.Append(OnvifRules.CreateXmlNode(prefix + ":Rule", xml: config.Xml.InnerXml, options: config.Xml.Attributes.GetAttributesString()));
+                strBuilder.Append(OnvifRules.CreateXmlNode(prefix + ":Rule", innerText: config.Xml.InnerXml, attributes: config.Xml.Attributes.GetAttributesString()));
                 namespaces.Add(m_supportedRulesNamespaces, config.Xml.Attributes);
                 List<DeviceValueRequest> requests = new List<DeviceValueRequest>();
                 // The extra namespaces used by the rule are declared on the SOAP envelope. When
@@ -677,9 +677,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 if (profile.VideoAnalyticsConfiguration != null)
                 {
-                    foreach (var rule in profile.VideoAnalyticsConfiguration.Rules)
+                    foreach (var existingRule in profile.VideoAnalyticsConfiguration.Rules)
                     {
-                        ruleNames.Add(rule.Name);
+                        ruleNames.Add(existingRule.Name);
                     }
                 }
             }
@@ -1002,7 +1002,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var editEnable = !string.IsNullOrEmpty(rn);
             m_onvifBaseControl.IControlManager.GetSlave("AddRule").Visible = true;
             m_onvifBaseControl.IControlManager.GetSlave("RemoveRule").Visible = !string.IsNullOrEmpty(rn);
-            foreach (var control in m_onvifBaseControl.IControlManager.GetSlaves("SetDefaultRule", "ClearRule"))
+            foreach (var control in m_onvifBaseControl.IControlManager.GetSlaves(new[] { "SetDefaultRule", "ClearRule" }))
             {
                 control.Visible = editEnable;
             }

@@ -9,6 +9,7 @@ using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Comparer = Britetec.VidosLite.ConfigManager.Utility.Comparer;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -154,12 +154,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             switch (m_serviceVersionMedia)
             {
                 case ServiceEn.Media:
-                    SetSlaveControlsVisible(new string[] { CIDs.AudioEncoder_SessionTimeout }, visible: true, checkedIfVisible: true);
+                    SetSlaveControlsVisible(new string[] { CIDs.AudioEncoder_SessionTimeout }, val: true, label: true);
                     break;
                 case ServiceEn.Media2:
                     // SessionTimeout exists only under the Media service, so it is hidden for
                     // Media2. Saving also omits it there.
-                    SetSlaveControlsVisible(new string[] { CIDs.AudioEncoder_SessionTimeout }, visible: false, checkedIfVisible: true);
+                    SetSlaveControlsVisible(new string[] { CIDs.AudioEncoder_SessionTimeout }, val: false, label: true);
                     break;
             }
         }

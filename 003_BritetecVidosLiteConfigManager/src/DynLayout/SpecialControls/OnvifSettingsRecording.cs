@@ -234,7 +234,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     XmlNode configurationNode = OnvifTools.GetOrCreateNode(rootNode, kvp.Key);
                     string t = kvp.Value.ValueString;
-                    XmlNode configurationXmlNode = kvp.Value.Info.ConfigXmlNode;
+                    var configurationXmlNode = kvp.Value.Info.ConfigXmlNode;
                     // Duration controls hold seconds; the device expects an ISO 8601 duration,
                     // e.g. "30" becomes "PT30S".
                     if (configurationXmlNode.Attributes.Get("type") == "Duration")

@@ -168,8 +168,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 foreach (KeyValuePair<string, RecordingTrack> kv in recordingTracksByToken)
                 {
                     sbody.Clear();
-                    sbody.Encode(prefix + ":RecordingToken", recordingToken);
-                    sbody.Encode(prefix + ":TrackToken", kv.Value.TrackToken);
+                    Serializer.Encode(sbody, prefix + ":RecordingToken", recordingToken);
+                    Serializer.Encode(sbody, prefix + ":TrackToken", kv.Value.TrackToken);
                     sbody.Append(OnvifRules.CreateXmlNode(prefix + ":TrackConfiguration",
                         OnvifRules.CreateXmlNode("tt:TrackType", kv.Value.ConfigurationTrackType) +
                         OnvifRules.CreateXmlNode("tt:Description", kv.Value.ConfigurationDescription)));

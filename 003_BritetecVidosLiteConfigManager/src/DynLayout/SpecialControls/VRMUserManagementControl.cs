@@ -15,6 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     using Britetec.VidosLite.ConfigManager.SystemConfig;
     using Britetec.VidosLite.ConfigManager.Utility;
     using Britetec.Util;
+    using Rcpp = Britetec.VidosLite.ConfigManager.VcaTools.Rcpp;
 
     /// <summary>
     /// Panel for editing the user groups and users of one recording device. Groups and users are
@@ -387,7 +388,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // check exit option
             if (m_parent != null)
             {
-                bool exit = m_parent.State;
+                var exit = m_parent.State;
             }
         }
 
@@ -396,7 +397,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // check exit option
             if (m_parent != null)
             {
-                bool exit = m_parent.State;
+                var exit = m_parent.State;
             }
         }
 

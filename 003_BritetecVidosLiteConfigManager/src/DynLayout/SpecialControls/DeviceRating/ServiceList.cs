@@ -345,8 +345,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                 Translations[Auth8021x],
                 devices,
                 tr("Extensible Authentication Protocol (EAP). May improve security in some cases eg. while using ISCSI Target."),
-                text: TextMethods.Auth8021x,
-                path: "/.NetworkAdvanced"));
+                displayMethod: TextMethods.Auth8021x,
+                configureON: "/.NetworkAdvanced"));
 
 
 
@@ -399,7 +399,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                 Translations[Network],
                 devices,
                 tr("Type of the network."),
-                text: (x) => SeciuritySettings.Network.ToString()));
+                displayMethod: (x) => SeciuritySettings.Network.ToString()));
 
             // Typed on Info rather than CertificateInfo, unlike the certificate entries below. The
             // text shows the global physical-access setting as yes or no, whatever the item.
@@ -410,7 +410,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                 devices,
                 tr("Physical access to cameras by worker or customers."),
                 RatingMethods.PhysACC,
-                text: (si) => Text.ToYesNo(SeciuritySettings.PhysicallAccess)));
+                displayMethod: (si) => Text.ToYesNo(SeciuritySettings.PhysicallAccess)));
 
             l.Add(UpDate, new Entry2(
                 UpDate,
@@ -419,7 +419,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                 devices,
                 tr("Firmware of devices is being updated"),
                 RatingMethods.UpDate,
-                text: (si) => Text.ToYesNo(SeciuritySettings.Updates)));
+                displayMethod: (si) => Text.ToYesNo(SeciuritySettings.Updates)));
 
             l.Add(ConnectionCyphers, new Entry2(
                 ConnectionCyphers,

@@ -60,7 +60,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         protected int m_valuesToReceive = 0;
         protected int m_receivedCount = 0;
         protected bool m_sendRequestDone = true;
-        internal SharedSettingsRS SharedSettings;
+        internal SharedSettingsRS SharedSettings = new SharedSettingsRS();
         private readonly List<string> m_valuesToLoad = new List<string>();
 
         protected static string HDMaxNumberOfPartitions = "rcpp:09000830n0";
@@ -222,6 +222,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (State == ControlState.Freeze)
                 return;
 
+            SharedSettings = new SharedSettingsRS(new IoTarget(Info.IDynParentControl.IResourceView.Targets));
             Reset();
             DControl.Enable(SharedSettings, false, false);
 

@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.BiComTools;
+using PlatformTypeEn = Britetec.VidosLite.ConfigManager.Resources.Devices.DTPlatform;
 
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
 

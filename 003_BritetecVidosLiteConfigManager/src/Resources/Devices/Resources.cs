@@ -818,7 +818,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         AndroidVisual9Client = 2015,
         AndroidVisualPlayerX = 2016,
         UnknownAndroidVisual = 2017,
-        Invalid = -1
+        /// <summary>
+        /// LPC and Invalid did not come with their numbers. The alarm rules give 256 presets to every
+        /// platform from LPC up to Invalid, so LPC takes the next free value of its range and Invalid
+        /// (no platform) lies above all platforms.
+        /// </summary>
+        LPC = 2018,
+        Invalid = 9999
     }
 
     /// <summary>

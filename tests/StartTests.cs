@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using CommandLine;
 using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Utility;

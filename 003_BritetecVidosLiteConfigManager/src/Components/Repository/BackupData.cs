@@ -170,6 +170,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
         private string GetCurrentUser()
         {
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
+            if (Type.GetType("Mono.Runtime") != null) return identity.Name; // Mono knows no SIDs: WindowsIdentity.User throws there
             IdentityReference idRef = identity.User;
             NTAccount account = idRef.Translate(typeof (NTAccount)) as NTAccount;
             string result = account.Value;

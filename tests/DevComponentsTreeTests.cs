@@ -71,7 +71,7 @@ namespace ConfigManager.Tests
             }
         }
 
-        private static void Pump(int milliseconds)
+        private static void Pump(int milliseconds, Func<bool> done = null)
         {
             var watch = Stopwatch.StartNew();
             do
@@ -79,7 +79,7 @@ namespace ConfigManager.Tests
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            while (watch.ElapsedMilliseconds < milliseconds);
+            while (watch.ElapsedMilliseconds < milliseconds && !(done?.Invoke() ?? false));
         }
 
         private static string Order(UserTree tree)
@@ -127,11 +127,12 @@ namespace ConfigManager.Tests
                     // A header click sorts by that column once no double click follows; a second
                     // click reverses the order.
                     tree.Press(tree.HeaderPoint(0));
-                    Pump(600);
+                    // The header's 300 ms timer runs on the thread pool, so under load it comes late.
+                    Pump(5000, () => tree.Columns[0].SortDirection == eSortDirection.Ascending);
                     Assert.Equal("alpha,beta,gamma", Order(tree));
                     Assert.Equal(eSortDirection.Ascending, tree.Columns[0].SortDirection);
                     tree.Press(tree.HeaderPoint(0));
-                    Pump(600);
+                    Pump(5000, () => tree.Columns[0].SortDirection == eSortDirection.Descending);
                     Assert.Equal("gamma,beta,alpha", Order(tree));
 
                     // The program re-sorts in the direction kept on the header.

@@ -107,6 +107,8 @@ namespace ConfigManager.Tests
             Assert.True(Directory.Exists(backup.Directory));
 
             string image = TempFile("192.168.0.10_hid1A_sv07000123_.ct", new byte[] { 0x50, 0x4B, 0x03, 0x04, 0 });
+            // The type table the name's hardware id is looked up in; the main window fills it at start.
+            Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
             Assert.True(UploadDialog.RtcImage.TryParseFileName(image, Path.GetFileName(image).Substring(33), out string urlID,
                 out _, out string swID, out _, out var type));
             Assert.Equal("192.168.0.10", urlID);

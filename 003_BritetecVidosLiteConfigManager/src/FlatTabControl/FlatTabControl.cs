@@ -1341,7 +1341,8 @@ namespace FlatTabControl
       else
       {
         bool flag = false;
-        if (this.Handle == IntPtr.Zero)
+        // Outside Windows (Mono) there is no native up-down child to look for.
+        if (this.Handle == IntPtr.Zero || Environment.OSVersion.Platform != PlatformID.Win32NT)
           return;
         IntPtr window1 = Win32.GetWindow(this.Handle, 5);
         while (window1 != IntPtr.Zero)

@@ -839,7 +839,8 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices
         Sirt = 0x02008114,
         StarDome_Ip_Camera_HD = 0x02008115,
         StorageSystem = 0x0300800B,
-        Storage_Any = 0x0300800C,
+        // The iSCSI storage types add their id and subfamily << 8 (Resources/Iscsi/TypeCollection), so the low 16 bits stay free.
+        Storage_Any = 0x03010000,
         TEST_UNIT_ANALOG = 0x02008116,
         TEST_UNIT_APPLICATION = 0x02008117,
         TEST_UNIT_PLATFORM = 0x02008118,

@@ -419,7 +419,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
                 m_windowUpdateLocked = 0;
 
             if ( lastUnlock ) {
-				LockWindowUpdate(IntPtr.Zero);
+				try { LockWindowUpdate(IntPtr.Zero); }
+				catch { Logger.Log( "Info", "UnLockWindowUpdate Failed" ); }
 			}
 		}
 

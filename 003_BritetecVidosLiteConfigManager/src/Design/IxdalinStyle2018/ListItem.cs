@@ -214,6 +214,12 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
         public override string Text { get; set; }
 
+        // Mono takes the window caption from Text and fails on null; items without text get an empty caption.
+        protected override CreateParams CreateParams
+        {
+            get { CreateParams cp = base.CreateParams; cp.Caption = cp.Caption ?? ""; return cp; }
+        }
+
 
         public ListViewItemStyle.ItemTypeEnum ItemType => m_style.ItemType;
 

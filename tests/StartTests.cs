@@ -38,7 +38,11 @@ namespace ConfigManager.Tests
 
         private string AppConfigValue(string element)
         {
-            return XDocument.Load(Path.Combine(m_conf, "AppConfig.xml")).Descendants(element).Select(e => e.Value).FirstOrDefault();
+            // The program writes its config files encrypted; they are read back through its own reader.
+            Britetec.SystemData.SystemDataFileClient file = new Britetec.SystemData.SystemDataFileClient(Path.Combine(m_conf, "AppConfig.xml"), new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion), true);
+            string value = file.GetElementAsNode("//" + element)?.InnerText;
+            file.Disconnect();
+            return value;
         }
 
         [Fact]
@@ -53,10 +57,12 @@ namespace ConfigManager.Tests
                 MethodInfo main = typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main");
                 main.Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } });
             });
+            // A start that hangs must not keep the test run alive.
+            ui.IsBackground = true;
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
 
-            DateTime end = DateTime.Now.AddSeconds(90);
+            DateTime end = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < end && ui.IsAlive && shown == null)
             {
                 ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
@@ -84,7 +90,7 @@ namespace ConfigManager.Tests
                     form.BeginInvoke(new Action(form.Close));
                 }
             }
-            Assert.True(ui.Join(TimeSpan.FromSeconds(60)), "Main did not return after the window was closed");
+            Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
             Assert.True(shown != null, "no main window: " + failure);
 
             Assert.False(shown.KilledInConstructor);
@@ -138,6 +144,8 @@ namespace ConfigManager.Tests
 
             // The user's copy is kept at the next start.
             Config.SetInt32Value(Config.ConfigFile.AppConfig, "/config/ConfigManager/Security/Encryption", (int)CMSecurity.EncryptionEn.Required);
+            // Config writes a second after a change and Shutdown drops what is not yet written; the program flushes first.
+            Config.Flush(Config.ConfigFile.AppConfig, true);
             Config.Shutdown();
             Assert.True(Config.Init());
             Assert.Equal("2", AppConfigValue("Encryption"));

@@ -104,6 +104,8 @@ namespace Britetec.VidosLite.ConfigManager
             Config.OpenConfigFile(Config.ConfigFile.System);
             LastPID = Config.GetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, 0);
             Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, Process.GetCurrentProcess().Id);
+            // Written at once (Config writes a second later otherwise), so a crash during the start is seen.
+            Config.Flush(Config.ConfigFile.AppConfig, true);
             SystemDataFileClient.OnPasswordRequest = RequestPassword;
 
             ColorScheme.Init(ColorSchemeEn.CM);
@@ -196,7 +198,8 @@ namespace Britetec.VidosLite.ConfigManager
             DeviceManager.Shutdown = true;
 
             SnapshotListDialog.CloseSnapshotListDialog();
-            DevSysMonitorDialog.CloseDevSysMonitorDialog();
+            if (DevSysMonitorDialog.Instance != null)
+                DevSysMonitorDialog.CloseDevSysMonitorDialog();
             OutputDialog.CloseOutputDialog();
             OnvifRequestDialog.CloseOnvifRequestDialog();
             DbgDialog.CloseDbgDialog();
@@ -209,6 +212,8 @@ namespace Britetec.VidosLite.ConfigManager
 
             LogCheck.Check(LogCheck.CheckType.Shutdown);
             Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, 0);
+            // Config.Shutdown drops what is not yet written.
+            Config.Flush(Config.ConfigFile.AppConfig, true);
             Config.Shutdown();
         }
 
@@ -380,7 +385,9 @@ namespace Britetec.VidosLite.ConfigManager
         {
             if (m_gridView != null)
                 CloseGridView();
-            m_shownViews.Add(view);
+            // A device view's selection reaches its settings pages from the first time it is shown.
+            if (m_shownViews.Add(view) && view.IConfigView is IDeviceConfigView configView)
+                view.selectedTargetChanged += configView.SelectedTargetsChanged;
             MainNavigation.Select(view.Resource, true);
             continueAction?.Invoke(view);
         }

@@ -465,6 +465,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
 		protected override void PrepareToRemoveTabPages() {
 			base.PrepareToRemoveTabPages();
 
+			// A page that holds the active control hands it to the tab control first (Mono fails on the removed page).
+			ContainerControl container = m_formsControl.GetContainerControl() as ContainerControl;
+			if (container != null && container.ActiveControl != m_formsControl && m_formsControl.Contains(container.ActiveControl))
+				container.ActiveControl = m_formsControl;
+
 			foreach (TabPage tabPage in m_formsControl.TabPages)
 			{
 				LogicDynTabPage dtp = (LogicDynTabPage)tabPage.Tag;

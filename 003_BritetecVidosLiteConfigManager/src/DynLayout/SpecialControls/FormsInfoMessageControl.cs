@@ -245,10 +245,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             Size size = base.GetPreferredSize(proposedSize);
 
-            // A window DC is used for measuring text and must be released below, after the
-            // Graphics that wraps it is disposed.
-            IntPtr hDC = FlatTabControl.Win32.GetWindowDC(Handle);
-            using (Graphics g = Graphics.FromHdc(hDC))
+            // The control's own Graphics measures the text (a user32 window DC is not there under Mono).
+            using (Graphics g = CreateGraphics())
             {
                 SizeF headerSize = SizeF.Empty;
                 SizeF contenSize = SizeF.Empty;
@@ -284,7 +282,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 ButtonTop = (int)Math.Floor(y);
             }
-            FlatTabControl.Win32.ReleaseDC(Handle, hDC);
 
             return size;
         }

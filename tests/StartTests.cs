@@ -45,6 +45,11 @@ namespace ConfigManager.Tests
             return value;
         }
 
+        private static string Texts(Control control)
+        {
+            return string.Join(" ", control.Controls.Cast<Control>().Select(c => c.Text + " " + Texts(c)));
+        }
+
         [Fact]
         public void Main_OpensWindowWithNavigation_AndClosesCleanly()
         {
@@ -86,7 +91,7 @@ namespace ConfigManager.Tests
                 // it lets Main return.
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    failure += form.Text + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + "\n";
+                    failure += form.Text + ": " + Texts(form) + "\n";
                     form.BeginInvoke(new Action(form.Close));
                 }
             }

@@ -24,6 +24,8 @@ namespace ConfigManager.Tests
         public SystemConfigTests()
         {
             Directory.CreateDirectory(m_dir);
+            // The file client asks the start's command-line options (external devices mode); here they are the defaults, as after a plain start.
+            typeof(Britetec.VidosLite.ConfigManager.CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new Britetec.VidosLite.ConfigManager.CommandLineOptions());
         }
 
         public void Dispose()

@@ -135,7 +135,9 @@ namespace Britetec.VidosLite.ConfigManager
 
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading device descriptions"));
             ConfigXmlCollectionFactory.Instance.LoadAll();
-            DynLayout.DynControlCollection.LoadControls();
+            // The page controls are registered once per process; a host may have done it already.
+            if (DynLayout.DynControlCollection.Control.Count == 0)
+                DynLayout.DynControlCollection.LoadControls();
 
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Opening the database"));
             SystemConfigCollection.ReplaceRootServerAndConnect(false);

@@ -104,6 +104,8 @@ namespace Britetec.VidosLite.ConfigManager
             Config.OpenConfigFile(Config.ConfigFile.System);
             LastPID = Config.GetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, 0);
             Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, Process.GetCurrentProcess().Id);
+            // Written at once (Config writes a second later otherwise), so a crash during the start is seen.
+            Config.Flush(Config.ConfigFile.AppConfig, true);
             SystemDataFileClient.OnPasswordRequest = RequestPassword;
 
             ColorScheme.Init(ColorSchemeEn.CM);
@@ -133,7 +135,9 @@ namespace Britetec.VidosLite.ConfigManager
 
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading device descriptions"));
             ConfigXmlCollectionFactory.Instance.LoadAll();
-            DynLayout.DynControlCollection.LoadControls();
+            // The page controls are registered once per process; a host may have done it already.
+            if (DynLayout.DynControlCollection.Control.Count == 0)
+                DynLayout.DynControlCollection.LoadControls();
 
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Opening the database"));
             SystemConfigCollection.ReplaceRootServerAndConnect(false);
@@ -196,7 +200,8 @@ namespace Britetec.VidosLite.ConfigManager
             DeviceManager.Shutdown = true;
 
             SnapshotListDialog.CloseSnapshotListDialog();
-            DevSysMonitorDialog.CloseDevSysMonitorDialog();
+            if (DevSysMonitorDialog.Instance != null)
+                DevSysMonitorDialog.CloseDevSysMonitorDialog();
             OutputDialog.CloseOutputDialog();
             OnvifRequestDialog.CloseOnvifRequestDialog();
             DbgDialog.CloseDbgDialog();
@@ -209,6 +214,8 @@ namespace Britetec.VidosLite.ConfigManager
 
             LogCheck.Check(LogCheck.CheckType.Shutdown);
             Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, 0);
+            // Config.Shutdown drops what is not yet written.
+            Config.Flush(Config.ConfigFile.AppConfig, true);
             Config.Shutdown();
         }
 
@@ -380,7 +387,9 @@ namespace Britetec.VidosLite.ConfigManager
         {
             if (m_gridView != null)
                 CloseGridView();
-            m_shownViews.Add(view);
+            // A device view's selection reaches its settings pages from the first time it is shown.
+            if (m_shownViews.Add(view) && view.IConfigView is IDeviceConfigView configView)
+                view.selectedTargetChanged += configView.SelectedTargetsChanged;
             MainNavigation.Select(view.Resource, true);
             continueAction?.Invoke(view);
         }

@@ -44,6 +44,10 @@ namespace ConfigManager.Tests
 
         static DevicesTests()
         {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
             DeviceManager.Init(Sync);
             CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
         }
@@ -58,6 +62,12 @@ namespace ConfigManager.Tests
         {
             using (var standIn = StartStandIn())
             {
+                // The unicast ONVIF scan reads the device view's IP filters through the main view, as in the program;
+                // the control would install a WinForms context that no message loop runs, so the test's own stays.
+                var context = System.Threading.SynchronizationContext.Current;
+                var previous = Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource;
+                var mainView = new Britetec.VidosLite.ConfigManager.Controls.MainViewResource();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
                 NetworkScanRcpPlusDevices.Port = standIn.ScanPort;
                 var list = new OnvifDiscoveryUnicast.ScanList();
                 list.Add(BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes().Reverse().ToArray(), 0));
@@ -83,6 +93,8 @@ namespace ConfigManager.Tests
                 {
                     NetworkScanRcpPlusDevices.networkScanDone -= handler;
                     OnvifDiscoveryUnicast.Instance.ExtendedScanList = null;
+                    Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
+                    mainView.Dispose();
                 }
             }
         }

@@ -31,6 +31,10 @@ namespace ConfigManager.Tests
 
         static DynLayoutTests()
         {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
             DeviceManager.Init(Sync);
             CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
             if (DynControlCollection.Control.Count == 0)
@@ -60,6 +64,8 @@ namespace ConfigManager.Tests
                 var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
                 var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), general, configXml.ConfigXmlPageGroups, Sync);
                 page.CreatePage();
+                // A page starts frozen and loads nothing until it is activated (LogicDynTabPage.Activate).
+                page.Freeze(false);
                 await Run(page.LoadValues);
                 IDynControl unitName = page.GetControlByCID("/general/ident/UnitName");
                 Assert.Equal("FakeCam", unitName.ValueString);

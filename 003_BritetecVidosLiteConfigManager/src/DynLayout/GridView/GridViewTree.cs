@@ -148,6 +148,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 line.ResourceView = new LineResourceView(m_resourceView.Resource, m_resourceView.CurrentISystemConfig, new IoTarget(device));
                 line.Page = new WebDynTabPage(new LogicDynTabControl(line.ResourceView, null), CurrentPage, CurrentPage.Parent?.ConfigXmlPageGroups, m_sync);
                 line.Page.CreatePage();
+                line.Page.Freeze(false);
                 line.Columns = m_columns.Select(c => line.Page.GetControlByCID(c.AbsoluteCID)).ToArray();
                 line.m_indexTab = CurrentPage.ConfigXmlGroups.Select(g => line.Page.GetControlByCID(g.AbsoluteCID)).OfType<IDynIndex>().FirstOrDefault();
                 lock (m_lines)

@@ -223,7 +223,7 @@ namespace Britetec.RcpPlus
         ISCSI_DISCOVERY = 0xF0A80C30,
         KBD_CONFIG_CAMERA_SUCCESS_CMD = 0xF0A90C31,
         KBD_CONFIG_SALVO_CMD = 0xF0AA0C31,
-        LED_DISPLAY = 0xF0AB0C30,
+        LED_DISPLAY = 0xF0AB0131,
         LineReplaced = 0xF0AC0C30,
         LoadedViprocConfig = 0x0A3D0830,
         MaxBitsPerSecondSessions = 0xF0AD0C30,

@@ -679,7 +679,8 @@ namespace Britetec.VidosLite.ConfigManager.Net
         private void AppendHeader(StringBuilder sb, String name, string value)
         {
             sb.AppendFormat("{0}: ", name);
-            sb.AppendLine(value);
+            // HTTP ends header lines with CR LF, also where the platform's new line is LF alone (Mono).
+            sb.Append(value).Append("\r\n");
         }
 
         private bool CheckCert(HttpRequestMessage req)

@@ -669,7 +669,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         None = Unreachable,
         Disconnected = Unreachable,
         Active = Online,
-        Idle = Online,
+        Idle = Authenticated,
         Authorization = 0x04
     }
 

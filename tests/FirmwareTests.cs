@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using Britetec.RcpPlus;
+using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using Xunit;
+using StandIn = DeviceStandIn.Device;
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// Firmware upload and the maintenance actions that go to the device, against the device stand-in on 127.0.0.1.
+    /// </summary>
+    public class FirmwareTests
+    {
+        private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
+
+        static FirmwareTests()
+        {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
+            DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+        }
+
+        private static async Task<RcppDevice> Connect(StandIn standIn)
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+            await device.Connect();
+            return device;
+        }
+
+        /// <summary>What the stand-in holds for a value, read over its own RCP+ connection.</summary>
+        private static Task<byte[]> ReadStandIn(StandIn standIn, OpCode opCode, ushort num)
+        {
+            var client = new RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new NetworkCredential("service", "pw"));
+            var tcs = new TaskCompletionSource<byte[]>();
+            client.sendRequest(5000, opCode, 0, num, (o, hdr, payload) =>
+            {
+                var bytes = new byte[payload.available()];
+                payload.read(bytes, 0, bytes.Length);
+                tcs.TrySetResult(hdr.status == 0 ? bytes : null);
+            }, null);
+            return tcs.Task;
+        }
+
+        [Fact]
+        public async Task AFirmwareFileIsUploadedToTheDeviceWhichThenReboots()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "fw_7_10_0076.fw");
+            var content = new byte[4096];
+            new byte[] { 0x00, 0x00, 0x07, 0x10 }.CopyTo(content, 12);
+            File.WriteAllBytes(file, content);
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                IFirmwareUpdate update = device.FirmwareUpdate;
+                var states = new System.Collections.Concurrent.ConcurrentQueue<FirmwareUpdateState>();
+                var booting = new TaskCompletionSource<FirmwareUpdateState>();
+                update.stateChanged += (u, old, state) =>
+                {
+                    states.Enqueue(state);
+                    if (state >= FirmwareUpdateState.Booting)
+                        booting.TrySetResult(state);
+                };
+                // As the upload dialog's Start hands the chosen files to the update queue, which inits and starts each device's update.
+                update.Init(new FirmwareHelper(new[] { file }), false);
+                update.StartUpdate();
+                // The file goes to the device over HTTP (upload.htm through the RCP+ tunnel); once it is taken the device reboots.
+                Assert.True(await Task.WhenAny(booting.Task, Task.Delay(30000)) == booting.Task, "states: " + string.Join(", ", states) + "; " + update.StateMessage);
+                Assert.Equal(new[] { FirmwareUpdateState.Queued, FirmwareUpdateState.Running, FirmwareUpdateState.Booting }, states.ToArray());
+                Assert.Equal(new Version(7, 10, 76), update.CurrentUpload);
+                Assert.Contains(":00000710<", standIn.ScanXml());
+                device.Dispose();
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public async Task BlinkLedAndRestartGoToTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                Assert.Equal(DeviceStatus.Authenticated, device.Status);
+                DeviceTools.BlinkPowerLed(new IDevice[] { device });
+                DeviceTools.ResetDevice(new IDevice[] { device });
+                await Task.Delay(1000);
+                Assert.Equal(new byte[] { 1 }, await ReadStandIn(standIn, (OpCode)((uint)OpCode.LED_DISPLAY & ~1u), 0));
+                Assert.Equal(new byte[] { 1 }, await ReadStandIn(standIn, (OpCode)0x08110030, 0));
+                device.Dispose();
+            }
+        }
+    }
+}

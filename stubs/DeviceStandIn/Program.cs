@@ -6,7 +6,8 @@
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
 // Scan (UDP): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
-// header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..
+// header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
+// /rtc_image_xml (the settings image: every stored value as hex)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
 // The values live in the data file beside the program (device.txt), so two stand-ins can differ.
@@ -386,6 +387,10 @@ namespace DeviceStandIn
                     }
                 case "/rcp.xml":
                     return (200, "text/xml", Encoding.UTF8.GetBytes(RcpXml(query)));
+                case "/rtc_image_xml":
+                    lock (m_values)
+                        return (200, "text/xml", Encoding.UTF8.GetBytes("<rtc>" + string.Concat(m_values.Select(kv =>
+                            $"<value key=\"{kv.Key:x8}\">{string.Concat(kv.Value.Select(b => b.ToString("x2")))}</value>")) + "</rtc>"));
                 default:
                     return (404, "text/plain", new byte[0]);
             }

@@ -679,7 +679,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
         private void AppendHeader(StringBuilder sb, String name, string value)
         {
             sb.AppendFormat("{0}: ", name);
-            sb.AppendLine(value);
+            sb.Append(value).Append("\r\n");
         }
 
         private bool CheckCert(HttpRequestMessage req)

@@ -78,7 +78,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                             aes.Key = SystemDataFileClient.GetKey(new SecureString());
                             aes.IV = iv;
                             using (var decryptor = aes.CreateDecryptor())
-                            using (var plain = new CryptoStream(file, decryptor, CryptoStreamMode.Read))
+                            // The text was serialized to a string (declared utf-16) and written as UTF-8, so it is read as text.
+                            using (var plain = new StreamReader(new CryptoStream(file, decryptor, CryptoStreamMode.Read)))
                                 result = (T)new XmlSerializer(typeof(T)).Deserialize(plain);
                         }
                     }

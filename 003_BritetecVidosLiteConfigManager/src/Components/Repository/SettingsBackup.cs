@@ -11,7 +11,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 {
     /// <summary>
     /// Reads the current value of every setting on the device's configuration pages (the
-    /// elements with a device command), page by page, into a SettingsSnap keyed by absolute CID.
+    /// elements with a device value id or command), page by page, into a SettingsSnap keyed by absolute CID.
     /// With a directory the snapshot is saved there as FileName.
     /// </summary>
     public class SettingsBackup
@@ -84,7 +84,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
         {
             ct.ThrowIfCancellationRequested();
             string cmd;
-            if (node.TryGetAttribute("cmd", out cmd) && !string.IsNullOrEmpty(cmd) && !settings.ContainsKey(node.AbsoluteCID))
+            // A value control names its device value by its id (e.g. "rcpp:00241430n0"), a value collection by "cmd".
+            if ((node.TryGetAttribute("cmd", out cmd) || (node.ID ?? "").Contains(":") && (cmd = node.ID) != null)
+                && !string.IsNullOrEmpty(cmd) && !settings.ContainsKey(node.AbsoluteCID))
             {
                 var value = await ReadValue(cmd, ct);
                 if (value != null)

@@ -1630,7 +1630,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 m_windowUpdateLocked = 0;
             }
 
-            if (last)
+            if (last && Type.GetType("Mono.Runtime") == null) // Mono has no user32 LockWindowUpdate
             {
                 LockWindowUpdate(IntPtr.Zero);
             }

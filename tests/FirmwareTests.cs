@@ -52,7 +52,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task AFirmwareFileIsUploadedToTheDeviceWhichThenReboots()
+        public async Task AFirmwareFileIsUploadedToTheDeviceWhichRebootsAndIsDone()
         {
             string file = Path.Combine(Path.GetTempPath(), "fw_7_10_0076.fw");
             var content = new byte[4096];
@@ -63,19 +63,20 @@ namespace ConfigManager.Tests
                 var device = await Connect(standIn);
                 IFirmwareUpdate update = device.FirmwareUpdate;
                 var states = new System.Collections.Concurrent.ConcurrentQueue<FirmwareUpdateState>();
-                var booting = new TaskCompletionSource<FirmwareUpdateState>();
+                var done = new TaskCompletionSource<FirmwareUpdateState>();
                 update.stateChanged += (u, old, state) =>
                 {
                     states.Enqueue(state);
-                    if (state >= FirmwareUpdateState.Booting)
-                        booting.TrySetResult(state);
+                    if (state >= FirmwareUpdateState.Done)
+                        done.TrySetResult(state);
                 };
                 // As the upload dialog's Start hands the chosen files to the update queue, which inits and starts each device's update.
                 update.Init(new FirmwareHelper(new[] { file }), false);
                 update.StartUpdate();
-                // The file goes to the device over HTTP (upload.htm through the RCP+ tunnel); once it is taken the device reboots.
-                Assert.True(await Task.WhenAny(booting.Task, Task.Delay(30000)) == booting.Task, "states: " + string.Join(", ", states) + "; " + update.StateMessage);
-                Assert.Equal(new[] { FirmwareUpdateState.Queued, FirmwareUpdateState.Running, FirmwareUpdateState.Booting }, states.ToArray());
+                // The file goes to the device over HTTP (upload.htm through the RCP+ tunnel); once it is taken the device reboots,
+                // and when it is up again (the boot state is polled every 10 s) the update is done.
+                Assert.True(await Task.WhenAny(done.Task, Task.Delay(30000)) == done.Task, "states: " + string.Join(", ", states) + "; " + update.StateMessage);
+                Assert.Equal(new[] { FirmwareUpdateState.Queued, FirmwareUpdateState.Running, FirmwareUpdateState.Booting, FirmwareUpdateState.Done }, states.ToArray());
                 Assert.Equal(new Version(7, 10, 76), update.CurrentUpload);
                 Assert.Contains(":00000710<", standIn.ScanXml());
                 device.Dispose();

@@ -181,10 +181,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             if (m_shutdown)
                 return;
-            // While a firmware update is between backup and finish, the device is not queried and
+            // While a firmware update is between backup and the reboot, the device is not queried and
             // the event is raised at once.
             if (FirmwareUpdate.State >= FirmwareUpdateState.BackupFirmware &&
-                FirmwareUpdate.State < FirmwareUpdateState.Finished)
+                FirmwareUpdate.State < FirmwareUpdateState.WaitingForReboot)
             {
                 SendInitialValuesReceivedEvent();
                 return;

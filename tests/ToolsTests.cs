@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Britetec.VidosLite;
+using Britetec.VidosLite.ConfigManager;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using Xunit;
+using StandIn = DeviceStandIn.Device;
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The expert tools: the device console and the app config console (SystemConsole), and the
+    /// remote-control commands on the running main window. The conf folder is a temporary one.
+    /// </summary>
+    public class ToolsTests : IDisposable
+    {
+        private readonly string m_conf = Path.Combine(Path.GetTempPath(), "cm-tools-" + Guid.NewGuid().ToString("N"));
+
+        public ToolsTests()
+        {
+            Directory.CreateDirectory(m_conf);
+            Config.RedirectConfPath(m_conf, "");
+        }
+
+        public void Dispose()
+        {
+            Config.Shutdown();
+            Config.RedirectConfPath("", "");
+            Directory.Delete(m_conf, true);
+        }
+
+        /// <summary>Types the command into the console and presses Enter, then shows what the console printed until it holds the text.</summary>
+        private static string Enter(SystemConsole console, string command, string until)
+        {
+            TextBox input = (TextBox)typeof(SystemConsole).GetField("m_textBoxInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(console);
+            RichTextBox output = (RichTextBox)typeof(SystemConsole).GetField("m_richTextBoxOutput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(console);
+            input.Text = command;
+            typeof(SystemConsole).GetMethod("m_textBoxInput_KeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(console, new object[] { input, new KeyEventArgs(Keys.Return) });
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (DateTime.Now < end && !output.Text.Contains(until))
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return output.Text;
+        }
+
+        [Fact]
+        public async Task DeviceConsoleShowsTheDevicesAnswerToAnRcppCommand()
+        {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
+            DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                await device.Connect();
+                using (var console = new SystemConsole())
+                {
+                    console.CreateControl();
+                    console.Device = device;
+                    string shown = Enter(console, "rcpp:00241430n0", "received:");
+                    Assert.Contains($"127.0.0.1:{standIn.RcpPort}. rcpp:00241430n0 received: FakeCam", shown);
+                }
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AppConfigConsoleWritesAValueAndReadsItBack()
+        {
+            // The start opens the user's AppConfig (here in the temporary conf folder).
+            Config.Init();
+            Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
+            using (var console = new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig })
+            {
+                console.CreateControl();
+                Enter(console, "xpath:/config/ConfigManager/ToolsTest Entrance hall", "");
+                Assert.Equal("Entrance hall", Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/ToolsTest", ""));
+                string shown = Enter(console, "xpath:/config/ConfigManager/ToolsTest", "received:");
+                Assert.Contains("xpath:/config/ConfigManager/ToolsTest received: Entrance hall", shown);
+            }
+        }
+
+        [Fact]
+        public void ARemoteControlCommandSwitchesThePageOfTheRunningMainWindow()
+        {
+            ConfigManagerMainWindow shown = null;
+            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < end && ui.IsAlive && shown == null)
+            {
+                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
+                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                    shown = window;
+                Thread.Sleep(200);
+            }
+            Assert.NotNull(shown);
+            CM_Resource page = CM_Resource.All;
+            try
+            {
+                shown.Invoke(new Action(() => RemoteControl.Instance.ParseCommands("SelectResource:Devices", true)));
+                shown.Invoke(new Action(() =>
+                {
+                    page = GlobalState.Instance.MainViewResource.GetSelectedResource();
+                }));
+            }
+            finally
+            {
+                shown.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
+            }
+            Assert.Equal(CM_Resource.Devices, page);
+        }
+    }
+}

@@ -78,6 +78,7 @@ namespace ConfigManager.Tests
                 try
                 {
                     NetworkScanRcpPlusDevices.Scan();
+                    Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(30000)));
                     var devices = await done.Task;
                     IDevice device = devices.Single(d => d.URL.ID == "127.0.0.1:" + standIn.RcpPort);
                     Assert.IsType<RcppDevice>(device);

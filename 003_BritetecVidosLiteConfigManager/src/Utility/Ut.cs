@@ -39,12 +39,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
         /// <summary>
         /// Reads length hex digits from start, or all to the end when length is 0:
-        /// ("rcpp:0D450C30n0", 5, 8) gives 0x0D450C30. Throws on anything that is not hex.
+        /// ("rcpp:0D450C30n0", 5, 8) gives 0x0D450C30. No digits (the empty hardware version of a
+        /// device not yet read) give 0. Throws on anything that is not hex.
         /// </summary>
         public static uint ParseAsciiHex(string val, int start = 0, int length = 0)
         {
             string digits = length == 0 ? val.Substring(start) : val.Substring(start, length);
-            return uint.Parse(digits, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
+            return digits.Length == 0 ? 0 : uint.Parse(digits, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -373,17 +373,26 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         /// <summary>
         /// The database changed at xpath: the collections below it are rebuilt, then listeners
-        /// learn of the change.
+        /// learn of the change. Writes come from several threads (each DeviceCreator writes from
+        /// the pool): the rebuild holds the database's lock, so the last one sees every write.
         /// </summary>
         protected void OnDBChanged(string xpath, object val)
         {
             var changed = ChangedCollections(xpath);
             if (m_dbIsOpen)
             {
-                if (changed.ContainsKey(SCNodeType.devices))
-                    RestoreDeviceUrls();
-                foreach (var type in changed.Keys)
-                    FetchCollection(type);
+                m_safetyLock.EnterWriteLock();
+                try
+                {
+                    if (changed.ContainsKey(SCNodeType.devices))
+                        RestoreDeviceUrls();
+                    foreach (var type in changed.Keys)
+                        FetchCollection(type);
+                }
+                finally
+                {
+                    m_safetyLock.ExitWriteLock();
+                }
             }
 
             SendDBChangedEvent(SCDBChangedEventArgs.ActionEn.Changed, xpath);

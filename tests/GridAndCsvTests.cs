@@ -3,19 +3,33 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Linq;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 #if DYNLAYOUT_IN_BUILD
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using StandIn = DeviceStandIn.Device;
 #endif
 
 namespace ConfigManager.Tests
 {
     /// <summary>
-    /// The import of devices from a CSV file into the file database.
+    /// The Table View (grid of a page's settings, one row per device, exported to CSV) against the
+    /// device stand-in, and the import of devices from a CSV file into the file database.
     /// </summary>
     public class GridAndCsvTests
     {
@@ -29,6 +43,27 @@ namespace ConfigManager.Tests
                 DeviceTypes.Init();
             }
             DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+            if (DynControlCollection.Control.Count == 0)
+            {
+                DynControlCollection.LoadControls();
+            }
+            ConfigXmlCollectionFactory.Instance.LoadAll();
+        }
+
+        /// <summary>
+        /// The device tree the grid view is laid over (in the program: the devices view of the main window).
+        /// </summary>
+        private class DeviceTreeView : ResourceView, IFormsResourceView
+        {
+            public override CM_Resource Resource => CM_Resource.Devices;
+            public IFormsConfigView FormsConfigView => null;
+            public UserControl FormsControl { get; } = new UserControl();
+            public DBTreeListView Tree { get; } = new DBTreeListView(false);
+            public FilterControl FilterControl => null;
+            public bool FilterOverTree { set { } }
+            public void ShowDeviceAllocationEditor() { }
+            public void Filter() { }
         }
 
         private static void RunOnUiThread(Action action)
@@ -47,7 +82,7 @@ namespace ConfigManager.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
+            Assert.True(thread.Join(60000), "The UI thread did not finish");
             if (error != null)
             {
                 ExceptionDispatchInfo.Capture(error).Throw();
@@ -61,6 +96,49 @@ namespace ConfigManager.Tests
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
+            }
+        }
+
+        [Fact]
+        public async Task TheGridOfThePageIsExportedWithTheUnitNameOfTheDevice()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "grid_" + Guid.NewGuid().ToString("N") + ".csv");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                // Connected before any window exists: a control made on this thread would take its continuations.
+                Task connect = device.Connect();
+                Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(20000)));
+                await connect;
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        var view = new DeviceTreeView();
+                        GridView grid = GridView.Create(view);
+                        view.Tree.AddNode(null, new DBTreeListViewNode(device));
+                        bool loaded = false;
+                        var tree = (GridViewTree)typeof(GridView).GetField("m_treeView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
+                        tree.lineLoaded += l => loaded = true;
+                        var targets = new IoTarget(device);
+                        ConfigXml config = grid.GetConfigXmlSuperSet(targets);
+                        grid.SetExternalConfig(targets, config, config.ConfigXmlPages.Single(p => p.Name == "General"), null, null);
+                        Pump(20000, () => loaded);
+                        Assert.True(loaded, "The row of the device was not loaded");
+                        grid.ExportData(file, Encoding.UTF8, ";", ".");
+                    });
+                    string[] lines = File.ReadAllLines(file);
+                    Assert.Equal(2, lines.Length);
+                    string[] header = lines[0].Split(';');
+                    string[] row = lines[1].Split(';');
+                    Assert.Equal("127.0.0.1:" + standIn.RcpPort, row[0]);
+                    Assert.Equal("FakeCam", row[Array.IndexOf(header, "Device name")]);
+                }
+                finally
+                {
+                    File.Delete(file);
+                    device.Dispose();
+                }
             }
         }
 

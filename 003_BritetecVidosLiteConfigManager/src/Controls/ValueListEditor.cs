@@ -31,9 +31,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         /// </summary>
         private bool m_init = false;
 
-        private Color[] s_colors = null;
+        private static Color[] s_colors = null;
 
-        private Color[] Colors
+        internal static Color[] Colors
             {
             get
                 {

@@ -33,20 +33,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// <summary>Old and new value of a group whose profiles were changed.</summary>
         public event Action<int, int> updateProfile;
 
-        private static readonly Color[] s_colors = new Color[]
-        {
-            Color.FromArgb(249, 203, 109),
-            Color.FromArgb( 36,  71, 127),
-            Color.FromArgb( 61, 175,  61),
-            Color.FromArgb(222, 113, 218),
-            Color.FromArgb(104, 224, 222),
-            Color.FromArgb(211, 108,  91),
-            Color.FromArgb(127, 103, 187),
-            Color.FromArgb(194, 241,  15),
-            Color.FromArgb( 46, 137, 230),
-            Color.FromArgb(188, 207, 188)
-        };
-
         private static int s_rowHeight = WinUtil.REM(2);
 
         private readonly List<ProfileGroup> m_groups = new List<ProfileGroup>();
@@ -142,7 +128,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Color color;
             if (!m_colorCache.TryGetValue(value, out color))
             {
-                color = s_colors[m_colorCache.Count % s_colors.Length];
+                color = ValueListEditor.Colors[m_colorCache.Count % ValueListEditor.Colors.Length];
                 m_colorCache.Add(value, color);
             }
             return color;

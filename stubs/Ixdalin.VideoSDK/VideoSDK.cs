@@ -1,5 +1,9 @@
 // Stand-in for the video SDK's core types (namespace Ixdalin.VideoSDK): data streams and the VCA configuration buffer.
 using System;
+using System.Reflection;
+
+// The program reads the SDK's file version to tell that the SDK is there (Config.GetVsdkVersion).
+[assembly: AssemblyFileVersion("1.0.0.0")]
 
 namespace Ixdalin.VideoSDK
 {

@@ -2332,7 +2332,9 @@ namespace Britetec.VidosLite
             }
             catch
             {
-                return "0.00.00.00";
+                // Not registered as a COM server (no Windows registry under Mono): the video SDK is then the
+                // assembly the program references, whose file is checked below as the registered one would be.
+                regObject = typeof(Ixdalin.VideoSDK.AxCameoLib.AxCameo).Assembly.Location;
             }
 
             try

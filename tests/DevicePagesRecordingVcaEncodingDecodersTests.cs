@@ -1,0 +1,161 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Xunit;
+#if DYNLAYOUT_IN_BUILD
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using StandIn = DeviceStandIn.Device;
+#endif
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The device pages of recording (J39), VCA (J40), image and encoding (J41) and decoders and monitor walls (J42),
+    /// built from conf/DeviceConfig/pages/*.xml against the device stand-in.
+    /// </summary>
+    public class DevicePagesRecordingVcaEncodingDecodersTests
+    {
+#if DYNLAYOUT_IN_BUILD
+        private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
+
+        static DevicePagesRecordingVcaEncodingDecodersTests()
+        {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
+            DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+            if (DynControlCollection.Control.Count == 0)
+            {
+                DynControlCollection.LoadControls();
+            }
+            ConfigXmlCollectionFactory.Instance.LoadAll();
+        }
+
+        private static void RunOnUiThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(90000), "The UI thread did not finish");
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        private static void Pump(int milliseconds, Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds && !done())
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>Builds the page with that absolute CID for the device as the main window does and waits for its values.</summary>
+        private static FormsDynTabPage OpenPage(RcppDevice device, string pageCid)
+        {
+            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+            ConfigXmlPage xmlPage = configXml.ConfigXmlPages.Single(p => p.AbsoluteCID == pageCid);
+            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+            var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), xmlPage, configXml.ConfigXmlPageGroups, new Size(1200, 900));
+            page.CreatePage();
+            // A page starts frozen and loads nothing until it is activated (LogicDynTabPage.Activate).
+            page.Freeze(false);
+            Load(page);
+            return page;
+        }
+
+        private static void Load(LogicDynTabPage page)
+        {
+            bool loaded = false;
+            page.LoadValues(p => loaded = true);
+            Pump(20000, () => loaded);
+        }
+
+        private static void Save(LogicDynTabPage page)
+        {
+            bool saved = false;
+            page.SaveValues(p => saved = true);
+            Pump(20000, () => saved);
+        }
+
+        /// <summary>The stand-in's values as a camera: device.txt, then camera.txt.</summary>
+        private static readonly string Camera = string.Join(",", new[] { "device.txt", "camera.txt" }.Select(f => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)));
+
+        /// <summary>Each named control of the group is on the page.</summary>
+        private static void AssertPlaced(LogicDynTabPage page, string group, params string[] cids)
+        {
+            foreach (string cid in cids)
+                Assert.True(page.GetControlByCID(group + cid) != null, group + cid + " is not on the page");
+        }
+
+        private static async Task<RcppDevice> Connect(StandIn standIn)
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+            // Connected before any window exists: a control made on this thread would take its continuations.
+            Task connect = device.Connect();
+            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(20000)));
+            await connect;
+            return device;
+        }
+
+        [Fact]
+        public async Task J42TheDecoderPageShowsTheExtendedConfigurationOfTheStandIn()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/decoders");
+                        // device.txt: write protection on (0), encryption off, USB on
+                        Assert.Equal("1", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
+                        Assert.Equal("0", page.GetControlByCID("/decoders/extconf/SSDEncryptionMode").ValueString);
+                        Assert.Equal("1", page.GetControlByCID("/decoders/extconf/USBMode").ValueString);
+                        AssertPlaced(page, "/decoders/monitorwall/", "MonitorSwapping", "TranscoderSetup", "KbdConfigSalvo", "CameraList");
+                        AssertPlaced(page, "/decoders/ipmatrix/", "IpMatrixDecoder", "IpMatrixCamera", "IpMatrixSalvo", "IpMatrixInitialization");
+                        AssertPlaced(page, "/decoders/banners/", "BannerBanners", "BannerSalvo", "BannerSalvoAssignment");
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+#endif
+    }
+}

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -14,6 +15,7 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -127,6 +129,131 @@ namespace ConfigManager.Tests
             Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(20000)));
             await connect;
             return device;
+        }
+
+        /// <summary>A UI thread's context that keeps what is posted to it until the thread runs it.</summary>
+        private class QueueContext : SynchronizationContext
+        {
+            private readonly System.Collections.Concurrent.ConcurrentQueue<Action> m_posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+            public override void Post(SendOrPostCallback d, object state) => m_posted.Enqueue(() => d(state));
+
+            public void Run()
+            {
+                while (m_posted.TryDequeue(out Action action))
+                    action();
+            }
+        }
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+        }
+
+        [Fact]
+        public async Task J39TheRecordingPageIsPlacedAndTheHolidayImportReadsAnIcsFile()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        AssertPlaced(page, "/recording/profiles/", "RecordingProfiles");
+                        AssertPlaced(page, "/recording/scheduler/", "RecordingScheduler");
+                        AssertPlaced(page, "/recording/targets/", "RecTargetPreference", "RecStatus", "RemoteVideoDevice", "StorageAccounts", "CameraList", "CameraLines");
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+
+            // The scheduler's holiday tab imports from a calendar file picked in its dialog.
+            string ics = Path.Combine(Path.GetTempPath(), "holidays_" + Guid.NewGuid().ToString("N") + ".ics");
+            int year = DateTime.Now.Year + 1;
+            File.WriteAllText(ics, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//test//EN\r\n"
+                + $"BEGIN:VEVENT\r\nUID:1\r\nDTSTART;VALUE=DATE:{year}0501\r\nDTEND;VALUE=DATE:{year}0502\r\nSUMMARY:Labour Day\r\nEND:VEVENT\r\n"
+                + $"BEGIN:VEVENT\r\nUID:2\r\nDTSTART;VALUE=DATE:{year}1225\r\nDTEND;VALUE=DATE:{year}1227\r\nSUMMARY:Christmas\r\nEND:VEVENT\r\n"
+                + "END:VCALENDAR\r\n");
+            try
+            {
+                RunOnUiThread(() =>
+                {
+                    // Mono's WinForms context posts to the thread that made the first control of the process (an
+                    // earlier test's), so this UI thread runs what the import posts itself, while it pumps.
+                    var form = new CalImportForm(0);
+                    form.Show();
+                    var context = new QueueContext();
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    Field<ComboBox>(form, "m_importSource").SelectedIndex = 1;
+                    Field<TextBox>(form, "m_filePath").Text = ics;
+                    typeof(CalImportForm).GetMethod("OnImportClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                    Pump(10000, () => { context.Run(); return form.Holidays.Count > 0; });
+                    Assert.True(form.Holidays.Count == 2, Field<Control>(form, "m_status").Text);
+                    Assert.Equal(new[] { "Labour Day", "Christmas" }, form.Holidays.Select(h => h.iCallSummary));
+                    Assert.Equal(new DateTime(year, 12, 25), form.Holidays[1].StartDate);
+                    Assert.Equal(TimeSpan.FromDays(2), form.Holidays[1].Duration);
+                    form.Close();
+                });
+            }
+            finally
+            {
+                File.Delete(ics);
+            }
+        }
+
+        [Fact]
+        public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
+        {
+            // The VCA controls are built only where the video SDK is found (else each is a "not supported" line).
+            Assert.True(Britetec.VidosLite.ConfigManager.Settings.Settings.MediaFeatureInstaled());
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/Main_Operation");
+                        Assert.IsType<Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VCA>(page.GetControlByCID("/Main_Operation/vca/Vca"));
+                        Assert.IsType<Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.VcaTamper>(page.GetControlByCID("/Main_Operation/vca/VcaTamper"));
+                        AssertPlaced(page, "/Main_Operation/vca/", "VcaProfiles", "VcaProfile", "VcaSod", "VcaPlugin", "VcaReferenceImage", "AudioAnalytics", "HumanTemperature");
+                        Assert.Equal(ControlState.Loaded, page.GetControlByCID("/Main_Operation/vca/VcaSod").State);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J41TheImageAndEncodingPageIsPlaced()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/encoding");
+                        AssertPlaced(page, "/encoding/streams/", "EncoderStreams", "EncoderProfile", "ProfileComboBox", "VideoInputFormat", "DynVideoInputFormat", "JpegStreamSetup");
+                        AssertPlaced(page, "/encoding/masks/", "PrivacyMasks", "VirtualMasks", "PolygonEditor", "RegionEditor");
+                        AssertPlaced(page, "/encoding/location/", "CameraLocation", "Positioning", "DisplayStamping");
+                        Assert.Equal(ControlState.Loaded, page.GetControlByCID("/encoding/streams/EncoderStreams").State);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
         }
 
         [Fact]

@@ -55,7 +55,9 @@ namespace DeviceStandIn
             var d = new Device();
             for (int i = 0; i + 1 < args.Length; i += 2)
                 d.m_options[args[i].TrimStart('-')] = args[i + 1];
-            d.Load(d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")));
+            // Several value files (comma-separated) load in turn, a later line replacing an earlier value (camera.txt after device.txt).
+            foreach (string file in d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Split(','))
+                d.Load(file);
 
             d.m_rcp = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("rcp-port", "0")));
             d.m_http = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("http-port", "0")));

@@ -6,6 +6,11 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DBControls;
+#if DEVICES_IN_BUILD
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+#endif
 using DevComponents.AdvTree;
 using Xunit;
 
@@ -143,5 +148,56 @@ namespace ConfigManager.Tests
                 }
             });
         }
+
+#if DEVICES_IN_BUILD
+        /// <summary>
+        /// The My Devices tree (SCTreeView) with the node type it gives its device rows.
+        /// </summary>
+        private class UserSystemTree : SCTreeView
+        {
+            public UserSystemTree() : base(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), ViewStyleEn.Devices)
+            {
+            }
+
+            public void Press(Node node, MouseButtons button)
+            {
+                Rectangle b = node.Bounds;
+                var p = new Point(Columns[0].Bounds.X + 40, Columns[0].Bounds.Height + AutoScrollPosition.Y + b.Y + b.Height / 2);
+                OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
+                OnMouseDown(new MouseEventArgs(button, 1, p.X, p.Y, 0));
+                OnMouseUp(new MouseEventArgs(button, 1, p.X, p.Y, 0));
+            }
+        }
+
+        [Fact]
+        public void APressOnADeviceRowOfMyDevicesSelectsItsDevice()
+        {
+            OnUiThread(() =>
+            {
+                if (DeviceTypes.DeviceTypeInfo.Count == 0)
+                {
+                    DeviceTypes.Init();
+                }
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserSystemTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "Gate", new Britetec.VidosLite.ConfigManager.RcppTools.Url("127.0.0.1:1"));
+                    var row = tree.AddNode(null, new SCTreeNode(null, device, 0, 0, false, true, new string[0], SCTreeView.ViewStyleEn.Devices));
+                    form.Show();
+                    tree.Refresh();
+                    Pump(100);
+                    int selected = -1;
+                    tree.selectionChanged += (targets, id) => selected = targets.Devices.Count();
+
+                    tree.Press(row, MouseButtons.Right);
+                    Assert.Same(row, tree.SelectedNode);
+                    // The status bar counts the devices of the selection; the context menu takes the device rows (type 4).
+                    Assert.Equal(1, selected);
+                    Assert.Single(tree.GetSelectedNodesList(null, 4u));
+                }
+            });
+        }
+#endif
     }
 }

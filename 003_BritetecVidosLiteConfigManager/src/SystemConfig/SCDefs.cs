@@ -37,9 +37,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     [Flags]
     public enum SCTreeNodeType : uint
     {
-        Device = 0x1,
+        // A device node's Type is 4 (SCTreeNode's device constructor, the status bar and the context menu count 4u).
+        Device = 0x4,
         Group = 0x2,
-        Camera = 0x4,
+        Camera = 0x1,
         VideoInput = 0x8,
         iSCSI = 0x10,
         Target = 0x20,

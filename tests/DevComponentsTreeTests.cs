@@ -159,11 +159,17 @@ namespace ConfigManager.Tests
             {
             }
 
-            public void Press(Node node, MouseButtons button)
+            public Point Hover(Node node)
             {
-                Rectangle b = node.Bounds;
+                Rectangle b = node?.Bounds ?? new Rectangle(0, Height - 60, 0, 0);
                 var p = new Point(Columns[0].Bounds.X + 40, Columns[0].Bounds.Height + AutoScrollPosition.Y + b.Y + b.Height / 2);
                 OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
+                return p;
+            }
+
+            public void Press(Node node, MouseButtons button)
+            {
+                Point p = Hover(node);
                 OnMouseDown(new MouseEventArgs(button, 1, p.X, p.Y, 0));
                 OnMouseUp(new MouseEventArgs(button, 1, p.X, p.Y, 0));
             }
@@ -195,6 +201,53 @@ namespace ConfigManager.Tests
                     // The status bar counts the devices of the selection; the context menu takes the device rows (type 4).
                     Assert.Equal(1, selected);
                     Assert.Single(tree.GetSelectedNodesList(null, 4u));
+                }
+            });
+        }
+        [Fact]
+        public void HoveringADeviceRowShowsItsStatusForEveryStatus()
+        {
+            OnUiThread(() =>
+            {
+                if (DeviceTypes.DeviceTypeInfo.Count == 0)
+                {
+                    DeviceTypes.Init();
+                }
+                if (DeviceManager.SynchronizingObject == null)
+                {
+                    DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+                }
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserSystemTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "Gate", new Britetec.VidosLite.ConfigManager.RcppTools.Url("127.0.0.1:1"));
+                    var row = (DBTreeListViewNode)tree.AddNode(null, new SCTreeNode(null, device, 0, 0, false, true, new string[0], SCTreeView.ViewStyleEn.Devices));
+                    form.Show();
+                    tree.Refresh();
+                    Pump(100);
+                    Exception error = null;
+                    ThreadExceptionEventHandler onError = (sender, e) => error = e.Exception;
+                    Application.ThreadException += onError;
+                    try
+                    {
+                        var texts = new[] { "Unreachable", "Not authenticated", "Authenticated", "Authentication failed", "Authorization required" };
+                        foreach (DeviceStatus status in Enum.GetValues(typeof(DeviceStatus)).Cast<DeviceStatus>().Distinct())
+                        {
+                            device.Status = status;
+                            tree.Hover(null);
+                            tree.Hover(row);
+                            // The tooltip shows one second after the pointer came onto the row.
+                            Func<string> body = () => row.NodeSuperTooltipProvider == null ? null : tree.SuperTooltip.GetSuperTooltip(row.NodeSuperTooltipProvider)?.BodyText;
+                            Pump(5000, () => error != null || body() == texts[(int)status]);
+                            Assert.Null(error);
+                            Assert.Equal(texts[(int)status], body());
+                        }
+                    }
+                    finally
+                    {
+                        Application.ThreadException -= onError;
+                    }
                 }
             });
         }

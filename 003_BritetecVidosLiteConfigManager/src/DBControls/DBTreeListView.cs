@@ -154,7 +154,9 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
         {
             { DeviceStatus.Authenticated, tr("Authenticated") },
             { DeviceStatus.Unreachable, tr("Unreachable") },
-            { DeviceStatus.Online, tr("Not authenticated") }
+            { DeviceStatus.Online, tr("Not authenticated") },
+            { DeviceStatus.AuthenticationFailure, tr("Authentication failed") },
+            { DeviceStatus.Authorization, tr("Authorization required") }
         };
 
         /// <summary>
@@ -3385,8 +3387,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                 {
                     bodyText += "\r\n\r\n";
                 }
-                // dev.Status must be one of the three keys in s_deviceStatus, because the indexer
-                // throws for any other value.
+                // s_deviceStatus holds a text for every DeviceStatus value.
                 bodyText += s_deviceStatus[dev.Status];
                 if (dev.FirmwareUpdate.State >= FirmwareUpdateState.WaitingForReboot || dev.FirmwareUpdate.State == FirmwareUpdateState.Queued)
                 {

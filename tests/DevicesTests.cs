@@ -60,7 +60,9 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task TheNetworkScanFindsTheDeviceWithItsNameTypeAndVersions()
         {
+            // Both stand-ins answer the scan's broadcast on UDP 1757, the program's default port.
             using (var standIn = StartStandIn())
+            using (var second = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device2.txt") }))
             {
                 // The unicast ONVIF scan reads the device view's IP filters through the main view, as in the program;
                 // the control would install a WinForms context that no message loop runs, so the test's own stays.
@@ -68,10 +70,6 @@ namespace ConfigManager.Tests
                 var previous = Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource;
                 var mainView = new Britetec.VidosLite.ConfigManager.Controls.MainViewResource();
                 System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-                NetworkScanRcpPlusDevices.Port = standIn.ScanPort;
-                var list = new OnvifDiscoveryUnicast.ScanList();
-                list.Add(BitConverter.ToUInt32(IPAddress.Loopback.GetAddressBytes().Reverse().ToArray(), 0));
-                OnvifDiscoveryUnicast.Instance.ExtendedScanList = list;
                 var done = new TaskCompletionSource<IEnumerable<IDevice>>();
                 NetworkScanRcpPlusDevices.NetworkScanDoneEvent handler = d => done.TrySetResult(d);
                 NetworkScanRcpPlusDevices.networkScanDone += handler;
@@ -89,11 +87,11 @@ namespace ConfigManager.Tests
                     Assert.Equal("00-07-5F-00-00-01", device.MacAddress);
                     Assert.Equal(0, device.ZombieTTL);
                     Assert.NotEqual(DateTime.MinValue, NetworkScanRcpPlusDevices.DateTimeOfLastScan);
+                    Assert.Equal("SecondCam", devices.Single(d => d.URL.ID == "127.0.0.1:" + second.RcpPort).Name);
                 }
                 finally
                 {
                     NetworkScanRcpPlusDevices.networkScanDone -= handler;
-                    OnvifDiscoveryUnicast.Instance.ExtendedScanList = null;
                     Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
                     mainView.Dispose();
                 }

@@ -1,11 +1,11 @@
 // Device stand-in: a fake camera on 127.0.0.1 that answers the RCP+ scan, RCP+ and HTTP; no video, no real firmware.
 //
-//   mono DeviceStandIn.exe --rcp-port 17560 --http-port 17580 --scan-port 17570 --user service --password secret [--data device.txt]
+//   mono DeviceStandIn.exe --rcp-port 17560 --http-port 17580 --user service --password secret [--data device.txt] [--scan-port 1757]
 //
 // RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
-// Scan (UDP): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
+// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
 // header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
@@ -49,7 +49,7 @@ namespace DeviceStandIn
         public int HttpPort { get; private set; }
         public int ScanPort { get; private set; }
 
-        /// <summary>Starts the listeners; a port of 0 (or none given) takes a free one.</summary>
+        /// <summary>Starts the listeners; a port of 0 (or none given) takes a free one, the scan port is 1757 unless given.</summary>
         public static Device Start(string[] args)
         {
             var d = new Device();
@@ -67,7 +67,11 @@ namespace DeviceStandIn
             d.RcpPort = ((IPEndPoint)d.m_rcp.LocalEndpoint).Port;
             d.HttpPort = ((IPEndPoint)d.m_http.LocalEndpoint).Port;
 
-            d.m_scan = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(d.Option("scan-port", "0"))));
+            // The scan comes as a broadcast to UDP 1757 (the program's NetworkScanRcpPlusDevices.Port), so the scan socket
+            // listens on every address; several stand-ins share the port (SO_REUSEADDR) and each answers the broadcast.
+            d.m_scan = new UdpClient();
+            d.m_scan.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            d.m_scan.Client.Bind(new IPEndPoint(IPAddress.Any, int.Parse(d.Option("scan-port", "1757"))));
             d.ScanPort = ((IPEndPoint)d.m_scan.Client.LocalEndPoint).Port;
             new Thread(d.ScanLoop) { IsBackground = true }.Start();
             d.Set(OpCode.HTTPPort, 0, Encode(OpCode.HTTPPort, d.HttpPort.ToString()));

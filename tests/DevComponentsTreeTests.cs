@@ -149,6 +149,39 @@ namespace ConfigManager.Tests
             });
         }
 
+        [Fact]
+        public void TheFilterBoxTypesForwardAndNarrowsTheTree()
+        {
+            OnUiThread(() =>
+            {
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var filter = new FilterControl { Dock = DockStyle.Top };
+                    var tree = new UserTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    form.Controls.Add(filter);
+                    tree.AddColumnHead("Name", 150, true);
+                    var first = tree.AddNode(null, new DBTreeListViewNode("FirstCam", "f"));
+                    var second = tree.AddNode(null, new DBTreeListViewNode("SecondCam", "s"));
+                    filter.textChangedEvent += tree.Filter;
+                    form.Show();
+                    Pump(100);
+
+                    // Each key goes in at the caret, as typing does; the filter runs on every change.
+                    var box = filter.Controls.OfType<FilterCombobox>().Single();
+                    box.Focus();
+                    foreach (char c in "Second")
+                    {
+                        box.SelectedText = c.ToString();
+                        Pump(20);
+                    }
+                    Assert.Equal("Second", filter.Value);
+                    Assert.True(second.Visible);
+                    Assert.False(first.Visible);
+                }
+            });
+        }
+
 #if DEVICES_IN_BUILD
         /// <summary>
         /// The My Devices tree (SCTreeView) with the node type it gives its device rows.

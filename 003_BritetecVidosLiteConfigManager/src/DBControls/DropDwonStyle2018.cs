@@ -284,17 +284,19 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
 
         protected override void OnTextChanged(EventArgs e)
         {
-            base.OnTextChanged(e);
-            UpdateBokmarIcon();
-            SetRightIcon(Close_Open, string.IsNullOrEmpty(Text) ? "\uE235" : "\uE0F0", string.IsNullOrEmpty(Text) ? tr("Search history") : tr("Clear filter"));
-
-            // Text changes made by code consume the lock and keep the saved caret position.
+            // Text changes made by code consume the lock and keep the saved caret position. The caret is saved
+            // before the TextChanged listeners run: the filter puts it back there (FilterControl.SetFocus).
             if (m_lastSelectionLock > 0)
             {
                 m_lastSelectionLock--;
-                return;
             }
-            m_lastSelectionStart = SelectionStart;
+            else
+            {
+                m_lastSelectionStart = SelectionStart;
+            }
+            base.OnTextChanged(e);
+            UpdateBokmarIcon();
+            SetRightIcon(Close_Open, string.IsNullOrEmpty(Text) ? "\uE235" : "\uE0F0", string.IsNullOrEmpty(Text) ? tr("Search history") : tr("Clear filter"));
         }
 
         private bool sameContent(IEnumerable<string> a1, IEnumerable<string> a2)

@@ -346,6 +346,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     break;
             }
             
+            if (!string.IsNullOrEmpty(bCtrl?.Label))
+            {
+                // room above the field for its caption, which the group paints there
+                idcElement.Control.Margin = new Padding(idcElement.Control.Margin.Left, IxdalinStyle.GetFontLabel().LetterHeight + WinUtil.REM_0_375, idcElement.Control.Margin.Right, idcElement.Control.Margin.Bottom);
+            }
+
             this.Controls.Add(idcElement.Control, column, row);
 
             if (rowspan != 1)
@@ -640,6 +646,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 // The underline is drawn on the panel's bottom edge only while expanded and when a
                 // header height exists.
                 graphics.DrawLine(underlinePen, new Point(0, root.Height - 1), new Point(root.Width, root.Height - 1));
+            }
+
+            // the captions of the fields, above each field in its top margin
+            foreach (Control control in this.Controls)
+            {
+                if (control.Visible && control is IIxdalinControl ctrl && control.Margin.Top > 0)
+                {
+                    IxdalinStyle.RenderLabel(ctrl.Label, graphics, Color.Empty, this.BackColor, IxdalinStyle.GetFontLabel(), control.Left, 0, control.Top - control.Margin.Top);
+                }
             }
         }
     }

@@ -95,6 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.Design
             Controls.Add(m_oneColumnForcer);
 
             FlowDirection = FlowDirection.TopDown;
+            WrapContents = false; // one column: Mono wraps a top-down flow at the height it has before growing
 
             ControlAdded += DynTabPageColumn_ControlAdded;
             ControlRemoved += DynTabPageColumn_ControlRemoved;

@@ -141,10 +141,12 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             if (args.ColumnIndex + 1 == Columns.Count)
             {
 
-                IntPtr headerHandle = GetHeaderControl(this);
-                IntPtr hdc = GetDC(headerHandle);
+                // Mono has no user32 GetDC/ReleaseDC: there the strip is drawn with the header's paint Graphics
+                bool mono = Type.GetType("Mono.Runtime") != null;
+                IntPtr headerHandle = mono ? IntPtr.Zero : GetHeaderControl(this);
+                IntPtr hdc = mono ? IntPtr.Zero : GetDC(headerHandle);
 
-                var iGraphics = Graphics.FromHdc(hdc);
+                var iGraphics = mono ? args.Graphics : Graphics.FromHdc(hdc);
 
                 // 1000 px is drawn past the last column to reach the right edge of any normal
                 // width.
@@ -153,8 +155,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
                 // The Graphics is disposed before the DC is released, and every DC from GetDC must
                 // be released.
-                iGraphics.Dispose();
-                ReleaseDC(headerHandle, hdc);
+                if (!mono)
+                {
+                    iGraphics.Dispose();
+                    ReleaseDC(headerHandle, hdc);
+                }
             }
 
             var itemRect = new Rectangle(args.Bounds.X, args.Bounds.Y, args.Bounds.Width, args.Bounds.Height);

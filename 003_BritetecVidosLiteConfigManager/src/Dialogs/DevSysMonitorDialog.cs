@@ -211,7 +211,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         /// </summary>
         public void LockWindowUpdate()
         {
-            DevSysMonitorDialog.LockWindowUpdate(this.Handle);
+            if (Type.GetType("Mono.Runtime") == null) // Mono has no user32 LockWindowUpdate
+                DevSysMonitorDialog.LockWindowUpdate(this.Handle);
         }
 
         /// <summary>
@@ -221,7 +222,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         {
             // A zero handle releases the lock. Win32 allows only one window to be locked at a
             // time.
-            LockWindowUpdate(IntPtr.Zero);
+            if (Type.GetType("Mono.Runtime") == null) // Mono has no user32 LockWindowUpdate
+                LockWindowUpdate(IntPtr.Zero);
         }
 
         /// <summary>

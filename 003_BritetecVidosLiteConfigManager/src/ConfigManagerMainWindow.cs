@@ -269,7 +269,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.exportVDB] = ExportVdb,
                 [Items.close] = Close,
 
-                [Items.reload] = () => SelectedView?.IConfigView?.ReloadValues(),
+                [Items.reload] = ReloadPage,
                 [Items.save] = () => SelectedView?.Save(false),
                 [Items.info] = () => OnSelectedDevice(d => DeviceTools.DeviceInfo(d, SelectedView.CurrentISystemConfig)),
                 [Items.liveVideo] = () => DeviceTools.ShowLiveVideoDialog(SelectedView.Targets),
@@ -330,6 +330,24 @@ namespace Britetec.VidosLite.ConfigManager
                 Action action = handler.Value;
                 MainNavigation.EventHandler(handler.Key, (s, e) => action());
             }
+        }
+
+        private void ReloadPage()
+        {
+            SelectedView?.IConfigView?.ReloadValues();
+        }
+
+        /// <summary>
+        /// F5 is the key of the toolbar's "Reload page (F5)".
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.F5)
+            {
+                ReloadPage();
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         private void OpenFile(Action<string> action)

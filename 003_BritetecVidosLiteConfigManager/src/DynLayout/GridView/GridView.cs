@@ -27,6 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
 
         private IFormsResourceView m_resourceView;
         private DockStyle m_styleBackup;
+        private Control m_parentBackup;
 
         private ConfigXml m_config;
 
@@ -642,6 +643,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             m_treeView.linesSaved += OnLinesSaved;
 
             m_styleBackup = m_resourceView.FormsControl.Dock;
+            m_parentBackup = m_resourceView.FormsControl.Parent;
             m_resourceView.Tree.ColumnResized2 -= Tree_ColumnResized;
             m_resourceView.Tree.ColumnResized2 += Tree_ColumnResized;
             m_resourceView.Tree.ColumnResized -= Tree_ColumnResized;
@@ -654,7 +656,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             m_indexTab.Controls.Clear();
 
             // The forms control is taken out of docking so SetTreeSize can place it below the tab
-            // rows. Release restores the saved dock style.
+            // rows. Release restores the saved dock style and parent.
             m_resourceView.FormsControl.Dock = DockStyle.None;
             m_resourceView.FormsControl.Anchor = AnchorStyles.Left | AnchorStyles.Right;
 
@@ -1408,6 +1410,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 m_treeView.linesSaved -= OnLinesSaved;
 
                 m_resourceView.FormsControl.Dock = m_styleBackup;
+                // the view's control goes back where it was, or disposing the grid disposes it
+                m_parentBackup?.Controls.Add(m_resourceView.FormsControl);
                 if (m_resourceView.FilterControl != null)
                 {
                     m_resourceView.FilterControl.Dock = DockStyle.Top;

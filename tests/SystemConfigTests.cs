@@ -190,5 +190,39 @@ namespace ConfigManager.Tests
                 SystemConfigCollection.dbChangedAggregated -= onAggregated;
             }
         }
+        [Fact]
+        public void OnlyAnOutsideWriteOfTheFileCountsAsAnExternalChange()
+        {
+            ISystemConfig sc = Open();
+            var external = 0;
+            SystemConfig.SCDBChangedEvent onChanged = (id, e) => { if (e.Action == SCDBChangedEventArgs.ActionEn.ChangedByExternal) external++; };
+            SystemConfigCollection.scDBChanged += onChanged;
+            try
+            {
+                // Writes of some size, as a tree of many devices gives: the file watcher sees each of them in several events.
+                for (int n = 1; n <= 40; n++)
+                {
+                    sc.SetValue($"/system/devices/device[@id='dev{n}']", DeviceXml("dev" + n, n, new string('x', 400)));
+                    if (n % 8 == 0)
+                    {
+                        sc.Flush(true);
+                    }
+                }
+                System.Threading.Thread.Sleep(2000);
+                Assert.Equal(0, external);
+                Assert.Equal(40, sc.SCDeviceCollection.Count);
+
+                File.WriteAllBytes(Path0, File.ReadAllBytes(Path0));
+                for (int i = 0; i < 50 && external == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.True(external > 0);
+            }
+            finally
+            {
+                SystemConfigCollection.scDBChanged -= onChanged;
+            }
+        }
     }
 }

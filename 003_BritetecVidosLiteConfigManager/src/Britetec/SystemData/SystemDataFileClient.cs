@@ -51,7 +51,7 @@ namespace Britetec.SystemData
         private bool m_updateNeeded = true;
 
         private FileSystemWatcher m_watcherSdb;
-        private int m_dbChangesCount;
+        private DateTime m_lastWriteTime;
         private bool m_timerElapsed;
         private bool m_readVerified;
         private bool m_storePassword;
@@ -153,8 +153,6 @@ namespace Britetec.SystemData
                 {
                     Lock.EnterWriteLock();
 
-                    m_dbChangesCount += 2;
-
                     if (m_readVerified)
                     {
                         string backupName = Path.ChangeExtension(this.m_fileName, ".bak");
@@ -183,6 +181,7 @@ namespace Britetec.SystemData
                     }
 
                     writeCrypt(m_fileName);
+                    m_lastWriteTime = File.GetLastWriteTimeUtc(m_fileName);
                     m_updateNeeded = false;
                     this.m_timer.Stop();
                     sendEventWritten();
@@ -553,13 +552,20 @@ namespace Britetec.SystemData
         #region event and xml handling
         void OnSdbFileChanged(object source, FileSystemEventArgs e)
         {
-            this.m_dbChangesCount--;
-            if (this.m_dbChangesCount == -2)
+            // The program's own writes are told by the file's write time, not by counting two events per
+            // write: Mono raises one to several Changed events per write, and the count reloaded the file
+            // in the middle of a write. The lock waits for a write in progress.
+            var timer = m_timer;
+            if (timer == null)
+                return;
+            lock (timer)
             {
-                this.m_dbChangesCount = 0;
-                this.Reload();
-                onChangedByExternal(e.Name);
+                if (File.GetLastWriteTimeUtc(e.FullPath) == m_lastWriteTime)
+                    return;
+                m_lastWriteTime = File.GetLastWriteTimeUtc(e.FullPath);
             }
+            this.Reload();
+            onChangedByExternal(e.Name);
         }
 
         private void timer_Elapsed(object sender, ElapsedEventArgs e)

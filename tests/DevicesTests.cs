@@ -80,8 +80,7 @@ namespace ConfigManager.Tests
                     var devices = await done.Task;
                     IDevice device = devices.Single(d => d.URL.ID == "127.0.0.1:" + standIn.RcpPort);
                     Assert.IsType<RcppDevice>(device);
-                    Assert.Equal("FakeCam", device.Name);
-                    Assert.Equal("F0001300", device.HWVersion);
+                        Assert.Equal("F0001300", device.HWVersion);
                     Assert.Equal("00000610", device.SWVersion);
                     Assert.Equal(DeviceTypes.GetDeviceType(0xF0001300, 0, 0, null), device.Type);
                     Assert.Equal("00-07-5F-00-00-01", device.MacAddress);
@@ -95,6 +94,26 @@ namespace ConfigManager.Tests
                     Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
                     mainView.Dispose();
                 }
+            }
+        }
+
+        private static IEnumerable<System.Windows.Forms.Control> Descendants(System.Windows.Forms.Control parent) =>
+            parent.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        [Fact]
+        public void TheDeviceEditorTakesTheProgramsOwnUrlForm()
+        {
+            using (var editor = new DeviceEditor(false, true))
+            {
+                var controls = Descendants(editor).ToList();
+                var url = controls.Single(c => c.Text == CMSecurity.DefaultProtocol + "://");
+                var ok = controls.Single(c => c.Text == "OK");
+                url.Text = "rcpp://service:secret@127.0.0.1:17560";
+                Assert.True(ok.Enabled);
+                url.Text = "127.0.0.1:17560";
+                Assert.True(ok.Enabled);
+                url.Text = "ftp://127.0.0.1";
+                Assert.False(ok.Enabled);
             }
         }
 

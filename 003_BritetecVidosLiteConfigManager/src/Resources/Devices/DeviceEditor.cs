@@ -791,9 +791,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				if (URL.Host == null && !m_textBoxURL.Text.EndsWith("://"))
 					errmsg = DynTextBoxBase<WebDynTextBoxControl>.InvalidIP;
 
-				// null allows a URL without a scheme. When encryption is required, plain http is
-				// removed.
-				string[] allowedProtocolls = { null , GARTEVO, "http", "https" };
+				// null allows a URL without a scheme. When encryption is required, plain http and
+				// rcpp are removed.
+				string[] allowedProtocolls = { null , GARTEVO, "http", "https", Url.RCPP };
 				switch (CMSecurity.EncryptConnection)
 				{
 					case CMSecurity.EncryptionEn.Required:

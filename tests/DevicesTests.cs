@@ -131,6 +131,7 @@ namespace ConfigManager.Tests
             {
                 var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
                 await device.Connect();
+                Assert.Equal("FakeCam", device.Name);
                 Assert.Equal("F0001300", device.HWVersion);
                 Assert.Equal("00000610", device.SWVersion);
                 Assert.Equal(0x0610u, device.SWVersionInt);

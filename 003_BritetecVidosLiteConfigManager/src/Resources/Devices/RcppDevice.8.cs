@@ -303,6 +303,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 ReadDeviceValue(OpCode.BinaryAll, 0, GetValueOption());
                 ReadDeviceValue(OpCode.HWVersion, 0, GetValueOption());
                 ReadDeviceValue(OpCode.SWVersion, 0, GetValueOption());
+                ReadDeviceValue(OpCode.DId, 0, GetValueOption());
 
                 load = true;
             }

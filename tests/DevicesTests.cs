@@ -117,6 +117,40 @@ namespace ConfigManager.Tests
             }
         }
 
+        [Fact]
+        public async Task DevicesAddedFromAFileAreListedAfterTheScan()
+        {
+            // Expert edit > Add Devices...: one device per URL line, then a scan; the devices are not found by it.
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(file, new[] { "127.0.0.1:2", "rcpp://service:pw@127.0.0.1:3", "no url here" });
+            var context = System.Threading.SynchronizationContext.Current;
+            var previous = Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource;
+            var mainView = new Britetec.VidosLite.ConfigManager.Controls.MainViewResource();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            var done = new TaskCompletionSource<IEnumerable<IDevice>>();
+            NetworkScanRcpPlusDevices.NetworkScanDoneEvent handler = d => done.TrySetResult(d);
+            NetworkScanRcpPlusDevices.networkScanDone += handler;
+            try
+            {
+                typeof(DeviceTools).GetMethod("AddDevicesToDeviceManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static,
+                    null, new[] { typeof(string[]) }, null).Invoke(null, new object[] { new[] { file } });
+                NetworkScanRcpPlusDevices.Scan();
+                Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(30000)));
+                // The Network Scan view lists the devices whose ZombieTTL lies in [-1, MaxTTL).
+                var listed = (await done.Task).Where(d => d.ZombieTTL >= -1 && d.ZombieTTL < d.MaxTTL).Select(d => d.URL.ID).ToList();
+                Assert.Contains("127.0.0.1:2", listed);
+                Assert.Contains("127.0.0.1:3", listed);
+                Assert.DoesNotContain(listed, id => id.Contains("no url"));
+            }
+            finally
+            {
+                NetworkScanRcpPlusDevices.networkScanDone -= handler;
+                Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
+                mainView.Dispose();
+                System.IO.File.Delete(file);
+            }
+        }
+
         private static Task<ValueOptions> Request(Action<ValueOptions> send)
         {
             var tcs = new TaskCompletionSource<ValueOptions>();

@@ -242,6 +242,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 device.ZombieTTL++;
             }
+            // A device added by hand (Expert edit > Add Devices...) is kept while the scan does not find it: it is
+            // listed as discovered (ZombieTTL_Discovered), which does not age.
+            foreach (IDevice device in DeviceManager.Devices.Where(d => !seen.Contains(d) && d.KeepDeviceInDeviceManagerWhileUnreachable && d.ZombieTTL >= d.MaxTTL))
+            {
+                device.ZombieTTL = Device.ZombieTTL_Discovered;
+            }
         }
     }
 }

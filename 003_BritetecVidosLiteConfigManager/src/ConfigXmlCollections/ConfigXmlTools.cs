@@ -181,7 +181,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 
 		public static string ComposeTmpConfigXmlPath(string srcConfigXmlPath)
 		{
-			int num = srcConfigXmlPath.LastIndexOf('\\');
+			int num = srcConfigXmlPath.LastIndexOfAny(new[] { '\\', '/' });
 			// Names the temp folder after the hash of the source's directory, as 8 hex digits.
 			return GetTempPath() + "\\" + $"{PseudoHash(srcConfigXmlPath.Substring(0, num)):X8}";
 		}

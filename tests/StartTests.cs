@@ -122,6 +122,17 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void CommandLine_PathValuesStayValues()
+        {
+            string[] args = CommandLineOptions.PreprocessCommandLineArgs(new[]
+            {
+                "--configLibsOutputPath", "/home/user/libs", "/webapps-host-server-root=/srv/x", "/buildConfigLibs"
+            });
+
+            Assert.Equal(new[] { "--configLibsOutputPath", "/home/user/libs", "--webapps-host-server-root", "/srv/x", "--buildConfigLibs" }, args);
+        }
+
+        [Fact]
         public void ExternalUrl_BecomesDeviceWithCameraLine()
         {
             CommandLineOptions options = new CommandLineOptions();

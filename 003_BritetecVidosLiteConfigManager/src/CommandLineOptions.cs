@@ -77,19 +77,22 @@ namespace Britetec.VidosLite.ConfigManager {
             DontCheckConcurrentApp = true;
         }
 
+        // The long names of the program's own options (those of the web-app host included).
+        private static readonly HashSet<string> s_optionNames = new HashSet<string>(typeof(CommandLineOptions).GetProperties()
+            .SelectMany(p => p.GetCustomAttributes(typeof(OptionAttribute), true)).Select(a => ((OptionAttribute)a).LongName));
+
         public static string[] PreprocessCommandLineArgs(string[] args) {
             // https://github.com/commandlineparser/commandline/issues/399
-            // Convert all options in "/" notation to "--" notation.
+            // Convert the program's options in "/" notation to "--" notation; any other value
+            // that starts with "/" (a path such as /home/user) stays as it is.
             var tempArgs = new List<string>();
             for(var i = 0; i < args.Length; i++) {
                 var arg = args[i];
                 // A lone "/" is passed on unchanged.
-                if (arg.StartsWith("/") && arg.Length > 1) {
+                if (arg.StartsWith("/") && arg.Length > 1 && s_optionNames.Contains(arg.Substring(1).Split(':', '=')[0])) {
                     // Convert /option or /option=value or /option:value to --option [value]
                     int delimIndex = -1;
                     for(int k = 1; k < arg.Length; k++) if (arg[k] == ':' || arg[k] == '=') { delimIndex = k; break; }
-                    // A delimiter at index 1, as in "/:x", leaves an empty key, so the whole text
-                    // after the slash becomes the option name.
                     if (delimIndex > 1) {
                         var key = arg.Substring(1, delimIndex - 1);
                         var value = arg.Substring(delimIndex + 1);

@@ -82,6 +82,54 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheGroupsOfABuiltPageStackInOneColumnAndTheFieldsShowTheirCaptions()
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml("hwF0001300-sw00000610");
+            ConfigXmlPage general = configXml.ConfigXmlPages.Single(p => p.Name == "General");
+            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+            var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), general, configXml.ConfigXmlPageGroups, new System.Drawing.Size(800, 600));
+            using (var form = new System.Windows.Forms.Form { Size = new System.Drawing.Size(900, 700) })
+            {
+                var tabs = new System.Windows.Forms.TabControl { Dock = System.Windows.Forms.DockStyle.Fill };
+                tabs.TabPages.Add(page.TabPage);
+                form.Controls.Add(tabs);
+                form.Show();
+                page.CreatePage();
+                page.Activate();
+                System.Windows.Forms.Application.DoEvents();
+                System.Windows.Forms.Control ident = page.GetControlByCID("/general/ident").Control;
+                System.Windows.Forms.Control version = page.GetControlByCID("/general/version").Control;
+
+                Assert.Equal(ident.Left, version.Left);
+                Assert.True(version.Top >= ident.Bottom, $"{version.Top} < {ident.Bottom}");
+
+                // The caption of "Device name" is painted by its group above the field.
+                System.Windows.Forms.Control unitName = page.GetControlByCID("/general/ident/UnitName").Control;
+                using (var bitmap = new System.Drawing.Bitmap(ident.Width, ident.Height))
+                {
+                    ident.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, ident.Width, ident.Height));
+                    int inked = 0;
+                    for (int x = unitName.Left; x < unitName.Right; x++)
+                        for (int y = unitName.Top - unitName.Margin.Top; y < unitName.Top; y++)
+                            if (bitmap.GetPixel(x, y).ToArgb() != ident.BackColor.ToArgb())
+                                inked++;
+                    Assert.True(inked > 20, $"{inked} caption pixels");
+                }
+            }
+            device.Dispose();
+        }
+
+        [Fact]
+        public void TheTempFolderOfAPageFolderIsNamedAfterItsDirectoryWithEitherSeparator()
+        {
+            string linux = ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/pages/");
+            Assert.Equal(linux, ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/pages/10_rcpp_device.xml"));
+            Assert.NotEqual(linux, ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/other/"));
+            Assert.Equal(ConfigXmlTools.ComposeTmpConfigXmlPath(@"C:\pages\"), ConfigXmlTools.ComposeTmpConfigXmlPath(@"C:\pages\a.xml"));
+        }
+
+        [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {
             ConfigXmlCollection devices = ConfigXmlCollectionFactory.ConfigXmlCollection;

@@ -49,7 +49,12 @@ namespace WinFormAnimation
         {
             if (control != null && control.IsDisposed)
                 return;
-            if (control != null && control.IsHandleCreated && control.InvokeRequired)
+            // A control without a handle yet (e.g. a hidden panel) is reached through the nearest
+            // parent that has one, as WinForms marshals it; run here, the action would create the
+            // handle on the timer's thread.
+            while (control != null && !control.IsHandleCreated)
+                control = control.Parent;
+            if (control != null && control.InvokeRequired)
                 control.BeginInvoke(action);
             else
                 action();

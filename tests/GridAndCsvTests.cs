@@ -100,6 +100,25 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheClosedGridGivesTheDeviceViewItsControlBack()
+        {
+            RunOnUiThread(() =>
+            {
+                var view = new DeviceTreeView();
+                var resourcePanel = new Panel();
+                resourcePanel.Controls.Add(view.FormsControl);
+                GridView grid = GridView.Create(view);
+                Assert.Same(grid, view.FormsControl.Parent);
+                bool released = false;
+                grid.Release(() => released = true);
+                grid.Dispose();
+                Assert.True(released);
+                Assert.Same(resourcePanel, view.FormsControl.Parent);
+                Assert.False(view.FormsControl.IsDisposed);
+            });
+        }
+
+        [Fact]
         public async Task TheGridOfThePageIsExportedWithTheUnitNameOfTheDevice()
         {
             string file = Path.Combine(Path.GetTempPath(), "grid_" + Guid.NewGuid().ToString("N") + ".csv");

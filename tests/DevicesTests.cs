@@ -80,8 +80,7 @@ namespace ConfigManager.Tests
                     var devices = await done.Task;
                     IDevice device = devices.Single(d => d.URL.ID == "127.0.0.1:" + standIn.RcpPort);
                     Assert.IsType<RcppDevice>(device);
-                    Assert.Equal("FakeCam", device.Name);
-                    Assert.Equal("F0001300", device.HWVersion);
+                        Assert.Equal("F0001300", device.HWVersion);
                     Assert.Equal("00000610", device.SWVersion);
                     Assert.Equal(DeviceTypes.GetDeviceType(0xF0001300, 0, 0, null), device.Type);
                     Assert.Equal("00-07-5F-00-00-01", device.MacAddress);
@@ -95,6 +94,60 @@ namespace ConfigManager.Tests
                     Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
                     mainView.Dispose();
                 }
+            }
+        }
+
+        private static IEnumerable<System.Windows.Forms.Control> Descendants(System.Windows.Forms.Control parent) =>
+            parent.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        [Fact]
+        public void TheDeviceEditorTakesTheProgramsOwnUrlForm()
+        {
+            using (var editor = new DeviceEditor(false, true))
+            {
+                var controls = Descendants(editor).ToList();
+                var url = controls.Single(c => c.Text == CMSecurity.DefaultProtocol + "://");
+                var ok = controls.Single(c => c.Text == "OK");
+                url.Text = "rcpp://service:secret@127.0.0.1:17560";
+                Assert.True(ok.Enabled);
+                url.Text = "127.0.0.1:17560";
+                Assert.True(ok.Enabled);
+                url.Text = "ftp://127.0.0.1";
+                Assert.False(ok.Enabled);
+            }
+        }
+
+        [Fact]
+        public async Task DevicesAddedFromAFileAreListedAfterTheScan()
+        {
+            // Expert edit > Add Devices...: one device per URL line, then a scan; the devices are not found by it.
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(file, new[] { "127.0.0.1:2", "rcpp://service:pw@127.0.0.1:3", "no url here" });
+            var context = System.Threading.SynchronizationContext.Current;
+            var previous = Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource;
+            var mainView = new Britetec.VidosLite.ConfigManager.Controls.MainViewResource();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            var done = new TaskCompletionSource<IEnumerable<IDevice>>();
+            NetworkScanRcpPlusDevices.NetworkScanDoneEvent handler = d => done.TrySetResult(d);
+            NetworkScanRcpPlusDevices.networkScanDone += handler;
+            try
+            {
+                typeof(DeviceTools).GetMethod("AddDevicesToDeviceManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static,
+                    null, new[] { typeof(string[]) }, null).Invoke(null, new object[] { new[] { file } });
+                NetworkScanRcpPlusDevices.Scan();
+                Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(30000)));
+                // The Network Scan view lists the devices whose ZombieTTL lies in [-1, MaxTTL).
+                var listed = (await done.Task).Where(d => d.ZombieTTL >= -1 && d.ZombieTTL < d.MaxTTL).Select(d => d.URL.ID).ToList();
+                Assert.Contains("127.0.0.1:2", listed);
+                Assert.Contains("127.0.0.1:3", listed);
+                Assert.DoesNotContain(listed, id => id.Contains("no url"));
+            }
+            finally
+            {
+                NetworkScanRcpPlusDevices.networkScanDone -= handler;
+                Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
+                mainView.Dispose();
+                System.IO.File.Delete(file);
             }
         }
 
@@ -112,6 +165,7 @@ namespace ConfigManager.Tests
             {
                 var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
                 await device.Connect();
+                Assert.Equal("FakeCam", device.Name);
                 Assert.Equal("F0001300", device.HWVersion);
                 Assert.Equal("00000610", device.SWVersion);
                 Assert.Equal(0x0610u, device.SWVersionInt);

@@ -89,6 +89,11 @@ namespace DeviceStandIn
 
         private const OpCode HttpTunnel = (OpCode)0xFFFF0020;
 
+        // Licences: the stand-in holds the licences of its value file (09E0/0C4A) and no activation key, so it refuses
+        // every key written to it with "invalid licence", as a device refuses a key not made for it.
+        private const OpCode LicenceActivation = (OpCode)0xD0100C31;
+        private const int InvalidLicence = 0x70;
+
         private static uint Key(OpCode opCode, ushort num) => ((uint)opCode & 0xFFFF0000) | num;
 
         private void Set(OpCode opCode, ushort num, byte[] value)
@@ -219,12 +224,15 @@ namespace DeviceStandIn
                         reply = new byte[16];   // port, changed, client type, clients: no media connection
                     else if (hdr.opCode == RcpPlusDef.LIVE_CHECK || hdr.opCode == RcpPlusDef.DISCONNECT_VIDEO)
                         reply = new byte[0];
+                    else if (hdr.opCode == LicenceActivation)
+                        status = InvalidLicence;
                     else if (((uint)hdr.opCode & 1) != 0)
                         Set(hdr.opCode, hdr.num, payload);
                     else if ((reply = Get(hdr.opCode, hdr.num)) == null)
                     {
                         reply = new byte[0];
                         status = RcpStatus.InvalidCommand;
+                        Console.WriteLine($"no value for {(uint)hdr.opCode:X8} num {hdr.num}");
                     }
                     Send(stream, hdr.opCode, hdr.num, status == 0 || hdr.opCode == HttpTunnel ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
                     if (hdr.opCode == RcpPlusDef.LOGIN)

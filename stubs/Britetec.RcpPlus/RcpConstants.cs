@@ -72,7 +72,7 @@ namespace Britetec.RcpPlus
     /// <summary>Opcodes of user configuration.</summary>
     public static class DeviceVar
     {
-        public const OpCode USER_CONFIGURATION_VMTELEMETRY_RA_PERMISSION = (OpCode)0xF0EF0C30;
+        public const OpCode USER_CONFIGURATION_VMTELEMETRY_RA_PERMISSION = (OpCode)0xF0EF0130;
     }
 
     /// <summary>Opcodes of the device access services (read and write).</summary>

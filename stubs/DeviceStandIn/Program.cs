@@ -192,6 +192,7 @@ namespace DeviceStandIn
         {
             Stream stream = client.GetStream();
             int level = 0;
+            List<byte[]> progress = null;
             try
             {
                 while (true)
@@ -226,6 +227,7 @@ namespace DeviceStandIn
                         reply = new byte[0];
                     else if (hdr.opCode == LicenceActivation)
                         status = InvalidLicence;
+                    else if (hdr.opCode == OpCode.CMCertificateStoreCommand && (progress = CertificateRequest(payload)) != null) { }
                     else if (((uint)hdr.opCode & 1) != 0)
                         Set(hdr.opCode, hdr.num, payload);
                     else if ((reply = Get(hdr.opCode, hdr.num)) == null)
@@ -235,6 +237,8 @@ namespace DeviceStandIn
                         Console.WriteLine($"no value for {(uint)hdr.opCode:X8} num {hdr.num}");
                     }
                     Send(stream, hdr.opCode, hdr.num, status == 0 || hdr.opCode == HttpTunnel ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
+                    progress?.ForEach(p => Send(stream, OpCode.CMCertificateRequestProgress, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, p));
+                    progress = null;
                     if (hdr.opCode == RcpPlusDef.LOGIN)
                         Send(stream, OpCode.VersionInfo, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, Get(OpCode.SWVersion, 0) ?? new byte[0]);
                 }
@@ -287,6 +291,39 @@ namespace DeviceStandIn
         {
             if (file.Length >= 16)
                 Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, BitConverter.ToString(file, 12, 4).Replace("-", "")));
+        }
+
+        /// <summary>
+        /// A certificate request (store command with a key type and a request type, 0 signing request, 3 self-signed):
+        /// the new entry joins the certificate list (F0280C30: entries of tagged fields, label, type, subject, issuer, not
+        /// after) and the request progress is reported, generating and then done, as a device does. Other store
+        /// commands give null and are kept as writes.
+        /// </summary>
+        private List<byte[]> CertificateRequest(byte[] payload)
+        {
+            var tags = new Dictionary<int, byte[]>();
+            for (int i = 0; i + 4 <= payload.Length;)
+            {
+                int len = payload[i] << 8 | payload[i + 1];
+                if (len < 4 || i + len > payload.Length)
+                    break;
+                tags[payload[i + 2] << 8 | payload[i + 3]] = payload.Skip(i + 4).Take(len - 4).ToArray();
+                i += len;
+            }
+            if (!tags.ContainsKey(0) || !tags.ContainsKey(1) || !tags.ContainsKey(2))
+                return null;
+            byte[] label = tags[0].TakeWhile(b => b != 0).ToArray();
+            uint type = (uint)(tags[2][0] << 24 | tags[2][1] << 16 | tags[2][2] << 8 | tags[2][3]);
+            string name = tags.TryGetValue(5, out var cn) ? Encoding.UTF8.GetString(cn).TrimEnd('\0') : Encoding.ASCII.GetString(label);
+            byte[] Tag(int tag, byte[] data) => new[] { (byte)((data.Length + 4) >> 8), (byte)(data.Length + 4), (byte)(tag >> 8), (byte)tag }.Concat(data).ToArray();
+            byte[] U32(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+            byte[] Progress(uint status) => Tag(0, U32(type).Concat(U32(status)).ToArray()).Concat(Tag(1, label)).ToArray();
+            var unicode = Encoding.BigEndianUnicode;
+            byte[] entry = Tag(1, label).Concat(Tag(2, U32(type == 3 ? 1u | 4u : 2u | 4u))).Concat(Tag(3, unicode.GetBytes(name))).ToArray();
+            if (type == 3)
+                entry = entry.Concat(Tag(5, unicode.GetBytes(name))).Concat(Tag(6, unicode.GetBytes(DateTime.UtcNow.AddYears(10).ToString("yyMMddHHmmss") + "Z"))).ToArray();
+            Set(OpCode.CMCertificateList, 0, (Get(OpCode.CMCertificateList, 0) ?? new byte[0]).Concat(Tag(0, entry)).ToArray());
+            return new List<byte[]> { Progress(25), Progress(100) };
         }
 
         #endregion

@@ -10,6 +10,9 @@
 // /rtc_image_xml (the settings image: every stored value as hex)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
+// BiCom (opcode F00C0C30, the payload a BiCom message): answered from the BiCom values by server type, object id and
+// num; a Set stores its payload. ONVIF (HTTP POST /onvif/...): a Get operation answers the stored response content of
+// that operation, a Set operation changes the matching elements of the stored Get response (see OnvifSet).
 // The values live in the data file beside the program (device.txt), so two stand-ins can differ.
 using System;
 using System.Collections.Generic;
@@ -111,6 +114,8 @@ namespace DeviceStandIn
             foreach (var line in File.ReadAllLines(path).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
             {
                 string[] p = line.Split(new[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                if (LoadBiComOrOnvif(p))
+                    continue;
                 var opCode = (OpCode)Convert.ToUInt32(p[0], 16);
                 Set(opCode, ushort.Parse(p[1]), Encode(opCode, p.Length > 2 ? p[2] : ""));
             }
@@ -215,6 +220,8 @@ namespace DeviceStandIn
                         status = r.status;
                         reply = Encoding.ASCII.GetBytes($"Content-Type: {r.type}\r\nContent-Length: {r.body.Length}\r\n\r\n").Concat(r.body).ToArray();
                     }
+                    else if (((uint)hdr.opCode & 0xFFFFFF00) == ((uint)OpCode.BICOM & 0xFFFFFF00))
+                        reply = BiCom(hdr.num, payload);
                     else if (hdr.opCode == RcpPlusDef.CONNECT_VIDEO)
                         reply = new byte[16];   // port, changed, client type, clients: no media connection
                     else if (hdr.opCode == RcpPlusDef.LIVE_CHECK || hdr.opCode == RcpPlusDef.DISCONNECT_VIDEO)
@@ -392,6 +399,8 @@ namespace DeviceStandIn
                         return (200, "text/xml", Encoding.UTF8.GetBytes("<rtc>" + string.Concat(m_values.Select(kv =>
                             $"<value key=\"{kv.Key:x8}\">{string.Concat(kv.Value.Select(b => b.ToString("x2")))}</value>")) + "</rtc>"));
                 default:
+                    if (path.StartsWith("/onvif/") && headEnd >= 0)
+                        return Onvif(Encoding.UTF8.GetString(request, headEnd + 4, request.Length - headEnd - 4));
                     return (404, "text/plain", new byte[0]);
             }
         }
@@ -437,6 +446,142 @@ namespace DeviceStandIn
             }
             return $"<rcp><command><hex>0x{command:x4}</hex><dec>{command}</dec></command><type>{Q("type")}</type>"
                 + $"<direction>{(write ? "WRITE" : "READ")}</direction><num>{num}</num>{result}</rcp>";
+        }
+
+        #endregion
+        #region BiCom and ONVIF
+
+        private readonly Dictionary<string, byte[]> m_bicom = new Dictionary<string, byte[]>();
+        private readonly Dictionary<string, string> m_onvif = new Dictionary<string, string>();
+
+        /// <summary>
+        /// "bicom num ssoooo hex bytes" (server type and object id, the value as the device sends it) and
+        /// "onvif Operation content" (the content of the operation's response element) lines.
+        /// </summary>
+        private bool LoadBiComOrOnvif(string[] p)
+        {
+            if (p[0] == "bicom" && p.Length > 2)
+            {
+                string[] v = p[2].Split(new[] { ' ' }, 2);
+                m_bicom[BiComKey(ushort.Parse(p[1]), v[0])] = Encode((OpCode)0x00000C30, v.Length > 1 ? v[1] : "");
+                return true;
+            }
+            if (p[0] == "onvif")
+            {
+                m_onvif[p[1]] = p.Length > 2 ? p[2] : "";
+                return true;
+            }
+            return false;
+        }
+
+        private static string BiComKey(ushort num, string serverAndObject) => num + " " + serverAndObject.ToLowerInvariant();
+
+        /// <summary>
+        /// A BiCom message: [mode byte >= 0x80] format revision, server type, object id (2 bytes), operation, payload.
+        /// The answer repeats the header and the operation: a Set (2) or SetGet (3) stores the payload and answers it,
+        /// any other operation answers the stored value; an object without a value gets the error operation (0x6F).
+        /// </summary>
+        private byte[] BiCom(ushort num, byte[] message)
+        {
+            int i = message.Length > 0 && message[0] >= 0x80 ? 1 : 0;
+            if (message.Length < i + 5)
+                return new byte[0];
+            byte op = message[i + 4];
+            string key = BiComKey(num, BitConverter.ToString(message, i + 1, 3).Replace("-", ""));
+            byte[] value = message.Skip(i + 5).ToArray();
+            lock (m_bicom)
+            {
+                if (op == 2 || op == 3)
+                    m_bicom[key] = value;
+                else if (!m_bicom.TryGetValue(key, out value))
+                    return message.Take(i + 4).Concat(new byte[] { 0x6F, 0x01 }).ToArray();
+            }
+            return message.Take(i + 5).Concat(op == 0x0A ? new byte[0] : value).ToArray();
+        }
+
+        private const string SoapNamespaces = " xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:tt=\"http://www.onvif.org/ver10/schema\""
+            + " xmlns:tds=\"http://www.onvif.org/ver10/device/wsdl\" xmlns:trt=\"http://www.onvif.org/ver10/media/wsdl\"";
+
+        /// <summary>
+        /// A SOAP request: a Get operation answers its stored response content, a Set operation changes the stored
+        /// Get response (OnvifSet) and answers an empty response; an operation without values answers a fault.
+        /// </summary>
+        private (int status, string type, byte[] body) Onvif(string soap)
+        {
+            var doc = new System.Xml.XmlDocument();
+            System.Xml.XmlElement request;
+            try
+            {
+                doc.LoadXml(soap);
+                request = doc.DocumentElement.ChildNodes.OfType<System.Xml.XmlElement>().First(n => n.LocalName == "Body")
+                    .ChildNodes.OfType<System.Xml.XmlElement>().First();
+            }
+            catch (Exception)
+            {
+                return (400, "text/plain", new byte[0]);
+            }
+            string op = request.LocalName, content = null;
+            lock (m_onvif)
+            {
+                if (op.StartsWith("Set"))
+                    content = OnvifSet(request) ? "" : null;
+                else
+                    m_onvif.TryGetValue(op, out content);
+            }
+            string body = content == null
+                ? "<s:Fault><s:Code><s:Value>s:Receiver</s:Value></s:Code><s:Reason><s:Text xml:lang=\"en\">Action not supported: " + op + "</s:Text></s:Reason></s:Fault>"
+                : $"<r:{op}Response xmlns:r=\"{request.NamespaceURI}\">{content}</r:{op}Response>";
+            return (content == null ? 500 : 200, "application/soap+xml; charset=utf-8",
+                Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"UTF-8\"?><s:Envelope{SoapNamespaces}><s:Body>{body}</s:Body></s:Envelope>"));
+        }
+
+        /// <summary>
+        /// Writes the values of a Set request into the stored response of its Get operation (the longest stored
+        /// "Get..." that the Set's name continues, e.g. SetHostnameFromDHCP changes GetHostname): each leaf of the
+        /// request changes the leaves of the stored response whose element path holds the request leaf's path in order
+        /// (names compared without a plural s), e.g. NetworkInterface/IPv4/Manual/Address changes
+        /// NetworkInterfaces/IPv4/Config/Manual/Address.
+        /// </summary>
+        private bool OnvifSet(System.Xml.XmlElement request)
+        {
+            string get = m_onvif.Keys.Where(k => k.StartsWith("Get") && ("Get" + request.LocalName.Substring(3)).StartsWith(k))
+                .OrderByDescending(k => k.Length).FirstOrDefault();
+            if (get == null)
+                return false;
+            var stored = new System.Xml.XmlDocument();
+            stored.LoadXml($"<r{SoapNamespaces}>{m_onvif[get]}</r>");
+            var storedLeaves = Leaves(stored.DocumentElement).ToList();
+            foreach (var leaf in Leaves(request))
+            {
+                string[] path = ElementPath(leaf, request);
+                foreach (var target in storedLeaves.Where(t => t.LocalName == leaf.LocalName && HoldsInOrder(ElementPath(t, stored.DocumentElement), path)))
+                    target.InnerText = leaf.InnerText;
+            }
+            m_onvif[get] = stored.DocumentElement.InnerXml.Replace(SoapNamespaces, "");
+            return true;
+        }
+
+        private static IEnumerable<System.Xml.XmlElement> Leaves(System.Xml.XmlElement e)
+        {
+            var children = e.ChildNodes.OfType<System.Xml.XmlElement>().ToList();
+            return children.Count == 0 ? new[] { e } : children.SelectMany(Leaves);
+        }
+
+        private static string[] ElementPath(System.Xml.XmlNode e, System.Xml.XmlNode top)
+        {
+            var path = new List<string>();
+            for (; e != null && e != top; e = e.ParentNode)
+                path.Insert(0, e.LocalName.TrimEnd('s'));
+            return path.ToArray();
+        }
+
+        private static bool HoldsInOrder(string[] path, string[] part)
+        {
+            int j = 0;
+            foreach (string name in path)
+                if (j < part.Length && name == part[j])
+                    j++;
+            return j == part.Length;
         }
 
         #endregion

@@ -690,9 +690,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     break;
             }
-            // A byte array payload is sent as given; any other value is encoded little endian
-            // using the data type parsed from the command.
-            byte[] cmdBuff = val is byte[] ? BiComValue.GetCmdArr(loggingCmd, (byte[])val) : BiComValue.GetCmdArr(loggingCmd, val, ByteOrder.LittleEndian, biComValue.GetDataType());
+            // A byte array payload is sent as given; any other value is encoded most significant byte
+            // first, as BiComValue reads the values the device sends.
+            byte[] cmdBuff = val is byte[] ? BiComValue.GetCmdArr(loggingCmd, (byte[])val) : BiComValue.GetCmdArr(loggingCmd, val, ByteOrder.BigEndian, biComValue.GetDataType());
             QueueBicomCommand(BiComValue.ParseRND(cmd, vo), cmdBuff, vo);
         }
         public override void ReadBiComValue(string cmd, ValueOptions vo)

@@ -1,0 +1,135 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+#if DYNLAYOUT_IN_BUILD
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using StandIn = DeviceStandIn.Device;
+#endif
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The device pages of the settings topics (conf/DeviceConfig/pages): each page opens on the device stand-in,
+    /// shows its value, and a changed value is saved and read back.
+    /// </summary>
+    public class DevicePagesTests
+    {
+#if DYNLAYOUT_IN_BUILD
+        private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
+
+        static DevicePagesTests()
+        {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
+            DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+            if (DynControlCollection.Control.Count == 0)
+            {
+                DynControlCollection.LoadControls();
+            }
+            ConfigXmlCollectionFactory.Instance.LoadAll();
+        }
+
+        /// <summary>
+        /// Loads the page, sets the control to a new value and saves, loads again and gives the control's value before
+        /// and after. The pages hold controls whose load waits for what the stand-in lacks (storage, video), so each
+        /// step waits for the control's value rather than for the whole page, at most 30 s.
+        /// </summary>
+        private static async Task<(string before, string after)> ChangeAndReadBack(string pageId, string cid, string value, string newValue)
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == pageId), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    page.Freeze(false);
+                    IDynControl control = page.GetControlByCID(cid);
+                    Assert.NotNull(control);
+                    page.LoadValues(_ => { });
+                    string before = await Value(control, v => v == value);
+                    control.GuiValue = newValue;
+                    control.IsValueChanged = true;
+                    var saved = new TaskCompletionSource<bool>();
+                    page.SaveValues(_ => saved.TrySetResult(true));
+                    await Task.WhenAny(saved.Task, Task.Delay(5000));
+                    control.Reset();
+                    page.LoadValues(_ => { });
+                    return (before, await Value(control, v => v == newValue));
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        private static async Task<string> Value(IDynControl control, Func<string, bool> ready)
+        {
+            for (int i = 0; i < 300 && !ready(control.ValueString ?? ""); i++)
+                await Task.Delay(100);
+            return control.ValueString;
+        }
+
+        [Fact]
+        public async Task J43TheBiComValueOfThePtzPageIsReadFromTheDeviceAndAChangeIsWrittenThroughBiCom()
+        {
+            var (before, after) = await ChangeAndReadBack("ptz", "/ptz/bicom/IlluminatorSetup", "3", "5");
+            Assert.Equal("3", before);
+            Assert.Equal("5", after);
+        }
+
+        /// <summary>
+        /// The ONVIF page's settings read and write the device service through the ONVIF device that the RCP+ device
+        /// opens (RcppDevice.RequestAsync); the page itself needs the main window's config view (ONVIF events), so
+        /// the host name is read and set here through that ONVIF device as the network interface settings do.
+        /// </summary>
+        [Fact]
+        public async Task J45TheOnvifHostNameIsReadAndWrittenOverSoap()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    device.RequestAsync(new[] { new DeviceValueRequest("onvif:/Device/GetHostname", new ValueOptions { Sync = Sync }) });
+                    OnvifDevice onvif = device.CreateOnvifDevice();
+                    Assert.Equal("fakecam", await OnvifValue(onvif, "onvif:/Device/GetHostname/HostnameInformation/Name", "fakecam"));
+                    Assert.Equal("FAKE0001", onvif.GetOnvifValue("onvif:/Device/GetDeviceInformation/SerialNumber"));
+
+                    device.RequestAsync(new[] { new DeviceValueRequest("onvif:/Device/SetHostname", "<tds:Name>gatecam</tds:Name>", new ValueOptions { Sync = Sync }),
+                        new DeviceValueRequest("onvif:/Device/GetHostname", new ValueOptions { Sync = Sync }) });
+                    Assert.Equal("gatecam", await OnvifValue(onvif, "onvif:/Device/GetHostname/HostnameInformation/Name", "gatecam"));
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        private static async Task<string> OnvifValue(OnvifDevice onvif, string path, string value)
+        {
+            for (int i = 0; i < 300 && onvif.GetOnvifValue(path) != value; i++)
+                await Task.Delay(100);
+            return onvif.GetOnvifValue(path);
+        }
+#endif
+    }
+}

@@ -94,6 +94,14 @@ namespace ConfigManager.Tests
             Assert.Equal("5", after);
         }
 
+        [Fact]
+        public async Task J46TheAlarmActionNameIsReadAndWritten()
+        {
+            var (before, after) = await ChangeAndReadBack("alarms", "/alarms/vrm/Name", "Door alarm", "Gate alarm");
+            Assert.Equal("Door alarm", before);
+            Assert.Equal("Gate alarm", after);
+        }
+
         /// <summary>
         /// The ONVIF page's settings read and write the device service through the ONVIF device that the RCP+ device
         /// opens (RcppDevice.RequestAsync); the page itself needs the main window's config view (ONVIF events), so

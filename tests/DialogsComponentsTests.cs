@@ -215,5 +215,57 @@ namespace ConfigManager.Tests
                 throw new Exception(failure.Message, failure);
         }
 #endif
+
+        [Fact]
+        public void TheCustomListViewDrawsItsHeaderUnderMono()
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    using (var form = new Form { Size = new System.Drawing.Size(400, 300) })
+                    {
+                        var list = new Britetec.VidosLite.ConfigManager.Dialogs.IxdalinCustomListView { View = View.Details, Dock = DockStyle.Fill };
+                        list.Columns.Add("Name", 100);
+                        list.Columns.Add("Value", 100);
+                        list.Items.Add(new ListViewItem(new[] { "Name", "FakeCam" }));
+                        form.Controls.Add(list);
+                        bool headerDrawn = false;
+                        list.DrawColumnHeader += (s, e) => headerDrawn |= e.ColumnIndex == 1;
+                        form.Show();
+                        for (int i = 0; i < 100 && !headerDrawn; i++)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(10);
+                        }
+                        Assert.True(headerDrawn, "The last header was not drawn");
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(30000));
+            Assert.Null(failure);
+        }
+
+        [Fact]
+        public void TheHealthMonitorLocksAndUnlocksItsWindowUnderMono()
+        {
+            var monitor = new Britetec.VidosLite.ConfigManager.Dialogs.DevSysMonitorDialog();
+            try
+            {
+                monitor.LockWindowUpdate();
+                monitor.UnLockWindowUpdate();
+            }
+            finally
+            {
+                Britetec.VidosLite.ConfigManager.Dialogs.DevSysMonitorDialog.CloseDevSysMonitorDialog();
+            }
+        }
     }
 }

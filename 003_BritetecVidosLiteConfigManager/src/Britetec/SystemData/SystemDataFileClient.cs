@@ -554,7 +554,7 @@ namespace Britetec.SystemData
         {
             // The program's own writes are told by the file's write time, not by counting two events per
             // write: Mono raises one to several Changed events per write, and the count reloaded the file
-            // in the middle of a write. The lock waits for a write in progress.
+            // in the middle of a write. The lock keeps writes and this reload apart.
             var timer = m_timer;
             if (timer == null)
                 return;
@@ -563,8 +563,8 @@ namespace Britetec.SystemData
                 if (File.GetLastWriteTimeUtc(e.FullPath) == m_lastWriteTime)
                     return;
                 m_lastWriteTime = File.GetLastWriteTimeUtc(e.FullPath);
+                this.Reload();
             }
-            this.Reload();
             onChangedByExternal(e.Name);
         }
 

@@ -280,6 +280,8 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.ExpandTree] = () => m_mainViewResource.SystemDeviceResourceView.Collapsed = false,
                 [Items.setSessionAuth] = () => m_mainViewResource.GetFormsIResourceView()?.Tree?.SetSessionAuthentication(),
 
+                [Items.logging] = ShowLogViewer,
+                [Items.ToolsLogging] = ShowLogViewer,
                 [Items.deviceAllocator] = ShowDeviceAllocationEditor,
                 [Items.ToolsDeviceAllocationEditor] = ShowDeviceAllocationEditor,
                 [Items.snapshotList] = SnapshotListDialog.ShowSnapshotListDialog,
@@ -347,6 +349,12 @@ namespace Britetec.VidosLite.ConfigManager
         private void StoreSystemImage()
         {
             DownloadToRepoDialog.Show(m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices).Tree.RetrieveDevicesFromStructure());
+        }
+
+        private void ShowLogViewer()
+        {
+            LogViewer.Instance.Show();
+            LogViewer.Instance.BringToFront();
         }
 
         private void ShowDeviceAllocationEditor()

@@ -62,7 +62,8 @@ namespace Britetec.VidosLite.ConfigManager.Logging
             category &= ~LoggingCategory.PrintTimeStamp;
             if ((Active & category) == 0)
                 return;
-            Write(category.ToString(), msg, true);
+            // Enum.GetName: Mono writes a flag with a zero-valued alias as "NONE, System".
+            Write(Enum.GetName(typeof(LoggingCategory), category) ?? category.ToString(), msg, true);
         }
 
         public static void Log(LogDestinationType destination, string msg)
@@ -103,7 +104,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
             foreach (LoggingCategory category in Enum.GetValues(typeof(LoggingCategory)))
             {
                 if (category != LoggingCategory.None
-                    && Config.GetBoolValue(Config.ConfigFile.AppConfig, LoggingPath + category, false))
+                    && Config.GetBoolValue(Config.ConfigFile.AppConfig, LoggingPath + Enum.GetName(typeof(LoggingCategory), category), false))
                 {
                     active |= category;
                 }

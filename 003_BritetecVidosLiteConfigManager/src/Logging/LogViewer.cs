@@ -42,6 +42,9 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 
             m_list.Dock = DockStyle.Fill;
             m_list.CheckOnClick = true;
+            // Mono writes a flag with a zero-valued alias as "NONE, System"; the names are taken one by one.
+            m_list.FormattingEnabled = true;
+            m_list.Format += (s, e) => e.Value = Enum.GetName(typeof(LoggingCategory), e.ListItem);
             foreach (LoggingCategory category in Enum.GetValues(typeof(LoggingCategory)))
             {
                 // Errors are always logged; PrintTimeStamp only marks a message.
@@ -93,7 +96,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
                 bool on = m_list.GetItemChecked(i);
                 if (on)
                     active |= category;
-                Config.SetBoolValue(Config.ConfigFile.AppConfig, LoggingPath + category, on);
+                Config.SetBoolValue(Config.ConfigFile.AppConfig, LoggingPath + Enum.GetName(typeof(LoggingCategory), category), on);
             }
             // The RCP+ log also has its switch from before the categories.
             Config.SetBoolValue(Config.ConfigFile.AppConfig, "/config/logging/rcppLogging", (active & LoggingCategory.Rcpp) != 0);

@@ -15,9 +15,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
     {
       try
       {
-        // Opened in append mode, so entries from earlier runs are kept.
+        // Opened in append mode, so entries from earlier runs are kept; each line is flushed, so
+        // the file can be viewed and watched while the program runs.
         m_logFile = TextWriter.Synchronized(
-          new StreamWriter(fileName, true, Encoding.UTF8));
+          new StreamWriter(fileName, true, Encoding.UTF8) { AutoFlush = true });
       }
       catch (Exception ex)
       {

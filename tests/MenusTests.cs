@@ -4,7 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite;
+using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Xunit;
 
 namespace ConfigManager.Tests
@@ -62,6 +64,29 @@ namespace ConfigManager.Tests
             finally
             {
                 CmLog.Active = before;
+            }
+        }
+        [Fact]
+        public void RestoreDatabaseXml_PutsTheChosenFileInPlaceOfTheDatabaseAndOpensIt()
+        {
+            typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
+            string exported = Path.Combine(m_conf, "exported.xml");
+            var source = new SystemConfig(exported);
+            SystemConfigCollection.ReplaceRootServerAndConnect(source, true);
+            source.SetValue("/system/devices/device[@id='dev1']", "<device id='dev1'><url>rcpp://127.0.0.1</url><name>Restored cam</name><group></group></device>");
+            source.Flush(true);
+            try
+            {
+                typeof(ConfigManagerMainWindow).GetMethod("RestoreDatabaseXml", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { exported });
+
+                ISystemConfig root = SystemConfigCollection.RootSystemConfig;
+                Assert.Equal(Config.SCPath, root.ID);
+                Assert.True(root.IsDBOpen);
+                Assert.Equal("Restored cam", root.SCDeviceCollection["dev1"].Name);
+            }
+            finally
+            {
+                SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
             }
         }
     }

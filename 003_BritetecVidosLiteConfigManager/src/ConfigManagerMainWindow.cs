@@ -319,11 +319,15 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.EditReloadDatabase] = SystemConfigCollection.ReconnectRootServer,
                 [Items.EditViewCurrentDatabaseXml] = () => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig),
                 [Items.EditViewAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3, true, false).Show(this),
+                [Items.EditWatchAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3 | (uint)CmMessageBoxButtons.Update, true, false).Show(this),
                 [Items.EditEditConfigFile] = () => new TextViewer(Config.GetConfigFileFullName(Config.ConfigFile.AppConfig), 3, true, true).Show(this),
                 [Items.EditOpenAppConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig }.Show(this),
                 [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System }.Show(this),
+                [Items.EditRestoreDatabaseXml] = () => OpenFile(RestoreDatabaseXml),
+                [Items.EditOpenDatabaseXml] = () => OpenFile(file => SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfig.SystemConfig(file), true)),
                 [Items.EditOpenDefaultDatabaseXML] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
                 [Items.AddDevices] = DeviceTools.AddDevicesToDeviceManager,
+                [Items.ConfigEditor] = () => new ConfigEditor().Show(this),
 
                 [Items.about] = () => new InfoDialog().ShowDialog(this),
             };
@@ -349,6 +353,16 @@ namespace Britetec.VidosLite.ConfigManager
         private void StoreSystemImage()
         {
             DownloadToRepoDialog.Show(m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices).Tree.RetrieveDevicesFromStructure());
+        }
+
+        /// <summary>
+        /// Puts the chosen file (an exported database or a .bak copy beside it) in place of the
+        /// local database file and opens that again.
+        /// </summary>
+        private static void RestoreDatabaseXml(string file)
+        {
+            System.IO.File.Copy(file, Config.SCPath, true);
+            SystemConfigCollection.ReplaceRootServerAndConnect(true);
         }
 
         private void ShowLogViewer()

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Xunit;
@@ -87,6 +88,26 @@ namespace ConfigManager.Tests
             finally
             {
                 SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
+            }
+        }
+
+        [Fact]
+        public void XmlBuilderEditor_ListsTheFilesOfTheXmlBuilderFolder()
+        {
+            string folder = Config.GetDeviceConfigPath() + "\\xmlbuilder";
+            Directory.CreateDirectory(folder.Replace('\\', '/'));
+            File.WriteAllText((folder + "\\menus_test.xml").Replace('\\', '/'), "<builder/>");
+            try
+            {
+                using (var editor = new ConfigEditor(folder))
+                {
+                    ListBox files = editor.Controls.OfType<ListBox>().Single();
+                    Assert.Equal(new[] { "DeviceConfig/xmlbuilder/menus_test.xml" }, files.Items.Cast<string>().Select(f => f.Replace('\\', '/')));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder.Replace('\\', '/'), true);
             }
         }
     }

@@ -303,6 +303,9 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.ToolsOutputDialog] = OutputDialog.ShowOutputDialog,
                 [Items.libBuilder] = BuildConfigLibs,
                 [Items.Builid] = BuildConfigLibs,
+                [Items.xmlEditor] = ShowXmlBuilderEditor,
+                [Items.ToolsXmlBuilderEditor] = ShowXmlBuilderEditor,
+                [Items.expandCollapse] = ExpandCollapseNodes,
                 [Items.devTypes] = DeviceTypeListEditor.ShowDeviceTypeListEditor,
                 [Items.ToolsDeviceTypeListEditor] = DeviceTypeListEditor.ShowDeviceTypeListEditor,
                 [Items.onvifReq] = OnvifRequestDialog.ShowOnvifRequestDialog,
@@ -363,6 +366,28 @@ namespace Britetec.VidosLite.ConfigManager
         {
             System.IO.File.Copy(file, Config.SCPath, true);
             SystemConfigCollection.ReplaceRootServerAndConnect(true);
+        }
+
+        /// <summary>
+        /// The page editor on the XML builder's files (conf/DeviceConfig/xmlbuilder).
+        /// </summary>
+        private void ShowXmlBuilderEditor()
+        {
+            new ConfigEditor(Config.GetDeviceConfigPath() + "\\xmlbuilder") { Text = "XML Builder Editor" }.Show(this);
+        }
+
+        /// <summary>
+        /// Collapses every node of the shown tree while one of its top nodes is expanded, else expands them all.
+        /// </summary>
+        private void ExpandCollapseNodes()
+        {
+            var tree = m_mainViewResource.GetFormsIResourceView()?.Tree;
+            if (tree == null)
+                return;
+            if (tree.Nodes.Cast<DevComponents.AdvTree.Node>().Any(n => n.Expanded))
+                tree.CollapseAll();
+            else
+                tree.ExpandAll();
         }
 
         private void ShowLogViewer()

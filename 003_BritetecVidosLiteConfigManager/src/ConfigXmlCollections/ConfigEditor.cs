@@ -16,7 +16,14 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
         private readonly Button m_save = new Button();
         private string m_root;
 
-        public ConfigEditor()
+        public ConfigEditor() : this(Config.GetDeviceConfigPath(), Config.GetStorageConfigPath(), Config.GetSystemConfigPath())
+        {
+        }
+
+        /// <summary>
+        /// The XML files of the given folders below the conf folder (e.g. conf/DeviceConfig/xmlbuilder).
+        /// </summary>
+        public ConfigEditor(params string[] folders)
         {
             Text = "Config Editor";
             Width = 1000;
@@ -35,7 +42,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             Controls.Add(m_save);
 
             m_root = Path.GetDirectoryName(Config.GetDeviceConfigPath());
-            foreach (string dir in new[] { Config.GetDeviceConfigPath(), Config.GetStorageConfigPath(), Config.GetSystemConfigPath() })
+            foreach (string dir in folders)
             {
                 if (Directory.Exists(dir))
                 {

@@ -44,6 +44,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (cf == ConfigFile.AppConfig)
             {
                 Britetec.VidosLite.Config.SetValue(cf, xpath, System.Convert.ToString(val));
+                // The handlers registered for this value (Settings.Add) act on the new value.
+                Settings.Settings.SendMessage(xpath, System.Convert.ToString(val), Protocol);
             }
             else if (CurrentISystemConfig != null)
             {

@@ -289,18 +289,30 @@ public class WebAppHost
     #region Methods
 
     /// <summary>
-    /// The current instance is disposed before the new one is started. WebServer is replaced only
+    /// The current instance is disposed before the new one is started; WebServer is set again only
     /// when the new start succeeds.
     /// </summary>
     private async Task RestartWebServer()
     {
-        if (WebServer is IDisposable disposable)
+        // One page save changes several values, each restarting the host on its own task; one
+        // restart at a time, so no started host is left running without being disposed.
+        await m_restart.WaitAsync().ConfigureAwait(false);
+        try
         {
-            disposable.Dispose();
-        }
+            if (WebServer is IDisposable disposable)
+            {
+                disposable.Dispose();
+            }
 
-        await StartWebserver(GlobalState.Instance.MainViewResource, TelemetryLogger.Instance);
+            await StartWebserver(GlobalState.Instance.MainViewResource, TelemetryLogger.Instance);
+        }
+        finally
+        {
+            m_restart.Release();
+        }
     }
+
+    private readonly SemaphoreSlim m_restart = new SemaphoreSlim(1, 1);
 
     /// <summary>
     /// Builds and starts the host from the current property values. A port of 0 or a null view

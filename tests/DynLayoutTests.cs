@@ -10,6 +10,7 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -78,6 +79,40 @@ namespace ConfigManager.Tests
                 await Run(page.LoadValues);
                 Assert.Equal("Entrance", page.GetControlByCID("/general/ident/UnitName").ValueString);
                 device.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task ASavedChangeOnADevicePageIsWrittenToTheTelemetryLogWhileItsCategoryIsOn()
+        {
+            string file = Britetec.VidosLite.ConfigManager.Components.Telemetry.TelemetryLogger.LogfilePathName.Replace('\\', Path.DirectorySeparatorChar);
+            LoggingCategory active = CmLog.Active;
+            CmLog.Active = active | LoggingCategory.Telemetry;
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                try
+                {
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null),
+                        configXml.ConfigXmlPages.Single(p => p.Name == "General"), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    page.Freeze(false);
+                    await Run(page.LoadValues);
+                    string mark = "Gate " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                    IDynControl unitName = page.GetControlByCID("/general/ident/UnitName");
+                    unitName.GuiValue = mark;
+                    unitName.IsValueChanged = true;
+                    await Run(page.SaveValues);
+                    Britetec.VidosLite.ConfigManager.Components.Telemetry.TelemetryLogger.Instance.Close();
+                    Assert.Contains(mark, File.ReadAllText(file));
+                    device.Dispose();
+                }
+                finally
+                {
+                    CmLog.Active = active;
+                }
             }
         }
 

@@ -3,7 +3,14 @@ using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using Britetec.RcpPlus;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.DBControls;
+using Britetec.VidosLite.ConfigManager.OnlineUpdate;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
@@ -98,6 +105,72 @@ namespace ConfigManager.Tests
                 Assert.Equal(new byte[] { 1 }, await ReadStandIn(standIn, (OpCode)0x08110030, 0));
                 device.Dispose();
             }
+        }
+
+        [Fact]
+        public async Task CheckForUpdatesListsTheNewerFirmwareOfTheStoreAndDownloadsAndChecksIt()
+        {
+            Config.Init();
+            Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
+            string dir = Path.Combine(Path.GetTempPath(), "store_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            // The check looks at cameras only: with hardware version F0004800 the stand-in is a CPP4 camera.
+            string data = Path.Combine(dir, "camera.txt");
+            File.WriteAllLines(data, File.ReadAllLines(Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "device.txt"))
+                .Select(l => l.StartsWith("002E1030 ") ? "002E1030 0 F0004800" : l));
+            using (var store = DownloadStore.Store.Start(new[] { "--dir", dir }))
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                device.CreateNewDeviceType();
+                Version current = new Version(device.RcppDeviceClass.SWVersionHR);
+                string newer = $"{current.Major}.{current.Minor + 1:00}.0001";
+                string name = $"{device.TypeInfo.PlatformGuiString}_FW_{newer}.fw";
+                File.WriteAllBytes(Path.Combine(dir, name), new byte[2048]);
+                string downloaded = Path.Combine(Config.GetFirmwareFilesPath(), name);
+                File.Delete(downloaded);
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/FirmwareServerUrl", $"http://127.0.0.1:{store.Port}");
+
+                // As in the program, the device manager posts to a window's message loop (the main window's there).
+                Form window = null;
+                var ui = new Thread(() => { window = new Form(); window.HandleCreated += (s, e) => DeviceManager.SynchronizingObject = window; Application.Run(window); }) { IsBackground = true };
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                for (int i = 0; i < 100 && !(window?.IsHandleCreated ?? false); i++)
+                    await Task.Delay(100);
+                await Task.Delay(200);
+
+                CheckDeviceFirmwareUpdate.Check(new IDevice[] { device });
+                // The list of updates comes up on the device manager's thread; its Update button starts the download.
+                TreeViewDialog list = (TreeViewDialog)await OpenForm(f => f is TreeViewDialog);
+                string[] row = (string[])list.Invoke(new Func<string[]>(() => Enumerable.Range(0, 4).Select(i => ((DBTreeListViewNode)list.TreeListView.Nodes[0]).GetCellInfo(i).Text).ToArray()));
+                Assert.Equal(new[] { device.Name, "127.0.0.1", device.RcppDeviceClass.SWVersionHR, newer }, row);
+                list.Invoke(new System.Action(() => list.ButtonCopy.PerformClick()));
+
+                // The file is downloaded into the firmware folder and its SHA-256 checked against the list.
+                ProgressDialog progress = (ProgressDialog)await OpenForm(f => f is ProgressDialog);
+                string text = null;
+                for (int i = 0; i < 100 && text != "Download completed"; i++, await Task.Delay(100))
+                    text = (string)progress.Invoke(new Func<string>(() => progress.DisplayText));
+                Assert.Equal("Download completed", text);
+                Assert.Equal(new byte[2048], File.ReadAllBytes(downloaded));
+                progress.Invoke(new System.Action(progress.Close));
+                window.Invoke(new System.Action(window.Close));
+                DeviceManager.SynchronizingObject = Sync;
+                device.Dispose();
+            }
+            Directory.Delete(dir, true);
+        }
+
+        private static async Task<Form> OpenForm(Func<Form, bool> match)
+        {
+            for (int i = 0; i < 100; i++, await Task.Delay(100))
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(match);
+                if (form != null && form.IsHandleCreated)
+                    return form;
+            }
+            throw new TimeoutException("no such window; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.Text)));
         }
     }
 }

@@ -67,6 +67,7 @@ namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
 
         AdvHttpClient m_httpClient = null;
         const string ServerURL = "https://downloadstore.example";
+        const string ServerURLPath = "/config/ConfigManager/OnlineUpdate/FirmwareServerUrl";
         const string ServerIndexPath = "/index.php?type=FW&format=XML";
 
         /// <summary>
@@ -137,7 +138,7 @@ namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
             if (m_httpClient == null)
                 m_httpClient = new AdvHttpClient(new NetworkCredential(), new CertificateValidation(ValidateStrictMode), false);
 
-            m_httpClient.GetAsync(ServerURL + ServerIndexPath, OnResponse);
+            m_httpClient.GetAsync(Config.GetValue(Config.ConfigFile.AppConfig, ServerURLPath, ServerURL) + ServerIndexPath, OnResponse);
         }
 
         private void SetStatus(CheckUpdateStatus status, string errMsg = null)

@@ -72,6 +72,33 @@ namespace ConfigManager.Tests
                 }
             });
         }
+
+        [Fact]
+        public void BackupPasswordDialog_OkAfterTheCorrectedConfirmationOnceTheCheckBoxItNamesIsTicked()
+        {
+            RunOnUiThread(() =>
+            {
+                // As HttpTransferDialog asks for the first password of the configuration backups.
+                using (PasswordInputDialog dialog = new PasswordInputDialog("", "", "Password for configuration backups", true, false, null, true, false, "All configuration backups on this PC will be encrypted."))
+                {
+                    dialog.CheckBox.Label = "The password has been stored in a safe place.";
+                    dialog.RequiresCheck = true;
+                    dialog.Show();
+                    Application.DoEvents();
+                    StyledButton ok = (StyledButton)dialog.AcceptButton;
+
+                    dialog.PasswordControl.TextBoxPassword1.Text = "Secret-1";
+                    dialog.PasswordControl.TextBoxPassword2.Text = "Secret-2";
+                    dialog.CheckBox.Checked = true;
+                    Assert.False(ok.Enabled);
+                    dialog.PasswordControl.TextBoxPassword2.Text = "Secret-1";
+                    Assert.True(ok.Enabled);
+                    // The box the OK button waits for says what ticking it confirms.
+                    Assert.Equal("The password has been stored in a safe place.", dialog.CheckBox.Text);
+                    dialog.Close();
+                }
+            });
+        }
 #endif
 
         [Fact]

@@ -39,7 +39,14 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             get { return m_style; }
         }
 
-        public string Label { get; set; }
+        /// <summary>
+        /// The caption beside the box, as Label is the caption of the kit's other controls.
+        /// </summary>
+        public string Label
+        {
+            get { return Text; }
+            set { Text = value; }
+        }
 
         public bool ReadOnly
         {

@@ -85,7 +85,8 @@ namespace ConfigManager.Tests
                 Assert.True(await Task.WhenAny(done.Task, Task.Delay(30000)) == done.Task, "states: " + string.Join(", ", states) + "; " + update.StateMessage);
                 Assert.Equal(new[] { FirmwareUpdateState.Queued, FirmwareUpdateState.Running, FirmwareUpdateState.Booting, FirmwareUpdateState.Done }, states.ToArray());
                 Assert.Equal(new Version(7, 10, 76), update.CurrentUpload);
-                Assert.Contains(":00000710<", standIn.ScanXml());
+                // The header's version bytes 00 00 07 10 are version 7.10.0000.
+                Assert.Contains(":07100000<", standIn.ScanXml());
                 device.Dispose();
             }
             File.Delete(file);
@@ -114,12 +115,9 @@ namespace ConfigManager.Tests
             Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
             string dir = Path.Combine(Path.GetTempPath(), "store_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            // The check looks at cameras only: with hardware version F0004800 the stand-in is a CPP4 camera.
-            string data = Path.Combine(dir, "camera.txt");
-            File.WriteAllLines(data, File.ReadAllLines(Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "device.txt"))
-                .Select(l => l.StartsWith("002E1030 ") ? "002E1030 0 F0004800" : l));
+            // The check looks at cameras only: the camera stand-in is a CPP4 camera.
             using (var store = DownloadStore.Store.Start(new[] { "--dir", dir }))
-            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", CameraData }))
             {
                 var device = await Connect(standIn);
                 device.CreateNewDeviceType();
@@ -158,6 +156,69 @@ namespace ConfigManager.Tests
                 window.Invoke(new System.Action(window.Close));
                 DeviceManager.SynchronizingObject = Sync;
                 device.Dispose();
+            }
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>A firmware file as FirmwareUpload/FirmwareFileRcpp.cs reads it: one 1024-byte header (magic at 0 and 1020,
+        /// target, version, content length), then the content.</summary>
+        private static string FirmwareFile(string dir, string name, uint target, byte[] version)
+        {
+            var header = new byte[1024];
+            new byte[] { 0x10, 0x12, 0x20, 0x03, (byte)(target >> 24), (byte)(target >> 16), (byte)(target >> 8), (byte)target }.CopyTo(header, 0);
+            version.CopyTo(header, 12);
+            new byte[] { 0, 0, 4, 0 }.CopyTo(header, 16);
+            new byte[] { 0x10, 0x12, 0x20, 0x03 }.CopyTo(header, 1020);
+            string file = Path.Combine(dir, name);
+            File.WriteAllBytes(file, header.Concat(new byte[1024]).ToArray());
+            return file;
+        }
+
+        private static string CameraData => Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "camera.txt");
+
+        [Fact]
+        public async Task AFirmwareFileGoesToTwoDevicesAndAFileThatIsNotFirmwareIsRefusedForACamera()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fw_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            // Target 0x103 (Ambarella A5), version 0.02.0200.
+            string firmware = FirmwareFile(dir, "cpp4.fw", 0x103, new byte[] { 0x00, 0x02, 0x00, 0x02 });
+            string notFirmware = Path.Combine(dir, "notes.fw");
+            File.WriteAllText(notFirmware, "not firmware");
+            using (var first = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            using (var second = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            using (var camera = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", CameraData }))
+            {
+                // As the upload dialog's Start with "Check firmware compatibility".
+                var devices = new[] { await Connect(first), await Connect(second) };
+                var done = devices.Select(d =>
+                {
+                    var tcs = new TaskCompletionSource<FirmwareUpdateState>();
+                    d.FirmwareUpdate.stateChanged += (u, old, state) => { if (state >= FirmwareUpdateState.Done) tcs.TrySetResult(state); };
+                    return tcs.Task;
+                }).ToArray();
+                foreach (var d in devices)
+                {
+                    d.FirmwareUpdate.Init(new FirmwareHelper(new[] { firmware }), true);
+                    d.FirmwareUpdate.StartUpdate();
+                }
+                // Each device takes the file, reboots and reports the header's version, so the update is done.
+                Task all = Task.WhenAll(done);
+                Assert.True(await Task.WhenAny(all, Task.Delay(45000)) == all, string.Join("; ", devices.Select(d => d.FirmwareUpdate.StateMessage)));
+                Assert.All(done, t => Assert.Equal(FirmwareUpdateState.Done, t.Result));
+                Assert.Contains(":00020200<", first.ScanXml());
+                Assert.Contains(":00020200<", second.ScanXml());
+
+                // For a camera the file's header is checked against the camera's platform: a file that is not firmware is refused.
+                var cameraDevice = await Connect(camera);
+                cameraDevice.CreateNewDeviceType();
+                string refusal = null;
+                cameraDevice.FirmwareUpdate.updateMessage += (u, state, message, tooltip) => refusal = message + ": " + tooltip;
+                cameraDevice.FirmwareUpdate.Init(new FirmwareHelper(new[] { notFirmware }), true);
+                Assert.Equal(FirmwareUpdateState.Error, cameraDevice.FirmwareUpdate.State);
+                Assert.Equal("No updates detected: Firmware files for the device platform  not found", refusal);
+                foreach (var d in devices.Append(cameraDevice))
+                    d.Dispose();
             }
             Directory.Delete(dir, true);
         }

@@ -278,11 +278,14 @@ namespace DeviceStandIn
             }
         }
 
-        /// <summary>Takes the version field of the firmware file's header (offset 12) as the new software version.</summary>
+        /// <summary>
+        /// Takes the version of the firmware file's header as the new software version: bytes b0 b1 b2 b3 at offset 12 are
+        /// version b2.b3, build low nibble of b1 and b0 (as FirmwareUpload/FirmwareFileRcpp.cs reads them), reported "b2b30nb0".
+        /// </summary>
         private void Install(byte[] file)
         {
             if (file.Length >= 16)
-                Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, BitConverter.ToString(file, 12, 4).Replace("-", "")));
+                Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, $"{file[14]:X2}{file[15]:X2}0{file[13] & 0xF:X1}{file[12]:X2}"));
         }
 
         #endregion

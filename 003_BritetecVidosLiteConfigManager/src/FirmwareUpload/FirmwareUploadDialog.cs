@@ -46,6 +46,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             m_listView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             m_listView.View = View.Details;
             m_listView.FullRowSelect = true;
+            m_listView.ShowItemToolTips = true;
             m_listView.Columns.Add(tr("Device"), 160);
             m_listView.Columns.Add(tr("Address"), 120);
             m_listView.Columns.Add(tr("Firmware"), 110);
@@ -78,6 +79,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                 {
                     update.stateChanged += OnStateChanged;
                     update.uploadProgressChanged += OnProgressChanged;
+                    update.updateMessage += OnUpdateMessage;
                     ShowState(update);
                 }
             }
@@ -104,6 +106,25 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             ShowState(update);
         }
 
+        /// <summary>
+        /// The reason an update gives (e.g. why a file is refused) replaces the state text, with its details as tooltip.
+        /// </summary>
+        private void OnUpdateMessage(IFirmwareUpdate update, FirmwareUpdateState state, string message, string tooltip)
+        {
+            if (IsDisposed || string.IsNullOrEmpty(message))
+                return;
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<IFirmwareUpdate, FirmwareUpdateState, string, string>(OnUpdateMessage), update, state, message, tooltip);
+                return;
+            }
+            var item = m_listView.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Tag == update.Device);
+            if (item == null)
+                return;
+            item.SubItems[3].Text = message;
+            item.ToolTipText = tooltip;
+        }
+
         private void ShowState(IFirmwareUpdate update)
         {
             if (IsDisposed)
@@ -127,6 +148,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             {
                 update.stateChanged -= OnStateChanged;
                 update.uploadProgressChanged -= OnProgressChanged;
+                update.updateMessage -= OnUpdateMessage;
             }
             base.OnFormClosed(e);
         }

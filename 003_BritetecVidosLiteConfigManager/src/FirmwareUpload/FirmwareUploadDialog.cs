@@ -65,6 +65,8 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             m_buttonAbort.Enabled = false;
             m_buttonClose.Text = tr("Close");
             m_buttonClose.DialogResult = DialogResult.Cancel;
+            // Shown modeless, the dialog result alone does not close it.
+            m_buttonClose.Click += (s, e) => Close();
             m_buttonStart.Click += OnStart;
             m_buttonAbort.Click += (s, e) => FirmwareUpdateQueue.GetInstance(false).Abort();
             Controls.AddRange(new Control[] { m_listView, m_checkCompatibility, m_buttonStart, m_buttonAbort, m_buttonClose });

@@ -98,7 +98,9 @@ namespace DevComponents.DotNetBar
             HideTooltip();
             Rectangle r = ((ISuperTooltipInfoProvider)sender).ComponentRectangle;
             m_window = new TooltipWindow(info, DefaultFont ?? Control.DefaultFont);
-            m_window.Location = new Point(r.Left, r.Bottom + 2);
+            // Below the component and below the pointer: a window under the pointer takes the mouse from the control,
+            // which then hides its tooltip at once.
+            m_window.Location = new Point(r.Left, Math.Max(r.Bottom, Cursor.Position.Y + Cursors.Default.Size.Height / 2) + 2);
             m_window.Show();
         }
 

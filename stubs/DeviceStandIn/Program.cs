@@ -170,7 +170,18 @@ namespace DeviceStandIn
                     new Thread(() =>
                     {
                         var first = new byte[1];
-                        if (c.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] == 0)
+                        int read;
+                        try
+                        {
+                            read = c.Client.Receive(first, SocketFlags.Peek);
+                        }
+                        catch (Exception)
+                        {
+                            // Dispose closed the connection before it was read (an unhandled
+                            // exception here ends the process that hosts the stand-in).
+                            return;
+                        }
+                        if (read == 1 && first[0] == 0)
                             Serve(c);
                         else
                             ServeHttp(c);

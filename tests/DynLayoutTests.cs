@@ -81,6 +81,92 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// Opens the named device page of the stand-in from the shipped page XML and loads it; waits until the
+        /// given control shows the given value, 20 s at most (a page with controls that need a server or Windows
+        /// may not report its whole load).
+        /// </summary>
+        private static async Task<LogicDynTabPage> OpenPage(RcppDevice device, string name, string cid, string value)
+        {
+            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+            var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.Name == name), configXml.ConfigXmlPageGroups, Sync);
+            page.CreatePage();
+            page.Freeze(false);
+            page.LoadValues(p => { });
+            for (int i = 0; i < 200 && page.GetControlByCID(cid)?.ValueString != value; i++)
+            {
+                await Task.Delay(100);
+            }
+            return page;
+        }
+
+        private static RcppDevice Device(StandIn standIn)
+        {
+            return new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+        }
+
+        [Fact]
+        public async Task TheLicencesPageShowsTheLicencesTheStandInHolds()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Licenses", "/licenses/variant/Variant", "1");
+                Assert.Equal("1", page.GetControlByCID("/licenses/variant/Variant").ValueString);
+                // Two options held: the single licence shows as multiple, the list names both.
+                Assert.True(page.GetControlByCID("/licenses/installed/License").MultipleValue);
+                // The manager hands its licence list to the label's "text" attribute.
+                IDynControl licenses = page.GetControlByCID("/licenses/installed/Licenses");
+                Type t = licenses.GetType();
+                while (t.GetField("m_text", BindingFlags.Instance | BindingFlags.NonPublic) == null)
+                {
+                    t = t.BaseType;
+                }
+                Assert.Equal("3=Option 3, 12=Option 12", t.GetField("m_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(licenses));
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task TheNetworkPageWritesTheGatewayToTheStandIn()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Network", "/network/netsettings/IPv4Gateway", "192.168.0.1");
+                IDynControl gateway = page.GetControlByCID("/network/netsettings/IPv4Gateway");
+                Assert.Equal("192.168.0.1", gateway.ValueString);
+                var manager = page.GetControlByCID("/network/netsettings/ns");
+                gateway.GuiValue = "192.168.0.254";
+                gateway.IsValueChanged = true;
+                manager.SaveValues();
+                byte[] address = null;
+                for (int i = 0; i < 100 && (address == null || address[19] != 254); i++)
+                {
+                    await Task.Delay(100);
+                    address = await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0xD0520C30);
+                }
+                Assert.Equal(new byte[] { 192, 168, 0, 254 }, address.Skip(16).Take(4).ToArray());
+                device.Dispose();
+            }
+        }
+
+        private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
+        {
+            var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));
+            var tcs = new TaskCompletionSource<byte[]>();
+            client.sendRequest(5000, opCode, 0, 0, (o, hdr, payload) =>
+            {
+                var bytes = new byte[payload.available()];
+                payload.read(bytes, 0, bytes.Length);
+                tcs.TrySetResult(hdr.status == 0 ? bytes : null);
+            }, null);
+            return tcs.Task;
+        }
+
         [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {

@@ -122,11 +122,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
         /// <summary>
         /// Hands the value to the callback under the given id, or under CommandID when none is
-        /// given. Returns false when there is no callback to answer.
+        /// given; without a callback, to the control that asked (DynControl.GetValueOptions(null)
+        /// binds to the callback overload and gives a null callback). Returns false when there is
+        /// no one to answer.
         /// </summary>
         public bool SendResponse(object val, string id = null)
         {
-            Device.ValueResponseEvent callback = Callback;
+            Device.ValueResponseEvent callback = Callback ?? (DynControl != null ? DynControl.ValueResponse : (Device.ValueResponseEvent)null);
             if (callback == null)
             {
                 return false;

@@ -10,6 +10,7 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -165,6 +166,88 @@ namespace ConfigManager.Tests
                 tcs.TrySetResult(hdr.status == 0 ? bytes : null);
             }, null);
             return tcs.Task;
+        }
+
+        [Fact]
+        public void TheGroupsOfABuiltPageStackInOneColumnAndTheFieldsShowTheirCaptions()
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml("hwF0001300-sw00000610");
+            ConfigXmlPage general = configXml.ConfigXmlPages.Single(p => p.Name == "General");
+            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+            var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), general, configXml.ConfigXmlPageGroups, new System.Drawing.Size(800, 600));
+            using (var form = new System.Windows.Forms.Form { Size = new System.Drawing.Size(900, 700) })
+            {
+                var tabs = new System.Windows.Forms.TabControl { Dock = System.Windows.Forms.DockStyle.Fill };
+                tabs.TabPages.Add(page.TabPage);
+                form.Controls.Add(tabs);
+                form.Show();
+                page.CreatePage();
+                page.Activate();
+                System.Windows.Forms.Application.DoEvents();
+                System.Windows.Forms.Control ident = page.GetControlByCID("/general/ident").Control;
+                System.Windows.Forms.Control version = page.GetControlByCID("/general/version").Control;
+
+                Assert.Equal(ident.Left, version.Left);
+                Assert.True(version.Top >= ident.Bottom, $"{version.Top} < {ident.Bottom}");
+
+                // The caption of "Device name" is painted by its group above the field.
+                System.Windows.Forms.Control unitName = page.GetControlByCID("/general/ident/UnitName").Control;
+                using (var bitmap = new System.Drawing.Bitmap(ident.Width, ident.Height))
+                {
+                    ident.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, ident.Width, ident.Height));
+                    int inked = 0;
+                    for (int x = unitName.Left; x < unitName.Right; x++)
+                        for (int y = unitName.Top - unitName.Margin.Top; y < unitName.Top; y++)
+                            if (bitmap.GetPixel(x, y).ToArgb() != ident.BackColor.ToArgb())
+                                inked++;
+                    Assert.True(inked > 20, $"{inked} caption pixels");
+                }
+            }
+            device.Dispose();
+        }
+
+        [Fact]
+        public void TheTempFolderOfAPageFolderIsNamedAfterItsDirectoryWithEitherSeparator()
+        {
+            string linux = ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/pages/");
+            Assert.Equal(linux, ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/pages/10_rcpp_device.xml"));
+            Assert.NotEqual(linux, ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/other/"));
+            Assert.Equal(ConfigXmlTools.ComposeTmpConfigXmlPath(@"C:\pages\"), ConfigXmlTools.ComposeTmpConfigXmlPath(@"C:\pages\a.xml"));
+        }
+
+        [Fact]
+        public async Task ASavedChangeOnADevicePageIsWrittenToTheTelemetryLogWhileItsCategoryIsOn()
+        {
+            string file = Britetec.VidosLite.ConfigManager.Components.Telemetry.TelemetryLogger.LogfilePathName.Replace('\\', Path.DirectorySeparatorChar);
+            LoggingCategory active = CmLog.Active;
+            CmLog.Active = active | LoggingCategory.Telemetry;
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                try
+                {
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null),
+                        configXml.ConfigXmlPages.Single(p => p.Name == "General"), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    page.Freeze(false);
+                    await Run(page.LoadValues);
+                    string mark = "Gate " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                    IDynControl unitName = page.GetControlByCID("/general/ident/UnitName");
+                    unitName.GuiValue = mark;
+                    unitName.IsValueChanged = true;
+                    await Run(page.SaveValues);
+                    Britetec.VidosLite.ConfigManager.Components.Telemetry.TelemetryLogger.Instance.Close();
+                    Assert.Contains(mark, File.ReadAllText(file));
+                    device.Dispose();
+                }
+                finally
+                {
+                    CmLog.Active = active;
+                }
+            }
         }
 
         [Fact]

@@ -269,7 +269,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.exportVDB] = ExportVdb,
                 [Items.close] = Close,
 
-                [Items.reload] = () => SelectedView?.IConfigView?.ReloadValues(),
+                [Items.reload] = ReloadPage,
                 [Items.save] = () => SelectedView?.Save(false),
                 [Items.info] = () => OnSelectedDevice(d => DeviceTools.DeviceInfo(d, SelectedView.CurrentISystemConfig)),
                 [Items.liveVideo] = () => DeviceTools.ShowLiveVideoDialog(SelectedView.Targets),
@@ -280,6 +280,8 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.ExpandTree] = () => m_mainViewResource.SystemDeviceResourceView.Collapsed = false,
                 [Items.setSessionAuth] = () => m_mainViewResource.GetFormsIResourceView()?.Tree?.SetSessionAuthentication(),
 
+                [Items.logging] = ShowLogViewer,
+                [Items.ToolsLogging] = ShowLogViewer,
                 [Items.deviceAllocator] = ShowDeviceAllocationEditor,
                 [Items.ToolsDeviceAllocationEditor] = ShowDeviceAllocationEditor,
                 [Items.snapshotList] = SnapshotListDialog.ShowSnapshotListDialog,
@@ -301,6 +303,9 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.ToolsOutputDialog] = OutputDialog.ShowOutputDialog,
                 [Items.libBuilder] = BuildConfigLibs,
                 [Items.Builid] = BuildConfigLibs,
+                [Items.xmlEditor] = ShowXmlBuilderEditor,
+                [Items.ToolsXmlBuilderEditor] = ShowXmlBuilderEditor,
+                [Items.expandCollapse] = ExpandCollapseNodes,
                 [Items.devTypes] = DeviceTypeListEditor.ShowDeviceTypeListEditor,
                 [Items.ToolsDeviceTypeListEditor] = DeviceTypeListEditor.ShowDeviceTypeListEditor,
                 [Items.onvifReq] = OnvifRequestDialog.ShowOnvifRequestDialog,
@@ -317,11 +322,15 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.EditReloadDatabase] = SystemConfigCollection.ReconnectRootServer,
                 [Items.EditViewCurrentDatabaseXml] = () => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig),
                 [Items.EditViewAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3, true, false).Show(this),
+                [Items.EditWatchAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3 | (uint)CmMessageBoxButtons.Update, true, false).Show(this),
                 [Items.EditEditConfigFile] = () => new TextViewer(Config.GetConfigFileFullName(Config.ConfigFile.AppConfig), 3, true, true).Show(this),
                 [Items.EditOpenAppConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig }.Show(this),
                 [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System }.Show(this),
+                [Items.EditRestoreDatabaseXml] = () => OpenFile(RestoreDatabaseXml),
+                [Items.EditOpenDatabaseXml] = () => OpenFile(file => SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfig.SystemConfig(file), true)),
                 [Items.EditOpenDefaultDatabaseXML] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
                 [Items.AddDevices] = DeviceTools.AddDevicesToDeviceManager,
+                [Items.ConfigEditor] = () => new ConfigEditor().Show(this),
 
                 [Items.about] = () => new InfoDialog().ShowDialog(this),
             };
@@ -330,6 +339,24 @@ namespace Britetec.VidosLite.ConfigManager
                 Action action = handler.Value;
                 MainNavigation.EventHandler(handler.Key, (s, e) => action());
             }
+        }
+
+        private void ReloadPage()
+        {
+            SelectedView?.IConfigView?.ReloadValues();
+        }
+
+        /// <summary>
+        /// F5 is the key of the toolbar's "Reload page (F5)".
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.F5)
+            {
+                ReloadPage();
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         private void OpenFile(Action<string> action)
@@ -347,6 +374,44 @@ namespace Britetec.VidosLite.ConfigManager
         private void StoreSystemImage()
         {
             DownloadToRepoDialog.Show(m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices).Tree.RetrieveDevicesFromStructure());
+        }
+
+        /// <summary>
+        /// Puts the chosen file (an exported database or a .bak copy beside it) in place of the
+        /// local database file and opens that again.
+        /// </summary>
+        private static void RestoreDatabaseXml(string file)
+        {
+            System.IO.File.Copy(file, Config.SCPath, true);
+            SystemConfigCollection.ReplaceRootServerAndConnect(true);
+        }
+
+        /// <summary>
+        /// The page editor on the XML builder's files (conf/DeviceConfig/xmlbuilder).
+        /// </summary>
+        private void ShowXmlBuilderEditor()
+        {
+            new ConfigEditor(Config.GetDeviceConfigPath() + "\\xmlbuilder") { Text = "XML Builder Editor" }.Show(this);
+        }
+
+        /// <summary>
+        /// Collapses every node of the shown tree while one of its top nodes is expanded, else expands them all.
+        /// </summary>
+        private void ExpandCollapseNodes()
+        {
+            var tree = m_mainViewResource.GetFormsIResourceView()?.Tree;
+            if (tree == null)
+                return;
+            if (tree.Nodes.Cast<DevComponents.AdvTree.Node>().Any(n => n.Expanded))
+                tree.CollapseAll();
+            else
+                tree.ExpandAll();
+        }
+
+        private void ShowLogViewer()
+        {
+            LogViewer.Instance.Show();
+            LogViewer.Instance.BringToFront();
         }
 
         private void ShowDeviceAllocationEditor()

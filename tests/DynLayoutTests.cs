@@ -251,6 +251,27 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task TheCertificatesPageOffersToCreateWhatTheStandInSupports()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Certificates", "/certificates/certs/InfoLabel", "");
+                // The store supports certificates and the request options name the signing request (0) and
+                // self-signed (3) request types, so both buttons are offered.
+                IDynControl genCert = page.GetControlByCID("/certificates/certs/GenCert");
+                for (int i = 0; i < 200 && genCert.AlwaysDisabled; i++)
+                {
+                    await Task.Delay(100);
+                }
+                Assert.False(genCert.AlwaysDisabled);
+                Assert.False(page.GetControlByCID("/certificates/certs/GenSigningReq").AlwaysDisabled);
+                device.Dispose();
+            }
+        }
+
+        [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {
             ConfigXmlCollection devices = ConfigXmlCollectionFactory.ConfigXmlCollection;

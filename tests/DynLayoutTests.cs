@@ -137,11 +137,11 @@ namespace ConfigManager.Tests
             {
                 var device = Device(standIn);
                 await device.Connect();
-                LogicDynTabPage page = await OpenPage(device, "Network", "/network/netsettings/IPv4Gateway", "192.168.0.1");
+                LogicDynTabPage page = await OpenPage(device, "Network", "/network/netsettings/IPv4Gateway", "127.0.0.1");
                 IDynControl gateway = page.GetControlByCID("/network/netsettings/IPv4Gateway");
-                Assert.Equal("192.168.0.1", gateway.ValueString);
+                Assert.Equal("127.0.0.1", gateway.ValueString);
                 var manager = page.GetControlByCID("/network/netsettings/ns");
-                gateway.GuiValue = "192.168.0.254";
+                gateway.GuiValue = "127.0.0.254";
                 gateway.IsValueChanged = true;
                 manager.SaveValues();
                 byte[] address = null;
@@ -150,7 +150,7 @@ namespace ConfigManager.Tests
                     await Task.Delay(100);
                     address = await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0xD0520C30);
                 }
-                Assert.Equal(new byte[] { 192, 168, 0, 254 }, address.Skip(16).Take(4).ToArray());
+                Assert.Equal(new byte[] { 127, 0, 0, 254 }, address.Skip(16).Take(4).ToArray());
                 device.Dispose();
             }
         }

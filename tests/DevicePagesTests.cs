@@ -103,6 +103,39 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The storage manager of the storage page reads the recording's storage values (local address, management
+        /// mode, media, storage list, span data, iSCSI authentication) and shows recording 1 as off, as the stand-in's
+        /// storage list is empty. Only this control is loaded: the page's CHAP password needs an iSCSI device.
+        /// </summary>
+        [Fact]
+        public async Task J38TheStorageManagerLoadsTheRecordingTargetOfTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == "storage"), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    IDynControl manager = page.GetControlByCID("/storage/manager/sm");
+                    manager.Freeze(false);
+                    manager.LoadValues();
+                    for (int i = 0; i < 300 && manager.State != ControlState.Loaded; i++)
+                        await Task.Delay(100);
+                    Assert.Equal(ControlState.Loaded, manager.State);
+                    Assert.Equal("0", page.GetControlByCID("/storage/manager/type1").ValueString);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
         /// The ONVIF page's settings read and write the device service through the ONVIF device that the RCP+ device
         /// opens (RcppDevice.RequestAsync); the page itself needs the main window's config view (ONVIF events), so
         /// the host name is read and set here through that ONVIF device as the network interface settings do.

@@ -1,11 +1,11 @@
 // Device stand-in: a fake camera on 127.0.0.1 that answers the RCP+ scan, RCP+ and HTTP; no video, no real firmware.
 //
-//   mono DeviceStandIn.exe --rcp-port 17560 --http-port 17580 --scan-port 17570 --user service --password secret [--data device.txt]
+//   mono DeviceStandIn.exe --rcp-port 17560 --http-port 17580 --user service --password secret [--data device.txt] [--scan-port 1757]
 //
 // RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
-// Scan (UDP): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
+// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
 // header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
@@ -52,13 +52,15 @@ namespace DeviceStandIn
         public int HttpPort { get; private set; }
         public int ScanPort { get; private set; }
 
-        /// <summary>Starts the listeners; a port of 0 (or none given) takes a free one.</summary>
+        /// <summary>Starts the listeners; a port of 0 (or none given) takes a free one, the scan port is 1757 unless given.</summary>
         public static Device Start(string[] args)
         {
             var d = new Device();
             for (int i = 0; i + 1 < args.Length; i += 2)
                 d.m_options[args[i].TrimStart('-')] = args[i + 1];
-            d.Load(d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")));
+            // Several value files (comma-separated) load in turn, a later line replacing an earlier value (camera.txt after device.txt).
+            foreach (string file in d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Split(','))
+                d.Load(file);
 
             d.m_rcp = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("rcp-port", "0")));
             d.m_http = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("http-port", "0")));
@@ -70,7 +72,11 @@ namespace DeviceStandIn
             d.RcpPort = ((IPEndPoint)d.m_rcp.LocalEndpoint).Port;
             d.HttpPort = ((IPEndPoint)d.m_http.LocalEndpoint).Port;
 
-            d.m_scan = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(d.Option("scan-port", "0"))));
+            // The scan comes as a broadcast to UDP 1757 (the program's NetworkScanRcpPlusDevices.Port), so the scan socket
+            // listens on every address; several stand-ins share the port (SO_REUSEADDR) and each answers the broadcast.
+            d.m_scan = new UdpClient();
+            d.m_scan.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            d.m_scan.Client.Bind(new IPEndPoint(IPAddress.Any, int.Parse(d.Option("scan-port", "1757"))));
             d.ScanPort = ((IPEndPoint)d.m_scan.Client.LocalEndPoint).Port;
             new Thread(d.ScanLoop) { IsBackground = true }.Start();
             d.Set(OpCode.HTTPPort, 0, Encode(OpCode.HTTPPort, d.HttpPort.ToString()));
@@ -91,6 +97,11 @@ namespace DeviceStandIn
         #region Values
 
         private const OpCode HttpTunnel = (OpCode)0xFFFF0020;
+
+        // Licences: the stand-in holds the licences of its value file (09E0/0C4A) and no activation key, so it refuses
+        // every key written to it with "invalid licence", as a device refuses a key not made for it.
+        private const OpCode LicenceActivation = (OpCode)0xD0100C31;
+        private const int InvalidLicence = 0x70;
 
         private static uint Key(OpCode opCode, ushort num) => ((uint)opCode & 0xFFFF0000) | num;
 
@@ -175,7 +186,18 @@ namespace DeviceStandIn
                     new Thread(() =>
                     {
                         var first = new byte[1];
-                        if (c.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] == 0)
+                        int read;
+                        try
+                        {
+                            read = c.Client.Receive(first, SocketFlags.Peek);
+                        }
+                        catch (Exception)
+                        {
+                            // Dispose closed the connection before it was read (an unhandled
+                            // exception here ends the process that hosts the stand-in).
+                            return;
+                        }
+                        if (read == 1 && first[0] == 0)
                             Serve(c);
                         else
                             ServeHttp(c);
@@ -192,6 +214,7 @@ namespace DeviceStandIn
         {
             Stream stream = client.GetStream();
             int level = 0;
+            List<byte[]> progress = null;
             try
             {
                 while (true)
@@ -226,14 +249,20 @@ namespace DeviceStandIn
                         reply = new byte[16];   // port, changed, client type, clients: no media connection
                     else if (hdr.opCode == RcpPlusDef.LIVE_CHECK || hdr.opCode == RcpPlusDef.DISCONNECT_VIDEO)
                         reply = new byte[0];
+                    else if (hdr.opCode == LicenceActivation)
+                        status = InvalidLicence;
+                    else if (hdr.opCode == OpCode.CMCertificateStoreCommand && (progress = CertificateRequest(payload)) != null) { }
                     else if (((uint)hdr.opCode & 1) != 0)
                         Set(hdr.opCode, hdr.num, payload);
                     else if ((reply = Get(hdr.opCode, hdr.num)) == null)
                     {
                         reply = new byte[0];
                         status = RcpStatus.InvalidCommand;
+                        Console.WriteLine($"no value for {(uint)hdr.opCode:X8} num {hdr.num}");
                     }
                     Send(stream, hdr.opCode, hdr.num, status == 0 || hdr.opCode == HttpTunnel ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
+                    progress?.ForEach(p => Send(stream, OpCode.CMCertificateRequestProgress, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, p));
+                    progress = null;
                     if (hdr.opCode == RcpPlusDef.LOGIN)
                         Send(stream, OpCode.VersionInfo, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, Get(OpCode.SWVersion, 0) ?? new byte[0]);
                 }
@@ -281,11 +310,47 @@ namespace DeviceStandIn
             }
         }
 
-        /// <summary>Takes the version field of the firmware file's header (offset 12) as the new software version.</summary>
+        /// <summary>
+        /// Takes the version of the firmware file's header as the new software version: bytes b0 b1 b2 b3 at offset 12 are
+        /// version b2.b3, build low nibble of b1 and b0 (as FirmwareUpload/FirmwareFileRcpp.cs reads them), reported "b2b30nb0".
+        /// </summary>
         private void Install(byte[] file)
         {
             if (file.Length >= 16)
-                Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, BitConverter.ToString(file, 12, 4).Replace("-", "")));
+                Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, $"{file[14]:X2}{file[15]:X2}0{file[13] & 0xF:X1}{file[12]:X2}"));
+        }
+
+        /// <summary>
+        /// A certificate request (store command with a key type and a request type, 0 signing request, 3 self-signed):
+        /// the new entry joins the certificate list (F0280C30: entries of tagged fields, label, type, subject, issuer, not
+        /// after) and the request progress is reported, generating and then done, as a device does. Other store
+        /// commands give null and are kept as writes.
+        /// </summary>
+        private List<byte[]> CertificateRequest(byte[] payload)
+        {
+            var tags = new Dictionary<int, byte[]>();
+            for (int i = 0; i + 4 <= payload.Length;)
+            {
+                int len = payload[i] << 8 | payload[i + 1];
+                if (len < 4 || i + len > payload.Length)
+                    break;
+                tags[payload[i + 2] << 8 | payload[i + 3]] = payload.Skip(i + 4).Take(len - 4).ToArray();
+                i += len;
+            }
+            if (!tags.ContainsKey(0) || !tags.ContainsKey(1) || !tags.ContainsKey(2))
+                return null;
+            byte[] label = tags[0].TakeWhile(b => b != 0).ToArray();
+            uint type = (uint)(tags[2][0] << 24 | tags[2][1] << 16 | tags[2][2] << 8 | tags[2][3]);
+            string name = tags.TryGetValue(5, out var cn) ? Encoding.UTF8.GetString(cn).TrimEnd('\0') : Encoding.ASCII.GetString(label);
+            byte[] Tag(int tag, byte[] data) => new[] { (byte)((data.Length + 4) >> 8), (byte)(data.Length + 4), (byte)(tag >> 8), (byte)tag }.Concat(data).ToArray();
+            byte[] U32(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+            byte[] Progress(uint status) => Tag(0, U32(type).Concat(U32(status)).ToArray()).Concat(Tag(1, label)).ToArray();
+            var unicode = Encoding.BigEndianUnicode;
+            byte[] entry = Tag(1, label).Concat(Tag(2, U32(type == 3 ? 1u | 4u : 2u | 4u))).Concat(Tag(3, unicode.GetBytes(name))).ToArray();
+            if (type == 3)
+                entry = entry.Concat(Tag(5, unicode.GetBytes(name))).Concat(Tag(6, unicode.GetBytes(DateTime.UtcNow.AddYears(10).ToString("yyMMddHHmmss") + "Z"))).ToArray();
+            Set(OpCode.CMCertificateList, 0, (Get(OpCode.CMCertificateList, 0) ?? new byte[0]).Concat(Tag(0, entry)).ToArray());
+            return new List<byte[]> { Progress(25), Progress(100) };
         }
 
         #endregion

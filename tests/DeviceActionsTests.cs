@@ -1,0 +1,68 @@
+using System;
+using System.Threading.Tasks;
+using Xunit;
+#if DEVICES_IN_BUILD
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices;
+using StandIn = DeviceStandIn.Device;
+#endif
+
+namespace ConfigManager.Tests
+{
+    /// <summary>
+    /// The device actions of the tree's context menu, the toolbar and the Tools menu (J22-J28)
+    /// against the device stand-in on 127.0.0.1.
+    /// </summary>
+    public class DeviceActionsTests
+    {
+#if DEVICES_IN_BUILD
+        private static readonly Sanford.Threading.DelegateQueue Sync = new Sanford.Threading.DelegateQueue();
+
+        static DeviceActionsTests()
+        {
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                DeviceTypes.Init();
+            }
+            DeviceManager.Init(Sync);
+            CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+        }
+
+        private static async Task<RcppDevice> Connect(StandIn standIn)
+        {
+            var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0001300, 0, 0, null), "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+            await device.Connect();
+            return device;
+        }
+
+        [Fact]
+        public async Task TheHealthMonitorReadsCpuLoadLinkAndThroughputOfTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                var monitor = new DevSysMonitor();
+                var cpu = new TaskCompletionSource<int[]>();
+                var link = new TaskCompletionSource<int>();
+                var throughput = new TaskCompletionSource<int[]>();
+                monitor.cpuLoadChanged += (index, idle, coder, vca) => cpu.TrySetResult(new[] { index, idle, coder, vca });
+                monitor.ethLinkStatusChanged += (index, status) => link.TrySetResult(status);
+                monitor.ethLinkTroughputChanged += (index, down, up) => throughput.TrySetResult(new[] { down, up });
+                monitor.SetDevice(device);
+                Assert.Same(device, monitor.Device);
+                monitor.Start();
+                var all = Task.WhenAll(cpu.Task, link.Task, throughput.Task);
+                Assert.Same(all, await Task.WhenAny(all, Task.Delay(15000)));
+                monitor.ReleaseDevice();
+                // device.txt: one CPU idle 0x28, coder 0x1E, VCA 0x0A; link 4; 25 Mbit/s down, 40 Mbit/s up.
+                Assert.Equal(new[] { 1, 0x28, 0x1E, 0x0A }, await cpu.Task);
+                Assert.Equal(4, await link.Task);
+                Assert.Equal(new[] { 0x8019, 0x8028 }, await throughput.Task);
+                device.Dispose();
+            }
+        }
+#endif
+    }
+}

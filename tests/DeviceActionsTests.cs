@@ -63,6 +63,39 @@ namespace ConfigManager.Tests
                 device.Dispose();
             }
         }
+
+        [Fact]
+        public async Task ShowInWebBrowserOpensTheDevicesOwnHttpAddress()
+        {
+            // Show in Web Browser hands device.HttpUrl (plus a path) to Process.Start. Without a known HTTP port it is
+            // the RCP+ port (a device serves both on one port); the scan reply gives the stand-in's own HTTP port.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                Assert.Equal($"http://127.0.0.1:{standIn.RcpPort}", device.HttpUrl.TrimEnd('/'));
+                device.XmlDeviceDetails = XmlDeviceDetails.ParseXmlDeviceDetails(standIn.ScanXml());
+                Assert.Equal($"http://127.0.0.1:{standIn.HttpPort}", device.HttpUrl.TrimEnd('/'));
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task BlinkLedWritesTheLedDisplayOfAnAuthenticatedDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                Assert.Equal(DeviceStatus.Authenticated, device.Status);
+                DeviceTools.BlinkPowerLed(new IDevice[] { device });
+                var read = new TaskCompletionSource<object>();
+                // The stand-in keeps the write, so reading the same value (hardware scope 0) gives what Blink LED wrote.
+                device.ReadDeviceValue((Britetec.RcpPlus.OpCode)0xF0AB0130u, 0,
+                    new ValueOptions((id, val, vo) => read.TrySetResult(vo.Error ? null : val)) { Sync = null });
+                Assert.Same(read.Task, await Task.WhenAny(read.Task, Task.Delay(10000)));
+                Assert.Equal(Convert.ToByte(1), Convert.ToByte(await read.Task));
+                device.Dispose();
+            }
+        }
 #endif
     }
 }

@@ -240,7 +240,10 @@ namespace DeviceStandIn
                         status = InvalidLicence;
                     else if (hdr.opCode == OpCode.CMCertificateStoreCommand && (progress = CertificateRequest(payload)) != null) { }
                     else if (((uint)hdr.opCode & 1) != 0)
+                    {
                         Set(hdr.opCode, hdr.num, payload);
+                        Console.WriteLine($"set {(uint)hdr.opCode:X8} num {hdr.num}: {BitConverter.ToString(payload)}");
+                    }
                     else if ((reply = Get(hdr.opCode, hdr.num)) == null)
                     {
                         reply = new byte[0];

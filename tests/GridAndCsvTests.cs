@@ -162,6 +162,40 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task TheOpenedTableViewTakesItsPageFromTheTreesDevices()
+        {
+            // The toolbar's Table View opens the grid and asks for its header (UpdateHeader), as the main window does.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                Task connect = device.Connect();
+                Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(20000)));
+                await connect;
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        var view = new DeviceTreeView();
+                        GridView grid = GridView.Create(view);
+                        view.Tree.AddNode(null, new DBTreeListViewNode(device));
+                        bool loaded = false;
+                        var tree = (GridViewTree)typeof(GridView).GetField("m_treeView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
+                        tree.lineLoaded += l => loaded = true;
+                        typeof(GridView).GetMethod("UpdateHeader", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, null);
+                        Pump(20000, () => loaded);
+                        Assert.True(loaded, "The table view got no page for the device");
+                        Assert.NotNull(tree.CurrentPage);
+                        grid.Release(() => { });
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void DevicesOfTheCsvFileAreWrittenToTheDatabase()
         {
             string dir = Path.Combine(Path.GetTempPath(), "csv_" + Guid.NewGuid().ToString("N"));

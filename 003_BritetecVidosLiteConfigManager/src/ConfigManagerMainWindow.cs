@@ -460,6 +460,8 @@ namespace Britetec.VidosLite.ConfigManager
             m_gridView.Dock = DockStyle.Fill;
             m_split.Panel2.Controls.Add(m_gridView);
             m_mainViewConfig.Visible = false;
+            // The page groups, tabs and columns come from the tree's devices; without this the grid has no page.
+            m_gridView.UpdateHeader();
         }
 
         private void CloseGridView()

@@ -8,6 +8,7 @@ using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
 using Xunit;
 
 namespace ConfigManager.Tests
@@ -109,6 +110,25 @@ namespace ConfigManager.Tests
             {
                 Directory.Delete(folder.Replace('\\', '/'), true);
             }
+        }
+        private string Ts(string name, string translationOfSave)
+        {
+            string file = Path.Combine(m_conf, name);
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><TS version=\"2.0\" language=\"de\"><context><name>InfoDialog</name>"
+                + "<message><source>Close</source><translation>Schließen</translation></message>"
+                + "<message><source>Save</source><translation>" + translationOfSave + "</translation></message></context></TS>");
+            return file;
+        }
+
+        [Fact]
+        public void TranslationFiles_VerifyNamesTheMissingTranslation_DiffNamesTheChangedOne()
+        {
+            string complete = Ts("ConfigManager_de.ts", "Speichern");
+            string missing = Ts("ConfigManager_de_old.ts", "");
+
+            Assert.DoesNotContain("missing", TranslationFileTools.VerifyFile(complete));
+            Assert.Contains("InfoDialog: missing translation: \"Save\"", TranslationFileTools.VerifyFile(missing));
+            Assert.Equal("InfoDialog: changed: \"Save\": \"\" -> \"Speichern\"", TranslationFileTools.DiffFiles(missing, complete).Trim());
         }
     }
 }

@@ -51,11 +51,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
       EnableDiff();
     }
 
+    public string OldFile => m_textOldFile.Text;
+
+    public string NewFile => m_textNewFile.Text;
+
     private void m_diff_Click(object sender, EventArgs e)
     {
-      // Dispose also closes the form; Close afterwards acts on a disposed form.
-      Dispose();
-      Close();
+      // Closes the dialog; the caller reads OldFile and NewFile.
+      DialogResult = DialogResult.OK;
     }
 
     /// <summary>

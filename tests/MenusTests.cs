@@ -130,5 +130,33 @@ namespace ConfigManager.Tests
             Assert.Contains("InfoDialog: missing translation: \"Save\"", TranslationFileTools.VerifyFile(missing));
             Assert.Equal("InfoDialog: changed: \"Save\": \"\" -> \"Speichern\"", TranslationFileTools.DiffFiles(missing, complete).Trim());
         }
+        [Fact]
+        public void OnlineHelp_OpensTheAddressOfAppConfigInTheChosenBrowser()
+        {
+            // The browser setting "FireFox" starts firefox.exe from PATH; here a script that notes its argument.
+            string bin = Path.Combine(m_conf, "bin");
+            string opened = Path.Combine(m_conf, "opened.txt");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "firefox.exe"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "firefox.exe")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/General/WebBrowser", "2");
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/HelpUrlVrm", "http://127.0.0.1:1/vrm-help.html");
+
+                typeof(ConfigManagerMainWindow).GetMethod("ShowHelp", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "HelpUrlVrm" });
+
+                DateTime end = DateTime.Now.AddSeconds(10);
+                while (DateTime.Now < end && !File.Exists(opened))
+                    System.Threading.Thread.Sleep(50);
+                Assert.Equal("http://127.0.0.1:1/vrm-help.html", File.ReadAllText(opened).Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
     }
 }

@@ -332,6 +332,9 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.AddDevices] = DeviceTools.AddDevicesToDeviceManager,
                 [Items.ConfigEditor] = () => new ConfigEditor().Show(this),
 
+                [Items.help_online] = () => ShowHelp("HelpUrl"),
+                [Items.help_vrm] = () => ShowHelp("HelpUrlVrm"),
+                [Items.help_iva] = () => ShowHelp("HelpUrlIva"),
                 [Items.about] = () => new InfoDialog().ShowDialog(this),
             };
             foreach (var handler in handlers)
@@ -388,6 +391,15 @@ namespace Britetec.VidosLite.ConfigManager
                 tree.CollapseAll();
             else
                 tree.ExpandAll();
+        }
+
+        /// <summary>
+        /// Opens a help address of AppConfig (/config/ConfigManager/OnlineUpdate/HelpUrl, HelpUrlVrm,
+        /// HelpUrlIva; empty by default) in the web browser.
+        /// </summary>
+        private static void ShowHelp(string name)
+        {
+            DeviceTools.ShowInWebBrowser(Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/" + name, ""));
         }
 
         private void ShowLogViewer()

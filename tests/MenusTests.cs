@@ -158,5 +158,28 @@ namespace ConfigManager.Tests
                 Environment.SetEnvironmentVariable("PATH", path);
             }
         }
+        [Fact]
+        public void BuildConfigLibs_HeadlessRunPrintsTheCompilerErrors()
+        {
+            // Relative paths: the command line reads an argument that starts with "/" as an option.
+            string output = "cm-menus-libs-" + Guid.NewGuid().ToString("N");
+            TextWriter console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main")
+                    .Invoke(null, new object[] { new[] { "--buildConfigLibs", "--configLibsOutputPath", output, "--referencedAssemblyPath", "missing-program.dll" } });
+            }
+            finally
+            {
+                Console.SetOut(console);
+                typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
+                if (Directory.Exists(output))
+                    Directory.Delete(output, true);
+            }
+            Assert.Contains("Error build config libs for devices", printed.ToString());
+            Assert.Contains("missing-program.dll", printed.ToString());
+        }
     }
 }

@@ -419,9 +419,10 @@ namespace Britetec.VidosLite.ConfigManager
         /// </summary>
         private void BuildConfigLibs()
         {
-            string bin = Config.GetBinDirectory();
-            bool ok = ConfigXmlCollection.BuildConfigLibs(CollectionType.Devices, bin, bin)
-                & ConfigXmlCollection.BuildConfigLibs(CollectionType.Preferences, bin, bin);
+            // The libraries reference the program itself, as with --referencedAssemblyPath on the command line.
+            string bin = Config.GetBinDirectory(), exe = typeof(ConfigManagerMainWindow).Assembly.Location;
+            bool ok = ConfigXmlCollection.BuildConfigLibs(CollectionType.Devices, bin, exe)
+                & ConfigXmlCollection.BuildConfigLibs(CollectionType.Preferences, bin, exe);
             TopMostMessageBox.Show(ok ? tr("The configuration libraries were built.") : tr("Building the configuration libraries failed."), Text, MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Error);
         }
 

@@ -127,14 +127,17 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         }
 
         /// <summary>
-        /// Errors are only collected while the main window exists and reports that the app is
-        /// starting; at other times the message is dropped.
+        /// Errors are collected while the main window exists and reports that the app is
+        /// starting, and printed in the headless --buildConfigLibs run; at other times the message
+        /// is dropped.
         /// </summary>
         private static void AppendError(string msg)
         {
             if (GlobalState.Instance.MainWindow != null
                 && GlobalState.Instance.MainWindow.AppStarting)
                 Errors.Append(msg);
+            else if (MainStartup.Options?.BuildConfigLibs == true)
+                Console.WriteLine(msg);
         }
 
     }

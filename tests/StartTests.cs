@@ -107,6 +107,54 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void Main_ShowsTheCrashDialogForAnExceptionOnTheUiThread_AndKeepsRunning()
+        {
+            ConfigManagerMainWindow shown = null;
+            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < end && ui.IsAlive && shown == null)
+            {
+                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
+                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                    shown = window;
+                Thread.Sleep(200);
+            }
+            Assert.NotNull(shown);
+            Form crashDialog = null;
+            try
+            {
+                // An exception of a window message (Mono drops those of BeginInvoke callbacks).
+                bool thrown = false;
+                PaintEventHandler crash = (s, e) => { if (!thrown) { thrown = true; throw new InvalidOperationException("menus test crash"); } };
+                shown.Invoke(new Action(() => { shown.Paint += crash; shown.Invalidate(); }));
+                end = DateTime.Now.AddSeconds(20);
+                while (DateTime.Now < end && crashDialog == null)
+                {
+                    Thread.Sleep(200);
+                    crashDialog = (Form)shown.Invoke(new Func<Form>(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Britetec.VidosLite.ConfigManager.Dialogs.CrashHandlerDialog)));
+                }
+                Assert.NotNull(crashDialog);
+                Assert.Contains("menus test crash", Texts(crashDialog));
+                // Each run of Main in this process registered the handler once: every dialog is closed.
+                end = DateTime.Now.AddSeconds(10);
+                while (DateTime.Now < end && crashDialog != null)
+                {
+                    crashDialog.Invoke(new Action(() => crashDialog.DialogResult = DialogResult.OK));
+                    Thread.Sleep(500);
+                    crashDialog = (Form)shown.Invoke(new Func<Form>(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Britetec.VidosLite.ConfigManager.Dialogs.CrashHandlerDialog && f.Visible)));
+                }
+            }
+            finally
+            {
+                shown.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
+            }
+        }
+
+        [Fact]
         public void CommandLine_SlashOptionsAndRepeatedDevices()
         {
             string[] args = CommandLineOptions.PreprocessCommandLineArgs(new[]

@@ -195,6 +195,7 @@ namespace Britetec.VidosLite.ConfigManager
                 // Registered only after Options is certain to be non-null, because the handler
                 // reads Options.WriteMiniDump.
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+                Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Application_ThreadException);
                 Application.EnableVisualStyles();
                 Application.DoEvents();
 
@@ -314,7 +315,10 @@ namespace Britetec.VidosLite.ConfigManager
 
         private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
         {
-            CreateMiniDump();
+            // The dialog names the log file written here, beside the dump of the same time.
+            DateTime time = DateTime.Now;
+            WriteCrashLog(time, e.Exception);
+            CreateMiniDump(time);
             CrashHandlerDialog dialog = new CrashHandlerDialog(e.Exception.ToString());
             dialog.ShowDialog();
             dialog.Dispose();
@@ -345,8 +349,9 @@ namespace Britetec.VidosLite.ConfigManager
 
         private static void CreateMiniDump(DateTime time)
         {
-            // Dumps are opt-in because a full-memory dump can be as large as the process.
-            if (!Options.WriteMiniDump)
+            // Dumps are opt-in because a full-memory dump can be as large as the process; dbghelp.dll
+            // exists on Windows only.
+            if (!Options.WriteMiniDump || Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
                 return;
             }

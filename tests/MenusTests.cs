@@ -181,5 +181,58 @@ namespace ConfigManager.Tests
             Assert.Contains("Error build config libs for devices", printed.ToString());
             Assert.Contains("missing-program.dll", printed.ToString());
         }
+        /// <summary>The About dialog's update line once its check has answered.</summary>
+        private static string AboutUpdateLine()
+        {
+            using (var about = new Britetec.VidosLite.ConfigManager.Dialogs.InfoDialog())
+            {
+                typeof(Form).GetMethod("OnLoad", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(about, new object[] { EventArgs.Empty });
+                Label line = (Label)typeof(Britetec.VidosLite.ConfigManager.Dialogs.InfoDialog).GetField("m_labelVersionInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(about);
+                DateTime end = DateTime.Now.AddSeconds(15);
+                while (DateTime.Now < end && line.Text == "")
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                return line.Text;
+            }
+        }
+
+        [Fact]
+        public void About_ShowsWhatTheUpdateServerAnswersAgainstTheProgramsVersion()
+        {
+            // A local update server (the second stand-in's HTTP port of this worktree) answering the latest version as plain text.
+            string latest = "99.0.0.0";
+            var server = new System.Net.HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:20581/");
+            server.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (server.IsListening)
+                {
+                    try
+                    {
+                        var context = server.GetContext();
+                        byte[] body = System.Text.Encoding.ASCII.GetBytes(latest);
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            });
+            try
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/ServerUrl", "http://127.0.0.1:20581/cm-version");
+                Assert.Equal("Configuration Manager update available.", AboutUpdateLine());
+                latest = VersionInfo.ShortVersion;
+                Assert.Equal("Configuration Manager is up to date.", AboutUpdateLine());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }

@@ -184,9 +184,14 @@ namespace ConfigManager.Tests
         /// <summary>The About dialog's update line once its check has answered.</summary>
         private static string AboutUpdateLine()
         {
+            var previous = System.Threading.SynchronizationContext.Current;
             using (var about = new Britetec.VidosLite.ConfigManager.Dialogs.InfoDialog())
             {
+                // The check reports through the context of the thread that opened the dialog; Mono's WinForms context
+                // posts to the first thread that made one, which no test pumps, so here it reports on its own thread.
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
                 typeof(Form).GetMethod("OnLoad", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(about, new object[] { EventArgs.Empty });
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
                 Label line = (Label)typeof(Britetec.VidosLite.ConfigManager.Dialogs.InfoDialog).GetField("m_labelVersionInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(about);
                 DateTime end = DateTime.Now.AddSeconds(15);
                 while (DateTime.Now < end && line.Text == "")

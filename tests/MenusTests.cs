@@ -8,6 +8,7 @@ using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
 using Xunit;
 
 namespace ConfigManager.Tests
@@ -108,6 +109,134 @@ namespace ConfigManager.Tests
             finally
             {
                 Directory.Delete(folder.Replace('\\', '/'), true);
+            }
+        }
+        private string Ts(string name, string translationOfSave)
+        {
+            string file = Path.Combine(m_conf, name);
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><TS version=\"2.0\" language=\"de\"><context><name>InfoDialog</name>"
+                + "<message><source>Close</source><translation>Schließen</translation></message>"
+                + "<message><source>Save</source><translation>" + translationOfSave + "</translation></message></context></TS>");
+            return file;
+        }
+
+        [Fact]
+        public void TranslationFiles_VerifyNamesTheMissingTranslation_DiffNamesTheChangedOne()
+        {
+            string complete = Ts("ConfigManager_de.ts", "Speichern");
+            string missing = Ts("ConfigManager_de_old.ts", "");
+
+            Assert.DoesNotContain("missing", TranslationFileTools.VerifyFile(complete));
+            Assert.Contains("InfoDialog: missing translation: \"Save\"", TranslationFileTools.VerifyFile(missing));
+            Assert.Equal("InfoDialog: changed: \"Save\": \"\" -> \"Speichern\"", TranslationFileTools.DiffFiles(missing, complete).Trim());
+        }
+        [Fact]
+        public void OnlineHelp_OpensTheAddressOfAppConfigInTheChosenBrowser()
+        {
+            // The browser setting "FireFox" starts firefox.exe from PATH; here a script that notes its argument.
+            string bin = Path.Combine(m_conf, "bin");
+            string opened = Path.Combine(m_conf, "opened.txt");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "firefox.exe"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "firefox.exe")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/General/WebBrowser", "2");
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/HelpUrlVrm", "http://127.0.0.1:1/vrm-help.html");
+
+                typeof(ConfigManagerMainWindow).GetMethod("ShowHelp", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "HelpUrlVrm" });
+
+                DateTime end = DateTime.Now.AddSeconds(10);
+                while (DateTime.Now < end && !File.Exists(opened))
+                    System.Threading.Thread.Sleep(50);
+                Assert.Equal("http://127.0.0.1:1/vrm-help.html", File.ReadAllText(opened).Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+        [Fact]
+        public void BuildConfigLibs_HeadlessRunPrintsTheCompilerErrors()
+        {
+            // Relative paths: the command line reads an argument that starts with "/" as an option.
+            string output = "cm-menus-libs-" + Guid.NewGuid().ToString("N");
+            TextWriter console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main")
+                    .Invoke(null, new object[] { new[] { "--buildConfigLibs", "--configLibsOutputPath", output, "--referencedAssemblyPath", "missing-program.dll" } });
+            }
+            finally
+            {
+                Console.SetOut(console);
+                typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
+                if (Directory.Exists(output))
+                    Directory.Delete(output, true);
+            }
+            Assert.Contains("Error build config libs for devices", printed.ToString());
+            Assert.Contains("missing-program.dll", printed.ToString());
+        }
+        /// <summary>The About dialog's update line once its check has answered.</summary>
+        private static string AboutUpdateLine()
+        {
+            var previous = System.Threading.SynchronizationContext.Current;
+            using (var about = new Britetec.VidosLite.ConfigManager.Dialogs.InfoDialog())
+            {
+                // The check reports through the context of the thread that opened the dialog; Mono's WinForms context
+                // posts to the first thread that made one, which no test pumps, so here it reports on its own thread.
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                typeof(Form).GetMethod("OnLoad", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(about, new object[] { EventArgs.Empty });
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+                Label line = (Label)typeof(Britetec.VidosLite.ConfigManager.Dialogs.InfoDialog).GetField("m_labelVersionInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(about);
+                DateTime end = DateTime.Now.AddSeconds(15);
+                while (DateTime.Now < end && line.Text == "")
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                return line.Text;
+            }
+        }
+
+        [Fact]
+        public void About_ShowsWhatTheUpdateServerAnswersAgainstTheProgramsVersion()
+        {
+            // A local update server (the second stand-in's HTTP port of this worktree) answering the latest version as plain text.
+            string latest = "99.0.0.0";
+            var server = new System.Net.HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:20581/");
+            server.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (server.IsListening)
+                {
+                    try
+                    {
+                        var context = server.GetContext();
+                        byte[] body = System.Text.Encoding.ASCII.GetBytes(latest);
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            });
+            try
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/ServerUrl", "http://127.0.0.1:20581/cm-version");
+                Assert.Equal("Configuration Manager update available.", AboutUpdateLine());
+                latest = VersionInfo.ShortVersion;
+                Assert.Equal("Configuration Manager is up to date.", AboutUpdateLine());
+            }
+            finally
+            {
+                server.Stop();
             }
         }
     }

@@ -332,6 +332,9 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.AddDevices] = DeviceTools.AddDevicesToDeviceManager,
                 [Items.ConfigEditor] = () => new ConfigEditor().Show(this),
 
+                [Items.help_online] = () => ShowHelp("HelpUrl"),
+                [Items.help_vrm] = () => ShowHelp("HelpUrlVrm"),
+                [Items.help_iva] = () => ShowHelp("HelpUrlIva"),
                 [Items.about] = () => new InfoDialog().ShowDialog(this),
             };
             foreach (var handler in handlers)
@@ -408,6 +411,15 @@ namespace Britetec.VidosLite.ConfigManager
                 tree.ExpandAll();
         }
 
+        /// <summary>
+        /// Opens a help address of AppConfig (/config/ConfigManager/OnlineUpdate/HelpUrl, HelpUrlVrm,
+        /// HelpUrlIva; empty by default) in the web browser.
+        /// </summary>
+        private static void ShowHelp(string name)
+        {
+            DeviceTools.ShowInWebBrowser(Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/" + name, ""));
+        }
+
         private void ShowLogViewer()
         {
             LogViewer.Instance.Show();
@@ -425,9 +437,10 @@ namespace Britetec.VidosLite.ConfigManager
         /// </summary>
         private void BuildConfigLibs()
         {
-            string bin = Config.GetBinDirectory();
-            bool ok = ConfigXmlCollection.BuildConfigLibs(CollectionType.Devices, bin, bin)
-                & ConfigXmlCollection.BuildConfigLibs(CollectionType.Preferences, bin, bin);
+            // The libraries reference the program itself, as with --referencedAssemblyPath on the command line.
+            string bin = Config.GetBinDirectory(), exe = typeof(ConfigManagerMainWindow).Assembly.Location;
+            bool ok = ConfigXmlCollection.BuildConfigLibs(CollectionType.Devices, bin, exe)
+                & ConfigXmlCollection.BuildConfigLibs(CollectionType.Preferences, bin, exe);
             TopMostMessageBox.Show(ok ? tr("The configuration libraries were built.") : tr("Building the configuration libraries failed."), Text, MessageBoxButtons.OK, ok ? MessageBoxIcon.Information : MessageBoxIcon.Error);
         }
 

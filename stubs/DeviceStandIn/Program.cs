@@ -5,7 +5,7 @@
 // RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
-// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
+// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
 // header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
@@ -432,8 +432,17 @@ namespace DeviceStandIn
                         string contentType = lines.FirstOrDefault(l => l.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) ?? "";
                         string boundary = "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' ');
                         Install(latin1.GetBytes(MultipartFile(text.Substring(headEnd + 4), boundary)));
+                        KeepUploads(text.Substring(headEnd + 4), boundary, latin1);
                     }
                     return (200, "text/html", Encoding.UTF8.GetBytes("<html><body><form method=\"post\" enctype=\"multipart/form-data\"><input type=\"file\" name=\"file\"/></form></body></html>"));
+                case "/":
+                    // The home page; a certificate is posted here (DeviceTools.ShowUploadCertificatesDialog): kept, not installed.
+                    if (requestLine[0] == "POST")
+                    {
+                        string contentType = lines.FirstOrDefault(l => l.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) ?? "";
+                        KeepUploads(text.Substring(headEnd + 4), "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' '), latin1);
+                    }
+                    return (200, "text/html", Encoding.UTF8.GetBytes("<html><body></body></html>"));
                 case "/snap.jpg":
                 case "/snap_any.jpg":
                     using (var bmp = new Bitmap(320, 240))
@@ -453,7 +462,30 @@ namespace DeviceStandIn
                 default:
                     if (path.StartsWith("/onvif/") && headEnd >= 0)
                         return Onvif(Encoding.UTF8.GetString(request, headEnd + 4, request.Length - headEnd - 4));
+                    lock (m_uploads)
+                        if (m_uploads.TryGetValue(path.TrimStart('/'), out byte[] kept))
+                            return (200, "application/octet-stream", kept);
                     return (404, "text/plain", new byte[0]);
+            }
+        }
+
+        private readonly Dictionary<string, byte[]> m_uploads = new Dictionary<string, byte[]>();
+
+        /// <summary>Keeps every file part of an upload.htm post (certificate, logo, ...) under its file name, readable again
+        /// with GET /&lt;file name&gt;, and names it on the console.</summary>
+        private void KeepUploads(string body, string boundary, Encoding latin1)
+        {
+            foreach (string part in body.Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                int headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                var name = headerEnd < 0 ? null : System.Text.RegularExpressions.Regex.Match(part.Substring(0, headerEnd), "filename=\"?([^\";\r]+)");
+                if (name == null || !name.Success)
+                    continue;
+                string content = part.Substring(headerEnd + 4);
+                byte[] data = latin1.GetBytes(content.EndsWith("\r\n") ? content.Substring(0, content.Length - 2) : content);
+                lock (m_uploads)
+                    m_uploads[name.Groups[1].Value.ToLowerInvariant()] = data;
+                Console.WriteLine($"received {name.Groups[1].Value}, {data.Length} bytes");
             }
         }
 

@@ -1515,7 +1515,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					// A GUID prefix keeps temporary files from different uploads from overwriting
 					// each other, while the name actually sent stays targetFilename.
 					name = Path.Combine(path, string.Format("{0}_{1}", Guid.NewGuid().ToString("N"), targetFilename));//it save the bmp in tmp folder for upload
-					image.Save(name, ImageFormat.Bmp);
+					// Through a file stream, so the path is opened as the program's other files are (a native save under
+					// Mono does not take the backslash path).
+					using (FileStream fs = new FileStream(name, FileMode.Create, FileAccess.Write))
+						image.Save(fs, ImageFormat.Bmp);
 				}
 
 				NetworkDataTransferDialog dlg = new NetworkDataTransferDialog();

@@ -6,7 +6,7 @@
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
 // Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
-// header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
+// header sets the reported software version), /maintenance_log.txt, /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
@@ -216,6 +216,7 @@ namespace DeviceStandIn
                         var p = new RcpInputStream(payload);
                         bool ok = p.readString() == Option("user", "service") && p.readString() == Option("password", "");
                         level = ok ? 2 : 0;
+                        Log(ok ? "login" : "login refused");
                         status = ok ? 0 : RcpStatus.InvalidAuthorizationLevel;
                         reply = new[] { (byte)level };
                     }
@@ -304,7 +305,19 @@ namespace DeviceStandIn
         private void Install(byte[] file)
         {
             if (file.Length >= 16)
+            {
                 Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, $"{file[14]:X2}{file[15]:X2}0{file[13] & 0xF:X1}{file[12]:X2}"));
+                Log("firmware " + GetText(OpCode.SWVersion) + " installed, rebooted");
+            }
+        }
+
+        private readonly List<string> m_log = new List<string>();
+
+        /// <summary>The maintenance log (GET /maintenance_log.txt): one line per login, firmware and received file.</summary>
+        private void Log(string text)
+        {
+            lock (m_log)
+                m_log.Add($"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {text}");
         }
 
         /// <summary>
@@ -443,6 +456,9 @@ namespace DeviceStandIn
                         KeepUploads(text.Substring(headEnd + 4), "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' '), latin1);
                     }
                     return (200, "text/html", Encoding.UTF8.GetBytes("<html><body></body></html>"));
+                case "/maintenance_log.txt":
+                    lock (m_log)
+                        return (200, "text/plain", Encoding.UTF8.GetBytes(string.Join("\r\n", m_log) + "\r\n"));
                 case "/snap.jpg":
                 case "/snap_any.jpg":
                     using (var bmp = new Bitmap(320, 240))
@@ -486,6 +502,7 @@ namespace DeviceStandIn
                 lock (m_uploads)
                     m_uploads[name.Groups[1].Value.ToLowerInvariant()] = data;
                 Console.WriteLine($"received {name.Groups[1].Value}, {data.Length} bytes");
+                Log($"received {name.Groups[1].Value}, {data.Length} bytes");
             }
         }
 

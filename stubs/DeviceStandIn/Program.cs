@@ -7,7 +7,7 @@
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
 // Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
 // header sets the reported software version), /maintenance_log.txt, /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
-// /rtc_image_xml (the settings image: every stored value as hex)
+// /rtc_image_xml (the settings image: every stored value as hex; POST /xml stores such an image's values again)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
 // BiCom (opcode F00C0C30, the payload a BiCom message): answered from the BiCom values by server type, object id and
@@ -471,6 +471,18 @@ namespace DeviceStandIn
                     }
                 case "/rcp.xml":
                     return (200, "text/xml", Encoding.UTF8.GetBytes(RcpXml(query)));
+                case "/xml":
+                    // A settings image posted back (restore, transfer): its values are stored again, but for the unit's own
+                    // hardware version, MAC address and HTTP port.
+                    if (requestLine[0] != "POST")
+                        return (404, "text/plain", new byte[0]);
+                    var own = new[] { OpCode.HWVersion, OpCode.ECP_Ethernet_MAC, OpCode.HTTPPort }.Select(o => Key(o, 0)).ToArray();
+                    foreach (System.Text.RegularExpressions.Match v in System.Text.RegularExpressions.Regex.Matches(text.Substring(headEnd + 4), "<value key=\"([0-9a-f]{8})\">([0-9a-f]*)</value>"))
+                        if (!own.Contains(Convert.ToUInt32(v.Groups[1].Value, 16)))
+                            lock (m_values)
+                                m_values[Convert.ToUInt32(v.Groups[1].Value, 16)] = Enumerable.Range(0, v.Groups[2].Length / 2).Select(i => Convert.ToByte(v.Groups[2].Value.Substring(2 * i, 2), 16)).ToArray();
+                    Log("settings image restored");
+                    return (200, "text/html", new byte[0]);
                 case "/rtc_image_xml":
                     lock (m_values)
                         return (200, "text/xml", Encoding.UTF8.GetBytes("<rtc>" + string.Concat(m_values.Select(kv =>

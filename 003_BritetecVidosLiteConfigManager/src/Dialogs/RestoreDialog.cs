@@ -21,7 +21,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             m_rtcImages = rtcImages;
             BackupPassword = password;
             Text = tr("Restore Settings");
-            m_panelBrowse.Visible = false;
+            // The images are given, so only the folder choice goes; the panel keeps Start and Close.
+            m_pathTextBox.Visible = false;
         }
 
         protected override bool TryGetRCTFile(IDevice device, out RtcImage rtcImage, out string error)

@@ -174,7 +174,7 @@ namespace ConfigManager.Tests
             return file;
         }
 
-        private static string CameraData => Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "camera.txt");
+        private static string CameraData => string.Join(",", new[] { "device.txt", "cpp4camera.txt" }.Select(f => Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), f)));
 
         [Fact]
         public async Task AFirmwareFileGoesToTwoDevicesAndAFileThatIsNotFirmwareIsRefusedForACamera()

@@ -58,7 +58,9 @@ namespace DeviceStandIn
             var d = new Device();
             for (int i = 0; i + 1 < args.Length; i += 2)
                 d.m_options[args[i].TrimStart('-')] = args[i + 1];
-            d.Load(d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")));
+            // Several value files (comma-separated) load in turn, a later line replacing an earlier value (camera.txt after device.txt).
+            foreach (string file in d.Option("data", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Split(','))
+                d.Load(file);
 
             d.m_rcp = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("rcp-port", "0")));
             d.m_http = new TcpListener(IPAddress.Loopback, int.Parse(d.Option("http-port", "0")));
@@ -184,7 +186,18 @@ namespace DeviceStandIn
                     new Thread(() =>
                     {
                         var first = new byte[1];
-                        if (c.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] == 0)
+                        int read;
+                        try
+                        {
+                            read = c.Client.Receive(first, SocketFlags.Peek);
+                        }
+                        catch (Exception)
+                        {
+                            // Dispose closed the connection before it was read (an unhandled
+                            // exception here ends the process that hosts the stand-in).
+                            return;
+                        }
+                        if (read == 1 && first[0] == 0)
                             Serve(c);
                         else
                             ServeHttp(c);

@@ -206,6 +206,16 @@ namespace ConfigManager.Tests
                 OnMouseDown(new MouseEventArgs(button, 1, p.X, p.Y, 0));
                 OnMouseUp(new MouseEventArgs(button, 1, p.X, p.Y, 0));
             }
+
+            /// <summary>
+            /// Presses the left button on the row and moves with it held, as a drag starts.
+            /// </summary>
+            public void StartDrag(Node node)
+            {
+                Point p = Hover(node);
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+                OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y + 8, 0));
+            }
         }
 
         [Fact]
@@ -280,6 +290,48 @@ namespace ConfigManager.Tests
                     finally
                     {
                         Application.ThreadException -= onError;
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void ADragStartedOnADeviceRowOpensNoTooltipUnderThePointer()
+        {
+            // Device Allocator: a device row dragged onto a group of the same tree. The drag loop runs the timers,
+            // and a tooltip window under the pointer took the drop from the tree (the drag ended with no effect).
+            OnUiThread(() =>
+            {
+                if (DeviceTypes.DeviceTypeInfo.Count == 0)
+                {
+                    DeviceTypes.Init();
+                }
+                if (DeviceManager.SynchronizingObject == null)
+                {
+                    DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+                }
+                // The button state X reports while the user holds the left button.
+                var mouseState = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("MouseState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserSystemTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "Gate", new Britetec.VidosLite.ConfigManager.RcppTools.Url("127.0.0.1:1"));
+                    var row = (DBTreeListViewNode)tree.AddNode(null, new SCTreeNode(null, device, 0, 0, false, true, new string[0], SCTreeView.ViewStyleEn.Devices));
+                    form.Show();
+                    tree.Refresh();
+                    Pump(100);
+                    var before = Application.OpenForms.Cast<Form>().ToList();
+                    mouseState.SetValue(null, MouseButtons.Left);
+                    try
+                    {
+                        tree.StartDrag(row);
+                        Pump(1800);
+                        Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => !before.Contains(f) && f.Visible);
+                    }
+                    finally
+                    {
+                        mouseState.SetValue(null, MouseButtons.None);
                     }
                 }
             });

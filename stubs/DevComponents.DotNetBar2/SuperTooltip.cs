@@ -91,7 +91,8 @@ namespace DevComponents.DotNetBar
         private void Provider_DisplayTooltip(object sender, EventArgs e)
         {
             SuperTooltipInfo info = GetSuperTooltip(sender);
-            if (info == null)
+            // Not while a button is held: the window would lie under a drag started on the row and take its drop.
+            if (info == null || Control.MouseButtons != MouseButtons.None)
             {
                 return;
             }

@@ -5,9 +5,9 @@
 // RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
-// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; the file's
-// header sets the reported software version), /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
-// /rtc_image_xml (the settings image: every stored value as hex)
+// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
+// header sets the reported software version), /maintenance_log.txt, /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
+// /rtc_image_xml (the settings image: every stored value as hex; POST /xml stores such an image's values again)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
 // BiCom (opcode F00C0C30, the payload a BiCom message): answered from the BiCom values by server type, object id and
@@ -229,6 +229,7 @@ namespace DeviceStandIn
                         var p = new RcpInputStream(payload);
                         bool ok = p.readString() == Option("user", "service") && p.readString() == Option("password", "");
                         level = ok ? 2 : 0;
+                        Log(ok ? "login" : "login refused");
                         status = ok ? 0 : RcpStatus.InvalidAuthorizationLevel;
                         reply = new[] { (byte)level };
                     }
@@ -320,7 +321,19 @@ namespace DeviceStandIn
         private void Install(byte[] file)
         {
             if (file.Length >= 16)
+            {
                 Set(OpCode.SWVersion, 0, Encode(OpCode.SWVersion, $"{file[14]:X2}{file[15]:X2}0{file[13] & 0xF:X1}{file[12]:X2}"));
+                Log("firmware " + GetText(OpCode.SWVersion) + " installed, rebooted");
+            }
+        }
+
+        private readonly List<string> m_log = new List<string>();
+
+        /// <summary>The maintenance log (GET /maintenance_log.txt): one line per login, firmware and received file.</summary>
+        private void Log(string text)
+        {
+            lock (m_log)
+                m_log.Add($"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {text}");
         }
 
         /// <summary>
@@ -448,8 +461,20 @@ namespace DeviceStandIn
                         string contentType = lines.FirstOrDefault(l => l.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) ?? "";
                         string boundary = "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' ');
                         Install(latin1.GetBytes(MultipartFile(text.Substring(headEnd + 4), boundary)));
+                        KeepUploads(text.Substring(headEnd + 4), boundary, latin1);
                     }
                     return (200, "text/html", Encoding.UTF8.GetBytes("<html><body><form method=\"post\" enctype=\"multipart/form-data\"><input type=\"file\" name=\"file\"/></form></body></html>"));
+                case "/":
+                    // The home page; a certificate is posted here (DeviceTools.ShowUploadCertificatesDialog): kept, not installed.
+                    if (requestLine[0] == "POST")
+                    {
+                        string contentType = lines.FirstOrDefault(l => l.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) ?? "";
+                        KeepUploads(text.Substring(headEnd + 4), "--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None).Last().Trim('"', ' '), latin1);
+                    }
+                    return (200, "text/html", Encoding.UTF8.GetBytes("<html><body></body></html>"));
+                case "/maintenance_log.txt":
+                    lock (m_log)
+                        return (200, "text/plain", Encoding.UTF8.GetBytes(string.Join("\r\n", m_log) + "\r\n"));
                 case "/snap.jpg":
                 case "/snap_any.jpg":
                     using (var bmp = new Bitmap(320, 240))
@@ -462,6 +487,18 @@ namespace DeviceStandIn
                     }
                 case "/rcp.xml":
                     return (200, "text/xml", Encoding.UTF8.GetBytes(RcpXml(query)));
+                case "/xml":
+                    // A settings image posted back (restore, transfer): its values are stored again, but for the unit's own
+                    // hardware version, MAC address and HTTP port.
+                    if (requestLine[0] != "POST")
+                        return (404, "text/plain", new byte[0]);
+                    var own = new[] { OpCode.HWVersion, OpCode.ECP_Ethernet_MAC, OpCode.HTTPPort }.Select(o => Key(o, 0)).ToArray();
+                    foreach (System.Text.RegularExpressions.Match v in System.Text.RegularExpressions.Regex.Matches(text.Substring(headEnd + 4), "<value key=\"([0-9a-f]{8})\">([0-9a-f]*)</value>"))
+                        if (!own.Contains(Convert.ToUInt32(v.Groups[1].Value, 16)))
+                            lock (m_values)
+                                m_values[Convert.ToUInt32(v.Groups[1].Value, 16)] = Enumerable.Range(0, v.Groups[2].Length / 2).Select(i => Convert.ToByte(v.Groups[2].Value.Substring(2 * i, 2), 16)).ToArray();
+                    Log("settings image restored");
+                    return (200, "text/html", new byte[0]);
                 case "/rtc_image_xml":
                     lock (m_values)
                         return (200, "text/xml", Encoding.UTF8.GetBytes("<rtc>" + string.Concat(m_values.Select(kv =>
@@ -469,7 +506,31 @@ namespace DeviceStandIn
                 default:
                     if (path.StartsWith("/onvif/") && headEnd >= 0)
                         return Onvif(Encoding.UTF8.GetString(request, headEnd + 4, request.Length - headEnd - 4));
+                    lock (m_uploads)
+                        if (m_uploads.TryGetValue(path.TrimStart('/'), out byte[] kept))
+                            return (200, "application/octet-stream", kept);
                     return (404, "text/plain", new byte[0]);
+            }
+        }
+
+        private readonly Dictionary<string, byte[]> m_uploads = new Dictionary<string, byte[]>();
+
+        /// <summary>Keeps every file part of an upload.htm post (certificate, logo, ...) under its file name, readable again
+        /// with GET /&lt;file name&gt;, and names it on the console.</summary>
+        private void KeepUploads(string body, string boundary, Encoding latin1)
+        {
+            foreach (string part in body.Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                int headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                var name = headerEnd < 0 ? null : System.Text.RegularExpressions.Regex.Match(part.Substring(0, headerEnd), "filename=\"?([^\";\r]+)");
+                if (name == null || !name.Success)
+                    continue;
+                string content = part.Substring(headerEnd + 4);
+                byte[] data = latin1.GetBytes(content.EndsWith("\r\n") ? content.Substring(0, content.Length - 2) : content);
+                lock (m_uploads)
+                    m_uploads[name.Groups[1].Value.ToLowerInvariant()] = data;
+                Console.WriteLine($"received {name.Groups[1].Value}, {data.Length} bytes");
+                Log($"received {name.Groups[1].Value}, {data.Length} bytes");
             }
         }
 

@@ -261,12 +261,13 @@ namespace ConfigManager.Tests
                 // The store supports certificates and the request options name the signing request (0) and
                 // self-signed (3) request types, so both buttons are offered.
                 IDynControl genCert = page.GetControlByCID("/certificates/certs/GenCert");
-                for (int i = 0; i < 200 && genCert.AlwaysDisabled; i++)
+                IDynControl genSigningReq = page.GetControlByCID("/certificates/certs/GenSigningReq");
+                for (int i = 0; i < 200 && (genCert.AlwaysDisabled || genSigningReq.AlwaysDisabled); i++)
                 {
                     await Task.Delay(100);
                 }
                 Assert.False(genCert.AlwaysDisabled);
-                Assert.False(page.GetControlByCID("/certificates/certs/GenSigningReq").AlwaysDisabled);
+                Assert.False(genSigningReq.AlwaysDisabled);
                 device.Dispose();
             }
         }

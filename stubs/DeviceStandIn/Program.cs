@@ -234,6 +234,8 @@ namespace DeviceStandIn
                     }
                     else if (((uint)hdr.opCode & 0xFFFFFF00) == ((uint)OpCode.BICOM & 0xFFFFFF00))
                         reply = BiCom(hdr.num, payload);
+                    else if (((uint)hdr.opCode & 0xFFFFFFFE) == TaggedConfig)
+                        status = TaggedConfigRequest(hdr.num, payload, ((uint)hdr.opCode & 1) != 0, out reply);
                     else if (hdr.opCode == RcpPlusDef.CONNECT_VIDEO)
                         reply = new byte[16];   // port, changed, client type, clients: no media connection
                     else if (hdr.opCode == RcpPlusDef.LIVE_CHECK || hdr.opCode == RcpPlusDef.DISCONNECT_VIDEO)
@@ -520,12 +522,57 @@ namespace DeviceStandIn
                 m_bicom[BiComKey(ushort.Parse(p[1]), v[0])] = Encode((OpCode)0x00000C30, v.Length > 1 ? v[1] : "");
                 return true;
             }
+            if (p[0] == "vca" && p.Length > 2)
+            {
+                string[] v = p[2].Split(new[] { ' ' }, 3);
+                m_tagged[TaggedKey(ushort.Parse(p[1]), Convert.ToUInt32(v[0], 16), Convert.ToUInt16(v[1], 16))] = Encode((OpCode)0x00000C30, v.Length > 2 ? v[2] : "");
+                return true;
+            }
             if (p[0] == "onvif")
             {
                 m_onvif[p[1]] = p.Length > 2 ? p[2] : "";
                 return true;
             }
             return false;
+        }
+
+        // VCA tagged configurations (opcode 0A420C30/31, per video line): config id u32, then items tag u16, length u16,
+        // payload. A read answers the stored items of the tags asked for, a write stores its items.
+        private const uint TaggedConfig = 0x0A420C30;
+        private readonly Dictionary<string, byte[]> m_tagged = new Dictionary<string, byte[]>();
+
+        private static string TaggedKey(ushort num, uint config, ushort tag) => $"{num} {config:X8} {tag:X4}";
+
+        private int TaggedConfigRequest(ushort num, byte[] request, bool write, out byte[] reply)
+        {
+            var p = new RcpInputStream(request);
+            uint config = p.readULong();
+            var answer = new RcpOutputStream();
+            answer.writeULong(config);
+            while (p.available() >= 4)
+            {
+                ushort tag = p.readUShort(), length = p.readUShort();
+                byte[] value = new byte[Math.Min(length, p.available())];
+                p.read(value, 0, value.Length);
+                if (tag == 0)
+                    continue;   // the program's requests end in 4 zero bytes (ViprocTaggedConfig.Length counts one item more)
+                lock (m_tagged)
+                {
+                    if (write)
+                        m_tagged[TaggedKey(num, config, tag)] = value;
+                    else if (!m_tagged.TryGetValue(TaggedKey(num, config, tag), out value))
+                    {
+                        Console.WriteLine($"no value for 0A420C30 num {num} config {config:X8} tag {tag:X4}");
+                        reply = new byte[0];
+                        return RcpStatus.InvalidCommand;
+                    }
+                }
+                answer.writeUShort(tag);
+                answer.writeUShort((ushort)value.Length);
+                answer.write(value, 0, value.Length);
+            }
+            reply = write ? new byte[0] : answer.ToArray();
+            return 0;
         }
 
         private static string BiComKey(ushort num, string serverAndObject) => num + " " + serverAndObject.ToLowerInvariant();

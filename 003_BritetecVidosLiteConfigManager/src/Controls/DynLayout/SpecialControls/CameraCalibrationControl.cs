@@ -251,9 +251,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
             base.OnResize(e);
             if (ca_api_ != System.IntPtr.Zero)
             {
-                CaAPI.SetWindowSize(ca_api_, this.Width, this.Height, this.DeviceDpi);
+                CaAPI.SetWindowSize(ca_api_, this.Width, this.Height, Type.GetType("Mono.Runtime") == null ? WindowsDeviceDpi() : (int)CreateGraphics().DpiX);
             }
         }
+
+        // Mono has no Control.DeviceDpi, so a method naming it cannot be compiled there: it is read in a method of its own.
+        private int WindowsDeviceDpi() => this.DeviceDpi;
 
         public static void Shutdown()
         {

@@ -13,6 +13,7 @@ using Xunit;
 #if DYNLAYOUT_IN_BUILD
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
@@ -274,6 +275,38 @@ namespace ConfigManager.Tests
                         AssertPlaced(page, "/decoders/monitorwall/", "MonitorSwapping", "TranscoderSetup", "KbdConfigSalvo", "CameraList");
                         AssertPlaced(page, "/decoders/ipmatrix/", "IpMatrixDecoder", "IpMatrixCamera", "IpMatrixSalvo", "IpMatrixInitialization");
                         AssertPlaced(page, "/decoders/banners/", "BannerBanners", "BannerSalvo", "BannerSalvoAssignment");
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J42TurningOffTheSsdWriteProtectionIsSavedAndReadBack()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/decoders");
+                        IDynControl protection = page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode");
+                        IDynControl status = page.GetControlByCID("/decoders/extconf/StatusLabel");
+                        // The change asks "Do you want to change ...?" and saves at once when answered Yes.
+                        var yes = new System.Windows.Forms.Timer { Interval = 200 };
+                        yes.Tick += (o, e) => Application.OpenForms.Cast<Form>().Where(f => f is MessageIxdalinDialog).ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+                        yes.Start();
+                        ((CheckBox)protection.Control).Checked = false;
+                        Pump(5000, () => status.ValueString == "Device(s) rebooting...");
+                        yes.Stop();
+                        Assert.Equal("Device(s) rebooting...", status.ValueString);
+                        Load(page);
+                        Assert.Equal("0", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
                     });
                 }
                 finally

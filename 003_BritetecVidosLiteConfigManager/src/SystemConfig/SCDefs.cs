@@ -37,19 +37,22 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     [Flags]
     public enum SCTreeNodeType : uint
     {
-        // A device node's Type is 4 (SCTreeNode's device constructor, the status bar and the context menu count 4u).
+        // Values as the code uses them as numbers: SCTreeNode gives a device row 4 and ORs 32768 for the
+        // storage-manager family, the context menu counts 2 (groups) and 4 (devices), IscsiNode/TargetNode/
+        // DiskNode set 256/512/1024, the menu offers "Add iSCSI" on 0x1800 (the storage systems root), and
+        // GetDeviceGroupPath stops at the devices root (81920), which the editor finds as LocalRelatedMasterDevice.
         Device = 0x4,
         Group = 0x2,
         Camera = 0x1,
         VideoInput = 0x8,
-        iSCSI = 0x10,
-        Target = 0x20,
-        Lun = 0x40,
+        iSCSI = 0x100,
+        Target = 0x200,
+        Lun = 0x400,
         Pool = 0x80,
-        StorageManager = 0x100,
-        VirtualDevicesRootNode = 0x200,
-        VirtualStorageSystemsRootNode = 0x400,
-        SSManaged = 0x800,
+        StorageManager = 0x8000,
+        VirtualDevicesRootNode = 0x4000,
+        VirtualStorageSystemsRootNode = 0x800,
+        SSManaged = 0x10,
         SSUnmanaged = 0x1000,
         LocalGroup = 0x2000,
         LocalRelatedMasterDevice = 0x4000,

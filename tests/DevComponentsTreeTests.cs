@@ -248,6 +248,34 @@ namespace ConfigManager.Tests
             });
         }
         [Fact]
+        public void ADeviceRowInAGroupIsFoundByTheAllocatorAsADeviceOfItsGroup()
+        {
+            OnUiThread(() =>
+            {
+                if (DeviceTypes.DeviceTypeInfo.Count == 0)
+                {
+                    DeviceTypes.Init();
+                }
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserSystemTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    var group = (SCTreeNode)tree.AddNode(null, new SCTreeNode("Hall", (uint)SCTreeNodeType.Group), true);
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "Gate", new Britetec.VidosLite.ConfigManager.RcppTools.Url("127.0.0.1:1"));
+                    var row = (SCTreeNode)tree.AddNode(group, new SCTreeNode(null, device, 7, 0, false, true, new string[0], SCTreeView.ViewStyleEn.Devices), true);
+
+                    // Save (RemoveUnusedDevices) keeps a database device whose row it finds; a miss removes and re-creates it.
+                    Assert.Same(row, tree.GetNode(device.URL.ID, null, (ushort)SCTreeNodeType.Device, 7));
+                    // A move is refused for rows of these types (DragDropAllowedOnSystemTree).
+                    Assert.False(row.IsType((uint)(SCTreeNodeType.LocalRelatedMasterDevice | SCTreeNodeType.LocalGroup)));
+                    // The group a save writes for the device.
+                    Assert.Equal("Hall", row.GetDeviceGroupPath());
+                    Assert.Equal("device", Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService.XMLTreeTools.NodeNames[SCTreeNodeType.Device]);
+                }
+            });
+        }
+
+        [Fact]
         public void HoveringADeviceRowShowsItsStatusForEveryStatus()
         {
             OnUiThread(() =>

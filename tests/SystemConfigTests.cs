@@ -104,6 +104,34 @@ namespace ConfigManager.Tests
             }
         }
 
+        [Fact]
+        public void ASaveOfTheDeviceAllocatorKeepsADeviceThatHasItsRowInTheTree()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", "<device id='dev1'><url>rcpp://service:pw1@127.0.0.1</url><name>Cam 1</name><group>Hall</group></device>");
+            SCDevice scDev = sc.SCDeviceCollection["dev1"];
+
+            // The allocator's tree as after a move: the device's row under its group, grouped by the database's runtime ID.
+            var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.DevicesEditor);
+            var group = tree.AddNode(null, new SCTreeNode("Hall", (uint)SCTreeNodeType.Group), false);
+            var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "Cam 1", (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
+            tree.AddNode(group, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.DevicesEditor), false);
+
+            // SCEditor.Save's pass that removes the database devices with no row in the tree.
+            var editor = (SCEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(SCEditor));
+            typeof(SCEditor).GetField("m_treeViewSys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(editor, tree);
+            typeof(SCEditor).GetField("m_changedConfigs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(editor, new List<string> { sc.ID });
+            typeof(SCEditor).GetField("m_checkClearDevicePassword", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(editor, new List<string>());
+            typeof(SCEditor).GetMethod("RemoveUnusedDevices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(editor, new object[] { sc, null, new List<string>() });
+
+            Assert.Equal("Hall", sc.SCDeviceCollection["dev1"]?.Group);
+            Assert.Equal("127.0.0.1", sc.SCDeviceCollection["dev1"].URL.ID);
+        }
+
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)
         {
             var root = SCFactory.Instance.Doc.CreateElement("deviceGroups");

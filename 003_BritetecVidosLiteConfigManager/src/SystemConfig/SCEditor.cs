@@ -823,7 +823,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
             foreach (SCDevice scDev in systemConfig.SCDeviceCollection.Devices)
             {
-                SCTreeNode scTreeNode = m_treeViewSys.GetNode(scDev.URL.ID, rootNode, (ushort)SCTreeNodeType.Device, systemConfig.RuntimeID);
+                SCTreeNode scTreeNode = m_treeViewSys.GetNode(scDev.URL.ID, rootNode, (ushort)(SCTreeNodeType.iSCSI | SCTreeNodeType.Device), systemConfig.RuntimeID);
                 if (scTreeNode != null)
                 {
                     Britetec.VidosLite.ConfigManager.Resources.Devices.IDevice dev = Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.GetDeviceByUrlID(scDev.URL.ID);
@@ -863,7 +863,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             List<SCDevice> devices = new List<SCDevice>(systemConfig.SCDeviceCollection.Devices);
             foreach (SCDevice scDev in devices)
             {
-                SCTreeNode scTreeNode = m_treeViewSys.GetNode(scDev.URL.ID, null, (ushort)SCTreeNodeType.Device, systemConfig.RuntimeID);
+                SCTreeNode scTreeNode = m_treeViewSys.GetNode(scDev.URL.ID, null, (ushort)(SCTreeNodeType.iSCSI | SCTreeNodeType.Device), systemConfig.RuntimeID);
                 if (check && scTreeNode == null)
                 {
                     CmLog.Log(LoggingType.Information, $"SCEditor: Remove device. Database \"{systemConfig.ID}\", Device.URL.ID \"{scDev.URL.ID}\", Device.ID \"{scDev.ID}\"");

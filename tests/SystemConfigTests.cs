@@ -224,5 +224,31 @@ namespace ConfigManager.Tests
                 SystemConfigCollection.scDBChanged -= onChanged;
             }
         }
+
+        [Fact]
+        public void WritesOfMyDevicesSurviveTheSecondClientOfTheFile()
+        {
+            ISystemConfig sc = Open();
+            // The main window opens vdb.xml through Config too (Config.OpenConfigFile(System)): a second client that reloads on each write.
+            var second = new SystemDataFileClient(Path0, new System.Threading.ReaderWriterLockSlim(System.Threading.LockRecursionPolicy.SupportsRecursion), false, null);
+            try
+            {
+                for (int n = 1; n <= 40; n++)
+                {
+                    sc.SetValue($"/system/devices/device[@id='dev{n}']", DeviceXml("dev" + n, n, new string('x', 400)));
+                    if (n % 8 == 0)
+                    {
+                        sc.Flush(true);
+                    }
+                }
+                System.Threading.Thread.Sleep(2000);
+                Assert.Equal(40, sc.SCDeviceCollection.Count);
+                Assert.Equal(40, second.GetElementAsNode("/system/devices").ChildNodes.Count);
+            }
+            finally
+            {
+                second.Disconnect();
+            }
+        }
     }
 }

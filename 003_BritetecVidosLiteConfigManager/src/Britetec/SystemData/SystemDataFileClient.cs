@@ -44,6 +44,8 @@ namespace Britetec.SystemData
         public bool IsEncrypted;
         private readonly byte[] cryptionKeys = {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,};
         private static UTF8Encoding m_utf8 = new UTF8Encoding();
+        // Config and SystemConfig each open a client of vdb.xml: a reload of one must not read the file while the other writes it.
+        private static readonly object m_fileLock = new object();
 
         private static SecureString staticPass = SecureStringTools.SecureString("STATIC_PASSWORD_PLACEHOLDER", true);
 
@@ -294,7 +296,7 @@ namespace Britetec.SystemData
                 document = new XmlDocument();
 
             Exception excpt = null;
-            lock (this)
+            lock (m_fileLock)
             {
                 if (readAes(filePath, document))
                 {
@@ -490,7 +492,7 @@ namespace Britetec.SystemData
 
         public void writeCrypt(string filePath, string textValue, SecureString password = null)
         {
-            lock (this)
+            lock (m_fileLock)
             {
                 this.IsEncrypted = true;
                 SecureString pass = (password == null || password.Length == 0) ? Password : password;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 #if DEVICES_IN_BUILD
@@ -95,6 +96,19 @@ namespace ConfigManager.Tests
                 Assert.Equal(Convert.ToByte(1), Convert.ToByte(await read.Task));
                 device.Dispose();
             }
+        }
+
+        [Fact]
+        public void TheLiveVideoDialogOffersItsVideoContextMenu()
+        {
+            // J26: the dialog's only controls are the video area's context menu (freeze, audio, camera control).
+            var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog(device, 1, Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.EncoderType.One, false))
+            {
+                var video = Assert.IsType<Britetec.VidosLite.ConfigManager.Controls.LiveVideo>(Assert.Single(dialog.Controls.Cast<System.Windows.Forms.Control>()));
+                Assert.True(video.ContextMenuEnabled);
+            }
+            device.Dispose();
         }
 #endif
     }

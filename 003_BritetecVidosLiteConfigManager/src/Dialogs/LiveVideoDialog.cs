@@ -41,6 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             m_liveVideo = new LiveVideo(this, camera as Camera, null);
             m_liveVideo.DeviceClassType = device.DeviceClassType;
             m_liveVideo.Dock = DockStyle.Fill;
+            m_liveVideo.ContextMenuEnabled = true;
             ClientSize = LiveVideo.ControlSize16x9Medium;
             Controls.Add(m_liveVideo);
             m_liveVideo.SetPtz(device.IsPTZCamera);

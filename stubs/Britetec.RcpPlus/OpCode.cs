@@ -157,7 +157,7 @@ namespace Britetec.RcpPlus
         DTypeId = 0xF06E0C30,
         eAvailableCameras = 0xF06F0C30,
         eClusterGroupSettings = 0xF0700C30,
-        ECP_DeviceIdentificationPack = 0xF0710C30,
+        ECP_DeviceIdentificationPack = 0xFF100C30, // read at connect while no capability list is known: CONF_CAPABILITY_LIST
         ECP_Ethernet_HostName = 0xF0721430,
         ECP_Ethernet_MAC = 0x00BC0C30,
         ECP_ExternalProductIdentifier = 0xF0730C30,

@@ -110,6 +110,22 @@ namespace ConfigManager.Tests
             }
             device.Dispose();
         }
+
+        [Fact]
+        public async Task SnapshotScanFindsTheVideoInputsACameraReportsAtConnect()
+        {
+            // J27: the scan makes one snapshot per Capabilities.VideoInputCount, which the capability list read at connect gives.
+            string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string data = System.IO.Path.Combine(dir, "device.txt") + "," + System.IO.Path.Combine(dir, "camera.txt");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                for (int i = 0; i < 100 && device.Capabilities.VideoInputCount == 0; i++)
+                    await Task.Delay(100);
+                Assert.Equal(1, device.Capabilities.VideoInputCount);
+                device.Dispose();
+            }
+        }
 #endif
     }
 }

@@ -10,7 +10,7 @@ namespace Britetec.RcpPlus
     {
         ACR_PROFILE_MODE_ACTIVE = 0xF0000C30,
         ACR_profilesMgrRunning = 0xF0010C30,
-        ACR_recordings = 0xF0020C30,
+        ACR_recordings = 0xF0020030, // F_FLAG: the recording manager reads it as bool
         AsciiAll = 0xF0030C30,
         AudioCompressionProfiles = 0xF0040C30,
         AudioConfig = 0xF0050C30,
@@ -282,7 +282,7 @@ namespace Britetec.RcpPlus
         Transparent_Data_vid_ascii_Out = 0xF0D40C30,
         UPDATE2_ID_NETWORK_HOST_ADDRESS = 0xF0D50C30,
         UPDATE2_ID_TRANSMISSION_DNS_NAME = 0xF0D61430,
-        USER_recordings = 0xF0D70C30,
+        USER_recordings = 0xF0D70030, // F_FLAG: the recording manager reads it as bool
         VCA_ALARM_INFO = 0xF0D80C30,
         VCA_INP_SINGLE_IMAGE_MODE = 0xF0D90C30,
         VCA_MASK = 0xF0DA0C30,

@@ -126,6 +126,24 @@ namespace ConfigManager.Tests
                 device.Dispose();
             }
         }
+
+        [Fact]
+        public async Task TheHealthMonitorsRecordingFiguresComeFromTheRecordingManager()
+        {
+            // J28: the monitor's recording bar counts the lines the recording manager reads as running (camera.txt: recording 1).
+            string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string data = System.IO.Path.Combine(dir, "device.txt") + "," + System.IO.Path.Combine(dir, "camera.txt");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                device.RecordingManager.Init(device);
+                for (int i = 0; i < 100 && !device.RecordingManager.RecordingRunning(0, 1); i++)
+                    await Task.Delay(100);
+                Assert.True(device.RecordingManager.RecordingRunning(0, 1));
+                Assert.False(device.RecordingManager.RecordingRunning(1, 1));
+                device.Dispose();
+            }
+        }
 #endif
     }
 }

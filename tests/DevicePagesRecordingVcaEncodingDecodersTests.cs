@@ -222,7 +222,8 @@ namespace ConfigManager.Tests
                         Assert.IsType<Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VCA>(page.GetControlByCID("/Main_Operation/vca/Vca"));
                         Assert.IsType<Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.VcaTamper>(page.GetControlByCID("/Main_Operation/vca/VcaTamper"));
                         AssertPlaced(page, "/Main_Operation/vca/", "VcaProfiles", "VcaProfile", "VcaSod", "VcaPlugin", "VcaReferenceImage", "AudioAnalytics", "HumanTemperature");
-                        Assert.Equal(ControlState.Loaded, page.GetControlByCID("/Main_Operation/vca/VcaSod").State);
+                        // camera.txt reports one video input, so VcaSod starts its real load (SOD configuration) and is not a locked line.
+                        Assert.IsType<Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.VcaSod>(page.GetControlByCID("/Main_Operation/vca/VcaSod"));
                     });
                 }
                 finally

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 #if DEVICES_IN_BUILD
@@ -93,6 +94,53 @@ namespace ConfigManager.Tests
                     new ValueOptions((id, val, vo) => read.TrySetResult(vo.Error ? null : val)) { Sync = null });
                 Assert.Same(read.Task, await Task.WhenAny(read.Task, Task.Delay(10000)));
                 Assert.Equal(Convert.ToByte(1), Convert.ToByte(await read.Task));
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TheLiveVideoDialogOffersItsVideoContextMenu()
+        {
+            // J26: the dialog's only controls are the video area's context menu (freeze, audio, camera control).
+            var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog(device, 1, Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.EncoderType.One, false))
+            {
+                var video = Assert.IsType<Britetec.VidosLite.ConfigManager.Controls.LiveVideo>(Assert.Single(dialog.Controls.Cast<System.Windows.Forms.Control>()));
+                Assert.True(video.ContextMenuEnabled);
+            }
+            device.Dispose();
+        }
+
+        [Fact]
+        public async Task SnapshotScanFindsTheVideoInputsACameraReportsAtConnect()
+        {
+            // J27: the scan makes one snapshot per Capabilities.VideoInputCount, which the capability list read at connect gives.
+            string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string data = System.IO.Path.Combine(dir, "device.txt") + "," + System.IO.Path.Combine(dir, "camera.txt");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                for (int i = 0; i < 100 && device.Capabilities.VideoInputCount == 0; i++)
+                    await Task.Delay(100);
+                Assert.Equal(1, device.Capabilities.VideoInputCount);
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task TheHealthMonitorsRecordingFiguresComeFromTheRecordingManager()
+        {
+            // J28: the monitor's recording bar counts the lines the recording manager reads as running (camera.txt: recording 1).
+            string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string data = System.IO.Path.Combine(dir, "device.txt") + "," + System.IO.Path.Combine(dir, "camera.txt");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                device.RecordingManager.Init(device);
+                for (int i = 0; i < 100 && !device.RecordingManager.RecordingRunning(0, 1); i++)
+                    await Task.Delay(100);
+                Assert.True(device.RecordingManager.RecordingRunning(0, 1));
+                Assert.False(device.RecordingManager.RecordingRunning(1, 1));
                 device.Dispose();
             }
         }

@@ -72,6 +72,37 @@ namespace ConfigManager.Tests
             Assert.Equal(HttpStatusCode.NotFound, (await http.PostAsync($"api/v0/cameras/{Guid.NewGuid()}/rcp?rcpOpcode=0x0a1b", new ByteArrayContent(new byte[0]))).StatusCode);
         }
 
+#if DEVICES_IN_BUILD
+        /// <summary>
+        /// What the camera API asks of a device of My Devices (credentials in its URL, not connected
+        /// by a page): the snapshot in the size the host picks, and the RCP+ read of the unit name.
+        /// </summary>
+        [Fact]
+        public async Task UnconnectedDeviceWithUrlCredentialsAnswersSnapshotInTheAskedSizeAndTheRcpPassThrough()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            Britetec.VidosLite.ConfigManager.Utility.CMSecurity.EncryptConnection = Britetec.VidosLite.ConfigManager.Utility.CMSecurity.EncryptionEn.Optional;
+            var data = string.Join(",", new[] { "device.txt", "camera.txt" }.Select(f => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)));
+            using (var standIn = DeviceStandIn.Device.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                IDevice device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(
+                    Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "",
+                    new Britetec.VidosLite.ConfigManager.RcppTools.Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                // The host asks for S (176 pixels) when the web app wants at most 176.
+                using (var image = System.Drawing.Image.FromStream(new MemoryStream(await device.GetSnapshot(1, "S", CancellationToken.None))))
+                {
+                    Assert.Equal(176, image.Width);
+                }
+                // The unit name (0x0024, unicode string) as the stand-in holds it.
+                Assert.Equal("FakeCam", Encoding.BigEndianUnicode.GetString(await device.DoRcppRequest(0x00241430, 0, null)).TrimEnd('\0'));
+            }
+        }
+#endif
+
         [Fact]
         public async Task ApiKeyIsRefusedWhenMissingOrWrongAndAcceptedFromTheWebAppStartUrl()
         {

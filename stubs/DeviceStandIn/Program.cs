@@ -6,7 +6,7 @@
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
 // Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
-// header sets the reported software version), /maintenance_log.txt, /snap.jpg, /rcp.xml?command=..&type=..&direction=..&num=..,
+// header sets the reported software version), /maintenance_log.txt, /snap.jpg (JpegSize S/M/L/XL: 176/352/704/1408 wide, else 320), /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex; POST /xml stores such an image's values again)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
@@ -479,7 +479,9 @@ namespace DeviceStandIn
                         return (200, "text/plain", Encoding.UTF8.GetBytes(string.Join("\r\n", m_log) + "\r\n"));
                 case "/snap.jpg":
                 case "/snap_any.jpg":
-                    using (var bmp = new Bitmap(320, 240))
+                    // JpegSize S, M, L and XL are 176, 352, 704 and 1408 pixels wide (4:3); none is 320.
+                    int width = query.TryGetValue("JpegSize", out string size) ? 176 << Math.Max(0, Array.IndexOf(new[] { "S", "M", "L", "XL" }, size)) : 320;
+                    using (var bmp = new Bitmap(width, width * 3 / 4))
                     using (var ms = new MemoryStream())
                     {
                         using (var g = Graphics.FromImage(bmp))

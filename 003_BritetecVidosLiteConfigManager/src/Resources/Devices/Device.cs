@@ -1906,7 +1906,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 tcs.SetResult(GetNoVideoJpeg());
                 return;
             }
-            string pathAndQuery = new Uri(httpUrl).LocalPath;
+            string pathAndQuery = new Uri(httpUrl).PathAndQuery;
             HttpClient.SendAsync(pathAndQuery, null, (response) =>
             {
                 if (response.Error)

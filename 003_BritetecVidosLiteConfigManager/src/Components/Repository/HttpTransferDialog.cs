@@ -793,8 +793,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 			this.m_pathTextBox.Location = new System.Drawing.Point(WinUtil.REM_0_5, m_message.Bottom + WinUtil.REM_0_5);
 			this.m_pathTextBox.Name = "m_pathTextBox";
 			this.m_pathTextBox.Width = this.Width / 2;
-			// The browse button is drawn and hit-tested below the text line: the box takes its style's height.
-			this.m_pathTextBox.AutoSize = false;
+			// The browse button is drawn and hit-tested below the text line: the box takes its style's height (Mono keeps a one-line box at its font height).
+			this.m_pathTextBox.Multiline = true;
 			this.m_pathTextBox.Height = this.m_pathTextBox.Style.Height;
 			this.m_pathTextBox.TabIndex = 1;
 			// 

@@ -251,12 +251,18 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
             base.OnResize(e);
             if (ca_api_ != System.IntPtr.Zero)
             {
-                CaAPI.SetWindowSize(ca_api_, this.Width, this.Height, Type.GetType("Mono.Runtime") == null ? WindowsDeviceDpi() : (int)CreateGraphics().DpiX);
+                CaAPI.SetWindowSize(ca_api_, this.Width, this.Height, Type.GetType("Mono.Runtime") == null ? WindowsDeviceDpi() : GraphicsDpi());
             }
         }
 
         // Mono has no Control.DeviceDpi, so a method naming it cannot be compiled there: it is read in a method of its own.
         private int WindowsDeviceDpi() => this.DeviceDpi;
+
+        private int GraphicsDpi()
+        {
+            using (System.Drawing.Graphics graphics = CreateGraphics())
+                return (int)graphics.DpiX;
+        }
 
         public static void Shutdown()
         {

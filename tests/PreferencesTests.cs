@@ -84,6 +84,8 @@ namespace ConfigManager.Tests
             [R + "General/AutoLoginToVIDOSServerPassword"] = () => Config.GetValue(Config.ConfigFile.AppConfig, R + "General/AutoLoginToVIDOSServerPassword", ""),
             [R + "General/AutoLoginToCBS"] = () => S.AutoLoginToCBS,
             [R + "OnlineUpdate/ServerUrl"] = () => Britetec.VidosLite.ConfigManager.OnlineUpdate.CheckUpdate.ServerUrl,
+            // CheckDeviceFirmwareUpdate.Check
+            [R + "OnlineUpdate/FirmwareServerUrl"] = () => Config.GetValue(Config.ConfigFile.AppConfig, R + "OnlineUpdate/FirmwareServerUrl", "https://downloadstore.example"),
             // ConfigManagerMainWindow constructor
             [ConfigManagerMainWindow.PositionPath] = () => Config.GetInt32Value(Config.ConfigFile.AppConfig, ConfigManagerMainWindow.PositionPath, (int)System.Windows.Forms.Orientation.Vertical),
             // FormsDynTabPage, FormsDynGroupBoxControl

@@ -234,8 +234,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         }
 
         /// <summary>
-        /// AutoCheck is false, so a click does not toggle Checked. This fires only when Checked is
-        /// set elsewhere.
+        /// Fires on the user's click (the kit's box turns itself, AutoCheck off) and when FillValues
+        /// sets the devices' state.
         /// </summary>
         private void m_checkBoxDHCP_CheckedChanged(object sender, System.EventArgs e)
         {

@@ -72,6 +72,17 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             }
         }
 
+        /// <summary>
+        /// The kit's box turns with a click unless it is read-only, also where AutoCheck is off (the
+        /// network settings dialog's DHCP box).
+        /// </summary>
+        protected override void OnClick(EventArgs e)
+        {
+            if (!AutoCheck && !m_readOnly)
+                Checked = !Checked;
+            base.OnClick(e);
+        }
+
         public ControlStatus Status { get; private set; }
 
         public bool HasStatusArea

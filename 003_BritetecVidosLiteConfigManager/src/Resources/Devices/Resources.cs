@@ -596,7 +596,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     {
         Default,
         BiCom,
-        Ping
+        // The plain RCP+ ping that Default sends (RcppDevice.Ping); its reply carries the ready value 100.
+        Ping = Default
     }
 
     /// <summary>

@@ -144,6 +144,41 @@ namespace ConfigManager.Tests
                 device.Dispose();
             }
         }
+
+        [Fact]
+        public async Task TheDefaultPingOfAReadyDeviceAnswersTrue()
+        {
+            // J23: the rediscovery after a network change (DeviceDiscover) pings with the default protocol until the
+            // answer is true; the stand-in reports the ready value 100 (09E30830).
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                var answer = new TaskCompletionSource<object>();
+                device.Ping(PingProtocolEn.Default, new ValueOptions((id, val, vo) => answer.TrySetResult(val), null) { ReadTimeout = 5000 });
+                Assert.Same(answer.Task, await Task.WhenAny(answer.Task, Task.Delay(10000)));
+                Assert.Equal(true, await answer.Task);
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TheNetworkSettingsDialogsDhcpBoxIsChosenByAClick()
+        {
+            // J23: the DHCP box has AutoCheck off; the kit's box turns on the click, and the address fields go off.
+            var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            using (var dialog = new DeviceNetworkSettingsDialog(new System.Collections.ArrayList { device }))
+            {
+                var controls = dialog.Controls.Cast<System.Windows.Forms.Control>().ToList();
+                var dhcp = (System.Windows.Forms.CheckBox)controls.Single(c => c.Name == "m_checkBoxDHCP");
+                Assert.False(dhcp.AutoCheck);
+                Assert.False(dhcp.Checked);
+                typeof(System.Windows.Forms.Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(dhcp, new object[] { EventArgs.Empty });
+                Assert.True(dhcp.Checked);
+                Assert.All(controls.OfType<Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox>().Where(c => c.Name != "m_labelMsg"), c => Assert.False(c.Enabled));
+            }
+            device.Dispose();
+        }
 #endif
     }
 }

@@ -179,6 +179,30 @@ namespace ConfigManager.Tests
             }
             device.Dispose();
         }
+
+        [Fact]
+        public async Task ThePtzDomesLiveVideoOffersTheCameraControl()
+        {
+            // J26 PTZ: ptzcamera.txt's hardware version is a PTZ type of the device type table, so the device counts as a
+            // PTZ camera and its live video's context menu offers "Camera control..." (which opens the PTZ control dialog).
+            string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string data = string.Join(",", new[] { "device.txt", "camera.txt", "ptzcamera.txt" }.Select(f => System.IO.Path.Combine(dir, f)));
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                for (int i = 0; i < 100 && !device.IsPTZCamera; i++)
+                    await Task.Delay(100);
+                Assert.True(device.IsPTZCamera);
+                using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog(device, 1, Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.EncoderType.One, false))
+                {
+                    var video = dialog.Controls.OfType<Britetec.VidosLite.ConfigManager.Controls.LiveVideo>().Single();
+                    var menu = (System.Windows.Forms.ContextMenuStrip)typeof(Britetec.VidosLite.ConfigManager.Controls.LiveVideo)
+                        .GetField("m_menu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(video);
+                    Assert.Contains(menu.Items.Cast<System.Windows.Forms.ToolStripItem>(), item => item.Text == Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.CameraControl && item.Enabled);
+                }
+                device.Dispose();
+            }
+        }
 #endif
     }
 }

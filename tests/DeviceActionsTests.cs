@@ -144,6 +144,65 @@ namespace ConfigManager.Tests
                 device.Dispose();
             }
         }
+
+        [Fact]
+        public async Task TheDefaultPingOfAReadyDeviceAnswersTrue()
+        {
+            // J23: the rediscovery after a network change (DeviceDiscover) pings with the default protocol until the
+            // answer is true; the stand-in reports the ready value 100 (09E30830).
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                var answer = new TaskCompletionSource<object>();
+                device.Ping(PingProtocolEn.Default, new ValueOptions((id, val, vo) => answer.TrySetResult(val), null) { ReadTimeout = 5000 });
+                Assert.Same(answer.Task, await Task.WhenAny(answer.Task, Task.Delay(10000)));
+                Assert.Equal(true, await answer.Task);
+                device.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TheNetworkSettingsDialogsDhcpBoxIsChosenByAClick()
+        {
+            // J23: the DHCP box has AutoCheck off; the kit's box turns on the click, and the address fields go off.
+            var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            using (var dialog = new DeviceNetworkSettingsDialog(new System.Collections.ArrayList { device }))
+            {
+                var controls = dialog.Controls.Cast<System.Windows.Forms.Control>().ToList();
+                var dhcp = (System.Windows.Forms.CheckBox)controls.Single(c => c.Name == "m_checkBoxDHCP");
+                Assert.False(dhcp.AutoCheck);
+                Assert.False(dhcp.Checked);
+                typeof(System.Windows.Forms.Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(dhcp, new object[] { EventArgs.Empty });
+                Assert.True(dhcp.Checked);
+                Assert.All(controls.OfType<Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TextBox>().Where(c => c.Name != "m_labelMsg"), c => Assert.False(c.Enabled));
+            }
+            device.Dispose();
+        }
+
+        [Fact]
+        public async Task ThePtzDomesLiveVideoOffersTheCameraControl()
+        {
+            // J26 PTZ: ptzcamera.txt's hardware version is a PTZ type of the device type table, so the device counts as a
+            // PTZ camera and its live video's context menu offers "Camera control..." (which opens the PTZ control dialog).
+            string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string data = string.Join(",", new[] { "device.txt", "camera.txt", "ptzcamera.txt" }.Select(f => System.IO.Path.Combine(dir, f)));
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = await Connect(standIn);
+                for (int i = 0; i < 100 && !device.IsPTZCamera; i++)
+                    await Task.Delay(100);
+                Assert.True(device.IsPTZCamera);
+                using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog(device, 1, Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.EncoderType.One, false))
+                {
+                    var video = dialog.Controls.OfType<Britetec.VidosLite.ConfigManager.Controls.LiveVideo>().Single();
+                    var menu = (System.Windows.Forms.ContextMenuStrip)typeof(Britetec.VidosLite.ConfigManager.Controls.LiveVideo)
+                        .GetField("m_menu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(video);
+                    Assert.Contains(menu.Items.Cast<System.Windows.Forms.ToolStripItem>(), item => item.Text == Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.CameraControl && item.Enabled);
+                }
+                device.Dispose();
+            }
+        }
 #endif
     }
 }

@@ -5,7 +5,7 @@
 // RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40.
-// Scan (UDP, 1757 on every address, shared): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
+// Scan (UDP, 1757 on every address, shared, and --scan-port as well): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
 // header sets the reported software version), /maintenance_log.txt, /snap.jpg (JpegSize S/M/L/XL: 176/352/704/1408 wide, else 320), /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex; POST /xml stores such an image's values again)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
@@ -44,7 +44,7 @@ namespace DeviceStandIn
         private readonly Dictionary<string, string> m_options = new Dictionary<string, string>();
         private TcpListener m_rcp;
         private TcpListener m_http;
-        private UdpClient m_scan;
+        private readonly List<UdpClient> m_scan = new List<UdpClient>();
         private readonly List<TcpClient> m_connections = new List<TcpClient>();
         private MemoryStream m_firmware;
 
@@ -74,11 +74,16 @@ namespace DeviceStandIn
 
             // The scan comes as a broadcast to UDP 1757 (the program's NetworkScanRcpPlusDevices.Port), so the scan socket
             // listens on every address; several stand-ins share the port (SO_REUSEADDR) and each answers the broadcast.
-            d.m_scan = new UdpClient();
-            d.m_scan.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            d.m_scan.Client.Bind(new IPEndPoint(IPAddress.Any, int.Parse(d.Option("scan-port", "1757"))));
-            d.ScanPort = ((IPEndPoint)d.m_scan.Client.LocalEndPoint).Port;
-            new Thread(d.ScanLoop) { IsBackground = true }.Start();
+            // A --scan-port is answered besides 1757: the program asks 1757 alone whether a device of its tree is reachable.
+            foreach (string port in new[] { "1757", d.Option("scan-port", "1757") }.Distinct())
+            {
+                var scan = new UdpClient();
+                scan.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                scan.Client.Bind(new IPEndPoint(IPAddress.Any, int.Parse(port)));
+                d.m_scan.Add(scan);
+                d.ScanPort = ((IPEndPoint)scan.Client.LocalEndPoint).Port;
+                new Thread(() => d.ScanLoop(scan)) { IsBackground = true }.Start();
+            }
             d.Set(OpCode.HTTPPort, 0, Encode(OpCode.HTTPPort, d.HttpPort.ToString()));
             return d;
         }
@@ -88,7 +93,7 @@ namespace DeviceStandIn
         public void Dispose()
         {
             m_rcp.Stop();
-            m_scan.Close();
+            m_scan.ForEach(s => s.Close());
             m_http.Stop();
             lock (m_connections)
                 m_connections.ForEach(c => c.Close());
@@ -375,16 +380,16 @@ namespace DeviceStandIn
 
         #region Scan and HTTP
 
-        private void ScanLoop()
+        private void ScanLoop(UdpClient scan)
         {
             try
             {
                 while (true)
                 {
                     var from = new IPEndPoint(IPAddress.Any, 0);
-                    m_scan.Receive(ref from);
+                    scan.Receive(ref from);
                     byte[] xml = Encoding.UTF8.GetBytes(ScanXml());
-                    m_scan.Send(xml, xml.Length, from);
+                    scan.Send(xml, xml.Length, from);
                 }
             }
             catch (Exception)

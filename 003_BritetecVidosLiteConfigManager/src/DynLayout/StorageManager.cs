@@ -329,7 +329,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 		private void AttachControls()
 		{
-			int recordingCount = m_registeredControlsByKey.Values.Any(v => v.Info.AbsoluteCID.Contains("Recording/2")) ? 2 : 1;
+			int recordingCount = m_registeredControlsByKey.Values.Any(v => v.Info.AbsoluteCID.Contains("Recording/2")) || m_registeredControlsByKey.ContainsKey("type2") ? 2 : 1;
 			Recordings = new RecData[recordingCount];
 			for (int index = 0; index < recordingCount; ++index)
 				Recordings[index] = new RecData(index);

@@ -122,7 +122,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
             ca_desc.flags = 1ul;
 
             // Creating Camera Calibration API instance
-            if (CaAPI.CheckSystemRequirements() == 1)
+            if (VCA.CameraCalibration.IsSupported())
             {
                 // Reading Handle here requires the window to exist, which is why this runs from
                 // OnHandleCreated.
@@ -306,7 +306,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
         }
         public bool IsShowingCalibrationActivationDialog()
         {
-            return (CaAPI.IsShowingCalibrationSaveToDeviceDialog(ca_api_) != 0);
+            return ca_api_ != System.IntPtr.Zero && (CaAPI.IsShowingCalibrationSaveToDeviceDialog(ca_api_) != 0);
         }
 
         //Saves the calibration to the specified local file path

@@ -37,7 +37,15 @@ public class CameraCalibration : DynControl<CameraCalibrationControl>
     {
         if (m_supportedState == SupportState.Unknown)
         {
-            int num = CaAPI.CheckSystemRequirements();
+            int num = 0;
+            try
+            {
+                num = CaAPI.CheckSystemRequirements();
+            }
+            catch (DllNotFoundException)
+            {
+                // No calibration engine (its native library is missing, as off Windows): the requirements are not met.
+            }
             // Only a return value of exactly 1 counts as supported; any other value is treated as
             // unmet requirements.
             m_supportedState = ((num == 1) ? SupportState.Supported : SupportState.UnmatchedMinRequirements);

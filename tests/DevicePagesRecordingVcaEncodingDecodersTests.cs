@@ -317,6 +317,61 @@ namespace ConfigManager.Tests
             }
         }
 
+        [Fact]
+        public void J40TheCalibrationPageShowsItsRequirementsWhereTheEngineLibraryIsMissing()
+        {
+            // The native calibration engine is not here (as wherever it is missing): the control's handle, its state
+            // timer and its load go on and show the requirements text instead of ending the program.
+            RunOnUiThread(() =>
+            {
+                var calibration = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.CameraCalibration();
+                using (var form = new Form())
+                {
+                    form.Controls.Add(calibration.Control);
+                    form.Show();
+                    Assert.False(Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.CameraCalibration.IsSupported());
+                    calibration.GetType().GetMethod("OnStateUpdateTimer_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(calibration, new object[] { null, EventArgs.Empty });
+                    calibration.LoadValues();
+                    Assert.Contains("Graphics card not supported", calibration.Control.Controls.OfType<RichTextBox>().Single().Text);
+                }
+                calibration.Dispose();
+            });
+        }
+
+        [Fact]
+        public async Task J39TheStorageManagerMakesTheSecondRecordingForItsType()
+        {
+            // A storage page with the type of recording 2 (type2) but no Recording/2 group: the storage manager makes
+            // the second recording for it when it loads (it took the second of one recording and failed, and with it the
+            // page group's tabs, so the recording page was not shown).
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var xml = new System.Xml.XmlDocument();
+                    // The storage page of the program with the type of recording 2 beside that of recording 1.
+                    xml.LoadXml(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "conf", "DeviceConfig", "pages", "storage.xml"))
+                        .Replace("<combobox id=\"cm:sm:type1\" cid=\"type1\">Type</combobox>", "<combobox id=\"cm:sm:type1\" cid=\"type1\">Type</combobox><combobox id=\"cm:sm:type2\" cid=\"type2\">Type</combobox>"));
+                    // The page is made from the XML as the page files are (ConfigXmlCollection.CreatePage).
+                    var xmlPage = (ConfigXmlPage)typeof(ConfigXmlCollection).GetMethod("CreatePage", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(ConfigXmlCollectionFactory.ConfigXmlCollection, new object[] { configXml, xml.DocumentElement.SelectSingleNode("page"), new System.Collections.Generic.Dictionary<string, string>() });
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), xmlPage, configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    IDynControl manager = page.GetControlByCID("/storage/manager/sm");
+                    manager.Freeze(false);
+                    manager.LoadValues();
+                    Assert.Equal(2, ((System.Array)manager.GetType().GetField("Recordings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager)).Length);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
 #endif
     }
 }

@@ -165,6 +165,11 @@ namespace ConfigManager.Tests
                         AssertPlaced(page, "/recording/profiles/", "RecordingProfiles");
                         AssertPlaced(page, "/recording/scheduler/", "RecordingScheduler");
                         AssertPlaced(page, "/recording/targets/", "RecTargetPreference", "RecStatus", "RemoteVideoDevice", "StorageAccounts", "CameraList", "CameraLines");
+                        // The scheduler loads from the stand-in's camera values (mass storage, schedules, holidays) and is
+                        // not locked ("Not all of the selected devices have a hard drive.").
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        Assert.Equal(ControlState.Loaded, scheduler.State);
                     });
                 }
                 finally

@@ -670,9 +670,15 @@ namespace DeviceStandIn
             lock (m_bicom)
             {
                 if (op == 2 || op == 3)
+                {
                     m_bicom[key] = value;
+                    Console.WriteLine($"set bicom {key}: {BitConverter.ToString(value)}");
+                }
                 else if (!m_bicom.TryGetValue(key, out value))
+                {
+                    Console.WriteLine($"no value for bicom {key}");
                     return message.Take(i + 4).Concat(new byte[] { 0x6F, 0x01 }).ToArray();
+                }
             }
             return message.Take(i + 5).Concat(op == 0x0A ? new byte[0] : value).ToArray();
         }

@@ -176,7 +176,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                     break;
                                 case BiComOperation.otLoad:                     //0x01, 9000, 8000, f000
                                     LogNetBiCom(LoggingType.WRITE_SUCCESSFUL, biComValue.XmlCommandString, vo, "");
-                                    SendValueResponse(vo, null);
                                     break;
                                 case BiComOperation.otStore:                    //0x83
                                     LogNetBiCom(LoggingType.WRITE_SUCCESSFUL, biComValue.XmlCommandString, vo, "");
@@ -230,8 +229,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                     }
                                     break;
                             }
-                            // This runs after the switch for every operation, so loads, stores and
-                            // diagnostics are logged and announced a second time here.
+                            // This runs after the switch for every operation, so stores and diagnostics
+                            // are logged and announced a second time here; a load's value is answered here only.
                             LogNetBiCom(LoggingType.WRITE_SUCCESSFUL, biComValue.XmlCommandString, vo, biComValue.GetByteArr());
                             SendBiComValueChangedEvent(biComValue, vo);
                             BiComDeviceProperties bip = null;

@@ -669,7 +669,8 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices
         Iscsi = 0x05000000,
         IscsiServer = 0x03008005,
         IxdalinFlexidome = 0x020080BE,
-        IxdalinOnvifApi = 0x05008028,
+        /// <summary>The ONVIF device that an RCP+ device is used as (Expert › Use as ONVIF): the ONVIF type of the table.</summary>
+        IxdalinOnvifApi = Onvif,
         Ixdalin_Monitor_Wall = 0x05008029,
         JaneishaDiva = 0x0F008034,
         JaneishaDivaPrimary = 0x0F008035,

@@ -2360,8 +2360,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			foreach (IDevice dev in devices)
 			{
 				// Only entries 0 and 1 are checked, which are the primary and secondary
-				// recordings.
-				if ((dev.RecordingManager.Recording != null) && (dev.RecordingManager.Recording.Count() > 0))
+				// recordings. A device without a recording manager (any but RCP+) has none.
+				if ((dev.RecordingManager?.Recording != null) && (dev.RecordingManager.Recording.Count() > 0))
 				{
 					//===
 					// check entry 0, which is normally the VRM primary

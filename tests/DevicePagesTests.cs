@@ -94,6 +94,36 @@ namespace ConfigManager.Tests
             Assert.Equal("5", after);
         }
 
+        /// <summary>
+        /// The pre-position mapping reads its ten rows over BiCom; each read is answered once, with its value, so the
+        /// rows show the stand-in's functions (a load answered first without a value left the rows empty).
+        /// </summary>
+        [Fact]
+        public async Task J43ThePrePositionMappingShowsTheRowsOfTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == "ptz"), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    IDynControl mapping = page.GetControlByCID("/ptz/ppmapping/ppm");
+                    mapping.Freeze(false);
+                    mapping.LoadValues();
+                    Assert.Equal("3", await Value(page.GetControlByCID("/ptz/ppmapping/Function2"), v => v == "3"));
+                    Assert.Equal("2", page.GetControlByCID("/ptz/ppmapping/PrePosition2").ValueString);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public async Task J46TheAlarmActionNameIsReadAndWritten()
         {
@@ -162,6 +192,27 @@ namespace ConfigManager.Tests
                 {
                     device.Dispose();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Expert › Use as ONVIF makes the RCP+ device's ONVIF device the node's device: it is of the ONVIF family, so
+        /// the context menu offers Use as RCPP for it, and the menu's check of a VRM-managed device passes it (it has
+        /// no recording manager).
+        /// </summary>
+        [Fact]
+        public void J45TheOnvifDeviceOfAnRcppDeviceIsOfTheOnvifFamilyAndNotManagedByAVrm()
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            try
+            {
+                OnvifDevice onvif = device.CreateOnvifDevice();
+                Assert.True(new IDevice[] { onvif }.HasFamily(DTPlatform.Onvif));
+                Assert.False(new System.Collections.ArrayList { onvif }.DeviceIsManagedByVRM());
+            }
+            finally
+            {
+                device.Dispose();
             }
         }
 

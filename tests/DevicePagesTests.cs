@@ -196,6 +196,43 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The ONVIF page's users and recording jobs are read over SOAP from the stand-in's ONVIF device service; the
+        /// answers name the ONVIF device they came from (vo.Device), which both controls read them from.
+        /// </summary>
+        [Fact]
+        public async Task J45TheOnvifPageShowsTheUsersAndRecordingJobsOfTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == "onvif"), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    foreach (string cid in new[] { "/onvif/users/ou", "/onvif/recordingjobs/RecordingJobs" })
+                    {
+                        IDynControl manager = page.GetControlByCID(cid);
+                        manager.Freeze(false);
+                        manager.LoadValues();
+                        for (int i = 0; i < 300 && manager.State != ControlState.Loaded; i++)
+                            await Task.Delay(100);
+                        Assert.Equal(ControlState.Loaded, manager.State);
+                    }
+                    Assert.Equal("service", page.GetControlByCID("/onvif/users/Name").ValueString);
+                    Assert.Equal("rec_1", page.GetControlByCID("/onvif/recordingjobs/RecordingToken").ValueString);
+                    Assert.Equal("Active", page.GetControlByCID("/onvif/recordingjobs/Mode").ValueString);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
         /// Expert › Use as ONVIF makes the RCP+ device's ONVIF device the node's device: it is of the ONVIF family, so
         /// the context menu offers Use as RCPP for it, and the menu's check of a VRM-managed device passes it (it has
         /// no recording manager).

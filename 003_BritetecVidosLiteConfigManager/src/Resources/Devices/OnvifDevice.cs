@@ -316,6 +316,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         private async Task<bool> RequestAsync(DeviceValueRequest request, ValueOptions vo)
         {
+            // The answer names this device, as SendValueResponse does: the controls read the reply from vo.Device.
+            if (vo != null && vo.Device == null)
+                vo.Device = this;
             if (!OnvifTools.ParseOnvifPath(request.Path, out string service, out string name, out string _))
             {
                 vo?.SendError(-1, "Invalid ONVIF path: " + request.Path);

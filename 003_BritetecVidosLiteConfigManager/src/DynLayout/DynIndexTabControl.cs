@@ -217,7 +217,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (m.Msg == WM_PAINT)
             {
                 base.WndProc(ref m);
-                this.PaintBorder(m.HWnd);
+                // Outside Windows (Mono) there is no window DC (user32 GetWindowDC) to draw the border into.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    this.PaintBorder(m.HWnd);
             }
             else
             {

@@ -161,7 +161,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
             if ( m_formsControl.IsDisposed) return;
 
             if (m_formsControl.IsHandleCreated) {
-                m_formsControl.BeginInvoke(new Action<string[]>(base.ReloadLayout), new Object[] { skip });
+                // A lambda, as below: a delegate made from base.ReloadLayout is run through reflection by
+                // BeginInvoke, which under Mono calls this override again, queueing it for ever.
+                m_formsControl.BeginInvoke(new Action<string[]>((h) => base.ReloadLayout(h)), new Object[] { skip });
                 return;
             }
 

@@ -700,7 +700,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (id.CompareTo("rcpp:024E0430n0") == 0)
             {
-                ValueString = Convert.ToString(val);
+                // The daylight-saving zone of table-mode devices goes to the time zone box, which
+                // SaveValues writes back to it.
+                GetSlave("TimeZone").AddValue(id, val, vo);
             }
             else if (id.CompareTo("rcpp:031F0430n0") == 0)
             {

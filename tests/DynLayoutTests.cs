@@ -155,6 +155,35 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// The stand-in is a table-mode device (daylight-saving table): its time zone is the daylight-saving zone
+        /// (024E), which the time box shows and which its save writes back.
+        /// </summary>
+        [Fact]
+        public async Task TheNetworkPageShowsTheDaylightSavingZoneInTheTimeZoneBoxAndWritesItBack()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Network", "/network/time/TimeZone", "3600");
+                IDynControl timeZone = page.GetControlByCID("/network/time/TimeZone");
+                Assert.Equal("3600", timeZone.ValueString);
+                var manager = page.GetControlByCID("/network/time/ts");
+                timeZone.GuiValue = "7200";
+                manager.IsValueChanged = true;
+                manager.SaveValues();
+                byte[] zone = null;
+                for (int i = 0; i < 100 && (zone == null || zone[2] != 0x1C); i++)
+                {
+                    await Task.Delay(100);
+                    zone = await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x024E0430);
+                }
+                Assert.Equal(new byte[] { 0, 0, 0x1C, 0x20 }, zone);
+                device.Dispose();
+            }
+        }
+
         private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
         {
             var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));

@@ -184,6 +184,39 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// The network services table gets a row per service of the stand-in (label, on/off, port: its cells reach
+        /// their manager one level up, cm:../svc:); switching a service off writes that service back.
+        /// </summary>
+        [Fact]
+        public async Task TheNetworkPageListsTheServicesAndWritesASwitchedOffService()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Network", "/network/services/svclist/cm:../svc:4.Label", "TELNET");
+                Assert.Equal("HTTP", page.GetControlByCID("/network/services/svclist/cm:../svc:1.Label").ValueString);
+                Assert.Equal("80", page.GetControlByCID("/network/services/svclist/cm:../svc:1.Port").ValueString);
+                Assert.Equal("TELNET", page.GetControlByCID("/network/services/svclist/cm:../svc:4.Label").ValueString);
+                IDynControl http = page.GetControlByCID("/network/services/svclist/cm:../svc:1.Enabled");
+                Assert.Equal("1", http.ValueString);
+                http.GuiValue = "0";
+                http.GetType().GetMethod("SendEventValueChanged").Invoke(http, null);
+                page.GetControlByCID("/network/services/svc").SaveValues();
+                var services = new ConfNetworkServices(null);
+                for (int i = 0; i < 100 && services.Get("HTTP")?.Enable != 0; i++)
+                {
+                    await Task.Delay(100);
+                    services = new ConfNetworkServices(await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x0C620C30));
+                }
+                Assert.Equal(0u, services.Get("HTTP").Enable);
+                Assert.Equal(1u, services.Get("RCP").Enable);
+                Assert.Equal(7, services.Items.Count);
+                device.Dispose();
+            }
+        }
+
         private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
         {
             var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));

@@ -11,7 +11,7 @@
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
 // BiCom (opcode F00C0C30, the payload a BiCom message): answered from the BiCom values by server type, object id and
-// num; a Set stores its payload. ONVIF (HTTP POST /onvif/...): a Get operation answers the stored response content of
+// num; a Set stores its payload. Network services (0C62) writes replace the stored entries of their ids. ONVIF (HTTP POST /onvif/...): a Get operation answers the stored response content of
 // that operation, a Set operation changes the matching elements of the stored Get response (see OnvifSet).
 // The values live in the data file beside the program (device.txt), so two stand-ins can differ.
 using System;
@@ -255,6 +255,8 @@ namespace DeviceStandIn
                     else if (hdr.opCode == LicenceActivation)
                         status = InvalidLicence;
                     else if (hdr.opCode == OpCode.CMCertificateStoreCommand && (progress = CertificateRequest(payload)) != null) { }
+                    else if (hdr.opCode == NetworkServicesWrite)
+                        WriteNetworkServices(payload);
                     else if (((uint)hdr.opCode & 1) != 0)
                     {
                         Set(hdr.opCode, hdr.num, payload);
@@ -372,6 +374,34 @@ namespace DeviceStandIn
         }
 
         #endregion
+
+        // Network services (0C620C30): list entries (length u16, tag 0x8000) of tagged fields, field 1 the service id.
+        // A write carries the changed services only; each replaces the stored entry of its id.
+        private const OpCode NetworkServicesWrite = (OpCode)0x0C620C31;
+
+        private void WriteNetworkServices(byte[] payload)
+        {
+            List<byte[]> Entries(byte[] list)
+            {
+                var result = new List<byte[]>();
+                for (int i = 0; i + 4 <= list.Length;)
+                {
+                    int len = list[i] << 8 | list[i + 1];
+                    if (len < 4 || i + len > list.Length)
+                        break;
+                    result.Add(list.Skip(i).Take(len).ToArray());
+                    i += len;
+                }
+                return result;
+            }
+            // The id field is the first field of an entry: entry header 4 bytes, field header 4 bytes, then the id.
+            string Id(byte[] entry) => BitConverter.ToString(entry, 8, Math.Min(4, entry.Length - 8));
+            var written = Entries(payload);
+            var stored = Entries(Get(NetworkServicesWrite, 0) ?? new byte[0])
+                .Select(e => written.FirstOrDefault(w => Id(w) == Id(e)) ?? e).ToList();
+            Set(NetworkServicesWrite, 0, stored.SelectMany(e => e).ToArray());
+            Console.WriteLine($"set {(uint)NetworkServicesWrite:X8} num 0: {BitConverter.ToString(payload)}");
+        }
 
         #region Scan and HTTP
 

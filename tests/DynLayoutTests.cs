@@ -217,6 +217,49 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>A tab control that counts the reloads it is asked for.</summary>
+        private class CountingTabControl : FormsDynTabControl
+        {
+            public volatile int Reloads;
+
+            public CountingTabControl() : base(new LineResourceView(CM_Resource.Devices, null, new IoTarget()), null)
+            {
+            }
+
+            public override void ReloadLayout(params string[] skip)
+            {
+                Reloads++;
+                base.ReloadLayout(skip);
+            }
+        }
+
+        /// <summary>
+        /// A reload of the page layout (asked for when device access is saved) runs the layout's own reload on the
+        /// control's thread once; under Mono the queued reload ran the override again and queued itself for ever, so
+        /// the window hung after the save. The control lives on a thread of its own with a message loop that ends
+        /// after a moment, so a reload that queues itself for ever cannot hold up the test.
+        /// </summary>
+        [Fact]
+        public void AReloadOfTheTabControlRunsOnceOnItsThread()
+        {
+            CountingTabControl tabControl = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                tabControl = new CountingTabControl();
+                IntPtr handle = tabControl.FormsControl.Handle;
+                var timer = new System.Windows.Forms.Timer { Interval = 300 };
+                timer.Tick += (o, e) => System.Windows.Forms.Application.ExitThread();
+                timer.Start();
+                tabControl.ReloadLayout();
+                System.Windows.Forms.Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            bool ended = thread.Join(5000);
+            Assert.Equal(1, tabControl.Reloads);
+            Assert.True(ended);
+        }
+
         private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
         {
             var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));

@@ -236,8 +236,8 @@ namespace ConfigManager.Tests
         /// <summary>
         /// A reload of the page layout (asked for when device access is saved) runs the layout's own reload on the
         /// control's thread once; under Mono the queued reload ran the override again and queued itself for ever, so
-        /// the window hung after the save. The control lives on a thread of its own with a message loop that ends
-        /// after a moment, so a reload that queues itself for ever cannot hold up the test.
+        /// the window hung after the save. The control lives on a thread of its own that handles its messages for a
+        /// moment, so a reload that queues itself for ever holds up only that thread, not the test.
         /// </summary>
         [Fact]
         public void AReloadOfTheTabControlRunsOnceOnItsThread()
@@ -247,11 +247,12 @@ namespace ConfigManager.Tests
             {
                 tabControl = new CountingTabControl();
                 IntPtr handle = tabControl.FormsControl.Handle;
-                var timer = new System.Windows.Forms.Timer { Interval = 300 };
-                timer.Tick += (o, e) => System.Windows.Forms.Application.ExitThread();
-                timer.Start();
                 tabControl.ReloadLayout();
-                System.Windows.Forms.Application.Run();
+                for (int i = 0; i < 30; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
             }) { IsBackground = true };
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();

@@ -155,6 +155,112 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// The stand-in is a table-mode device (daylight-saving table): its time zone is the daylight-saving zone
+        /// (024E), which the time box shows and which its save writes back.
+        /// </summary>
+        [Fact]
+        public async Task TheNetworkPageShowsTheDaylightSavingZoneInTheTimeZoneBoxAndWritesItBack()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Network", "/network/time/TimeZone", "3600");
+                IDynControl timeZone = page.GetControlByCID("/network/time/TimeZone");
+                Assert.Equal("3600", timeZone.ValueString);
+                var manager = page.GetControlByCID("/network/time/ts");
+                timeZone.GuiValue = "7200";
+                manager.IsValueChanged = true;
+                manager.SaveValues();
+                byte[] zone = null;
+                for (int i = 0; i < 100 && (zone == null || zone[2] != 0x1C); i++)
+                {
+                    await Task.Delay(100);
+                    zone = await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x024E0430);
+                }
+                Assert.Equal(new byte[] { 0, 0, 0x1C, 0x20 }, zone);
+                device.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The network services table gets a row per service of the stand-in (label, on/off, port: its cells reach
+        /// their manager one level up, cm:../svc:); switching a service off writes that service back.
+        /// </summary>
+        [Fact]
+        public async Task TheNetworkPageListsTheServicesAndWritesASwitchedOffService()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                LogicDynTabPage page = await OpenPage(device, "Network", "/network/services/svclist/cm:../svc:4.Label", "TELNET");
+                Assert.Equal("HTTP", page.GetControlByCID("/network/services/svclist/cm:../svc:1.Label").ValueString);
+                Assert.Equal("80", page.GetControlByCID("/network/services/svclist/cm:../svc:1.Port").ValueString);
+                Assert.Equal("TELNET", page.GetControlByCID("/network/services/svclist/cm:../svc:4.Label").ValueString);
+                IDynControl http = page.GetControlByCID("/network/services/svclist/cm:../svc:1.Enabled");
+                Assert.Equal("1", http.ValueString);
+                http.GuiValue = "0";
+                http.GetType().GetMethod("SendEventValueChanged").Invoke(http, null);
+                page.GetControlByCID("/network/services/svc").SaveValues();
+                var services = new ConfNetworkServices(null);
+                for (int i = 0; i < 100 && services.Get("HTTP")?.Enable != 0; i++)
+                {
+                    await Task.Delay(100);
+                    services = new ConfNetworkServices(await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x0C620C30));
+                }
+                Assert.Equal(0u, services.Get("HTTP").Enable);
+                Assert.Equal(1u, services.Get("RCP").Enable);
+                Assert.Equal(7, services.Items.Count);
+                device.Dispose();
+            }
+        }
+
+        /// <summary>A tab control that counts the reloads it is asked for.</summary>
+        private class CountingTabControl : FormsDynTabControl
+        {
+            public volatile int Reloads;
+
+            public CountingTabControl() : base(new LineResourceView(CM_Resource.Devices, null, new IoTarget()), null)
+            {
+            }
+
+            public override void ReloadLayout(params string[] skip)
+            {
+                Reloads++;
+                base.ReloadLayout(skip);
+            }
+        }
+
+        /// <summary>
+        /// A reload of the page layout (asked for when device access is saved) runs the layout's own reload on the
+        /// control's thread once; under Mono the queued reload ran the override again and queued itself for ever, so
+        /// the window hung after the save. The control lives on a thread of its own that handles its messages for a
+        /// moment, so a reload that queues itself for ever holds up only that thread, not the test.
+        /// </summary>
+        [Fact]
+        public void AReloadOfTheTabControlRunsOnceOnItsThread()
+        {
+            CountingTabControl tabControl = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                tabControl = new CountingTabControl();
+                IntPtr handle = tabControl.FormsControl.Handle;
+                tabControl.ReloadLayout();
+                for (int i = 0; i < 30; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            bool ended = thread.Join(5000);
+            Assert.Equal(1, tabControl.Reloads);
+            Assert.True(ended);
+        }
+
         private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
         {
             var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));

@@ -275,9 +275,9 @@ namespace ConfigManager.Tests
                     {
                         FormsDynTabPage page = OpenPage(device, "/decoders");
                         // device.txt: write protection on (0), encryption off, USB on
-                        Assert.Equal("1", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
-                        Assert.Equal("0", page.GetControlByCID("/decoders/extconf/SSDEncryptionMode").ValueString);
-                        Assert.Equal("1", page.GetControlByCID("/decoders/extconf/USBMode").ValueString);
+                        Assert.Equal("True", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
+                        Assert.Equal("False", page.GetControlByCID("/decoders/extconf/SSDEncryptionMode").ValueString);
+                        Assert.Equal("True", page.GetControlByCID("/decoders/extconf/USBMode").ValueString);
                         AssertPlaced(page, "/decoders/monitorwall/", "MonitorSwapping", "TranscoderSetup", "KbdConfigSalvo", "CameraList");
                         AssertPlaced(page, "/decoders/ipmatrix/", "IpMatrixDecoder", "IpMatrixCamera", "IpMatrixSalvo", "IpMatrixInitialization");
                         AssertPlaced(page, "/decoders/banners/", "BannerBanners", "BannerSalvo", "BannerSalvoAssignment");
@@ -312,7 +312,7 @@ namespace ConfigManager.Tests
                         yes.Stop();
                         Assert.Equal("Device(s) rebooting...", status.ValueString);
                         Load(page);
-                        Assert.Equal("0", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
+                        Assert.Equal("False", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
                     });
                 }
                 finally

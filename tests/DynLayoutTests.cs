@@ -200,8 +200,8 @@ namespace ConfigManager.Tests
                 Assert.Equal("80", page.GetControlByCID("/network/services/svclist/cm:../svc:1.Port").ValueString);
                 Assert.Equal("TELNET", page.GetControlByCID("/network/services/svclist/cm:../svc:4.Label").ValueString);
                 IDynControl http = page.GetControlByCID("/network/services/svclist/cm:../svc:1.Enabled");
-                Assert.Equal("1", http.ValueString);
-                http.GuiValue = "0";
+                Assert.Equal("True", http.ValueString);
+                http.GuiValue = "False";
                 http.GetType().GetMethod("SendEventValueChanged").Invoke(http, null);
                 page.GetControlByCID("/network/services/svc").SaveValues();
                 var services = new ConfNetworkServices(null);

@@ -8,15 +8,16 @@ using Britetec.VidosLite.ConfigManager.Controls.Web;
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
     /// <summary>
-    /// Value strings of a check box: the first of each list is the one written, all are accepted
-    /// when read.
+    /// Value strings of a check box: the first of each list is the one written (bool text, which the
+    /// device value converters (CheckBoolString) and the managers (Convert.ToBoolean) take), all are
+    /// accepted when read.
     /// </summary>
     public static class DynCheckBoxMap
     {
         public static readonly Dictionary<bool, string[]> map = new Dictionary<bool, string[]>
         {
-            { true, new[] { "1", "true", "on", "yes" } },
-            { false, new[] { "0", "false", "off", "no" } },
+            { true, new[] { "True", "1", "true", "on", "yes" } },
+            { false, new[] { "False", "0", "false", "off", "no" } },
         };
 
         public static bool ToBool(string value)
@@ -26,7 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     }
 
     /// <summary>
-    /// Check box of a dynamic layout: a flag value ("1"/"0") of the selected devices. Devices
+    /// Check box of a dynamic layout: a flag value ("True"/"False") of the selected devices. Devices
     /// that differ show the indeterminate state.
     /// </summary>
     public class DynCheckBoxBase<T> : DynControl<T>, IDynCheckBox where T : class, IControl, IDynCheckBoxControl, new()

@@ -191,6 +191,37 @@ namespace ConfigManager.Tests
                 device.Dispose();
             }
         }
+
+        [Fact]
+        public async Task AReloadOfTheNetworkScanLoadsTheSelectedDeviceAgainAfterItsAuthentication()
+        {
+            using (var standIn = StartStandIn())
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:nope@127.0.0.1:{standIn.RcpPort}"));
+                var view = new DeviceResourceView();
+                var selected = new TaskCompletionSource<bool>();
+                view.selectedTargetChanged += t => selected.TrySetResult(true);
+                try
+                {
+                    view.Select(new Britetec.VidosLite.ConfigManager.DynLayout.IoTarget(device), "");
+                    Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
+                    Assert.Equal(InitialValuesState.LoadFailed, device.InitialValuesState);
+
+                    // As Set Session Authentication does: new credentials, reconnect, reload of the view.
+                    selected = new TaskCompletionSource<bool>();
+                    device.URL.Password = "pw";
+                    device.Reconnect();
+                    view.Reload();
+                    Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
+                    Assert.Equal(InitialValuesState.Complete, device.InitialValuesState);
+                }
+                finally
+                {
+                    view.Shutdown();
+                    device.Dispose();
+                }
+            }
+        }
 #endif
     }
 }

@@ -208,6 +208,30 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheDeviceLayoutAfterAnInfoMessageShowsItsPages()
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var tab = new FormsDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null);
+            using (var form = new System.Windows.Forms.Form { Size = new System.Drawing.Size(900, 700) })
+            {
+                form.Controls.Add(tab.FormsControl);
+                form.Show();
+                // A scanned device before its authentication: the info message's page is shown and chosen.
+                tab.SetConfigXml(ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml("info_message"));
+                tab.CreateActivatePage();
+                Assert.Equal("/info", tab.SelectedPageAbsoluteCID);
+
+                // Authenticated, the device's own layout follows (it has no page in the info page's group).
+                tab.SetConfigXml(ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml("hwF0001300-sw00000610"));
+                tab.CreateActivatePage();
+                var titles = tab.FormsControl.TabPages.Cast<System.Windows.Forms.TabPage>().Select(t => t.Text).ToList();
+                Assert.Contains("General", titles);
+                Assert.Equal("/general", tab.SelectedPageAbsoluteCID);
+            }
+            device.Dispose();
+        }
+
+        [Fact]
         public void TheTempFolderOfAPageFolderIsNamedAfterItsDirectoryWithEitherSeparator()
         {
             string linux = ConfigXmlTools.ComposeTmpConfigXmlPath("/home/user/pages/");

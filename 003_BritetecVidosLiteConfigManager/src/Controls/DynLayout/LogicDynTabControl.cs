@@ -264,6 +264,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout
 				// get allowed device groups
 				//---------------------------------------------------------
 				ret = GetAllowedPageGroups(configXml, ResourceView);
+				// The group of an earlier layout's page (e.g. an info message's) is dropped when no page of
+				// this layout is in it; else it would match none of its pages.
+				if (!configXml.ConfigXmlPages.Any(p => p.PageGroup == SelectedPageGroup))
+					SelectedPageGroup = string.Empty;
 				//---------------------------------------------------------
 			}
 			return ret;

@@ -31,6 +31,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             get { return m_deviceConfigView; }
         }
 
+        /// <summary>Loads the selected devices' values again (e.g. after Set Session Authentication), as My Devices does.</summary>
+        public override void Reload()
+        {
+            base.Reload();
+            DoSelect();
+        }
+
         public override void Shutdown()
         {
             m_shutdown = true;

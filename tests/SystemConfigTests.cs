@@ -132,6 +132,43 @@ namespace ConfigManager.Tests
             Assert.Equal("127.0.0.1", sc.SCDeviceCollection["dev1"].URL.ID);
         }
 
+        [Fact]
+        public void ASaveOfTheDeviceAllocatorKeepsTheDevicesAfterAGroupUpdate()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+            sc.SetValue("/system/devices/device[@id='dev2']", DeviceXml("dev2", 2, "Cam 2"));
+
+            // The allocator's tree after Cam 1 was moved into a group: Cam 2 follows it, at the root.
+            var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.DevicesEditor);
+            var group = tree.AddNode(null, new SCTreeNode("Hall", (uint)SCTreeNodeType.Group), false);
+            foreach (var (parent, id) in new[] { (group, "dev1"), ((SCTreeNode)null, "dev2") })
+            {
+                SCDevice scDev = sc.SCDeviceCollection[id];
+                var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, scDev.Name, (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
+                tree.AddNode(parent, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.DevicesEditor), false);
+            }
+
+            // SCEditor.Save's pass that writes the group of each device and creates the devices the database lacks.
+            var editor = (SCEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(SCEditor));
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(SCEditor).GetField("m_treeViewSys", flags).SetValue(editor, tree);
+            typeof(SCEditor).GetField("m_changedConfigs", flags).SetValue(editor, new List<string> { sc.ID });
+            typeof(SCEditor).GetField("m_checkClearDevicePassword", flags).SetValue(editor, new List<string>());
+            typeof(SCEditor).GetField("m_dictNodeToCNode", flags).SetValue(editor, new Dictionary<SCTreeNode, CNode>());
+            typeof(SCEditor).GetField("m_deviceCreator", flags).SetValue(editor, new System.Collections.Concurrent.ConcurrentDictionary<int, DeviceCreator>());
+            typeof(SCEditor).GetMethod("AddChangeDevices", flags).Invoke(editor, new object[] { sc, tree.Nodes, new List<string>(), 0 });
+
+            Assert.Equal("Hall", sc.SCDeviceCollection["dev1"].Group);
+            // Cam 2 is in the database: it is kept, not queued for creation a second time.
+            Assert.Equal(0, (int)typeof(SCEditor).GetField("m_remainingDevice", flags).GetValue(editor));
+            Assert.Equal(2, sc.SCDeviceCollection.Count);
+        }
+
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)
         {
             var root = SCFactory.Instance.Doc.CreateElement("deviceGroups");

@@ -1181,12 +1181,17 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                             group = scNode.GetDeviceGroupPath();
                         }
                         SCDevice existingScDef = systemConfig.GetDeviceByUrlID(dev.URL.ID);
-                        // An existing entry is reused only if it is the same SCDevice object this
-                        // node carries. A node copied from another database therefore counts as a
-                        // new device.
-                        if (existingScDef == null || existingScDef != scDev)
+                        // An existing entry is reused only if it is the entry (its ID) this node
+                        // carries; each write rebuilds the collection, so after an earlier device's
+                        // group update the node holds a former object of it. A node copied from
+                        // another database therefore counts as a new device.
+                        if (existingScDef == null || existingScDef.ID != scDev?.ID)
                         { 
                             scDev = null;
+                        }
+                        else
+                        {
+                            scDev = existingScDef;
                         }
                         int poolID = 0;
                         if (systemConfig.SupportPools)

@@ -231,9 +231,14 @@ namespace FlatTabControl
       return new Rectangle(tabArea.Right - 16, tabArea.Top + 3, 12, 12);
     }
 
+    /// <summary>
+    /// Runs on the timer's thread; the repaint is asked on the control's thread, as an Invalidate
+    /// from the timer's thread meets the paint there (under Mono a crash in GdipDeleteRegion).
+    /// </summary>
     private void OnAnimate(object sender, ElapsedEventArgs e)
     {
-      this.Invalidate();
+      if (this.IsHandleCreated)
+        this.BeginInvoke(new Action(this.Invalidate));
     }
 
     private bool m_mouseHoverDelete;

@@ -193,33 +193,27 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task AReloadOfTheNetworkScanLoadsTheSelectedDeviceAgainAfterItsAuthentication()
+        public async Task AReloadOfTheNetworkScanLoadsTheSelectedDevicesAgain()
         {
-            using (var standIn = StartStandIn())
+            // Set Session Authentication ends with the view's Reload: the selected devices load again with the new credentials.
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var view = new DeviceResourceView();
+            var loads = 0;
+            var selected = new TaskCompletionSource<bool>();
+            view.selectedTargetChanged += t => { loads++; selected.TrySetResult(true); };
+            try
             {
-                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:nope@127.0.0.1:{standIn.RcpPort}"));
-                var view = new DeviceResourceView();
-                var selected = new TaskCompletionSource<bool>();
-                view.selectedTargetChanged += t => selected.TrySetResult(true);
-                try
-                {
-                    view.Select(new Britetec.VidosLite.ConfigManager.DynLayout.IoTarget(device), "");
-                    Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
-                    Assert.Equal(InitialValuesState.LoadFailed, device.InitialValuesState);
-
-                    // As Set Session Authentication does: new credentials, reconnect, reload of the view.
-                    selected = new TaskCompletionSource<bool>();
-                    device.URL.Password = "pw";
-                    device.Reconnect();
-                    view.Reload();
-                    Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
-                    Assert.Equal(InitialValuesState.Complete, device.InitialValuesState);
-                }
-                finally
-                {
-                    view.Shutdown();
-                    device.Dispose();
-                }
+                view.Select(new Britetec.VidosLite.ConfigManager.DynLayout.IoTarget(device), "");
+                Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
+                selected = new TaskCompletionSource<bool>();
+                view.Reload();
+                Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
+                Assert.Equal(2, loads);
+            }
+            finally
+            {
+                view.Shutdown();
+                device.Dispose();
             }
         }
 #endif

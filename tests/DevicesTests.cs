@@ -191,6 +191,31 @@ namespace ConfigManager.Tests
                 device.Dispose();
             }
         }
+
+        [Fact]
+        public async Task AReloadOfTheNetworkScanLoadsTheSelectedDevicesAgain()
+        {
+            // Set Session Authentication ends with the view's Reload: the selected devices load again with the new credentials.
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var view = new DeviceResourceView();
+            var loads = 0;
+            var selected = new TaskCompletionSource<bool>();
+            view.selectedTargetChanged += t => { loads++; selected.TrySetResult(true); };
+            try
+            {
+                view.Select(new Britetec.VidosLite.ConfigManager.DynLayout.IoTarget(device), "");
+                Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
+                selected = new TaskCompletionSource<bool>();
+                view.Reload();
+                Assert.Same(selected.Task, await Task.WhenAny(selected.Task, Task.Delay(20000)));
+                Assert.Equal(2, loads);
+            }
+            finally
+            {
+                view.Shutdown();
+                device.Dispose();
+            }
+        }
 #endif
     }
 }

@@ -254,6 +254,38 @@ namespace ConfigManager.Tests
                         AssertPlaced(page, "/encoding/masks/", "PrivacyMasks", "VirtualMasks", "PolygonEditor", "RegionEditor");
                         AssertPlaced(page, "/encoding/location/", "CameraLocation", "Positioning", "DisplayStamping");
                         Assert.Equal(ControlState.Loaded, page.GetControlByCID("/encoding/streams/EncoderStreams").State);
+                        // camera.txt: stream 1 on profile 1, stream 2 on profile 4 (0AD2), profile 1's name (0602)
+                        IDynControl profile = page.GetControlByCID("/encoding/streams/Stream1Profile");
+                        Pump(10000, () => profile.ValueString == "1");
+                        Assert.Equal("1", profile.ValueString);
+                        Assert.Equal("4", page.GetControlByCID("/encoding/streams/Stream2Profile").ValueString);
+                        Assert.Equal("HD Image Optimized", page.GetControlByCID("/encoding/streams/1/Name").ValueString);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J41TheProfileBoxLocksTheActiveVcaProfileOfTheCamera()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        // The profile box reads line 1's active VCA profile (CH_VCA_ACTIVE_PROFILE, a T_DWORD that
+                        // ProfileLock casts to UInt64) and locks it: camera.txt's profile 1, held by this program.
+                        OpenPage(device, "/encoding");
+                        var camera = (Camera)device.Camera[1];
+                        Pump(10000, () => camera.Lock.State == Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.LockState.LockedByMe);
+                        Assert.Equal(Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.LockState.LockedByMe, camera.Lock.State);
+                        Assert.Equal(1, camera.Lock.CurrentProfile);
                     });
                 }
                 finally

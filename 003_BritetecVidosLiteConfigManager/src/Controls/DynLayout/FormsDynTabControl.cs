@@ -161,7 +161,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
             if ( m_formsControl.IsDisposed) return;
 
             if (m_formsControl.IsHandleCreated) {
-                m_formsControl.BeginInvoke(new Action<string[]>(base.ReloadLayout), new Object[] { skip });
+                // Through a lambda, as below: Mono invokes a delegate made from base.ReloadLayout
+                // virtually, so this override posted itself again without end.
+                m_formsControl.BeginInvoke(new Action<string[]>((h) => base.ReloadLayout(h)), new Object[] { skip });
                 return;
             }
 

@@ -170,6 +170,11 @@ namespace ConfigManager.Tests
                         IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
                         Pump(10000, () => scheduler.State == ControlState.Loaded);
                         Assert.Equal(ControlState.Loaded, scheduler.State);
+                        // The recording profiles show profile 1 (fixedIndex: with no index they stopped on profile -1 and
+                        // stayed loading) from the stand-in's recording profiles.
+                        IDynControl profiles = page.GetControlByCID("/recording/profiles/RecordingProfiles");
+                        Pump(10000, () => profiles.State == ControlState.Loaded);
+                        Assert.Equal(ControlState.Loaded, profiles.State);
                     });
                 }
                 finally
@@ -320,6 +325,32 @@ namespace ConfigManager.Tests
                     device.Dispose();
                 }
             }
+        }
+
+        [Fact]
+        public void J40ALayoutReloadPostedToTheTabControlRunsOnce()
+        {
+            // The VCA page reloads its page group's layout when its mode changes (TabPageVideo.ReloadLayout), which the
+            // tab control posts to its window. Posted as a delegate of base.ReloadLayout, Mono invoked it virtually: the
+            // override posted itself again without end and the window hung on the VCA page.
+            RunOnUiThread(() =>
+            {
+                var tabs = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.FormsDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget()), null);
+                var window = typeof(Britetec.VidosLite.ConfigManager.Controls.DynLayout.FormsDynTabControl).GetField("m_formsControl", BindingFlags.Instance | BindingFlags.NonPublic);
+                using (var form = new Form())
+                {
+                    form.Controls.Add(tabs.FormsControl);
+                    form.Show();
+                    bool endless = false;
+                    // Without its window the override returns, which ends a repost that has no end.
+                    using (new System.Threading.Timer(o => { endless = true; window.SetValue(tabs, null); }, null, 5000, Timeout.Infinite))
+                    {
+                        tabs.ReloadLayout();
+                        Application.DoEvents();
+                    }
+                    Assert.False(endless, "the layout reload posted itself again and again");
+                }
+            });
         }
 
         [Fact]

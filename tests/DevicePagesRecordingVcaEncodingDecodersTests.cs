@@ -170,6 +170,11 @@ namespace ConfigManager.Tests
                         IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
                         Pump(10000, () => scheduler.State == ControlState.Loaded);
                         Assert.Equal(ControlState.Loaded, scheduler.State);
+                        // The recording profiles show profile 1 (fixedIndex: with no index they stopped on profile -1 and
+                        // stayed loading) from the stand-in's recording profiles.
+                        IDynControl profiles = page.GetControlByCID("/recording/profiles/RecordingProfiles");
+                        Pump(10000, () => profiles.State == ControlState.Loaded);
+                        Assert.Equal(ControlState.Loaded, profiles.State);
                     });
                 }
                 finally

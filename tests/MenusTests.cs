@@ -204,6 +204,31 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void HorizontalNavigationBar_AtTheDefaultWindowWidth_SaveAndTheItemsAfterReloadLieWithinTheBar()
+        {
+            // Navigation bar position 0 (horizontal) in the main window's default size.
+            using (Form form = new Form { Size = new System.Drawing.Size(1280, 800) })
+            {
+                try
+                {
+                    MainNavigation navigation = new MainNavigation(Orientation.Horizontal);
+                    form.Controls.Add(navigation.FormsControl);
+                    form.Show();
+                    Application.DoEvents();
+                    foreach (string key in new[] { MainNavigation.MenuItems.save, MainNavigation.MenuItems.info, MainNavigation.MenuItems.liveVideo, MainNavigation.MenuItems.configRepository, MainNavigation.MenuItems.tableView, MainNavigation.MenuItems.export, MainNavigation.MenuItems.import })
+                    {
+                        Control item = navigation.Item(key);
+                        Assert.True(item.Right <= item.Parent.ClientSize.Width, key + " ends at " + item.Right + " of " + item.Parent.ClientSize.Width);
+                    }
+                }
+                finally
+                {
+                    Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TopMenu.TopMenuControl = null;
+                }
+            }
+        }
+
+        [Fact]
         public void About_ShowsWhatTheUpdateServerAnswersAgainstTheProgramsVersion()
         {
             // A local update server (the second stand-in's HTTP port of this worktree) answering the latest version as plain text.

@@ -19,6 +19,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         public DevSysMonitorControl m_devSysMonitorControl;
 
         private readonly Dictionary<string, ListItem> m_items = new Dictionary<string, ListItem>();
+        private ExpandedState m_state = ExpandedState.Expanded;
         private readonly FlowLayoutPanel m_left = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, Margin = Padding.Empty, Padding = Padding.Empty };
         private readonly FlowLayoutPanel m_right = new FlowLayoutPanel { Dock = DockStyle.Right, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false, Margin = Padding.Empty, Padding = Padding.Empty };
 
@@ -83,12 +84,18 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
         public int MaxWidth
         {
-            get { return BarItems.Where(i => i.Visible).Sum(i => i.Width) + m_devSysMonitorControl.Width; }
+            get { return BarItems.Where(i => i.Visible).Sum(i => TextWidth(i)) + m_devSysMonitorControl.Width; }
         }
 
         public ExpandedState ExpandedState
         {
-            get { return ExpandedState.Expanded; }
+            get { return m_state; }
+        }
+
+        // The built-in size of an item, as MainNavigation.SetText gives it: icon, text and padding.
+        private static int TextWidth(ListItem item)
+        {
+            return WinUtil.REM_3_0 + TextRenderer.MeasureText(item.Text, item.Font).Width + item.Style.PaddingContent.Left + item.Style.PaddingContent.Right;
         }
 
         public Dictionary<string, ListItem> Items
@@ -107,14 +114,35 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         }
 
         /// <summary>
-        /// Gives every item the bar's height; the flow panels place them.
+        /// Gives every item the bar's height and its built-in width; the flow panels place them.
+        /// Where the texts do not fit beside the device monitor, the bar is folded to its icons
+        /// as the vertical bar folds (the text shows as the tooltip).
         /// </summary>
         public void UpdateSize()
         {
             SuspendLayout();
+            m_state = MaxWidth > Width ? ExpandedState.Collapsed : ExpandedState.Expanded;
             foreach (ListItem item in BarItems)
-                item.Height = Height;
+            {
+                item.LeftIconOnly = m_state == ExpandedState.Collapsed;
+                item.Size = new System.Drawing.Size(item.LeftIconOnly ? ListItem.CollapsedWidth : TextWidth(item), Height);
+            }
             ResumeLayout();
+        }
+
+        protected override void OnResize(System.EventArgs e)
+        {
+            base.OnResize(e);
+            if (m_devSysMonitorControl != null)
+                UpdateSize();
+        }
+
+        // Items count in MaxWidth only while shown, so the bar is sized again once the window shows.
+        protected override void OnVisibleChanged(System.EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (m_devSysMonitorControl != null)
+                UpdateSize();
         }
     }
 }

@@ -220,6 +220,8 @@ namespace ConfigManager.Tests
                         Control item = navigation.Item(key);
                         Assert.True(item.Right <= item.Parent.ClientSize.Width, key + " ends at " + item.Right + " of " + item.Parent.ClientSize.Width);
                     }
+                    // The menus that open from the bar keep their texts.
+                    Assert.False(navigation.Item(MainNavigation.MenuItems.close).LeftIconOnly);
                 }
                 finally
                 {

@@ -50,7 +50,6 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             foreach (KeyValuePair<string, MenuInfo> entry in menu)
             {
                 ListItem item = CreateItem(entry.Key, entry.Value);
-                item.ExpandDir = ListItem.ExpandDirection.Down;
                 item.m_orientation = Orientation.Horizontal;
                 item.Margin = Padding.Empty;
                 panel.Controls.Add(item);

@@ -702,12 +702,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
 		/// <summary>
 		/// Puts the control back into the cell the cover occupied, keeping spans other than 1.
-		/// Nothing changes when the cover is not in the table.
+		/// Nothing changes when the cover is not in the table. The cover's cell is the one it was
+		/// added to: a cover shown in the same batch (layout suspended) has no laid-out position yet under Mono.
 		/// </summary>
 		private void Undo(TableLayoutPanel table, Control control)
 		{
 			TableLayoutPanelCellPosition posControl = table.GetPositionFromControl(control);
-			TableLayoutPanelCellPosition posThis = table.GetPositionFromControl(this);
+			TableLayoutPanelCellPosition posThis = table.Controls.Contains(this) ? table.GetCellPosition(this) : new TableLayoutPanelCellPosition(-1, -1);
 
 			if (posThis.Column != -1 && posThis.Row != -1)
 			{

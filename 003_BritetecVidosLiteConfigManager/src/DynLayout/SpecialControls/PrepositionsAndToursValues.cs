@@ -382,7 +382,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 case "title":
                     {
                         string title = val.ToString();
-                        if (title.Length == 0 || title.StartsWith("\0"))
+                        if (title.Length == 0 || title.StartsWith("\0", StringComparison.Ordinal))
                         {
                             title = string.Format(Translator.Translate("PrepositionsAndTours", "Pre-position {0}"), vo.iTag + 1);
                         }

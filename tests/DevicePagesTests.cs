@@ -124,6 +124,80 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// Pre-positions and tours on a window's page (FormsDynTabPage) of the PTZ dome: the list names the dome's
+        /// pre-positions by their titles (every title counted as empty, as a culture-aware StartsWith("\0") is true for
+        /// any text). Locked and unlocked at once, as on a first load before the dome's BiCom properties and its reload,
+        /// the cover is shown and hidden in one batch and the control goes back into its group (under Mono it stayed in
+        /// the hidden cover, so the group showed only its header).
+        /// </summary>
+        [Fact]
+        public async Task J43ThePrePositionsListShowsInItsGroupWithTheTitlesOfTheDome()
+        {
+            string data = string.Join(",", new[] { "device.txt", "camera.txt", "ptzcamera.txt" }.Select(f => System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)));
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    // The dome's BiCom properties are there once a BiCom value came in (on the page, the BiCom group's).
+                    device.ReadBiComValue("bicom:0004041201us", new ValueOptions { Sync = Sync });
+                    for (int i = 0; i < 100 && !device.Capabilities.TryGetBiCom(out _); i++)
+                        await Task.Delay(100);
+                    System.Windows.Forms.Control control = null;
+                    IDynControl dyn = null;
+                    string[] items = null;
+                    Exception error = null;
+                    var thread = new System.Threading.Thread(() =>
+                    {
+                        try
+                        {
+                            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                            var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == "ptz"), configXml.ConfigXmlPageGroups, new System.Drawing.Size(1200, 900));
+                            page.CreatePage();
+                            page.Freeze(false);
+                            page.LoadValues(_ => { });
+                            dyn = page.GetControlByCID("/ptz/tours/PrepositionsAndTours");
+                            control = dyn.Control;
+                            var list = (System.Windows.Forms.ListBox)control.Controls["m_listBoxPrepositions"];
+                            var watch = System.Diagnostics.Stopwatch.StartNew();
+                            while (watch.ElapsedMilliseconds < 20000 && list.Items.Count < 2)
+                            {
+                                System.Windows.Forms.Application.DoEvents();
+                                System.Threading.Thread.Sleep(10);
+                            }
+                            items = list.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                            dyn.LockControl("locked");
+                            dyn.ClearStatus();
+                            // the cover shows and hides in its next batch (500 ms)
+                            watch.Restart();
+                            while (watch.ElapsedMilliseconds < 2000)
+                            {
+                                System.Windows.Forms.Application.DoEvents();
+                                System.Threading.Thread.Sleep(10);
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            error = e;
+                        }
+                    });
+                    thread.SetApartmentState(System.Threading.ApartmentState.STA);
+                    thread.Start();
+                    Assert.True(thread.Join(60000));
+                    Assert.Null(error);
+                    Assert.Equal(new[] { "1)\t*Home", "2)\t #Gate" }, items);
+                    Assert.IsType<FormsDynGroupBoxControl>(control.Parent);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public async Task J46TheAlarmActionNameIsReadAndWritten()
         {

@@ -4,7 +4,8 @@
 //
 // RCP+ (TCP, the framing of stubs/Britetec.RcpPlus/RcpClient.cs): a login with the user and password given here
 // gets privilege level 2, any other is refused with status 0xa0; reads answer the value stored for (opcode tag, num),
-// writes store the payload so a later read returns it, and a command without a value gets status 0x40.
+// writes store the payload so a later read returns it, and a command without a value gets status 0x40. A written alarm
+// task script (09F30C31) is answered by its compile result, pushed as a message of 09F30C30.
 // Scan (UDP, 1757 on every address, shared, and --scan-port as well): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
 // header sets the reported software version), /maintenance_log.txt, /snap.jpg (JpegSize S/M/L/XL: 176/352/704/1408 wide, else 320), /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex; POST /xml stores such an image's values again)
@@ -220,6 +221,7 @@ namespace DeviceStandIn
             Stream stream = client.GetStream();
             int level = 0;
             List<byte[]> progress = null;
+            byte[] compiled = null;
             try
             {
                 while (true)
@@ -264,6 +266,8 @@ namespace DeviceStandIn
                     {
                         Set(hdr.opCode, hdr.num, payload);
                         Console.WriteLine($"set {(uint)hdr.opCode:X8} num {hdr.num}: {BitConverter.ToString(payload)}");
+                        if ((uint)hdr.opCode == AlarmTaskScript + 1)
+                            compiled = CompileResult(payload);
                     }
                     else if ((reply = Get(hdr.opCode, hdr.num)) == null)
                     {
@@ -274,6 +278,9 @@ namespace DeviceStandIn
                     Send(stream, hdr.opCode, hdr.num, status == 0 || hdr.opCode == HttpTunnel ? Britetec.RcpPlus.Action.GET : Britetec.RcpPlus.Action.FAIL, id, session, status, reply);
                     progress?.ForEach(p => Send(stream, OpCode.CMCertificateRequestProgress, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, p));
                     progress = null;
+                    if (compiled != null)
+                        Send(stream, (OpCode)AlarmTaskScript, hdr.num, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, compiled);
+                    compiled = null;
                     if (hdr.opCode == RcpPlusDef.LOGIN)
                         Send(stream, OpCode.VersionInfo, 0, Britetec.RcpPlus.Action.NOTIFICATION, 0, session, 0, Get(OpCode.SWVersion, 0) ?? new byte[0]);
                 }
@@ -285,6 +292,25 @@ namespace DeviceStandIn
             client.Close();
             lock (m_connections)
                 m_connections.Remove(client);
+        }
+
+        private const uint AlarmTaskScript = 0x09F30C30;
+
+        /// <summary>
+        /// The compile result the device pushes (as a message of the script's opcode) after the alarm task script is
+        /// written: u32 result (1 = not valid), u32 reserved, then the error text. A script that does not unpack is not valid.
+        /// </summary>
+        private static byte[] CompileResult(byte[] script)
+        {
+            try
+            {
+                MSCompression.Decompress(script);
+                return new byte[8];
+            }
+            catch (CompressionException e)
+            {
+                return new byte[] { 0, 0, 0, 1, 0, 0, 0, 0 }.Concat(Encoding.ASCII.GetBytes(e.Message)).ToArray();
+            }
         }
 
         private static void Send(Stream stream, OpCode opCode, ushort num, Britetec.RcpPlus.Action action, uint id, uint session, int status, byte[] payload)

@@ -151,8 +151,8 @@ namespace Britetec.RcpPlus
         DepAccEMailFTP_Setup = 0xF06B0C30,
         DEVICE_INFO_GLOBAL_UUID = 0xF06C0C30,
         DId = 0x00241430,
-        DIOut = 0xF06D0C30,
-        DIOutWR = 0xF06D0C31,
+        DIOut = 0x01C10030, // CONF_RELAY_OUTPUT_STATE, whose replies DynRelayStates matches as rcpp:01C10030
+        DIOutWR = 0x01C10031,
         Dt = 0x0AFD1030,
         DTypeId = 0xF06E0C30,
         eAvailableCameras = 0xF06F0C30,
@@ -276,7 +276,7 @@ namespace Britetec.RcpPlus
         T_VCA_CONFIG_SOD = 0xF0CF0C30,
         T_VIPX_MONITOR_ORDER_IN_CMD = 0xF0D00C31,
         T_VIPX_MONITOR_ORDER_IN_DEC = 0xF0D10C30,
-        TCXHS = 0xF0D20C30,
+        TCXHS = 0x01091430, // CONF_RELAIS_NAME, matched as rcpp:01091430
         TimeHybrid = 0x0BA81030,
         Transparent_Data_vid_ascii_In = 0xF0D30C30,
         Transparent_Data_vid_ascii_Out = 0xF0D40C30,

@@ -86,6 +86,50 @@ namespace ConfigManager.Tests
             return control.ValueString;
         }
 
+        /// <summary>The stand-in's values of a data set (files beside the tests, loaded in turn).</summary>
+        private static string Data(params string[] files)
+        {
+            return string.Join(",", files.Select(f => System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)));
+        }
+
+        /// <summary>
+        /// Builds the page for the device on a window's page (FormsDynTabPage) on a UI thread of its own, loads it and
+        /// runs <paramref name="check"/> there while the thread pumps its messages.
+        /// </summary>
+        private static void OnFormsPage(RcppDevice device, string pageId, Action<FormsDynTabPage, Action<int>> check)
+        {
+            Exception error = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == pageId), configXml.ConfigXmlPageGroups, new System.Drawing.Size(1200, 900));
+                    page.CreatePage();
+                    page.Freeze(false);
+                    page.LoadValues(_ => { });
+                    check(page, milliseconds =>
+                    {
+                        var watch = System.Diagnostics.Stopwatch.StartNew();
+                        while (watch.ElapsedMilliseconds < milliseconds)
+                        {
+                            System.Windows.Forms.Application.DoEvents();
+                            System.Threading.Thread.Sleep(10);
+                        }
+                    });
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(60000));
+            Assert.Null(error);
+        }
+
         [Fact]
         public async Task J43TheBiComValueOfThePtzPageIsReadFromTheDeviceAndAChangeIsWrittenThroughBiCom()
         {
@@ -134,8 +178,7 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task J43ThePrePositionsListShowsInItsGroupWithTheTitlesOfTheDome()
         {
-            string data = string.Join(",", new[] { "device.txt", "camera.txt", "ptzcamera.txt" }.Select(f => System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)));
-            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Data("device.txt", "camera.txt", "ptzcamera.txt") }))
             {
                 var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
                 try
@@ -146,48 +189,20 @@ namespace ConfigManager.Tests
                     for (int i = 0; i < 100 && !device.Capabilities.TryGetBiCom(out _); i++)
                         await Task.Delay(100);
                     System.Windows.Forms.Control control = null;
-                    IDynControl dyn = null;
                     string[] items = null;
-                    Exception error = null;
-                    var thread = new System.Threading.Thread(() =>
+                    OnFormsPage(device, "ptz", (page, pump) =>
                     {
-                        try
-                        {
-                            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
-                            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
-                            var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == "ptz"), configXml.ConfigXmlPageGroups, new System.Drawing.Size(1200, 900));
-                            page.CreatePage();
-                            page.Freeze(false);
-                            page.LoadValues(_ => { });
-                            dyn = page.GetControlByCID("/ptz/tours/PrepositionsAndTours");
-                            control = dyn.Control;
-                            var list = (System.Windows.Forms.ListBox)control.Controls["m_listBoxPrepositions"];
-                            var watch = System.Diagnostics.Stopwatch.StartNew();
-                            while (watch.ElapsedMilliseconds < 20000 && list.Items.Count < 2)
-                            {
-                                System.Windows.Forms.Application.DoEvents();
-                                System.Threading.Thread.Sleep(10);
-                            }
-                            items = list.Items.Cast<object>().Select(o => o.ToString()).ToArray();
-                            dyn.LockControl("locked");
-                            dyn.ClearStatus();
-                            // the cover shows and hides in its next batch (500 ms)
-                            watch.Restart();
-                            while (watch.ElapsedMilliseconds < 2000)
-                            {
-                                System.Windows.Forms.Application.DoEvents();
-                                System.Threading.Thread.Sleep(10);
-                            }
-                        }
-                        catch (Exception e)
-                        {
-                            error = e;
-                        }
+                        IDynControl tours = page.GetControlByCID("/ptz/tours/PrepositionsAndTours");
+                        control = tours.Control;
+                        var list = (System.Windows.Forms.ListBox)control.Controls["m_listBoxPrepositions"];
+                        for (int i = 0; i < 200 && list.Items.Count < 2; i++)
+                            pump(100);
+                        items = list.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                        tours.LockControl("locked");
+                        tours.ClearStatus();
+                        // the cover shows and hides in its next batch (500 ms)
+                        pump(2000);
                     });
-                    thread.SetApartmentState(System.Threading.ApartmentState.STA);
-                    thread.Start();
-                    Assert.True(thread.Join(60000));
-                    Assert.Null(error);
                     Assert.Equal(new[] { "1)\t*Home", "2)\t #Gate" }, items);
                     Assert.IsType<FormsDynGroupBoxControl>(control.Parent);
                 }
@@ -204,6 +219,51 @@ namespace ConfigManager.Tests
             var (before, after) = await ChangeAndReadBack("alarms", "/alarms/vrm/Name", "Door alarm", "Gate alarm");
             Assert.Equal("Door alarm", before);
             Assert.Equal("Gate alarm", after);
+        }
+
+        /// <summary>
+        /// The alarm task script's e-mail section: its SMTP port is read from the device's script and a change is
+        /// written into the script (whose save waits for the device's compile result) and read back.
+        /// </summary>
+        [Fact]
+        public async Task J46TheAlarmTaskScriptsMailPortIsReadAndWrittenInTheScript()
+        {
+            var (before, after) = await ChangeAndReadBack("alarms", "/alarms/script/MailPort", "25", "587");
+            Assert.Equal("25", before);
+            Assert.Equal("587", after);
+        }
+
+        /// <summary>
+        /// The relay states of the camera (one relay output in its capability list) read each relay's state and name
+        /// with the relay commands whose replies the control takes (rcpp:01C10030, rcpp:01091430).
+        /// </summary>
+        [Fact]
+        public async Task J46TheRelayStatesShowTheRelayOfTheCamera()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Data("device.txt", "camera.txt") }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    string name = null;
+                    bool error = true;
+                    OnFormsPage(device, "alarms", (page, pump) =>
+                    {
+                        var relays = (FormsDynRelayStates)page.GetControlByCID("/alarms/relays/RelayStates");
+                        for (int i = 0; i < 200 && relays.State != ControlState.Loaded; i++)
+                            pump(100);
+                        name = relays.Relays[1].Label.Text;
+                        error = relays.ReadWriteError;
+                    });
+                    Assert.Equal("Door opener", name);
+                    Assert.False(error);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
         }
 
         /// <summary>

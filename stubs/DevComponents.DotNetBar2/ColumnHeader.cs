@@ -97,6 +97,9 @@ namespace DevComponents.AdvTree
         /// </summary>
         public string StyleNormal { get; set; } = "";
 
+        /// <summary>
+        /// Background of this column's cells in selected rows (cells drawn in the row's own style).
+        /// </summary>
         public Color CellsBackColor { get; set; } = Color.Empty;
 
         public bool Visible

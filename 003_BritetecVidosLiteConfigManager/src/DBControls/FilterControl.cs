@@ -160,7 +160,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             }
         }
         /// <summary>
-        /// The first call after Filter() is swallowed and only clears the flag, so running a filter
+        /// A call made while Filter() runs is swallowed and only clears the flag, so running a filter
         /// does not pull focus back into the box.
         /// </summary>
         public void SetFocus()
@@ -192,13 +192,15 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
         }
 
         /// <summary>
-        /// Raises the event with the current text and arms m_ignoreFocusTry so the next SetFocus
-        /// call is skipped.
+        /// Raises the event with the current text and arms m_ignoreFocusTry so a SetFocus call
+        /// made by the listener is skipped. The flag ends with the call: a listener that does not
+        /// call SetFocus (empty tree, no scroll) must not swallow the one of the next typed key.
         /// </summary>
         public void Filter(bool scroll = true)
         {
             m_ignoreFocusTry = true;
             textChangedEvent?.Invoke(this, m_comboBoxFilter.Text, scroll);
+            m_ignoreFocusTry = false;
     
         }
 

@@ -182,6 +182,43 @@ namespace ConfigManager.Tests
             });
         }
 
+        [Fact]
+        public void TheFilterBoxKeepsTheFocusWhenATypedLetterFiltersOutTheSelectedDevice()
+        {
+            OnUiThread(() =>
+            {
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var filter = new FilterControl { Dock = DockStyle.Top };
+                    var tree = new UserTree { Dock = DockStyle.Fill };
+                    var page = new Button { Dock = DockStyle.Right };
+                    form.Controls.Add(tree);
+                    form.Controls.Add(page);
+                    form.Controls.Add(filter);
+                    tree.AddColumnHead("Name", 150, true);
+                    filter.textChangedEvent += tree.Filter;
+                    // The page reload after a selection change takes the focus (Mono's tab control does).
+                    tree.selectionChanged += (targets, databaseID) => page.Focus();
+                    form.Show();
+                    Pump(100);
+
+                    // The view is activated while its tree is still empty.
+                    filter.Filter(true);
+                    var first = tree.AddNode(null, new DBTreeListViewNode("FakeCam", "f"));
+                    tree.AddNode(null, new DBTreeListViewNode("SecondCam", "s"));
+                    first.Selected = true;
+                    var box = filter.Controls.OfType<FilterCombobox>().Single();
+                    box.Focus();
+                    Pump(50);
+
+                    box.SelectedText = "S";
+                    Pump(50);
+                    Assert.False(first.Visible);
+                    Assert.True(filter.IsFocused);
+                }
+            });
+        }
+
 #if DEVICES_IN_BUILD
         /// <summary>
         /// The My Devices tree (SCTreeView) with the node type it gives its device rows.

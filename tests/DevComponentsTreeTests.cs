@@ -150,6 +150,36 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheSelectionColourIsDrawnOnTheSelectedRowOnly()
+        {
+            OnUiThread(() =>
+            {
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    tree.AddColumnHead("Name", 150, true);
+                    var first = tree.AddNode(null, new DBTreeListViewNode("FakeCam", "f"));
+                    var second = tree.AddNode(null, new DBTreeListViewNode("SecondCam", "s"));
+                    form.Show();
+                    Pump(100);
+                    tree.Press(tree.RowPoint(second));
+                    Pump(100);
+
+                    using (var bitmap = new Bitmap(tree.Width, tree.Height))
+                    {
+                        tree.DrawToBitmap(bitmap, new Rectangle(Point.Empty, tree.Size));
+                        Color blue = tree.Columns[0].CellsBackColor;
+                        // Right of the text, inside the first column.
+                        Color At(Node node) => bitmap.GetPixel(tree.Columns[0].Bounds.Right - 5, tree.RowPoint(node).Y);
+                        Assert.Equal(blue.ToArgb(), At(second).ToArgb());
+                        Assert.NotEqual(blue.ToArgb(), At(first).ToArgb());
+                    }
+                }
+            });
+        }
+
+        [Fact]
         public void TheFilterBoxTypesForwardAndNarrowsTheTree()
         {
             OnUiThread(() =>

@@ -150,6 +150,36 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheSelectionColourIsDrawnOnTheSelectedRowOnly()
+        {
+            OnUiThread(() =>
+            {
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var tree = new UserTree { Dock = DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    tree.AddColumnHead("Name", 150, true);
+                    var first = tree.AddNode(null, new DBTreeListViewNode("FakeCam", "f"));
+                    var second = tree.AddNode(null, new DBTreeListViewNode("SecondCam", "s"));
+                    form.Show();
+                    Pump(100);
+                    tree.Press(tree.RowPoint(second));
+                    Pump(100);
+
+                    using (var bitmap = new Bitmap(tree.Width, tree.Height))
+                    {
+                        tree.DrawToBitmap(bitmap, new Rectangle(Point.Empty, tree.Size));
+                        Color blue = tree.Columns[0].CellsBackColor;
+                        // Right of the text, inside the first column.
+                        Color At(Node node) => bitmap.GetPixel(tree.Columns[0].Bounds.Right - 5, tree.RowPoint(node).Y);
+                        Assert.Equal(blue.ToArgb(), At(second).ToArgb());
+                        Assert.NotEqual(blue.ToArgb(), At(first).ToArgb());
+                    }
+                }
+            });
+        }
+
+        [Fact]
         public void TheFilterBoxTypesForwardAndNarrowsTheTree()
         {
             OnUiThread(() =>
@@ -178,6 +208,43 @@ namespace ConfigManager.Tests
                     Assert.Equal("Second", filter.Value);
                     Assert.True(second.Visible);
                     Assert.False(first.Visible);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheFilterBoxKeepsTheFocusWhenATypedLetterFiltersOutTheSelectedDevice()
+        {
+            OnUiThread(() =>
+            {
+                using (var form = new Form { Width = 420, Height = 300 })
+                {
+                    var filter = new FilterControl { Dock = DockStyle.Top };
+                    var tree = new UserTree { Dock = DockStyle.Fill };
+                    var page = new Button { Dock = DockStyle.Right };
+                    form.Controls.Add(tree);
+                    form.Controls.Add(page);
+                    form.Controls.Add(filter);
+                    tree.AddColumnHead("Name", 150, true);
+                    filter.textChangedEvent += tree.Filter;
+                    // The page reload after a selection change takes the focus (Mono's tab control does).
+                    tree.selectionChanged += (targets, databaseID) => page.Focus();
+                    form.Show();
+                    Pump(100);
+
+                    // The view is activated while its tree is still empty.
+                    filter.Filter(true);
+                    var first = tree.AddNode(null, new DBTreeListViewNode("FakeCam", "f"));
+                    tree.AddNode(null, new DBTreeListViewNode("SecondCam", "s"));
+                    first.Selected = true;
+                    var box = filter.Controls.OfType<FilterCombobox>().Single();
+                    box.Focus();
+                    Pump(50);
+
+                    box.SelectedText = "S";
+                    Pump(50);
+                    Assert.False(first.Visible);
+                    Assert.True(filter.IsFocused);
                 }
             });
         }

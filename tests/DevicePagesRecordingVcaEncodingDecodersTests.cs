@@ -218,6 +218,34 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39ARecordingProfileChangeIsSaved()
+        {
+            // The save writes line 1's encoder profiles (CompressionProf), which the load reads as MPEG4CompressionSettings:
+            // under two tags that value was never read, so its write was never sent and the save ended after 10 s.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl profiles = page.GetControlByCID("/recording/profiles/RecordingProfiles");
+                        Pump(10000, () => profiles.State == ControlState.Loaded);
+                        ((ComboBox)page.GetControlByCID("/recording/profiles/StreamProfile1").Control).SelectedIndex = 2;
+                        profiles.SaveValues();
+                        Pump(8000, () => profiles.State != ControlState.Saving);
+                        Assert.Equal(ControlState.Loaded, profiles.State);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
         {
             // The VCA controls are built only where the video SDK is found (else each is a "not supported" line).

@@ -232,7 +232,7 @@ namespace Britetec.RcpPlus
         ModuleVideoCompositorVocsCfgV2Read = 0xE2570C30,
         ModuleVideoCompositorVocsCfgV2Write = 0xE2570C31,
         MOTION_ALARM = 0xF0AE0C30,
-        MPEG4CompressionSettings = 0xF0AF0C30,
+        MPEG4CompressionSettings = CompressionProf, // one read under two names: the load reads it as this, the save writes it as CompressionProf
         None = 0x00000030,
         NumberOfViprocConfigs = 0x0A3C0830,
         OPC_ACTION_SCENE_W = 0xF0B00C31,

@@ -73,6 +73,8 @@ namespace ConfigManager.Tests
         {
             typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
             string exported = Path.Combine(m_conf, "exported.xml");
+            // The database in the test's conf folder: the default path is the user's, made only by a start.
+            Config.SetValue(Config.ConfigFile.AppConfig, Config.CustomSystemConfig, Path.Combine(m_conf, "vdb.xml"));
             var source = new SystemConfig(exported);
             SystemConfigCollection.ReplaceRootServerAndConnect(source, true);
             source.SetValue("/system/devices/device[@id='dev1']", "<device id='dev1'><url>rcpp://127.0.0.1</url><name>Restored cam</name><group></group></device>");

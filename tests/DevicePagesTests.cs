@@ -331,10 +331,11 @@ namespace ConfigManager.Tests
 
         /// <summary>
         /// The ONVIF page's users and recording jobs are read over SOAP from the stand-in's ONVIF device service; the
-        /// answers name the ONVIF device they came from (vo.Device), which both controls read them from.
+        /// answers name the ONVIF device they came from (vo.Device), which both controls read them from; a job's
+        /// priority saved is read back.
         /// </summary>
         [Fact]
-        public async Task J45TheOnvifPageShowsTheUsersAndRecordingJobsOfTheDevice()
+        public async Task J45TheOnvifPageShowsTheUsersAndRecordingJobsOfTheDeviceAndSavesAJob()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -358,6 +359,17 @@ namespace ConfigManager.Tests
                     Assert.Equal("service", page.GetControlByCID("/onvif/users/Name").ValueString);
                     Assert.Equal("rec_1", page.GetControlByCID("/onvif/recordingjobs/RecordingToken").ValueString);
                     Assert.Equal("Active", page.GetControlByCID("/onvif/recordingjobs/Mode").ValueString);
+
+                    // A changed priority is saved per target device, whose job values are held under its ONVIF device.
+                    IDynControl jobs = page.GetControlByCID("/onvif/recordingjobs/RecordingJobs"), priority = page.GetControlByCID("/onvif/recordingjobs/Priority");
+                    priority.GuiValue = "5";
+                    jobs.SaveValues();
+                    await Task.Delay(2000);
+                    priority.ValueString = "";
+                    jobs.LoadValues();
+                    for (int i = 0; i < 300 && jobs.State != ControlState.Loaded; i++)
+                        await Task.Delay(100);
+                    Assert.Equal("5", priority.ValueString);
                 }
                 finally
                 {

@@ -338,8 +338,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     if (track.Key.StartsWith(recordingToken))
                     {
-                        var trackType = track.Value[device];
-                        if (trackType == "Video" || GetSlave(track.Value[device]).ValueString == "True")
+                        var trackType = track.Value[device.OnvifDeviceClass];
+                        if (trackType == "Video" || GetSlave(trackType).ValueString == "True")
                         {
                             c.Source.Tracks.Add(new RecordingJobTrack(track.Key.Substring(recordingToken.Length)));
                         }
@@ -474,7 +474,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (control.MultipleValue)
             {
-                return m_values[CurrentKey][key][device];
+                return m_values[CurrentKey][key][device.OnvifDeviceClass];
             }
             return control.ValueString;
         }

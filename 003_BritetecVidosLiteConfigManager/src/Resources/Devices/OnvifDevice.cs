@@ -333,8 +333,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             string body = OnvifRulesCollection.CreatePostXmlData(this, operation);
             string prefix = OnvifServiceCollection.GetPrefix(operation.Service);
+            // A Serializer attachment (e.g. a recording job) writes the operation element itself.
+            var serialized = new StringBuilder();
+            (request.Attachment as Serializer)?.Encode(serialized, prefix + ":" + operation.Name);
             string soap = Envelope(operation.Service, voOnvif,
-                OnvifRules.CreateXmlNode(prefix + ":" + operation.Name, body));
+                serialized.Length > 0 ? serialized.ToString() : OnvifRules.CreateXmlNode(prefix + ":" + operation.Name, body));
 
             string url = voOnvif?.UrlPath != null ? HostUrl() + voOnvif.UrlPath : GetServiceUrl(operation.Service);
             IAdvHttpClient client = voOnvif?.HttpClient ?? HttpClient;

@@ -162,6 +162,56 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task AGridCellEditedWithF2IsSavedToTheDeviceAndReadBack()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                Task connect = device.Connect();
+                Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(20000)));
+                await connect;
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        var view = new DeviceTreeView();
+                        GridView grid = GridView.Create(view);
+                        var node = new DBTreeListViewNode(device);
+                        view.Tree.AddNode(null, node);
+                        int loaded = 0;
+                        var tree = (GridViewTree)typeof(GridView).GetField("m_treeView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
+                        tree.lineLoaded += l => loaded++;
+                        var targets = new IoTarget(device);
+                        ConfigXml config = grid.GetConfigXmlSuperSet(targets);
+                        grid.SetExternalConfig(targets, config, config.ConfigXmlPages.Single(p => p.Name == "General"), null, null);
+                        Pump(20000, () => loaded == 1);
+                        int column = view.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().ToList().FindIndex(c => c.Text == "Camera name");
+                        Assert.Equal("Camera 1", node.Cells[column].Text);
+
+                        // F2 on the selected cell opens the tree's editor; Enter ends it, and the toolbar's save writes the row.
+                        view.Tree.SelectedNode = node;
+                        node.SetSelectedCell(node.Cells[column], DevComponents.AdvTree.eTreeAction.Code);
+                        MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+                        keyDown.Invoke(view.Tree, new object[] { new KeyEventArgs(Keys.F2) });
+                        TextBox editor = view.Tree.Controls.OfType<TextBox>().Single();
+                        editor.Text = "Gate";
+                        keyDown.Invoke(editor, new object[] { new KeyEventArgs(Keys.Enter) });
+                        grid.Save();
+                        Pump(20000, () => loaded == 2);
+                        tree.Reload();
+                        Pump(20000, () => loaded == 3);
+                        Assert.Equal("Gate", node.Cells[column].Text);
+                        grid.Release(() => { });
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task TheOpenedTableViewTakesItsPageFromTheTreesDevices()
         {
             // The toolbar's Table View opens the grid and asks for its header (UpdateHeader), as the main window does.

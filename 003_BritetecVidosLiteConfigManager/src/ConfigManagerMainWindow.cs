@@ -270,7 +270,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.close] = Close,
 
                 [Items.reload] = ReloadPage,
-                [Items.save] = () => SelectedView?.Save(false),
+                [Items.save] = () => { if (m_gridView != null) m_gridView.Save(); else SelectedView?.Save(false); },
                 [Items.info] = () => OnSelectedDevice(d => DeviceTools.DeviceInfo(d, SelectedView.CurrentISystemConfig)),
                 [Items.liveVideo] = () => DeviceTools.ShowLiveVideoDialog(SelectedView.Targets),
                 [Items.configRepository] = () => BaseLineView.ShowRepository(SelectedDevices),
@@ -346,7 +346,10 @@ namespace Britetec.VidosLite.ConfigManager
 
         private void ReloadPage()
         {
-            SelectedView?.IConfigView?.ReloadValues();
+            if (m_gridView != null)
+                m_gridView.Reload();
+            else
+                SelectedView?.IConfigView?.ReloadValues();
         }
 
         /// <summary>

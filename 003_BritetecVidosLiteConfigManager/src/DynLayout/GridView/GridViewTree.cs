@@ -87,12 +87,70 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
         {
             Tree = tree;
             m_fixedColumns = tree.Columns.Cast<ColumnHeader>().Count(c => c.Tag != GridColumnTag);
+            // The tree in grid mode (its own columns fixed) edits a grid cell in place (double click, F2); the text goes
+            // to the row's control as a CSV value does.
+            tree.GridView = tree.CellEdit = true;
+            tree.FixColumnsCount = m_fixedColumns;
+            tree.BeforeCellEdit += OnBeforeCellEdit;
+            tree.AfterCellEdit += OnAfterCellEdit;
+            tree.treeReloaded += OnTreeReloaded;
         }
 
         public void ReleaseTree()
         {
             RemoveContent();
+            if (Tree != null)
+            {
+                Tree.GridView = Tree.CellEdit = false;
+                Tree.FixColumnsCount = -1;
+                Tree.BeforeCellEdit -= OnBeforeCellEdit;
+                Tree.AfterCellEdit -= OnAfterCellEdit;
+                Tree.treeReloaded -= OnTreeReloaded;
+            }
             Tree = null;
+        }
+
+        /// <summary>
+        /// A reloaded tree (e.g. after a save) has new nodes: each row moves to its device's new node and loads there.
+        /// </summary>
+        private void OnTreeReloaded()
+        {
+            foreach (Line line in Lines)
+            {
+                line.Node = DeviceNodes(Tree.Nodes).FirstOrDefault(n => n.DBSourceObject == line.Device) ?? line.Node;
+                LoadLine(line);
+            }
+        }
+
+        /// <summary>
+        /// The control of a grid cell's column in its row (null for the tree's own columns and missing settings).
+        /// </summary>
+        private IDynControl CellControl(DevComponents.AdvTree.Cell cell, out Line line)
+        {
+            int column = cell.Parent.Cells.IndexOf(cell) - m_fixedColumns;
+            line = Lines.FirstOrDefault(l => l.Node == cell.Parent);
+            return line != null && column >= 0 && column < line.Columns.Length ? line.Columns[column] : null;
+        }
+
+        private void OnBeforeCellEdit(object sender, DevComponents.AdvTree.CellEditEventArgs e)
+        {
+            IDynControl control = CellControl(e.Cell, out _);
+            e.Cancel = control == null || control.ReadOnly;
+        }
+
+        private void OnAfterCellEdit(object sender, DevComponents.AdvTree.CellEditEventArgs e)
+        {
+            IDynControl control = CellControl(e.Cell, out Line line);
+            if (control == null || control.CsvValue == e.NewText)
+            {
+                return;
+            }
+            control.CsvValue = e.NewText;
+            control.IsValueChanged = true;
+            var cell = line.Node.GetCellInfo(line.Node.Cells.IndexOf(e.Cell));
+            cell.Text = e.NewText = control.GuiValue;
+            cell.Changed = true;
+            GlobalState.Instance?.MainWindow?.SetSaveButtonActive(true);
         }
 
         /// <summary>

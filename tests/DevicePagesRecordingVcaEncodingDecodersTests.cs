@@ -368,16 +368,18 @@ namespace ConfigManager.Tests
                         FormsDynTabPage page = OpenPage(device, "/decoders");
                         IDynControl protection = page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode");
                         IDynControl status = page.GetControlByCID("/decoders/extconf/StatusLabel");
-                        // The change asks "Do you want to change ...?" and saves at once when answered Yes.
+                        // The change asks "Do you want to change ...?" once and saves at once when answered Yes.
+                        int asked = 0;
                         var yes = new System.Windows.Forms.Timer { Interval = 200 };
-                        yes.Tick += (o, e) => Application.OpenForms.Cast<Form>().Where(f => f is MessageIxdalinDialog).ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+                        yes.Tick += (o, e) => Application.OpenForms.Cast<Form>().Where(f => f is MessageIxdalinDialog && f.DialogResult != DialogResult.Yes).ToList().ForEach(f => { asked++; f.DialogResult = DialogResult.Yes; });
                         yes.Start();
                         ((CheckBox)protection.Control).Checked = false;
                         Pump(5000, () => status.ValueString == "Device(s) rebooting...");
-                        yes.Stop();
                         Assert.Equal("Device(s) rebooting...", status.ValueString);
                         Load(page);
+                        yes.Stop();
                         Assert.Equal("False", page.GetControlByCID("/decoders/extconf/SSDWriteProtectionMode").ValueString);
+                        Assert.Equal(1, asked);
                     });
                 }
                 finally

@@ -105,7 +105,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             m_multipleValue = false;
             IsValueChanged = true;
-            SendEventValueChanged();
         }
     }
 

@@ -261,6 +261,38 @@ namespace ConfigManager.Tests
             Assert.True(ended);
         }
 
+        /// <summary>A device view that counts the reloads its pages ask for.</summary>
+        private class CountingView : LineResourceView
+        {
+            public volatile int Reloads;
+
+            public CountingView(IDevice device) : base(CM_Resource.SystemDevices, null, new IoTarget(device))
+            {
+            }
+
+            public override void Reload() => Reloads++;
+        }
+
+        /// <summary>
+        /// A save that restarts the device (network settings, software variant) leaves the page waiting for the device;
+        /// when it is back, the pages of the active view reload the view (they were frozen, so a --device session
+        /// stayed on "No relevant settings available" until the program was restarted).
+        /// </summary>
+        [Fact]
+        public void TheActiveDeviceViewReloadsWhenItsResetDeviceIsBack()
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var view = new CountingView(device);
+            var configView = new FormsDeviceConfigView(view);
+            view.ActiveView = true;
+            configView.DynTabControl.ReloadAfterDeviceReset = true;
+            device.Status = DeviceStatus.Online;
+            for (int i = 0; i < 100 && view.Reloads == 0; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(1, view.Reloads);
+            device.Dispose();
+        }
+
         private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
         {
             var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));

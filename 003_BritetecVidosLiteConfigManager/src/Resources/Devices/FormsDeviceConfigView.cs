@@ -22,6 +22,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public FormsDeviceConfigView(ResourceView resourceView)
             : base(resourceView)
         {
+            // An inactive view freezes its pages; an active one lets them reload (e.g. after a device reset).
+            resourceView.freeze += OnFreeze;
         }
 
         public Panel FormsControl => m_panel;

@@ -185,8 +185,8 @@ namespace ConfigManager.Tests
                         ConfigXml config = grid.GetConfigXmlSuperSet(targets);
                         grid.SetExternalConfig(targets, config, config.ConfigXmlPages.Single(p => p.Name == "General"), null, null);
                         Pump(20000, () => loaded == 1);
-                        int column = view.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().ToList().FindIndex(c => c.Text == "Camera name");
-                        Assert.Equal("Camera 1", node.Cells[column].Text);
+                        int column = view.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().ToList().FindIndex(c => c.Text == "Device name");
+                        Assert.Equal("FakeCam", node.Cells[column].Text);
 
                         // F2 on the selected cell opens the tree's editor; Enter ends it, and the toolbar's save writes the row.
                         view.Tree.SelectedNode = node;

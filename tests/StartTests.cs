@@ -155,6 +155,56 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void Main_AsksOnceForThePasswordOfAProtectedDatabase_AndOpensItWithTheRightOne()
+        {
+            // A database exported with a password (File › Export VDB…) put in place, and the unprotected backup of an earlier run beside it.
+            string device = "<system><devices><device id='dev1'><url>rcpp://127.0.0.1</url><name>{0}</name><group></group></device></devices></system>";
+            Britetec.SystemData.SystemDataFileClient.writeAes(Path.Combine(m_conf, "vdb.xml"), string.Format(device, "Protected cam"), SecureStringTools.SecureString("topsecret"));
+            Britetec.SystemData.SystemDataFileClient.writeAes(Path.Combine(m_conf, "vdb.bak"), string.Format(device, "Backup cam"), new System.Security.SecureString());
+            var labels = new System.Collections.Generic.List<string>();
+            ConfigManagerMainWindow shown = null;
+            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            try
+            {
+                DateTime end = DateTime.Now.AddSeconds(60);
+                while (DateTime.Now < end && ui.IsAlive && shown == null)
+                {
+                    // The user answers each password request: a wrong password first, then the right one.
+                    foreach (var dialog in Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.PasswordInputDialog>().Where(d => d.Visible && d.Tag == null).ToList())
+                    {
+                        dialog.Invoke(new Action(() =>
+                        {
+                            labels.Add(dialog.Label.Text);
+                            dialog.Tag = true;
+                            dialog.PasswordControl.TextBoxPassword1.Text = labels.Count == 1 ? "wrong" : "topsecret";
+                            dialog.DialogResult = DialogResult.OK;
+                        }));
+                    }
+                    ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
+                    if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                        shown = window;
+                    Thread.Sleep(200);
+                }
+                Assert.NotNull(shown);
+                Assert.Equal(2, labels.Count);
+                Assert.Equal(ConfigManagerMainWindow.InvalidPass, labels[1]);
+                Assert.Equal("Protected cam", Config.GetValue(Config.ConfigFile.System, "/system/devices/device/name", ""));
+                // Kept as the database's password: its other opens ask nothing, and its writes keep it protected.
+                Assert.Equal("topsecret".Length, Britetec.SystemData.SystemDataFileClient.Password.Length);
+            }
+            finally
+            {
+                shown?.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
+                Britetec.SystemData.SystemDataFileClient.Password = new System.Security.SecureString();
+                Britetec.SystemData.SystemDataFileClient.OnPasswordRequest = null;
+            }
+        }
+
+        [Fact]
         public void CommandLine_SlashOptionsAndRepeatedDevices()
         {
             string[] args = CommandLineOptions.PreprocessCommandLineArgs(new[]

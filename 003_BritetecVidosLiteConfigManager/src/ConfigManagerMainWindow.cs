@@ -96,6 +96,7 @@ namespace Britetec.VidosLite.ConfigManager
             // The views and libraries created below reach the window through GlobalState already.
             GlobalState.Instance.MainWindow = this;
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading settings"));
+            SystemDataFileClient.OnPasswordRequest = RequestPassword;
             if (!Config.OpenConfigFile(Config.ConfigFile.AppConfig))
             {
                 KilledInConstructor = true;
@@ -106,7 +107,6 @@ namespace Britetec.VidosLite.ConfigManager
             Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, Process.GetCurrentProcess().Id);
             // Written at once (Config writes a second later otherwise), so a crash during the start is seen.
             Config.Flush(Config.ConfigFile.AppConfig, true);
-            SystemDataFileClient.OnPasswordRequest = RequestPassword;
 
             ColorScheme.Init(ColorSchemeEn.CM);
             CommonDefs.Init();

@@ -653,7 +653,7 @@ namespace Britetec.VidosLite
                     {
                         // The path is fixed to conf\vdb.xml under the app data folder. A custom
                         // SystemConfig path in AppConfig is not used here.
-                        m_sdSystemLocal = new SystemData.SystemDataFileClient(Config.GetConfPathAppData() + @"\" + m_systemConfigFile, m_sync, false, null);
+                        m_sdSystemLocal = new SystemData.SystemDataFileClient(Config.GetConfPathAppData() + @"\" + m_systemConfigFile, m_sync, true, null);
                         m_sdSystemLocal.DatabaseChanged += OnDBChanged;
                         m_sdSystemLocal.ExternalDatabaseChanged += OnSystemChangedByExternal;
                         Config.dbOpened?.Invoke(cf, null);

@@ -227,6 +227,19 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheDatabaseXmlShowsTheUrlThatTheDeviceClearedFromTheDocument()
+        {
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+            bool ok = false;
+            Assert.Contains("&#x0;", ((SystemDataFileClient)sc.GetConfigFileRef()).GetElement("/", ref ok));
+
+            // View Current Database XML… and the console read the database as the file holds it; the document is cleared again.
+            Assert.Contains("<url>rcpp://service:pw1@127.0.0.1</url>", sc.GetValue("/", ""));
+            Assert.Contains("&#x0;", ((SystemDataFileClient)sc.GetConfigFileRef()).GetElement("/", ref ok));
+        }
+
+        [Fact]
         public void SuspendedChangesAreReportedOnceAsModified()
         {
             ISystemConfig sc = Open();

@@ -485,7 +485,23 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 ok = false;
                 return "";
             }
-            return m_file.GetElement(path, ref ok);
+            string value = m_file.GetElement(path, ref ok);
+            // A read that takes in cleared device URLs (UpdateURL) gets them back, as a write does.
+            if (value.Contains("&#x0;"))
+            {
+                m_safetyLock.EnterWriteLock();
+                try
+                {
+                    RestoreDeviceUrls();
+                    value = m_file.GetElement(path, ref ok);
+                    OnFileWrite(SystemDataXML.WriteConfigAction.After, m_file);
+                }
+                finally
+                {
+                    m_safetyLock.ExitWriteLock();
+                }
+            }
+            return value;
         }
 
         protected virtual XmlElement GetValueAsNode(string path)

@@ -95,6 +95,31 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void SystemConfigConsole_ReadsAndWritesTheRootDatabase()
+        {
+            typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
+            var root = new SystemConfig(Path.Combine(m_conf, "vdb.xml"));
+            SystemConfigCollection.ReplaceRootServerAndConnect(root, true);
+            root.SetValue("/system/devices/device[@id='dev1']", "<device id='dev1'><url>rcpp://127.0.0.1</url><name>Console cam</name><group></group></device>");
+            try
+            {
+                // As Expert edit › Open System Config Console… opens it.
+                using (var console = new Britetec.VidosLite.ConfigManager.Dialogs.SystemConsole { ConfigFile = Config.ConfigFile.System, SystemConfig = SystemConfigCollection.RootSystemConfig })
+                {
+                    MethodInfo send = typeof(Britetec.VidosLite.ConfigManager.Dialogs.SystemConsole).GetMethod("SendCmd", BindingFlags.Instance | BindingFlags.NonPublic);
+                    send.Invoke(console, new object[] { "xpath:/system/devices/device/name" });
+                    send.Invoke(console, new object[] { "xpath:/system/devices/device/name Renamed cam" });
+                    Assert.Contains("received: Console cam", console.Controls.Find("m_richTextBoxOutput", true).Single().Text);
+                    Assert.Equal("Renamed cam", root.SCDeviceCollection["dev1"].Name);
+                }
+            }
+            finally
+            {
+                SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
+            }
+        }
+
+        [Fact]
         public void XmlBuilderEditor_ListsTheFilesOfTheXmlBuilderFolder()
         {
             string folder = Config.GetDeviceConfigPath() + "\\xmlbuilder";

@@ -325,7 +325,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.EditWatchAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3 | (uint)CmMessageBoxButtons.Update, true, false).Show(this),
                 [Items.EditEditConfigFile] = () => new TextViewer(Config.GetConfigFileFullName(Config.ConfigFile.AppConfig), 3, true, true).Show(this),
                 [Items.EditOpenAppConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig }.Show(this),
-                [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System }.Show(this),
+                [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System, SystemConfig = SystemConfigCollection.RootSystemConfig }.Show(this),
                 [Items.EditRestoreDatabaseXml] = () => OpenFile(RestoreDatabaseXml),
                 [Items.EditOpenDatabaseXml] = () => OpenFile(file => SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfig.SystemConfig(file), true)),
                 [Items.EditOpenDefaultDatabaseXML] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),

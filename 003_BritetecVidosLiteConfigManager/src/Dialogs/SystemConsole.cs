@@ -552,9 +552,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			if (array.Length >= 1)
 			{
 				text = array[0];
-				// GetXpath receives m_configFile by ref. The prefix of the path may switch which
-				// configuration file the read or write below uses.
-				text2 = SCUtil.GetXpath(text, ref m_configFile);
+				// The command is split at its spaces, so no db= marker reaches GetXpath: the console's
+				// own configuration file stays the one read and written below.
+				text2 = SCUtil.GetXpath(text);
 			}
 			if (array.Length >= 2)
 			{

@@ -323,7 +323,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.EditViewCurrentDatabaseXml] = () => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig),
                 [Items.EditViewAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3, true, false).Show(this),
                 [Items.EditWatchAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3 | (uint)CmMessageBoxButtons.Update, true, false).Show(this),
-                [Items.EditEditConfigFile] = () => new TextViewer(Config.GetConfigFileFullName(Config.ConfigFile.AppConfig), 3, true, true).Show(this),
+                [Items.EditEditConfigFile] = EditConfigFile,
                 [Items.EditOpenAppConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig }.Show(this),
                 [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System, SystemConfig = SystemConfigCollection.RootSystemConfig }.Show(this),
                 [Items.EditRestoreDatabaseXml] = () => OpenFile(RestoreDatabaseXml),
@@ -377,6 +377,16 @@ namespace Britetec.VidosLite.ConfigManager
         private void StoreSystemImage()
         {
             DownloadToRepoDialog.Show(m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices).Tree.RetrieveDevicesFromStructure());
+        }
+
+        /// <summary>
+        /// AppConfig as Config reads it (the file is encrypted); OK writes the edited text back through Config.
+        /// </summary>
+        private void EditConfigFile()
+        {
+            var viewer = new TextViewer(Config.GetValue(Config.ConfigFile.AppConfig, "/config", ""), 3, false, false);
+            viewer.FormClosed += (s, e) => { if (viewer.DialogResult == DialogResult.OK) Config.SetValue(Config.ConfigFile.AppConfig, "/config", viewer.Value); };
+            viewer.Show(this);
         }
 
         /// <summary>

@@ -233,6 +233,31 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void Output_ShowsTheProgramsLogLines()
+        {
+            Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.ShowOutputDialog();
+            try
+            {
+                string marker = Guid.NewGuid().ToString("N");
+                CmLog.Log(marker);
+                var dialog = Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog>().Single();
+                RichTextBox output = (RichTextBox)typeof(Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog).GetField("m_richTextBoxOutput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                // The dialog collects the lines and shows them about once a second.
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (DateTime.Now < end && !output.Text.Contains(marker))
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Contains("Info: " + marker, output.Text);
+            }
+            finally
+            {
+                Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.CloseOutputDialog();
+            }
+        }
+
+        [Fact]
         public void About_ShowsWhatTheUpdateServerAnswersAgainstTheProgramsVersion()
         {
             // A local update server (the second stand-in's HTTP port of this worktree) answering the latest version as plain text.

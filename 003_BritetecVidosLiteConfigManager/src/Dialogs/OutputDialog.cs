@@ -22,6 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
     private LogTextCollector m_logTextCollector = null;
     private LogTextCollector m_logTextCollectorOnvif = null;
     private LogTextCollector m_logTextCollectorFindResults = null;
+    private OutputTraceListener m_traceListener = null;
     private static bool m_closeDialogRunning = false;
     private bool m_initRegExPattern = false;
 
@@ -92,6 +93,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
       m_logTextCollectorOnvif.newText += new LogTextCollector.NewTextEvent(LogTextCollectorOnvif_newText);
       m_logTextCollectorFindResults = new LogTextCollector();
       m_logTextCollectorFindResults.newText += new LogTextCollector.NewTextEvent(LogTextCollectorFindResults_newText);
+      m_traceListener = new OutputTraceListener(new OutputWriter(m_logTextCollector));
       this.Load+=new EventHandler(this_Load);
       this.Closing += new CancelEventHandler(this_Closing);
       // init contexMenu Output.
@@ -444,6 +446,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
       m_instance.BringToFront();
       // start from the head of the message queue.
       m_instance.StartCollector();
+      // the program's trace lines go to the Output tab until the dialog is closed (this_Closing).
+      if(!Trace.Listeners.Contains(m_instance.m_traceListener))
+        Trace.Listeners.Add(m_instance.m_traceListener);
     }
 
     /// <summary>

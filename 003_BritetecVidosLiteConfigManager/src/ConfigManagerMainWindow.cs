@@ -279,6 +279,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.import] = () => ExportImportGridView(true),
                 [Items.ExpandTree] = () => m_mainViewResource.SystemDeviceResourceView.Collapsed = false,
                 [Items.setSessionAuth] = () => m_mainViewResource.GetFormsIResourceView()?.Tree?.SetSessionAuthentication(),
+                [Items.fwUpload] = ShowFirmwareUploads,
 
                 [Items.logging] = ShowLogViewer,
                 [Items.ToolsLogging] = ShowLogViewer,
@@ -589,6 +590,15 @@ namespace Britetec.VidosLite.ConfigManager
         {
             SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigCBS(), true);
             m_mainViewResource.SetActiveView(CM_Resource.SystemDevices);
+        }
+
+        /// <summary>
+        /// The toolbar's "Firmware Upload Status" (shown while uploads run): the upload dialog of the queued and running uploads.
+        /// </summary>
+        private void ShowFirmwareUploads()
+        {
+            var updates = Components.FirmwareUpload.FirmwareUpdateQueue.GetInstance(false).GetUpdates().ToList();
+            new FirmwareUpload.FirmwareUploadDialog(updates.Select(u => u.Device), updates.SelectMany(u => u.FirmwareFiles.Values).Select(f => f.FullPath).Distinct().ToArray()).Show(this);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace ConfigManager.Tests
 {
     /// <summary>
     /// The expert tools: the device console and the app config console (SystemConsole), and the
-    /// remote-control commands on the running main window. The conf folder is a temporary one.
+    /// remote-control commands and File › Log out on the running main window. The conf folder is a temporary one.
     /// </summary>
     public class ToolsTests : IDisposable
     {
@@ -126,6 +126,45 @@ namespace ConfigManager.Tests
                 Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
             }
             Assert.Equal(CM_Resource.Devices, page);
+        }
+
+        [Fact]
+        public void LoggingOutOfTheRemotePortalShowsMyDevicesAgain()
+        {
+            ConfigManagerMainWindow shown = null;
+            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < end && ui.IsAlive && shown == null)
+            {
+                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
+                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                    shown = window;
+                Thread.Sleep(200);
+            }
+            Assert.NotNull(shown);
+            // The message of the settings pane (My Devices with nothing selected) once it starts with the text, after a click on the navigation item.
+            Func<string, string, string> click = (key, text) =>
+            {
+                shown.Invoke(new Action(() => typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(shown.MainNavigation.Item(key), new object[] { EventArgs.Empty })));
+                string message = null;
+                for (DateTime until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !(message ?? "").StartsWith(text); Thread.Sleep(200))
+                    message = (string)shown.Invoke(new Func<string>(() => GlobalState.Instance.MainViewResource.GetSelectedIResourceView().IConfigView.DynTabControl?.InfoMessageItem?.Message));
+                return message;
+            };
+            try
+            {
+                Assert.Equal("Connecting to Remote Portal...", click(MainNavigation.MenuItems.cbsConnect, "Connecting"));
+                Assert.StartsWith("Please select a device", click(MainNavigation.MenuItems.cbsLogout, "Please select a device"));
+                Assert.True((bool)shown.Invoke(new Func<bool>(() => shown.MainNavigation.IsSelected(MainNavigation.MenuItems.devices))));
+            }
+            finally
+            {
+                shown.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
+            }
         }
     }
 }

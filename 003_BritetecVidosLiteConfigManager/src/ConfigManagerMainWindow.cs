@@ -265,7 +265,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.devices] = () => m_mainViewResource.SetActiveView(CM_Resource.SystemDevices),
                 [Items.preferences] = () => m_mainViewResource.SetActiveView(CM_Resource.Preferences),
 
-                [Items.cbsLogout] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
+                [Items.cbsLogout] = LogoutCBS,
                 [Items.exportVDB] = ExportVdb,
                 [Items.close] = Close,
 
@@ -590,6 +590,17 @@ namespace Britetec.VidosLite.ConfigManager
         {
             SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigCBS(), true);
             m_mainViewResource.SetActiveView(CM_Resource.SystemDevices);
+        }
+
+        /// <summary>
+        /// Makes the local database the root again and shows My Devices with it: the selection stays empty, so
+        /// the settings pane is laid out anew (it still told of the portal's connection).
+        /// </summary>
+        private void LogoutCBS()
+        {
+            SystemConfigCollection.ReplaceRootServerAndConnect(true);
+            m_mainViewResource.SetActiveView(CM_Resource.SystemDevices, true);
+            SelectedView?.IConfigView?.InitDynLayout();
         }
 
         /// <summary>

@@ -233,6 +233,23 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void VerticalNavigationBar_WithEveryItemShownAt1600x1000_EachItemLiesWithinTheBar()
+        {
+            using (Form form = new Form { Size = new System.Drawing.Size(1600, 1000) })
+            {
+                MainNavigation navigation = new MainNavigation(Orientation.Vertical);
+                form.Controls.Add(navigation.FormsControl);
+                form.Show();
+                // As with --device in Expert mode: every toolbar item shows.
+                navigation.ShowItems();
+                Application.DoEvents();
+                // The upper items in their panel, the bottom menus in theirs below it: none covers another or runs past the bar.
+                foreach (Control item in navigation.FormsControl.Controls.Cast<Control>().SelectMany(panel => panel.Controls.Cast<Control>()).Where(i => i.Visible))
+                    Assert.True(item.Bottom <= item.Parent.ClientSize.Height && item.Right <= item.Parent.ClientSize.Width, item.Text + " at " + item.Bounds + " of " + item.Parent.ClientSize);
+            }
+        }
+
+        [Fact]
         public void Output_ShowsTheProgramsLogLines()
         {
             Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.ShowOutputDialog();

@@ -118,15 +118,37 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         }
 
         /// <summary>
-        /// Sets the width of the bar and its items.
+        /// Sets the width of the bar and its items. Where the items do not fit the bar's height, the bar is
+        /// folded to its icons (the text shows as the tooltip) and the upper items run on in further columns.
         /// </summary>
         public void UpdateSize()
         {
             SuspendLayout();
-            Width = m_state == ExpandedState.Collapsed ? ListItem.CollapsedWidth : MaxWidth;
+            int upper = m_upper.Controls.OfType<ListItem>().Count(i => i.Visible);
+            int perColumn = (Height - m_lower.Controls.OfType<ListItem>().Where(i => i.Visible).Sum(i => i.Height)) / m_toggle.Height;
+            int columns = perColumn > 0 ? (upper + perColumn - 1) / perColumn : 1;
+            bool iconsOnly = m_state == ExpandedState.Collapsed || columns > 1;
+            m_upper.WrapContents = columns > 1;
+            Width = iconsOnly ? ListItem.CollapsedWidth * Math.Max(1, columns) : MaxWidth;
             foreach (ListItem item in m_upper.Controls.OfType<ListItem>().Concat(m_lower.Controls.OfType<ListItem>()))
-                item.Width = Width;
+            {
+                item.LeftIconOnly = iconsOnly;
+                item.Width = iconsOnly ? ListItem.CollapsedWidth : Width;
+            }
             ResumeLayout();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            UpdateSize();
+        }
+
+        // Items count only while shown, so the bar is sized again once the window shows.
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            UpdateSize();
         }
     }
 }

@@ -505,9 +505,9 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
                 Point p = form.PointToClient(OwnerControl.Parent.PointToScreen(new Point(x, y)));
 
                 // The panel is shifted so it stays inside the form's bounds when it would run past
-                // the bottom or right edge.
-                if (p.Y + m_targetHeight > form.Height)
-                    p.Y = form.Height - m_targetHeight - parentHeight;
+                // the bottom (of the client area, where p lies) or right edge.
+                if (p.Y + m_targetHeight > form.ClientSize.Height)
+                    p.Y = form.ClientSize.Height - m_targetHeight - parentHeight;
                 if (p.X + this.Width > form.Width)
                     p.X = form.Width - this.Width;
 
@@ -535,16 +535,17 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
                 this.OwnerControl.Animating = true;
 
+                // Shown before the animation, so a panel that another one closes while it opens
+                // stays closed and counts as closed (its owner's next click opens it).
+                Visible = true;
                 Animator animator = new Animator(new Path(0, (float)m_targetHeight, animationTime));
                 animator.Play(new SafeInvoker<float>(h =>
                 {
-                    if (!Visible)
-                        Visible = true;
                     Height = (int)h;
                 }, this), new SafeInvoker(() =>
                 {
                     OwnerControl.Animating = false;
-                    m_expanded = true;
+                    m_expanded = Visible;
                     Invalidate();
                 }, this));
             }
@@ -610,6 +611,8 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             {
                 base.OnControlAdded(e);
                 e.Control.VisibleChanged += Control_VisibleChanged;
+                // A chosen item closes the menu (an item with a menu of its own opens that one).
+                e.Control.Click += (s, a) => { if ((s as ListItem)?.SubMenu == null) HideMenu(); };
             }
 
             /// <summary>

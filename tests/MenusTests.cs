@@ -258,6 +258,48 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void VerticalNavigationBar_WithEveryItemShownAt1600x1000_EachItemLiesWithinTheBar()
+        {
+            using (Form form = new Form { Size = new System.Drawing.Size(1600, 1000) })
+            {
+                MainNavigation navigation = new MainNavigation(Orientation.Vertical);
+                form.Controls.Add(navigation.FormsControl);
+                form.Show();
+                // As with --device in Expert mode: every toolbar item shows.
+                navigation.ShowItems();
+                Application.DoEvents();
+                // The upper items in their panel, the bottom menus in theirs below it: none covers another or runs past the bar.
+                foreach (Control item in navigation.FormsControl.Controls.Cast<Control>().SelectMany(panel => panel.Controls.Cast<Control>()).Where(i => i.Visible))
+                    Assert.True(item.Bottom <= item.Parent.ClientSize.Height && item.Right <= item.Parent.ClientSize.Width, item.Text + " at " + item.Bounds + " of " + item.Parent.ClientSize);
+            }
+        }
+
+        [Fact]
+        public void Output_ShowsTheProgramsLogLines()
+        {
+            Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.ShowOutputDialog();
+            try
+            {
+                string marker = Guid.NewGuid().ToString("N");
+                CmLog.Log(marker);
+                var dialog = Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog>().Single();
+                RichTextBox output = (RichTextBox)typeof(Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog).GetField("m_richTextBoxOutput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                // The dialog collects the lines and shows them about once a second.
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (DateTime.Now < end && !output.Text.Contains(marker))
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Contains("Info: " + marker, output.Text);
+            }
+            finally
+            {
+                Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.CloseOutputDialog();
+            }
+        }
+
+        [Fact]
         public void About_ShowsWhatTheUpdateServerAnswersAgainstTheProgramsVersion()
         {
             // A local update server (the second stand-in's HTTP port of this worktree) answering the latest version as plain text.

@@ -265,7 +265,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.devices] = () => m_mainViewResource.SetActiveView(CM_Resource.SystemDevices),
                 [Items.preferences] = () => m_mainViewResource.SetActiveView(CM_Resource.Preferences),
 
-                [Items.cbsLogout] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
+                [Items.cbsLogout] = LogoutCBS,
                 [Items.exportVDB] = ExportVdb,
                 [Items.close] = Close,
 
@@ -279,6 +279,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.import] = () => ExportImportGridView(true),
                 [Items.ExpandTree] = () => m_mainViewResource.SystemDeviceResourceView.Collapsed = false,
                 [Items.setSessionAuth] = () => m_mainViewResource.GetFormsIResourceView()?.Tree?.SetSessionAuthentication(),
+                [Items.fwUpload] = ShowFirmwareUploads,
 
                 [Items.logging] = ShowLogViewer,
                 [Items.ToolsLogging] = ShowLogViewer,
@@ -599,6 +600,26 @@ namespace Britetec.VidosLite.ConfigManager
         {
             SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigCBS(), true);
             m_mainViewResource.SetActiveView(CM_Resource.SystemDevices);
+        }
+
+        /// <summary>
+        /// Makes the local database the root again and shows My Devices with it: the selection stays empty, so
+        /// the settings pane is laid out anew (it still told of the portal's connection).
+        /// </summary>
+        private void LogoutCBS()
+        {
+            SystemConfigCollection.ReplaceRootServerAndConnect(true);
+            m_mainViewResource.SetActiveView(CM_Resource.SystemDevices, true);
+            SelectedView?.IConfigView?.InitDynLayout();
+        }
+
+        /// <summary>
+        /// The toolbar's "Firmware Upload Status" (shown while uploads run): the upload dialog of the queued and running uploads.
+        /// </summary>
+        private void ShowFirmwareUploads()
+        {
+            var updates = Components.FirmwareUpload.FirmwareUpdateQueue.GetInstance(false).GetUpdates().ToList();
+            new FirmwareUpload.FirmwareUploadDialog(updates.Select(u => u.Device), updates.SelectMany(u => u.FirmwareFiles.Values).Select(f => f.FullPath).Distinct().ToArray()).Show(this);
         }
     }
 }

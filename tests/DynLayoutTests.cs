@@ -398,6 +398,16 @@ namespace ConfigManager.Tests
                 }
                 Assert.False(genCert.AlwaysDisabled);
                 Assert.False(genSigningReq.AlwaysDisabled);
+                // The certificate's usage is the stand-in's usage whose labels (0BF2) name it: HTTPS server, the first bit.
+                IDynControl certs = page.GetControlByCID("/certificates/certs/certs");
+                IDynControl usage = null;
+                for (int i = 0; i < 100 && usage?.ValueString != "1"; i++)
+                {
+                    await Task.Delay(100);
+                    var slaves = (System.Collections.Generic.IEnumerable<IDynControl>)certs.GetType().GetMethod("GetSlaves").Invoke(certs, new object[] { null });
+                    usage = slaves.SingleOrDefault(c => ControlManagerTools.Parse(c).Name == "Usage");
+                }
+                Assert.Equal("1", usage?.ValueString);
                 device.Dispose();
             }
         }

@@ -61,8 +61,8 @@ namespace Britetec.RcpPlus
         CMCertificateRequestOptions = 0xF02A0C30,
         CMCertificateRequestProgress = 0xF02B0C30,
         CMCertificateStoreCommand = 0xF02C0C31,
-        CMCertificateUsage = 0xF02D0C30,
-        CMCertificateUsageConfiguration = 0xF02E0C30,
+        CMCertificateUsage = 0x0BF20C30, // the usage labels that Certificates' ProcessValue takes (rcpp:0BF20C30)
+        CMCertificateUsageConfiguration = 0x0BF20C31, // their write
         CMCertificateUsageOptions = 0xF02F0C30,
         CMD_GetCurrentlyRunningBackups = 0xF0300C31,
         CMD_NotifyBackupStatus = 0xF0310C31,

@@ -356,6 +356,34 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J42LoadingTheDecoderPageWritesNothing()
+        {
+            // The keyboard salvo reads its tour and camera tables (0A3E, 0A31): typed as writes, each load wrote them empty.
+            TextWriter console = Console.Out;
+            var printed = new StringWriter();
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    Console.SetOut(printed);
+                    RunOnUiThread(() =>
+                    {
+                        OpenPage(device, "/decoders");
+                        Pump(10000, () => printed.ToString().Contains("num 32"));
+                    });
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                    device.Dispose();
+                }
+            }
+            Assert.Contains("no value for 0A310C30 num 32", printed.ToString());
+            Assert.DoesNotContain("set ", printed.ToString());
+        }
+
+        [Fact]
         public async Task J42TurningOffTheSsdWriteProtectionIsSavedAndReadBack()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))

@@ -221,8 +221,8 @@ namespace Britetec.RcpPlus
         IpAddress = 0x007C1030,
         ISCSI_AUTHENTICATION = 0xF0A70C30,
         ISCSI_DISCOVERY = 0xF0A80C30,
-        KBD_CONFIG_CAMERA_SUCCESS_CMD = 0xF0A90C31,
-        KBD_CONFIG_SALVO_CMD = 0xF0AA0C31,
+        KBD_CONFIG_CAMERA_SUCCESS_CMD = 0x0A310C30, // read: DynKbdConfigCameraNumControl takes the camera table as 0x0a31
+        KBD_CONFIG_SALVO_CMD = 0x0A3E0C30, // read: the tour table taken as 0x0a3e, written at + 1
         LED_DISPLAY = 0xF0AB0131,
         LineReplaced = 0xF0AC0C30,
         LoadedViprocConfig = 0x0A3D0830,

@@ -245,6 +245,101 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>The weekday or holiday sheet of the page's scheduler.</summary>
+        private static TabPageRecScheduler Sheet(IDynControl scheduler, string name)
+        {
+            return Field<TabPageRecScheduler>(scheduler.GetType().GetProperty("DControl").GetValue(scheduler), name);
+        }
+
+        [Fact]
+        public async Task J39APaintedWeekdayIsWrittenToTheScheduleThePageReads()
+        {
+            // Monday 8:00-12:15 painted Off is written to the weekly schedule (0A0B) that the load reads: it went to a
+            // placeholder command and was lost on reload.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        var days = Sheet(scheduler, "m_weekdays").WeekTimeEditor.GetDayTimeUnits();
+                        int off = days[5].UnitColorId[0];
+                        int[] monday = Field<int[]>(days[0].DayTimeEdit, "m_unitValue");
+                        for (int unit = 32; unit <= 48; unit++)
+                            monday[unit] = off;
+                        scheduler.SaveValues();
+                        Pump(10000, () => scheduler.State != ControlState.Saving);
+                        Load(page);
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        days = Sheet(scheduler, "m_weekdays").WeekTimeEditor.GetDayTimeUnits();
+                        Assert.Equal(off, days[0].UnitColorId[40]);
+                        Assert.NotEqual(off, days[0].UnitColorId[49]);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J39AnImportedAllDayEventKeepsItsDays()
+        {
+            // DTEND of an all-day event is exclusive: 4 to 6 July are two days (the import made them three).
+            int year = DateTime.Now.Year + 1;
+            string ics = Path.Combine(Path.GetTempPath(), "july_" + Guid.NewGuid().ToString("N") + ".ics");
+            File.WriteAllText(ics, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//test//EN\r\n"
+                + $"BEGIN:VEVENT\r\nUID:1\r\nDTSTART;VALUE=DATE:{year}0704\r\nDTEND;VALUE=DATE:{year}0706\r\nSUMMARY:July\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        TabPageRecScheduler holidays = Sheet(scheduler, "m_holidays");
+                        // The import dialog is modal: its file is imported and the dialog finished from a timer of its loop.
+                        var context = new QueueContext();
+                        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                        timer.Tick += (o, e) =>
+                        {
+                            CalImportForm form = Application.OpenForms.OfType<CalImportForm>().FirstOrDefault();
+                            if (form == null)
+                                return;
+                            if (SynchronizationContext.Current != context)
+                            {
+                                SynchronizationContext.SetSynchronizationContext(context);
+                                Field<ComboBox>(form, "m_importSource").SelectedIndex = 1;
+                                Field<TextBox>(form, "m_filePath").Text = ics;
+                                typeof(CalImportForm).GetMethod("OnImportClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                            }
+                            context.Run();
+                            if (form.Holidays.Count > 0)
+                                form.DialogResult = DialogResult.OK;
+                        };
+                        timer.Start();
+                        typeof(TabPageRecScheduler).GetMethod("ImportHolidays", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(holidays, new object[] { null, EventArgs.Empty });
+                        timer.Stop();
+                        var july = holidays.WeekTimeEditor.GetDayTimeUnits().Single(d => d.HolidaysPeriod.StartDate == new DateTime(year, 7, 4));
+                        Assert.Equal(TimeSpan.FromDays(2), july.HolidaysPeriod.Duration);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                    File.Delete(ics);
+                }
+            }
+        }
+
         [Fact]
         public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
         {

@@ -39,18 +39,22 @@ namespace Britetec.RcpPlus
         public const OpCode id_NetworkBandwidthThrottle = (OpCode)0xF1120C30;
     }
 
-    /// <summary>Opcodes of recording schedules and holidays.</summary>
+    /// <summary>
+    /// Opcodes of recording schedules and holidays: the writes of what the scheduler (RecordingScheduler3) reads, the
+    /// weekly schedule 0A0B (and 0A49, which it reads too on the family whose save writes the schedule twice), the VCA
+    /// schedule and holidays per line 0A66/0A67 and the VCA mode per line 0A65.
+    /// </summary>
     public static class RcpPlusDefines
     {
-        public const OpCode OpCode_AISenseHdRecordSchedule_set = (OpCode)0xF1160C31;
-        public const OpCode OpCode_Cire_HdRecordSchedule_set = (OpCode)0xF1170C31;
+        public const OpCode OpCode_AISenseHdRecordSchedule_set = (OpCode)0x0A490C31;
+        public const OpCode OpCode_Cire_HdRecordSchedule_set = (OpCode)0x0A0B0C31;
         public const OpCode OpCode_EventScript_set = (OpCode)0x09F30C31;
         public const OpCode OpCode_HdRecordHolidays_set = (OpCode)0x0A0C0C31;
-        public const OpCode OpCode_VideoContentAnalysis2HdRecordHolidays_get = (OpCode)0xF1180C30;
-        public const OpCode OpCode_VideoContentAnalysis2HdRecordHolidays_set = (OpCode)0xF1180C31;
-        public const OpCode OpCode_VideoContentAnalysis2HdRecordSchedule_get = (OpCode)0xF1190C30;
-        public const OpCode OpCode_VideoContentAnalysis2HdRecordSchedule_set = (OpCode)0xF1190C31;
-        public const OpCode OpCode_ViprocModePerVideoLine_set = (OpCode)0xF11A0C31;
+        public const OpCode OpCode_VideoContentAnalysis2HdRecordHolidays_get = (OpCode)0x0A670C30;
+        public const OpCode OpCode_VideoContentAnalysis2HdRecordHolidays_set = (OpCode)0x0A670C31;
+        public const OpCode OpCode_VideoContentAnalysis2HdRecordSchedule_get = (OpCode)0x0A660C30;
+        public const OpCode OpCode_VideoContentAnalysis2HdRecordSchedule_set = (OpCode)0x0A660C31;
+        public const OpCode OpCode_ViprocModePerVideoLine_set = (OpCode)0x0A650131;
     }
 
     /// <summary>Opcodes of recording span lists.</summary>

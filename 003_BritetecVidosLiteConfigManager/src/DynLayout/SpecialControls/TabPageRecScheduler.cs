@@ -216,13 +216,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 // Extends a multi-day event to whole days at both ends. For example, a start on
                 // day 1 at 10:00 with 30 h becomes a start at 00:00. The end time of day is 16:00,
-                // so extraTimeEnd is 8 h, and the duration becomes 30 + 8 + 10 = 48 h.
+                // so extraTimeEnd is 8 h, and the duration becomes 30 + 8 + 10 = 48 h. An end at
+                // midnight (the exclusive end of all-day events) already ends a whole day.
                 if (period.Duration.TotalDays > 1.0)
                 {
                     var extraTimeStart = period.StartDate.TimeOfDay;
                     period.StartDate -= extraTimeStart;
 
-                    var extraTimeEnd = TimeSpan.FromDays(1.0) - (period.StartDate + period.Duration + extraTimeStart).TimeOfDay;
+                    var endTime = (period.StartDate + period.Duration + extraTimeStart).TimeOfDay;
+                    var extraTimeEnd = endTime == TimeSpan.Zero ? TimeSpan.Zero : TimeSpan.FromDays(1.0) - endTime;
                     period.Duration += extraTimeEnd + extraTimeStart;
 
                     hash = period.GetHashCode();

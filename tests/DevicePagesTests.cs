@@ -222,6 +222,36 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The audio alarm's chart shows the trigger levels the device holds (0x10 in each band): the load ticked each
+        /// band's box, which gave it the default level of a box the user ticks (50), and every save wrote that.
+        /// </summary>
+        [Fact]
+        public async Task J46TheAudioAlarmShowsTheTriggerLevelsOfTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    byte[] levels = null;
+                    OnFormsPage(device, "alarms", (page, pump) =>
+                    {
+                        var alarm = (AudioAlarm)page.GetControlByCID("/alarms/audioalarm/aa");
+                        for (int i = 0; i < 200 && alarm.State != ControlState.Loaded; i++)
+                            pump(100);
+                        levels = alarm.DControl.EqualizerTrigger.Items.Select(item => item.Value).ToArray();
+                    });
+                    Assert.Equal(Enumerable.Repeat((byte)0x10, 14), levels);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
         /// The alarm task script's e-mail section: its SMTP port is read from the device's script and a change is
         /// written into the script (whose save waits for the device's compile result) and read back.
         /// </summary>

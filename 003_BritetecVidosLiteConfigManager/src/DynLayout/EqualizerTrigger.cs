@@ -124,7 +124,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			for (int i=0;	i < BandsCount; i++)
 			{
-				if(sender == m_box[i])
+				// Only a box the user ticks takes the default level; the CheckState setter (the load) keeps the levels read.
+				if(sender == m_box[i] && m_enableEvents)
 				{
 					SetTriggerLevel((byte) (((CheckBox) sender).Checked ? ((byte) 50) : ((byte) 0)), i);
           return;

@@ -397,6 +397,51 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A user's level changed with a password on the ONVIF page is saved (SetUser, a Set that the stand-in keeps in
+        /// its GetUsers) and read back.
+        /// </summary>
+        [Fact]
+        public async Task J45AnOnvifUsersLevelIsSavedAndReadBack()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    async Task<WebDynTabPage> Users()
+                    {
+                        var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null),
+                            configXml.ConfigXmlPages.Single(p => p.ID == "onvif"), configXml.ConfigXmlPageGroups, Sync);
+                        page.CreatePage();
+                        IDynControl users = page.GetControlByCID("/onvif/users/ou");
+                        users.Freeze(false);
+                        users.LoadValues();
+                        for (int i = 0; i < 300 && users.State != ControlState.Loaded; i++)
+                            await Task.Delay(100);
+                        return page;
+                    }
+                    WebDynTabPage before = await Users();
+                    IDynControl level = before.GetControlByCID("/onvif/users/UserLevel");
+                    Assert.Equal("Administrator", level.ValueString);
+                    level.GuiValue = "Operator";
+                    level.IsValueChanged = true;
+                    before.GetControlByCID("/onvif/users/Password").GuiValue = "Secret12";
+                    IDynControl manager = before.GetControlByCID("/onvif/users/ou");
+                    manager.SaveValues();
+                    for (int i = 0; i < 100 && manager.State == ControlState.Saving; i++)
+                        await Task.Delay(100);
+                    Assert.Equal("Operator", (await Users()).GetControlByCID("/onvif/users/UserLevel").ValueString);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
         /// Expert › Use as ONVIF makes the RCP+ device's ONVIF device the node's device: it is of the ONVIF family, so
         /// the context menu offers Use as RCPP for it, and the menu's check of a VRM-managed device passes it (it has
         /// no recording manager).

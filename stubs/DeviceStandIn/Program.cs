@@ -769,7 +769,10 @@ namespace DeviceStandIn
             lock (m_onvif)
             {
                 if (op.StartsWith("Set"))
+                {
                     content = OnvifSet(request) ? "" : null;
+                    Console.WriteLine($"set onvif {op}" + (content == null ? ": not supported" : ""));
+                }
                 else
                     m_onvif.TryGetValue(op, out content);
             }
@@ -782,14 +785,15 @@ namespace DeviceStandIn
 
         /// <summary>
         /// Writes the values of a Set request into the stored response of its Get operation (the longest stored
-        /// "Get..." that the Set's name continues, e.g. SetHostnameFromDHCP changes GetHostname): each leaf of the
+        /// "Get..." that the Set's name continues, or its plural, e.g. SetHostnameFromDHCP changes GetHostname and SetUser
+        /// GetUsers): each leaf of the
         /// request changes the leaves of the stored response whose element path holds the request leaf's path in order
         /// (names compared without a plural s), e.g. NetworkInterface/IPv4/Manual/Address changes
         /// NetworkInterfaces/IPv4/Config/Manual/Address.
         /// </summary>
         private bool OnvifSet(System.Xml.XmlElement request)
         {
-            string get = m_onvif.Keys.Where(k => k.StartsWith("Get") && ("Get" + request.LocalName.Substring(3)).StartsWith(k))
+            string get = m_onvif.Keys.Where(k => k.StartsWith("Get") && (("Get" + request.LocalName.Substring(3)).StartsWith(k) || k == "Get" + request.LocalName.Substring(3) + "s"))
                 .OrderByDescending(k => k.Length).FirstOrDefault();
             if (get == null)
                 return false;

@@ -69,6 +69,48 @@ namespace ConfigManager.Tests
             }
         }
         [Fact]
+        public void Logging_WithTheRcppCategoryTheRcpPlusLogOfADeviceIsWritten()
+        {
+            // The dialog gives the RCP+ library the RCP+ log folder, in which it logs each device's commands under the name
+            // that Watch / Open RCP+ log open; the folder stayed empty.
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            Britetec.VidosLite.ConfigManager.Utility.CMSecurity.EncryptConnection = Britetec.VidosLite.ConfigManager.Utility.CMSecurity.EncryptionEn.Optional;
+            LoggingCategory before = CmLog.Active;
+            LogViewer viewer = LogViewer.Instance;
+            CheckedListBox list = viewer.Controls.OfType<CheckedListBox>().Single();
+            Button ok = viewer.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "OK");
+            string file = null;
+            using (var standIn = DeviceStandIn.Device.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                try
+                {
+                    list.SetItemChecked(list.Items.IndexOf(LoggingCategory.Rcpp), true);
+                    Click(ok);
+                    var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "",
+                        new Britetec.VidosLite.ConfigManager.RcppTools.Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                    file = (Config.GetLogRcppPath(Config.App.ConfigManager) + "\\" + device.URL.GetIdAsFileName() + ".log").Replace('\\', '/');
+                    // Connected off this thread: the dialog gave it a WinForms context that no one pumps here.
+                    Assert.True(System.Threading.Tasks.Task.Run(() => device.Connect()).Wait(20000));
+                    device.Dispose();
+                    string log = File.ReadAllText(file);
+                    Assert.Contains(" send 00241430.00000000.", log);
+                    Assert.Contains(" recv 00241430.01000000.", log);
+                }
+                finally
+                {
+                    list.SetItemChecked(list.Items.IndexOf(LoggingCategory.Rcpp), false);
+                    Click(ok);
+                    CmLog.Active = before;
+                    // A log left in the user's folder would make the next start warn about it (LogCheck).
+                    if (file != null)
+                        File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
         public void RestoreDatabaseXml_PutsTheChosenFileInPlaceOfTheDatabaseAndOpensIt()
         {
             typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());

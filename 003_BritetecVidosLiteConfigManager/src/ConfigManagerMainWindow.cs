@@ -116,6 +116,9 @@ namespace Britetec.VidosLite.ConfigManager
             LogWriterHttp = new MultiLogWriter(Config.GetLogHttpPath());
             LogWriterOnvif = new MultiLogWriter(Config.GetLogOnvifPath());
             LogWriterDiscovery = new MultiLogWriter(Config.GetLogDiscoveryPath());
+            // The RCP+ log is written by the RCP+ library into the folder it is given (LogCheck takes it away).
+            if (CmLog.Active.HasFlag(LoggingCategory.Rcpp))
+                Britetec.RcpPlus.RcpSystem.setLoggingDirectory(Config.GetLogRcppPath(Config.App.ConfigManager));
 
             Text = "Configuration Manager";
             Size = new Size(1280, 800);

@@ -45,6 +45,8 @@ namespace Britetec.RcpPlus
         private readonly bool m_tls;
         private readonly NetworkCredential m_credential;
         private readonly uint m_sessionId;
+        private readonly string m_logName;
+        private static readonly object s_logLock = new object();
 
         private readonly object m_lock = new object();
         private TcpClient m_tcp;
@@ -105,6 +107,7 @@ namespace Britetec.RcpPlus
             m_tls = other.m_tls;
             m_credential = other.m_credential;
             m_sessionId = sessionId;
+            m_logName = other.m_logName;
         }
 
         private RcpClient(string url, NetworkCredential credential, uint sessionId)
@@ -142,10 +145,14 @@ namespace Britetec.RcpPlus
             {
                 m_host = colon >= 0 ? rest.Substring(0, colon) : rest;
             }
+            int defaultPort = m_port;
             if (colon >= 0 && int.TryParse(rest.Substring(colon + 1), out int port))
                 m_port = port;
             m_credential = credential;
             m_sessionId = sessionId;
+            // The device's URL id as a file name (Url.GetIdAsFileName): host, the port unless the scheme's own.
+            m_logName = (IPAddress.TryParse(m_host, out _) ? m_host : m_host.Replace('.', '_')).Replace(':', '_').Replace('-', '_')
+                + (m_port != defaultPort ? "_" + m_port : "");
         }
 
         #region Requests
@@ -196,6 +203,7 @@ namespace Britetec.RcpPlus
                 byte[] frame = Frame(p.OpCode, p.Num, (int)Action.REQUEST, p.Id, m_sessionId, 0, p.Payload);
                 lock (stream)
                     stream.Write(frame, 0, frame.Length);
+                Log("send", p.OpCode, p.Num, (int)Action.REQUEST, 0, p.Payload);
             }
             catch (Exception)
             {
@@ -257,6 +265,8 @@ namespace Britetec.RcpPlus
         /// <summary>Ends a request with an error reply carrying <paramref name="status"/>.</summary>
         private void Fail(Pending p, int status)
         {
+            if (p.Done == 0)
+                Log(status == RcpStatus.ResponseTimeout ? "tout" : status == RcpStatus.ConnectionReset ? " rst" : "recv", p.OpCode, p.Num, 0x0F, status, new byte[0]);
             Complete(p, new RcpHeader { opCode = p.OpCode, num = p.Num, action = (int)Action.FAIL, status = status }, new byte[0]);
         }
 
@@ -278,6 +288,32 @@ namespace Britetec.RcpPlus
         {
             lock (m_lock)
                 m_callbackChain = m_callbackChain.ContinueWith(_ => action(), TaskScheduler.Default);
+        }
+
+        /// <summary>
+        /// While a logging directory is set (RcpSystem.setLoggingDirectory; empty: off), appends a line per frame to
+        /// "<m_logName>.log" there, which the program's Watch / Open RCP+ log open, in the layout its LogConverter
+        /// reads: time, send / recv / tout / " rst", the header as four dot-separated groups of 8 hex digits (opcode;
+        /// action, reserved, client id; session; num, length) and ": " the payload in hex, or of an error its code
+        /// (action 0f: the library's own, 0x100 | code). The login's credentials are left out.
+        /// </summary>
+        private void Log(string kind, OpCode opCode, ushort num, int action, int status, byte[] payload)
+        {
+            string dir = RcpSystem.LoggingDirectory;
+            if (string.IsNullOrEmpty(dir))
+                return;
+            bool error = action == (int)Action.FAIL || action == 0x0F;
+            string value = error ? (status & 0xFF).ToString("x2") : BitConverter.ToString(payload).Replace("-", "").ToLowerInvariant();
+            string line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {kind} {(uint)opCode:x8}.{action & 0xFF:x2}000000.{m_sessionId:x8}.{num:x4}{(error ? 0 : payload.Length) & 0xFFFF:x4}: {value}";
+            try
+            {
+                lock (s_logLock)
+                    File.AppendAllText(Path.Combine(dir, m_logName + ".log"), line + Environment.NewLine);
+            }
+            catch (Exception)
+            {
+                // A log that cannot be written does not stop the connection.
+            }
         }
 
         #endregion
@@ -349,6 +385,7 @@ namespace Britetec.RcpPlus
             byte[] frame = Frame(p.OpCode, 0, (int)Action.REQUEST, p.Id, m_sessionId, 0, p.Payload);
             lock (stream)
                 stream.Write(frame, 0, frame.Length);
+            Log("send", p.OpCode, 0, (int)Action.REQUEST, 0, new byte[0]);
             try
             {
                 response.wait();
@@ -370,6 +407,7 @@ namespace Britetec.RcpPlus
                     byte[] payload = ReadFrame(stream, out RcpHeader hdr, out uint id, out uint session);
                     if (payload == null)
                         break;
+                    Log("recv", hdr.opCode, hdr.num, hdr.action, hdr.status, payload);
                     if (hdr.action == (int)Action.NOTIFICATION)
                     {
                         Notify(hdr, payload);

@@ -87,6 +87,7 @@ namespace Britetec.RcpPlus
                 Options[option] = value;
         }
 
+        /// <summary>The folder in which each connection logs its frames (RcpClient.Log); empty or null: no log.</summary>
         public static void setLoggingDirectory(string directory) => LoggingDirectory = directory;
     }
 

@@ -101,6 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
             // The RCP+ log also has its switch from before the categories.
             Config.SetBoolValue(Config.ConfigFile.AppConfig, "/config/logging/rcppLogging", (active & LoggingCategory.Rcpp) != 0);
             CmLog.Active = active;
+            Britetec.RcpPlus.RcpSystem.setLoggingDirectory((active & LoggingCategory.Rcpp) != 0 ? Config.GetLogRcppPath(Config.App.ConfigManager) : string.Empty);
         }
     }
 }

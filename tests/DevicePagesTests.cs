@@ -430,9 +430,13 @@ namespace ConfigManager.Tests
                     before.GetControlByCID("/onvif/users/Password").GuiValue = "Secret12";
                     IDynControl manager = before.GetControlByCID("/onvif/users/ou");
                     manager.SaveValues();
-                    for (int i = 0; i < 100 && manager.State == ControlState.Saving; i++)
+                    string after = null;
+                    for (int i = 0; i < 50 && after != "Operator"; i++)
+                    {
                         await Task.Delay(100);
-                    Assert.Equal("Operator", (await Users()).GetControlByCID("/onvif/users/UserLevel").ValueString);
+                        after = (await Users()).GetControlByCID("/onvif/users/UserLevel").ValueString;
+                    }
+                    Assert.Equal("Operator", after);
                 }
                 finally
                 {

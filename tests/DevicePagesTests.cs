@@ -222,6 +222,36 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The audio alarm's chart shows the trigger levels the device holds (0x10 in each band): the load ticked each
+        /// band's box, which gave it the default level of a box the user ticks (50), and every save wrote that.
+        /// </summary>
+        [Fact]
+        public async Task J46TheAudioAlarmShowsTheTriggerLevelsOfTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    byte[] levels = null;
+                    OnFormsPage(device, "alarms", (page, pump) =>
+                    {
+                        var alarm = (AudioAlarm)page.GetControlByCID("/alarms/audioalarm/aa");
+                        for (int i = 0; i < 200 && alarm.State != ControlState.Loaded; i++)
+                            pump(100);
+                        levels = alarm.DControl.EqualizerTrigger.Items.Select(item => item.Value).ToArray();
+                    });
+                    Assert.Equal(Enumerable.Repeat((byte)0x10, 14), levels);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
         /// The alarm task script's e-mail section: its SMTP port is read from the device's script and a change is
         /// written into the script (whose save waits for the device's compile result) and read back.
         /// </summary>
@@ -358,6 +388,55 @@ namespace ConfigManager.Tests
                     Assert.Equal("service", page.GetControlByCID("/onvif/users/Name").ValueString);
                     Assert.Equal("rec_1", page.GetControlByCID("/onvif/recordingjobs/RecordingToken").ValueString);
                     Assert.Equal("Active", page.GetControlByCID("/onvif/recordingjobs/Mode").ValueString);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A user's level changed with a password on the ONVIF page is saved (SetUser, a Set that the stand-in keeps in
+        /// its GetUsers) and read back.
+        /// </summary>
+        [Fact]
+        public async Task J45AnOnvifUsersLevelIsSavedAndReadBack()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    async Task<WebDynTabPage> Users()
+                    {
+                        var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null),
+                            configXml.ConfigXmlPages.Single(p => p.ID == "onvif"), configXml.ConfigXmlPageGroups, Sync);
+                        page.CreatePage();
+                        IDynControl users = page.GetControlByCID("/onvif/users/ou");
+                        users.Freeze(false);
+                        users.LoadValues();
+                        for (int i = 0; i < 300 && users.State != ControlState.Loaded; i++)
+                            await Task.Delay(100);
+                        return page;
+                    }
+                    WebDynTabPage before = await Users();
+                    IDynControl level = before.GetControlByCID("/onvif/users/UserLevel");
+                    Assert.Equal("Administrator", level.ValueString);
+                    level.GuiValue = "Operator";
+                    level.IsValueChanged = true;
+                    before.GetControlByCID("/onvif/users/Password").GuiValue = "Secret12";
+                    IDynControl manager = before.GetControlByCID("/onvif/users/ou");
+                    manager.SaveValues();
+                    string after = null;
+                    for (int i = 0; i < 50 && after != "Operator"; i++)
+                    {
+                        await Task.Delay(100);
+                        after = (await Users()).GetControlByCID("/onvif/users/UserLevel").ValueString;
+                    }
+                    Assert.Equal("Operator", after);
                 }
                 finally
                 {

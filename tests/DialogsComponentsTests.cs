@@ -253,6 +253,36 @@ namespace ConfigManager.Tests
             Assert.Null(failure);
         }
 
+        /// <summary>
+        /// J16/J22: the message list (devices already in the database, values not imported) opens and closes with OK
+        /// (its Load called kernel32 Beep, which Mono lacks).
+        /// </summary>
+        [Fact]
+        public void TheMessageListDialogOpensUnderMono()
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    var items = new System.Collections.Specialized.StringCollection { "Device with URL rcpp://127.0.0.1:1 is already in the database" };
+                    using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.MsgListDialog("List of warnings:", "", items, "Warning", MessageBoxButtons.OK))
+                    {
+                        dialog.Shown += (s, e) => dialog.Controls.OfType<Button>().Single(b => b.Visible && b.Text == "OK").PerformClick();
+                        Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(30000));
+            Assert.Null(failure);
+        }
+
         [Fact]
         public void TheHealthMonitorLocksAndUnlocksItsWindowUnderMono()
         {

@@ -482,7 +482,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
 		private void MsgListDialog_Load(object sender, System.EventArgs e)
 		{
-			Beep(433, 70);
+			if (Type.GetType("Mono.Runtime") == null) // Mono has no kernel32 Beep
+				Beep(433, 70);
 		}
 
 		private void MsgListDialog_Resize(object sender, System.EventArgs e)

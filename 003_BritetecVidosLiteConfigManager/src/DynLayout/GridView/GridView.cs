@@ -1286,8 +1286,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 m_tokenSource.Cancel();
             }
 
-            // AfterImportDone may already have closed and disposed the dialog and set the field to
-            // null.
+            // AfterImportDone may already have closed the dialog.
             if (m_progressDialog != null)
             {
                 if (m_progressDialog.Visible)
@@ -1314,11 +1313,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 return;
             }
 
+            // Only closed here: ImportData disposes it once its ShowDialog has returned (under Mono a dialog disposed
+            // inside its own modal loop ended the message list's ShowDialog below at once, so the list never showed).
             if (m_progressDialog != null && m_progressDialog.Visible)
             {
                 m_progressDialog.Close();
-                m_progressDialog.Dispose();
-                m_progressDialog = null;
             }
 
             // Messages are grouped by device. Messages without a device are listed without a

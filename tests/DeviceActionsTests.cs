@@ -162,6 +162,18 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheDisplayStampingLogoIsResizedFromTheCopyOfItsPicture()
+        {
+            // J31: the upload resizes a copy of the file's picture, which has 0 dpi under Mono (SetResolution refused it).
+            using (var picture = new System.Drawing.Bitmap(200, 150))
+            using (var copy = new System.Drawing.Bitmap(picture))
+            using (var logo = CMImageConverter.Resize(copy, 128, 128))
+            {
+                Assert.Equal(new System.Drawing.Size(128, 96), logo.Size);
+            }
+        }
+
+        [Fact]
         public void TheNetworkSettingsDialogsDhcpBoxIsChosenByAClick()
         {
             // J23: the DHCP box has AutoCheck off; the kit's box turns on the click, and the address fields go off.

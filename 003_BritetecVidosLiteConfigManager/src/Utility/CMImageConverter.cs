@@ -54,8 +54,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             // centred, and the 24-bit format drops transparency, so Clear fills with black.
             Bitmap resultImage = new Bitmap(thumbnailWidth, thumbnailHeight, PixelFormat.Format24bppRgb);
 
-            // Keep original resolution
-            resultImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            // Keep original resolution (not under Mono: its copy of an image has 0 dpi, which SetResolution refuses)
+            if (System.Type.GetType("Mono.Runtime") == null)
+                resultImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
             // Fill thumbnail
             Graphics g = Graphics.FromImage(resultImage);

@@ -337,6 +337,37 @@ namespace ConfigManager.Tests
             device.Dispose();
         }
 
+        /// <summary>
+        /// The last unlock of the tab control repaints it with all its inner controls, as user32's unlock does (Mono has
+        /// none): the scheduler's days took the values F5 read without a repaint of their own and showed the old ones.
+        /// </summary>
+        [Fact]
+        public void TheLastUnlockOfTheTabControlRepaintsItsInnerControls()
+        {
+            var tab = new FormsDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget()), null);
+            using (var form = new System.Windows.Forms.Form { Size = new System.Drawing.Size(400, 300) })
+            {
+                var page = new System.Windows.Forms.TabPage("Recording");
+                var group = new System.Windows.Forms.Panel { Dock = System.Windows.Forms.DockStyle.Fill };
+                var days = new System.Windows.Forms.Panel { Dock = System.Windows.Forms.DockStyle.Fill };
+                group.Controls.Add(days);
+                page.Controls.Add(group);
+                tab.FormsControl.TabPages.Add(page);
+                tab.FormsControl.Dock = System.Windows.Forms.DockStyle.Fill;
+                form.Controls.Add(tab.FormsControl);
+                int paints = 0;
+                days.Paint += (s, e) => paints++;
+                form.Show();
+                Action pump = () => { for (int i = 0; i < 30; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(10); } };
+                pump();
+                paints = 0;
+                tab.LockWindowUpdate();
+                tab.UnLockWindowUpdate();
+                pump();
+                Assert.True(paints > 0, "The inner control was not repainted");
+            }
+        }
+
         [Fact]
         public void TheTempFolderOfAPageFolderIsNamedAfterItsDirectoryWithEitherSeparator()
         {

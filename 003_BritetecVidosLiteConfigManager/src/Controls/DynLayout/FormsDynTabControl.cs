@@ -423,7 +423,17 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
             if ( lastUnlock ) {
 				try { LockWindowUpdate(IntPtr.Zero); }
 				catch { Logger.Log( "Info", "UnLockWindowUpdate Failed" ); }
+				// Mono has no user32 LockWindowUpdate, whose unlock repaints the window with all its children; a
+				// control that took new values without a repaint of its own (the scheduler's days) showed the old ones.
+				if ( Type.GetType("Mono.Runtime") != null )
+					InvalidateAll( m_formsControl );
 			}
+		}
+
+		private static void InvalidateAll( Control control ) {
+			control.Invalidate();
+			foreach ( Control child in control.Controls )
+				InvalidateAll( child );
 		}
 
 		public override void RemoveTabPage(String cid) {

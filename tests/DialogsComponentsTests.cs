@@ -283,6 +283,19 @@ namespace ConfigManager.Tests
             Assert.Null(failure);
         }
 
+        /// <summary>
+        /// J17: the box of a Project Assistant file that cannot be read offers Abort, Retry and Ignore (it had no button).
+        /// </summary>
+        [Fact]
+        public void TheMessageBoxOffersAbortRetryAndIgnore()
+        {
+            using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.MessageIxdalinDialog("File x.bpassist\nInvalid file format", "Import not successful", MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Warning))
+            {
+                Assert.Equal(new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore },
+                    dialog.Controls.OfType<Button>().OrderBy(b => b.Left).Select(b => b.DialogResult).ToArray());
+            }
+        }
+
         [Fact]
         public void TheHealthMonitorLocksAndUnlocksItsWindowUnderMono()
         {

@@ -130,7 +130,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                     tNo = txt;
             }
 
-            // The first entry ends up rightmost. AbortRetryIgnore and RetryCancel add no buttons.
+            // The first entry ends up rightmost.
             switch (buttons)
 			{
 				case MessageBoxButtons.OK:
@@ -148,6 +148,15 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                     buttonMap.Add(tCancel, DialogResult.Cancel);
                     buttonMap.Add(tNo, DialogResult.No);
 					buttonMap.Add(tYes, DialogResult.Yes);
+					break;
+				case MessageBoxButtons.AbortRetryIgnore:
+					buttonMap.Add(tr("Ignore"), DialogResult.Ignore);
+					buttonMap.Add(tr("Retry"), DialogResult.Retry);
+					buttonMap.Add(tr("Abort"), DialogResult.Abort);
+					break;
+				case MessageBoxButtons.RetryCancel:
+					buttonMap.Add(tCancel, DialogResult.Cancel);
+					buttonMap.Add(tr("Retry"), DialogResult.Retry);
 					break;
 			}
 			if (buttonMap.Count > 0)

@@ -346,7 +346,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     break;
             }
             
-            if (!string.IsNullOrEmpty(bCtrl?.Label))
+            // (not for a button, which shows its label as its text)
+            if (!string.IsNullOrEmpty(bCtrl?.Label) && !(bCtrl is Design.IxdalinStyle2018.Button))
             {
                 // room above the field for its caption, which the group paints there
                 idcElement.Control.Margin = new Padding(idcElement.Control.Margin.Left, IxdalinStyle.GetFontLabel().LetterHeight + WinUtil.REM_0_375, idcElement.Control.Margin.Right, idcElement.Control.Margin.Bottom);

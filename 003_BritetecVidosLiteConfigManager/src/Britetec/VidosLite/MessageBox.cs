@@ -179,11 +179,12 @@ public static DialogResult Show(string text, string _caption, MessageBoxButtons 
 }
 
 /// <summary>
-/// The callers' form of the framework's message box; this box shows no icon.
+/// The callers' form of the framework's message box, shown by the framework's box (this box drew its white text
+/// and missing button images on the white dialog background: a blank white box).
 /// </summary>
 public static DialogResult Show(string text, string _caption, MessageBoxButtons buttons, MessageBoxIcon icon)
 {
-	return Show(text, _caption, buttons, null);
+	return System.Windows.Forms.MessageBox.Show(text, _caption, buttons, icon);
 }
 
 public static DialogResult Show(string text, string _caption, MessageBoxButtons buttons, string xpath)

@@ -53,6 +53,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView
             // 
             m_panel.Name = "m_tableLayoutPanel";
             m_panel.FlowDirection = FlowDirection.TopDown;
+            m_panel.WrapContents = false; // one column: Mono wraps a top-down flow at the height it has before growing (the decimal separator stood outside the dialog)
             m_panel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             m_panel.AutoSize = true;
             m_panel.Location = new Point(0, 0);

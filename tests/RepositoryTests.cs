@@ -121,6 +121,8 @@ namespace ConfigManager.Tests
                 Assert.True(data.HasRCT);
                 Assert.True(data.TryGetSettings(out SettingsSnap old));
                 var current = await new SettingsBackup(null, device, CancellationToken.None).CreateTask(CancellationToken.None);
+                // Compare restore points (the list's newer one first) makes this restore point's snapshot the second side once.
+                ConfigDiffrence.Compare(device, current.Settings, old, "newer", "backup", out _);
                 var diffs = ConfigDiffrence.Compare(device, old, current.Settings, "backup", "current", out bool missing);
                 Assert.False(missing);
                 ConfigDiffrence unitName = Assert.Single(diffs);

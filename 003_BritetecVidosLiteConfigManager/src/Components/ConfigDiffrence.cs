@@ -136,8 +136,8 @@ namespace Britetec.VidosLite.ConfigManager.Components
                 config = new ConfigXml();
             }
 
-            // Copy of revision B taken before the loop below removes matched keys from
-            // settingsRevB.
+            // Copy of revision B from which the loop below removes the matched keys, so the
+            // snapshot itself (kept by its restore point) stays whole for the next comparison.
             ConfigDict<string, string> otherDictCopy = new ConfigDict<string, string>(settingsRevB);
             foreach (KeyValuePair<string, string> entryRevisionA in settingsRevA)
             {
@@ -171,7 +171,7 @@ namespace Britetec.VidosLite.ConfigManager.Components
 
                     // Removing the matched key leaves only the entries that revision A lacks for
                     // the second loop.
-                    settingsRevB.Remove(entryRevisionA.Key);
+                    otherDictCopy.Remove(entryRevisionA.Key);
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace Britetec.VidosLite.ConfigManager.Components
             }
             // Holds only B-only keys at this point; nothing is added to diffs for them, and they
             // do not set missingValues.
-            foreach (KeyValuePair<string, string> entryRevisionB in settingsRevB)
+            foreach (KeyValuePair<string, string> entryRevisionB in otherDictCopy)
             {
                 bool ignoreCID = false;
                 foreach (var ignoreCIDs in IgnoreAbsoluteCIDs)

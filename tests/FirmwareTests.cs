@@ -10,6 +10,7 @@ using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DBControls;
+using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.OnlineUpdate;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -217,6 +218,9 @@ namespace ConfigManager.Tests
                 cameraDevice.FirmwareUpdate.Init(new FirmwareHelper(new[] { notFirmware }), true);
                 Assert.Equal(FirmwareUpdateState.Error, cameraDevice.FirmwareUpdate.State);
                 Assert.Equal("No updates detected: Firmware files for the device platform  not found", refusal);
+                // The upload dialog's row shows the state with its reason.
+                using (var dialog = new FirmwareUploadDialog(new IDevice[] { cameraDevice }, new[] { notFirmware }))
+                    Assert.Equal("Firmware update error: No updates detected", dialog.Controls.OfType<ListView>().Single().Items[0].SubItems[3].Text);
                 foreach (var d in devices.Append(cameraDevice))
                     d.Dispose();
             }

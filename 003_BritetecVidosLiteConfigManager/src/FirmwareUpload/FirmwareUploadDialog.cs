@@ -140,7 +140,8 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             if (item == null)
                 return;
             item.SubItems[2].Text = update.Device.SWVersion;
-            item.SubItems[3].Text = update.StateMessage;
+            // An error's reason follows the state text after a blank line; the row has room for one line.
+            item.SubItems[3].Text = update.StateMessage.Replace("\r\n\r\n", ": ");
             item.SubItems[4].Text = update.State == FirmwareUpdateState.Running ? update.Progress + " %" : string.Empty;
         }
 

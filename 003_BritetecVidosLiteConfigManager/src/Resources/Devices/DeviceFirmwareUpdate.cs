@@ -433,6 +433,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			if (State < FirmwareUpdateState.Queued || State >= FirmwareUpdateState.Done)
 			{
 				Components.FirmwareUpload.Message message;
+				m_errorMessage = null;
 				try
 				{
 					helper.InitFirmwareList(Device, this, checkFirmwareCompatibility);
@@ -450,10 +451,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				{
 					State = FirmwareUpdateState.Queued;
 				}
-				// Counters are cleared after the checks, so an Error set above keeps its state but
-				// does not use up the retries of the next run.
+				// Counters are cleared after the checks, so an Error set above keeps its state and its
+				// reason but does not use up the retries of the next run.
 				m_errorCount = 0;
-				m_errorMessage = null;
 				m_errorCode = 0;
 				Progress = 0;
 				CurrentUpload = null;

@@ -88,6 +88,22 @@ namespace ConfigManager.Tests
                 Assert.Equal(new Version(7, 10, 76), update.CurrentUpload);
                 // The header's version bytes 00 00 07 10 are version 7.10.0000.
                 Assert.Contains(":07100000<", standIn.ScanXml());
+
+                // A second file to the same device in the same run is taken too (the upload borrowed the device's own HTTP
+                // client and disposed it at its end, so the next one stopped with "Secure connection required").
+                string second = Path.Combine(Path.GetTempPath(), "fw_7_20_0001.fw");
+                new byte[] { 0x00, 0x00, 0x07, 0x20 }.CopyTo(content, 12);
+                File.WriteAllBytes(second, content);
+                done = new TaskCompletionSource<FirmwareUpdateState>();
+                // Once done, the update reconnects the device after 3 s; the user starts the next one when it is back.
+                for (int i = 0; i < 150 && (i < 40 || device.Status != DeviceStatus.Authenticated); i++)
+                    await Task.Delay(100);
+                update.ResetFinishedStates();
+                update.Init(new FirmwareHelper(new[] { second }), false);
+                update.StartUpdate();
+                Assert.True(await Task.WhenAny(done.Task, Task.Delay(30000)) == done.Task, update.StateMessage);
+                Assert.Contains(":07200000<", standIn.ScanXml());
+                File.Delete(second);
                 device.Dispose();
             }
             File.Delete(file);

@@ -486,7 +486,11 @@ namespace DeviceStandIn
                 if (text.IndexOf("100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
                     stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
                 var body = new byte[m.Success ? int.Parse(m.Groups[1].Value) : 0];
-                for (int got = 0, n; got < body.Length && (n = stream.Read(body, got, body.Length - got)) > 0; got += n) { }
+                int got = 0;
+                for (int n; got < body.Length && (n = stream.Read(body, got, body.Length - got)) > 0; got += n) { }
+                // A client that went away before its body was complete (an aborted upload) gets nothing done.
+                if (got < body.Length)
+                    return;
                 var r = Http(head.Concat(body).ToArray());
                 byte[] answer = Encoding.ASCII.GetBytes($"HTTP/1.1 {r.status} {(HttpStatusCode)r.status}\r\nContent-Type: {r.type}\r\n"
                     + $"Content-Length: {r.body.Length}\r\nConnection: close\r\n\r\n");

@@ -94,6 +94,8 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             m_checkCompatibility.Enabled = false;
             m_buttonAbort.Enabled = true;
             var updates = m_devices.Select(d => d.FirmwareUpdate).Where(u => u != null).ToList();
+            // An update that ended in an earlier run keeps that run's files until it is reset.
+            updates.ForEach(u => u.ResetFinishedStates());
             FirmwareUpdateQueue.GetInstance(false).Add(updates, new FirmwareHelper(m_files), m_checkCompatibility.Checked);
             updates.ForEach(ShowState);
         }

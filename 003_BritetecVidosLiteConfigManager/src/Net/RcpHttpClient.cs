@@ -305,7 +305,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
         public void CancelPendingRequests()
         {
-            m_rcpClient.disconnect();
+            m_rcpClient?.disconnect();
             lock (m_active)
             {
                 foreach (var data in m_active)

@@ -42,7 +42,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
       // The task is kept in a field so Dispose can detach the state handler and dispose it;
       // starting a second upload replaces it without disposing the earlier one.
-      m_task = new HttpNetworkDataTransferTask(options, m_device, "File upload " + m_device.URL.ID + " file: " + OEF.FullPath);
+      m_task = new HttpNetworkDataTransferTask(options, m_device, "File upload " + m_device.URL.ID + " file: " + OEF.FullPath, options.UseNetClient);
       m_task.onStateChanged += this.OnTaskStateChanged;
       m_task.operationFinished += this.OnOperationFinished;
       m_task.Start();

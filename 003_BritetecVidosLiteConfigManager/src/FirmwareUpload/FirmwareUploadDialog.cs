@@ -94,6 +94,8 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             m_checkCompatibility.Enabled = false;
             m_buttonAbort.Enabled = true;
             var updates = m_devices.Select(d => d.FirmwareUpdate).Where(u => u != null).ToList();
+            // An update that ended in an earlier run keeps that run's files until it is reset.
+            updates.ForEach(u => u.ResetFinishedStates());
             FirmwareUpdateQueue.GetInstance(false).Add(updates, new FirmwareHelper(m_files), m_checkCompatibility.Checked);
             updates.ForEach(ShowState);
         }
@@ -140,7 +142,8 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             if (item == null)
                 return;
             item.SubItems[2].Text = update.Device.SWVersion;
-            item.SubItems[3].Text = update.StateMessage;
+            // An error's reason follows the state text after a blank line; the row has room for one line.
+            item.SubItems[3].Text = update.StateMessage.Replace("\r\n\r\n", ": ");
             item.SubItems[4].Text = update.State == FirmwareUpdateState.Running ? update.Progress + " %" : string.Empty;
         }
 

@@ -69,6 +69,48 @@ namespace ConfigManager.Tests
             }
         }
         [Fact]
+        public void Logging_WithTheRcppCategoryTheRcpPlusLogOfADeviceIsWritten()
+        {
+            // The dialog gives the RCP+ library the RCP+ log folder, in which it logs each device's commands under the name
+            // that Watch / Open RCP+ log open; the folder stayed empty.
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            Britetec.VidosLite.ConfigManager.Utility.CMSecurity.EncryptConnection = Britetec.VidosLite.ConfigManager.Utility.CMSecurity.EncryptionEn.Optional;
+            LoggingCategory before = CmLog.Active;
+            LogViewer viewer = LogViewer.Instance;
+            CheckedListBox list = viewer.Controls.OfType<CheckedListBox>().Single();
+            Button ok = viewer.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "OK");
+            string file = null;
+            using (var standIn = DeviceStandIn.Device.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                try
+                {
+                    list.SetItemChecked(list.Items.IndexOf(LoggingCategory.Rcpp), true);
+                    Click(ok);
+                    var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "",
+                        new Britetec.VidosLite.ConfigManager.RcppTools.Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                    file = (Config.GetLogRcppPath(Config.App.ConfigManager) + "\\" + device.URL.GetIdAsFileName() + ".log").Replace('\\', '/');
+                    // Connected off this thread: the dialog gave it a WinForms context that no one pumps here.
+                    Assert.True(System.Threading.Tasks.Task.Run(() => device.Connect()).Wait(20000));
+                    device.Dispose();
+                    string log = File.ReadAllText(file);
+                    Assert.Contains(" send 00241430.00000000.", log);
+                    Assert.Contains(" recv 00241430.01000000.", log);
+                }
+                finally
+                {
+                    list.SetItemChecked(list.Items.IndexOf(LoggingCategory.Rcpp), false);
+                    Click(ok);
+                    CmLog.Active = before;
+                    // A log left in the user's folder would make the next start warn about it (LogCheck).
+                    if (file != null)
+                        File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
         public void RestoreDatabaseXml_PutsTheChosenFileInPlaceOfTheDatabaseAndOpensIt()
         {
             typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
@@ -87,6 +129,31 @@ namespace ConfigManager.Tests
                 Assert.Equal(Config.SCPath, root.ID);
                 Assert.True(root.IsDBOpen);
                 Assert.Equal("Restored cam", root.SCDeviceCollection["dev1"].Name);
+            }
+            finally
+            {
+                SystemConfigCollection.ReplaceRootServerAndConnect(null, false);
+            }
+        }
+
+        [Fact]
+        public void SystemConfigConsole_ReadsAndWritesTheRootDatabase()
+        {
+            typeof(CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new CommandLineOptions());
+            var root = new SystemConfig(Path.Combine(m_conf, "vdb.xml"));
+            SystemConfigCollection.ReplaceRootServerAndConnect(root, true);
+            root.SetValue("/system/devices/device[@id='dev1']", "<device id='dev1'><url>rcpp://127.0.0.1</url><name>Console cam</name><group></group></device>");
+            try
+            {
+                // As Expert edit › Open System Config Console… opens it.
+                using (var console = new Britetec.VidosLite.ConfigManager.Dialogs.SystemConsole { ConfigFile = Config.ConfigFile.System, SystemConfig = SystemConfigCollection.RootSystemConfig })
+                {
+                    MethodInfo send = typeof(Britetec.VidosLite.ConfigManager.Dialogs.SystemConsole).GetMethod("SendCmd", BindingFlags.Instance | BindingFlags.NonPublic);
+                    send.Invoke(console, new object[] { "xpath:/system/devices/device/name" });
+                    send.Invoke(console, new object[] { "xpath:/system/devices/device/name Renamed cam" });
+                    Assert.Contains("received: Console cam", console.Controls.Find("m_richTextBoxOutput", true).Single().Text);
+                    Assert.Equal("Renamed cam", root.SCDeviceCollection["dev1"].Name);
+                }
             }
             finally
             {
@@ -229,6 +296,48 @@ namespace ConfigManager.Tests
                 {
                     Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TopMenu.TopMenuControl = null;
                 }
+            }
+        }
+
+        [Fact]
+        public void VerticalNavigationBar_WithEveryItemShownAt1600x1000_EachItemLiesWithinTheBar()
+        {
+            using (Form form = new Form { Size = new System.Drawing.Size(1600, 1000) })
+            {
+                MainNavigation navigation = new MainNavigation(Orientation.Vertical);
+                form.Controls.Add(navigation.FormsControl);
+                form.Show();
+                // As with --device in Expert mode: every toolbar item shows.
+                navigation.ShowItems();
+                Application.DoEvents();
+                // The upper items in their panel, the bottom menus in theirs below it: none covers another or runs past the bar.
+                foreach (Control item in navigation.FormsControl.Controls.Cast<Control>().SelectMany(panel => panel.Controls.Cast<Control>()).Where(i => i.Visible))
+                    Assert.True(item.Bottom <= item.Parent.ClientSize.Height && item.Right <= item.Parent.ClientSize.Width, item.Text + " at " + item.Bounds + " of " + item.Parent.ClientSize);
+            }
+        }
+
+        [Fact]
+        public void Output_ShowsTheProgramsLogLines()
+        {
+            Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.ShowOutputDialog();
+            try
+            {
+                string marker = Guid.NewGuid().ToString("N");
+                CmLog.Log(marker);
+                var dialog = Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog>().Single();
+                RichTextBox output = (RichTextBox)typeof(Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog).GetField("m_richTextBoxOutput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                // The dialog collects the lines and shows them about once a second.
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (DateTime.Now < end && !output.Text.Contains(marker))
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Contains("Info: " + marker, output.Text);
+            }
+            finally
+            {
+                Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.CloseOutputDialog();
             }
         }
 

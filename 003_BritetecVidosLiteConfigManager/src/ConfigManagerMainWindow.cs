@@ -96,6 +96,7 @@ namespace Britetec.VidosLite.ConfigManager
             // The views and libraries created below reach the window through GlobalState already.
             GlobalState.Instance.MainWindow = this;
             ProgressManager.SendProgressEvent(ProgressManagerEventType.StartApp, tr("Loading settings"));
+            SystemDataFileClient.OnPasswordRequest = RequestPassword;
             if (!Config.OpenConfigFile(Config.ConfigFile.AppConfig))
             {
                 KilledInConstructor = true;
@@ -106,7 +107,6 @@ namespace Britetec.VidosLite.ConfigManager
             Config.SetInt32Value(Config.ConfigFile.AppConfig, LastPIDPath, Process.GetCurrentProcess().Id);
             // Written at once (Config writes a second later otherwise), so a crash during the start is seen.
             Config.Flush(Config.ConfigFile.AppConfig, true);
-            SystemDataFileClient.OnPasswordRequest = RequestPassword;
 
             ColorScheme.Init(ColorSchemeEn.CM);
             CommonDefs.Init();
@@ -116,6 +116,9 @@ namespace Britetec.VidosLite.ConfigManager
             LogWriterHttp = new MultiLogWriter(Config.GetLogHttpPath());
             LogWriterOnvif = new MultiLogWriter(Config.GetLogOnvifPath());
             LogWriterDiscovery = new MultiLogWriter(Config.GetLogDiscoveryPath());
+            // The RCP+ log is written by the RCP+ library into the folder it is given (LogCheck takes it away).
+            if (CmLog.Active.HasFlag(LoggingCategory.Rcpp))
+                Britetec.RcpPlus.RcpSystem.setLoggingDirectory(Config.GetLogRcppPath(Config.App.ConfigManager));
 
             Text = "Configuration Manager";
             Size = new Size(1280, 800);
@@ -265,7 +268,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.devices] = () => m_mainViewResource.SetActiveView(CM_Resource.SystemDevices),
                 [Items.preferences] = () => m_mainViewResource.SetActiveView(CM_Resource.Preferences),
 
-                [Items.cbsLogout] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
+                [Items.cbsLogout] = LogoutCBS,
                 [Items.exportVDB] = ExportVdb,
                 [Items.close] = Close,
 
@@ -279,6 +282,7 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.import] = () => ExportImportGridView(true),
                 [Items.ExpandTree] = () => m_mainViewResource.SystemDeviceResourceView.Collapsed = false,
                 [Items.setSessionAuth] = () => m_mainViewResource.GetFormsIResourceView()?.Tree?.SetSessionAuthentication(),
+                [Items.fwUpload] = ShowFirmwareUploads,
 
                 [Items.logging] = ShowLogViewer,
                 [Items.ToolsLogging] = ShowLogViewer,
@@ -323,9 +327,9 @@ namespace Britetec.VidosLite.ConfigManager
                 [Items.EditViewCurrentDatabaseXml] = () => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig),
                 [Items.EditViewAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3, true, false).Show(this),
                 [Items.EditWatchAppLogFile] = () => new TextViewer(Config.GetLogPath(Config.App.ConfigManager) + "\\ConfigManager.log", 3 | (uint)CmMessageBoxButtons.Update, true, false).Show(this),
-                [Items.EditEditConfigFile] = () => new TextViewer(Config.GetConfigFileFullName(Config.ConfigFile.AppConfig), 3, true, true).Show(this),
+                [Items.EditEditConfigFile] = EditConfigFile,
                 [Items.EditOpenAppConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig }.Show(this),
-                [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System }.Show(this),
+                [Items.EditOpenSystemConfigConsole] = () => new SystemConsole { ConfigFile = Config.ConfigFile.System, SystemConfig = SystemConfigCollection.RootSystemConfig }.Show(this),
                 [Items.EditRestoreDatabaseXml] = () => OpenFile(RestoreDatabaseXml),
                 [Items.EditOpenDatabaseXml] = () => OpenFile(file => SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfig.SystemConfig(file), true)),
                 [Items.EditOpenDefaultDatabaseXML] = () => SystemConfigCollection.ReplaceRootServerAndConnect(true),
@@ -380,6 +384,16 @@ namespace Britetec.VidosLite.ConfigManager
         private void StoreSystemImage()
         {
             DownloadToRepoDialog.Show(m_mainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices).Tree.RetrieveDevicesFromStructure());
+        }
+
+        /// <summary>
+        /// AppConfig as Config reads it (the file is encrypted); OK writes the edited text back through Config.
+        /// </summary>
+        private void EditConfigFile()
+        {
+            var viewer = new TextViewer(Config.GetValue(Config.ConfigFile.AppConfig, "/config", ""), 3, false, false);
+            viewer.FormClosed += (s, e) => { if (viewer.DialogResult == DialogResult.OK) Config.SetValue(Config.ConfigFile.AppConfig, "/config", viewer.Value); };
+            viewer.Show(this);
         }
 
         /// <summary>
@@ -592,6 +606,26 @@ namespace Britetec.VidosLite.ConfigManager
         {
             SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigCBS(), true);
             m_mainViewResource.SetActiveView(CM_Resource.SystemDevices);
+        }
+
+        /// <summary>
+        /// Makes the local database the root again and shows My Devices with it: the selection stays empty, so
+        /// the settings pane is laid out anew (it still told of the portal's connection).
+        /// </summary>
+        private void LogoutCBS()
+        {
+            SystemConfigCollection.ReplaceRootServerAndConnect(true);
+            m_mainViewResource.SetActiveView(CM_Resource.SystemDevices, true);
+            SelectedView?.IConfigView?.InitDynLayout();
+        }
+
+        /// <summary>
+        /// The toolbar's "Firmware Upload Status" (shown while uploads run): the upload dialog of the queued and running uploads.
+        /// </summary>
+        private void ShowFirmwareUploads()
+        {
+            var updates = Components.FirmwareUpload.FirmwareUpdateQueue.GetInstance(false).GetUpdates().ToList();
+            new FirmwareUpload.FirmwareUploadDialog(updates.Select(u => u.Device), updates.SelectMany(u => u.FirmwareFiles.Values).Select(f => f.FullPath).Distinct().ToArray()).Show(this);
         }
     }
 }

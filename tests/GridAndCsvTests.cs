@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -178,13 +179,17 @@ namespace ConfigManager.Tests
                         GridView grid = GridView.Create(view);
                         var node = new DBTreeListViewNode(device);
                         view.Tree.AddNode(null, node);
-                        int loaded = 0;
+                        // The tree has its window, as in the main window, so the rows' loads call back on this thread.
+                        IntPtr handle = view.Tree.Handle;
+                        var rows = new List<Line>();
                         var tree = (GridViewTree)typeof(GridView).GetField("m_treeView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
-                        tree.lineLoaded += l => loaded++;
+                        tree.lineLoaded += l => rows.Add(l);
                         var targets = new IoTarget(device);
                         ConfigXml config = grid.GetConfigXmlSuperSet(targets);
                         grid.SetExternalConfig(targets, config, config.ConfigXmlPages.Single(p => p.Name == "General"), null, null);
-                        Pump(20000, () => loaded == 1);
+                        Pump(20000, () => rows.Count == 1);
+                        // Only the grid's row reports its load, not the row of the page tab's Create that SetExternalConfig's Create replaced.
+                        Assert.Equal(new[] { tree.Lines.Single() }, rows);
                         int column = view.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().ToList().FindIndex(c => c.Text == "Device name");
                         Assert.Equal("FakeCam", node.Cells[column].Text);
 
@@ -197,9 +202,9 @@ namespace ConfigManager.Tests
                         editor.Text = "Gate";
                         keyDown.Invoke(editor, new object[] { new KeyEventArgs(Keys.Enter) });
                         grid.Save();
-                        Pump(20000, () => loaded == 2);
+                        Pump(20000, () => rows.Count == 2);
                         tree.Reload();
-                        Pump(20000, () => loaded == 3);
+                        Pump(20000, () => rows.Count == 3);
                         Assert.Equal("Gate", node.Cells[column].Text);
                         grid.Release(() => { });
                     });

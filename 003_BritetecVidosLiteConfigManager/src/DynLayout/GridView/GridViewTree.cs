@@ -221,6 +221,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
         {
             line.Page.LoadValues(p => OnTree(() =>
             {
+                // A row that Create or RemoveContent dropped meanwhile leaves the cells to its successor.
+                if (!Lines.Contains(line))
+                {
+                    return;
+                }
                 for (int i = 0; i < line.Columns.Length; i++)
                 {
                     var cell = line.Node.GetCellInfo(m_fixedColumns + i);

@@ -91,9 +91,14 @@ namespace ConfigManager.Tests
             ConfigXmlPage xmlPage = configXml.ConfigXmlPages.Single(p => p.AbsoluteCID == pageCid);
             var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
             var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), xmlPage, configXml.ConfigXmlPageGroups, new Size(1200, 900));
-            page.CreatePage();
-            // A page starts frozen and loads nothing until it is activated (LogicDynTabPage.Activate).
-            page.Freeze(false);
+            // As in the program, the page is built on the thread that the device manager posts to (the main window's
+            // there): what its controls post meanwhile (a group's UpdateStatus makes its handle) runs after it, not beside it.
+            page.Sync.Invoke(new Action(() =>
+            {
+                page.CreatePage();
+                // A page starts frozen and loads nothing until it is activated (LogicDynTabPage.Activate).
+                page.Freeze(false);
+            }), null);
             Load(page);
             return page;
         }

@@ -137,6 +137,8 @@ namespace ConfigManager.Tests
                         var view = new DeviceTreeView();
                         GridView grid = GridView.Create(view);
                         view.Tree.AddNode(null, new DBTreeListViewNode(device));
+                        // The tree has its window, as in the main window, so the rows' loads call back on this thread.
+                        IntPtr handle = view.Tree.Handle;
                         bool loaded = false;
                         var tree = (GridViewTree)typeof(GridView).GetField("m_treeView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
                         tree.lineLoaded += l => loaded = true;

@@ -335,6 +335,7 @@ namespace ConfigManager.Tests
                         timer.Stop();
                         var july = holidays.WeekTimeEditor.GetDayTimeUnits().Single(d => d.HolidaysPeriod.StartDate == new DateTime(year, 7, 4));
                         Assert.Equal(TimeSpan.FromDays(2), july.HolidaysPeriod.Duration);
+                        Assert.Equal($"04.07-05.07.{year}", july.DayTimeEdit.DayTimeLabel.Text); // its last day, not the day after
                     });
                 }
                 finally

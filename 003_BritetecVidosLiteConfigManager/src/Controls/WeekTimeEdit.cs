@@ -681,7 +681,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         int periodDays = Convert.ToInt32(period.Duration.TotalDays);
         if (periodDays >= 1)
         {
-          string periodLabelText = Utility.DateTimeTools.ToStringDMY(period.StartDate, period.StartDate.Add(period.Duration), true);
+          string periodLabelText = Utility.DateTimeTools.ToStringDMY(period.StartDate, period.StartDate.Add(period.Duration).AddSeconds(-1), true); // the last day, not the day after
           // The row key comes from the period's hash. An existing row with the same key is reused,
           // and its label is merged through SetLabel.
           int uniquePeriodId = period.GetHashCode();

@@ -246,7 +246,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (m_weekTimeEdit.DaysCount >= 25) break;
 
                     var p = period.Value.Combine();
-                    var descrp = DateTimeTools.ToStringDMY(p.StartDate, p.StartDate + p.Duration);
+                    var descrp = DateTimeTools.ToStringDMY(p.StartDate, p.StartDate + p.Duration - TimeSpan.FromSeconds(1)); // names the last day, as a calendar pick does
 
                     var day = m_weekTimeEdit.AddDay(p.GetHashCode(), descrp, p);
                     if (day != null)

@@ -551,6 +551,8 @@ namespace Britetec.VidosLite.ConfigManager
                 m_split.Panel2.Controls.Remove(gridView);
                 gridView.Dispose();
                 m_mainViewConfig.Visible = true;
+                // The grid may have written the devices (its save or import): the page shows what they hold now.
+                ReloadPage();
             });
         }
 

@@ -374,6 +374,32 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J40TheVcaPageIsOfferedToACameraAndNotToADecoder()
+        {
+            // device.txt alone is a decoder (no video input); its VCA page built VcaProfile on no camera (crash handler).
+            foreach (var (data, offered) in new[] { (Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt"), false), (Camera, true) })
+            {
+                using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+                {
+                    var device = await Connect(standIn);
+                    try
+                    {
+                        // The pages the tab control makes tabs of (LogicDynTabControl.CreateTabPages).
+                        var preLoader = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PreLoader();
+                        var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
+                        preLoader.LoadMissingValues(resourceView.Targets, resourceView, ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey()).ConfigXmlPages, () => { }, Sync);
+                        Assert.Contains("/general", preLoader.VisiblePages.Keys);
+                        Assert.Equal(offered, preLoader.VisiblePages.ContainsKey("/Main_Operation"));
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public async Task J41TheImageAndEncodingPageIsPlaced()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))

@@ -89,7 +89,8 @@ namespace ConfigManager.Tests
         {
             ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
             ConfigXmlPage xmlPage = configXml.ConfigXmlPages.Single(p => p.AbsoluteCID == pageCid);
-            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+            // The device as the tree selects it (Devices mode: the VCA page's live video finds its device only so).
+            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
             var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), xmlPage, configXml.ConfigXmlPageGroups, new Size(1200, 900));
             // As in the program, the page is built on the thread that the device manager posts to (the main window's
             // there): what its controls post meanwhile (a group's UpdateStatus makes its handle) runs after it, not beside it.
@@ -395,6 +396,37 @@ namespace ConfigManager.Tests
                     {
                         device.Dispose();
                     }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J40F5ReadsTheVcaModeChangedOnTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                // The VCA mode of line 1 (0A65) as another client sets it, through the stand-in's rcp.xml.
+                void SetMode(int mode) => new System.Net.WebClient().DownloadString($"http://127.0.0.1:{standIn.HttpPort}/rcp.xml?command=0x0a65&type=T_OCTET&direction=WRITE&num=1&payload={mode}");
+                SetMode(3);
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/Main_Operation");
+                        IDynControl mode = page.GetControlByCID("/Main_Operation/vca/ViprocMode");
+                        Pump(10000, () => mode.ValueString == "3");
+                        Assert.Equal("3", mode.ValueString);
+                        SetMode(5);
+                        // F5 (ConfigViewBase.ReloadValues): the selected page loads its values again.
+                        Load(page);
+                        Pump(10000, () => mode.ValueString == "5");
+                        Assert.Equal("5", mode.ValueString);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
                 }
             }
         }

@@ -815,7 +815,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                         else
                         {
-                            // input is the same as the output or never was initialized
+                            // the device's mode is taken (a reload reads a mode changed elsewhere)
+                            container.ViprocMode = (byte)val;
                             m_reloaded = 0;
                         }
 

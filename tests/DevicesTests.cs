@@ -71,13 +71,16 @@ namespace ConfigManager.Tests
                 var mainView = new Britetec.VidosLite.ConfigManager.Controls.MainViewResource();
                 System.Threading.SynchronizationContext.SetSynchronizationContext(context);
                 var done = new TaskCompletionSource<IEnumerable<IDevice>>();
-                NetworkScanRcpPlusDevices.NetworkScanDoneEvent handler = d => done.TrySetResult(d);
+                bool onWindowSide = false;
+                NetworkScanRcpPlusDevices.NetworkScanDoneEvent handler = d => { onWindowSide = !DeviceManager.SynchronizingObject.InvokeRequired; done.TrySetResult(d); };
                 NetworkScanRcpPlusDevices.networkScanDone += handler;
                 try
                 {
                     NetworkScanRcpPlusDevices.Scan();
                     Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(30000)));
                     var devices = await done.Task;
+                    // Its handlers fill the trees of the windows (Device Allocator): it comes where the DeviceManager's events come.
+                    Assert.True(onWindowSide);
                     IDevice device = devices.Single(d => d.URL.ID == "127.0.0.1:" + standIn.RcpPort);
                     Assert.IsType<RcppDevice>(device);
                         Assert.Equal("F0001300", device.HWVersion);

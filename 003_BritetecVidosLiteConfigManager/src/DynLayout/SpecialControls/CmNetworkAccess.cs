@@ -893,7 +893,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             else
             {
-                // The continuation runs on a worker thread, yet it starts a WinForms Timer.
+                // The continuation runs on a worker thread; the WinForms Timer is started by the scan's done handler, on the window's.
                 Task.Delay(5000).ContinueWith(x =>
                 {
                     NetworkScanRcpPlusDevices.NetworkScanDoneEvent networkScanHandler = null;

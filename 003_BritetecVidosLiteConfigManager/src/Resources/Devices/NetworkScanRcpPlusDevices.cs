@@ -141,7 +141,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 DateTimeOfLastScan = DateTime.Now;
                 m_running = false;
             }
-            networkScanDone?.Invoke(DeviceManager.Devices.ToList());
+            // Its handlers fill trees and start timers: raised on the window's side, as the DeviceManager's events are.
+            var devices = DeviceManager.Devices.ToList();
+            Action done = () => networkScanDone?.Invoke(devices);
+            if (DeviceManager.SynchronizingObject.InvokeRequired)
+                DeviceManager.SynchronizingObject.BeginInvoke(done, null);
+            else
+                done();
         }
 
         /// <summary>One broadcast per local IPv4 address, one unicast per address of the extended range and list.</summary>

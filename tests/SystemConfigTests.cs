@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
 using Britetec.SystemData;
 using Britetec.VidosLite;
@@ -167,6 +168,51 @@ namespace ConfigManager.Tests
             // Cam 2 is in the database: it is kept, not queued for creation a second time.
             Assert.Equal(0, (int)typeof(SCEditor).GetField("m_remainingDevice", flags).GetValue(editor));
             Assert.Equal(2, sc.SCDeviceCollection.Count);
+        }
+
+        [Fact]
+        public void AScanDeviceDroppedOnAGroupOfTheDeviceAllocatorIsAddedAfterAGroupWasDeleted()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            }
+            Open();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            // The My Devices view only names its resource to the allocator's tree; building it takes the main window.
+            var systemView = (Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView));
+            var scanView = new Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceResourceView();
+            // The editor starts a scan, whose end fills its scan tree anew; the tree here is filled by the test.
+            Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Suspend();
+            var editor = new SCEditor(systemView, scanView);
+            try
+            {
+                editor.Show();
+                // New Group "Target" and "Temp", then Delete, Yes on "Temp": the tree removes its row.
+                var tree = (SCTreeView)typeof(SCEditor).GetField("m_treeViewSys", flags).GetValue(editor);
+                var target = (SCTreeNode)tree.AddNode(null, new SCTreeNode("Target", (uint)SCTreeNodeType.Group), true);
+                tree.RemoveNode(tree.AddNode(null, new SCTreeNode("Temp", (uint)SCTreeNodeType.Group), true));
+
+                // A device of the scan's tree, selected and dropped on "Target".
+                var scan = (Britetec.VidosLite.ConfigManager.Resources.Devices.NSTreeListView)typeof(SCEditor).GetField("m_treeViewNS", flags).GetValue(editor);
+                var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "Gate", new Britetec.VidosLite.ConfigManager.RcppTools.Url("127.0.0.1:1"));
+                scan.AddNode(null, new Britetec.VidosLite.ConfigManager.DBControls.DBTreeListViewNode(device), true).Selected = true;
+                typeof(SCEditor).GetMethod("DoDragDropWork", flags).Invoke(editor, new object[] { SCEditor.TreeEn.NetworkScan, SCEditor.TreeEn.System, target, null });
+
+                Assert.Same(device, Assert.Single(target.Nodes.Cast<SCTreeNode>()).Device);
+            }
+            finally
+            {
+                // Closing takes the editor off the scan's event.
+                editor.Close();
+                editor.Dispose();
+                scanView.Shutdown();
+                Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Resume();
+            }
         }
 
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)

@@ -1418,7 +1418,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     // A device removed earlier in this session and dropped back on the same
                     // database is restored without a permission check. This is needed because its
                     // old entry still exists until save.
-                    SCTreeNode nodeRemove = m_removedDevicesTmp.FirstOrDefault(n => SCTreeView.GetSystemConfig(n, false) == systemConfigDest && device.URL.ID == (n.DBSourceObject as Britetec.VidosLite.ConfigManager.Resources.Devices.IDevice).URL.ID);
+                    SCTreeNode nodeRemove = m_removedDevicesTmp.FirstOrDefault(n => SCTreeView.GetSystemConfig(n, false) == systemConfigDest && device.URL.ID == n.URL.ID);
                     if (nodeRemove != null)
                     {
                         m_removedDevicesTmp.Remove(nodeRemove);

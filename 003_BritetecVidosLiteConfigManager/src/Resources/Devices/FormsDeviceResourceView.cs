@@ -369,6 +369,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     SendTargetChanged();
                 }
             };
+            // The tree is updated on its own UI thread, because scan results can arrive on other
+            // threads.
             this.m_treeListView.BeginInvoke(task);
         }
 

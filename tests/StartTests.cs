@@ -204,6 +204,49 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 41.2: after a message box (the storage page's questions) the window has the keyboard focus again, so F5
+        /// reaches it; under Xvfb, as on a machine without a window manager, no window had it and F5 reloaded nothing.
+        /// </summary>
+        [Fact]
+        public void Main_GivesTheFocusBackToTheWindowWhenAMessageBoxCloses()
+        {
+            ConfigManagerMainWindow shown = null;
+            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            try
+            {
+                DateTime end = DateTime.Now.AddSeconds(60);
+                while (DateTime.Now < end && ui.IsAlive && shown == null)
+                {
+                    ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
+                    if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                        shown = window;
+                    Thread.Sleep(200);
+                }
+                Assert.NotNull(shown);
+                bool[] focus = (bool[])shown.Invoke(new Func<bool[]>(() =>
+                {
+                    shown.Focus();
+                    bool before = shown.ContainsFocus;
+                    var no = new System.Windows.Forms.Timer { Interval = 500 };
+                    no.Tick += (o, e) => Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.MessageIxdalinDialog>().ToList().ForEach(f => f.DialogResult = DialogResult.No);
+                    no.Start();
+                    Britetec.VidosLite.ConfigManager.Dialogs.TopMostMessageBox.Show("Do you really want to proceed?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    no.Stop();
+                    return new[] { before, shown.ContainsFocus };
+                }));
+                Assert.Equal(new[] { true, true }, focus);
+            }
+            finally
+            {
+                shown?.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
+            }
+        }
+
         [Fact]
         public void CommandLine_SlashOptionsAndRepeatedDevices()
         {

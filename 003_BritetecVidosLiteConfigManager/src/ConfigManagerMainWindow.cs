@@ -90,6 +90,7 @@ namespace Britetec.VidosLite.ConfigManager
         private MainViewConfig m_mainViewConfig;
         private GridView m_gridView;
         private readonly HashSet<IResourceView> m_shownViews = new HashSet<IResourceView>();
+        private bool m_focusBeforeModal;
 
         public ConfigManagerMainWindow(string[] args)
         {
@@ -178,6 +179,20 @@ namespace Britetec.VidosLite.ConfigManager
             string errors = ConfigXmlCollection.Errors.ToString() + ConfigXmlLibLoader.Errors.ToString();
             if (errors.Length > 0)
                 new TextViewer(errors, 3, false, false) { Text = tr("Errors at start") }.Show(this);
+        }
+
+        /// <summary>
+        /// A modal dialog disables the window while it is open. Under Mono without a window manager no window gets the
+        /// keyboard focus back when it closes (its activation request goes to the window manager), so keys such as F5
+        /// went nowhere until a control was clicked; the window's control that had the focus takes it again.
+        /// </summary>
+        protected override void OnEnabledChanged(EventArgs e)
+        {
+            base.OnEnabledChanged(e);
+            if (!Enabled)
+                m_focusBeforeModal = ContainsFocus;
+            else if (m_focusBeforeModal && Type.GetType("Mono.Runtime") != null)
+                (ActiveControl ?? this).Focus();
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

@@ -75,7 +75,7 @@ namespace ConfigManager.Tests
 #if DEVICES_IN_BUILD
         /// <summary>
         /// What the camera API asks of a device of My Devices (credentials in its URL, not connected
-        /// by a page): the snapshot in the size the host picks, and the RCP+ read of the unit name.
+        /// by a page): the snapshot in the size the host picks, the device photo, and the RCP+ read of the unit name.
         /// </summary>
         [Fact]
         public async Task UnconnectedDeviceWithUrlCredentialsAnswersSnapshotInTheAskedSizeAndTheRcpPassThrough()
@@ -96,6 +96,11 @@ namespace ConfigManager.Tests
                 using (var image = System.Drawing.Image.FromStream(new MemoryStream(await device.GetSnapshot(1, "S", CancellationToken.None))))
                 {
                     Assert.Equal(176, image.Width);
+                }
+                // The device photo (/image, Device Info): the picture the device names, the stand-in's 320 pixel placeholder.
+                using (var photo = await device.GetDeviceImage(CancellationToken.None))
+                {
+                    Assert.Equal(320, photo.Width);
                 }
                 // The unit name (0x0024, unicode string) as the stand-in holds it.
                 Assert.Equal("FakeCam", Encoding.BigEndianUnicode.GetString(await device.DoRcppRequest(0x00241430, 0, null)).TrimEnd('\0'));

@@ -7,7 +7,8 @@
 // writes store the payload so a later read returns it, and a command without a value gets status 0x40. A written alarm
 // task script (09F30C31) is answered by its compile result, pushed as a message of 09F30C30.
 // Scan (UDP, 1757 on every address, shared, and --scan-port as well): any datagram gets the device's scan XML back. HTTP: GET/POST /upload.htm (firmware upload; every file part of it or of a POST / is kept: GET /<file name>; the file's
-// header sets the reported software version), /maintenance_log.txt, /snap.jpg (JpegSize S/M/L/XL: 176/352/704/1408 wide, else 320), /rcp.xml?command=..&type=..&direction=..&num=..,
+// header sets the reported software version), /maintenance_log.txt, /snap.jpg (JpegSize S/M/L/XL: 176/352/704/1408 wide, else 320), the device photo
+// (/js/photos.json naming /photo.jpg, and /photos/photo_default.jpg: a blank placeholder as the snapshot), /rcp.xml?command=..&type=..&direction=..&num=..,
 // /rtc_image_xml (the settings image: every stored value as hex; POST /xml stores such an image's values again)
 // Both TCP ports take either: a connection whose first byte is 0 speaks RCP+, any other HTTP; HTTP requests also
 // come through RCP+ (opcode 0xFFFF0020, as the program's RcpHttpClient sends them).
@@ -542,6 +543,13 @@ namespace DeviceStandIn
                 case "/maintenance_log.txt":
                     lock (m_log)
                         return (200, "text/plain", Encoding.UTF8.GetBytes(string.Join("\r\n", m_log) + "\r\n"));
+                case "/js/photos.json":
+                    // The device photos (RcppDevice.GetDeviceImage from firmware 1904 on, read by PhotosMap): the
+                    // stand-in reports no product id (0), whose photo is photo.jpg.
+                    return (200, "application/json", Encoding.UTF8.GetBytes("{\"devicephotos\":[{\"comment\":\"stand-in\",\"productid\":0,\"photo\":\"photo.jpg\"}]}"));
+                case "/photo.jpg":
+                case "/photos/photo_default.jpg":
+                    // The device photo (Device Info, the web-app host's /image): a blank placeholder, made as the snapshot.
                 case "/snap.jpg":
                 case "/snap_any.jpg":
                     // JpegSize S, M, L and XL are 176, 352, 704 and 1408 pixels wide (4:3); none is 320.

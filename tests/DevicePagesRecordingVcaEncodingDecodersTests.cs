@@ -404,6 +404,44 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J41TheReloadedEncodingPageLoadsOneMaskSnapshotAtATime()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        // Each load (F5) activates the privacy mask page again, which starts its snapshot chain (the next
+                        // picture is asked for when one comes in); chains left running beside it filled the window's
+                        // thread with pictures until the page no longer repainted.
+                        FormsDynTabPage page = OpenPage(device, "/encoding");
+                        IDynControl masks = page.GetControlByCID("/encoding/masks/PrivacyMasks");
+                        var loader = Field<Britetec.VidosLite.ConfigManager.Net.WebImageLoader>(((IPrivacyMaskDynControl)masks).Pages.Values.Single(), "m_imageLoader");
+                        Load(page);
+                        int chains = 0;
+                        page.Sync.Invoke(new Action(() =>
+                        {
+                            // On the page's thread: the chains run, then the frozen page takes the one picture each
+                            // chain still waits for and asks for no more.
+                            Pump(1000, () => false);
+                            masks.Freeze(true);
+                            int before = loader.ImageCount;
+                            Pump(2000, () => false);
+                            chains = loader.ImageCount - before;
+                        }), null);
+                        Assert.Equal(1, chains);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J41TheProfileBoxLocksTheActiveVcaProfileOfTheCamera()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))

@@ -93,16 +93,18 @@ namespace Britetec.VidosLite.ConfigManager.Net
                         message = ex.Message;
                     }
                 }
-                Deliver(callback, image, message);
+                Deliver(callback, image, message, cancel);
                 if (image != null && !once && !cancel.IsCancellationRequested)
                     LoadPicture(callback, false);
             }, null, new MemoryStream(), ct);
         }
 
-        private void Deliver(Action<Image, string> callback, Image image, string message)
+        private void Deliver(Action<Image, string> callback, Image image, string message, CancellationTokenSource cancel = null)
         {
             System.Action deliver = () =>
             {
+                if (cancel != null && cancel.IsCancellationRequested)
+                    return;
                 if (callback != null)
                 {
                     callback(image, message);

@@ -276,14 +276,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         /// <summary>
-        /// Turning the flag on starts the snapshot chain. Turning it off does not cancel a pending
-        /// load; its result is dropped in OnImageReceived.
+        /// Turning the flag on starts the snapshot chain and drops the loads of an earlier start,
+        /// so one chain runs however often the page is activated. Turning it off does not cancel a
+        /// pending load; its result is dropped in OnImageReceived.
         /// </summary>
         public void ControlTimer(bool active)
         {
             m_snapshotTimer = active;
             if (active)
             {
+                m_imageLoader.Stop();
                 LoadImg();
             }
         }

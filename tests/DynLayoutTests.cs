@@ -370,6 +370,35 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The pages of a selection that came in late (two devices, one hidden by the filter) leave the focus in the filter
+        /// box: Mono's tab control took it when it got its first page, and the next keys went astray.
+        /// </summary>
+        [Fact]
+        public void TheFilterBoxKeepsTheFocusWhileThePagesOfASelectionAreAdded()
+        {
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var tab = new FormsDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null);
+            using (var form = new System.Windows.Forms.Form { Size = new System.Drawing.Size(900, 700) })
+            {
+                var filter = new Britetec.VidosLite.ConfigManager.DBControls.FilterControl { Dock = System.Windows.Forms.DockStyle.Top };
+                tab.FormsControl.Dock = System.Windows.Forms.DockStyle.Fill;
+                form.Controls.Add(tab.FormsControl);
+                form.Controls.Add(filter);
+                form.Show();
+                // The pointer stays on the box, as while typing there (a page takes the focus when the pointer first enters it).
+                System.Windows.Forms.Cursor.Position = filter.PointToScreen(new System.Drawing.Point(5, 5));
+                filter.SetFocus();
+                System.Windows.Forms.Application.DoEvents();
+                tab.SetConfigXml(ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml("info_message"));
+                tab.CreateActivatePage();
+                System.Windows.Forms.Application.DoEvents();
+                Assert.Equal("/info", tab.SelectedPageAbsoluteCID);
+                Assert.True(filter.IsFocused);
+            }
+            device.Dispose();
+        }
+
+        /// <summary>
         /// The last unlock of the tab control repaints it with all its inner controls, as user32's unlock does (Mono has
         /// none): the scheduler's days took the values F5 read without a repaint of their own and showed the old ones.
         /// </summary>

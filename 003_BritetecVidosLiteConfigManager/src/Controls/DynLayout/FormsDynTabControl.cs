@@ -365,6 +365,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
 						m_formsControl.HeadersVisible = !fullScreen;
 						this.ResourceView.Collapsed = fullScreen;
 
+						// Disabled while the pages are added, as in RemoveTabPage: Mono's tab control takes the focus when it gets
+						// its first page (user32's does not), so the filter box lost the keys typed while a selection came in.
+						m_formsControl.Enabled = false;
                         foreach( var configXmlPage in showTabs )
 						{
 							FormsDynTabPage dtp = new FormsDynTabPage(
@@ -373,6 +376,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
 
 							m_formsControl.Controls.Add((TabPage)(dtp.TabPage));
 						}
+						m_formsControl.Enabled = true;
                     }
                 }
 

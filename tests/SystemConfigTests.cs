@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
 using Britetec.SystemData;
 using Britetec.VidosLite;
@@ -268,6 +269,52 @@ namespace ConfigManager.Tests
                 SystemConfigCollection.dbChangedAggregated -= onAggregated;
             }
         }
+
+        /// <summary>
+        /// My Devices at the start: devices whose firmware an upload changed (SCUtil.SyncFW also writes the old firmware
+        /// node, which creating the device moves, a write of the database in the middle of the tree's load) are listed once.
+        /// </summary>
+        [Fact]
+        public void MyDevicesListsEachDeviceOnceWhenItsLoadMovesTheirOldFirmwareNode()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            }
+            ISystemConfig sc = Open();
+            for (int n = 1; n <= 2; n++)
+            {
+                sc.SetValue($"/system/devices/device[@id='dev{n}']", $"<device id='dev{n}'><url>rcpp://service:pw@127.0.39.{n}</url><name>Cam {n}</name><type>DINION 4000 HD</type><group></group><fwversion>07800001</fwversion><firmware>07800001</firmware></device>");
+            }
+            int rows = 0;
+            var ui = new System.Threading.Thread(() =>
+            {
+                using (var form = new System.Windows.Forms.Form())
+                {
+                    var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.Devices) { Dock = System.Windows.Forms.DockStyle.Fill };
+                    form.Controls.Add(tree);
+                    form.Show();
+                    // As the main window's first load of My Devices.
+                    tree.ReloadTree();
+                    for (int i = 0; i < 100; i++)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
+                    }
+                    rows = tree.Nodes.Count;
+                    Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Remove(tree.RetrieveDevicesFromStructure().ToArray());
+                }
+            });
+            ui.SetApartmentState(System.Threading.ApartmentState.STA);
+            ui.Start();
+            ui.Join();
+            Assert.Equal(2, rows);
+        }
+
         [Fact]
         public void OnlyAnOutsideWriteOfTheFileCountsAsAnExternalChange()
         {

@@ -63,6 +63,8 @@ public class SCTreeView : DBTreeListView
     private const int s_defaultColumnHeadNameWidth = 200;
 
     private bool m_unplugged;
+    // Set while ReloadTreeInvoked adds the devices.
+    private bool m_addingDevices;
     private bool m_alignColumnHeadWidthOnResize;
     private int[] m_columnsWidth;
 
@@ -897,8 +899,10 @@ public class SCTreeView : DBTreeListView
         }
 
         // This method can be called from the timer thread or from database events. The actual
-        // rebuild must run on the UI thread.
-        if (InvokeRequired)
+        // rebuild must run on the UI thread. A database event of the reload itself (Device.Create
+        // moves a device's old firmware node) waits for it to end: run inside it, the rest of its
+        // devices were added a second time.
+        if (InvokeRequired || m_addingDevices)
         {
             BeginInvoke(new Action<ICollection<string>>(ReloadTreeInvoked), new object[] { collections });
             return;
@@ -1083,10 +1087,12 @@ public class SCTreeView : DBTreeListView
             return;
         }
 
+        m_addingDevices = true;
         foreach (ISystemConfig systemConfig in systemConfigs.Where(config => config != null))
         {
             ReloadTreeModeDevices(systemConfig);
         }
+        m_addingDevices = false;
 
         // The stored collapse state is applied once and then dropped, so that later reloads keep
         // whatever state the user has since set. The global mode below overrides it when it is set

@@ -293,6 +293,53 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39AWeekdayPaintedAfterAReloadIsWritten()
+        {
+            // The page's camera list asks the camera for the configured cameras of a switching group (D105), which it
+            // does not hold: the second failed read (F5) rebuilt the camera's lines from that empty mask, so the save
+            // found no line to write the weekly schedule for.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                for (int i = 0; i < 100 && device.Capabilities.VideoInputCount == 0; i++)
+                    await Task.Delay(100);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        // Each load of the page loads its camera list (F5 is the second).
+                        IDynControl cameraList = page.GetControlByCID("/recording/targets/CameraList");
+                        for (int load = 0; load < 2; load++)
+                        {
+                            Load(page);
+                            cameraList.LoadValues();
+                            Pump(10000, () => cameraList.State != ControlState.Loading && cameraList.State != ControlState.Idle);
+                        }
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        var days = Sheet(scheduler, "m_weekdays").WeekTimeEditor.GetDayTimeUnits();
+                        int off = days[5].UnitColorId[0];
+                        int[] thursday = Field<int[]>(days[3].DayTimeEdit, "m_unitValue");
+                        for (int unit = 72; unit < 80; unit++)
+                            thursday[unit] = off;
+                        scheduler.SaveValues();
+                        Pump(10000, () => scheduler.State != ControlState.Saving);
+                        Load(page);
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        days = Sheet(scheduler, "m_weekdays").WeekTimeEditor.GetDayTimeUnits();
+                        Assert.Equal(off, days[3].UnitColorId[75]);
+                        Assert.Equal(1, device.Camera.Count);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J39AnImportedAllDayEventKeepsItsDays()
         {
             // DTEND of an all-day event is exclusive: 4 to 6 July are two days (the import made them three).

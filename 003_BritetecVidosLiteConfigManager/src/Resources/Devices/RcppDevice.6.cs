@@ -125,7 +125,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                 case 0xD105: // CPPM: Load encoder config
                     {
-                        LoadVSGConfig();
+                        // The cameras of a switching group, which its initial load reads: another device takes its
+                        // cameras from its capabilities, and a failed read of D105 would leave it none.
+                        if (Type == DeviceType.VirtualSwitchingGroup)
+                        {
+                            LoadVSGConfig();
+                        }
                         break;
                     }
                 case 0xE21D: // CTD Load channel config

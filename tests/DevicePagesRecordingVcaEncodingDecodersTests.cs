@@ -340,6 +340,40 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39ASchedulerSaveKeepsTheVcaHolidays()
+        {
+            // With line 1's VCA scheduled (0A65 254) the load reads the VCA schedule and holidays (0A66, 0A67) that the
+            // save writes and the VCA profiles' names: it read the schedules under placeholder commands of the RCP+
+            // stand-in and the names under another tag than it asked for, so it saw one VCA profile, and the load's and
+            // each save's write set the line's mode to it and wrote the VCA holidays empty.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                new System.Net.WebClient().DownloadString($"http://127.0.0.1:{standIn.HttpPort}/rcp.xml?command=0x0a65&type=T_OCTET&direction=WRITE&num=1&payload=254");
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        scheduler.SaveValues();
+                        Pump(10000, () => scheduler.State != ControlState.Saving);
+                        Load(page);
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        // camera.txt's 1 January, VCA profile 0 all day, and the scheduled mode.
+                        Assert.Equal(new byte[] { 1, 1, 27, 1 }.Concat(new byte[48]), device.GetDeviceValue(0x0A67).GetByteArray(1));
+                        Assert.Equal(254, device.GetDeviceValue(0x0A65).GetByte(1));
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J39AnImportedAllDayEventKeepsItsDays()
         {
             // DTEND of an all-day event is exclusive: 4 to 6 July are two days (the import made them three).

@@ -303,8 +303,8 @@ namespace Britetec.RcpPlus
         VIPA_MirrorRotateCaps = 0xF0E70C30,
         VIPROC_Config_Available = 0xF0E80C30,
         ViprocDllNameList = 0x08081030,
-        ViprocVarData = 0xF0E90C30,
-        ViprocVarHolidayData = 0xF0EA0C30,
+        ViprocVarData = 0x0A660C30, // the VCA weekly schedule (RcppOpCodes.CONF_VIPROC_WEEKLY_SCHEDULE_r)
+        ViprocVarHolidayData = 0x0A670C30, // the VCA holidays (RcppOpCodes.CONF_VIPROC_HOLIDAYS_SCHEDULE_r)
         VrmPing = 0xF0EB0C30,
         WRITE_ACCESSORY_CONF_ADV_USER_WEBSEC = 0xF0EC0C30,
         WRITE_BRP_STATUS = 0xF0ED0C30

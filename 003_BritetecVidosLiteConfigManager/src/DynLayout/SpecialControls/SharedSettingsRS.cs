@@ -292,7 +292,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 								}
 								else
 								{
-									ViprocTaggedConfigItem item = config.GetItem(0x0A20);
+									ViprocTaggedConfigItem item = config.GetItem(0x0A40);
 
 									if (item == null)
 									{
@@ -356,13 +356,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 					foreach (var tagged in ViprocTaggedConfig)
 					{
-						ViprocTaggedConfigItem item = tagged.Value.GetItem(0x0A20);
+						ViprocTaggedConfigItem item = tagged.Value.GetItem(0x0A40);
 
 						if (item != null)
 						{
 							name = ConvertArray.ToStringFromUnicode(item.Payload);
 
-							// Tagged names come from item 0x0A20 as Unicode text. They are
+							// Tagged names come from item 0x0A40 as Unicode text. They are
 							// replaced by default names in the same cases as the dome branch.
 							if (showProfileName || name.Length == 0 || name.StartsWith("\0"))
 							{

@@ -89,7 +89,8 @@ namespace ConfigManager.Tests
         {
             ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
             ConfigXmlPage xmlPage = configXml.ConfigXmlPages.Single(p => p.AbsoluteCID == pageCid);
-            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+            // The device as the tree selects it (Devices mode: the VCA page's live video finds its device only so).
+            var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
             var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), xmlPage, configXml.ConfigXmlPageGroups, new Size(1200, 900));
             // As in the program, the page is built on the thread that the device manager posts to (the main window's
             // there): what its controls post meanwhile (a group's UpdateStatus makes its handle) runs after it, not beside it.
@@ -455,6 +456,63 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J40TheVcaPageIsOfferedToACameraAndNotToADecoder()
+        {
+            // device.txt alone is a decoder (no video input); its VCA page built VcaProfile on no camera (crash handler).
+            foreach (var (data, offered) in new[] { (Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt"), false), (Camera, true) })
+            {
+                using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+                {
+                    var device = await Connect(standIn);
+                    try
+                    {
+                        // The pages the tab control makes tabs of (LogicDynTabControl.CreateTabPages).
+                        var preLoader = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util.PreLoader();
+                        var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
+                        preLoader.LoadMissingValues(resourceView.Targets, resourceView, ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey()).ConfigXmlPages, () => { }, Sync);
+                        Assert.Contains("/general", preLoader.VisiblePages.Keys);
+                        Assert.Equal(offered, preLoader.VisiblePages.ContainsKey("/Main_Operation"));
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J40F5ReadsTheVcaModeChangedOnTheDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                // The VCA mode of line 1 (0A65) as another client sets it, through the stand-in's rcp.xml.
+                void SetMode(int mode) => new System.Net.WebClient().DownloadString($"http://127.0.0.1:{standIn.HttpPort}/rcp.xml?command=0x0a65&type=T_OCTET&direction=WRITE&num=1&payload={mode}");
+                SetMode(3);
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/Main_Operation");
+                        IDynControl mode = page.GetControlByCID("/Main_Operation/vca/ViprocMode");
+                        Pump(10000, () => mode.ValueString == "3");
+                        Assert.Equal("3", mode.ValueString);
+                        SetMode(5);
+                        // F5 (ConfigViewBase.ReloadValues): the selected page loads its values again.
+                        Load(page);
+                        Pump(10000, () => mode.ValueString == "5");
+                        Assert.Equal("5", mode.ValueString);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J41TheImageAndEncodingPageIsPlaced()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
@@ -475,6 +533,44 @@ namespace ConfigManager.Tests
                         Assert.Equal("1", profile.ValueString);
                         Assert.Equal("4", page.GetControlByCID("/encoding/streams/Stream2Profile").ValueString);
                         Assert.Equal("HD Image Optimized", page.GetControlByCID("/encoding/streams/1/Name").ValueString);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J41TheReloadedEncodingPageLoadsOneMaskSnapshotAtATime()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        // Each load (F5) activates the privacy mask page again, which starts its snapshot chain (the next
+                        // picture is asked for when one comes in); chains left running beside it filled the window's
+                        // thread with pictures until the page no longer repainted.
+                        FormsDynTabPage page = OpenPage(device, "/encoding");
+                        IDynControl masks = page.GetControlByCID("/encoding/masks/PrivacyMasks");
+                        var loader = Field<Britetec.VidosLite.ConfigManager.Net.WebImageLoader>(((IPrivacyMaskDynControl)masks).Pages.Values.Single(), "m_imageLoader");
+                        Load(page);
+                        int chains = 0;
+                        page.Sync.Invoke(new Action(() =>
+                        {
+                            // On the page's thread: the chains run, then the frozen page takes the one picture each
+                            // chain still waits for and asks for no more.
+                            Pump(1000, () => false);
+                            masks.Freeze(true);
+                            int before = loader.ImageCount;
+                            Pump(2000, () => false);
+                            chains = loader.ImageCount - before;
+                        }), null);
+                        Assert.Equal(1, chains);
                     });
                 }
                 finally

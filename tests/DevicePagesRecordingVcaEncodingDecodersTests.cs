@@ -341,6 +341,48 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39TheWeekdaysRepaintTheScheduleALoadSets()
+        {
+            // A load set each day's units without repainting the day: where nothing else repainted it (the first paint
+            // came before the values, the recording kept the sheet read-only), the schedule stayed empty in the window.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        var days = Sheet(scheduler, "m_weekdays").WeekTimeEditor.GetDayTimeUnits().Select(d => d.DayTimeEdit).ToArray();
+                        // The units each day held when it was last asked to repaint.
+                        var painted = new int[days.Length][];
+                        page.Sync.Invoke(new Action(() =>
+                        {
+                            // Shown in a window, as the days are painted only there.
+                            var form = new Form();
+                            form.Controls.Add(page.TabPage);
+                            form.Show();
+                            for (int i = 0; i < days.Length; i++)
+                            {
+                                int day = i;
+                                days[day].Invalidated += (o, e) => painted[day] = (int[])Field<int[]>(days[day], "m_unitValue").Clone();
+                            }
+                        }), null);
+                        Load(page);
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        Assert.Equal(days.Select(d => Field<int[]>(d, "m_unitValue")), painted);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J39ASchedulerSaveKeepsTheVcaHolidays()
         {
             // With line 1's VCA scheduled (0A65 254) the load reads the VCA schedule and holidays (0A66, 0A67) that the

@@ -360,6 +360,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             };
 
             m_firstRun = false;
+            Invalidate();
 
             // A requestedValues of -1 turns off the status check. Otherwise the day shows Multiple
             // until exactly that many configs have been loaded, unless checkEditStatus is false.

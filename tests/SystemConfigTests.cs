@@ -360,6 +360,66 @@ namespace ConfigManager.Tests
             Assert.Equal(2, rows);
         }
 
+        /// <summary>
+        /// My Devices after a restart: a device of the database is unreachable until the Network Scan finds it, then its
+        /// row takes the online style (the scan sets its ZombieTTL to 0; the row restyles on the device's Status event).
+        /// </summary>
+        [Fact]
+        public void AMyDevicesRowTurnsOnlineWhenTheNetworkScanFindsItsDevice()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            }
+            using (var standIn = DeviceStandIn.Device.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                ISystemConfig sc = Open();
+                sc.SetValue("/system/devices/device[@id='dev1']", $"<device id='dev1'><url>rcpp://service:pw@127.0.0.1:{standIn.RcpPort}</url><name>Cam 1</name><group></group></device>");
+                bool before = true, after = false;
+                var ui = new System.Threading.Thread(() =>
+                {
+                    var previous = Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource;
+                    // The unicast ONVIF scan reads the device view's IP filters through the main view, as in the program.
+                    using (var mainView = new Britetec.VidosLite.ConfigManager.Controls.MainViewResource())
+                    using (var form = new System.Windows.Forms.Form())
+                    {
+                        // A scan of an earlier test's continuous scan waits until the row is loaded and painted.
+                        Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Suspend();
+                        var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.Devices) { Dock = System.Windows.Forms.DockStyle.Fill };
+                        form.Controls.Add(tree);
+                        form.Show();
+                        tree.ReloadTree();
+                        var online = tree.ElementStyles.Where(e => e.Key.HasFlag(Britetec.VidosLite.ConfigManager.DBControls.DBTreeListView.ElementStyleEn.Online)).Select(e => e.Value).ToList();
+                        for (int i = 0; i < 100; i++)
+                        {
+                            System.Windows.Forms.Application.DoEvents();
+                            System.Threading.Thread.Sleep(10);
+                        }
+                        before = online.Contains(tree.Nodes[0].Style);
+                        Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Resume();
+                        Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Scan();
+                        for (int i = 0; i < 3000 && !after; i++)
+                        {
+                            System.Windows.Forms.Application.DoEvents();
+                            System.Threading.Thread.Sleep(10);
+                            after = online.Contains(tree.Nodes[0].Style);
+                        }
+                        Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Remove(tree.RetrieveDevicesFromStructure().ToArray());
+                        Britetec.VidosLite.ConfigManager.GlobalState.Instance.MainViewResource = previous;
+                    }
+                });
+                ui.SetApartmentState(System.Threading.ApartmentState.STA);
+                ui.Start();
+                ui.Join();
+                Assert.False(before);
+                Assert.True(after);
+            }
+        }
+
         [Fact]
         public void OnlyAnOutsideWriteOfTheFileCountsAsAnExternalChange()
         {

@@ -76,7 +76,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Controls
         /// </summary>
         public static void GetDeviceInfo(IDevice device, out CM_DeviceStatusIcon icon, out DeviceStatusFlag flags, out FirmwareUpdateStatus firmwareUpdate)
         {
-            icon = device.Status == DeviceStatus.Unreachable ? CM_DeviceStatusIcon.Offline : CM_DeviceStatusIcon.Online;
+            icon = device.Status == DeviceStatus.Unreachable && device.ZombieTTL >= 1 ? CM_DeviceStatusIcon.Offline : CM_DeviceStatusIcon.Online;
             flags = DeviceStatusFlag.None;
             firmwareUpdate = FirmwareUpdateStatus.None;
 

@@ -317,6 +317,31 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void SaveItem_ClickedAndDisabledByItsSave_ShowsGreyAgain()
+        {
+            using (Form form = new Form { Size = new System.Drawing.Size(1600, 1000) })
+            {
+                MainNavigation navigation = new MainNavigation(Orientation.Vertical);
+                form.Controls.Add(navigation.FormsControl);
+                form.Show();
+                var save = navigation.Item(MainNavigation.MenuItems.save);
+                navigation.SetEnabled(MainNavigation.MenuItems.save, false);
+                System.Drawing.Color grey = save.ForeColor, back = save.BackColor;
+                // A change enables it; the pointer comes onto it and clicks it, and the save disables it
+                // (SetSaveButtonState). Under Mono the disabled item keeps the focus and gets no MouseLeave.
+                navigation.SetEnabled(MainNavigation.MenuItems.save, true);
+                navigation.EventHandler(MainNavigation.MenuItems.save, (s, e) => navigation.SetEnabled(MainNavigation.MenuItems.save, false));
+                var mouse = new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0);
+                foreach (var (name, args) in new (string, EventArgs)[] { ("OnMouseEnter", EventArgs.Empty), ("OnMouseDown", mouse), ("OnMouseUp", mouse), ("OnClick", mouse) })
+                    typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(save, new object[] { args });
+                Assert.False(save.Enabled);
+                Assert.False(save.Selected);
+                Assert.Equal(grey, save.ForeColor);
+                Assert.Equal(back, save.BackColor);
+            }
+        }
+
+        [Fact]
         public void Output_ShowsTheProgramsLogLines()
         {
             Britetec.VidosLite.ConfigManager.Dialogs.OutputDialog.ShowOutputDialog();

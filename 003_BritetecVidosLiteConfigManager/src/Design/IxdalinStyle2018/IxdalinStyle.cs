@@ -501,7 +501,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             {
             if( !m_control.Enabled )
                 {
-                m_state |= State.Disabled;
+                m_state = (m_state | State.Disabled) & ~(State.Hover | State.Focused);
                 }
             else
                 {

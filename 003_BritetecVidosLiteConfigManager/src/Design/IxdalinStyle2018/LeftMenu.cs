@@ -60,6 +60,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             {
                 Name = key,
                 Theme = info.Theme,
+                Selectable = info.Selectable,
                 Margin = Padding.Empty,
                 Width = MaxWidth,
             };

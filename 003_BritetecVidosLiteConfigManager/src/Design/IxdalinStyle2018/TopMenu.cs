@@ -67,6 +67,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             {
                 Name = key,
                 Theme = info.Theme,
+                Selectable = info.Selectable,
             };
             m_items[key] = item;
             if (info.SubMenu != null)

@@ -293,6 +293,66 @@ namespace ConfigManager.Tests
             device.Dispose();
         }
 
+        /// <summary>
+        /// The upload dialog's Start checks and queues the selected devices one after the other on the window's thread.
+        /// The first one queued shows its firmware lock, for which the device view reloads; a reload there loads the
+        /// selected devices anew (values emptied until read again), so the next camera's check found no version
+        /// ("Invalid firmware version"). The loop here takes as long as that reload needs to reach the next camera.
+        /// </summary>
+        [Fact]
+        public void EverySelectedCameraIsQueuedThoughTheDeviceViewShowsTheFirstOnesFirmwareLock()
+        {
+            string dir = Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string[] camera = { "--user", "service", "--password", "pw", "--data", Path.Combine(dir, "device.txt") + "," + Path.Combine(dir, "cpp4camera.txt") };
+            // A CPP4 firmware file (target 0x103, version 7.80) as FirmwareUpload/FirmwareFileRcpp.cs reads it.
+            var header = new byte[1024];
+            new byte[] { 0x10, 0x12, 0x20, 0x03, 0, 0, 1, 3 }.CopyTo(header, 0);
+            new byte[] { 0, 0, 7, 0x80 }.CopyTo(header, 12);
+            new byte[] { 0, 0, 4, 0 }.CopyTo(header, 16);
+            new byte[] { 0x10, 0x12, 0x20, 0x03 }.CopyTo(header, 1020);
+            string file = Path.Combine(Path.GetTempPath(), "cpp4_" + Guid.NewGuid().ToString("N") + ".fw");
+            File.WriteAllBytes(file, header.Concat(new byte[1024]).ToArray());
+            using (var first = StandIn.Start(camera))
+            using (var second = StandIn.Start(camera))
+            {
+                var devices = new[] { first, second }.Select(s => new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{s.RcpPort}"))).ToArray();
+                foreach (var device in devices)
+                {
+                    device.Connect().Wait();
+                    device.CreateNewDeviceType();
+                }
+                var view = new DeviceResourceView();
+                var configView = new FormsDeviceConfigView(view);
+                var selected = new TaskCompletionSource<bool>();
+                view.selectedTargetChanged += t => selected.TrySetResult(true);
+                view.Select(new IoTarget(devices), "");
+                Assert.True(selected.Task.Wait(20000));
+                // A load that ended less than a second ago is not read again (RcppDevice.LoadInitialValuesAsync).
+                System.Threading.Thread.Sleep(1500);
+                configView.InitDynLayout();
+                // From now on the second camera answers its version empty, so a new load leaves it empty (in the window
+                // only until the camera's answer, which is how long the check found it empty).
+                var written = new TaskCompletionSource<bool>();
+                new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{second.RcpPort}", new System.Net.NetworkCredential("service", "pw"))
+                    .sendRequest(5000, (Britetec.RcpPlus.OpCode)0x002F1031, 0, 0, new Britetec.RcpPlus.RcpOutputStream(), (o, hdr, payload) => written.TrySetResult(hdr.status == 0), null);
+                Assert.True(written.Task.Result);
+                var helper = new Britetec.VidosLite.ConfigManager.Components.FirmwareUpload.FirmwareHelper(new[] { file });
+                DeviceManager.SynchronizingObject.Invoke(new Action(() =>
+                {
+                    devices[0].FirmwareUpdate.Init(helper, true);
+                    for (int i = 0; i < 20 && devices[1].SWVersion != ""; i++)
+                        System.Threading.Thread.Sleep(100);
+                    devices[1].FirmwareUpdate.Init(helper, true);
+                }), null);
+
+                Assert.Equal(new[] { "Queued for update", "Queued for update" }, devices.Select(d => d.FirmwareUpdate.StateMessage));
+                view.Shutdown();
+                foreach (var device in devices)
+                    device.Dispose();
+            }
+            File.Delete(file);
+        }
+
         private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
         {
             var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));

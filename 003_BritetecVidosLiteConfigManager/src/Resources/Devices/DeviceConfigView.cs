@@ -858,15 +858,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // A config with exactly one page is taken to be the info-message layout; this
                     // is compared with whether the device now has an error or booting warning. If
                     // the two disagree, the layout shown no longer fits the device state, so the
-                    // view is reloaded. If both are true, only the message text is refreshed in
-                    // place.
+                    // view is reloaded once the current change has ended: a reload empties the
+                    // values of the selected devices until read again, and the upload's Start
+                    // checks the next selected device after the first one is locked. If both are
+                    // true, only the message text is refreshed in place.
                     bool itsWarning = m_configXml.ConfigXmlPages.Count == 1;
                     bool itsError = !string.IsNullOrEmpty(device.Error) ||
                         (device.Warning != null && device.Warning.Contains(Device.BootingWarning));
 
                     if (itsWarning != itsError)
                     {
-                        m_resourceView.Reload();
+                        DeviceManager.SynchronizingObject.BeginInvoke((Action)(() => { if (!m_shutdown) m_resourceView.Reload(); }));
                     }
                     else if (itsWarning)
                     {

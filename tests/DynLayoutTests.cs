@@ -304,14 +304,8 @@ namespace ConfigManager.Tests
         {
             string dir = Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
             string[] camera = { "--user", "service", "--password", "pw", "--data", Path.Combine(dir, "device.txt") + "," + Path.Combine(dir, "cpp4camera.txt") };
-            // A CPP4 firmware file (target 0x103, version 7.80) as FirmwareUpload/FirmwareFileRcpp.cs reads it.
-            var header = new byte[1024];
-            new byte[] { 0x10, 0x12, 0x20, 0x03, 0, 0, 1, 3 }.CopyTo(header, 0);
-            new byte[] { 0, 0, 7, 0x80 }.CopyTo(header, 12);
-            new byte[] { 0, 0, 4, 0 }.CopyTo(header, 16);
-            new byte[] { 0x10, 0x12, 0x20, 0x03 }.CopyTo(header, 1020);
-            string file = Path.Combine(Path.GetTempPath(), "cpp4_" + Guid.NewGuid().ToString("N") + ".fw");
-            File.WriteAllBytes(file, header.Concat(new byte[1024]).ToArray());
+            // A CPP4 firmware file (target 0x103, version 7.80).
+            string file = FirmwareTests.FirmwareFile(Path.GetTempPath(), "cpp4_" + Guid.NewGuid().ToString("N") + ".fw", 0x103, new byte[] { 0, 0, 7, 0x80 });
             using (var first = StandIn.Start(camera))
             using (var second = StandIn.Start(camera))
             {

@@ -179,7 +179,7 @@ namespace ConfigManager.Tests
 
         /// <summary>A firmware file as FirmwareUpload/FirmwareFileRcpp.cs reads it: one 1024-byte header (magic at 0 and 1020,
         /// target, version, content length), then the content.</summary>
-        private static string FirmwareFile(string dir, string name, uint target, byte[] version)
+        internal static string FirmwareFile(string dir, string name, uint target, byte[] version)
         {
             var header = new byte[1024];
             new byte[] { 0x10, 0x12, 0x20, 0x03, (byte)(target >> 24), (byte)(target >> 16), (byte)(target >> 8), (byte)target }.CopyTo(header, 0);

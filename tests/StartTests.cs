@@ -106,11 +106,12 @@ namespace ConfigManager.Tests
             Assert.Equal("0", AppConfigValue("PID"));
         }
 
-        [Fact]
-        public void Main_ShowsTheCrashDialogForAnExceptionOnTheUiThread_AndKeepsRunning()
+        /// <summary>Starts MainStartup.Main on a thread of its own, as the program does; the main window once shown (null
+        /// when it did not show within 60 s).</summary>
+        private static ConfigManagerMainWindow ShowMainWindow(out Thread ui)
         {
             ConfigManagerMainWindow shown = null;
-            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
             ui.IsBackground = true;
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
@@ -122,6 +123,13 @@ namespace ConfigManager.Tests
                     shown = window;
                 Thread.Sleep(200);
             }
+            return shown;
+        }
+
+        [Fact]
+        public void Main_ShowsTheCrashDialogForAnExceptionOnTheUiThread_AndKeepsRunning()
+        {
+            ConfigManagerMainWindow shown = ShowMainWindow(out Thread ui);
             Assert.NotNull(shown);
             Form crashDialog = null;
             try
@@ -130,7 +138,7 @@ namespace ConfigManager.Tests
                 bool thrown = false;
                 PaintEventHandler crash = (s, e) => { if (!thrown) { thrown = true; throw new InvalidOperationException("menus test crash"); } };
                 shown.Invoke(new Action(() => { shown.Paint += crash; shown.Invalidate(); }));
-                end = DateTime.Now.AddSeconds(20);
+                DateTime end = DateTime.Now.AddSeconds(20);
                 while (DateTime.Now < end && crashDialog == null)
                 {
                     Thread.Sleep(200);
@@ -211,21 +219,9 @@ namespace ConfigManager.Tests
         [Fact]
         public void Main_GivesTheFocusBackToTheWindowWhenAMessageBoxCloses()
         {
-            ConfigManagerMainWindow shown = null;
-            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
+            ConfigManagerMainWindow shown = ShowMainWindow(out Thread ui);
             try
             {
-                DateTime end = DateTime.Now.AddSeconds(60);
-                while (DateTime.Now < end && ui.IsAlive && shown == null)
-                {
-                    ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                    if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
-                        shown = window;
-                    Thread.Sleep(200);
-                }
                 Assert.NotNull(shown);
                 bool[] focus = (bool[])shown.Invoke(new Func<bool[]>(() =>
                 {

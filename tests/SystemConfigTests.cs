@@ -215,6 +215,52 @@ namespace ConfigManager.Tests
             }
         }
 
+        [Fact]
+        public void ADeviceDeletedInTheDeviceAllocatorAndDroppedBackOnAGroupKeepsItsOneEntry()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            }
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var systemView = (Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView));
+            var scanView = new Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceResourceView();
+            Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Suspend();
+            var editor = new SCEditor(systemView, scanView);
+            try
+            {
+                editor.Show();
+                var tree = (SCTreeView)typeof(SCEditor).GetField("m_treeViewSys", flags).GetValue(editor);
+                // Cam 1's row at the root as loaded; Delete > Yes on it, a new group "Garage", and the same device dropped from the scan's tree on it.
+                SCDevice scDev = sc.SCDeviceCollection["dev1"];
+                var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "Cam 1", (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
+                tree.RemoveNode(tree.AddNode(null, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.DevicesEditor), false));
+                var garage = (SCTreeNode)tree.AddNode(null, new SCTreeNode("Garage", (uint)SCTreeNodeType.Group), true);
+                var scan = (Britetec.VidosLite.ConfigManager.Resources.Devices.NSTreeListView)typeof(SCEditor).GetField("m_treeViewNS", flags).GetValue(editor);
+                scan.AddNode(null, new Britetec.VidosLite.ConfigManager.DBControls.DBTreeListViewNode(device), true).Selected = true;
+                typeof(SCEditor).GetMethod("DoDragDropWork", flags).Invoke(editor, new object[] { SCEditor.TreeEn.NetworkScan, SCEditor.TreeEn.System, garage, null });
+
+                // OK: the old entry is moved to the group, none is created.
+                typeof(SCEditor).GetMethod("SavePriv", flags).Invoke(editor, null);
+                Assert.Equal(0, (int)typeof(SCEditor).GetField("m_remainingDevice", flags).GetValue(editor));
+                var groupIds = (Dictionary<SCTreeNode, CNode>)typeof(SCEditor).GetField("m_dictNodeToCNode", flags).GetValue(editor);
+                Assert.Equal(groupIds[garage].ID, Assert.Single(sc.SCDeviceCollection.Devices).Group);
+            }
+            finally
+            {
+                editor.Close();
+                editor.Dispose();
+                scanView.Shutdown();
+                Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Resume();
+            }
+        }
+
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)
         {
             var root = SCFactory.Instance.Doc.CreateElement("deviceGroups");

@@ -1422,7 +1422,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     if (nodeRemove != null)
                     {
                         m_removedDevicesTmp.Remove(nodeRemove);
-                        m_treeViewSys.AddDevice(systemConfigDest, device, nodeRootDevices, (SCTreeNode)nodeDevFolder);
+                        m_treeViewSys.AddDevice(systemConfigDest, device, nodeRootDevices, (SCTreeNode)nodeDevFolder, -1, nodeRemove.ScElement);
                     }
                     else if (AddDevicePermitted(device, null, systemConfigDest, false, out permittedError))
                     {

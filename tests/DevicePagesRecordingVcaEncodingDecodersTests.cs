@@ -471,6 +471,46 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39AHolidayRangePickedInTheCalendarKeepsBothDays()
+        {
+            // 15 and 16 December picked with "+" are two days: the range's end was its last day plus one second, so one was written.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        TabPageRecScheduler holidays = Sheet(scheduler, "m_holidays");
+                        // The calendar dialog is modal: the range is picked and the dialog closed with OK from a timer of its loop.
+                        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                        timer.Tick += (o, e) =>
+                        {
+                            MonthCalendarDialog dialog = Application.OpenForms.OfType<MonthCalendarDialog>().FirstOrDefault();
+                            if (dialog == null)
+                                return;
+                            dialog.MonthCalendar.SelectionRange = new SelectionRange(new DateTime(2026, 12, 15), new DateTime(2026, 12, 16));
+                            dialog.DialogResult = DialogResult.OK;
+                        };
+                        timer.Start();
+                        typeof(TabPageRecScheduler).GetMethod("AddDay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(holidays, null);
+                        timer.Stop();
+                        var december = holidays.WeekTimeEditor.GetDayTimeUnits().Single(d => d.HolidaysPeriod.StartDate == new DateTime(2026, 12, 15));
+                        Assert.Equal(2, december.HolidaysPeriod.GetHDRecordHoliday().NumberOfDays); // the days the save writes
+                        Assert.Equal("15.12-16.12.2026", december.DayTimeEdit.DayTimeLabel.Text);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
         {
             // The VCA controls are built only where the video SDK is found (else each is a "not supported" line).

@@ -335,12 +335,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 dateFrom = dlg.MonthCalendar.SelectionStart;
                 dateTo = dlg.MonthCalendar.SelectionEnd;
 
-                // A single-day pick has equal start and end, so one day is added to make the
-                // period one day long; a range gets one second added, so the end falls just past
-                // the last selected day's start.
-                dateTo = (dateFrom.CompareTo(dateTo) == 0)
-                    ? dateTo.AddDays(1)
-                    : dateTo.AddSeconds(1);
+                // The end is the midnight after the last selected day, so the period counts every
+                // picked day (a single day is one day long).
+                dateTo = dateTo.AddDays(1);
             }
             catch
             {
@@ -360,7 +357,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             // The period length is the gap between the two dates, e.g. a single day on 5 March
             // gives 5 March to 6 March, a length of one day.
             var dp = new HolidaysPeriod(dateFrom, dateTo - dateFrom);
-            string label = DateTimeTools.ToStringDMY(dateFrom, dateTo, true);
+            string label = DateTimeTools.ToStringDMY(dateFrom, dateTo.AddSeconds(-1), true); // the last day, not the day after
             // New holidays are appended after the existing days; the new day takes the profile
             // currently selected in the list.
             var dte = m_weekTimeEdit.AddDay(m_weekTimeEdit.DaysCount, label, dp, -1);

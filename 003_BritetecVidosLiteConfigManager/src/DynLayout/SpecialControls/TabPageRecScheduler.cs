@@ -572,7 +572,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             var period = new HolidaysPeriod(start, end - start);
-            var descrp = DateTimeTools.ToStringDMY(start, end);
+            var descrp = DateTimeTools.ToStringDMY(start, end.AddSeconds(-1)); // the last day, not the day after
 
             // Each camera overwrites the intervals of the same day in turn, so the intervals of
             // the last camera remain in the grid.

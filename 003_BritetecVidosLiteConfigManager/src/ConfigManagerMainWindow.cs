@@ -552,6 +552,7 @@ namespace Britetec.VidosLite.ConfigManager
             m_gridView.Dock = DockStyle.Fill;
             m_split.Panel2.Controls.Add(m_gridView);
             m_mainViewConfig.Visible = false;
+            MainNavigation.SelectWithoutEvent(Items.tableView, true);
             // The page groups, tabs and columns come from the tree's devices; without this the grid has no page.
             m_gridView.UpdateHeader();
         }
@@ -623,6 +624,8 @@ namespace Britetec.VidosLite.ConfigManager
         {
             SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigCBS(), true);
             m_mainViewResource.SetActiveView(CM_Resource.SystemDevices);
+            // From My Devices the view stays the same and raises no change: the portal's item is marked here.
+            MainNavigation.Select(CM_Resource.SystemDevices, true);
         }
 
         /// <summary>

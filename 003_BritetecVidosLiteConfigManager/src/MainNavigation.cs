@@ -736,6 +736,9 @@ namespace Britetec.VidosLite.ConfigManager
             Items[MenuItems.devices].RadioSet = group;
             Items[MenuItems.network].RadioSet = group;
             Items[MenuItems.preferences].RadioSet = group;
+            // The program marks these itself (the page shown, the open Table View) in the click's handlers; the click's own toggle after them would undo it.
+            foreach (var item in group.Append(Items[MenuItems.tableView]))
+                item.BeforeSelectionChanged += (i, e) => e.Cancel = e.IsMouse;
         }
 
         // Convert item strings to translateable strings

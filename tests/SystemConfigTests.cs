@@ -173,25 +173,10 @@ namespace ConfigManager.Tests
         [Fact]
         public void AScanDeviceDroppedOnAGroupOfTheDeviceAllocatorIsAddedAfterAGroupWasDeleted()
         {
-            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
-            {
-                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
-            }
-            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
-            {
-                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
-            }
             Open();
             var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-            // The My Devices view only names its resource to the allocator's tree; building it takes the main window.
-            var systemView = (Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView));
-            var scanView = new Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceResourceView();
-            // The editor starts a scan, whose end fills its scan tree anew; the tree here is filled by the test.
-            Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Suspend();
-            var editor = new SCEditor(systemView, scanView);
-            try
+            WithDeviceAllocator(editor =>
             {
-                editor.Show();
                 // New Group "Target" and "Temp", then Delete, Yes on "Temp": the tree removes its row.
                 var tree = (SCTreeView)typeof(SCEditor).GetField("m_treeViewSys", flags).GetValue(editor);
                 var target = (SCTreeNode)tree.AddNode(null, new SCTreeNode("Target", (uint)SCTreeNodeType.Group), true);
@@ -204,6 +189,30 @@ namespace ConfigManager.Tests
                 typeof(SCEditor).GetMethod("DoDragDropWork", flags).Invoke(editor, new object[] { SCEditor.TreeEn.NetworkScan, SCEditor.TreeEn.System, target, null });
 
                 Assert.Same(device, Assert.Single(target.Nodes.Cast<SCTreeNode>()).Device);
+            });
+        }
+
+        /// <summary>Tools > Device Allocator... shown, with its scan stopped, for the body; closed after it.</summary>
+        private static void WithDeviceAllocator(Action<SCEditor> body)
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
+            }
+            // The My Devices view only names its resource to the allocator's tree; building it takes the main window.
+            var systemView = (Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView));
+            var scanView = new Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceResourceView();
+            // The editor starts a scan, whose end fills its scan tree anew; the tree here is filled by the test.
+            Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Suspend();
+            var editor = new SCEditor(systemView, scanView);
+            try
+            {
+                editor.Show();
+                body(editor);
             }
             finally
             {
@@ -218,24 +227,11 @@ namespace ConfigManager.Tests
         [Fact]
         public void ADeviceDeletedInTheDeviceAllocatorAndDroppedBackOnAGroupKeepsItsOneEntry()
         {
-            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
-            {
-                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
-            }
-            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.SynchronizingObject == null)
-            {
-                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceManager.Init(new Sanford.Threading.DelegateQueue());
-            }
             ISystemConfig sc = Open();
             sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
             var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-            var systemView = (Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Britetec.VidosLite.ConfigManager.Resources.Devices.FormsSystemDeviceResourceView));
-            var scanView = new Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceResourceView();
-            Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Suspend();
-            var editor = new SCEditor(systemView, scanView);
-            try
+            WithDeviceAllocator(editor =>
             {
-                editor.Show();
                 var tree = (SCTreeView)typeof(SCEditor).GetField("m_treeViewSys", flags).GetValue(editor);
                 // Cam 1's row at the root as loaded; Delete > Yes on it, a new group "Garage", and the same device dropped from the scan's tree on it.
                 SCDevice scDev = sc.SCDeviceCollection["dev1"];
@@ -251,14 +247,7 @@ namespace ConfigManager.Tests
                 Assert.Equal(0, (int)typeof(SCEditor).GetField("m_remainingDevice", flags).GetValue(editor));
                 var groupIds = (Dictionary<SCTreeNode, CNode>)typeof(SCEditor).GetField("m_dictNodeToCNode", flags).GetValue(editor);
                 Assert.Equal(groupIds[garage].ID, Assert.Single(sc.SCDeviceCollection.Devices).Group);
-            }
-            finally
-            {
-                editor.Close();
-                editor.Dispose();
-                scanView.Shutdown();
-                Britetec.VidosLite.ConfigManager.Resources.Devices.NetworkScanRcpPlusDevices.Resume();
-            }
+            });
         }
 
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)

@@ -511,6 +511,38 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39ARowWhoseVcaWasChangedPaintsItsNewValueInAColourOfItsOwn()
+        {
+            // The selected row changed to another VCA profile: painting went on with its old value (Select returned
+            // at once for the row selected already), and the new value took the old value's colour.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        TabPageRecScheduler weekdays = Sheet(scheduler, "m_weekdays");
+                        MultiProfile list = weekdays.ProfileList;
+                        int oldValue = list.SelectedItem;
+                        object row = Field<object>(list, "m_selected");
+                        ((ComboBox)row.GetType().GetField("VCA").GetValue(row)).SelectedIndex = 1;
+                        Assert.NotEqual(oldValue, list.SelectedItem);
+                        Assert.Equal(list.SelectedItem, Field<int>(weekdays.WeekTimeEditor.GetDayTimeUnits()[3].DayTimeEdit, "m_currentUnitValue"));
+                        Assert.NotEqual(list.GetColor(oldValue), list.GetColor(list.SelectedItem));
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
         {
             // The VCA controls are built only where the video SDK is found (else each is a "not supported" line).

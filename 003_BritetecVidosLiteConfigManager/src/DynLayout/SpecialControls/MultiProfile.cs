@@ -338,9 +338,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (oldValue == newValue)
                 return;
 
-            if (!m_colorCache.ContainsKey(newValue))
-                m_colorCache[newValue] = GetColor(oldValue);
-
             updateProfile?.Invoke(oldValue, newValue);
 
             var other = m_groups.FirstOrDefault(g => g != group && g.Value == newValue);
@@ -355,6 +352,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 group.Value = newValue;
                 group.Swatch.BackColor = GetColor(newValue);
+                // Selected anew, so the time editor paints the group's new value.
+                m_selected = null;
                 Select(group);
             }
 

@@ -250,6 +250,30 @@ namespace ConfigManager.Tests
             });
         }
 
+        [Fact]
+        public void ASaveOfTheDeviceAllocatorCreatesNoDeviceForTheSecondRowOfAUrl()
+        {
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+            sc.SetValue("/system/devices/device[@id='dev2']", DeviceXml("dev2", 1, "Cam 1"));
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            WithDeviceAllocator(editor =>
+            {
+                // Cam 1's two rows as loaded, and only a new group "Porch"; OK.
+                var tree = (SCTreeView)typeof(SCEditor).GetField("m_treeViewSys", flags).GetValue(editor);
+                foreach (SCDevice scDev in sc.SCDeviceCollection.Devices.ToList())
+                {
+                    var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "Cam 1", (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
+                    tree.AddNode(null, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.DevicesEditor), false);
+                }
+                tree.SendChangedForDb((SCTreeNode)tree.AddNode(null, new SCTreeNode("Porch", (uint)SCTreeNodeType.Group), true));
+                typeof(SCEditor).GetMethod("SavePriv", flags).Invoke(editor, null);
+
+                Assert.Equal(0, (int)typeof(SCEditor).GetField("m_remainingDevice", flags).GetValue(editor));
+                Assert.Equal(2, sc.SCDeviceCollection.Count);
+            });
+        }
+
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)
         {
             var root = SCFactory.Instance.Doc.CreateElement("deviceGroups");

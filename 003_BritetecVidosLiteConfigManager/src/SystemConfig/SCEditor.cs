@@ -1180,7 +1180,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                         {
                             group = scNode.GetDeviceGroupPath();
                         }
-                        SCDevice existingScDef = systemConfig.GetDeviceByUrlID(dev.URL.ID);
+                        SCDevice existingScDef = systemConfig.SCDeviceCollection.GetDevicesByUrlID(dev.URL.ID).Find(d => d.ID == scDev?.ID);
                         // An existing entry is reused only if it is the entry (its ID) this node
                         // carries; each write rebuilds the collection, so after an earlier device's
                         // group update the node holds a former object of it. A node copied from

@@ -276,6 +276,37 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 48.3: with the table open over Network Scan, a click on Network Scan closes the table and leaves only its item
+        /// marked, as a click on another page's item does; the view did not change, so nothing closed the table.
+        /// </summary>
+        [Fact]
+        public void Main_AClickOnThePageShownUnderTheTableClosesTheTable()
+        {
+            ConfigManagerMainWindow shown = ShowMainWindow(out Thread ui);
+            try
+            {
+                Assert.NotNull(shown);
+                string marks = null;
+                foreach (string key in new[] { MainNavigation.MenuItems.network, MainNavigation.MenuItems.tableView, MainNavigation.MenuItems.network })
+                {
+                    Thread.Sleep(SystemInformation.DoubleClickTime + 100);
+                    marks = (string)shown.Invoke(new Func<string>(() =>
+                    {
+                        foreach (string name in new[] { "OnClick", "OnMouseUp" })
+                            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(shown.MainNavigation.Item(key), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
+                        return (shown.TryGetGridView(out _) ? "table " : "") + string.Concat(new[] { MainNavigation.MenuItems.network, MainNavigation.MenuItems.tableView }.Select(m => shown.MainNavigation.IsSelected(m) ? "1" : "0"));
+                    }));
+                }
+                Assert.Equal("10", marks);
+            }
+            finally
+            {
+                shown?.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
+            }
+        }
+
         [Fact]
         public void CommandLine_SlashOptionsAndRepeatedDevices()
         {

@@ -279,8 +279,9 @@ namespace Britetec.VidosLite.ConfigManager
             var handlers = new Dictionary<string, Action>
             {
                 [Items.cbsConnect] = ConnectToCBS,
-                [Items.network] = () => m_mainViewResource.SetActiveView(CM_Resource.Devices),
-                [Items.devices] = () => m_mainViewResource.SetActiveView(CM_Resource.SystemDevices),
+                // With the table open the change is raised also for the page shown already: it closes the table.
+                [Items.network] = () => m_mainViewResource.SetActiveView(CM_Resource.Devices, m_gridView != null),
+                [Items.devices] = () => m_mainViewResource.SetActiveView(CM_Resource.SystemDevices, m_gridView != null),
                 [Items.preferences] = () => m_mainViewResource.SetActiveView(CM_Resource.Preferences),
 
                 [Items.cbsLogout] = LogoutCBS,

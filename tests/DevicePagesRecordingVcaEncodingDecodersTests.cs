@@ -383,6 +383,42 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J39TheRecordingPageLetGoDisposesItsCoveredScheduler()
+        {
+            // The page let go (the device view's RemoveTabPages, as the Remote Portal's database replaces the root) disposed
+            // the scheduler's group box, which destroyed the scheduler's handle and whose lock cover let the scheduler go;
+            // the scheduler's own Dispose skipped a control without a handle. Mono finalized it later: its holiday sheet's
+            // add row disposed its plus button on the finalizer thread, which ended the program.
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        Control control = scheduler.Control;
+                        page.Sync.Invoke(new Action(() =>
+                        {
+                            var form = new Form();
+                            form.Controls.Add(page.TabPage);
+                            form.Show();
+                        }), null);
+                        Pump(5000, () => control.Parent is Britetec.VidosLite.ConfigManager.Controls.DisabledControlCover);
+                        page.Sync.Invoke(new Action(() => page.PrepareToRemove(null)), null);
+                        Assert.True(control.IsDisposed);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J39ASchedulerSaveKeepsTheVcaHolidays()
         {
             // With line 1's VCA scheduled (0A65 254) the load reads the VCA schedule and holidays (0A66, 0A67) that the

@@ -1639,8 +1639,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				m_disabledControlCover.Dispose();
 				m_disabledControlCover = null;
 			}
-			// The WinForms control is disposed only if its handle was created.
-			if(Control != null && Control.IsHandleCreated)
+			if(Control != null)
 			{
 				try
 				{

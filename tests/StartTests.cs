@@ -246,6 +246,7 @@ namespace ConfigManager.Tests
         /// <summary>
         /// Issue 45.3: after a click on a navigation item the item of the page shown is marked, and Table View while its table
         /// is open; the click's own toggle (ListItem.OnMouseUp, after the handlers) undid the mark the handlers had set.
+        /// Issue 48.3: a click on the page's item under the open table closes the table (the view did not change, so nothing did).
         /// </summary>
         [Fact]
         public void Main_ANavigationClickMarksThePageShownAndTableViewWhileTheTableIsOpen()
@@ -255,8 +256,9 @@ namespace ConfigManager.Tests
             {
                 Assert.NotNull(shown);
                 string[] marked = { MainNavigation.MenuItems.cbsConnect, MainNavigation.MenuItems.network, MainNavigation.MenuItems.devices, MainNavigation.MenuItems.tableView };
-                foreach (var (key, expected) in new[] { (MainNavigation.MenuItems.network, "0100"), (MainNavigation.MenuItems.tableView, "0101"),
-                    (MainNavigation.MenuItems.tableView, "0100"), (MainNavigation.MenuItems.devices, "0010"), (MainNavigation.MenuItems.cbsConnect, "1000") })
+                foreach (var (key, expected) in new[] { (MainNavigation.MenuItems.network, "0100"), (MainNavigation.MenuItems.tableView, "table 0101"),
+                    (MainNavigation.MenuItems.network, "0100"), (MainNavigation.MenuItems.tableView, "table 0101"), (MainNavigation.MenuItems.tableView, "0100"),
+                    (MainNavigation.MenuItems.devices, "0010"), (MainNavigation.MenuItems.cbsConnect, "1000") })
                 {
                     // Apart from a double click; Click (its handlers) and then MouseUp, as Mono delivers a click.
                     Thread.Sleep(SystemInformation.DoubleClickTime + 100);
@@ -264,41 +266,10 @@ namespace ConfigManager.Tests
                     {
                         foreach (string name in new[] { "OnClick", "OnMouseUp" })
                             typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(shown.MainNavigation.Item(key), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
-                        return string.Concat(marked.Select(m => shown.MainNavigation.IsSelected(m) ? "1" : "0"));
+                        return (shown.TryGetGridView(out _) ? "table " : "") + string.Concat(marked.Select(m => shown.MainNavigation.IsSelected(m) ? "1" : "0"));
                     }));
                     Assert.True(expected == marks, key + ": " + marks);
                 }
-            }
-            finally
-            {
-                shown?.BeginInvoke(new Action(shown.Close));
-                Assert.True(ui.Join(TimeSpan.FromSeconds(45)), "Main did not return after the window was closed");
-            }
-        }
-
-        /// <summary>
-        /// Issue 48.3: with the table open over Network Scan, a click on Network Scan closes the table and leaves only its item
-        /// marked, as a click on another page's item does; the view did not change, so nothing closed the table.
-        /// </summary>
-        [Fact]
-        public void Main_AClickOnThePageShownUnderTheTableClosesTheTable()
-        {
-            ConfigManagerMainWindow shown = ShowMainWindow(out Thread ui);
-            try
-            {
-                Assert.NotNull(shown);
-                string marks = null;
-                foreach (string key in new[] { MainNavigation.MenuItems.network, MainNavigation.MenuItems.tableView, MainNavigation.MenuItems.network })
-                {
-                    Thread.Sleep(SystemInformation.DoubleClickTime + 100);
-                    marks = (string)shown.Invoke(new Func<string>(() =>
-                    {
-                        foreach (string name in new[] { "OnClick", "OnMouseUp" })
-                            typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(shown.MainNavigation.Item(key), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
-                        return (shown.TryGetGridView(out _) ? "table " : "") + string.Concat(new[] { MainNavigation.MenuItems.network, MainNavigation.MenuItems.tableView }.Select(m => shown.MainNavigation.IsSelected(m) ? "1" : "0"));
-                    }));
-                }
-                Assert.Equal("10", marks);
             }
             finally
             {

@@ -1185,7 +1185,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                         // carries; each write rebuilds the collection, so after an earlier device's
                         // group update the node holds a former object of it. A node copied from
                         // another database therefore counts as a new device.
-                        if (existingScDef == null || existingScDef.ID != scDev?.ID)
+                        if (existingScDef == null)
                         { 
                             scDev = null;
                         }

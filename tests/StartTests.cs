@@ -70,8 +70,10 @@ namespace ConfigManager.Tests
             DateTime end = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < end && ui.IsAlive && shown == null)
             {
+                // While Mono creates the handle, IsHandleCreated is true before the window's thread is recorded (InvokeRequired
+                // false): Invoke would then run here, on the test's thread, beside the window's own.
                 ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
                     shown = window;
                 Thread.Sleep(200);
             }
@@ -119,7 +121,7 @@ namespace ConfigManager.Tests
             while (DateTime.Now < end && ui.IsAlive && shown == null)
             {
                 ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
                     shown = window;
                 Thread.Sleep(200);
             }
@@ -181,7 +183,7 @@ namespace ConfigManager.Tests
                 while (DateTime.Now < end && ui.IsAlive && shown == null)
                 {
                     // The user answers each password request: a wrong password first, then the right one.
-                    foreach (var dialog in Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.PasswordInputDialog>().Where(d => d.Visible && d.Tag == null).ToList())
+                    foreach (var dialog in Application.OpenForms.OfType<Britetec.VidosLite.ConfigManager.Dialogs.PasswordInputDialog>().Where(d => d.Visible && d.InvokeRequired && d.Tag == null).ToList())
                     {
                         dialog.Invoke(new Action(() =>
                         {
@@ -192,7 +194,7 @@ namespace ConfigManager.Tests
                         }));
                     }
                     ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                    if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                    if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
                         shown = window;
                     Thread.Sleep(200);
                 }

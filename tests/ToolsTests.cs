@@ -105,8 +105,10 @@ namespace ConfigManager.Tests
             DateTime end = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < end && ui.IsAlive && shown == null)
             {
+                // While Mono creates the handle, IsHandleCreated is true before the window's thread is recorded (InvokeRequired
+                // false): Invoke would then run here, on the test's thread, beside the window's own.
                 ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
                     shown = window;
                 Thread.Sleep(200);
             }
@@ -140,7 +142,7 @@ namespace ConfigManager.Tests
             while (DateTime.Now < end && ui.IsAlive && shown == null)
             {
                 ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
+                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
                     shown = window;
                 Thread.Sleep(200);
             }

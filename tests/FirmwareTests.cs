@@ -248,7 +248,8 @@ namespace ConfigManager.Tests
             for (int i = 0; i < 100; i++, await Task.Delay(100))
             {
                 Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(match);
-                if (form != null && form.IsHandleCreated)
+                // Not while Mono still makes its handle: InvokeRequired is false then, and Invoke would run here.
+                if (form != null && form.IsHandleCreated && form.InvokeRequired)
                     return form;
             }
             throw new TimeoutException("no such window; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.Text)));

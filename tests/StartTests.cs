@@ -53,30 +53,10 @@ namespace ConfigManager.Tests
         [Fact]
         public void Main_OpensWindowWithNavigation_AndClosesCleanly()
         {
-            ConfigManagerMainWindow shown = null;
             string[] items = null;
             string pidWhileRunning = null;
             string failure = null;
-            Thread ui = new Thread(() =>
-            {
-                MethodInfo main = typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main");
-                main.Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } });
-            });
-            // A start that hangs must not keep the test run alive.
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < end && ui.IsAlive && shown == null)
-            {
-                // While Mono creates the handle, IsHandleCreated is true before the window's thread is recorded (InvokeRequired
-                // false): Invoke would then run here, on the test's thread, beside the window's own.
-                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
-                    shown = window;
-                Thread.Sleep(200);
-            }
+            ConfigManagerMainWindow shown = ShowMainWindow(out Thread ui);
             if (shown != null)
             {
                 shown.Invoke(new Action(() =>
@@ -110,16 +90,19 @@ namespace ConfigManager.Tests
 
         /// <summary>Starts MainStartup.Main on a thread of its own, as the program does; the main window once shown (null
         /// when it did not show within 60 s).</summary>
-        private static ConfigManagerMainWindow ShowMainWindow(out Thread ui)
+        internal static ConfigManagerMainWindow ShowMainWindow(out Thread ui)
         {
             ConfigManagerMainWindow shown = null;
             ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
+            // A start that hangs must not keep the test run alive.
             ui.IsBackground = true;
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             DateTime end = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < end && ui.IsAlive && shown == null)
             {
+                // While Mono creates the handle, IsHandleCreated is true before the window's thread is recorded (InvokeRequired
+                // false): Invoke would then run here, on the test's thread, beside the window's own.
                 ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
                 if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
                     shown = window;

@@ -97,21 +97,7 @@ namespace ConfigManager.Tests
         [Fact]
         public void ARemoteControlCommandSwitchesThePageOfTheRunningMainWindow()
         {
-            ConfigManagerMainWindow shown = null;
-            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < end && ui.IsAlive && shown == null)
-            {
-                // While Mono creates the handle, IsHandleCreated is true before the window's thread is recorded (InvokeRequired
-                // false): Invoke would then run here, on the test's thread, beside the window's own.
-                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
-                    shown = window;
-                Thread.Sleep(200);
-            }
+            ConfigManagerMainWindow shown = StartTests.ShowMainWindow(out Thread ui);
             Assert.NotNull(shown);
             CM_Resource page = CM_Resource.All;
             try
@@ -133,19 +119,7 @@ namespace ConfigManager.Tests
         [Fact]
         public void LoggingOutOfTheRemotePortalShowsMyDevicesAgain()
         {
-            ConfigManagerMainWindow shown = null;
-            Thread ui = new Thread(() => typeof(ConfigManagerMainWindow).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetMethod("Main").Invoke(null, new object[] { new[] { "--dontCheckConcurrentApp" } }));
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < end && ui.IsAlive && shown == null)
-            {
-                ConfigManagerMainWindow window = GlobalState.Instance.MainWindow;
-                if (window != null && window.IsHandleCreated && window.InvokeRequired && (bool)window.Invoke(new Func<bool>(() => window.Visible)))
-                    shown = window;
-                Thread.Sleep(200);
-            }
+            ConfigManagerMainWindow shown = StartTests.ShowMainWindow(out Thread ui);
             Assert.NotNull(shown);
             // The message of the settings pane (My Devices with nothing selected) once it starts with the text, after a click on the navigation item.
             Func<string, string, string> click = (key, text) =>

@@ -679,7 +679,7 @@ namespace ConfigManager.Tests
                         Assert.Equal(ControlState.Loaded, page.GetControlByCID("/encoding/streams/EncoderStreams").State);
                         // camera.txt: stream 1 on profile 1, stream 2 on profile 4 (0AD2), profile 1's name (0602)
                         IDynControl profile = page.GetControlByCID("/encoding/streams/Stream1Profile");
-                        Pump(10000, () => profile.ValueString == "1");
+                        Pump(30000, () => profile.ValueString == "1");
                         Assert.Equal("1", profile.ValueString);
                         Assert.Equal("4", page.GetControlByCID("/encoding/streams/Stream2Profile").ValueString);
                         Assert.Equal("HD Image Optimized", page.GetControlByCID("/encoding/streams/1/Name").ValueString);

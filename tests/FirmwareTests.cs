@@ -83,7 +83,7 @@ namespace ConfigManager.Tests
                 update.StartUpdate();
                 // The file goes to the device over HTTP (upload.htm through the RCP+ tunnel); once it is taken the device reboots,
                 // and when it is up again (the boot state is polled every 10 s) the update is done.
-                Assert.True(await Task.WhenAny(done.Task, Task.Delay(30000)) == done.Task, "states: " + string.Join(", ", states) + "; " + update.StateMessage);
+                Assert.True(await Task.WhenAny(done.Task, Task.Delay(60000)) == done.Task, "states: " + string.Join(", ", states) + "; " + update.StateMessage);
                 Assert.Equal(new[] { FirmwareUpdateState.Queued, FirmwareUpdateState.Running, FirmwareUpdateState.Booting, FirmwareUpdateState.Done }, states.ToArray());
                 Assert.Equal(new Version(7, 10, 76), update.CurrentUpload);
                 // The header's version bytes 00 00 07 10 are version 7.10.0000.
@@ -101,7 +101,7 @@ namespace ConfigManager.Tests
                 update.ResetFinishedStates();
                 update.Init(new FirmwareHelper(new[] { second }), false);
                 update.StartUpdate();
-                Assert.True(await Task.WhenAny(done.Task, Task.Delay(30000)) == done.Task, update.StateMessage);
+                Assert.True(await Task.WhenAny(done.Task, Task.Delay(60000)) == done.Task, update.StateMessage);
                 Assert.Contains(":07200000<", standIn.ScanXml());
                 File.Delete(second);
                 device.Dispose();

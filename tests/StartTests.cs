@@ -22,18 +22,35 @@ namespace ConfigManager.Tests
     {
         private static readonly string s_binConf = Path.Combine(Path.GetDirectoryName(typeof(ConfigManagerMainWindow).Assembly.Location), "conf");
         private readonly string m_conf = Path.Combine(Path.GetTempPath(), "cm-start-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_rootDatabase;
 
         public StartTests()
         {
             Directory.CreateDirectory(m_conf);
             Config.RedirectConfPath(m_conf, "");
+            m_rootDatabase = PointRootDatabaseTo(Path.Combine(m_conf, "vdb.xml"));
         }
 
         public void Dispose()
         {
             Config.Shutdown();
             Config.RedirectConfPath("", "");
+            PointRootDatabaseTo(m_rootDatabase);
             Directory.Delete(m_conf, true);
+        }
+
+        /// <summary>
+        /// The main window's database (Config.SCPath) defaults to the conf folder's vdb.xml as it was when Config was first
+        /// used, the user's, and the redirect does not move it: pointed at the test's folder (the path it replaced is
+        /// returned), the start neither reads nor writes the user's database, which the password test would otherwise
+        /// leave protected for the next run's starts to ask its password.
+        /// </summary>
+        internal static string PointRootDatabaseTo(string path)
+        {
+            var defaults = (System.Collections.Generic.Dictionary<string, string>)typeof(Config).GetField("m_defaults", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            string before = defaults[Config.CustomSystemConfig];
+            defaults[Config.CustomSystemConfig] = path;
+            return before;
         }
 
         private string AppConfigValue(string element)

@@ -24,17 +24,20 @@ namespace ConfigManager.Tests
     public class ToolsTests : IDisposable
     {
         private readonly string m_conf = Path.Combine(Path.GetTempPath(), "cm-tools-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_rootDatabase;
 
         public ToolsTests()
         {
             Directory.CreateDirectory(m_conf);
             Config.RedirectConfPath(m_conf, "");
+            m_rootDatabase = StartTests.PointRootDatabaseTo(Path.Combine(m_conf, "vdb.xml"));
         }
 
         public void Dispose()
         {
             Config.Shutdown();
             Config.RedirectConfPath("", "");
+            StartTests.PointRootDatabaseTo(m_rootDatabase);
             Directory.Delete(m_conf, true);
         }
 

@@ -128,6 +128,8 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task CheckForUpdatesListsTheNewerFirmwareOfTheStoreAndDownloadsAndChecksIt()
         {
+            // As at the program's start: without a vdb.xml template beside it the empty one is written (else Init asks in a message box).
+            Config.AbortIfSdSystemNotFound = false;
             Config.Init();
             Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
             string dir = Path.Combine(Path.GetTempPath(), "store_" + Guid.NewGuid().ToString("N"));
@@ -146,9 +148,11 @@ namespace ConfigManager.Tests
                 File.Delete(downloaded);
                 Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/FirmwareServerUrl", $"http://127.0.0.1:{store.Port}");
 
-                // As in the program, the device manager posts to a window's message loop (the main window's there).
+                // As in the program, the device manager posts to a window's message loop (the main window's there). The loop
+                // ends with the window: here, Application.Run(window) did not return after the close (nor after ExitThread),
+                // and its loop went on reading the display's events beside the later tests' windows.
                 Form window = null;
-                var ui = new Thread(() => { window = new Form(); window.HandleCreated += (s, e) => DeviceManager.SynchronizingObject = window; Application.Run(window); }) { IsBackground = true };
+                var ui = new Thread(() => { window = new Form(); window.HandleCreated += (s, e) => DeviceManager.SynchronizingObject = window; window.Show(); while (!window.IsDisposed) { Application.DoEvents(); Thread.Sleep(10); } }) { IsBackground = true };
                 ui.SetApartmentState(ApartmentState.STA);
                 ui.Start();
                 for (int i = 0; i < 100 && !(window?.IsHandleCreated ?? false); i++)
@@ -171,6 +175,7 @@ namespace ConfigManager.Tests
                 Assert.Equal(new byte[2048], File.ReadAllBytes(downloaded));
                 progress.Invoke(new System.Action(progress.Close));
                 window.Invoke(new System.Action(window.Close));
+                ui.Join(TimeSpan.FromSeconds(10));
                 DeviceManager.SynchronizingObject = Sync;
                 device.Dispose();
             }

@@ -578,6 +578,77 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>Opens the recording page in a window with its schedule editable (as after Stop Recording) and runs the check on the window's thread.</summary>
+        private static async Task OnShownRecordingPage(Action<FormsDynTabPage, IDynControl, TabPageRecScheduler> check)
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        FormsDynTabPage page = OpenPage(device, "/recording");
+                        IDynControl scheduler = page.GetControlByCID("/recording/scheduler/RecordingScheduler");
+                        Pump(10000, () => scheduler.State == ControlState.Loaded);
+                        TabPageRecScheduler weekdays = Sheet(scheduler, "m_weekdays");
+                        page.Sync.Invoke(new Action(() =>
+                        {
+                            var form = new Form { Size = new Size(1400, 1000) };
+                            form.Controls.Add(page.TabPage);
+                            form.Show();
+                            typeof(TabPageRecScheduler).GetProperty("ReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(weekdays, false);
+                            Pump(1000, () => false);
+                            check(page, scheduler, weekdays);
+                        }), null);
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task J39ARowMergedIntoAnotherLeavesThatRowSelectedAndTheFocusInTheList()
+        {
+            // The merged row went with the selector that had the focus: the focus moved to row 1 (Off), whose Enter
+            // selected it, so painting went on with Off, and the window lost its keys (F5).
+            await OnShownRecordingPage((page, scheduler, weekdays) =>
+            {
+                MultiProfile list = weekdays.ProfileList;
+                var other = list.GetProfileControl(1, 1, 0, true);
+                var row = (Control)list.GetProfileControl(0, 1, 0, true);
+                list.UpdateGUI();
+                var recording = (ComboBox)row.GetType().GetField("Recording").GetValue(row);
+                Pump(500, () => false);
+                recording.Focus();
+                recording.SelectedItem = recording.Items.Cast<Britetec.Controls.ComboBoxItem>().First(item => item.ID == 1);
+                Pump(1000, () => row.IsDisposed);
+                Assert.True(row.IsDisposed);
+                Assert.Equal(other.GetType().GetField("Value").GetValue(other), list.SelectedItem);
+                Assert.True(list.ContainsFocus);
+            });
+        }
+
+        [Fact]
+        public async Task J39TheScheduleAreaFollowsTheRowsOfItsSheets()
+        {
+            // The tab control kept the height its sheets had when it was made (one row): the Reset button was cut at
+            // open, and a third row was hidden below it.
+            await OnShownRecordingPage((page, scheduler, weekdays) =>
+            {
+                var tabPage = (TabPage)weekdays.Parent;
+                Assert.True(tabPage.ClientSize.Height >= weekdays.MinimumSize.Height, "at open");
+                weekdays.ProfileList.GetProfileControl(2, 0, 0, true);
+                weekdays.ProfileList.GetProfileControl(3, 0, 0, true);
+                weekdays.ProfileList.UpdateGUI();
+                Pump(1000, () => false);
+                Assert.True(tabPage.ClientSize.Height >= weekdays.MinimumSize.Height, "with four rows");
+            });
+        }
+
         [Fact]
         public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
         {

@@ -38,6 +38,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             m_weekdays.valueChanged += OnValueChanged;
             m_holidays.valueChanged += OnValueChanged;
+            // The pages grow and shrink with their profile rows; the tab control follows the taller one.
+            m_weekdays.SizeChanged += OnSheetSizeChanged;
+            m_holidays.SizeChanged += OnSheetSizeChanged;
             m_recordButton.Click += (s, e) => toggleRecording?.Invoke();
         }
 
@@ -97,6 +100,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             m_tabControl.Top = (m_messageLabel.Visible ? m_messageLabel.Bottom : m_recordButton.Bottom) + WinUtil.REM_0_5;
             Height = m_tabControl.Bottom;
+        }
+
+        private void OnSheetSizeChanged(object sender, EventArgs e)
+        {
+            m_tabControl.Height = Math.Max(m_weekdays.MinimumSize.Height, m_holidays.MinimumSize.Height) + WinUtil.REM_4;
+            UpdateLayout();
         }
 
         private void OnValueChanged()

@@ -344,8 +344,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (other != null)
             {
                 other.Used |= group.Used;
-                // The row is removed after its selector's event has run.
-                BeginInvoke(new MethodInvoker(() => RemoveGroup(oldValue)));
+                // The row is removed after its selector's event has run; the focus that its selector holds goes to
+                // the row it joined first, so that row stays selected and the window keeps its keys (F5).
+                BeginInvoke(new MethodInvoker(() => { other.Recording.Focus(); RemoveGroup(oldValue); }));
                 Select(other);
             }
             else

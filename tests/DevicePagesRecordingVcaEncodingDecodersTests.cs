@@ -579,7 +579,7 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>Opens the recording page in a window with its schedule editable (as after Stop Recording) and runs the check on the window's thread.</summary>
-        private static async Task OnShownRecordingPage(Action<FormsDynTabPage, IDynControl, TabPageRecScheduler> check)
+        private static async Task OnShownRecordingPage(Action<TabPageRecScheduler> check)
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -599,7 +599,7 @@ namespace ConfigManager.Tests
                             form.Show();
                             typeof(TabPageRecScheduler).GetProperty("ReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(weekdays, false);
                             Pump(1000, () => false);
-                            check(page, scheduler, weekdays);
+                            check(weekdays);
                         }), null);
                     });
                 }
@@ -615,7 +615,7 @@ namespace ConfigManager.Tests
         {
             // The merged row went with the selector that had the focus: the focus moved to row 1 (Off), whose Enter
             // selected it, so painting went on with Off, and the window lost its keys (F5).
-            await OnShownRecordingPage((page, scheduler, weekdays) =>
+            await OnShownRecordingPage(weekdays =>
             {
                 MultiProfile list = weekdays.ProfileList;
                 var other = list.GetProfileControl(1, 1, 0, true);
@@ -637,7 +637,7 @@ namespace ConfigManager.Tests
         {
             // The tab control kept the height its sheets had when it was made (one row): the Reset button was cut at
             // open, and a third row was hidden below it.
-            await OnShownRecordingPage((page, scheduler, weekdays) =>
+            await OnShownRecordingPage(weekdays =>
             {
                 var tabPage = (TabPage)weekdays.Parent;
                 Assert.True(tabPage.ClientSize.Height >= weekdays.MinimumSize.Height, "at open");

@@ -46,10 +46,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            // A value that is neither whole days nor whole hours is passed through
-                            // as received, and the unit index is set to 0.
-                            Set(Value, @"RRT_C2R2");
-                            Set(0, @"RRT_RANGE_C2R2");
+                            // A value that is neither whole days nor whole hours fits neither unit,
+                            // so both fields are put into the mixed state and OnSave keeps it.
+                            SetMultipleValue(@"RRT_C2R2", @"RRT_RANGE_C2R2");
                         }
                     }
                 }
@@ -162,8 +161,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, @"RRT_C3R2");
-                            Set(0, @"RRT_RANGE_C3R2");
+                            SetMultipleValue(@"RRT_C3R2", @"RRT_RANGE_C3R2");
                         }
                     }
                 }
@@ -262,8 +260,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, @"RRT_C4R2");
-                            Set(0, @"RRT_RANGE_C4R2");
+                            SetMultipleValue(@"RRT_C4R2", @"RRT_RANGE_C4R2");
                         }
                     }
                 }
@@ -362,8 +359,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, @"RRT_C5R2");
-                            Set(0, @"RRT_RANGE_C5R2");
+                            SetMultipleValue(@"RRT_C5R2", @"RRT_RANGE_C5R2");
                         }
                     }
                 }
@@ -462,8 +458,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, @"RRT_C6R2");
-                            Set(0, @"RRT_RANGE_C6R2");
+                            SetMultipleValue(@"RRT_C6R2", @"RRT_RANGE_C6R2");
                         }
                     }
                 }
@@ -562,8 +557,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, @"RRT_C7R2");
-                            Set(0, @"RRT_RANGE_C7R2");
+                            SetMultipleValue(@"RRT_C7R2", @"RRT_RANGE_C7R2");
                         }
                     }
                 }
@@ -662,8 +656,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, @"RRT_C8R2");
-                            Set(0, @"RRT_RANGE_C8R2");
+                            SetMultipleValue(@"RRT_C8R2", @"RRT_RANGE_C8R2");
                         }
                     }
                 }

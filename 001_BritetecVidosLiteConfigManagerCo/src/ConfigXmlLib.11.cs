@@ -32,8 +32,7 @@ private void HK_80541FC5626AD75D052164CCCDBBCE0E52C9C975__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C9R2");
-		Set (0, "RRT_RANGE_C9R2");
+		SetMultipleValue ("RRT_C9R2", "RRT_RANGE_C9R2");
 	}
 }
 
@@ -118,8 +117,7 @@ private void HK_2BBC5E7D7FA70278B2CF9EF2212F990580FD97CD__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C10R2");
-		Set (0, "RRT_RANGE_C10R2");
+		SetMultipleValue ("RRT_C10R2", "RRT_RANGE_C10R2");
 	}
 }
 
@@ -194,8 +192,7 @@ private void HK_8F5CA0131EA048759927DCD3D8A83DFA8B3584C3__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C11R2");
-		Set (0, "RRT_RANGE_C11R2");
+		SetMultipleValue ("RRT_C11R2", "RRT_RANGE_C11R2");
 	}
 }
 
@@ -270,8 +267,7 @@ private void HK_79CE20C9B2062A8B6CA7DB0773A5129C24566953__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C12R2");
-		Set (0, "RRT_RANGE_C12R2");
+		SetMultipleValue ("RRT_C12R2", "RRT_RANGE_C12R2");
 	}
 }
 
@@ -346,8 +342,7 @@ private void HK_826776CFD73628F5A6E566BCF5084C10209525A3__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C13R2");
-		Set (0, "RRT_RANGE_C13R2");
+		SetMultipleValue ("RRT_C13R2", "RRT_RANGE_C13R2");
 	}
 }
 
@@ -422,8 +417,7 @@ private void HK_E0A6C298D951B1A549A45ECF720D84A7284DE37B__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C14R2");
-		Set (0, "RRT_RANGE_C14R2");
+		SetMultipleValue ("RRT_C14R2", "RRT_RANGE_C14R2");
 	}
 }
 
@@ -498,8 +492,7 @@ private void HK_32B6631A969E49AEB9CF501DF4021F1C04965ECD__OnValuesReceived ()
 	}
 	else
 	{
-		Set (Value, "RRT_C15R2");
-		Set (0, "RRT_RANGE_C15R2");
+		SetMultipleValue ("RRT_C15R2", "RRT_RANGE_C15R2");
 	}
 }
 

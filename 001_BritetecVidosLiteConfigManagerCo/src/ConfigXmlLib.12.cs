@@ -42,8 +42,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
             }
             else
             {
-                Set(Value, "RRT_C16R2");
-                Set(0, "RRT_RANGE_C16R2");
+                SetMultipleValue("RRT_C16R2", "RRT_RANGE_C16R2");
             }
         }
 

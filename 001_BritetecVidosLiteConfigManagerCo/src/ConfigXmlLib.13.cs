@@ -96,12 +96,12 @@ private void HK_52183B3BF02EF113E9C4AC043632D9396A2AB0D9__OnValuesReceived()
    // 30=1x and 1/60. Any other FREQUENCY leaves the map unchanged.
    if ( GetInt ( "FREQUENCY" ) == 0 )    //50 Hz
    {
-      SetValueMap( tr( "1=32x|2=16x|4=8x|7=4x|15=2x|25=1x|50=1/50|120=1/120|250=1/250|500=1/500|1000=1/1000|2000=1/2000|4000=1/4000|10000=1/10000" ),
+      SetValueMap( tr( "1=32x|2=16x|4=8x|7=4x|15=2x|25=1x|50=1/50|100=1/100|250=1/250|500=1/500|1000=1/1000|2000=1/2000|4000=1/4000|10000=1/10000" ),
                      "ShutterTime" );
    }
    else if ( GetInt ( "FREQUENCY" ) == 1 ) //60 Hz, OutdoorSport
    {
-      SetValueMap( tr( "1=32x|2=16x|4=8x|7=4x|15=2x|30=1x|60=1/60|100=1/100|250=1/250|500=1/500|1000=1/1000|2000=1/2000|4000=1/4000|10000=1/10000" ),
+      SetValueMap( tr( "1=32x|2=16x|4=8x|7=4x|15=2x|30=1x|60=1/60|120=1/120|250=1/250|500=1/500|1000=1/1000|2000=1/2000|4000=1/4000|10000=1/10000" ),
                      "ShutterTime" );
    }
 }
@@ -455,13 +455,13 @@ private void HK_38416D04AA7B57F4B42C0227E58917ADF2A6EAA9__OnGuiAction()
 {
   // Sends each value listed in the trailing comments, then reloads so the controls show the new
   // state.
-  SendVal( 0, "bicom:0004046208us" ); // ICAM_ACTNLM_UWHITE   1
-  SendVal( 0, "bicom:0004046308us" ); // ICAM_ACTNLM_BWHITE   1
-  SendVal( 0, "bicom:0004046108us" ); // ICAM_ACTNLM_DYNAMIC  1
-  SendVal( 0, "bicom:0004019308ss" ); // ICAM_ACTDET_SENS     1
-  SendVal( 0, "bicom:0004019508ss" ); // ICAM_ACTDET_SPEED    1
-  SendVal( 0, "bicom:0004019408ss" ); // ICAM_ACTDET_RATIO    1
-  SendVal( 0, "bicom:0004019108us" ); // ICAM_ACTDET_GRADCONT 1
+  SendVal( 1, "bicom:0004046208us" ); // ICAM_ACTNLM_UWHITE   1
+  SendVal( 1, "bicom:0004046308us" ); // ICAM_ACTNLM_BWHITE   1
+  SendVal( 1, "bicom:0004046108us" ); // ICAM_ACTNLM_DYNAMIC  1
+  SendVal( 1, "bicom:0004019308ss" ); // ICAM_ACTDET_SENS     1
+  SendVal( 1, "bicom:0004019508ss" ); // ICAM_ACTDET_SPEED    1
+  SendVal( 1, "bicom:0004019408ss" ); // ICAM_ACTDET_RATIO    1
+  SendVal( 1, "bicom:0004019108us" ); // ICAM_ACTDET_GRADCONT 1
   Reload( "" );
 }
 

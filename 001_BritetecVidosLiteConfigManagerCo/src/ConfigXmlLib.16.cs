@@ -383,6 +383,7 @@ private void HK_53907C2B664452BC87F211DEF3B62C78C1704BA6__OnValuesReceived()
   if (v == "__MULTIPLE__")
   {		
     SetMultipleValue("ExportType");
+    return;
   }
   else if (v == "1")
   {
@@ -393,6 +394,7 @@ private void HK_53907C2B664452BC87F211DEF3B62C78C1704BA6__OnValuesReceived()
   if (v == "__MULTIPLE__")
   {		
     SetMultipleValue("ExportType");
+    return;
   }
   else if (v == "1")
   {

@@ -508,7 +508,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		
 		private void HK_40A2688F6638610EF5E81B73426EB4EEFEBDF7BB__OnGuiAction()
 		{
-			base.ExecMethod("../ .Initialization", "SaveSamplingRate");
+			base.ExecMethod("../Initialization", "SaveSamplingRate");
 		}
 		
 		private void HK_8FA7FAAA90D5874B527EAC428E3D8971C12D33D6__OnValuesReceived()

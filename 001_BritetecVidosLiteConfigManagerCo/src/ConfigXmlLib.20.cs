@@ -33,7 +33,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
       else if (ConvertToInt32(Get("CONF_VIDEO_OUT_OVERSCAN")) == 0)
         Set(0, "CONF_VIDEO_OUT_OVERSCAN_CTRL");
       else
-        Set(300618219, "CONF_VIDEO_OUT_OVERSCAN_CTRL");
+        Set(ConvertToInt32(Get("CONF_VIDEO_OUT_OVERSCAN")), "CONF_VIDEO_OUT_OVERSCAN_CTRL");
     }
 
     private void HK_601874C01126DEB39F22902A51904D2418BEB1D2__OnSave()

@@ -177,9 +177,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 					NTCIP = true;
 				}
 
-				// Port and Address are disabled only when option bit 0 is clear and the device
-				// capability reports no NTCIP; the local NTCIP flag set above is not used here.
-				if (!CONF_APP_OPTION0_set && !ConvertToBool(GetSysVal("$DevCap.NTCIP")))
+				// Port and Address are disabled only when option bit 0 is clear and the NTCIP
+				// flag set above is false.
+				if (!CONF_APP_OPTION0_set && !NTCIP)
 				{
 					Enable(false, "Port", "Address");
 				}
@@ -483,9 +483,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		{
 			if (ConvertToBool(ExecMethod("EncoderChanged")))
 			{
-				// The first entry uses a local path while the other seven go through the selection
+				// All eight entries go through the selection
 				// page; all eight encoders are saved again.
-				Save("ACTIVE_PROFILE_MPEG2_ENC_1",
+				Save("../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_1",
 					 "../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_2",
 					 "../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_3",
 					 "../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_4",

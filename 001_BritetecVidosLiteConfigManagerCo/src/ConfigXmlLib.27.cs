@@ -27,16 +27,24 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
             }
 
 
-            // When automatic configuration is on, that port's speed field is locked. Nothing here
-            // re-enables the field, so it stays locked once disabled.
+            // When automatic configuration is on, that port's speed field is locked. Otherwise
+            // the field is enabled.
             if (GetBool("AutoConfig1"))
             {
                 Enable(false, "Speed1");
+            }
+            else
+            {
+                Enable(true, "Speed1");
             }
 
             if (GetBool("AutoConfig2"))
             {
                 Enable(false, "Speed2");
+            }
+            else
+            {
+                Enable(true, "Speed2");
             }
 
             if (Exists("AutoConfig3"))
@@ -45,6 +53,10 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
                 {
                     Enable(false, "Speed3");
                 }
+                else
+                {
+                    Enable(true, "Speed3");
+                }
             }
 
             if (Exists("AutoConfig4"))
@@ -52,6 +64,10 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
                 if (GetBool("AutoConfig4"))
                 {
                     Enable(false, "Speed4");
+                }
+                else
+                {
+                    Enable(true, "Speed4");
                 }
             }
 
@@ -205,12 +221,12 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
             while (i <= 4)
             {
                 // This checks only the four CA storage-network addresses against each other. Empty
-                // strings are not excluded here, so two empty slots count as duplicates.
+                // slots are not counted as duplicates.
                 string ipA = Get("../ISCSI_PORTS_CA/IP" + i);
 
                 foreach (string ip in ips)
                 {
-                    if (ip != "0.0.0.0" && (ip == ipA))
+                    if (!String.IsNullOrEmpty(ipA) && ip != "0.0.0.0" && (ip == ipA))
                     {
                         breakconf = true;
                         break;

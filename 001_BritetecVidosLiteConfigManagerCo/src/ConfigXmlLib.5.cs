@@ -98,7 +98,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				}
 				// Port and Address are disabled only when the flag bit and the NTCIP capability
 				// are both off.
-				if(!NTCIP_Enabled && !ConvertToBool(GetSysVal("$DevCap.NTCIP")))
+				if(!NTCIP_Enabled && !NTCIP_Supported && !ConvertToBool(GetSysVal("$DevCap.NTCIP")))
 				{
 					Enable(false, "Port", "Address");
 				}

@@ -538,8 +538,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, "RRT_C1R1");
-                            Set(0, "RRT_RANGE_C1R1");
+                            SetMultipleValue("RRT_C1R1", "RRT_RANGE_C1R1");
                         }
                     }
                 }
@@ -629,8 +628,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, "RRT_C2R1");
-                            Set(0, "RRT_RANGE_C2R1");
+                            SetMultipleValue("RRT_C2R1", "RRT_RANGE_C2R1");
                         }
                     }
                 }
@@ -709,8 +707,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                         }
                         else
                         {
-                            Set(Value, "RRT_C3R1");
-                            Set(0, "RRT_RANGE_C3R1");
+                            SetMultipleValue("RRT_C3R1", "RRT_RANGE_C3R1");
                         }
                     }
                 }

@@ -111,8 +111,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C4R1");
-			Set(0, "RRT_RANGE_C4R1");
+			SetMultipleValue("RRT_C4R1", "RRT_RANGE_C4R1");
 		}
 		
 		/// <summary>
@@ -197,8 +196,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C5R1");
-			Set(0, "RRT_RANGE_C5R1");
+			SetMultipleValue("RRT_C5R1", "RRT_RANGE_C5R1");
 		}
 		
 		/// <summary>
@@ -276,8 +274,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C6R1");
-			Set(0, "RRT_RANGE_C6R1");
+			SetMultipleValue("RRT_C6R1", "RRT_RANGE_C6R1");
 		}
 		
 		/// <summary>
@@ -355,8 +352,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C7R1");
-			Set(0, "RRT_RANGE_C7R1");
+			SetMultipleValue("RRT_C7R1", "RRT_RANGE_C7R1");
 		}
 		
 		/// <summary>
@@ -434,8 +430,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C8R1");
-			Set(0, "RRT_RANGE_C8R1");
+			SetMultipleValue("RRT_C8R1", "RRT_RANGE_C8R1");
 		}
 		
 		/// <summary>
@@ -513,8 +508,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C9R1");
-			Set(0, "RRT_RANGE_C9R1");
+			SetMultipleValue("RRT_C9R1", "RRT_RANGE_C9R1");
 		}
 		
 		/// <summary>
@@ -592,8 +586,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				return;
 			}
 
-			Set(Value, "RRT_C10R1");
-			Set(0, "RRT_RANGE_C10R1");
+			SetMultipleValue("RRT_C10R1", "RRT_RANGE_C10R1");
 		}
 		
 		/// <summary>

@@ -94,10 +94,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C11R1");
-                                Set(0,
-                                    @"RRT_RANGE_C11R1");
+                                // Neither unit can show these seconds exactly, so both fields show
+                                // the mixed state and saving leaves the stored seconds as they are.
+                                SetMultipleValue(@"RRT_C11R1", @"RRT_RANGE_C11R1");
                             }
                         }
                         #endregion
@@ -227,10 +226,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C12R1");
-                                Set(0,
-                                    @"RRT_RANGE_C12R1");
+                                SetMultipleValue(@"RRT_C12R1", @"RRT_RANGE_C12R1");
                             }
                         }
                         #endregion
@@ -340,10 +336,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C13R1");
-                                Set(0,
-                                    @"RRT_RANGE_C13R1");
+                                SetMultipleValue(@"RRT_C13R1", @"RRT_RANGE_C13R1");
                             }
                         }
                         #endregion
@@ -449,10 +442,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C14R1");
-                                Set(0,
-                                    @"RRT_RANGE_C14R1");
+                                SetMultipleValue(@"RRT_C14R1", @"RRT_RANGE_C14R1");
                             }
                         }
                         #endregion
@@ -557,10 +547,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C15R1");
-                                Set(0,
-                                    @"RRT_RANGE_C15R1");
+                                SetMultipleValue(@"RRT_C15R1", @"RRT_RANGE_C15R1");
                             }
                         }
                         #endregion
@@ -666,10 +653,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C16R1");
-                                Set(0,
-                                    @"RRT_RANGE_C16R1");
+                                SetMultipleValue(@"RRT_C16R1", @"RRT_RANGE_C16R1");
                             }
                         }
                         #endregion
@@ -775,10 +759,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                             }
                             else
                             {
-                                Set(Value,
-                                    @"RRT_C1R2");
-                                Set(0,
-                                    @"RRT_RANGE_C1R2");
+                                SetMultipleValue(@"RRT_C1R2", @"RRT_RANGE_C1R2");
                             }
                         }
                         #endregion

@@ -486,7 +486,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 #region GuiAction: 24F7E2D9AD8A5F0AD984AE0BFC7D3F4D963097B6
 		private void HK_24F7E2D9AD8A5F0AD984AE0BFC7D3F4D963097B6__OnValuesReceived( Status status )
 		{
-			if( status == Status.Ok )
+			if( status != Status.Ok )
 			{
 				Enable( false, "WhiteBalance/Mode", "COLOUR_SPEED", "WhiteBalance/RGain", "WhiteBalance/GGain", "WhiteBalance/BGain", "Saturation" );
 			}

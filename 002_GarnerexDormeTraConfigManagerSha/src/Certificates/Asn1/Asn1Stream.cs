@@ -57,10 +57,10 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
         }
 
         /// <summary>
-        /// Compares against the whole array, not the end given to the constructor, so a child
-        /// stream from ReadSequence reads past its own sequence until the parent buffer ends.
+        /// Compares against the end given to the constructor, so a child stream from ReadSequence
+        /// stops at the end of its own sequence.
         /// </summary>
-        public bool IsEof => this.ReadPos >= this.m_data.Length;
+        public bool IsEof => this.ReadPos >= this.WritePos;
 
         /// <summary>
         /// Returns _default when the next element is not a universal INTEGER, leaving ReadPos
@@ -87,24 +87,16 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
         }
 
         /// <summary>
-        /// Reads the outer 0xA0 header only; a one-byte content is returned as-is, otherwise the
-        /// raw content bytes, including the inner INTEGER tag and length, are folded into the
-        /// value.
+        /// Reads the context-specific 0xA0 element and returns the INTEGER inside it, or 0 when
+        /// the element is missing.
         /// </summary>
         public int ReadVersion()
         {
             int value = 0;
-            int len = this.ReadHeader( Asn1Types.Version );
-            if ( len == 1 )
+            var content = this.ReadTagRaw( (int) Asn1Types.Version );
+            if ( content != null )
             {
-                return this.m_data[ this.ReadPos++ ];
-            }
-            if ( len > 0 )
-            {
-                while ( --len >= 0 )
-                {
-                    value = (value << 8) | this.m_data[ this.ReadPos++ ];
-                }
+                value = new Asn1Stream( content ).ReadInt( 0 );
             }
             return value;
         }
@@ -289,10 +281,9 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
         public void Write(int value)
         {
             int len = 1;
-            // Counts bytes until an arithmetic shift reaches zero, e.g. 300 needs 2 bytes (0x01
-            // 0x2C). A value of 128 uses one byte 0x80, and a negative value never reaches zero,
-            // so this loop does not end.
-            for ( int x = value >> 8; x != 0; x = x >> 8, ++len )
+            // Counts bytes until the rest fits in one signed byte, e.g. 300 needs 2 bytes (0x01
+            // 0x2C) and 128 needs 2 bytes (0x00 0x80).
+            for ( int x = value; x > 127 || x < -128; x = x >> 8, ++len )
             {
             }
             this.WriteHeader( Asn1Types.Integer, len );
@@ -388,15 +379,16 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
 
         /// <summary>
         /// Splits the signature into equal halves r and s, writes each as a positive INTEGER, then
-        /// wraps the whole stream, as a SEQUENCE, in a BIT STRING. Prior content of this stream is
-        /// included in the wrapped data.
+        /// wraps them, as a SEQUENCE, in a BIT STRING. Prior content of this stream is left as it
+        /// is.
         /// </summary>
         public void WriteECSignature(byte[] signature)
         {
             var length = signature.Length / 2;
-            this.WritePositiveInt( signature, 0, length );
-            this.WritePositiveInt( signature, length, length );
-            this.WriteBitStream( this.ToArray() );
+            var inner = new Asn1Stream();
+            inner.WritePositiveInt( signature, 0, length );
+            inner.WritePositiveInt( signature, length, length );
+            this.WriteBitStream( inner.ToArray() );
         }
 
         private static byte[] GetArrayFromOID(string oid)

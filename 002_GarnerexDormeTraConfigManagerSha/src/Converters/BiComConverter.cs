@@ -36,8 +36,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters
         /// <returns></returns>
         public static string GetString(this BiComDataType dataType)
         {
-            // Types that have no case here, "sl" among them, fall through to an empty string, so
-            // this is not the exact inverse of GetBiComDataType.
+            // Types that have no case here, such as Unknown, fall through to an empty string.
             switch (dataType)
             {
                 case BiComDataType.us: return "us";
@@ -45,6 +44,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters
                 case BiComDataType.uc: return "uc";
                 case BiComDataType.s: return "s";
                 case BiComDataType.ul: return "ul";
+                case BiComDataType.sl: return "sl";
                 case BiComDataType.a: return "a";
                 case BiComDataType.@as: return "as";
                 case BiComDataType.al: return "al";

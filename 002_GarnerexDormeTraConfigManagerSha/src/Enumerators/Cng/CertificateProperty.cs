@@ -12,6 +12,6 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Cng
         NCryptKeyHandle = 0x0000004e,
 
         NCryptKeyHandleTransfer = 0x00000063,
-        HCryptProvOrNCryptKeyHandle = 0x00000064
+        HCryptProvOrNCryptKeyHandle = 0x0000004f
     }
 }

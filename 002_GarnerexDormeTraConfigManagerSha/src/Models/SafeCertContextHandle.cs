@@ -83,9 +83,9 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Models
         public T GetCertificateProperty<T>(CertificateProperty property) where T : struct
         {
             byte[] data = GetCertificateProperty(property);
-            // The structure is read only when the data fits within sizeof(T). Otherwise default(T)
-            // is returned. Empty data would fail when pinning data[0].
-            if (data.Length <= Marshal.SizeOf(typeof(T)))
+            // The structure is read only when the data holds at least sizeof(T) bytes. Otherwise
+            // default(T) is returned. Empty data therefore never reaches the pin of data[0].
+            if (data.Length >= Marshal.SizeOf(typeof(T)))
             {
                 unsafe
                 {

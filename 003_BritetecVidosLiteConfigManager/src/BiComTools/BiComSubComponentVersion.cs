@@ -146,9 +146,9 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
 
         private void m_device_biComValueChanged(string id, object value, ValueOptions vo)
         {
-            if (vo.Status == ErrorCodeEn.NoError)
+            if (vo.Status != ErrorCodeEn.NoError)
             {
-                if (id == ConfigComponentResponseId)
+                if (id == ProductVersionDescriptorId)
                 {
                     lock (m_subComponentsToLoad)
                     {

@@ -30,10 +30,10 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
                     switch (m_bitsCount)
                     {
                         case 128:
-                            pos = i / 32;
+                            pos = (i - 1) / 32;
                             if (pos < m_prePosition.Length)
                             {
-                                val = m_prePosition[pos] & (1 << (i & 31));
+                                val = m_prePosition[pos] & (1 << ((i - 1) & 31));
                             }
                             break;
                         case 256:

@@ -371,6 +371,8 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
 
             // ConvertToByteArray returns null when conversion fails.
             byte[] convertedArr = ConvertToByteArray(val, valByteOrder, type);
+            if (convertedArr == null)
+                return null;
             return cmd.Concat(convertedArr).ToArray();
         }
 

@@ -568,8 +568,8 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
 				{
 					bool itemExists = false;
 					// itemList is null here when "cvm" is set and the control is not a combo box,
-					// so enumerating it would throw.
-					foreach (ValueMapItem item in itemList)
+					// so an empty list is enumerated instead.
+					foreach (ValueMapItem item in itemList ?? new ArrayList())
 					{
 						if (item.Value == i.ToString())
 						{

@@ -1172,7 +1172,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             HashSet<string> hsVMOptions;
             m_controlAttributesCollection.GetAttributeHashSet(idc, "bicomVMOptions", out hsVMOptions);
-            IList lValueMapItems = null;
+            IList lValueMapItems = new ArrayList();
             if (idc is DynComboBox)
             {
                 lValueMapItems = ((DynComboBox)idc).Items;

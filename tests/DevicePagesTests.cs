@@ -264,6 +264,23 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The alarm task script as written (version 3: sections, checksum line, then the user's own lines) reads back with a
+        /// valid checksum and writes back as it was: a word of a trailing comment holding "if" is no statement, and an
+        /// assignment keeps its value.
+        /// </summary>
+        [Fact]
+        public void J46AWrittenAlarmTaskScriptReadsBackWithAValidChecksumAndWritesBackAsItWas()
+        {
+            var script = new Britetec.VidosLite.ConfigManager.BoolEngineScript.BesManager(3);
+            script.Parse("//{{relais_start\r\nRelay(1):=Motion(1); // notify\r\nif(Input(1)) then Relay(2):=true;\r\n//}}relais_end\r\nx := 1;\r\n");
+            string written = script.GetSourceCode();
+            var read = new Britetec.VidosLite.ConfigManager.BoolEngineScript.BesManager(3);
+            read.Parse(written);
+            Assert.True(read.ChecksumOk, "checksum of the written script not valid");
+            Assert.Equal(written, read.GetSourceCode());
+        }
+
+        /// <summary>
         /// The relay states of the camera (one relay output in its capability list) read each relay's state and name
         /// with the relay commands whose replies the control takes (rcpp:01C10030, rcpp:01091430).
         /// </summary>

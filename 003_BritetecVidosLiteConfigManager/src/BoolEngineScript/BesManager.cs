@@ -219,7 +219,8 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                         break;
                 }
 
-                if (IsKeyword(source.Substring(index)) == true)
+                bool wordStart = (index == 0) || !(char.IsLetterOrDigit(source[index - 1]) || (source[index - 1] == '_'));
+                if ((wordStart == true) && (IsKeyword(source.Substring(index)) == true))
                 {
                     var keyword = ParseKeywordStatic(ref source, ref index, ref section);
                     if ((comment == true) && (keyword != null))
@@ -228,7 +229,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                     }
                     comment = false;
                 }
-                else if (IsAssignment(source.Substring(index)) == true)
+                else if ((wordStart == true) && (IsAssignment(source.Substring(index)) == true))
                 {
                     var assign = section.ParseAssignment(source, ref index);
                     if ((comment == true)&&(assign!=null))
@@ -237,7 +238,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                     }
                     comment = false;
                 }
-                else if(source.Substring(index).StartsWith("if")==true)
+                else if((wordStart == true) && (source.Substring(index).StartsWith("if")==true))
                 {
                     var stat = section.ParseIfStatement(source, ref index);
                     if ((comment == true) && (stat != null))
@@ -266,6 +267,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                         if (version == 4)
                         {
                             skipEnd = true;
+                            continue;
                         }
                         else
                         {
@@ -596,8 +598,9 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                 this.ChecksumOk = false;                
                 return;
             }
-            // Everything after the last "checksum" is taken as the stored hash, trimmed.
-            string read_hash_str = source.Substring(index + 8).Trim();
+            // The rest of the line after the last "checksum" is taken as the stored hash, trimmed.
+            int hashEnd = source.IndexOf('\n', index);
+            string read_hash_str = (hashEnd < 0 ? source.Substring(index + 8) : source.Substring(index + 8, hashEnd - index - 8)).Trim();
 
             index = source.LastIndexOf("_end");
             if (index < 0)

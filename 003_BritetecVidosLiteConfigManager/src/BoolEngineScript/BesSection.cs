@@ -261,9 +261,8 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 							bk.CreateParam(list[2], "\"" + val + "\"");
 						else
 							bk.CreateParam(list[2], val);
-						// Creating a missing parameter ends the whole loop, so the keywords after
-						// this index are not updated.
-						return;
+						// After creating a missing parameter the loop goes on with the next index.
+						continue;
 					}
 					else
 					{
@@ -481,9 +480,12 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 						if (obj.Name.ToLower() == name)
 						{
 							BesKeyword bKeyword = (BesKeyword)obj;
-							// The match is by suffix, so index 1 also matches an instance name
-							// ending in "11" or "21"; the first keyword in list order wins.
-							if (bKeyword.InstName.EndsWith(index.ToString()))
+							// The match is by the whole trailing number, so index 1 does not match
+							// an instance name ending in "11" or "21".
+							string idx = index.ToString();
+							if (bKeyword.InstName.EndsWith(idx) &&
+								(bKeyword.InstName.Length == idx.Length ||
+								 !char.IsDigit(bKeyword.InstName[bKeyword.InstName.Length - idx.Length - 1])))
 							{
 								return (BesKeyword)obj;
 							}

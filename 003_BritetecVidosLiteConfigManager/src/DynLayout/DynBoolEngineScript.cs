@@ -907,9 +907,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         if (besObject.Name.ToLower() == name)
                         {
                             BesKeyword besKeyword = (BesKeyword)besObject;
-                            // Instances are numbered by a name suffix. EndsWith means index 1 also
-                            // matches "con11" or "con21" when that instance comes first.
-                            if (besKeyword.InstName.EndsWith(index.ToString()))
+                            // Instances are numbered by a name suffix, matched as the whole trailing
+                            // number, so index 1 does not match "con11" or "con21".
+                            if (Regex.IsMatch(besKeyword.InstName, "(^|\\D)" + index + "$"))
                             {
                                 return (BesKeyword)besObject;
                             }
@@ -3889,7 +3889,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         if (besObject.Name.ToLower() == name)
                         {
                             BesKeyword besKeyword = (BesKeyword)besObject;
-                            if (besKeyword.InstName.EndsWith(index.ToString()))
+                            if (Regex.IsMatch(besKeyword.InstName, "(^|\\D)" + index + "$"))
                             {
                                 besSection.Objects.Remove(besObject);
                                 break;

@@ -681,9 +681,11 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
             {
                string lineSrcCode = dbes.GetLineSrcCode(besObject);
 
-               // The first match wins, and only inputs 1 to 7 and manipulation alarm 1 are
-               // recognised. "Input(1)" is tested before "Input(10)"-style text would be, and the
-               // Motion test comes before Connect.
+               int inputNumber = 0;
+
+               // The first match wins. Inputs 1 to 7 and manipulation alarm 1 are tested by name, and
+               // other input or manipulation alarm numbers are read from the source. "Input(1)" is
+               // tested before "Input(10)"-style text would be, and the Motion test comes before Connect.
                if (lineSrcCode.Contains("Input(1)"))
                {
                   value = "Input1";
@@ -712,6 +714,10 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                {
                   value = "Input7";
                }
+               else if (GetNumberFromSrc(lineSrcCode, "Input(", ref inputNumber))
+               {
+                  value = "Input" + inputNumber.ToString();
+               }
                else if (lineSrcCode.Contains(VMI_Motion))
                {
                   value = VMI_Motion;
@@ -723,6 +729,10 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
                else if (lineSrcCode.Contains("ManipulationAlarm(1)"))
                {
                   value = "ManipulationAlarm1";
+               }
+               else if (GetNumberFromSrc(lineSrcCode, VMI_ManipulationAlarm + "(", ref inputNumber))
+               {
+                  value = VMI_ManipulationAlarm + inputNumber.ToString();
                }
                else if (lineSrcCode.Contains("IsActivated(time"))
                {

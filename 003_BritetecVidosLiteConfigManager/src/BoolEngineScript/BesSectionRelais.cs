@@ -94,10 +94,9 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 					if (besObject.Name.ToLower() == "if")
 					{
 						BesStatement besStatement = besObject as BesStatement;
-						if (besStatement != null)
+						if (besStatement != null && besStatement.Statement.ToLower().StartsWith("relay" + sIndexBrackets))
 						{
-							// Connect only counts when the statement targets this relay, whereas
-							// the other events are matched on the expression alone.
+							// Every event only counts when the statement targets this relay.
 							if (besStatement.Expression.ToLower() == "connect")
 							{ if (besStatement.Statement.ToLower().StartsWith("relay" + sIndexBrackets)) { val = "1"; break; } }
 							else if (besStatement.Expression.ToLower().StartsWith("videoalarm" + sIndexBrackets)) { val = "2"; break; }
@@ -235,8 +234,8 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 			BesSection besSection = this;
 			// The $RelaisSelect control takes precedence, and the control for the given key is
 			// only the fallback.
-			DynLayout.IDynControl dynControl = controls["relais.$RelaisSelect"];
-			if (dynControl == null) dynControl = controls[key];
+			controls.TryGetValue("relais.$RelaisSelect", out DynLayout.IDynControl dynControl);
+			if (dynControl == null) controls.TryGetValue(key, out dynControl);
 			if (dynControl == null) return;
 			if (dynControl.MultipleValue) return;
 			// The current section is dropped before the template is parsed, so the parse does not
@@ -471,9 +470,8 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 			foreach (System.Collections.Generic.KeyValuePair<string, DynLayout.IDynControl> kvp in controls)
 			{
 				DynLayout.IDynControl dynControl = kvp.Value;
-				// This line reads dynControl before the null check below, so a null control throws
-				// here.
-				string controlId = dynControl.Info.ID;
+				// This line leaves controlId null for a null control, which the check below skips.
+				string controlId = dynControl?.Info.ID;
 				if (dynControl != null)
 				{
 					switch (kvp.Key)

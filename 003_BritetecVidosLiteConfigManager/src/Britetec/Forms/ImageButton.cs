@@ -242,9 +242,6 @@ namespace Britetec.Forms
 
             if (e.Button == MouseButtons.Left)
             {
-                if (Checkable == true && m_checkStateOnMouseDown == this.Checked)
-                    this.Checked = false;
-
                 if (m_mouseDown == true && m_mouseOver == true)
                     OnClick(EventArgs.Empty);
 

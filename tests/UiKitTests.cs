@@ -124,6 +124,12 @@ namespace ConfigManager.Tests
                     tree.Sorting = 1;
                     tree.Sort();
                     Assert.Equal("a,b,c", order());
+
+                    // A row without an address sorts before the addresses.
+                    tree.Nodes.Add(new TreeNode("d"));
+                    tree.Sorting = 2;
+                    tree.Sort();
+                    Assert.Equal("d,c,a,b", order());
                 }
             });
         }

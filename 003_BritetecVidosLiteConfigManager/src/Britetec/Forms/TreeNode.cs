@@ -230,7 +230,7 @@ namespace Britetec.Forms
                 // Only reached when TreeView is set, because a null TreeView forces criteria to 1.
                 if (this.TreeView.ColIsIpAddress)
                 {
-                    // IPAddress.Parse throws FormatException when a cell is not an address.
+                    // Cells that are not addresses sort before those that are.
                     result = this.CompareIpAddress(this.GetText(col - 1), ((TreeNode)obj).GetText(col - 1));
                 }
                 else
@@ -246,8 +246,16 @@ namespace Britetec.Forms
 
         private int CompareIpAddress(string ip1, string ip2)
         {
-            System.Net.IPAddress address1 = System.Net.IPAddress.Parse(ip1);
-            System.Net.IPAddress address2 = System.Net.IPAddress.Parse(ip2);
+            System.Net.IPAddress address1;
+            System.Net.IPAddress address2;
+            bool ok1 = System.Net.IPAddress.TryParse(ip1, out address1);
+            bool ok2 = System.Net.IPAddress.TryParse(ip2, out address2);
+            if (!ok1 || !ok2)
+            {
+                if (ok1 == ok2)
+                    return string.Compare(ip1, ip2);
+                return ok1 ? 1 : -1;
+            }
 
             byte[] bytes1 = address1.GetAddressBytes();
             byte[] bytes2 = address2.GetAddressBytes();

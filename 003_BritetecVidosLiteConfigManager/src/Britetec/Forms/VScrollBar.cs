@@ -110,6 +110,7 @@ namespace Britetec.Forms
                 this.m_minimum = value;
                 if (m_value < value)
                     m_value = value;
+                setSliderTop();
                 this.Invalidate();
             }
         }
@@ -131,6 +132,7 @@ namespace Britetec.Forms
                         this.m_value = value;
                     if (value <= m_minimum)
                         m_maximum = m_minimum + 1;
+                    setSliderTop();
                     this.Invalidate();
                 }
             }
@@ -206,7 +208,8 @@ namespace Britetec.Forms
         private void setSliderTop()
         {
             int sliderHeight = getSliderHeight();
-            m_position = up.Height + (getSliderPath() * (m_value - m_minimum)) / m_maximum;;
+            int range = m_maximum - m_minimum;
+            m_position = up.Height + (range > 0 ? (getSliderPath() * (m_value - m_minimum)) / range : 0);
         }
 
         private int getSliderTop()
@@ -304,7 +307,9 @@ namespace Britetec.Forms
                 // Maps the pixel offset along the path to a value, truncating. Example: range
                 // 0..10, a 100-pixel path and the handle 40 pixels below the up button give 0 + 10
                 // * 40 / 100 = 4.
-                m_value = m_minimum + ((m_maximum - m_minimum) * newMposition) / getSliderPath();
+                int path = getSliderPath();
+                if (path > 0)
+                    m_value = m_minimum + ((m_maximum - m_minimum) * newMposition) / path;
                 if (m_value < m_minimum)
                     m_value = m_minimum;
                 if (m_value > m_maximum)

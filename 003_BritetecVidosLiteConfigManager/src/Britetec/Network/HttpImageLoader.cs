@@ -241,8 +241,8 @@ namespace Britetec.Network
                 {
                     myRequestState.ResponseData.Write(myRequestState.BufferRead, 0, read);
                     // Keeps reading until ContentLength bytes have arrived; a response without a
-                    // length (-1) stops after the first chunk.
-                    if (myRequestState.ResponseData.Length < myRequestState.response.ContentLength)
+                    // length (-1) is read until the stream ends.
+                    if (myRequestState.response.ContentLength < 0 || myRequestState.ResponseData.Length < myRequestState.response.ContentLength)
                     {
                         IAsyncResult ar = responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), myRequestState);
                         return;
@@ -254,6 +254,7 @@ namespace Britetec.Network
                 if (myRequestState.ResponseData.Length > 0 && myRequestState.ResponseData.Length >= myRequestState.response.ContentLength)
                 {
                     m_receiveStream = myRequestState.ResponseData;
+                    m_receiveStream.Position = 0;
                     Image image=  System.Drawing.Image.FromStream(m_receiveStream);
 
                     if (image.Width > 0)
@@ -282,6 +283,15 @@ namespace Britetec.Network
                 }
             }
 
+
+            RequestState doneState = asyncResult.AsyncState as RequestState;
+            if (doneState != null)
+            {
+                if (doneState.streamResponse != null)
+                    doneState.streamResponse.Close();
+                if (doneState.response != null)
+                    doneState.response.Close();
+            }
 
             // Notification is suppressed after Stop even if the download completed.
             if (!m_freeze && success && imageReceived != null)

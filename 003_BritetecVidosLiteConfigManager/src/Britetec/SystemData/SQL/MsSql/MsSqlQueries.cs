@@ -78,7 +78,7 @@ namespace Britetec.SystemData.SQL.MsSql
                         }
                     }
 
-                    // Example: "...SQL.MsSQL.upgrade-0x0A.sql" gives "0x0A.sql", then "A", then
+                    // Example: "...SQL.MsSQL.upgrade-0x0A.sql" gives "0x0A.sql", then "0A", then
                     // version 10.
                     var splitItems = resName.Split("-".ToCharArray());
                     if (splitItems == null || splitItems.Length == 0)
@@ -87,10 +87,9 @@ namespace Britetec.SystemData.SQL.MsSql
                     if (String.IsNullOrEmpty(hexVer) || !hexVer.Contains(".sql"))
                         continue;
                     hexVer = hexVer.Substring(0, hexVer.IndexOf(".sql"));
-                    // Drops "0x0" so the rest parses as hex. A name like "0x1A" keeps its "0x"
-                    // prefix, fails to parse and is skipped.
-                    if (hexVer.StartsWith("0x0"))
-                        hexVer = hexVer.Substring(3);
+                    // Drops "0x" so the rest parses as hex.
+                    if (hexVer.StartsWith("0x"))
+                        hexVer = hexVer.Substring(2);
                     if (!Int32.TryParse(hexVer, NumberStyles.HexNumber, null, out int num))
                         continue;
                     versions[num] = getScript(assembly, resName);

@@ -23,12 +23,11 @@ namespace Britetec.SystemData.SQL
 
         /// <summary>
         /// A path is valid only if it starts at the system node and each item's node type lists the
-        /// previous item's type as a parent. An empty list throws here, since FirstOrDefault yields
-        /// null.
+        /// previous item's type as a parent. An empty list is not valid.
         /// </summary>
         private static Boolean ValidateOrder(List<XPathItem> localItems)
         {
-            Boolean valid = localItems.FirstOrDefault().Node == SCNodeType.system;
+            Boolean valid = localItems.FirstOrDefault()?.Node == SCNodeType.system;
             // Walks from the last item back to index 1; item 0 is already checked against the
             // system node above.
             for (int i = localItems.Count - 1; i > 0 && valid; i--)

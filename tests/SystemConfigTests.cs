@@ -284,6 +284,27 @@ namespace ConfigManager.Tests
             sc.SetValue("/system/deviceGroups", root.InnerXml);
         }
 
+        /// <summary>
+        /// A file that went corrupt after it was read is read again from its backup, not taken as an empty database.
+        /// </summary>
+        [Fact]
+        public void AFileCorruptSinceItsLastReadIsReadFromItsBackup()
+        {
+            SystemDataFileClient.writeAes(Path0, "<system><name>File</name></system>", new SecureString());
+            SystemDataFileClient.writeAes(Path.ChangeExtension(Path0, ".bak"), "<system><name>Backup</name></system>", new SecureString());
+            var file = new SystemDataFileClient(Path0, new System.Threading.ReaderWriterLockSlim(System.Threading.LockRecursionPolicy.SupportsRecursion));
+            try
+            {
+                File.WriteAllText(Path0, "<system>");
+                file.Reload();
+                Assert.Equal("Backup", file.GetElementAsNode("//name")?.InnerText);
+            }
+            finally
+            {
+                file.Disconnect();
+            }
+        }
+
         [Fact]
         public void PasswordProtectedFileOpensOnlyWithItsPassword()
         {

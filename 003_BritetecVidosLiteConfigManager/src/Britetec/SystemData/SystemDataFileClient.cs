@@ -304,6 +304,7 @@ namespace Britetec.SystemData
                     this.IsEncrypted = true;
                     return true;
                 }
+                m_readVerified = false;
                 #region legacy
                 try
                 {

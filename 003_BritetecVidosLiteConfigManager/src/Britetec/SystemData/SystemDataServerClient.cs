@@ -764,7 +764,16 @@ namespace Britetec.SystemData
         {
             if (xd != null)
             {
-                var s = xd.OuterXml;
+                string s;
+                m_lock.EnterReadLock();
+                try
+                {
+                    s = xd.OuterXml;
+                }
+                finally
+                {
+                    m_lock.ExitReadLock();
+                }
                 action(s);
             }
         }

@@ -114,7 +114,7 @@ namespace Britetec.SystemData
         {
           XmlNodeList nodes = element.SelectNodes(folder);
 
-          if (nodes.Count == 1)
+          if (nodes.Count == 1 && arrayIndex < 0)
           {
             element = nodes.Item(0) as XmlElement;
           }
@@ -128,6 +128,7 @@ namespace Britetec.SystemData
             else
             {
               element = node.OwnerDocument.CreateElement(folder);
+              current.AppendChild(element);
             }
           }
         }
@@ -160,7 +161,7 @@ namespace Britetec.SystemData
     public static XmlNode CreatePath(this XmlDocument document, string path)
     {
       int sourceIndex = path.LastIndexOf('/');
-      string subpath = path.Substring(0, sourceIndex);
+      string subpath = sourceIndex < 0 ? "." : path.Substring(0, sourceIndex);
 
       XmlElement parent;
       XmlNodeList parents = document.DocumentElement.SelectNodes(subpath);

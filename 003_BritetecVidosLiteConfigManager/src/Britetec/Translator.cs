@@ -158,9 +158,13 @@ namespace Britetec {
         /// <returns></returns>
         public static string Translate(string text, string context, string context2) {
 
+            if ( text == null ) {
+                return text;
+            }
+
             string result = null;
-            // The first context is tried first, then the second. A null text is not checked here,
-            // so it reaches the message table lookup.
+            // The first context is tried first, then the second. A null text is returned as it is,
+            // without reaching the message table lookup.
             if ( context != null && TryTranslate( context, text, out result ) ) {
                 return result;
             }

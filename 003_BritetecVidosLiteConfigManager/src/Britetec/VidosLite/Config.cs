@@ -874,9 +874,8 @@ namespace Britetec.VidosLite
         {
             try
             {
-                // Parsed with invariant culture and NumberStyles.Any, unlike the other getters,
-                // which use the current culture.
-                return GuardedConvert.ToDecimal(GetValue(cf, path, defVal.ToString()), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                // Parsed with the current culture, like the other getters, and NumberStyles.Any.
+                return GuardedConvert.ToDecimal(GetValue(cf, path, defVal.ToString()), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture.NumberFormat);
             }
             catch
             {

@@ -56,7 +56,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             data = _data;
             readpos = start;
             // For a sub-stream returned by ReadSequence, end is the byte just past the sequence.
-            // Only writepos holds it; EOF and ReadHeader check against the whole array.
+            // Only writepos holds it; EOF checks against it, ReadHeader against the whole array.
             writepos = end >= 0 ? end : data.Length;
         }
 
@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         /// </summary>
         public bool EOF
         {
-            get { return readpos >= data.Length; }
+            get { return readpos >= writepos || readpos >= data.Length; }
         }
 
         /// <summary>
@@ -115,9 +115,11 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         public int ReadVersion()
         {
             int res = 0;
-            // Asn1Types.Version is read as a universal-class tag here, while WriteVersion writes
-            // the raw Asn1Types.Version byte as the tag.
-            int ilen = ReadHeader(Asn1Types.Version, Asn1Class.Universal);
+            // Asn1Types.Version is split into its class and number bits here, matching the raw
+            // Asn1Types.Version byte that WriteVersion writes as the tag; the INTEGER inside follows.
+            if (ReadHeader((Asn1Types)((int)Asn1Types.Version & 0x3F), (Asn1Class)((int)Asn1Types.Version & 0xC0)) < 0)
+                return res;
+            int ilen = ReadHeader(Asn1Types.Integer);
             if (ilen == 1) {
                 return data[readpos++];
             } else if (ilen > 0) {
@@ -348,9 +350,8 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         {
             int len = 1;
             // Counts the bytes needed beyond the lowest one. For example, 0x1234 gives a length of
-            // 2. A negative value never reaches 0 with an arithmetic shift, so this loop does not
-            // end for it.
-            for (int x = value >> 8; x != 0; x >>= 8)
+            // 2. The loop stops once the rest fits in one signed byte, so the sign bit is kept.
+            for (int x = value; x < -128 || x > 127; x >>= 8)
                 len++;
 
             WriteHeader(Asn1Types.Integer, len);
@@ -764,7 +765,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
             // Makes room for the tag, the length bytes and the content at once, so the following
             // raw write does not need to grow the buffer again.
-            checkBuffer(1 + bytes + len);
+            checkBuffer(2 + bytes + len);
 
             data[writepos++] = (byte)type;
             if (bytes == 0) {

@@ -7,6 +7,9 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 #if X509_READER
+using System.Security.Cryptography.X509Certificates;
+using Britetec.VidosLite;
+using Britetec.VidosLite.ConfigManager.Certificates;
 using Britetec.VidosLite.ConfigManager.Utility;
 #endif
 #if PA_IMPORT
@@ -93,6 +96,17 @@ namespace ConfigManager.Tests
             Assert.True(reader.HasCertificate);
             Assert.EndsWith("device", reader.CertificateLabel);
             Assert.StartsWith("-----BEGIN CERTIFICATE-----\r\n", reader.GetAllItemsBase64());
+        }
+
+        [Fact]
+        public void CertificateCache_StoresALoadedCertificateInTheCertificatesFolder()
+        {
+            string base64 = string.Concat(CertificatePem.Split('\n').Where(l => !l.StartsWith("-----")));
+            Directory.CreateDirectory(Config.GetCertificatesPath());
+
+            CertificateCache.AddToCache(new X509Certificate2(Convert.FromBase64String(base64)));
+
+            Assert.NotEmpty(Directory.GetFiles(Config.GetCertificatesPath(), "cam-test_*.crt"));
         }
 #endif
 

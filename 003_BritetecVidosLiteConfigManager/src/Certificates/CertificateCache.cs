@@ -139,7 +139,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 // The name starts with the common name and then the issuer, in the same order
                 // FileNameToCommonName reads them back. Slashes and colons in the fields are
                 // replaced too.
-                string fileName = Config.GetCertificatesPath() + string.Format("\\{0}_{1}_{2}_{3}_{4}.crt", commonName, issuerCommonName, nb, na, serial).Replace(":", "_").Replace("/", "_").Replace("\\", "_");
+                string fileName = Config.GetCertificatesPath() + "\\" + string.Format("{0}_{1}_{2}_{3}_{4}.crt", commonName, issuerCommonName, nb, na, serial).Replace(":", "_").Replace("/", "_").Replace("\\", "_");
                 // An existing file is never overwritten. Export or write failures are ignored.
                 if (!File.Exists(fileName)) File.WriteAllBytes(fileName, rawData);
             }
@@ -152,9 +152,10 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         {
             m_watcher = new FileSystemWatcher(Config.GetCertificatesPath());
             m_watcher.Changed  += OnFileWatcherChanged;
-            // Only LastWrite changes are watched and only the Changed event is handled, so Created
-            // and Deleted events never reach the handler.
-            m_watcher.NotifyFilter = NotifyFilters.LastWrite;
+            m_watcher.Deleted  += OnFileWatcherChanged;
+            // LastWrite and file name changes are watched and only the Changed and Deleted events
+            // are handled, so Created events never reach the handler.
+            m_watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
             m_watcher.Filter = "*.*";
             m_watcher.EnableRaisingEvents = true;       // turn on
         }
@@ -366,9 +367,8 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                             dict.Add(cert, new List<X509Certificate2>());
                         }
                         var newItem = GetCert(fileName);
-                        // A file that fails to load gives null. GetCertHash on null then throws
-                        // inside Contains, and that ends the whole load.
-                        if( !Contains(dict[cert], newItem) ) 
+                        // A file that fails to load gives null and is skipped.
+                        if( newItem != null && !Contains(dict[cert], newItem) ) 
                             dict[cert].Add(newItem);
                     }
                 }

@@ -1112,8 +1112,9 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                                 usageSaveAction = ActionAfterSave.Reboot;
                         }
                     }
-                    SetValueChanged(usageSaveAction == ActionAfterSave.Reboot);
-                    m_afterSave = usageSaveAction;
+                    if (usageSaveAction > m_afterSave)
+                        m_afterSave = usageSaveAction;
+                    SetValueChanged(m_afterSave == ActionAfterSave.Reboot);
                     break;
 
                 case CIDs.InfoLabel:
@@ -1414,6 +1415,8 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             foreach (var entry in m_deviceValueCollection)
             {
                 var valCol = entry.Value;
+                if (valCol.CertificateList == null)
+                    continue;
                 foreach (var cert in valCol.CertificateList.Where(c => c.GuiCertContainer != null && c.GuiCertContainer.DC_Usage != null))
                 {
                     uint cur = Convert.ToUInt32(cert.GuiCertContainer.DC_Usage.ValueString);
@@ -1449,6 +1452,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         {
             base.Reset();
             m_needReset = false;
+            m_afterSave = ActionAfterSave.None;
             m_receivedCount = 0;
             m_rwMode = RWModeEn.Default;
             m_certificateStoreSupport = false;
@@ -3328,6 +3332,8 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             }
             foreach (var item in m_certificateCollection.Values)
             {
+                if (item.DC_Usage == null)
+                    continue;
                 uint v = Convert.ToUInt32(item.DC_Usage.ValueString);
                 uint n = v & usage;
                 if (item.DC_Usage != dc && n != 0)
@@ -3393,7 +3399,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 {
                     foreach (var item in m_certificateCollection.Values)
                     {
-                        if ((entry.Value & Convert.ToUInt32(item.DC_Usage.ValueString)) != 0)
+                        if (item.DC_Usage != null && (entry.Value & Convert.ToUInt32(item.DC_Usage.ValueString)) != 0)
                         {
                             vmAffectsClientCertificate = true;
                             string cn = item.IssuerCommonName;
@@ -3612,7 +3618,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     case ConfCertificateRequestProgressStatusEn.NoCertificateFoundForKeyError:
                     case ConfCertificateRequestProgressStatusEn.ErrorParsingTheKeyStructureOrKeyTypeNotSupported:
                         removeEvents = true;
-                        m_errorMessages.Add(device, CertificatesCreatorDialog.CertificateTask.GetRequestProgressText(progress));
+                        m_errorMessages[device] = CertificatesCreatorDialog.CertificateTask.GetRequestProgressText(progress);
                         break;
 
                     case ConfCertificateRequestProgressStatusEn.GeneratingRequest:

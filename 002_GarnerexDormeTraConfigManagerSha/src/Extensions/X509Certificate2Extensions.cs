@@ -145,9 +145,10 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
 
             if (!BCryptMagicPubKey.TryGetValue(cert.PublicKey.Oid.FriendlyName, out magicNumber))
             {
-                // The friendly name "ECC" does not name a curve, so the magic is picked from the
-                // curve size and key group.
-                if (cert.PublicKey.Oid.FriendlyName == "ECC")
+                // The friendly name "ECC" does not name a curve, so for a NIST P-256/384/521 curve
+                // the magic is picked from the curve size and key group.
+                if (cert.PublicKey.Oid.FriendlyName == "ECC" &&
+                    (ec.OID == CryptoConstants.EccCurveP256Oid || ec.OID == CryptoConstants.EccCurveP384Oid || ec.OID == CryptoConstants.EccCurveP521Oid))
                 {
                     if (isEcDSA)
                     {

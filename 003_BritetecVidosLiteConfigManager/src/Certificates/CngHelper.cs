@@ -466,11 +466,12 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
             bool isEcdsa = algGroup == CngAlgorithmGroup.ECDsa;
             
-            // A matching friendly name gives a P-256/384/521 magic directly. "ECC" picks ECDSA or
-            // ECDH by the requested group and the curve size. Other curves fall back to the
-            // generic magic below.
+            // A matching friendly name gives a P-256/384/521 magic directly. "ECC" on a NIST
+            // P-256/384/521 curve picks ECDSA or ECDH by the requested group and the curve size.
+            // Other curves fall back to the generic magic below.
             if (!BCryptMagicPubKey.TryGetValue(cert.PublicKey.Oid.FriendlyName, out magicNumber))
-                if (cert.PublicKey.Oid.FriendlyName == "ECC")
+                if (cert.PublicKey.Oid.FriendlyName == "ECC" &&
+                    (curve.OID == "1.2.840.10045.3.1.7" || curve.OID == "1.3.132.0.34" || curve.OID == "1.3.132.0.35"))
                     if (isEcdsa)
                         BCryptMagicPubKey.TryGetValue("ECDSA_P" + curve.KeySize, out magicNumber);
                     else BCryptMagicPubKey.TryGetValue("ECDH_P" + curve.KeySize, out magicNumber);

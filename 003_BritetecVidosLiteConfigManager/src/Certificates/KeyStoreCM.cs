@@ -242,10 +242,15 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                                                                             isCA,
                                                                             CngKeyUsages.Signing);
 			// The window blocks until creation finishes. A failure in the task is rethrown from
-			// Wait as an AggregateException, and in that case m_creating is not cleared.
-			t.Wait();
-
-			m_creating = null;
+			// Wait as an AggregateException, and m_creating is cleared in either case.
+			try
+			{
+				t.Wait();
+			}
+			finally
+			{
+				m_creating = null;
+			}
 			return t.Result;
 		}
 		

@@ -183,8 +183,10 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
       {
         store.Add(keyData.Certificate);
       }
-      catch (CryptographicException)
+      catch (CryptographicException ex)
       {
+        valid = false;
+        errorMessage = ex.Message;
       }
       store.Close();
       return valid;

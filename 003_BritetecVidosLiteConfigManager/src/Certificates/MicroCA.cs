@@ -1141,7 +1141,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     // The result is not used. The call only has to succeed, so a certificate with
                     // an algorithm the helper cannot handle ends in the catch below and is
                     // reported as not a CA.
-                    CngKey cngKey = CngHelper.GetPublicKeyCNG(cert, key.Provider, Crypto.GetAlgorithmGroup(cert, false));   // throws exception if cert contains unsupported algorithm
+                    CngKey cngKey = CngHelper.GetPublicKeyCNG(cert, key?.Provider ?? CngProvider.MicrosoftSoftwareKeyStorageProvider, Crypto.GetAlgorithmGroup(cert, false));   // throws exception if cert contains unsupported algorithm
                     bool hasPrivateKey = cert.HasPrivateKey || CngHelper.HasCngKey(cert) || key != null;
                     if (hasPrivateKey)
                     {

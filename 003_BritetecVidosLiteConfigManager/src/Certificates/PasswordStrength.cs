@@ -82,14 +82,14 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 float prozent = 0;
                 if (Strength > 0)
                 {
-                    // Example: Strength 40 gives 0.4, so a 200 pixel clip is filled 80 pixels
+                    // Example: Strength 40 gives 0.4, so a 200 pixel control is filled 80 pixels
                     // wide, ending between red and yellow.
                     prozent = Strength / 100f;
                 }
                 br.InterpolationColors = cb;
-                // Width is taken from the clip rectangle, so a partial repaint fills only that
-                // fraction of the clipped area.
-                e.Graphics.FillRectangle(br, new Rectangle(e.ClipRectangle.X, e.ClipRectangle.Y, (int)(e.ClipRectangle.Width * prozent), e.ClipRectangle.Height));
+                // Width is taken from the control, so a partial repaint draws the clipped part
+                // of the same bar.
+                e.Graphics.FillRectangle(br, new Rectangle(0, 0, (int)(this.Width * prozent), this.Height));
             }
         }
 

@@ -142,7 +142,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
         /// <summary>
         /// Disposes and forgets every cached reader, file and software store but keeps polling
-        /// running. Readers stay listed in the last-states map, so the poll does not add them
+        /// running. The last-states map is cleared too, so the poll adds the present readers
         /// again.
         /// </summary>
         public void Flush()
@@ -162,6 +162,10 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             m_files.Clear();
             m_softwareStores.Clear();
             m_readers.Clear();
+            lock (this)
+            {
+                _lastReaderStates.Clear();
+            }
         }
 
         /// <summary>
@@ -229,8 +233,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
         /// <summary>
         /// Runs on a thread-pool thread. The timer is disabled while a tick runs so ticks never
-        /// overlap, and re-enabled at the end. If the work throws, it stays disabled and polling
-        /// stops.
+        /// overlap, and re-enabled at the end, even if the work throws.
         /// </summary>
         private void m_timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -242,6 +245,8 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     return;
 
                 timer.Enabled = false;
+                try
+                {
 
                 var updated = false;
 
@@ -285,7 +290,11 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     storeListChanged();
                 }
 
-                timer.Enabled = true;
+                }
+                finally
+                {
+                    timer.Enabled = true;
+                }
             }
         }
 

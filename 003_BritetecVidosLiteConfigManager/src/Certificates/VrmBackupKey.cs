@@ -603,9 +603,11 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
             try
             {
-                // The result of the wait is ignored, so after a 5 second timeout the tag is
-                // returned with Result still true.
-                await tag.Semaphore.WaitAsync(5000);
+                // After a 5 second timeout the tag is returned with Result set to false.
+                if (!await tag.Semaphore.WaitAsync(5000))
+                {
+                    tag.Result = false;
+                }
                 return tag;
             }
             catch (Exception)
@@ -646,7 +648,10 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
             try
             {
-                await tag.Semaphore.WaitAsync(5000);
+                if (!await tag.Semaphore.WaitAsync(5000))
+                {
+                    tag.Result = false;
+                }
                 return tag;
             }
             catch (Exception)
@@ -666,16 +671,16 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 return;
             }
             // The batch counts as done only when every pending write on all devices has finished;
-            // an error is recorded only if it appears on that final reply.
+            // an error is recorded on whichever reply it appears.
+            if (vo.Error && vo.Tag is IoTag errTag)
+            {
+                errTag.Result = false;
+                errTag.ErrorMessage = RcppDevice.GetErrorString(vo.Status, 0);
+            }
             if (m_deviceValueCollection.RWDone())
             {
                 if (vo.Tag is IoTag tag)
                 {
-                    if (vo.Error)
-                    {
-                        tag.Result = false;
-                        tag.ErrorMessage = RcppDevice.GetErrorString(vo.Status, 0);
-                    }
                     // The count check keeps a second release from exceeding the semaphore limit of
                     // one.
                     if (tag.Semaphore != null && tag.Semaphore.CurrentCount == 0)

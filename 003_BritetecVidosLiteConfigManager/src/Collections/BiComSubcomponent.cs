@@ -83,8 +83,9 @@ namespace Britetec.VidosLite.ConfigManager.Collections
 
             try
             {
-                // Only the single character after 'gen4comp[' is read, so an index of 10 yields 1.
-                id = Convert.ToInt32(val.Substring(posStart + 9, 1));
+                // The characters between 'gen4comp[' and ']' are read, so an index of 10 yields 10.
+                int posIdEnd = val.IndexOf(']', posStart + 9);
+                id = Convert.ToInt32(val.Substring(posStart + 9, posIdEnd - (posStart + 9)));
             }
             catch (Exception e)
             {

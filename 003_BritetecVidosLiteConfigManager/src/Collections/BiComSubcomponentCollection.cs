@@ -39,9 +39,9 @@ namespace Britetec.VidosLite.ConfigManager.Collections
         /// <param name="val"></param>
         public void Parse(byte[] val)
         {
-            // Only the list is cleared here, so family IDs from earlier parses or Add calls stay
-            // in the lookup.
+            // Both the list and the family lookup are cleared here.
             m_biComSubcomponents.Clear();
+            m_biComSubcomponentsByFamID.Clear();
 
             // Null or empty input leaves the list empty.
             if (val == null || val.Length == 0)

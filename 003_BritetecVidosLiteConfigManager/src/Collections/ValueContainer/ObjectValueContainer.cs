@@ -28,7 +28,7 @@ namespace Britetec.VidosLite.ConfigManager.Collections.ValueContainer
                 }
                 // Equals uses the stored value's own comparison, so the runtime type matters, e.g.
                 // boxed 1 and 1L differ.
-                if ((m_firstValue == false) && (!m_value.Equals(value)))
+                if ((m_firstValue == false) && (!object.Equals(m_value, value)))
                 {
                     m_multipleValue = true;
                     // A multiple value is reported as boxed 0, not null.

@@ -71,7 +71,7 @@ namespace Britetec.VidosLite.ConfigManager {
             // device and replaces none.
             url.UseUnsafe(u => {
                 if (Devices == null) Devices = new List<string>() { u };
-                else Devices = Devices.Concat(u);
+                else Devices = Devices.Concat(new[] { u });
             });
             // Opening a link always skips the concurrent-instance check.
             DontCheckConcurrentApp = true;

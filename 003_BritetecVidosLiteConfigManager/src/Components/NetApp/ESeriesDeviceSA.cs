@@ -236,8 +236,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
       // get the valid interface reference
       foreach (NetInterface nif in ctrl.netInterfaces)
       {
-        if (nif.ethernet.channel != 1) continue;
         if (nif.interfaceType != "ethernet") continue;
+        if (nif.ethernet.channel != 1) continue;
 
         intRef = nif.ethernet.interfaceRef;
         break;
@@ -925,7 +925,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
       // second controller are created through its own connection.
       if (m_clientContainer.ValueCollection.IsDualControllerSystem)
       {
-        bool res = SecureStringTools.Use(m_clientContainer.Password, pass => { return m_clientContainerAlternate.Connect(alternateIP, pass); });
+        bool res = GetAlternateClient(alternateIP);
         if (!res)
         {
           m_clientContainerAlternate.KillClient();

@@ -366,7 +366,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp {
       }
       string iscsiInterfaceRef = "";
       foreach (var ni in ctrl.hostInterfaces) {
-        if (ni.iscsi.channel == channel && ni.interfaceType == "iscsi") {
+        if (ni.interfaceType == "iscsi" && ni.iscsi.channel == channel) {
           iscsiInterfaceRef = ni.iscsi.interfaceRef;
           break;
         }
@@ -414,7 +414,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp {
       string controllerRef = ctrl.controllerRef;
       string interfaceRef = "";
       foreach (var ni in ctrl.netInterfaces) {
-        if (ni.ethernet.channel == channel && ni.interfaceType == "ethernet") {
+        if (ni.interfaceType == "ethernet" && ni.ethernet.channel == channel) {
           interfaceRef = ni.ethernet.interfaceRef;
           break;
         }

@@ -140,8 +140,13 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp.SANtricity
                         {
                             SSVolumeCandidatesR vc = JsonSerializer.Deserialize<SSVolumeCandidatesR>("{ \"VolumeCandidates\": " + data + "}");
 
-                            // A parse with no VolumeCandidates object leaves it null, so this line
-                            // throws NullReferenceException, which the catch does not handle.
+                            // A parse with no VolumeCandidates object leaves it null; that is
+                            // treated as a failed reply.
+                            if (vc.VolumeCandidates == null)
+                            {
+                                Log(LoggingCategory.Error, $"Error parsing VolumeCandidates json data: no candidates. Data: {Utility.StringTools.GetStringPrefix(data, 50, true)}");
+                                return false;
+                            }
                             if (vc.VolumeCandidates.returnCode != "ok")
                             {
                                 Log(LoggingCategory.Error, $"Error getting volume candidates: {vc.VolumeCandidates.returnCode}");

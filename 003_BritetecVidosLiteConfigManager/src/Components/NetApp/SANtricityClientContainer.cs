@@ -332,7 +332,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp {
     public bool SetStorageArrayPassword(string curAdminPW, string newAdminPW) {
       var tcs = new TaskCompletionSource<SANClientResponse>();
       requestCallback = (SANClientResponse response) => { tcs.SetResult(response); };
-      Client.SendPostRequest("/storage-systems/{0}/configuration", new string[] { "0" }, "{ \"currentAdminPassword\": \"" + curAdminPW + "\", \"adminPassword\": true, \"newPassword\": \"" + newAdminPW + "\" }");
+      Client.SendPostRequest("/storage-systems/{0}/configuration", new string[] { "0" }, "{ \"currentAdminPassword\": " + JsonConvert.ToString(curAdminPW) + ", \"adminPassword\": true, \"newPassword\": " + JsonConvert.ToString(newAdminPW) + " }");
       var r = tcs.Task.Result;
       return !r.Error;
     }
@@ -522,7 +522,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp {
       var cmd = isStoragePool ? "/storage-systems/{0}/symbol/deleteDiskPool" : "/storage-systems/{0}/symbol/deleteVolumeGroup";
       var tcs = new TaskCompletionSource<SANClientResponse>();
       requestCallback = (SANClientResponse response) => { tcs.SetResult(response); };
-      Client.SendPostRequest(cmd, new string[] { "0" }, "{ \"" + volumeGroupRef + "\" }");
+      Client.SendPostRequest(cmd, new string[] { "0" }, "\"" + volumeGroupRef + "\"");
       var r = tcs.Task.Result;
       return IsSuccess(r);
     }
@@ -536,7 +536,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp {
     public bool DeleteLUNMapping(string lunMappingRef) {
       var tcs = new TaskCompletionSource<SANClientResponse>();
       requestCallback = (SANClientResponse response) => { tcs.SetResult(response); };
-      Client.SendPostRequest("/storage-systems/{0}/symbol/deleteLUNMapping", new string[] { "0" }, "{ \"" + lunMappingRef + "\" }");
+      Client.SendPostRequest("/storage-systems/{0}/symbol/deleteLUNMapping", new string[] { "0" }, "\"" + lunMappingRef + "\"");
       var r = tcs.Task.Result;
       return IsSuccess(r);
     }

@@ -1469,7 +1469,7 @@ public class SCTreeView : DBTreeListView
                     {
                         if (SearchConfigForMac)  // there is a Mac and it is equal to the Mac Id
                         {
-                            devs = devs.Where(d => d.MacAddress.Equals(mac, StringComparison.OrdinalIgnoreCase)).ToList();
+                            devs = devs.Where(d => string.Equals(d.MacAddress, mac, StringComparison.OrdinalIgnoreCase)).ToList();
                         }
                         else  // if there is no Mac, try to find the device by only AddressID
                         {

@@ -239,8 +239,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
             if (setTimeSpans)
             {
                 // startItem is set to null once it is reached, so the "from" picker is only moved
-                // when the start item was found or none was given. The "to" picker is always set.
-                if (startItem == null) { m_from.Value = from; }
+                // when the start item was found or none was given, and no further page remains.
+                // The "to" picker is always set.
+                if (startItem == null && previousBackup == null) { m_from.Value = from; }
                 m_dateTo.Value = to;
             }
         }
@@ -633,7 +634,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                             // when the configured MAC is unusable.
                             if (ddd.Count() > 1)
                             {
-                                if (macValid) { ddd = ddd.Where(d => d.MacAddress.Equals(scMAC, StringComparison.OrdinalIgnoreCase)).ToList(); }
+                                if (macValid) { ddd = ddd.Where(d => string.Equals(d.MacAddress, scMAC, StringComparison.OrdinalIgnoreCase)).ToList(); }
                                 else { ddd = ddd.Where(d => string.IsNullOrEmpty(d.MacAddress)).ToList(); }
                             }
                             bool changed = false;

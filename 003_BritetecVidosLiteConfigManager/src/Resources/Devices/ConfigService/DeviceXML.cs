@@ -168,7 +168,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService
             if (foundDevices.Count > 1)
             {
                 if (hasMAC)
-                    foundDevices = foundDevices.Where(d => d.MacAddress.Equals(macNode.InnerText, System.StringComparison.OrdinalIgnoreCase)).ToList();
+                    foundDevices = foundDevices.Where(d => string.Equals(d.MacAddress, macNode.InnerText, System.StringComparison.OrdinalIgnoreCase)).ToList();
                 else
                     foundDevices = foundDevices.Where(d => string.IsNullOrEmpty(d.MacAddress)).ToList();
             }

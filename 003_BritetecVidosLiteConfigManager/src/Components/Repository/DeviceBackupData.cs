@@ -235,7 +235,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                 return true;
             }
 
-            if (m_settingsBackup != null)
+            if (m_settingsBackup != null && m_settingsBackup.Settings != null)
             {
                 result = m_settingsSnap = m_settingsBackup.Settings;
                 return true;

@@ -47,8 +47,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
         /// <param name="timeout">Optional timeout, default is 60 seconds</param>
         public async Task<DeviceReset> CreateTask(int timeoutMS = 60000)
         {
-            // Timeout, cancellation and reset errors are all swallowed; the caller gets the same
-            // object back either way and cannot tell whether the device came back.
+            // Timeout, cancellation and reset errors are passed on to the caller; the object is
+            // only returned once the device came back.
             try
             {
                 //Setup listner and start Hw factory reset and scanning for the device
@@ -57,12 +57,14 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                 // missed.
                 m_device.ResetHardware(true);
                 NetworkScanRcpPlusDevices.Scan();
-                // WaitAsync returns false on timeout; that result is not inspected.
-                await m_semaphore.WaitAsync(timeoutMS, m_ct);
+                // WaitAsync returns false on timeout.
+                if (!await m_semaphore.WaitAsync(timeoutMS, m_ct))
+                    throw new TimeoutException("Device did not report back after hardware reset");
             }
             catch (Exception)
             {
-
+                Cleanup();
+                throw;
             }
            
 

@@ -345,11 +345,14 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
         /// <param name="task"></param>
         void PingDone(DeviceNode deviceNode, Task<DeviceReset> task)
         {
-            // Marks the device Completed whatever the outcome of the reset task, including timeout
-            // or cancellation.
+            // Marks the device Completed only when it came back after the reset; a timeout or a
+            // reset error marks it with an error.
             if (deviceNode != null)
             {
-                SetStatus(deviceNode, DeviceNode.StatusEn.Completed);
+                if (task.Status == TaskStatus.RanToCompletion)
+                    SetStatus(deviceNode, DeviceNode.StatusEn.Completed);
+                else
+                    SetError(deviceNode, tr("Connection error"), task.Exception?.InnerException?.Message);
             }
         }
 

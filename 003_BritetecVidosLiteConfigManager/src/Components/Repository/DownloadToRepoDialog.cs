@@ -334,6 +334,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
             {
                 //Cancel start of transfer
                 Close();
+                return;
             }
 
             // The password is copied into the backup data before transfers begin.

@@ -39,7 +39,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                 }
                 else
                 {
-                    setProgress(false, string.Empty, false, 0);
+                    ResetLastTarget();
+                    setProgress?.Invoke(false, string.Empty, false, 0);
                 }
             }
         }
@@ -115,8 +116,13 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
             Action<int, int> Progress = (a, b) =>
             {
 
-                int actual = backups.Select(x => x.Value.Loaded).Sum();
-                int max = backups.Select(x => x.Value.PagesToBeLoaded).Sum();
+                int actual, max;
+                lock (comapreList)
+                {
+                    if (backups == null) return;
+                    actual = backups.Select(x => x.Value.Loaded).Sum();
+                    max = backups.Select(x => x.Value.PagesToBeLoaded).Sum();
+                }
                 sendProgress(actual, max);
             };
             // Captured locally so this run's callbacks keep checking its own token after
@@ -219,7 +225,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
             // Serializes concurrent calls so two runs do not interleave status messages.
             lock (SyncObject)
             {
-                setProgress(true, tr("Calculating differences"), false, 0);
+                setProgress?.Invoke(true, tr("Calculating differences"), false, 0);
                 var differencesByCIDs = new Dictionary<IDevice, string[]>();
 
                 List<string> pageAbsoluteCIDs = new List<string>();
@@ -251,11 +257,11 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                     }
                 }
                 if (cids.Count == 0)
-                    setProgress(true, tr("No differences found"), false, 0);
+                    setProgress?.Invoke(true, tr("No differences found"), false, 0);
                 else if (cids.Count == 1)
-                    setProgress(true, tr("1 difference found"), false, 0);
+                    setProgress?.Invoke(true, tr("1 difference found"), false, 0);
                 else
-                    setProgress(true, string.Format(tr("{0} differences found"), cids.Count), false, 0);
+                    setProgress?.Invoke(true, string.Format(tr("{0} differences found"), cids.Count), false, 0);
 
                 if (cids.Count > 0)
                     Highlight(pageGroupName.Distinct().ToArray(), pageAbsoluteCIDs.Distinct().ToArray(), differencesByCIDs);

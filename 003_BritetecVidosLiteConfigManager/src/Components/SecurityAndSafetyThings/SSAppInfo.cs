@@ -87,6 +87,10 @@ namespace Britetec.VidosLite.ConfigManager.Components.SecurityAndSafetyThings
                     case "detailUrl":
                         appInfo.DetailUrl = nodeChild.InnerText;
                         break;
+
+                    case "permissions":
+                        appInfo.Permissions = nodeChild.InnerText;
+                        break;
                 }
             }
 

@@ -529,9 +529,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.SecurityAndSafetyThings
             }
             else
             {
-                // Anything else, including downloads, is returned as raw bytes and always reported
-                // as successful, even when r.Error is set.
-                SendResponseEvent(apiRequest, true, r.GetStreamCopy().ToArray());
+                // Anything else, including downloads, is returned as raw bytes and reported as
+                // successful only when r.Error is not set.
+                SendResponseEvent(apiRequest, !r.Error, r.GetStreamCopy().ToArray());
             }
         }
 

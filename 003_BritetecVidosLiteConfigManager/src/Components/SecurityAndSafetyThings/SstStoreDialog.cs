@@ -859,8 +859,10 @@ namespace Britetec.VidosLite.ConfigManager.Components.SecurityAndSafetyThings
         if (!successfull)
         {
           int num = (int) TopMostMessageBox.Show(SstStoreDialog.tr(string.Format("Error load setting: \"{0}\"", (object) apiRequest.ApiCall)), SstStoreDialog.tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          // A failed reply carries no usable data, but the current step still completes so the
+          // chain can continue.
+          data = null;
         }
-        else
         {
           // The match is on the full call text after placeholder substitution. Two queued items
           // with identical text cannot be told apart here.
@@ -981,6 +983,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.SecurityAndSafetyThings
             // local device database drop the app for those devices and persist. The cached license
             // entry is removed, so the reload cannot show stale devices.
             case "/software/v1/apps/{appId}/devices/{deviceId}":
+              // A device whose removal failed keeps the app in the local database.
+              if (!successfull)
+                this.m_uninstallAppOnDevices.RemoveAll(d => apiRequest.ApiCall.EndsWith("/devices/" + d));
               if (!this.m_apiCallTasks.Next())
               {
                 if (this.m_processedApp.AppProcess != SstStoreDialog.AppProcessTypeEn.RemoveLicense)

@@ -42,10 +42,11 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
             // trusted CA list.
             X509ChainElement last = chain.ChainElements.Cast<X509ChainElement>().Last();
             CmLog.Log(LoggingType.Debug, "[OpenTelemetry] CertificateCustomValidationCallback SslPolicyErrors " + sslPolicyErrors.ToString() + " last certificate status " + chain.ChainStatus.Last().Status.ToString() + " thumprint " + last.Certificate.Thumbprint);
-            // Only an untrusted-root status on the final chain status entry can still lead to
-            // acceptance. Any other outcome is rejected, including a valid chain reported without
+            // Only chain errors where every chain status entry is an untrusted root can still lead
+            // to acceptance. Any other outcome is rejected, including a valid chain reported without
             // errors. ChainStatus must be non-empty here, or Last() throws.
-            if (chain.ChainStatus.Last().Status == X509ChainStatusFlags.UntrustedRoot)
+            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors
+                && chain.ChainStatus.All(s => s.Status == X509ChainStatusFlags.UntrustedRoot))
             {
                 // Thumbprints are compared with ordinal, case-sensitive Equals, so both sides must
                 // use the same hex casing.

@@ -61,7 +61,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
 
             //https://docs.microsoft.com/en-us/dotnet/api/system.security.cryptography.x509certificates.x509certificatetrustlist.contains?view=netframework-4.7.2
             //abort if is an Authority certificate that not installed as trusted root CAs
-            if (chain.ChainStatus.Last().Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot)
+            if ((sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) == SslPolicyErrors.None
+                && chain.ChainStatus.All(s => s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot))
             {
                 // Validate by the trusted root CA certifcates in application
                 bool isValid = CMSecurity.TrustedCACerts.Any(c => c.Thumbprint.Equals(lastElement.Certificate.Thumbprint));

@@ -578,6 +578,23 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void APageFileThatStartsWithAnXmlDeclarationGivesItsPages()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "dynlayout-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "pages"));
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "config.xml"), "<config match=\"^x$\"><page ref=\"pages/p.xml\"/></config>");
+                File.WriteAllText(Path.Combine(dir, "pages", "p.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<pages><page name=\"P\" id=\"p\" pgroup=\"G\"><group name=\"G\"/></page></pages>");
+                Assert.Contains(new ConfigXmlCollection(new[] { dir }).GetConfigXml("x").ConfigXmlPages, p => p.Name == "P");
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void AHookSnippetIsBuiltIntoALibraryUnderTheHashOfItsText()
         {
             string dir = Path.Combine(Path.GetTempPath(), "dynlayout-" + Guid.NewGuid().ToString("N"));

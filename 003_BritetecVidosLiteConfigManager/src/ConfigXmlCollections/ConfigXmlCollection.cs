@@ -362,10 +362,10 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
                                     XmlDocument xmlRefPage = LoadXmlDocument(m_configXmlPath[0], link);
                                     if (xmlRefPage != null)
                                     {
-                                        // Only the children of the document's first node are read,
-                                        // so a file starting with an XML declaration or comment
-                                        // yields no pages.
-                                        foreach (XmlNode page in xmlRefPage.FirstChild.ChildNodes)
+                                        // Only the children of the document's root element are
+                                        // read; a leading XML declaration or comment is passed
+                                        // over.
+                                        foreach (XmlNode page in xmlRefPage.DocumentElement.ChildNodes)
                                             xmlPages.Add(CreatePage(configXml, page, pgroupMap));
 
                                         // The list is cached only when the file loads, so a
@@ -911,6 +911,8 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 
         public bool IsIndexTab(string absoluteCID)
         {
+            if (m_configXml == null)
+                return false;
             foreach (ConfigXml xml in m_configXml)
             {
                 if (xml != null)

@@ -49,6 +49,11 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 				if (onConfigLoaded != null)
 				{
 					m_waitingForConfig.Enqueue(onConfigLoaded);
+					Action<bool> action;
+					while (Loaded && m_waitingForConfig.TryDequeue(out action))
+					{
+						action(Loaded);
+					}
 				}
 				return;
 			}

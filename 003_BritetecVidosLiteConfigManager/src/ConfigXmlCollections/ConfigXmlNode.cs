@@ -64,7 +64,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             }
             // If the "../" steps climb past the root, the CID is appended unchanged as a plain
             // relative segment.
-            if (index > 0 && num2 > 0)
+            if (index > 0 && num2 >= 0)
             {
                 AbsoluteCID = AbsoluteCID.Substring(0, num2) + "/" + CID.Substring(index);
                 return;

@@ -2159,9 +2159,13 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			m_execParamsStack.Push(execParams);
 			try
 			{
-				// Every exception from the invoke is only logged here. An Abort("SAVE") raised
-				// inside a nested call does not reach the outer ExecuteGeneratedMethod.
+				// An Abort("SAVE") or an argument error raised inside a nested call is passed on to
+				// the outer ExecuteGeneratedMethod. Every other exception is only logged here.
 				returnObj = mi.Invoke(this, _params);
+			}
+			catch (TargetInvocationException tie) when (tie.InnerException is AbortSaveException || tie.InnerException is InvalidArgumentException)
+			{
+				throw tie.InnerException;
 			}
 			catch (Exception e)
 			{

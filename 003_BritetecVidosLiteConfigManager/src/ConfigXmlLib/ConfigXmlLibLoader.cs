@@ -63,8 +63,8 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                     tmpConfigXmlPath,
                     libNameWithoutExtension,
                     referencedAssemblyPath);
-            // Any entry in Errors, warnings included, counts as a failed build.
-            if (configXmlLibBuildLoadContainer.ConfigXmlLibSrcCompilerResults.Errors.Count > 0)
+            // Only real errors count as a failed build; warnings alone do not.
+            if (configXmlLibBuildLoadContainer.ConfigXmlLibSrcCompilerResults.Errors.HasErrors)
             {
                 AppendError(
                     $"Error compile file {(tmpConfigXmlPath + "\\" + configXmlLibBuildLoadContainer.ConfigXmlLibFileName)}");

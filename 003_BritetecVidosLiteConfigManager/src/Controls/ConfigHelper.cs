@@ -649,6 +649,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 if (Config == null || cam == null)
                 {
                     Log("Config or camera is null");
+                    vo.Status = -1;
+                    response?.Invoke("VCAconfig", null, vo);
                     return;
                 }
 
@@ -678,6 +680,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             catch (Exception ex)
             {
                 Log("LiveVideo.UploadConfig() upload failed: " + ex.Message);
+                var failed = response;
+                response = null;
+                failed?.Invoke("VCAconfig", null, new ValueOptions(failed, tag) { CommandID = "VCAconfig", Status = -1 });
             }
         }
         /// <summary>
@@ -772,6 +777,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             // arrives the IDs match no plugin and the shortcut above cannot fire.
             m_attached = new ConfigIDs();
             Action<VcaConfigStates> onAttached = null;
+            bool attached = false;
 
             // One-shot handler: it waits for the next Attached notification, records the IDs that
             // were requested, and unsubscribes itself so a later attach does not run this
@@ -783,6 +789,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
                 m_attached.ViprocId = viprocID;
                 m_attached.PluginId = pluginID;
+                attached = true;
 
                 vcaStateChanged -= onAttached;
 
@@ -813,8 +820,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     Config.SetOption("bgcolor", $"{ColorScheme.BackGroundColor.R:X2}{ColorScheme.BackGroundColor.G:X2}{ColorScheme.BackGroundColor.B:X2}");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                if (!attached)
+                {
+                    vcaStateChanged -= onAttached;
+                    OnVcaStateChanged(Config, VcaConfigStates.Error);
+                    Log("LiveVideo.Attach failed: " + ex.Message);
+                }
             }
         }
     }

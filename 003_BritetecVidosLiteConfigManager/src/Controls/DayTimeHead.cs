@@ -144,7 +144,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 					{
 						// print marker and number every m_printTimeSpanHours hours
 
-						if (i > m_printTimeSpanHours)
+						if (i > 0)
 						{
 							// Not at the beginning - do not to print number "00" at the beginning
 

@@ -79,12 +79,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 			System.Drawing.StringFormat stringFormat = new System.Drawing.StringFormat();
 			SizeF stringSize = g.MeasureString(this.Text, this.Font, this.ClientRectangle.Width, stringFormat);
 
-			// Right-aligns the text inside the clip rectangle with a quarter-rem gap and centres
-			// it vertically, so a partial repaint places it relative to the clip, not the control.
-			g.DrawString(Text, this.Font, brush, new PointF(e.ClipRectangle.X + (e.ClipRectangle.Width - stringSize.Width)
+			// Right-aligns the text inside the client rectangle with a quarter-rem gap and centres
+			// it vertically, so a partial repaint places it relative to the control.
+			g.DrawString(Text, this.Font, brush, new PointF(this.ClientRectangle.X + (this.ClientRectangle.Width - stringSize.Width)
                 - Design.IxdalinStyle2018.WinUtil.REM_0_25, /* horizontal position*/
-				e.ClipRectangle.Y
-				+ (e.ClipRectangle.Height - stringSize.Height) / 2)        /*vertical position*/
+				this.ClientRectangle.Y
+				+ (this.ClientRectangle.Height - stringSize.Height) / 2)        /*vertical position*/
 				, stringFormat);
 
 			if (m_border) // Rectangle to show border when used with WinForms Designer

@@ -296,7 +296,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             using (Pen whiteSharpen = new Pen(m_borderColor))
             {
                 // Draw box around table
-                arg.Graphics.DrawRectangle(whiteSharpen, arg.ClipRectangle.Left, arg.ClipRectangle.Top, arg.ClipRectangle.Width - m_borderSize, arg.ClipRectangle.Height - m_borderSize);
+                arg.Graphics.DrawRectangle(whiteSharpen, ClientRectangle.Left, ClientRectangle.Top, ClientRectangle.Width - m_borderSize, ClientRectangle.Height - m_borderSize);
             }
         }
 

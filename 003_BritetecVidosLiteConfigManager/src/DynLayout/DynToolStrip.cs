@@ -57,7 +57,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             using (SolidBrush sb = new SolidBrush(BlueBarRenderer.Text[3]))
             {
-                e.Graphics.DrawString("\uE147", this.IconFont, sb, IxdalinStyle.IconPos(e.ClipRectangle, e.Graphics, "\uE147", this.IconFont));
+                e.Graphics.DrawString("\uE147", this.IconFont, sb, IxdalinStyle.IconPos(new Rectangle(Point.Empty, OverflowButton.Size), e.Graphics, "\uE147", this.IconFont));
             }
         }
 

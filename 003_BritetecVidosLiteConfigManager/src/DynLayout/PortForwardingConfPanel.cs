@@ -180,15 +180,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
 
         /// <summary>
-        /// Draws within the clip rectangle, so a partial repaint draws a rectangle around the
-        /// invalidated area only. Subtracting BorderSize keeps the right and bottom edges inside
-        /// the area.
+        /// Draws around the client rectangle, also on a partial repaint. Subtracting BorderSize
+        /// keeps the right and bottom edges inside the area.
         /// </summary>
         private void OnPaint(object sender, PaintEventArgs arg)
         {
             using (Pen pen = new Pen(m_borderColor))
             {
-                arg.Graphics.DrawRectangle(pen, arg.ClipRectangle.Left, arg.ClipRectangle.Top, arg.ClipRectangle.Width - m_borderSize, arg.ClipRectangle.Height - m_borderSize);
+                arg.Graphics.DrawRectangle(pen, ClientRectangle.Left, ClientRectangle.Top, ClientRectangle.Width - m_borderSize, ClientRectangle.Height - m_borderSize);
             }
         }
 

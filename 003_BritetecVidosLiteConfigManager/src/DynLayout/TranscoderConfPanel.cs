@@ -194,8 +194,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
          using (Pen pen = new Pen(m_borderColor))
          {
             // Width and height are reduced by m_borderSize because DrawRectangle draws one pixel
-            // beyond its size; without this the right and bottom edges fall outside the clip area.
-            arg.Graphics.DrawRectangle(pen, arg.ClipRectangle.Left, arg.ClipRectangle.Top, arg.ClipRectangle.Width - m_borderSize, arg.ClipRectangle.Height - m_borderSize);
+            // beyond its size; without this the right and bottom edges fall outside the client area.
+            arg.Graphics.DrawRectangle(pen, ClientRectangle.Left, ClientRectangle.Top, ClientRectangle.Width - m_borderSize, ClientRectangle.Height - m_borderSize);
          }
       }
 

@@ -198,7 +198,7 @@ namespace Britetec.Forms
       // means no header.
       if (m_headerHeight > 0) {
         using (Brush brush = new SolidBrush(m_headerColor)) {
-          pe.Graphics.FillRectangle(brush, 0, 0, pe.ClipRectangle.Width, m_headerHeight);
+          pe.Graphics.FillRectangle(brush, 0, 0, Width, m_headerHeight);
         }
       }
     }

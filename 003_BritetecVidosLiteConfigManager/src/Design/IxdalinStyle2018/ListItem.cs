@@ -726,20 +726,20 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             using (Pen p = new Pen(Style.Borders[1].Color))
             {
 
-                e.Graphics.DrawLine(p, 0, 0, e.ClipRectangle.Width, 0);
+                e.Graphics.DrawLine(p, 0, 0, Width, 0);
             }
             using (Pen p = new Pen(Style.Borders[3].Color))
             {
 
-                e.Graphics.DrawLine(p, 0, e.ClipRectangle.Bottom - 1, e.ClipRectangle.Width, e.ClipRectangle.Bottom - 1);
+                e.Graphics.DrawLine(p, 0, Height - 1, Width, Height - 1);
 
                 if (m_borderAround)
                 {
-                    e.Graphics.DrawLine(p, 0, 0, 0, e.ClipRectangle.Height);
+                    e.Graphics.DrawLine(p, 0, 0, 0, Height);
                     // The top line in the bordered variant is drawn only for the first child of
                     // the parent, avoiding doubled lines between stacked items.
                     if (Parent != null && Parent.Controls[0] == this)
-                        e.Graphics.DrawLine(p, 0, 0, e.ClipRectangle.Width, 0);
+                        e.Graphics.DrawLine(p, 0, 0, Width, 0);
                 }
             }
         }

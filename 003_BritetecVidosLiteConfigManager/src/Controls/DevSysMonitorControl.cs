@@ -1208,24 +1208,24 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 return;
             }
             m_wifiControl.Visible = true;
-            // Signal level mapping: 0, 1..40, 41..60 and above 60. Indexing throws if the matching
-            // SVG was missing or has not finished loading, since AddWiFiSvg adds entries
+            // Signal level mapping: 0, 1..40, 41..60 and above 60. No image is shown if the
+            // matching SVG was missing or has not finished loading, since AddWiFiSvg adds entries
             // asynchronously and skips missing files.
             if (signalLevel == 0)
             {
-                m_wifiControl.Image = m_wifiImages[WiFiLevelEn._0];
+                m_wifiControl.Image = GetWiFiImage(WiFiLevelEn._0);
             }
             else if (signalLevel <= 40)
             {
-                m_wifiControl.Image = m_wifiImages[WiFiLevelEn.lo50];
+                m_wifiControl.Image = GetWiFiImage(WiFiLevelEn.lo50);
             }
             else if (signalLevel <= 60)
             {
-                m_wifiControl.Image = m_wifiImages[WiFiLevelEn._50];
+                m_wifiControl.Image = GetWiFiImage(WiFiLevelEn._50);
             }
             else
             {
-                m_wifiControl.Image = m_wifiImages[WiFiLevelEn._100];
+                m_wifiControl.Image = GetWiFiImage(WiFiLevelEn._100);
             }
 
             if (m_activeGuiControl == m_wifiControl)
@@ -1242,6 +1242,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         }
         #endregion
         #endregion
+
+        private Image GetWiFiImage(WiFiLevelEn level)
+        {
+            Image img;
+            return m_wifiImages.TryGetValue(level, out img) ? img : null;
+        }
 
         private void m_contextMenuStripDevSysMonitorSuspend_Click(object sender, EventArgs e)
         {

@@ -77,9 +77,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DeviceAccess
         /// </summary>
         private void CleanControl()
         {
-            m_xValues.Clear();
-            m_yValues.Clear();
-            m_permissions.Clear();
+            m_xValues = new Dictionary<int, DAColumnData>();
+            m_yValues = new Dictionary<int, DALineData>();
+            m_permissions = new List<DAAdditions.PermissionType>();
             m_xValuesByName.Clear();
             for (int i = 0; i < m_labels.Length; i++)
             {
@@ -103,8 +103,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DeviceAccess
         }
 
         /// <summary>
-        /// Cleared before the new dictionaries are stored, because CleanControl clears the old ones
-        /// in place, and they may be the caller's own.
+        /// Cleared before the new dictionaries are stored; CleanControl drops the old references
+        /// rather than clearing them in place, because they may be the caller's own.
         /// </summary>
         public void SetTable(Dictionary<int, DAColumnData> xValues, Dictionary<int, DALineData> yValues, List<DAAdditions.PermissionType> permissions)
         {

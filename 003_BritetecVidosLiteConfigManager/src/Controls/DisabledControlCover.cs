@@ -390,7 +390,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 		{
 			if (disposing)
 			{
+				bool wasVisible = m_visible;
 				HideCover();
+
+				FormsDynGroupBoxControl group;
+				if (wasVisible && !IsGroup(out group))
+				{
+					CoverAction(ActionType.Hide);
+				}
 
 				Detach();
 
@@ -937,7 +944,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 					this.BackColor = Design.IxdalinColors2.IxdalinRedW75;
 					break;
 				case IconEnum.Info:
-					this.BackColor = Design.IxdalinColors2.IxdalinDarkBlue;
+					this.BackColor = Design.IxdalinColors2.IxdalinLightBlueW75;
 					break;
 				case IconEnum.Locked:
 					this.BackColor = LayoutManagement.ColorScheme.ButtonColors[2][0][0];

@@ -868,21 +868,20 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
 			DevComponents.AdvTree.Node node = GetTreeViewNodeAt(m_treeControlRight.TreeView, e.X, e.Y);
 
-			SortedList<int, DevComponents.AdvTree.Node> slist = new SortedList<int, DevComponents.AdvTree.Node>();
+			List<DevComponents.AdvTree.Node> slist = new List<DevComponents.AdvTree.Node>();
 			foreach (DevComponents.AdvTree.Node nodeSrc in nodesSource)
 			{
 				if ((nodeSrc == null) || (node == null) || (nodeSrc != node))
 				{
-					// SortedList keys must be unique, so two selected nodes with the same Index
-					// cannot both be added.
-					slist.Add(nodeSrc.Index, nodeSrc);
+					// Nodes with the same Index are all kept; the sort below keeps their selection order.
+					slist.Add(nodeSrc);
 				}
 			}
 
 			List<DevComponents.AdvTree.Node> nodes = new List<DevComponents.AdvTree.Node>();
-			foreach (KeyValuePair<int, DevComponents.AdvTree.Node> kv in slist)
+			foreach (DevComponents.AdvTree.Node kv in slist.OrderBy(n => n.Index))
 			{
-				nodes.Add(kv.Value);
+				nodes.Add(kv);
 			}
 
 			DoDragDropWork((TreeEn)e.Data.GetData(typeof(TreeEn).ToString()), TreeEn.Right, nodes, node);

@@ -75,10 +75,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.AllPurposeControls
 			if (uri == null)
 				uri = requestUri;
 
-			if (qop.Equals("auth") == false)
+			if (qop == null || qop.Split(',').Any(q => q.Trim().Equals("auth")) == false)
 			{
 				return false;
 			}
+			qop = "auth";
 
 			if (algorithm.Equals("MD5") == false)
 			{

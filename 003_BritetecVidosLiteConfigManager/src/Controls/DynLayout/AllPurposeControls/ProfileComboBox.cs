@@ -401,6 +401,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.AllPurposeControls
                 {
                     minprofile = num;
                 }
+
+                // Once every count reply is in, the counters are cleared and the profile map is
+                // built from the smallest count.
+                m_profilesReceived++;
+                if (m_profilesReceived == m_profilesToReceive)
+                {
+                    m_profilesToReceive = 0;
+                    m_profilesReceived = 0;
+                    CreateProfileMap(minprofile);
+                }
             }
             else if (id.ToLower().IsEqualTag(ViprocDllName))
             {

@@ -133,9 +133,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents
             if (index == -1)
                 int.TryParse(vmi.Value, out index);
 
-            // ID is built from CID before CID itself is rewritten, so ID copies the CID pattern
-            // and drops any earlier ID.
-            xmlNode.ID = xmlNode.CID.Replace("*", vmi.Value);
+            // ID is resolved from its own pattern, falling back to the CID pattern when no ID
+            // is set.
+            xmlNode.ID = (String.IsNullOrEmpty(xmlNode.ID) ? xmlNode.CID : xmlNode.ID).Replace("*", vmi.Value);
             xmlNode.CID = xmlNode.CID.Replace("*", vmi.Value);
             xmlNode.AbsoluteCID = xmlNode.AbsoluteCID.Replace("*", vmi.Value);
 

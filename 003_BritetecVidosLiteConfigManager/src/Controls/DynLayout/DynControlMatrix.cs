@@ -112,13 +112,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout
       if (m_controls.ContainsKey(id))return;
 
       DynControlItem ctrl = new DynControlItem(col, row, controlName, id, labelText);
+      // A control name not found in DynControlCollection yields no IDynControl; such an item is not stored.
+      if (ctrl.IDynControl == null) return;
       m_controls.Add(id, ctrl);
       
       if (ctrl.Label != null) this.Controls.Add(ctrl.Label);
       if (ctrl.Control != null) this.Controls.Add(ctrl.Control);
       
-      // Assumes the control name was found in DynControlCollection; otherwise IDynControl is null
-      // and this throws after the item is already stored.
+      // The control name was found in DynControlCollection, so IDynControl is set here.
       ctrl.IDynControl.valueChanged += new Britetec.VidosLite.ConfigManager.DynLayout.DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
 
       // The grid grows to the highest column and row ever added and never shrinks.

@@ -616,6 +616,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
                 m_saveChanges = false;
 
                 Action<IConfigView, LogicDynTabPage, bool, string> afterSave = null;
+                bool saveSucceeded = false;
 
                 // The handler detaches itself on the first save notification for the page that was
                 // selected when the switch began; notifications for any other page are ignored and
@@ -628,6 +629,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
                     p.RemoveIoTaks();
 
                     IConfigView.pageValuesSaved -= afterSave;
+                    saveSucceeded = success;
 
                     if (success) 
                         m_formsControl.SelectedTab = e.TabPage;
@@ -645,9 +647,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
                     if (!m_selectedPage.HasWriteTask())
                         m_selectedPage.SaveValues(null);
                     // afterSave is still set here unless a save callback already ran synchronously
-                    // and cleared it; in that case the tab is not cancelled, because the selection
-                    // was already handled.
-                    if ( afterSave != null)
+                    // and cleared it; in that case the tab is only left uncancelled when that save
+                    // succeeded, because the selection was already handled.
+                    if ( afterSave != null || !saveSucceeded)
                         e.Cancel = true;
                 }
             }

@@ -294,6 +294,32 @@ namespace ConfigManager.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void TheImportDialogFindsTheDelimiterOfAFileWithQuotedFields()
+        {
+            string csv = Path.Combine(Path.GetTempPath(), "quoted_" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(csv, "\"1,5\";\"2,5\"\r\n\"3,5\";\"4,5\"\r\n");
+            try
+            {
+                RunOnUiThread(() =>
+                {
+                    Type type = typeof(Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView.ExportSettingsDialog);
+                    using (var dialog = new Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView.ExportSettingsDialog("devices", Path.GetTempPath(), true))
+                    {
+                        Func<string, object> field = name => type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                        ((Control)field("m_path")).Text = csv;
+                        // As a picked file does (M_path_openClicked): the detected delimiter is selected.
+                        ((ComboBox)field("m_delimiter")).SelectedIndex = (int)type.GetMethod("GetDelimiterIndex", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, null);
+                        Assert.Equal(";", dialog.ColumnDelimiter);
+                    }
+                });
+            }
+            finally
+            {
+                File.Delete(csv);
+            }
+        }
 #endif
     }
 }

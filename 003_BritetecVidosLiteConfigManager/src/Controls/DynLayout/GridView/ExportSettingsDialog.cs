@@ -221,8 +221,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView
                                         // A doubled quote inside a quoted field is an escaped
                                         // quote, so the second quote is consumed and the string
                                         // continues. Any other character ends the field, and that
-                                        // character is consumed here without being counted.
-                                        if (streamReader.Read() == '"')
+                                        // character is left for the loop to read and count.
+                                        if (streamReader.Peek() == '"')
                                             streamReader.Read();
                                         else
                                             readingString = false;

@@ -772,7 +772,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout
 			tobj.Dispose();
 
 			// While the view is frozen the reload is skipped.
-			if (!m_freeze)
+			if (!m_freeze && !m_shutdown)
 				ResourceView.Reload();
 		}
 		//---------------------------------------------------------
@@ -819,6 +819,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout
 			if (m_shutdown) return;
 			m_shutdown = true;
 			//
+			if (ReloadAfterDeviceReset)
+				ReloadAfterDeviceReset = false;
 			ResourceView = null;
 			IConfigView = null;
 			ConfigXml = null;

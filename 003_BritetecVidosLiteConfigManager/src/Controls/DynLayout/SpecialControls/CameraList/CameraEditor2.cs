@@ -923,7 +923,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ca
 
                     // VSG camera name
                     StringValueContainer name = null;
-                    if (vi == -1)
+                    if (vi == -1 && device != null)
                     {
                         // camera name (all cameras)
                         foreach (KeyValuePair<int, ISubDevice> IPair in device.Camera)
@@ -993,7 +993,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ca
                 IDevice device = dev.GetDevice();
                 vi = GetSelectedVideoInput();
                 // "All" (-1) expands into one new item per camera of the device, each built from
-                // the edited item.
+                // the edited item. Without a device the item keeps its own video input.
+                if (vi == -1 && device == null)
+                {
+                    vi = dev.CameraItem.Line;
+                }
                 if (vi == -1)
                 {
                     foreach (KeyValuePair<int, ISubDevice>  p in device.Camera)

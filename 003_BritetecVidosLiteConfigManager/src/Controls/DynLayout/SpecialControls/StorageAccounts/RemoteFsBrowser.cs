@@ -320,6 +320,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
                     if (m_getFileListItems.TryGetValue(path, out temp)) {
                         temp.Done = false;
                     }
+                    string prefix = path.EndsWith("/") ? path : path + "/";
+                    foreach (string key in m_getFileListItems.Keys.Where(k => k != path && k.StartsWith(prefix)).ToList()) {
+                        m_getFileListItems.Remove(key);
+                    }
 
                     // Children are copied into an array first so removing them does not alter the
                     // collection being enumerated.

@@ -22,7 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 			/// Total size is span count times span size, e.g. 4 spans of 1000 give 4000; a zero in
 			/// either field gives zero.
 			/// </summary>
-			public ulong Size => (ulong)(this.spanCnt * this.spanSize);
+			public ulong Size => (ulong)this.spanCnt * this.spanSize;
 			public uint spanSize;
 			/// <summary>
 			/// Request buffer length in bytes; the reply is read from offsets 6 and 8, so it must

@@ -424,6 +424,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
             {
                 PermissionWritten(false, this);
             }
+            if (DiscoveryFinished != null)
+            {
+                DiscoveryFinished(SM_IscsiDevice.DiscoveryState.FAIL, this);
+            }
+            if (DiscoveryFinished2 != null)
+            {
+                DiscoveryFinished2(SM_IscsiDevice.DiscoveryState.FAIL, null);
+            }
         }
 
         private void ReplaceRemoteDevice(UInt16 idx, string ip)

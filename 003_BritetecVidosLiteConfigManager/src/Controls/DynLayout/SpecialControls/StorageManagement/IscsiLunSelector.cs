@@ -447,7 +447,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 
             //find initiator pattern
             int pos = text.IndexOf("vrm");
-            if (pos <= 0)
+            if (pos <= 0 || text.Length < pos + 3 + 12)
             {
                 return text;
             }

@@ -199,8 +199,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
         {
             get
             {
-                // Returns the list type name rather than its contents.
-                return m_values.ToString();
+                // Returns the stored values, one per line.
+                return string.Join(Environment.NewLine, m_values.ToArray());
             }
             set
             {
@@ -325,7 +325,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 
             //find initiator pattern
             int pos = initiator.IndexOf("vrm");
-            if (pos <= 0)
+            if (pos <= 0 || initiator.Length < pos + 3 + 12)
             {
                 return "";
             }

@@ -201,7 +201,7 @@ public class AlarmStateHandler
 
     private void SetAlarmStateMotionAlarm(object val)
     {
-        if (val != null)
+        if (val != null && m_labelAlarm != null)
         {
             // Motion alarms set the label directly and bypass the per-camera state table.
             SetAlarmLabel((!(bool)val) ? State.OFF : State.ON);

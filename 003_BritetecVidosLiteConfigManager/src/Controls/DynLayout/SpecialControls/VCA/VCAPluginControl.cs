@@ -129,7 +129,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					break;
 				case VideoButtons.Actions.Maximize:
 					if (m_dialog == null) openSingleLiveVideoDialog();
-					m_dialog.SetSize(true);
+					if (m_dialog != null)
+						m_dialog.SetSize(true);
 					break;
 				case VideoButtons.Actions.SetStandardSize:
 					if (m_dialog != null)

@@ -454,8 +454,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             else if (RcppUtil.ConvertValueIDTo0(id) == NumberOfViprocConfigs)
             {
                 this.IsValueChanged = false;
-                if (m_loaded.ContainsKey(id))
-                    m_loaded[id] = true;
+                if (m_loaded.ContainsKey(NumberOfViprocConfigs))
+                    m_loaded[NumberOfViprocConfigs] = true;
+                if (CheckLoadFinished())
+                {
+                    this.SendEventValueReceived();
+                    SetDisabledState();
+                    LoadFinished();
+                }
                 return;
             }
             else if (id == ConfigID)
@@ -590,7 +596,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     iPM2.LoadValue(MotionConfig, GetValueOptions(), new IoTarget(Camera), null);
                 }
             }
-            else
+            else if (Camera != null)
             {
                 // The profile count is read only for non-PTZ cameras whose count is still unknown,
                 // that is zero.

@@ -87,6 +87,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             public bool Enabled = true;//!< Enabled
             public string ClassFilter = "";//!< Class filter
             public Dictionary<string, string> Param; //!< Task parameters
+            private int typeNr; //!< Numeric task type
 
             //! mapping to convert script-internal task variable names to human-readable form for audit log
             static private Dictionary<int, Dictionary<string, string>> TaskParamMap = new Dictionary<int, Dictionary<string, string>>()
@@ -169,6 +170,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     int t;
                     if (int.TryParse(m.Groups[1].Value, out t))
                     {
+                        typeNr = t;
                         // The cast keeps only the low 8 bits, so 257 looks up type 1. An unknown
                         // type leaves Type null.
                         VcaScript.VCATaskMapping.TryGetValue((byte)t, out Type);
@@ -202,7 +204,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 }
                 else if (Param == null)
                 {
-                    Enabled = !line.StartsWith("/*");
+                    Enabled = Enabled && !line.StartsWith("/*");
                     Param = new Dictionary<string, string>();
                     if (line.StartsWith("//["))
                     {
@@ -259,10 +261,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 }
 
                 Dictionary<string, string> map;
-                // The parameter-name map is chosen by the task ID. When there is no entry, map is
+                // The parameter-name map is chosen by the numeric task type. When there is no entry, map is
                 // null and every key is logged in its raw script form.
-                TaskParamMap.TryGetValue(ID, out map);
-                foreach (var kv in Param)
+                TaskParamMap.TryGetValue(typeNr, out map);
+                foreach (var kv in Param ?? new Dictionary<string, string>())
                 {
                     string key = kv.Key;
                     // "7.a" is never logged.
@@ -275,7 +277,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     string v;
                     // A parameter is logged when its key is new or its value differs. Keys present
                     // only in the old task are never reported.
-                    if (!o.Param.TryGetValue(kv.Key, out v) || v != kv.Value)
+                    if (o.Param == null || !o.Param.TryGetValue(kv.Key, out v) || v != kv.Value)
                     {
                         // A mapped object-constraint value is logged once per sub-item. For
                         // example, "{h2:20,w3:40}" has its first and last characters stripped,

@@ -477,6 +477,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					m_timeline?.Play(0, false);
 				}
 			}
+			else if (m_valuesToLoad > 0 && m_valuesToLoad == m_valuesLoaded)
+			{
+				m_valuesToLoad = 0;
+				LockControl(NoReferenceImage);
+			}
 		}
 		public override void AddValue(string id, object val, ValueOptions vo = null)
 		{
@@ -568,6 +573,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			ReadWriteError = true;
 
 			Log("SOD: RW Error: " + id);
+			if (RcppTools.RcppUtil.IsEqualTag(id, OpCode.T_VCA_CONFIG_SOD) || RcppTools.RcppUtil.IsEqualTag(id, OpCode.T_READ_SOD_RESOLUTION))
+			{
+				m_valuesLoaded++;
+			}
 			if (m_valuesLoaded == m_valuesToLoad)
 			{
 				m_valuesToLoad = 0;
@@ -1176,7 +1185,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				}
 				else
 				{
-					tmp = m_detectorid >> 16;
+					tmp = id >> 16;
 					if (m_idmap.TryGetValue(tmp, out obj))
 					{
 						// A profile holding more than one ID cannot keep the renamed detector, so
@@ -1190,10 +1199,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				// Sample images live in a folder named after the detector ID, so a changed ID must
 				// move the folder before m_detectorid is updated, or later saves would write to
 				// the old folder.
-				if (new_id != m_detectorid)
+				if (new_id != id)
 				{
-					MoveSamples(m_detectorid, new_id);
-					m_detectorid = new_id;
+					MoveSamples(id, new_id);
+					if (m_detectorid == id)
+					{
+						m_detectorid = new_id;
+					}
 				}
 
 				SetOption("changeTab", new_id.ToString() + '=' + name);

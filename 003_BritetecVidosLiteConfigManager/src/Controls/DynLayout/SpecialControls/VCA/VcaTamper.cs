@@ -447,11 +447,20 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             IsValueChanged = false;
 
             ReadWriteError = true;
+            if (id == TamperConfig && m_valuesToLoad > 0)
+            {
+                m_valuesLoaded++;
+            }
             // A read/write error that arrives after all values have loaded still switches the
             // counter to -1. The reference timer relies on that marker.
             if (m_valuesLoaded == m_valuesToLoad)
             {
                 m_valuesToLoad = -1;
+                SetState(ControlState.Loaded);
+                if (m_referenceImageTimer != null)
+                {
+                    m_referenceImageTimer.Enabled = true;
+                }
             }
         }
 

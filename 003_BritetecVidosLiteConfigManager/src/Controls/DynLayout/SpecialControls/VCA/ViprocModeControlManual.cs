@@ -1329,6 +1329,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
             if (m_configuration == null)
             {
+                multipleResponseInvoker.RequestsSent();
                 return;
             }
 
@@ -3154,9 +3155,20 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     }
                     // The sample tag is stripped from the detector parameters before they are sent
                     // again.
-                    m_viprocDetectorParams.RemoveTag((UInt32)Ids.SodSampleCollection);
-                    handlers.Add(ViprocDetectorParams, new Handler(DetectorParams(m_viprocDetectorParams.Buffer), cameras.Count));
-                    SaveCamerasValue(ViprocDetectorParams, m_viprocDetectorParams.Buffer, handlers[ViprocDetectorParams], cameras, response);
+                    if (m_viprocDetectorParams != null)
+                    {
+                        m_viprocDetectorParams.RemoveTag((UInt32)Ids.SodSampleCollection);
+                        if (handlers.ContainsKey(ViprocDetectorParams))
+                        {
+                            DetectorParams(m_viprocDetectorParams.Buffer);
+                            handlers[ViprocDetectorParams].requestCount += cameras.Count;
+                        }
+                        else
+                        {
+                            handlers.Add(ViprocDetectorParams, new Handler(DetectorParams(m_viprocDetectorParams.Buffer), cameras.Count));
+                        }
+                        SaveCamerasValue(ViprocDetectorParams, m_viprocDetectorParams.Buffer, handlers[ViprocDetectorParams], cameras, response);
+                    }
 
                     handlers.Add(VcdOperatorParams, new Handler(OperatorParams(dw), cameras.Count));
                     SaveCamerasValue(VcdOperatorParams, dw, handlers[VcdOperatorParams], cameras, response);
@@ -3516,7 +3528,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 onDone = null;
                                 handlers.Keys.ForEach((String k) =>
                                 {
-                                    handler.SendResponse();
+                                    handlers[k].SendResponse();
                                 });
                             });
                     }

@@ -129,7 +129,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 fc = cc.ImagePipeFeaturesCollection;
             }
             // fc stays null when the first device reports no RCPP capabilities.
-            ImagePipeFeatures data = fc.GetItem(1);
+            ImagePipeFeatures data = fc?.GetItem(1);
             if (data != null)
             {
                 dayNightSwitch = data.DayNightSwitch;
@@ -371,7 +371,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     return;
                 }
             }
-            else if (opcode == RM.Opcodes.VCADayNightSwitch)
+            else if (opcode == RM.Opcodes.VCADayNightSwitch && nCheck >= m_inputCount + m_virtualInputCount)
             {
                 m_trigger = value == 1;
             }

@@ -286,7 +286,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
             if (datarates.Count == 1)
                 container.Value = labels ? string.Format(RecordingStatus.tr("Data rate: {0} kbps"), datarates.First()) : datarates.First().ToString();
             else if (datarates.Count > 1)
-                container.Value = labels ? string.Format(RecordingStatus.tr("Avg. data rate: {0} kbps"), datarates.First()) : datarates.First().ToString();
+                container.Value = labels ? string.Format(RecordingStatus.tr("Avg. data rate: {0} kbps"), (uint)Math.Round(datarates.Average(d => (double)d))) : ((uint)Math.Round(datarates.Average(d => (double)d))).ToString();
 
             return container;
         }

@@ -16,6 +16,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
     {
         protected List<IDevice> m_toBeLoaded = new List<IDevice>();
         protected Dictionary<Camera, List<int>> m_toBeLoadedCameras = new Dictionary<Camera, List<int>>();
+        private Dictionary<IDevice, int> m_pendingReads = new Dictionary<IDevice, int>();
         public Dictionary<string, List<ConfigXmlPage>> VisiblePages = new Dictionary<string, List<ConfigXmlPage>>();
         /// <summary>
         /// All visible pages, whose values have to be loaded
@@ -138,6 +139,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
                 }
             }
 
+            m_pendingReads = new Dictionary<IDevice, int>();
+            foreach (IDevice device in m_toBeLoaded)
+            {
+                m_pendingReads[device] = (missing.Rcpp.ContainsKey(device) ? 1 : 0) + (missing.Bicom.ContainsKey(device) ? missing.Bicom[device].Count : 0);
+            }
+
             var timeout = 5000;
             if (targets.Devices.Any(d => d.IsPTZCamera))
             {
@@ -164,8 +171,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
                 {
                     foreach (string bicomId in pair.Value)
                     {
-                        // Every reply removes the whole device, so the first Bicom reply for a
-                        // device marks it as loaded.
+                        // Every reply lowers the device's pending count, so the device is marked
+                        // as loaded once its last reply arrives.
                         pair.Key.ReadBiComValue(bicomId, new Utility.ValueOptions(sync, OnValueResponse, bicomId));
                     }
                 }
@@ -179,7 +186,15 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
             {
                 if ((device != null) && m_toBeLoaded.Contains(device))
                 {
-                    m_toBeLoaded.Remove(device);
+                    int pending;
+                    if (m_pendingReads.TryGetValue(device, out pending) && pending > 1)
+                    {
+                        m_pendingReads[device] = pending - 1;
+                    }
+                    else
+                    {
+                        m_toBeLoaded.Remove(device);
+                    }
                 }
                 if ((m_toBeLoaded.Count == 0) && (m_toBeLoadedCameras.Count == 0))
                 {

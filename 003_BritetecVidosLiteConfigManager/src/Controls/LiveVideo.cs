@@ -510,8 +510,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             }
             m_firstConnect = false;
 
-            // A connect attempt is still in progress. The flag is cleared only in OnConnectResult,
-            // so calls that repeat meanwhile start no second attempt.
+            // A connect attempt is still in progress. The flag is cleared in OnConnectResult or when
+            // the attempt fails to start, so calls that repeat meanwhile start no second attempt.
             if (m_tryToConnect)
                 return;
 
@@ -540,11 +540,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     }
                     catch (System.Runtime.InteropServices.COMException ex)
                     {
+                        m_tryToConnect = false;
                         Log ("LiveVideo.Connect: " + ex.Message);
                         SetPictureAsError(ex.Message);
                     }
                     catch (Exception ex)
                     {
+                        m_tryToConnect = false;
                         Log ("LiveVideo.Connect: " + ex.Message);
                         SetPictureAsError(ex.Message);
                     }

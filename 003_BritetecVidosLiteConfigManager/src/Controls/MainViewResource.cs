@@ -409,8 +409,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 // can cover several views.
                 if ((resource & resources) == resource)
                 {
-                    // ResourceViews[resource] throws if that view was never created.
-                    if (ResourceViews[resource] != null && ResourceViews[resource].FormsConfigView != null && ResourceViews[resource].FormsConfigView.FormsControl != null)
+                    // Views that were never created are skipped.
+                    if (ResourceViews.ContainsKey(resource) && ResourceViews[resource] != null && ResourceViews[resource].FormsConfigView != null && ResourceViews[resource].FormsConfigView.FormsControl != null)
                     {
                         ResourceViews[resource].FormsConfigView.FormsControl.Enabled = enabled;
                     }

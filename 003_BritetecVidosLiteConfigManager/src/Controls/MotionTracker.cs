@@ -93,16 +93,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
       for (int i = 0; i < count; i++)
       {
-        // The cast to sbyte keeps only the low byte, so each value ends up in the range -128 to
-        // 127 and the high byte has no effect.
-        int inumber = (sbyte)(arr[ j+ 0] << 8 | (arr[ j + 1]));
-        int isize = (sbyte)(arr[ j + 2] << 8 | (arr[ j + 3]));
-        int itemp1 = (sbyte)(arr[ j + 4] << 8 | (arr[ j + 5]));
-        int itemp2 = (sbyte)(arr[ j + 6] << 8 | (arr[ j + 7]));
-        int iVelX = (sbyte)(arr[ j +8] << 8 | (arr[ j + 9]));
-        int iVelY = (sbyte)(arr[ j+ 10] << 8 | (arr[ j + 11]));
-        int iPosX = (sbyte)(arr[ j + 12] << 8 | (arr[ j + 13]));
-        int iPosY = (sbyte)(arr[ j + 14] << 8 | (arr[ j + 15]));
+        // The cast to short keeps both bytes, so each value ends up in the range -32768 to
+        // 32767.
+        int inumber = (short)(arr[ j+ 0] << 8 | (arr[ j + 1]));
+        int isize = (short)(arr[ j + 2] << 8 | (arr[ j + 3]));
+        int itemp1 = (short)(arr[ j + 4] << 8 | (arr[ j + 5]));
+        int itemp2 = (short)(arr[ j + 6] << 8 | (arr[ j + 7]));
+        int iVelX = (short)(arr[ j +8] << 8 | (arr[ j + 9]));
+        int iVelY = (short)(arr[ j+ 10] << 8 | (arr[ j + 11]));
+        int iPosX = (short)(arr[ j + 12] << 8 | (arr[ j + 13]));
+        int iPosY = (short)(arr[ j + 14] << 8 | (arr[ j + 15]));
         
         j += tupleLength;
 

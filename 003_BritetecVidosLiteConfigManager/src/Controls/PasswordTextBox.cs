@@ -103,9 +103,9 @@ public class PasswordTextBox : TextBox
     /// <param name="e"></param>
     private void MyTextBox_MouseClick(object sender, MouseEventArgs e)
     {
-        // Only clears when something is shown, so clicking an empty box keeps typing undisturbed;
+        // Only clears while the star placeholder is shown, so clicking into typed text keeps it;
         // after a clear, Value returns whatever is typed next.
-        if (Text.Length > 0)
+        if (Text == m_defaultStars)
         {
             /* reset on first click */
             Text = "";

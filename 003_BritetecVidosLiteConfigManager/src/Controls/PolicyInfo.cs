@@ -188,6 +188,7 @@ public class PolicyInfo : UserControl
                     height += Math.Max(IxdalinStyle2018.WinUtil.REM_3_0, (int)textSize.Height + PaddingVal);
                 }
             }
+            FlatTabControl.Win32.ReleaseDC(this.Handle, tmp);
         }
 
         // Extra bottom margin added on both paths.

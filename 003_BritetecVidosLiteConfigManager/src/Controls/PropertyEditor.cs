@@ -289,6 +289,11 @@ public class PropertyEditor : ListView
 
     private void OnLostFocus(object sender, System.EventArgs args)
     {
+        if (m_lastRow >= 0)
+        {
+            /* store value */
+            SaveValue(m_lastRow);
+        }
         FinishEditing();
     }
 

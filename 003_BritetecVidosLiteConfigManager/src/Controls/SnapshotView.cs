@@ -34,7 +34,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
         /// <summary>
         /// Static event, so every live instance switches source when the provider is set. Instances
-        /// stay subscribed after Dispose, because only the constructor touches this event.
+        /// subscribe in the constructor and unsubscribe in Dispose.
         /// </summary>
         private static event Action<ExternalDataProvider> externalProviderChanged;
 
@@ -113,9 +113,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
                 if (value)
                 {
-                    // Only a freeze stops the loader. Unfreezing re-enables the timer but issues
-                    // no immediate load.
+                    // Only a freeze stops the loader. Unfreezing re-enables the timer, or restarts
+                    // the chained loads when there is no timer.
                     m_imageLoader?.Stop();
+                }
+                else if (m_freeze && m_refreshTimer == null && m_active)
+                {
+                    m_imageLoader?.LoadPicture(null, false);
                 }
 
                 if (Vca != null)
@@ -362,6 +366,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         {
             // Cleared first, so callbacks that are already queued see the view as inactive.
             m_active = false;
+            externalProviderChanged -= OnExternalProviderChanged;
             if( disposing )
 			{
                 m_refreshTimer?.Stop();

@@ -368,6 +368,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             if (m_valueArray.Length != m_visibleAreaRect.Width)
             {
                 InitValueArray();
+                m_curArrayIndex = -1;
             }
             CalcValues();
         }

@@ -135,6 +135,20 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void WarningLabel_DrawsItsIconAfterAnotherLabelWasClosed()
+        {
+            RunOnUiThread(() =>
+            {
+                new Britetec.VidosLite.ConfigManager.Controls.WarningLabel().Dispose();
+                using (var label = new Britetec.VidosLite.ConfigManager.Controls.WarningLabel { WarningText = "Warning" })
+                using (var bitmap = new Bitmap(label.Width, label.Height))
+                using (Graphics g = Graphics.FromImage(bitmap))
+                    typeof(Control).GetMethod("OnPaint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(label, new object[] { new PaintEventArgs(g, new Rectangle(Point.Empty, label.Size)) });
+            });
+        }
+
+        [Fact]
         public void CssTheme_ResolvesVariablesShorthandsAndSelectorLists_ElseFallback()
         {
             CssThemeParser css = new CssThemeParser();

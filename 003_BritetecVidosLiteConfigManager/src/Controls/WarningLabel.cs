@@ -88,18 +88,6 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             SizeChanged += WarningLabel_SizeChanged;
             }
 
-        protected override void Dispose(bool disposing)
-            {
-            base.Dispose(disposing);
-            // Disposing any one instance releases the shared icon and clears the field, so the
-            // next constructed label loads it again.
-            if (m_warning != null)
-                {
-                m_warning.Dispose();
-                m_warning = null;
-                }
-            }
-
         #endregion
 
         /// <summary>

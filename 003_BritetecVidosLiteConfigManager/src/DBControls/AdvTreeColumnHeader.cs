@@ -138,7 +138,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             // widths always holds the header text entry, so Max never sees an empty list.
             Width.Absolute = widths.Max();
 
-            (AdvTree as DBTreeListView).SendColumSizeChanged(this);
+            treeList?.SendColumSizeChanged(this);
         }
 
         /// <summary>

@@ -237,6 +237,7 @@ namespace ConfigManager.Tests
                 SCDevice scDev = sc.SCDeviceCollection["dev1"];
                 var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, "Cam 1", (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
                 tree.RemoveNode(tree.AddNode(null, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.DevicesEditor), false));
+                Assert.Null(tree.GetNode(device));
                 var garage = (SCTreeNode)tree.AddNode(null, new SCTreeNode("Garage", (uint)SCTreeNodeType.Group), true);
                 var scan = (Britetec.VidosLite.ConfigManager.Resources.Devices.NSTreeListView)typeof(SCEditor).GetField("m_treeViewNS", flags).GetValue(editor);
                 scan.AddNode(null, new Britetec.VidosLite.ConfigManager.DBControls.DBTreeListViewNode(device), true).Selected = true;

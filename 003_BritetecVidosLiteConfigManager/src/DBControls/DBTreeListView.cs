@@ -2306,6 +2306,12 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             DBTreeListViewNode dbNode = node as DBTreeListViewNode;
             if (dbNode != null)
             {
+                var source = dbNode.DBSourceObject;
+                DBTreeListViewNode mapped;
+                if (source != null && m_nodeByDBSourceObject.TryGetValue(source, out mapped) && mapped == dbNode)
+                {
+                    m_nodeByDBSourceObject.Remove(source);
+                }
                 dbNode.UnsetDataSource();          
             }
             if (node.Nodes.Count > 0)
@@ -3444,7 +3450,6 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             {
                 if (String.IsNullOrEmpty(headerText) && String.IsNullOrEmpty(bodyText) && img == null)
                 {
-                    this.SuperTooltip.Dispose();
                     return;
                 }
                 node.NodeSuperTooltipProvider = new DBNodeSuperTooltipProvider(node);
@@ -3485,12 +3490,12 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             {
                 e.Cancel = true;
             }
-            // Clicks right of the left edge of the last fixed column cannot select a row, but only
-            // when scrolling columns exist. m_lastMouseDown comes from this_MouseDown.
-            if (m_lastMouseDown != null && MouseOverNode!=null && Columns.Count> FixColumnsCount)
+            // Clicks right of the right edge of the last fixed column cannot select a row, but only
+            // when fixed and scrolling columns exist. m_lastMouseDown comes from this_MouseDown.
+            if (m_lastMouseDown != null && MouseOverNode!=null && Columns.Count> FixColumnsCount && FixColumnsCount > 0)
             {
 
-                if (m_lastMouseDown.X > Columns[FixColumnsCount - 1].Bounds.X)
+                if (m_lastMouseDown.X > Columns[FixColumnsCount - 1].Bounds.Right)
                 {
                     e.Cancel = true; // subdevice click only for fixed columns
                 }

@@ -940,9 +940,9 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
 
                 foreach (var c in sub)
                 {
-                    // The short-circuit skips SetProperty, so no cell is updated, once an earlier
-                    // column has already reported a change in this event.
-                    changedValues = changedValues || SetProperty(source, c);
+                    // SetProperty runs for every column, even when an earlier column has
+                    // already reported a change in this event.
+                    changedValues = SetProperty(source, c) || changedValues;
                 }
                 if (DBProperty.Status == property)
                 {

@@ -426,7 +426,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             {
                 lock (this)
                 {
-                    if ((keyData & Keys.Delete) == Keys.Delete)             //delete history item on click
+                    if ((keyData & Keys.KeyCode) == Keys.Delete)             //delete history item on click
                     {
                         lock (this)
                         {

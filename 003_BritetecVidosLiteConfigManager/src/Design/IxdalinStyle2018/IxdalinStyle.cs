@@ -244,7 +244,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
         internal ControlState GetStyleState()
             {
             ControlState state = ControlState.Normal;
-            foreach( KeyValuePair<State, ControlState> sm in StateMap )
+            foreach( KeyValuePair<State, ControlState> sm in StateMap.OrderBy(kv => kv.Key == State.Hover) )
                 {
                 if( m_state.HasFlag(sm.Key) )
                     {

@@ -91,7 +91,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             Font = Style.FontContent.Font;
         }
 
-        public ListItem(string text, ListViewItemStyle.ItemTypeEnum type, string icon = null, Control control = null, IxdalinStyle.Size size=IxdalinStyle.Size.Standard) : this(IxdalinStyle.Size.Standard)
+        public ListItem(string text, ListViewItemStyle.ItemTypeEnum type, string icon = null, Control control = null, IxdalinStyle.Size size=IxdalinStyle.Size.Standard) : this(size)
         {
             Text = text;
 

@@ -98,15 +98,15 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             get
             {
                 // The bold title font is built once and shared by all instances through a static
-                // field, using the size of the first title that asks for it; the getter still
-                // returns the base content font.
+                // field, using the size of the first title that asks for it; titles get that font,
+                // other items the base content font.
                 if (ItemType == ListViewItemStyle.ItemTypeEnum.Title && s_contentFont == null)
                 {
                     var oilX = 0;
                     var oilYB = 0;
                     s_contentFont = new FontInfo(IxdalinFontsScaled.GetFont(ColorScheme.DefaultFont, FontStyle.Bold, s_fontSize[m_size], out oilX, out oilYB), oilX, oilYB);
                 }
-                return base.FontContent;
+                return ItemType == ListViewItemStyle.ItemTypeEnum.Title ? s_contentFont : base.FontContent;
             }
         }
 

@@ -149,6 +149,23 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TrackBar_ShowsTheMappersValueAndLetsTabLeave()
+        {
+            RunOnUiThread(() =>
+            {
+                var mapper = new Britetec.VidosLite.ConfigManager.DynLayout.Util.DynNumMapper { Min = 0, Max = 1000 };
+                mapper.UpdateFromValueString("500");
+                using (var bar = new Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.TrackBar(mapper))
+                {
+                    Assert.Equal(500m, bar.Value);
+                    Message tab = Message.Create(IntPtr.Zero, 0x100, (IntPtr)Keys.Tab, IntPtr.Zero);
+                    object[] args = { tab, Keys.Tab };
+                    Assert.False((bool)typeof(Control).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(bar, args));
+                }
+            });
+        }
+
+        [Fact]
         public void CssTheme_ResolvesVariablesShorthandsAndSelectorLists_ElseFallback()
         {
             CssThemeParser css = new CssThemeParser();

@@ -161,15 +161,18 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             m_mapper = mapper;
             // Minimum is set before Maximum, so a mapper range above the default 0..100 cannot be
             // clamped down by the old maximum.
+            m_valueChangeEnabled = false;
             Minimum = mapper.Min;
             Maximum = mapper.Max;
-            // Runs before the width is set below, so the tick count comes from the control's
-            // default width.
-            UpdateTicks();
+            Value = mapper.DisplayValue;
+            m_valueChangeEnabled = true;
             mapper.onValueChanged += OnMapperValueChanged;
 
             this.Width = IxdalinStyle.GetControlWidth(this);
             this.Height = WinUtil.REM_1_5;
+            // Runs after the width is set above, so the tick count comes from the control's
+            // actual width.
+            UpdateTicks();
 
             m_style = new TrackBarStyle(this);
             m_style.SetStyleChangedhandler(OnStatechanges);
@@ -426,19 +429,22 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            // Every command key is reported as handled, including ones with no mapped operation,
-            // so this control keeps them while it has focus.
-            bool isHandled = true;
+            // Only keys with a mapped operation are reported as handled; others go to the base
+            // handling.
+            bool isHandled = false;
             if (msg.Msg == WM_KEYDOWN || msg.Msg == WM_SYSKEYDOWN)
             {
                 if (Enabled == false || m_readonly)
-                    return isHandled;
+                    return base.ProcessCmdKey(ref msg, keyData);
                 Operation tmpOp = null;
                 Operations.TryGetValue(keyData, out tmpOp);
                 if (tmpOp != null)
+                {
                     tmpOp.Perform(this);
+                    isHandled = true;
+                }
             }
-            return isHandled;
+            return isHandled || base.ProcessCmdKey(ref msg, keyData);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)

@@ -58,7 +58,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             {
                 // Anything other than Normalized counts as Absolute, including when both radio
                 // buttons are disabled.
-                return m_radioButtonPtzModeNormalized.Checked ? PTZModeEnum.Normalized : PTZModeEnum.Absolute;
+                return m_radioButtonPtzModeNormalized.Checked && m_radioButtonPtzModeNormalized.Enabled ? PTZModeEnum.Normalized : PTZModeEnum.Absolute;
             }
         }
 
@@ -161,6 +161,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                     }
                 }
             }
+
+            // Rebuilt now that the available modes are known.
+            InitPTSpeed();
 
             if (!m_useNamedPresets)
             {
@@ -492,7 +495,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             }
             else
             {
-                for (int i = 1; i <= 256; i++)
+                for (int i = 1; i <= m_maximumNumberOfPresets; i++)
                 {
                     options.Add(i.ToString());
                 }

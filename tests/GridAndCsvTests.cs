@@ -258,7 +258,7 @@ namespace ConfigManager.Tests
             string dir = Path.Combine(Path.GetTempPath(), "csv_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string csv = Path.Combine(dir, "devices.csv");
-            File.WriteAllText(csv, "DeviceName;ConnectionString;User;Password\r\nGate;127.0.0.5;service;pw5\r\nYard;http://127.0.0.6;;\r\n");
+            File.WriteAllText(csv, "DeviceName;ConnectionString;User;Password; Attribute(Zone)\r\nGate;127.0.0.5;service;pw5;North\r\nYard;http://127.0.0.6;;;\r\n");
             typeof(Britetec.VidosLite.ConfigManager.CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new Britetec.VidosLite.ConfigManager.CommandLineOptions());
             var sc = new Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfig(Path.Combine(dir, "vdb.xml"));
             SystemConfigCollection.ReplaceRootServerAndConnect(sc, true);
@@ -286,6 +286,7 @@ namespace ConfigManager.Tests
                 SCDevice gate = sc.GetDeviceByUrlID("127.0.0.5");
                 Assert.Equal("Gate", gate.Name);
                 Assert.Equal("service", gate.URL.Username);
+                Assert.Contains(new KeyValuePair<string, string>("Zone", "North"), gate.Tags);
                 Assert.Equal("Yard", sc.GetDeviceByUrlID("127.0.0.6").Name);
             }
             finally

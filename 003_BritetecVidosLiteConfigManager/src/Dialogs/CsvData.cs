@@ -81,14 +81,13 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                         csvHeader.HeaderItems.Add(new CsvHeaderItem(CsvHeaderItem.CsvHeaderItemTypeEn.Password));
                         break;
                     default:
-                        // This check runs on the untrimmed column name, so leading spaces stop an
-                        // attribute column from being recognised.
-                        if (item.StartsWith("Attribute("))
+                        // This check runs on the trimmed column name, like the other columns.
+                        if (item.Trim().StartsWith("Attribute("))
                         {
                             // The name lies between "Attribute(" (10 characters) and the last
                             // character, so "Attribute(Zone)" gives "Zone"; this assumes the
                             // header ends with ")".
-                            csvHeader.HeaderItems.Add(new CsvHeaderItem(CsvHeaderItem.CsvHeaderItemTypeEn.Attribute, item.Substring(10, item.Length - 10 - 1)));
+                            csvHeader.HeaderItems.Add(new CsvHeaderItem(CsvHeaderItem.CsvHeaderItemTypeEn.Attribute, item.Trim().Substring(10, item.Trim().Length - 10 - 1)));
                         }
                         else
                         {

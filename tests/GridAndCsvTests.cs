@@ -258,7 +258,7 @@ namespace ConfigManager.Tests
             string dir = Path.Combine(Path.GetTempPath(), "csv_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string csv = Path.Combine(dir, "devices.csv");
-            File.WriteAllText(csv, "DeviceName;ConnectionString;User;Password; Attribute(Zone)\r\nGate;127.0.0.5;service;pw5;North\r\nYard;http://127.0.0.6;;;\r\n");
+            File.WriteAllText(csv, "Level;Level;DeviceName;ConnectionString;User;Password; Attribute(Zone)\r\nB;;Gate;127.0.0.5;service;pw5;North\r\nA;B;Yard;http://127.0.0.6;;;\r\n");
             typeof(Britetec.VidosLite.ConfigManager.CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new Britetec.VidosLite.ConfigManager.CommandLineOptions());
             var sc = new Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfig(Path.Combine(dir, "vdb.xml"));
             SystemConfigCollection.ReplaceRootServerAndConnect(sc, true);
@@ -288,6 +288,8 @@ namespace ConfigManager.Tests
                 Assert.Equal("service", gate.URL.Username);
                 Assert.Contains(new KeyValuePair<string, string>("Zone", "North"), gate.Tags);
                 Assert.Equal("Yard", sc.GetDeviceByUrlID("127.0.0.6").Name);
+                // The folder path A|B puts B under A, although a top-level folder B exists too.
+                Assert.Contains(sc.SCDeviceGroupCollection.GetGroupsAsCNodes().Single(g => g.Name == "A").ChildNodes, g => g.Name == "B");
             }
             finally
             {

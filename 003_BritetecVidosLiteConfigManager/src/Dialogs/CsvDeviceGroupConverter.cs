@@ -25,7 +25,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
                     foreach (var groupName in struData) {
                         // Searches only the top level of the new tree, so a later path whose first
                         // segment matches an existing root continues from that root.
-                        var treeNode = this.GetNode(groupName, newDeviceGroups);
+                        var treeNode = lastNode == null ? this.GetNode(groupName, newDeviceGroups) : null;
                         if(treeNode == null) {
 
                             if(lastNode == null) {

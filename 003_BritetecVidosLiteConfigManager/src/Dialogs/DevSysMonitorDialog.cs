@@ -328,11 +328,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             if (m_stepDirection == StepDirEn.Previous)
             {
                 // Show previous list
-                m_deviceListStartIndex -= m_flowLayoutPanel.Controls.Count;
+                m_deviceListStartIndex -= m_flowLayoutPanel.Controls.Count - 2;
                 // After a page is filled, m_deviceListStartIndex points one past the last tile
-                // shown. Subtracting the panel's control count (which also includes the menu strip
-                // and tool strip added below) goes back toward the start of the current page, and
-                // subtracting stepRange goes back one more page.
+                // shown. Subtracting the panel's control count minus the menu strip and tool strip
+                // added below goes back to the start of the current page, and subtracting
+                // stepRange goes back one more page.
                 m_deviceListStartIndex -= stepRange;
             }
             // Validate limits
@@ -370,7 +370,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             }
             // Update range label
             m_toolStripLabelRange.Text =
-                    ((m_deviceListStartIndex - m_flowLayoutPanel.Controls.Count) + 1).ToString() + "-" +
+                    ((m_deviceListStartIndex - (m_flowLayoutPanel.Controls.Count - 2)) + 1).ToString() + "-" +
                     m_deviceListStartIndex.ToString() + " / " +
                     m_devSysMonitorControl.Count.ToString();
             m_flowLayoutPanel.ResumeLayout();
@@ -871,6 +871,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                                 if (ctrlX == ctrl || ctrlX == m_firstSelectedControl)
                                 {
                                     start = true;
+                                    end = (ctrl == m_firstSelectedControl);
                                     setIt = true;
                                 }
                             }
@@ -1223,7 +1224,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             // m_flowLayoutPanel
             // 
             this.m_flowLayoutPanel.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.m_flowLayoutPanel.AutoScroll = false;
+            this.m_flowLayoutPanel.AutoScroll = true;
             this.m_flowLayoutPanel.Location = new System.Drawing.Point(0, 0);
             this.m_flowLayoutPanel.Name = "m_flowLayoutPanel";
             this.m_flowLayoutPanel.TabIndex = 1;

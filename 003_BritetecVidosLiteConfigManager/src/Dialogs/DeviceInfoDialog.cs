@@ -3324,18 +3324,23 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
         private void WhoIs()
         {
+            WhoIs(m_device.URL.IpAddress);
+        }
+
+        private void WhoIs(string ipAddress)
+        {
             DisposeHttpClient();
 
             m_httpClient = new AdvHttpClient(
-                new NetworkCredential(m_device.URL.Username, m_device.URL.SecurePassword),
+                new NetworkCredential(),
                 CMSecurity.ValidateStrictMode,
                 false
             );
 
-            // The owner lookup sends the device's IP address as a query parameter to the
+            // The owner lookup sends the given IP address as a query parameter to the
             // configured server.
             m_httpClient.GetAsync(
-                "http://" + m_whoIsServer + "/whois.php?address=" + m_device.URL.IpAddress,
+                "http://" + m_whoIsServer + "/whois.php?address=" + ipAddress,
                 OnResponse,
                 null
             );
@@ -3446,7 +3451,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             // The answer of this lookup is shown in a message box instead of the General list.
             m_whoIsAnswer = WhoIsAnswerEn.Dialog;
 
-            WhoIs();
+            WhoIs(m_listViewConnections.SelectedItems[0].Text);
         }
 
         private void m_tabControl_SelectedIndexChanged(object sender, EventArgs e)
@@ -3494,8 +3499,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                         Task<Image> taskImage = m_device.GetDeviceImage(cts.Token);
                         taskImage.ContinueWith(image =>
                         {
-                            m_imageLoader_imageReceived(this, image.Result);
-                        });
+                            if (image.Status == TaskStatus.RanToCompletion)
+                            {
+                                m_imageLoader_imageReceived(this, image.Result);
+                            }
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     catch (Exception)
                     {

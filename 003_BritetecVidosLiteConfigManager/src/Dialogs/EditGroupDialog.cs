@@ -128,6 +128,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             if (groupID == 42)
             {
                 m_checkedListBoxpermissions.Items.Clear();
+                m_permNameValue.Clear();
+                m_permValueName.Clear();
                 m_numericUpDownPriority.Enabled = false;
             }
         }

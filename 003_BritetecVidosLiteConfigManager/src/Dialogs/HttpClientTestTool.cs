@@ -109,7 +109,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
     {
       // Callbacks for requests that have not completed are ignored, so the previous output stays
       // visible until a completed response arrives.
-      if (!r.Completed)
+      if (r != null && !r.Completed)
         return;
 
       m_richTextBoxResponse.Clear();

@@ -109,6 +109,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         /// </summary>
         private void Start()
         {
+            // Drop devices and counts of an earlier run
+            foreach (var oldDevice in m_csvDevices)
+            {
+                oldDevice.deviceCreatorFinished -= new CsvDevice.DeviceCreatorFinished(DeviceCreatorFinishedInvoke);
+            }
+            m_csvDevices.Clear();
+            m_addDeviceCount = 0;
+            m_addDeviceSucceeded = 0;
+            m_addDeviceFailed = 0;
+
             // Parse CSV items
             StringCollection errors = new StringCollection();
             StringCollection warnings = new StringCollection();

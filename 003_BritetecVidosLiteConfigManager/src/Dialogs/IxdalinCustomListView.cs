@@ -101,7 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
                 if (Columns[iIndex].Width < longestColWidth)
                 {
-                    if (colWidth > longestColWidth)
+                    if (colWidth > Columns[iIndex].Width)
                     {
                         Columns[iIndex].Width = colWidth;
                     }

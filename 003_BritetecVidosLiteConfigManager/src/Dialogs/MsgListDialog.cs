@@ -182,9 +182,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			m_labelMessage.AutoSize = false;
 			m_labelMessage.Width = width;
 
-			// This must follow the label sizing. Only the list box is moved, and the question
+			// This must follow the label sizing. Both lists are moved, and the question
 			// follows the list box bottom even when the list view is shown.
 			m_listBox.Top = m_labelMessage.Bottom + 10;
+			m_listView.Top = m_labelMessage.Bottom + 10;
 
 			m_labelQuestion.Top = m_listBox.Bottom + 10;
 

@@ -1333,7 +1333,12 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
       }
 
       // Copies the full ToString text, not the value cut short in the tree.
-      Clipboard.SetText(node.Object.ToString());
+      string valueText = node.Object.ToString();
+      if (String.IsNullOrEmpty(valueText))
+      {
+        return;
+      }
+      Clipboard.SetText(valueText);
     }
 
     private void m_menuCopyType_Click(object sender, EventArgs e)
@@ -1345,7 +1350,12 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
       }
       // Copies the type text as shown in column 2. For members, this is the declared type, not the
       // runtime type.
-      Clipboard.SetText(node.GetCellInfo(2).Text);
+      string typeText = node.GetCellInfo(2).Text;
+      if (String.IsNullOrEmpty(typeText))
+      {
+        return;
+      }
+      Clipboard.SetText(typeText);
     }
 
     private void m_timer_Elapsed(object sender, ElapsedEventArgs e)

@@ -161,6 +161,8 @@ public class ObjectInfoDialog : Form
       {
         if (item.Value.EndsWith("PowderBlue"))
           Add(item.Name, "", Color.PowderBlue);
+        else
+          Add(item.Name, item.Value);
       }
       else
       {

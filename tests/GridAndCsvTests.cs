@@ -253,6 +253,32 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void AnotherSeparatorReloadsTheCsvFileAfterAFailedLoad()
+        {
+            // Auto-detection takes '.' for this header, so the rows do not fit; the user then picks ';'.
+            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(csv, "Nr.;ConnectionString\r\n1;127.0.0.5\r\n");
+            try
+            {
+                RunOnUiThread(() =>
+                {
+                    var parse = new ParseCsvFileDialog(csv);
+                    bool shown = false;
+                    parse.Shown += (s, e) => shown = true;
+                    parse.Show();
+                    Pump(5000, () => shown);
+                    ((ComboBox)typeof(ParseCsvFileDialog).GetField("m_comboBoxSeparator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(parse)).SelectedIndex = 3;
+                    Assert.Single(parse.CsvItems);
+                    parse.Close();
+                });
+            }
+            finally
+            {
+                File.Delete(csv);
+            }
+        }
+
+        [Fact]
         public void DevicesOfTheCsvFileAreWrittenToTheDatabase()
         {
             string dir = Path.Combine(Path.GetTempPath(), "csv_" + Guid.NewGuid().ToString("N"));

@@ -185,6 +185,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             var result = ParseFile(m_file, ref separator, ref m_csvHeader, m_csvItems, out string errorMsg);
             if (!result)
             {
+                m_lockComboBoxSeparator = false;
                 EnableButtonOK(errorMsg);
                 return;
             }

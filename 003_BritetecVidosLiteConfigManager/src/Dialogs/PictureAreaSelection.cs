@@ -77,6 +77,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             if (m_device == null)
             {
                 m_buttonSet.Enabled = false;
+                m_buttonReset.Enabled = false;
             }
 
             Closing += new System.ComponentModel.CancelEventHandler(this_Closing);
@@ -953,11 +954,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             }
             else if (m_mode == Mode.BLC)
             {
-                // Unlike the VMD branch, this counter is not reset to -1. A fifth position reply
-                // would skip this check, but a repeated reply at exactly four would bump
-                // m_received again.
+                // As in the VMD branch, this counter is reset to -1 so that later replies cannot
+                // bump m_received again during the same load cycle.
                 if (m_receivedPositions == 4)
                 {
+                    m_receivedPositions = -1;
                     m_gridBoxEditor.Logic.Area = m_area;
                     m_received++;
                 }

@@ -306,6 +306,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.ProjectAssistant
             // cancelled browse leaves them empty.
             m_projectNodes.Clear();
             m_tree.ClearTree();
+            m_projects.Clear();
+            m_import.Text = DecryptText;
             if (fileDialog.ShowDialog() == DialogResult.OK)
             {
                 if (fileDialog.FileNames.Count() > 0)

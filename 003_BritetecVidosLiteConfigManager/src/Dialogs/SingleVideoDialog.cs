@@ -65,6 +65,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             {
                 // The original layout and parent are captured before anything is changed, so that
                 // Restore can undo it when the dialog closes.
+                if (controlInfo != null && controlInfo.Control != control)
+                {
+                    controlInfo.Restore();
+                }
                 controlInfo = new ControlInfo(control);
 
                 // The aspect ratio only changes when the incoming control has a nonzero size.
@@ -131,6 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 m_backup.Padding = control.Padding;
                 m_backup.Size = control.Size;
                 m_backup.MaximumSize = control.MaximumSize;
+                m_backup.MinimumSize = control.MinimumSize;
                 m_backup.Anchor = control.Anchor;
                 m_backup.Dock = control.Dock;
                 m_backup.Location = control.Location;
@@ -139,8 +144,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             public void Restore()
             {
                 Control.Padding = m_backup.Padding;
-                Control.Size = m_backup.Size;
+                Control.MinimumSize = m_backup.MinimumSize;
                 Control.MaximumSize = m_backup.MaximumSize;
+                Control.Size = m_backup.Size;
                 Control.Anchor = m_backup.Anchor;
                 Control.Dock = m_backup.Dock;
                 Control.Location = m_backup.Location;

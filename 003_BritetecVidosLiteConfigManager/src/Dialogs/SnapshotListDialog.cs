@@ -441,7 +441,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         /// </summary>
         private void LoadSnapshotsPriv()
         {
-            m_videoSnapshot.Clear();
+            lock (m_videoSnapshot.SyncRoot)
+            {
+                m_videoSnapshot.Clear();
+            }
             m_videoSnapshotRequested = 0;
             m_videoSnapshotReceived = 0;
             m_videoSnapshotReceivedWatchdog = 0;
@@ -592,7 +595,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             snapshot.imageReceived = new Action<object, Image>(this.ImageReceived);
             snapshot.Loader.error = new Action<object, string>(this.Error);
 
-            m_videoSnapshot.Add(snapshot);
+            lock (m_videoSnapshot.SyncRoot)
+            {
+                m_videoSnapshot.Add(snapshot);
+            }
         }
 
         /// <summary>
@@ -618,16 +624,19 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             m_listView.Clear();
             m_labelStatus.Text = string.Empty;
 
-            for (int i = 0; i < m_videoSnapshot.Count; ++i)
+            lock (m_videoSnapshot.SyncRoot)
             {
-                VideoSnapshot snapshot = (VideoSnapshot)m_videoSnapshot[i];
-                if (snapshot != null)
+                for (int i = 0; i < m_videoSnapshot.Count; ++i)
                 {
-                    snapshot.Dispose();
+                    VideoSnapshot snapshot = (VideoSnapshot)m_videoSnapshot[i];
+                    if (snapshot != null)
+                    {
+                        snapshot.Dispose();
+                    }
                 }
-            }
 
-            m_videoSnapshot.Clear();
+                m_videoSnapshot.Clear();
+            }
             m_imageList.Images.Clear();
         }
 
@@ -760,12 +769,12 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
 
         /// <summary>
-        /// The button shows Cancel while snapshots still remain to be requested and Refresh
-        /// otherwise. This test chooses the action to match.
+        /// The button shows Cancel while snapshots still remain to be requested or answered and
+        /// Refresh otherwise. This test chooses the action to match.
         /// </summary>
         private void m_buttonRefresh_Click(object sender, EventArgs e)
         {
-            if (m_videoSnapshotRequested < m_videoSnapshot.Count)
+            if (m_videoSnapshotRequested < m_videoSnapshot.Count || m_watchdogTimer.Enabled)
             {
                 StopScan();
             }
@@ -787,6 +796,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 {
                     var snapshot = m_videoSnapshot[i] as VideoSnapshot;
                     if (snapshot != null) snapshot.Cancel();
+                    if (snapshot != null) snapshot.Dispose();
                 }
                 m_watchdogTimer.Enabled = false;
                 m_videoSnapshot.Clear();

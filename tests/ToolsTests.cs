@@ -90,6 +90,8 @@ namespace ConfigManager.Tests
             using (var console = new SystemConsole { ConfigFile = Config.ConfigFile.AppConfig })
             {
                 console.CreateControl();
+                // Copy before any value was received copies nothing.
+                typeof(SystemConsole).GetMethod("m_toolStripButtonCopyReceivedValue_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(console, new object[] { null, EventArgs.Empty });
                 Enter(console, "xpath:/config/ConfigManager/ToolsTest Entrance hall", "");
                 Assert.Equal("Entrance hall", Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/ToolsTest", ""));
                 string shown = Enter(console, "xpath:/config/ConfigManager/ToolsTest", "received:");

@@ -1513,6 +1513,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 		{
 			// This copies only the value from the most recent reply. SendCmd empties it when each
 			// new command starts.
+			if (string.IsNullOrEmpty(m_receivedValue))
+			{
+				return;
+			}
 			Clipboard.SetText(m_receivedValue);
 		}
 

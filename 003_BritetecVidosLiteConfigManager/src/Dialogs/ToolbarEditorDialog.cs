@@ -219,24 +219,24 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 m_listViewAvailableActions.Items.Add(item);
             }
 
-            // Keys are running counters taken in itemsUsed order, so the shown list keeps that
-            // order and keys never collide.
+            // Keys are the stored positions of the items, so the shown list keeps the stored
+            // order; items not stored follow in itemsUsed order, and keys never collide.
             SortedList<int, string> sortedItemsShowed = new SortedList<int, string>();
             if ((strings != null) && (strings.Length > 0))
             {
                 foreach (var itemShowed in itemsUsed)
                 {
                     bool found = false;
-                    foreach (var item in strings)
-                        if (item == itemShowed)
+                    for (int idx = 0; idx < strings.Length; idx++)
+                        if (strings[idx] == itemShowed)
                         {
-                            sortedItemsShowed.Add(sortedItemsShowed.Count + 1, itemShowed);
+                            sortedItemsShowed.Add(idx, itemShowed);
                             found = true;
                             break;
                         }
 
                     if (!found)
-                        sortedItemsShowed.Add(sortedItemsShowed.Count + 1, itemShowed);
+                        sortedItemsShowed.Add(strings.Length + sortedItemsShowed.Count, itemShowed);
                 }
             }
             else

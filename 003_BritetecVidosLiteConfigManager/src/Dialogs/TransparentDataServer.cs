@@ -90,9 +90,18 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
         }
         else
         {
-          // Only the first resolved address is used. The socket is IPv4, so if that first entry is
-          // IPv6, Bind fails and the error is printed.
-          m_listener.Bind(new IPEndPoint(IPs[0], m_nPortListen));
+          // The first resolved IPv4 address is used, because the socket is IPv4. If there is none,
+          // the first entry is used, Bind fails and the error is printed.
+          IPAddress bindAddress = IPs[0];
+          foreach (IPAddress ip in IPs)
+          {
+            if (ip.AddressFamily == AddressFamily.InterNetwork)
+            {
+              bindAddress = ip;
+              break;
+            }
+          }
+          m_listener.Bind(new IPEndPoint(bindAddress, m_nPortListen));
         }        
       }
       catch (System.Exception e)

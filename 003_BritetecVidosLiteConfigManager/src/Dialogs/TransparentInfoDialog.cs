@@ -52,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
 
     #region Windows Form Designer generated code
     /// <summary>
-    /// The TransparencyKey of white matches no colour used here, because the background is
+    /// The TransparencyKey of magenta matches no colour used here, because the background is
     /// ControlLightLight and the text is black.
     /// </summary>
     private void InitializeComponent()
@@ -69,7 +69,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs {
       this.Opacity = 0.9D;
       this.ShowInTaskbar = false;
       this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-      this.TransparencyKey = System.Drawing.Color.White;
+      this.TransparencyKey = System.Drawing.Color.Magenta;
       this.Click += new System.EventHandler(this.TransparentInfoDialog_Click);
       this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.TransparentInfoDialog_KeyUp);
 

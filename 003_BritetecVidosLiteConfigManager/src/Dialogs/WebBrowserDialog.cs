@@ -59,8 +59,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             m_webBrowser.Location = new System.Drawing.Point(1, 1);
             m_webBrowser.MinimumSize = new System.Drawing.Size(20, 20);
             m_webBrowser.Name = "m_webBrowser";
-            m_webBrowser.Width = Width - 2;
-            m_webBrowser.Height = Height - 2;
+            m_webBrowser.Width = ClientSize.Width - 2;
+            m_webBrowser.Height = ClientSize.Height - 2;
             m_webBrowser.TabIndex = 0;
             Controls.Add(m_webBrowser);
         }

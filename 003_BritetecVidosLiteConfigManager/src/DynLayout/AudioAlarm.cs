@@ -282,9 +282,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (array != null)
                 {
                     DControl.EqualizerTrigger.Levels = array;
-                    // Live level replies bump ReceivedCount past the load total, so the loaded
-                    // state is not re-entered by polling once it has been reached.
-                    ReceivedCount++;
+                    // Live level replies do not count toward the load total and return early, so
+                    // polling never enters or re-enters the loaded state.
+                    return;
                 }
                 else
                 {

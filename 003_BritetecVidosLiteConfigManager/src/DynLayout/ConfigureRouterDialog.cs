@@ -95,7 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         /// <summary>
         /// Runs on every selection change, including the one raised when DataSource is assigned. It
-        /// assumes a List&lt;DeviceForComboBox&gt; and a valid index.
+        /// skips the update unless the list is a List&lt;DeviceForComboBox&gt; and the index is valid.
         /// </summary>
         private void OnDeviceChanged(object sender, EventArgs arg)
         {
@@ -105,6 +105,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (senderCombo == m_nameComboBox)
             {
                 List<DeviceForComboBox> tmpList = senderCombo.DataSource as List<DeviceForComboBox>;
+                if (tmpList == null || senderCombo.SelectedIndex < 0 || senderCombo.SelectedIndex >= tmpList.Count) return;
                 m_adresValueLabel.Text = tmpList[senderCombo.SelectedIndex].Value;
             }
         }
@@ -280,7 +281,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
     /// <summary>
     /// One router entry in the combo box. Two entries are equal when URL and Value match. They sort
-    /// by IPv4 address, and an entry with an empty IP sorts after one with an IP.
+    /// by IPv4 address, and an entry with an empty IP sorts before one with an IP.
     /// </summary>
     class DeviceForComboBox : IComparable<DeviceForComboBox>
     {
@@ -342,7 +343,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public int CompareTo(DeviceForComboBox dev)
         {
-            if (dev.IP.Length == 0) return 1;
+            if (dev.IP.Length == 0) return IP.Length == 0 ? 0 : 1;
             if (IP.Length == 0) return -1;
 
             string[] tmpSplitedLocal = IP.Split(new Char[] { ':' })[0].Split(new Char[] { '.' });

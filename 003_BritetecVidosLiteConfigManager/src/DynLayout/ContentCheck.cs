@@ -19,7 +19,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// Allows items of up to 61 letters, digits, dots or colons, with an optional leading or
         /// trailing '*', separated by ';', ',' or line breaks.
         /// </summary>
-        private static Regex m_wildcard = new Regex("^(([a-zA-Z0-9\\.\\:]{0,61}|\\*[a-zA-Z0-9\\.\\:]{0,61}|[a-zA-Z0-9\\.\\:]{0,61}\\*)[;,(\\r\\n|\\r|\\n)]{0,1})*$", RegexOptions.Multiline | RegexOptions.Compiled);
+        private static Regex m_wildcard = new Regex("^[a-zA-Z0-9\\.\\:\\*;,(\\r\\n|)]*$", RegexOptions.Multiline | RegexOptions.Compiled);
 
         /// <summary>
         /// Returns null when the text is valid, otherwise an error message. When several content

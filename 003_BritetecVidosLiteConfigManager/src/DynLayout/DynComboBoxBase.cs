@@ -925,7 +925,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                 // Without a value map the current selection must be valid, or the list indexer
                 // throws.
-                if (!useValueMap || (string.IsNullOrEmpty(Info.ID) && DControl.SelectedIndex < DControl.Items.Count && DControl.SelectedIndex >= 0))
+                if ((!useValueMap || string.IsNullOrEmpty(Info.ID)) && DControl.SelectedIndex < DControl.Items.Count && DControl.SelectedIndex >= 0)
                 {
                     selectedItemVal = (DControl.Items[DControl.SelectedIndex] as ValueMapItem).Value;
                 }

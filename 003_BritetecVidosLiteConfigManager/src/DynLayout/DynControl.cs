@@ -1499,6 +1499,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 						{
 							AddValue(id, value, vo);
 						}
+						else
+						{
+							m_receivedCount++;
+							CheckReceiveStatus();
+						}
 					}
 					else
 					{
@@ -2083,7 +2088,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 						action.Timeout -= (int)Timer.Interval;
 						if(action.Timeout <= 0)
 						{
-							action.Execute();
+							if(Active)
+							{
+								action.Timeout = 0;
+								action.Pending = true;
+							}
+							else
+							{
+								action.Execute();
+							}
 						}
 					}
 					// Poll actions keep the timer alive even when idle; Execute re-arms their

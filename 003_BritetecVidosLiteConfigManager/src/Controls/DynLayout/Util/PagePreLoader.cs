@@ -15,21 +15,6 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
   {
     public bool first = true;
 
-    // Reads still outstanding per device; an rcpp load task counts as one read.
-    private Dictionary<IDevice, int> m_pendingReads = new Dictionary<IDevice, int>();
-
-    private bool ReadFinished(IDevice device)
-    {
-      int left;
-      if (!m_pendingReads.TryGetValue(device, out left) || left <= 1)
-      {
-        m_pendingReads.Remove(device);
-        return true;
-      }
-      m_pendingReads[device] = left - 1;
-      return false;
-    }
-
     private void GetMissingValuesByDevice(LogicDynTabPage page,
                                   Dictionary<IDevice, List<string>> rcppDict,
                                   Dictionary<IDevice, List<string>> bicomDict)
@@ -163,7 +148,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
             timeout,
             0)).ToList();
 
-          var t = new ValueForwarderLoadTask(v.Key, vals, (d, r) => { if (ReadFinished(d)) ValueForwarderDoneRead(d, r); }, page.Sync);
+          var t = new ValueForwarderLoadTask(v.Key, vals, ValueForwarderDoneRead, page.Sync);
         }
 
         if (bicomDict.Count() > 0)
@@ -186,10 +171,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
     private void OnValueResponse(string id, object val, ValueOptions vo)
     {
       // The returned value is ignored; the device is reported as done, with no value, once all its reads have answered.
-      if (ReadFinished(vo.Device))
-      {
-        ValueForwarderDoneRead(vo.Device, null);
-      }
+      ValueForwarderDoneRead(vo.Device, null);
     }
   }
 }

@@ -16,7 +16,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
     {
         protected List<IDevice> m_toBeLoaded = new List<IDevice>();
         protected Dictionary<Camera, List<int>> m_toBeLoadedCameras = new Dictionary<Camera, List<int>>();
-        private Dictionary<IDevice, int> m_pendingReads = new Dictionary<IDevice, int>();
+        protected Dictionary<IDevice, int> m_pendingReads = new Dictionary<IDevice, int>();
         public Dictionary<string, List<ConfigXmlPage>> VisiblePages = new Dictionary<string, List<ConfigXmlPage>>();
         /// <summary>
         /// All visible pages, whose values have to be loaded

@@ -20,6 +20,17 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
         public ArrayList Params { get; set; } = new ArrayList();
 
         /// <summary>
+        /// Instances are numbered by a name suffix, matched as the whole trailing number, so
+        /// index 1 does not match "con11" or "con21".
+        /// </summary>
+        public bool HasIndex(int index)
+        {
+            string idx = index.ToString();
+            return InstName.EndsWith(idx) &&
+                (InstName.Length == idx.Length || !char.IsDigit(InstName[InstName.Length - idx.Length - 1]));
+        }
+
+        /// <summary>
         /// Params are written back to back with no separator, matching how ParseParams reads them.
         /// </summary>
         public string GetSourceCode()

@@ -480,12 +480,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 						if (obj.Name.ToLower() == name)
 						{
 							BesKeyword bKeyword = (BesKeyword)obj;
-							// The match is by the whole trailing number, so index 1 does not match
-							// an instance name ending in "11" or "21".
-							string idx = index.ToString();
-							if (bKeyword.InstName.EndsWith(idx) &&
-								(bKeyword.InstName.Length == idx.Length ||
-								 !char.IsDigit(bKeyword.InstName[bKeyword.InstName.Length - idx.Length - 1])))
+							if (bKeyword.HasIndex(index))
 							{
 								return (BesKeyword)obj;
 							}

@@ -909,9 +909,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         if (besObject.Name.ToLower() == name)
                         {
                             BesKeyword besKeyword = (BesKeyword)besObject;
-                            // Instances are numbered by a name suffix, matched as the whole trailing
-                            // number, so index 1 does not match "con11" or "con21".
-                            if (Regex.IsMatch(besKeyword.InstName, "(^|\\D)" + index + "$"))
+                            if (besKeyword.HasIndex(index))
                             {
                                 return (BesKeyword)besObject;
                             }
@@ -3894,7 +3892,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         if (besObject.Name.ToLower() == name)
                         {
                             BesKeyword besKeyword = (BesKeyword)besObject;
-                            if (Regex.IsMatch(besKeyword.InstName, "(^|\\D)" + index + "$"))
+                            if (besKeyword.HasIndex(index))
                             {
                                 besSection.Objects.Remove(besObject);
                                 break;

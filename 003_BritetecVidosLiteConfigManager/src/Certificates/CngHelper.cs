@@ -8,6 +8,7 @@ using System.Collections;
 using System.IO;
 using System.Security;
 using System.Security.Permissions;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using Britetec;
@@ -471,7 +472,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             // Other curves fall back to the generic magic below.
             if (!BCryptMagicPubKey.TryGetValue(cert.PublicKey.Oid.FriendlyName, out magicNumber))
                 if (cert.PublicKey.Oid.FriendlyName == "ECC" &&
-                    (curve.OID == "1.2.840.10045.3.1.7" || curve.OID == "1.3.132.0.34" || curve.OID == "1.3.132.0.35"))
+                    (curve.OID == CryptoConstants.EccCurveP256Oid || curve.OID == CryptoConstants.EccCurveP384Oid || curve.OID == CryptoConstants.EccCurveP521Oid))
                     if (isEcdsa)
                         BCryptMagicPubKey.TryGetValue("ECDSA_P" + curve.KeySize, out magicNumber);
                     else BCryptMagicPubKey.TryGetValue("ECDH_P" + curve.KeySize, out magicNumber);

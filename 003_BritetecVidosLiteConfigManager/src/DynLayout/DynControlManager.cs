@@ -51,7 +51,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			else
 			{
 				List<AttributeInfo> attributes;
-				m_registredAttibutesByKey.TryRemove(key, out attributes);
+				if (m_registredAttibutesByKey.TryGetValue(key, out attributes))
+				{
+					attributes.Remove(new AttributeInfo(iDynControl, attibuteName));
+					if (attributes.Count == 0)
+					{
+						m_registredAttibutesByKey.TryRemove(key, out attributes);
+					}
+				}
 			}
 		}
 

@@ -111,9 +111,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
          }
 
          int tabIdx = 1;//It seems that this tab index starts with 1 not with 0
-         // This line assumes the content exists. A dialog node with no children leaves m_content
-         // null and this line throws.
-         if (m_content.Control != null && !DControl.Controls.Contains(m_content.Control))
+         // A dialog node with no children leaves m_content null, so it is checked first.
+         if (m_content != null && m_content.Control != null && !DControl.Controls.Contains(m_content.Control))
          {
             ret = true;
             m_content.Control.Anchor = AnchorStyles.Top | AnchorStyles.Left;

@@ -61,6 +61,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout {
 
             m_cnodes.Add (TreeEn.Left, new Dictionary<string, CNode>());
             m_cnodes.Add (TreeEn.Right, new Dictionary<string, CNode>());
+
+            m_doubleTreeEditor.TreeControlLeft.TreeView.AfterNodeSelect += TreeView_AfterNodeSelect;
+            m_doubleTreeEditor.TreeControlRight.TreeView.AfterNodeSelect += TreeView_AfterNodeSelect;
+            m_doubleTreeEditor.TreeControlLeft.TreeView.AfterNodeDrop += TreeView_AfterNodeDrop;
+            m_doubleTreeEditor.TreeControlRight.TreeView.AfterNodeDrop += TreeView_AfterNodeDrop;
         }
 
         #endregion constructors

@@ -558,6 +558,21 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// An address box that allows a port (allowport="true") gives the address with its port to a Table View cell or
+        /// CSV line and takes it back from one.
+        /// </summary>
+        [Fact]
+        public void AnAddressBoxThatAllowsAPortGivesAndTakesTheAddressWithItsPort()
+        {
+            IDynControl box = DynControlCollection.Control["ipbox"].CreateControl(null);
+            box.SetAttribute("allowport", "true");
+            box.ValueString = "192.168.0.10:8080";
+            Assert.Equal("192.168.0.10:8080", box.CsvValue);
+            box.CsvValue = "192.168.0.20:8081";
+            Assert.Equal("192.168.0.20:8081", box.ValueString);
+        }
+
         [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {

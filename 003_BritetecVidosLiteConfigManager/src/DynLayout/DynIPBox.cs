@@ -251,19 +251,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
       {
         string sAddress;
         if (m_inputAddressIsDottedQuadString)
-          sAddress = GetDottedQuadIpText(ValueString);
+          sAddress = GetDottedQuadIpText(ValueString, m_allowPort, m_allowURL);
         else
           sAddress = GetDottedQuadIpTextFromUInt32(ValueString);
 
         // check for valid IP4/IP6 address and returns "0.0.0.0" for error
 
-        sAddress = GetDottedQuadIpText(sAddress);
+        sAddress = GetDottedQuadIpText(sAddress, m_allowPort, m_allowURL);
 
         return sAddress;
       }
       set
       {
-        ValueString = GetDottedQuadIpText(value);
+        ValueString = GetDottedQuadIpText(value, m_allowPort, m_allowURL);
       }
     }
 

@@ -440,7 +440,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// </summary>
         public void UpdateIcons()
         {
-            this.ImageList.Clear();
+            this.ImageList?.Clear();
             foreach (var c in Tabs.Controls)
             {
                 var lstItem = c as IxdalinStyle2018.ListItem;
@@ -518,12 +518,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (!this.TabNamesEditable) return;
 
-            // Restores the saved name before the commit below, which copies the text box back, so
-            // Esc leaves the item text as it was.
+            // Restores the saved name. The commit below copies the text box back only when changes
+            // are kept, so Esc leaves the item text as it was.
             if (!keepChanges && EditedItem != null)
                 EditedItem.Text = m_tabOldText;
 
-            if (!activate && EditedItem != null)
+            if (!activate && keepChanges && EditedItem != null)
             {
                 EditedItem.Text = this.m_editControl.Text;
                 EditedItem.Invalidate();

@@ -163,13 +163,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (vcaOperationMode.TryGetValue((ushort)camera.ID, out var opModeValue))
                 {
                     // Each camera's mode is written into the same container, which remembers
-                    // whether different values were seen; the check below only looks at Value.
+                    // whether different values were seen; the check below looks at both.
                     vcaOperationModes.Value = (byte)vcaOperationMode.GetInt((ushort)camera.ID);
                 }
             }
             // "True" needs an operation mode of 0; if no camera stored a mode, the container's
             // default value decides.
-            if (vcaOperationModes.Value == 0)
+            if (!vcaOperationModes.MultipleValue && vcaOperationModes.Value == 0)
             {
                 return "True";
             }

@@ -337,7 +337,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             foreach ( IDevice device in devices )
             {
                 rcpValue = device.GetDeviceValue( Opc.CAMERA_CONF_ENC_CUR_RES );
-                byte[] conf_enc_cur_res = rcpValue.GetByteArray( 0 );
+                byte[] conf_enc_cur_res = rcpValue == null ? null : rcpValue.GetByteArray( 0 );
                 if ( conf_enc_cur_res == null )
                     return "";
                 // Width and height are 16-bit values read at byte offsets 2 and 4 of the

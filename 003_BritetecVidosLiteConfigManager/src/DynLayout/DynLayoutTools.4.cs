@@ -297,7 +297,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             // A missing or empty license array means no license bit can be set, so the answer is
             // false.
-            byte[] piu = value.GetByteArray(0);
+            byte[] piu = value?.GetByteArray(0);
             if (piu == null || piu.Length == 0)
             {
                 return false;
@@ -348,10 +348,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 }
 
                 // The PoE bit is 0x10 in the ninth byte counted from the end of the license array.
-                // The index piu.Length - 9 assumes at least nine bytes; only an empty array is
-                // checked.
+                // An array shorter than nine bytes holds no PoE bit, so the selection is false.
                 int poeMask = (int)0x10; // ninth byte contains the POE bit 
-                if ((piu[piu.Length - 9] & poeMask) != poeMask)
+                if (piu.Length < 9 || (piu[piu.Length - 9] & poeMask) != poeMask)
                 {
                     return false;
                 }

@@ -771,8 +771,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             if (key.Length == 0) return bool.FalseString;
             int selectedInput = 0;
-            // The number is read from character 10 onwards, and parse failures give False.
-            try { selectedInput = Convert.ToInt32(key.Substring(10)); }
+            // The number is read from character 11 onwards, and parse failures give False.
+            try { selectedInput = Convert.ToInt32(key.Substring(11)); }
             catch { return bool.FalseString; }
 
             foreach (IDevice device in devices)

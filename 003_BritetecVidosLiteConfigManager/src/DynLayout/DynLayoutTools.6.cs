@@ -514,7 +514,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 rplsValue = device.GetDeviceValue((OpCode)ConfigureOpCodes.CONFVCAMSKVALUELIST);
 
-                byte[] resBtes = rplsValue.GetByteArray();
+                byte[] resBtes = rplsValue?.GetByteArray();
                 // An empty option block counts as unsupported for the whole selection.
                 if (null == resBtes || resBtes.Length == 0)
                 {
@@ -562,7 +562,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 rplsValue = device.GetDeviceValue((OpCode)ConfigureOpCodes.CONFPRIVMSKVALUELIST);
 
-                byte[] resBtes = rplsValue.GetByteArray();
+                byte[] resBtes = rplsValue?.GetByteArray();
                 if (null == resBtes || resBtes.Length == 0)
                 {
                     return false.ToString();

@@ -44,8 +44,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             var mapCifToXp = false;
 
-            // Devices are filtered for null here, but the resolution loop below reads
-            // camera.Device directly for every camera.
+            // Devices are filtered for null here; the resolution loop below treats a camera
+            // without a device as lacking video capabilities.
             var devicesOk = cameras.Select(c => c.Device).Where(d => d != null);
             foreach (var device in devicesOk)
             {
@@ -89,7 +89,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     }
 
                     ConfCapabilityList confCapabilityList;
-                    if (!camera.Device.Capabilities.TryGetCommon(out confCapabilityList) ||
+                    if (camera.Device == null ||
+                        !camera.Device.Capabilities.TryGetCommon(out confCapabilityList) ||
                         confCapabilityList.sectionVideo.Count == 0)
                     {
                         allOk = false;

@@ -60,7 +60,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     case "containsdevicehwid":
                         return RcppUtil.ContainsDeviceHwID(m_devices, body.SplitAndTrim(splitter));
 
-                    case "allm_devicesubmodeltypeidsmatch":
+                    case "alldevicesubmodeltypeidsmatch":
                         return RcppUtil.AllDeviceSubmodelTypeIDsMatch(m_devices, body.SplitAndTrim(splitter));
 
                     case "containsdevice":

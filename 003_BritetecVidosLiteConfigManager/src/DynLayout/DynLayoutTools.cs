@@ -160,9 +160,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 int index = attributes[i].IndexOf('=');
                 if (index > 0)
                 {
-                    // The key is the text up to index - 1, which also drops the character just
-                    // before '='. For "abc=1" the key is "ab" and the value is "1".
-                    filterAttributes.Add(attributes[i].Substring(0, index - 1), attributes[i].Substring(index + 1));
+                    // The key is the text before '='. For "abc=1" the key is "abc" and the value
+                    // is "1".
+                    filterAttributes.Add(attributes[i].Substring(0, index), attributes[i].Substring(index + 1));
                 }
             }
             return filterAttributes;

@@ -573,6 +573,17 @@ namespace ConfigManager.Tests
             Assert.Equal("192.168.0.20:8081", box.ValueString);
         }
 
+        /// <summary>
+        /// A link label whose text attribute holds no link ("text|link") shows the text.
+        /// </summary>
+        [Fact]
+        public void ALinkLabelWhoseTextHoldsNoLinkShowsTheText()
+        {
+            IDynControl label = DynControlCollection.Control["linklabel"].CreateControl(new AttributesClass());
+            label.SetAttribute("text", "Visit Remote Portal");
+            Assert.Equal("Visit Remote Portal", label.ValueString);
+        }
+
         [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {

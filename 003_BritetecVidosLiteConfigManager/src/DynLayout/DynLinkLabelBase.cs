@@ -71,13 +71,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             set
             {
-                // Expects "text|link"; a value with no '|' throws on value2[1], and this includes
+                // Expects "text|link"; a value with no '|' gets an empty link, and this includes
                 // the "text" attribute path.
                 String[] value2 = value.Split('|');
                 m_svcValue = value2[0];
                 m_multipleValue = false;
                 DControl.Text = m_svcValue;
-                DControl.HyperLink = value2[1];
+                DControl.HyperLink = value2.Length > 1 ? value2[1] : "";
                 SetState(ControlState.Loaded);
             }
         }

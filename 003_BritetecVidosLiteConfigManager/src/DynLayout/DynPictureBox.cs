@@ -42,8 +42,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			set
 				{
 				m_icon = value;
-				// The first icon assignment switches to the icon font; later ones keep it.
-				if (Font.FontFamily != IxdalinFonts.Icons)
+				// The first non-empty icon assignment switches to the icon font; later ones keep it.
+				if (!string.IsNullOrEmpty (value) && Font.FontFamily != IxdalinFonts.Icons)
 					{
 					Font = new Font (IxdalinFonts.Icons, m_iconSize, FontStyle.Regular, GraphicsUnit.Pixel);
 					MinimumSize = new Size (Font.Height, Font.Height);
@@ -221,6 +221,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 					if (m_lastImage.CompareTo (val) == 0)
 						return;
 					m_lastImage = val;
+					m_image = val;
 					DControl.Icon = null;
 					DControl.Image = null;
 					DynImageButton.Icon icon;

@@ -96,6 +96,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			{
 				case "cmd":
 					Info.ID = val;
+					m_cmd = val;
 					if (m_profile > 0)
 					{
 						// With a profile set, the ID is rebuilt as a profile-data read: the
@@ -113,6 +114,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 						// Mirrors the "cmd" case so the ID ends up the same whichever of "cmd" and
 						// "profile" arrives first; m_cmd is read here rather than val, which holds
 						// the profile number.
+						pos = m_cmd.LastIndexOf("p");
+						dpid = pos > 5 ? m_cmd.Substring(pos + 1) : "";
 						Info.ID = "rcpp:0A420C30n0p0000" + m_profile.ToString("X4") + m_cmd.Substring(5, 4) + dpid + "000000000000";
 					}
 					break;

@@ -670,8 +670,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public void relay_stateChanged(IRelay relay, bool _on)
         {
             // This snapshot is passed as the tag of every write. Each response removes its own
-            // device from a copy of it, so the count reaches zero only when just the answering
-            // device is left in the list.
+            // device from it, so the count reaches zero once every device has answered.
             List<Resources.Devices.IDevice> targets = Info.IDynParentControl.IResourceView.Targets.Devices.ToList<Resources.Devices.IDevice>();
             // The control stays in Saving until the completion check below passes; it then returns
             // to Idle and sends the audit event.
@@ -686,9 +685,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                            return;
                        }
 
-                       List<Resources.Devices.IDevice> tose = pl.ToList<Resources.Devices.IDevice>();
-                       tose.Remove(vo.Device);
-                       if (tose.Count == 0)
+                       List<Resources.Devices.IDevice> tose = targets;
+                       bool done;
+                       lock (tose)
+                       {
+                           done = tose.Remove(vo.Device) && tose.Count == 0;
+                       }
+                       if (done)
                        {
                            SendAuditEvent(_on ? tr("Enabled") : tr("Disabled"), _on.ToString(),
                                Info.IDynParentControl.IResourceView.Targets,
@@ -732,6 +735,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public void CreateRelays(int startIndex, int count)
         {
             TableLayoutPanel tableLayoutPanel = m_tableLayoutPanel;
+            tableLayoutPanel.Controls.Clear();
+            tableLayoutPanel.ColumnStyles.Clear();
+            tableLayoutPanel.RowStyles.Clear();
+            Relays.Clear();
             // Columns are placed by index - 1, so the columns line up only when startIndex is 1.
             // For a single relay with id 3, the column is 2 while ColumnCount is 1.
             tableLayoutPanel.ColumnCount = count;
@@ -740,7 +747,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 tableLayoutPanel.ColumnStyles.Add(new ColumnStyle());
             }
-            // Row and column styles are added on every call and never removed.
+            // Row and column styles are cleared and added again on every call.
             tableLayoutPanel.RowStyles.Add(new RowStyle());
             tableLayoutPanel.RowStyles.Add(new RowStyle());
 

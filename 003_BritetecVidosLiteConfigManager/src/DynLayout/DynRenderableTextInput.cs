@@ -61,7 +61,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             m_logic.WavePosition.Clear();
 
-            if (sLength == 0) return;
+            if (sLength == 0)
+            {
+                if (m_logic.NumErrors != 0)
+                {
+                    m_logic.SendInvalidChars(0, s);
+                }
+                m_logic.NumErrors = 0;
+                return;
+            }
 
             Int32 start = 0, end = 0, numErrors = 0;
             bool InErrors = false;
@@ -181,9 +189,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 Invalidate();
                 base.WndProc(ref m);
-                // The Graphics object made here is never disposed; each paint message makes a new
-                // one.
-                CustomDraw(Graphics.FromHwnd(Handle));
+                // Each paint message makes a new Graphics object, which is disposed after drawing.
+                using (Graphics g = Graphics.FromHwnd(Handle))
+                {
+                    CustomDraw(g);
+                }
             }
             else
             {
@@ -236,9 +246,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             string s = Text;
             Int32 sLength = s.Length;
 
-            // An empty text returns before the list is cleared, so old positions stay; the desktop
-            // version clears first.
-            if (sLength == 0) return;
+            // An empty text clears the positions and the error count before returning.
+            if (sLength == 0)
+            {
+                m_logic.WavePosition.Clear();
+                if (m_logic.NumErrors != 0)
+                {
+                    m_logic.SendInvalidChars(0, s);
+                }
+                m_logic.NumErrors = 0;
+                return;
+            }
 
             Int32 start = 0, end = 0, numErrors = 0;
 

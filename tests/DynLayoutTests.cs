@@ -584,6 +584,20 @@ namespace ConfigManager.Tests
             Assert.Equal("Visit Remote Portal", label.ValueString);
         }
 
+        /// <summary>
+        /// A set box kept as a bitfield (format="bitfield") takes the item names of a Table View cell or CSV line as the
+        /// bits of those items.
+        /// </summary>
+        [Fact]
+        public void ABitfieldSetBoxTakesTheItemNamesOfATableCellAsTheirBits()
+        {
+            IDynControl box = DynControlCollection.Control["setbox"].CreateControl(null);
+            box.SetAttribute("format", "bitfield");
+            box.SetAttribute("valuemap", "1=Low|2=Mid|3=High");
+            box.CsvValue = "Low, High";
+            Assert.Equal("5", box.ValueString);
+        }
+
         [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {

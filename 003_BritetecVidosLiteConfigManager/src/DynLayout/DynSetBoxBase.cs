@@ -293,7 +293,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         selectedValues.Add(item.Value);
                     }
                 }
-                if (selectedValues.Count > 0)
+                if (selectedValues.Count > 0 && m_format == Format.Bitfield)
+                {
+                    ulong bits = 0;
+                    foreach (var s in selectedValues)
+                    {
+                        int i;
+                        if (int.TryParse(s, out i) && i > 0 && i <= 64)
+                            bits |= 1ul << (i - 1);
+                    }
+                    ValueString = Convert.ToString(bits);
+                }
+                else if (selectedValues.Count > 0)
                 {
                     ValueString = string.Join("|", selectedValues);
 

@@ -117,7 +117,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             switch (key)
             {
                 case "valueaslabel":
-                    if (Boolean.TryParse(val, out b))
+                    if (Boolean.TryParse(val, out b) && b)
                         DControl.SpinBox.ReadOnly = true;
                     break;
                 case "readonly":
@@ -127,7 +127,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     break;
                 case "spinboxvisible":
                     var bl = false;
-                    if (Boolean.TryParse(val, out b))
+                    if (Boolean.TryParse(val, out bl))
                     {
                         if (bl == false)
                         {

@@ -420,7 +420,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             lock (this)
             {
                 // A fresh buffer wrapper is built on every set. When there is no live video, Vca
-                // throws before this point instead of returning null.
+                // is null and nothing is applied.
                 VcaConfigData configuration = new VcaConfigData();
                 configuration.Buffer = value;
                 if (Vca != null)
@@ -453,10 +453,9 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             {
                 return m_liveVideo.Vca;
             }
-            // Vca never returns null; it throws when no live video exists. The null checks on Vca
-            // elsewhere therefore never skip anything, and callers reached before Initialize see
-            // the exception.
-            throw new NullReferenceException("Both m_liveVideo and m_snapshotView are null");
+            // Vca returns null when no live video exists, so the null checks on Vca elsewhere skip
+            // their work in that case.
+            return null;
         }
     }
 

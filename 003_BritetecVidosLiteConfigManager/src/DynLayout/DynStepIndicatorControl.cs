@@ -235,13 +235,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
       foreach (var step in m_steps)
       {
         step.Value.Xpos = xpos;
-        // The dictionary is keyed by rectangle, so two steps with an identical rectangle would
-        // throw here.
-        m_tooltipRegions.Add(new Rectangle(xpos, MarginY, m_circleDiameter, m_circleDiameter), step.Value.Tooltip);
+        // The dictionary is keyed by rectangle, so a later step with an identical rectangle
+        // replaces the earlier entry.
+        m_tooltipRegions[new Rectangle(xpos, MarginY, m_circleDiameter, m_circleDiameter)] = step.Value.Tooltip;
         if (step.Value.MessageIcon != null)
         {
           // Matches where OnPaint draws the message icon, REM_2p3 above the circle.
-          m_tooltipRegions.Add(new Rectangle(step.Value.Xpos, MarginY - REM_2p3, REM_2, REM_2), step.Value.MessageTooltip);
+          m_tooltipRegions[new Rectangle(step.Value.Xpos, MarginY - REM_2p3, REM_2, REM_2)] = step.Value.MessageTooltip;
         }
         xpos += m_circleCenterSpace;
       }

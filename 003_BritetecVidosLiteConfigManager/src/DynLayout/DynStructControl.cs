@@ -616,7 +616,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         /// <summary>
         /// Writes val into one field of every target's buffer. For arrays SetValue replaces, the
-        /// dictionary keeps the old buffer.
+        /// dictionary stores the new buffer.
         /// </summary>
         public override void Set(string key, object val)
         {
@@ -636,7 +636,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 var structInfo = m_structInfoByKey[key];
                 string oldVal = "";
                 if (GetValue(arr, structInfo, 0, ref oldVal) && oldVal != val.ToString() && SetValue(ref arr, structInfo, 0, val.ToString()))
+                {
+                    m_valueByTarget[v.Key] = arr;
                     IsValueChanged = true;
+                }
             }
         }
 
@@ -681,8 +684,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// <summary>
         /// Pushes buffer values into editors, then into attribute targets. In row mode, the row
         /// count is the smallest item count over all targets, so each shown row exists on every
-        /// target. With no rows, it returns before layout is resumed and before the attributes are
-        /// filled.
+        /// target. With no rows, the row list and row editors are skipped, but layout is resumed
+        /// and the attributes are still filled.
         /// </summary>
         private void SetValueToRegisteredControls()
         {
@@ -703,8 +706,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     }
                     m_itemsCount = maxLength.MultipleValue ? maxLength.ValueMin : maxLength.Value;
 
-                    if (m_itemsCount == 0)
-                        return;
+                    if (m_itemsCount > 0)
+                    {
 
                     var valueMap = new ValueMapCreator();
 
@@ -719,7 +722,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                             if (a.AttributeName == "valuemap")
                             {
                                 a.TargetIDynControl.SetAttribute(a.AttributeName, valueMap.Create(1));
-                                break;
                             }
                         }
                     }
@@ -747,6 +749,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                             SetValueToControl(structInfo, siStartOffset, ct.Value);
                         }
+                    }
                     }
                     ResumeLayout();
                 }
@@ -1021,7 +1024,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         // holding the item count, followed by one fixed-size slot per item with
                         // its key at the slot start. A non-numeric item throws here, because this
                         // Convert call is not inside a try.
-                        var items = val.Split(new char[] { '|' });
+                        var items = val.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                         addArr = new byte[p.headerSize + (items.Length * p.itemHeaderSize)];
                         p.Write(addArr, 0, p.countBytes, items.Length);
                         var ofs = p.headerSize;

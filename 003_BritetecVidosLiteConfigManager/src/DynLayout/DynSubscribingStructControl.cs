@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -35,6 +36,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// Stores if this has already subscribed.
         /// </summary>
         protected bool m_subscribed;
+
+        /// <summary>
+        /// Devices that were subscribed, so the same devices are unsubscribed later.
+        /// </summary>
+        private readonly List<IDevice> m_subscribedDevices = new List<IDevice>();
 
         /// <summary>
         /// Controls whether this checks against Number or Description
@@ -270,10 +276,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (!m_subscribed)
                 {
                     // Only the devices targeted at this moment are subscribed. Unsubscribing walks
-                    // the devices targeted at that later time.
+                    // the same devices that were subscribed here.
+                    m_subscribedDevices.Clear();
                     foreach (IDevice device in this.Info.IDynParentControl.IResourceView.Targets.Devices)
                     {
                         device.SubscribeMessage(this, ops, this.Info.IDynParentControl.Sync);
+                        m_subscribedDevices.Add(device);
                     }
                     m_subscribed = true;
                 }
@@ -282,10 +290,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 if (m_subscribed)
                 {
-                    foreach (IDevice device in this.Info.IDynParentControl.IResourceView.Targets.Devices)
+                    foreach (IDevice device in m_subscribedDevices)
                     {
                         device.UnSubscribeMessage(this, ops);
                     }
+                    m_subscribedDevices.Clear();
                     m_subscribed = false;
                 }
             }

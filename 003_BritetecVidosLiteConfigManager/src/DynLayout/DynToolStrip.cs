@@ -240,6 +240,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 }
             }
 
+            // A candidate that is itself being hidden cannot take over the selection.
+            if (toSelectSecond != null && toDelete.Contains(toSelectSecond.Name))
+            {
+                toSelectSecond = null;
+            }
+            if (toSelectFirst != null && toDelete.Contains(toSelectFirst.Name))
+            {
+                toSelectFirst = null;
+            }
+
             // Deleting from the dictionary inside the loop would shift the ElementAt indexes used
             // for neighbours.
             toDelete.ForEach(x => m_buttons.Remove(x));

@@ -99,7 +99,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 case "valuemap":
                     {
                         // Pairs "raw=display" separated by '|'. The first mapping for a raw value
-                        // wins. An entry like "a=" leaves only one part and throws on keyValue[1].
+                        // wins. An entry like "a=" maps the raw value to an empty display text.
                         string[] values = val.Split("|".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
                         foreach (string value in values)
                         {
@@ -107,7 +107,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                             {
                                 string[] keyValue = value.Split("=".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
                                 if (!m_valueMap.ContainsKey(keyValue[0]))
-                                    m_valueMap.Add(keyValue[0], keyValue[1]);
+                                    m_valueMap.Add(keyValue[0], keyValue.Length > 1 ? keyValue[1] : "");
                             }
                         }
                     }

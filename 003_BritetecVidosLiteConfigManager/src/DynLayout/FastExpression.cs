@@ -118,6 +118,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         {
                             // A quote with no closing quote, or "\"\"", gives an empty operand.
                             value = "";
+                            i++;
                         }
                     }
                     else
@@ -164,6 +165,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         // == 3" compares 3 with 3.
                         case 0x213D: value = (left != value) ? "1" : "0"; break;
                         case 0x2B: double dval = toDouble(left) + toDouble(value); value = Convert.ToString(dval, cf); break;
+                        case 0x2D: value = Convert.ToString(toDouble(left) - toDouble(value), cf); break;
                         case 0x3C: value = (toDouble(left) < toDouble(value)) ? "1" : "0"; break;
                         case (0x3C << 8) | 0x3D: value = (toDouble(left) <= toDouble(value)) ? "1" : "0"; break;
                         case 0x3E: value = (toDouble(left) > toDouble(value)) ? "1" : "0"; break;

@@ -147,8 +147,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout {
 
         /// <summary>
         /// A key such as "AddNodes|right" chooses the side by its suffix ("left" in lower case,
-        /// anything else is the right side), but the switch compares the whole key, so only keys
-        /// without a suffix match a case, and they always target the left tree.
+        /// anything else is the right side); the switch compares the part before the suffix, and
+        /// keys without a suffix target the left tree.
         /// </summary>
         public override void Set(string key, object? val) {
             string[]? param = null;
@@ -157,7 +157,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout {
             if (keyArr.Length == 2) {
                 tree = keyArr[1] == "left" ? TreeEn.Left : TreeEn.Right;
             }
-            switch (key) {
+            switch (keyArr[0]) {
                 case "AddNodes":
                     DControl.AddNodes (tree, (System.Collections.Generic.List < CNode >)val!);
                     SetState (ControlState.Loaded);

@@ -506,7 +506,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             // later does not update HeadHeight.
             this.m_headHeight = this.m_showHeader ? Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.WinUtil.REM(3) : 0;
             this.BackColor = ColorScheme.GroupBoxBackColor;
-            this.AutoSize = true;
+            this.AutoSize = !this.Collapsed;
+            if (this.Collapsed)
+            {
+                this.Height = this.m_headHeight;
+            }
+
             this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.Margin = new Padding(0, 0, 0, Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018.WinUtil.REM_0_75);
             this.Anchor = AnchorStyles.Left | AnchorStyles.Right;

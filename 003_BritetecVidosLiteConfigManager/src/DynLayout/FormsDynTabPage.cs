@@ -781,6 +781,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_formsControl.Scroll -= OnScroll;
             m_formsControl.MouseWheel -= OnMouseWhell;
 
+            if (m_oldParent != null)
+            {
+                m_oldParent.ResizeEnd -= FormsDynTabPage_ResizeEnd;
+                m_oldParent.Resize -= FormsResize;
+                m_oldParent = null;
+            }
+
             base.PrepareToRemove(tabControl);
         }
 
@@ -1160,8 +1167,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     m_mainPanel.ColumnCount++;
                 }
 
-                // Second pass places the columns. The loop advances one cell per column regardless
-                // of span, and SetMargin gets the position within the row.
+                // Second pass places the columns. The loop advances by each column's span, and
+                // SetMargin gets the position within the row.
                 int newActRow = 0;
                 int newActCounter = 0;
                 foreach (KeyValuePair<int, DynTabPageColumn> pair in sortedDict)
@@ -1175,7 +1182,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                     pair.Value.SetMargin(newActCounter);
                     m_mainPanel.SetCellPosition(pair.Value, new TableLayoutPanelCellPosition(newActCounter, newActRow));
-                    newActCounter++;
+                    newActCounter += span;
                 }
 
                 // Columns left with no control in any row are removed. Removing in descending

@@ -351,17 +351,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
 
             bool containsErrors = !zombied && targets.Devices.Count() > 0 && targets.Devices.Any(d => !string.IsNullOrEmpty(d.Error));
 
-            List<int> usedHashes = new();
+            List<ConfigCacheDeviceKey> usedHashes = new();
             ConfigXml configXmlCollection;
             foreach (var target in targets.Devices)
             {
                 var hash = 0;
                 ConfigXml config = CreateConfigXmlCollection(target, out hash);
-                // Devices whose capability hash has already been seen contribute no second config.
-                // Identical device types are merged only once into the superset.
-                if (!usedHashes.Contains(hash))
+                // Devices whose key and capability hash have already been seen contribute no second
+                // config. Identical device types are merged only once into the superset.
+                var usedKey = new ConfigCacheDeviceKey(target.GetHwSwKey(), hash);
+                if (!usedHashes.Contains(usedKey))
                 {
-                    usedHashes.Add(hash);
+                    usedHashes.Add(usedKey);
 
                     // An empty config is replaced by "generic" only when DeviceTools considers the
                     // targets known devices.
@@ -1211,9 +1212,24 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                             {
                                 AddTabPage(p.NameTranslated, p);
                             }
+                            else
+                            {
+                                foreach (TabPage tp in m_tabControl.TabPages)
+                                {
+                                    if ((tp.Tag as ConfigXmlPage)?.AbsoluteCID == p.AbsoluteCID)
+                                    {
+                                        tp.Tag = p;
+                                    }
+                                }
+                            }
                         }
                     }
                 }
+            }
+
+            if (!string.IsNullOrEmpty(page))
+            {
+                SelectPage(page);
             }
 
             if (removePages)
@@ -1492,7 +1508,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             if (config != null)
             {
                 LockWindowUpdate();
-                SetConfigXML(targets, GetConfigXmlSuperSet(targets),
+                SetConfigXML(targets, config,
                               oldPage?.PageGroup,
                               oldPage?.AbsoluteCID,
                                null);

@@ -257,7 +257,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             if (Cameras.Count() == 0)
             {
-                return Devices.FirstOrDefault().Camera.FirstOrDefault().Value as Camera;
+                return Devices.FirstOrDefault()?.Camera.FirstOrDefault().Value as Camera;
             }
             return Cameras.FirstOrDefault() as Camera;
         }

@@ -172,19 +172,23 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     if (task == null) return;
 
-                    // Subscribe before starting, then report the current state by hand, because a
-                    // sub-task can finish inside StartTask before any event reaches this handler.
+                    // Subscribe before starting, then report the current state by hand while the
+                    // sub-task is still the queue head, because a sub-task can finish inside
+                    // StartTask before any event reaches this handler.
                     task.TaskStateChanged += OnInternalTaskStateChanged;
                     task.StartTask();
-                    OnInternalTaskStateChanged(task, task.State);
+                    if (InternalTasks.TryPeek(out IoTask head) && head == task)
+                    {
+                        OnInternalTaskStateChanged(task, task.State);
+                    }
                 }
             }
         }
 
         /// <summary>
-        /// Can be called twice for the same finished sub-task, by the event and by the manual call.
-        /// The queue-head check and the result that may be set only once both guard this, and
-        /// either one throws on a mismatch.
+        /// Called by the event and by the manual call; the manual call is made only while the
+        /// sub-task is still the queue head. The queue-head check and the result that may be set
+        /// only once both throw on a mismatch.
         /// </summary>
         protected virtual void OnInternalTaskStateChanged(IIoTask task, TaskState state)
         {

@@ -129,8 +129,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void OnFieldChanged(object sender, EventArgs arg)
         {
             TextBox tmpTB = sender as TextBox;
-            double tmpPort;
-            if (tmpTB != null && Double.TryParse(tmpTB.Text, out tmpPort))
+            int tmpPort;
+            if (tmpTB != null && Int32.TryParse(tmpTB.Text, out tmpPort))
             {
                 FireEventDataChanged(((TextBox)sender).ContainsFocus);
             }

@@ -1313,10 +1313,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     int devInd = devIndexes[i];
                     this.DisableAllCtrlsForDevice(devInd, tr("Recording status unknown"));
-                    // The error is counted at devIndex, the first match, once per matching slot,
-                    // and each time by numDevices. Two slots sharing one device add 2+2 to the
-                    // first slot. When no slot matches, numDevices is 0 and nothing is added.
-                    m_loadErrors[devIndex] += numDevices;
+                    // The error is counted once for each matching slot.
+                    m_loadErrors[devInd]++;
                 }
                 CheckLoadStatus();
             }
@@ -1328,16 +1326,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     int devInd = devIndexes[i];
                     this.DisableAllCtrlsForDevice(devInd, tr("Block manager unknown"));
-                    m_loadErrors[devIndex] += numDevices;
+                    m_loadErrors[devInd]++;
                 }
                 CheckLoadStatus();
             }
 
 
-            // This runs on any read or write error, so a failing device is dropped from the
-            // init-all queue and the next queued device is started. Without it the chain would
-            // stall.
-            if (m_devicesToInit != null && m_devicesToInit.Count > 0)
+            // This runs on any read or write error except the periodic status reads, so a failing
+            // device is dropped from the init-all queue and the next queued device is started.
+            // Without it the chain would stall.
+            if (m_devicesToInit != null && m_devicesToInit.Count > 0 &&
+                !RcppUtil.IsEqualTag(id, OpRecordingStatus) && !RcppUtil.IsEqualTag(id, OpRecordingSpanMgr))
             {
                 m_devicesToInit.Remove(m_currenttlyConfiguredDevice);
                 if (m_devicesToInit.Count > 0)
@@ -1373,6 +1372,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (spMan == null)
             {
                 TopMostMessageBox.Show(tr("No block manager found."), tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (m_devicesToInit.Count > 0)
+                {
+                    m_devicesToInit.Remove(index);
+                    if (m_devicesToInit.Count > 0)
+                    {
+                        this.InitRecording((int)m_devicesToInit[0]);
+                    }
+                }
                 return;
             }
 
@@ -1411,10 +1418,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             else
             {
-                if (!m_isFirstToInit && m_devicesToInit.Count > 0)
+                if (goOn && !m_isFirstToInit && m_devicesToInit.Count > 0)
                 {
                     IDevice dev = m_IDeviceArray[index];
                     this.SyncTimeOnRemoteDevice(dev);
+                }
+                else if (!goOn && m_devicesToInit.Count > 0)
+                {
+                    m_devicesToInit.Remove(index);
+                    if (m_devicesToInit.Count > 0)
+                    {
+                        this.InitRecording((int)m_devicesToInit[0]);
+                    }
                 }
             }
         }
@@ -1597,10 +1612,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         // Reset
         public void Reset()
         {
-            // Device arrays and load counters are left untouched here. Only the transcoder, span
+            // Load counters are left untouched here. Only the transcoder, device arrays, span
             // managers, status array and field text are cleared.
             m_inited = false;
             m_transcoder = null;
+            m_remoteDeviceArray = new ConfAddRemoteDevice[4];
+            m_IDeviceArray = new IDevice[4];
 
             statusArray = new StorageRecordingStatus.Status[4];
             m_spanManagersforDeviceList = new SpanManagerParser[4];
@@ -1684,6 +1701,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_parent.SendEventValueReceived();
                 return;
             }
+            bool anyRead = false;
             foreach (KeyValuePair<ushort, ConfAddRemoteDevice> ah in m_transcoder.ConfAddRemoteDeviceCollection.Items)
             {
                 //remote dev at index 0 has com port 1 and cgi mdIndex 1, so we need -1 to adres right buttons...
@@ -1715,11 +1733,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         // Two reads are issued below, span manager and recording status, and
                         // CheckLoadStatus waits for both.
                         m_toLoadValues[i] = 2;
+                        anyRead = true;
 
                         this.ReadSpanManager(dev, 1);
                         this.ReadRecordingStatus(dev);
                     }
                 }
+            }
+            if (!anyRead)
+            {
+                m_parent.SendEventValueReceived();
             }
         }
         #endregion

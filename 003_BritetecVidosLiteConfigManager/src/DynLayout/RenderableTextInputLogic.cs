@@ -378,13 +378,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     if (IsModeSupported(CharSetMask.LATIN) && ((ch & 0xFF00) != 0))
                     {
-                        // Both removal checks run on the same index; if the first removes a
-                        // character, the second still tests the old ch value against the next
-                        // character.
+                        // A character is removed at most once; the second check runs only if
+                        // the first one kept it.
                         txt = txt.Remove(i--, 1);
                     }
-
-                    if (!m_allowCmdChars && !XmlStringValueController.KeyPassed((char)ch))
+                    else if (!m_allowCmdChars && !XmlStringValueController.KeyPassed((char)ch))
                     {
                         txt = txt.Remove(i--, 1);
                     }

@@ -245,8 +245,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
 
             var list = CopyControlList(true);
-            // Runs the per-control OnSave scripts. A cancel stops only the inner loop for that
-            // priority, but res keeps the cancel result, so the group scripts are skipped.
+            // Runs the per-control OnSave scripts. A cancel stops the remaining priorities as
+            // well, and res keeps the cancel result, so the group scripts are skipped.
             foreach (var kl in list.Values)
             {
                 foreach (var c in kl)
@@ -263,6 +263,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         break;
                     }
+                }
+                if (SaveCancelled(res))
+                {
+                    break;
                 }
             }
             ClearControlList(list);

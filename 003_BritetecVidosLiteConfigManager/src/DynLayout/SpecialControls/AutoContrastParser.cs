@@ -187,9 +187,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             else
             {
                 byte[] arr = val as byte[];
-                // Replies shorter than 4 bytes count as errors. A reply of 4 to 7 bytes gets past
-                // this check, but CreatePolygon then returns null and p.Id dereferences it.
-                if (arr == null || arr.Length < 4)
+                // Replies that are not exactly 8 bytes count as errors, as CreatePolygon accepts
+                // only an 8-byte payload.
+                if (arr == null || arr.Length != 8)
                 {
                     m_error++;
                     CheckIO();
@@ -276,13 +276,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         Polygon p = m_editor[(byte)0];
                         m_autoExposureSpotRegion = GetAutoExposureSpotRegionPayload(p);
 
-                        // Adjust X start (custom entries)
-                        ushort xstart = ConvertArray.ToUInt16(m_autoExposureSpotRegion, 0);
-                        // Custom regions are written with x start raised by 100, which is 1
-                        // percent of the device range. A start above 65435 would wrap around.
-                        xstart += 100;
-                        m_autoExposureSpotRegion[0] = (byte)(xstart >> 8);
-                        m_autoExposureSpotRegion[1] = (byte)(xstart);
+                        if (m_autoExposureSpotRegion.Length == 8)
+                        {
+                            // Adjust X start (custom entries)
+                            ushort xstart = ConvertArray.ToUInt16(m_autoExposureSpotRegion, 0);
+                            // Custom regions are written with x start raised by 100, which is 1
+                            // percent of the device range. A start above 65435 would wrap around.
+                            xstart += 100;
+                            m_autoExposureSpotRegion[0] = (byte)(xstart >> 8);
+                            m_autoExposureSpotRegion[1] = (byte)(xstart);
+                        }
                     }
                 }
                 // Every zone selection is written to the device at once.

@@ -215,6 +215,18 @@ namespace ConfigManager.Tests
                     Assert.Equal(new DateTime(year, 12, 25), form.Holidays[1].StartDate);
                     Assert.Equal(TimeSpan.FromDays(2), form.Holidays[1].Duration);
                     form.Close();
+
+                    // The same file given as a file URI in the URL field.
+                    form = new CalImportForm(0);
+                    form.Show();
+                    Field<ComboBox>(form, "m_importSource").SelectedIndex = 2;
+                    Field<TextBox>(form, "m_url").Text = new Uri(ics).AbsoluteUri;
+                    // Showing the URL field made its controls, which set the WinForms context again.
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    typeof(CalImportForm).GetMethod("OnImportClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                    Pump(10000, () => { context.Run(); return form.Holidays.Count > 0; });
+                    Assert.True(form.Holidays.Count == 2, Field<Control>(form, "m_status").Text);
+                    form.Close();
                 });
             }
             finally

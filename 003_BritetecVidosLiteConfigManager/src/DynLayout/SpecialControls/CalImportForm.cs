@@ -289,7 +289,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (result.IsFile)
                     {
                         calendarCollection =
-                            await Task.Factory.StartNew(() => LoadFromFile(location, System.Text.Encoding.UTF8), m_ct);
+                            await Task.Factory.StartNew(() => LoadFromFile(result.LocalPath, System.Text.Encoding.UTF8), m_ct);
                     }
 
                     // This is a separate check, not an else: a file URI never has these schemes,

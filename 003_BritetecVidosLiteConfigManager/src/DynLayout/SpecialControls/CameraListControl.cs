@@ -32,10 +32,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         private System.Windows.Forms.ListView m_listViewCamera;
         private System.Windows.Forms.ListView m_listViewNetworkScan;
         /// <summary>
-        /// This timer is static, so every instance of this control shares one timer. Each
-        /// constructor replaces it, and each Dispose unhooks only its own handler.
+        /// Each instance of this control owns its own status timer. Dispose unhooks the handler and
+        /// stops it.
         /// </summary>
-        private static System.Timers.Timer m_timerStatusRequest;
+        private System.Timers.Timer m_timerStatusRequest;
         private int m_valuesToSave;
         private int m_valuesSaved;
         private int m_rwErrorCount;
@@ -204,8 +204,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
                 m_device.RcppDeviceClass.loadAutodetectXmlResponse -= new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice.LoadAutodetectXmlResponseEvent(RcppDeviceClass_loadAutodetectXmlResponseInvoke);
             }
             base.Dispose(disposing);
-            // The shared static timer is only stopped here, never disposed, because another
-            // instance may already have replaced it.
+            // The status timer of this instance is stopped here.
             m_timerStatusRequest.Elapsed -= new System.Timers.ElapsedEventHandler(statusRequestTimerElapsed);
             m_timerStatusRequest.Stop();
         }
@@ -1082,6 +1081,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
             if (scCamera == null) {
                 return;
             }
+            // The reply to this change is counted in sysData_ChangeReplyO.
+            if (systemConfig.GetConfigFileRef() is Britetec.SystemData.SystemDataServerClient) {
+                m_valuesToSave++;
+            }
             systemConfig.SetValue("/system/devices/device[@id='" + scDevice.ID + "']/camera[@id='" + scCamera.ID + "']/configured", configured ? "1" : "0", tag);
         }
 
@@ -1371,6 +1374,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
                         sysData.ChangeReplyO -= new Britetec.SystemData.SystemDataServerClient.ChangeReplyOEvent(sysData_ChangeReplyO);
                     }
                     Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfigCollection.OnDBCollectiveChanged(systemConfig.ID, new System.Collections.Generic.Dictionary<Britetec.VidosLite.ConfigManager.SystemConfig.SCNodeType, bool>() { { Britetec.VidosLite.ConfigManager.SystemConfig.SCNodeType.camera, true } });
+                }
+            }
+            if (finished && m_parent.ReadWriteError) {
+                Britetec.VidosLite.ConfigManager.SystemConfig.ISystemConfig systemConfig = m_parent.Info.IDynParentControl.IResourceView.CurrentISystemConfig;
+                Britetec.SystemData.SystemDataServerClient sysData = systemConfig != null ? systemConfig.GetConfigFileRef() as Britetec.SystemData.SystemDataServerClient : null;
+                if (sysData != null) {
+                    sysData.ChangeReplyO -= new Britetec.SystemData.SystemDataServerClient.ChangeReplyOEvent(sysData_ChangeReplyO);
                 }
             }
         }

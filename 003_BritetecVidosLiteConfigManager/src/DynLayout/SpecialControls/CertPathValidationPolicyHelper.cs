@@ -57,14 +57,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 
         /// <summary>
-        /// Runs once per reply. Replies with no response body return before the pending count
-        /// drops, so in that case the done callback never fires.
+        /// Runs once per reply. Replies with no response body are still counted, so the done
+        /// callback fires after every reply.
         /// </summary>
         void onLoad(string id, object val, ValueOptions vo)
         {
             var data = (vo as VOOnvif)?.Operation?.GetResponse();
 
-            if (data == null) return;
+            if (data != null)
 
             foreach (XmlNode child in data.ChildNodes)
             {
@@ -326,7 +326,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             // The caller's options travel in Tag. If the reply's first child is not a policy id,
             // the callback is never invoked.
-            var data = (vo as VOOnvif)?.Operation.GetResponse().FirstChild;
+            var data = (vo as VOOnvif)?.Operation?.GetResponse()?.FirstChild;
             vo = vo.Tag as ValueOptions;
             if (vo != null && data != null && data.LocalName == "CertPathValidationPolicyID")
                 vo.Callback.Invoke("", data.InnerText, vo);

@@ -756,8 +756,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     m_groupConfigInfo = (ConfigInfo)ci.Tag;
                 }
-
-                if (m_groupConfigInfo == null)
+                else
                 {
                     m_groupConfigInfo = m_configList.GetConfigInfo(m_editTargetGroupDialog.ComboBox.Text);
                 }
@@ -917,7 +916,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         // The URL, including the password, is written to the system configuration
                         // only inside Use, and the result decides the task's success.
                         updatableURL.Use(u =>
-                                success = m_groupConfigInfo.SystemConfig.SetValue("/system/devices/device[@id='" + scDevice.ID + "']/url", u));
+                                success = systemConfig.SetValue("/system/devices/device[@id='" + scDevice.ID + "']/url", u));
 
                         if (success)
                         {

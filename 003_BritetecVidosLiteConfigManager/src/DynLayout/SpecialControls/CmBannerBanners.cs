@@ -632,7 +632,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                         else
                         {
-                            result.NewDestinationNode = CreateNodeTreeRight(destID.ToString(), true, sInfo.Banner);
+                            result.NewDestinationNode = CreateNodeTreeRight(destID.ToString(), sInfo.Banner != null, sInfo.Banner);
                             result.ReplaceDestinationNode = exstNodeDest;
 
                             // Source schon vorhanden (von Right-Tree).

@@ -23,7 +23,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// device itself.
         /// </summary>
         const int ReadRCPValueAllOf = 0;
-        protected List<IDevice> m_devices;
+        protected List<IDevice> m_devices = new List<IDevice>();
         protected CGIParams m_cgiParams = new CGIParams();
         DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
 
@@ -184,7 +184,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Builds "&lt;cgiFile&gt;?action=&lt;action&gt;&amp;name=value..." from the changed
-        /// controls. Names and values are appended unescaped.
+        /// controls. Names are appended unescaped; values are URL-escaped.
         /// </summary>
         protected String CreateCgiCommand(String action, ChangedControlsCollection changedControls)
         {
@@ -200,7 +200,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     name = cc.Key.Substring(0, index);
                 else
                     name = cc.Key;
-                command.Append(string.Format("&{0}={1}", name, cc.Value.Value));
+                command.Append(string.Format("&{0}={1}", name, Uri.EscapeDataString(cc.Value.Value ?? "")));
             }
             return command.ToString();
         }

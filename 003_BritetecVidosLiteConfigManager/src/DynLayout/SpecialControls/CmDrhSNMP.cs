@@ -188,11 +188,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 								// loaded value back instead of the control's shared text.
 								if(iDynControl.MultipleValue)
 								{
-									cgiCmd.Append(string.Format("&{0}={1}", controlPair.Key, values.GetValue(controlPair.Key)));
+									cgiCmd.Append(string.Format("&{0}={1}", controlPair.Key, Uri.EscapeDataString(values.GetValue(controlPair.Key) ?? "")));
 								}
 								else
 								{
-									cgiCmd.Append(string.Format("&{0}={1}", controlPair.Key, iDynControl.ValueString));
+									cgiCmd.Append(string.Format("&{0}={1}", controlPair.Key, Uri.EscapeDataString(iDynControl.ValueString ?? "")));
 								}
 							}
 							else if(controlPair.Key.EndsWith(CIDs.Warning))

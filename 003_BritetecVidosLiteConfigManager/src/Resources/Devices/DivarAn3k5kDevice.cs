@@ -403,7 +403,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             HttpDownloadStringAsync(
                     new DeviceValueRequest(
-                        string.Format("/cgi-bin/{0}={1}", query, val.ToString() ), 
+                        string.Format("/cgi-bin/{0}={1}", query, System.Uri.EscapeDataString(val.ToString()) ), 
                         vo) );
         }
 

@@ -30,6 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
         private Dictionary<TagID, string> m_ctrlIdByTag = new Dictionary<TagID, string>();
         private Dictionary<string, TagID> m_tagByCtrlId = new Dictionary<string, TagID>();
+        private bool m_readError;
 
         #endregion
 
@@ -118,6 +119,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             Reset();
+            m_readError = false;
 
             m_devices = this.Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
 
@@ -202,13 +204,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             
             AddErrorMessages(args);
+            foreach (KeyValuePair<UInt16, ForwarderValue> kvp in args.Values)
+                if (kvp.Value.RcpPlusValueStatus.ReceiveError > 0)
+                    m_readError = true;
             ReceivedCount++;
 
-            // Processing waits until every device has answered. Only the args of this last
-            // callback are checked for receive errors.
+            // Processing waits until every device has answered. Receive errors of earlier
+            // callbacks are in m_readError; the args of this last callback are checked again.
             if (ReceivedCount == m_devices.Count)
             {
-                bool errW = false;
+                bool errW = m_readError;
                 foreach (IDevice d in m_devices)
                 {
                     if (!errW)
@@ -223,6 +228,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (errW)
                 {
                     // On any receive error, values are not processed and the GUI is not filled.
+                    ReadWriteError = true;
                     SetErrorMessageInGroup(this.ParentControl);
                     return;
                 }
@@ -237,13 +243,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             foreach (IDevice device in m_devices)
             {
-                ValueCollection values = m_deviceValueCollection.CreateAddValueCollection(device);
-
                 RcpPlusValue scWvRaw = device.GetDeviceValue((ushort)0x0cd6);
-                // Devices without this value get no settings object. InitGUI would then
-                // dereference null for that collection.
+                // Devices without this value get no value collection, so they are neither shown
+                // nor written.
                 if (scWvRaw != null)
+                {
+                    ValueCollection values = m_deviceValueCollection.CreateAddValueCollection(device);
                     values.ConfCloudWatchSettings = new ConfCloudWatchSettings(scWvRaw.GetByteArray(0));
+                }
             }
 
             this.InitGUI();

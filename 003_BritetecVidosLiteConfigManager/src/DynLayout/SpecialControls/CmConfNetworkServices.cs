@@ -397,8 +397,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             }
 
                             // At this point idynCtrl is the Port control for the first device, but
-                            // the Label control for later ones, so the needreset attribute lands
-                            // on different cells.
+                            // the Label control for later ones, so the needreset attribute is set
+                            // on the Enabled cell directly.
                             if (item.Label == "RCP")
                             {
                                 // Needreset is set when any selected device has a platform
@@ -406,7 +406,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 // reset on the next row change.
                                 if (m_devices.Any(d => d.TypeInfo.Platform > Platform.Undef && d.TypeInfo.Platform < Platform.Undef7))
                                 {
-                                    idynCtrl.SetAttribute("needreset", "true");
+                                    GetSlave(ControlManagerTools.ComposeTarget(controlIndex, CIDs.Enabled)).SetAttribute("needreset", "true");
                                 }
                             }
 

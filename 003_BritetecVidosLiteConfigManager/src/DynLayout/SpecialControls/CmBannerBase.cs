@@ -184,13 +184,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
 
         protected void SetValmapControls(string valueMap) {
             List<AttributeInfo> valueMapControls = null;
-            // Only the first attribute named "valuemap" under the ValmapControls key receives the
-            // map.
+            // Every attribute named "valuemap" under the ValmapControls key receives the map.
             if (m_registredAttibutesByKey.TryGetValue("ValmapControls", out valueMapControls)) {
                 foreach (var valMapControl in valueMapControls) {
                     if (valMapControl.AttributeName == "valuemap") {
                         valMapControl.TargetIDynControl.SetAttribute(valMapControl.AttributeName, valueMap);
-                        break;
                     }
                 }
             }

@@ -479,7 +479,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					if(attr.AttributeName == "valuemap")
 					{
 						attr.TargetIDynControl.SetAttribute(attr.AttributeName, valueMap);
-                        break;
 					}
 				}
 			}

@@ -504,8 +504,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         protected void SetValmapControls(string valueMap)
         {
             List<AttributeInfo> list = null;
-            // Only the first attribute named "valuemap" gets the new map; any others are left
-            // unchanged.
+            // Every attribute named "valuemap" gets the new map.
             if (m_registredAttibutesByKey.TryGetValue("ValmapControls", out list))
             {
                 foreach (var item in list)
@@ -513,7 +512,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (item.AttributeName == "valuemap")
                     {
                         item.TargetIDynControl.SetAttribute(item.AttributeName, valueMap);
-                        break;
                     }
                 }
             }

@@ -1049,18 +1049,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             values.Sort();
             decimal dVal;
 
-            // If all values share a sign, the min is the largest and the max is the smallest, i.e.
-            // the range all devices accept. Mixed signs take the first branch chosen by the
-            // smallest value.
+            // Whatever the signs, the min is the largest and the max is the smallest, i.e. the
+            // range all devices accept.
             if (op == GenOps.GetMin)
             {
                 if (values[0] >= 0)
                 {
-                    dVal = values[values.Count-1]; // the greatest of negative
+                    dVal = values[values.Count-1]; // the greatest of positive
                 }
                 else
                 {
-                    dVal = values[0]; // the greatest of positive - use value as is - not divide by 1024
+                    dVal = values[values.Count - 1]; // the greatest, negative or mixed - use value as is - not divide by 1024
                 }
             }
             else
@@ -1071,7 +1070,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 else
                 {
-                    dVal = values[values.Count - 1]; // the smallest of negative
+                    dVal = values[0]; // the smallest of negative
                 }
             }
 
@@ -1180,6 +1179,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (lValueMapItems == null || lValueMapItems.Count == 0)
             {
                 if(hsVMOptions == null || !hsVMOptions.Contains("cvm")) return;
+                if (lValueMapItems == null) lValueMapItems = new ArrayList();
             }
 
             // GetKeys with GetMaxCount is used as the set of allowed values across devices.

@@ -191,6 +191,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// temperature unit changes, so the scaled limits get recomputed.
         /// </summary>
         bool m_controlRangesInitialized = false;
+
+        // Set when any device's answer in the current stage reports a receive error.
+        bool m_receiveErrorSeen = false;
         #endregion Members
 
         #region Constructors
@@ -378,18 +381,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             }
             AddErrorMessages(args);
+            foreach (var value in args.Values)
+            {
+                if (value.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    m_receiveErrorSeen = true;
+                }
+            }
 
             ReceivedCount++;
 
             if (ReceivedCount == RequestCount)
             {
-                Boolean _readData = false;
+                Boolean _readData = m_receiveErrorSeen;
                 foreach (var item in m_devices)
                 {
                     if (!_readData)
                     {
-                        // Any receive error in the last answer stops processing and shows the
-                        // error in the group instead of partial data.
+                        // A receive error in any answer of this stage (m_receiveErrorSeen) stops
+                        // processing and shows the error in the group instead of partial data.
                         foreach (var value in args.Values)
                         {
                             if (value.Value.RcpPlusValueStatus.ReceiveError > 0)
@@ -402,6 +412,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 if (_readData)
                 {
+                    ReadWriteError = true;
                     SetErrorMessageInGroup(ParentControl);
                 }
                 else
@@ -423,6 +434,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
             m_loadValuesStage = 1;
             ReceivedCount = 0;
+            m_receiveErrorSeen = false;
 
             List<ForwarderValue> values = new List<ForwarderValue>()
             {
@@ -524,7 +536,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         // the absolute range (index 1). The threshold is set to that range's
                         // minimum so it stays valid.
                         n_newIndex = GuardedConvert.ToUInt32(((IDynControl)iDynControl).ValueString, 10) == 0 ? 0 : 1;
-                        SetMinMaxRange(GetSlave(CIDs.DetectionThreshold), n_tvc, n_newIndex);
+                        SetMinMaxRangeScale(GetSlave(CIDs.DetectionThreshold), n_tvc, n_newIndex);
                         GetSlave(CIDs.DetectionThreshold).ValueString = n_tvc.Range[n_newIndex].MinVal.ToString();
                     }
                     break;
@@ -533,7 +545,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (m_tvcHtdSettings.TryGetValue(CIDs.WorkingPointTemperature, out n_tvc))
                     {
                         n_newIndex = GuardedConvert.ToUInt32(((IDynControl)iDynControl).ValueString, 10) == 0 ? 0 : 1;
-                        SetMinMaxRange(GetSlave(CIDs.WorkingPointTemperature), n_tvc, n_newIndex);
+                        SetMinMaxRangeScale(GetSlave(CIDs.WorkingPointTemperature), n_tvc, n_newIndex);
                         GetSlave(CIDs.WorkingPointTemperature).ValueString = n_tvc.Range[n_newIndex].MinVal.ToString();
                     }
                     break;
@@ -565,7 +577,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                     if (m_tvcHtdSettings.TryGetValue(CIDs.AlarmThreshold, out n_tvc))
                     {
-                        SetMinMaxRange(GetSlave(CIDs.AlarmThreshold), n_tvc, n_newIndex);
+                        SetMinMaxRangeScale(GetSlave(CIDs.AlarmThreshold), n_tvc, n_newIndex);
                         GetSlave(CIDs.AlarmThreshold).ValueString = n_tvc.Range[n_newIndex].MinVal.ToString();
                     }
                     break;
@@ -918,8 +930,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             BeginSave();
 
-            // Writes apply only to the currently selected camera index on every device.
-            int n_selectedCamera = SelectedCameraIndex;
+            // Writes apply only to the camera index whose values are shown, on every device.
+            int n_selectedCamera = m_lastSelectedCamera;
             foreach (var n_deviceItem in m_deviceValueCollection)
             {
                 ValueCollection n_vc = n_deviceItem.Value;

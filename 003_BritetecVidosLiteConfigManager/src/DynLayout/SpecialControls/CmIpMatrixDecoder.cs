@@ -342,7 +342,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             GetSlave(ControlManagerTools.ComposeTarget(0, "IP")).ValueString = m_device.URL.ID; // set the current device as master
             m_valueCollection.DecoderGroup.Items[0].IP = m_device.URL.ID;
-            m_valueCollection.DecoderGroup.Items[0].MaxScreens = MaxScreens(m_valueCollection.DecoderGroup.Items[0].IP, 4);
+            m_valueCollection.DecoderGroup.Items[0].Screens = m_valueCollection.DecoderGroup.Items[0].MaxScreens = MaxScreens(m_valueCollection.DecoderGroup.Items[0].IP, 4);
+            UpdateScrensVM(m_valueCollection.DecoderGroup.Items[0], 0);
+            GetSlave(ControlManagerTools.ComposeTarget(0, "Screens")).ValueString = m_valueCollection.DecoderGroup.Items[0].Screens.ToString();
+            OnScreensChanged(0, m_valueCollection.DecoderGroup.Items[0].Screens, m_valueCollection.DecoderGroup.Items[0].MaxScreens);
 
             // Output 1 keeps start key 1; outputs 2, 3, 4 get 10, 20, 30, giving consecutive
             // blocks of ten keys.

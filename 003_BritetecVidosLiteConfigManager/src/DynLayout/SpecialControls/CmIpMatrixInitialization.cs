@@ -17,6 +17,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         private int m_loadStage = 0;
         private int m_lineCount = 0;
         private int m_selMonitorCount = 0;
+        private int m_shownLine = 0;
 
         private string m_valMapCamera = "";
         private string m_valMapSalvo = "";
@@ -137,9 +138,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
             m_loadStage = 3;
             List<RWValueContainer> valuesDef = new List<RWValueContainer>();
             for (ushort line = 1; line <= m_lineCount; ++line) {
-                // m_maxMonitorCount holds one entry per display only for displays whose layout
-                // list was found in stage 2; if one is missing, later displays shift and this
-                // index can run past the list.
+                // m_maxMonitorCount holds one entry per display; a display whose layout list
+                // was not found in stage 2 has an entry of 0, so no monitors are requested for
+                // it.
                 for (ushort monitor = 1; monitor <= m_maxMonitorCount[line - 1]; ++monitor) {
                     var keyParam = ConvertArray.FromUInt16(monitor);
                     // Each display asks for as many monitors as its largest layout needs, so
@@ -157,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         public override void SaveValues() {
             // Only the currently selected display is written; changes for another display are
             // dropped or confirmed in ShallSaveValues before switching.
-            int line = GuardedConvert.ToInt32(GetSlave("Display").ValueString);
+            int line = m_shownLine;
             List<RWValueContainer> valuesDef = new List<RWValueContainer>();
             var changed = new List<ChangedControl>(m_changedControls.Values);
             foreach (ChangedControl cc in changed.Where(d => d.ControlId == "Layout")) {
@@ -250,6 +251,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
 
         private void InitGUILayout() {
             int line = GuardedConvert.ToInt32(GetSlave("Display").ValueString);
+            m_shownLine = line;
             ConfDecoderLayoutList ldl = null;
             if (!m_valueCollection.DecoderLayoutList.TryGetValue(line, out ldl)) {
                 return;
@@ -448,6 +450,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
                                 }
                             }
                             m_maxMonitorCount.Add(maxMonitorCount);
+                        }
+                        else {
+                            m_maxMonitorCount.Add(0);
                         }
                     }
                     LoadValuesS3();

@@ -85,6 +85,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
     Dictionary<IDevice, HttpNetworkDataTransferTask> m_tasks = new Dictionary<IDevice, HttpNetworkDataTransferTask>();
     int m_linkedItemCount;
+    bool m_readError;
     
     public class CIDs
     {
@@ -263,6 +264,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     /// </summary>
     public void SaveValuesS2()
     {
+      bool bindIssued = false;
       BeginSave();
 
       foreach (KeyValuePair<IDevice, ValueCollection> pair in m_deviceValueCollection)
@@ -270,6 +272,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         if (pair.Value.SaveLinkedDeviceBind != null)
         {
           pair.Value.SaveStage = SaveStageEn.Stage_Bind;
+          bindIssued = true;
           m_requestCount++;
           pair.Key.WriteDeviceValue(OpCode.CONF_LINKED_DEVICE_BIND_WRITE, 0, pair.Value.SaveLinkedDeviceBind.ToByteArray(), GetValueOptions());
         }
@@ -280,9 +283,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       }
       EndSave();
 
-      // Called directly because this batch may issue no requests at all, for example on
+      // Called directly when this batch issues no requests at all, for example on
       // disconnect. Then no save-completed callback would ever move the state machine forward.
-      CheckSavedValues();
+      if (!bindIssued)
+      {
+        CheckSavedValues();
+      }
     }
     protected override void OnValuesSaved()
     {
@@ -321,6 +327,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       base.Reset();
       m_deviceValueCollection.Clear();
       m_linkedItemCount = 0;
+      m_readError = false;
     }
 
     private void ValueForwarderDoneRead(IDevice device, ValueForwarderEventArgs args)
@@ -332,26 +339,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
       ReceivedCount++;
 
+      foreach (KeyValuePair<ushort, ForwarderValue> kv in args.Values)
+      {
+        // A failed discover read does not count as an error. A camera with nothing linked
+        // still loads, and the remaining values are still shown.
+        if (kv.Value.RcpPlusValueStatus.ReceiveError > 0 && kv.Key != CmdLinkedDeviceDiscover)
+        {
+          m_readError = true;
+        }
+      }
+
       // Results are evaluated only after the last device has answered. Until then the panel keeps
       // showing the loading text.
       if (ReceivedCount == m_devices.Count)
       {
         bool _readWriteError = false;
-        foreach (IDevice d in m_devices)
+        if (m_readError)
         {
-          if (!_readWriteError)
-          {
-            foreach (KeyValuePair<ushort, ForwarderValue> kv in args.Values)
-            {
-              // A failed discover read does not count as an error. A camera with nothing linked
-              // still loads, and the remaining values are still shown.
-              if (kv.Value.RcpPlusValueStatus.ReceiveError > 0 && kv.Key != CmdLinkedDeviceDiscover)
-              {
-                ReadWriteError = true;
-                _readWriteError = true;
-              }
-            }
-          }
+          ReadWriteError = true;
+          _readWriteError = true;
         }
         if (_readWriteError)
         {

@@ -1187,6 +1187,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
         private bool suspendCertSelectEvent = false;
         private int m_receivedCount = 0;
+        private bool m_readError = false;
         private void SetMultiSelectButtons()
         {
             suspendCertSelectEvent = true;
@@ -1257,6 +1258,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             this.Reset();
 
             m_receivedCount = 0;
+            m_readError = false;
 
             m_devices.Clear();
             foreach (var cont in GetSlaves2(CIDs.BottomButtons))
@@ -3150,17 +3152,24 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 return;
 
             AddErrorMessages(args);
+            foreach (KeyValuePair<ushort, ForwarderValue> val in args.Values)
+            {
+                //0x0B9B is CM12_certificateList, its error is ignored as below
+                if (val.Key != 0x0B9B && val.Value.RcpPlusValueStatus.ReceiveError > 0)
+                    m_readError = true;
+            }
             m_receivedCount++;
             // The read is handled once, after all devices have reported back.
             if (m_receivedCount == m_devices.Count)
             {
-                bool localError = false;
+                bool localError = m_readError;
                 foreach (IDevice dev in m_devices)
                 {
                     if (!localError)
                     {
-                        // Only the last device's args are checked, once, because the outer loop
-                        // never uses dev. Tag 0x0B9B is skipped, as the comment above notes.
+                        // Errors of earlier devices' args are already in m_readError; the last
+                        // device's args are checked here. Tag 0x0B9B is skipped, as the comment
+                        // below notes.
                         foreach (KeyValuePair<ushort, ForwarderValue> val in args.Values)
                         {
                             //0x0B9B is CM12_certificateList

@@ -30,6 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         CancellationTokenSource m_cts = new CancellationTokenSource();
         int m_lastProgress;
         bool m_ignoreUpdatge;
+        bool m_readError;
 
         DynDialog m_createDialog;
 
@@ -174,6 +175,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             }
 
             Reset();
+            m_readError = false;
 
             foreach (var d in Devices)
             {
@@ -533,12 +535,19 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 return;
             }
             AddErrorMessages(args);
+            foreach (KeyValuePair<ushort, ForwarderValue> kv in args.Values)
+            {
+                if (kv.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    m_readError = true;
+                }
+            }
             ReceivedCount += 1;
             // Runs only when the last device replies; counting relies on ReceivedCount being reset
-            // in Reset.
+            // in Reset. Receive errors of earlier replies are collected in m_readError.
             if (ReceivedCount == Devices.Count())
             {
-                bool errorFound = false;
+                bool errorFound = m_readError;
                 foreach (var d in Info.IDynParentControl.IResourceView.Targets.Devices)
                 {
                     if (!errorFound)

@@ -31,6 +31,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		private ControlModeEn m_controlMode;
 		private List<IDevice> m_devices;
 		private DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
+		private bool m_readError;
 
 		//timer used to get values for socket knocker
 		private Timer m_knockerTimer;
@@ -202,6 +203,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Reset clears the per-device collection before a full reload, so stale values from
             // devices no longer in the target set are not merged into the display.
             Reset();
+			m_readError = false;
             
 			if (m_controlMode == ControlModeEn.Default)
 			{
@@ -295,14 +297,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				return;
 			}
 			AddErrorMessages(args);
+			foreach (KeyValuePair<ushort, ForwarderValue> kp in args.Values)
+			{
+				if (kp.Value.RcpPlusValueStatus.ReceiveError > 0)
+				{
+					m_readError = true;
+				}
+			}
 
 			++ReceivedCount;
-			// Values are evaluated only after the last reply. The error check looks at the values
-			// of the final callback's args only; the outer loop repeats that same check once per
-			// device.
+			// Values are evaluated only after the last reply. Receive errors of earlier replies
+			// are collected in m_readError; the values of the final callback's args are checked
+			// again here, once per device.
 			if (ReceivedCount == RequestCount)
 			{
-				bool errDetected = false;
+				bool errDetected = m_readError;
 				foreach (IDevice d in m_devices)
 				{
 					if (errDetected)
@@ -739,6 +748,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Each poll resets the counter. Completion is then measured against the device count,
             // because every device gets exactly one task.
             ReceivedCount = 0;
+			m_readError = false;
 
 			List<ForwarderValue> readList = new List<ForwarderValue> {
 					new ForwarderValue(OpCode.STATUS_CBSMANAGER_SOCKETKNOCKER_INFORMATION, 1, 1, 5000, 0), //Status/Info
@@ -765,9 +775,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				return;
 			}
 
+			foreach (KeyValuePair<ushort, ForwarderValue> kp in args.Values)
+			{
+				if (kp.Value.RcpPlusValueStatus.ReceiveError > 0)
+				{
+					m_readError = true;
+				}
+			}
+
 			++ReceivedCount;
 			if (ReceivedCount == m_devices.Count)
 			{
+				// A receive error of an earlier device's reply is collected in m_readError.
+				if (m_readError)
+				{
+					return;
+				}
 				foreach (IDevice d in m_devices)
 				{
 					foreach (KeyValuePair<ushort, ForwarderValue> kp in args.Values)

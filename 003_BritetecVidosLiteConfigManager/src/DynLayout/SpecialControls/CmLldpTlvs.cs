@@ -14,6 +14,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     {
         private static ClassInfo m_classInfo;
         private List<IDevice> m_devices;
+        private bool m_readErrors;
         protected override void OnValueChanged(IDynControl iDynControl)
         {
             base.OnValueChanged(iDynControl);
@@ -62,6 +63,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             Reset();
+            m_readErrors = false;
 
             // The device list is copied so that later saves and callbacks use the same set of
             // devices as this load.
@@ -129,19 +131,27 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             AddErrorMessages(args);
+            foreach (KeyValuePair<ushort, ForwarderValue> pair in args.Values)
+            {
+                if (pair.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    ReadWriteError = true;
+                    m_readErrors = true;
+                }
+            }
 
             ReceivedCount++;
             // The GUI is built only after the last device's read has been received, because the
             // intersection needs every device's values.
             if (ReceivedCount == m_devices.Count)
             {
-                bool hasErrors = false;
+                bool hasErrors = m_readErrors;
                 foreach (var m_device in m_devices)
                 {
                     if(!hasErrors)
                     {
-                        // Only the args of this last callback are checked for receive errors;
-                        // earlier callbacks only add their error messages.
+                        // Receive errors of every callback are collected in m_readErrors;
+                        // the args of this last callback are checked again here.
                         foreach (KeyValuePair<ushort, ForwarderValue> pair in args.Values)
                         {
                             if (pair.Value.RcpPlusValueStatus.ReceiveError > 0)

@@ -64,6 +64,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private int m_cpp14DevicesCount;
         private int m_rtosDevicesCount;
         private bool m_cropChanged;
+        private bool m_readError;
         private ValueMapCreator m_vmcBaseFramerate;
         private const string rotationByID = "rotationsForId_";
         private const string fps = "fps";
@@ -327,6 +328,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             this.Reset();
+            m_readError = false;
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
 
             m_requestCount = m_devices.Count;
@@ -612,10 +614,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             if (State == ControlState.Freeze)
                 return;
+            foreach (KeyValuePair<UInt16, ForwarderValue> pair in args.Values)
+            {
+                if (pair.Value.RcpPlusValueStatus.ReceiveError > 0)
+                    m_readError = true;
+            }
             ReceivedCount++;
             if (ReceivedCount == RequestCount)
             {
-                bool readError = false;
+                bool readError = m_readError;
                 foreach (IDevice d in m_devices)
                 {
                     if (!readError)

@@ -2,6 +2,7 @@ using System.Linq;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.Tags;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Xunit;
@@ -206,6 +207,20 @@ namespace ConfigManager.Tests
             Assert.Equal("Night", read.ProfileName);
             Assert.Equal(300, read.PostAlarmTime);
             Assert.Equal(5u, read.AlarmInput);
+        }
+
+        [Fact]
+        public void MulticastAudioCodersOfTheSameCodecDoNotStopTheLoad()
+        {
+            // Coder 3 is G.711 u-law, coder 4 G.711 A-law (both filed as G711), coder 5 L16.
+            byte[] audio = { 0, 3, 0, 0, 0, 0x01, 0, 4, 0, 0, 0, 0x02, 0, 5, 0, 0, 0, 0x04 };
+            var values = new CmMulticast.ValueCollection(null);
+            values.AddCoderList(1, ConfRcpCoderList.MediaTypeEn.AudioEncoder, audio);
+
+            var ids = values.GetMulticastCoderIDs(1, 0, false);
+
+            Assert.Equal(2, ids.AudioCoderIDs.Count);
+            Assert.Equal(5, ids.AudioCoderIDs[CmMulticast.MulticastCoderIDs.AudioCoderEn.L16]);
         }
     }
 }

@@ -59,6 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private LoadStageEn m_loadStage = LoadStageEn.GetCoderListVideo;
         private Dictionary<String, int> m_numDescrByCtrlID = new Dictionary<string, int>();
         private Dictionary<IDynControl, String> m_oldValues = new Dictionary<IDynControl, string>();
+        private bool m_readError = false;
 
         public CmMulticast()
         {
@@ -244,6 +245,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private void LoadCoderValues()
         {
             ReceivedCount = 0;
+            m_readError = false;
             Dictionary<int, Object> payload = new Dictionary<int, Object>();
             // A single request reads the coder list for each video line, numbered 1 through
             // m_videoLineCount. The payload of each line is three bytes: the media type first,
@@ -276,6 +278,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private void LoadMulticastValues()
         {
             ReceivedCount = 0;
+            m_readError = false;
             foreach(IDevice device in m_devices)
             {
                 ValueCollection valueCollection = m_deviceValueCollection.CreateAddValueCollection(device);
@@ -342,16 +345,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         case CIDs.Address:
                         case CIDs.Port:
                             m_requestCount++;
-                            // The descriptor number was recorded in InitGUI from the coder ID.
-                            // TryGetValue leaves descr at 0 when the key is missing.
-                            m_numDescrByCtrlID.TryGetValue(change.Key, out descr);
+                            // The descriptor number is this device's coder ID for the control.
+                            // It is 0 when no coder is found.
+                            descr = GetDescr(vc, idStr);
                             item.Key.WriteDeviceValue(GetRcpCmd(idStr), (ushort)descr, change.Value.ValueString, GetValueOptions());
                             break;
                         case CIDs.Streaming:
-                            m_numDescrByCtrlID.TryGetValue(change.Key.Replace(CIDs.Streaming, CIDs.Address), out descr);
-                            // The bit index comes from the coder number stored for the matching
-                            // Address control. If no Address entry exists, descr stays 0 after a
-                            // failed TryGetValue, so the index becomes -1.
+                            descr = GetDescr(vc, idStr);
+                            // The bit index comes from this device's coder number for the stream.
+                            // If no coder is found, descr is 0, so the index becomes -1.
                             bits.Set(descr - 1, GuardedConvert.ToBoolean(change.Value.ValueString));
                             break;
                         case CIDs.PacketTTL:
@@ -412,18 +414,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     break;
             }
 
+            foreach (var val in args.Values)
+                if (val.Value.RcpPlusValueStatus.ReceiveError > 0)
+                    m_readError = true;
+
             // Reads complete asynchronously, one callback per device. The stage only advances
             // after the callback that brings ReceivedCount up to the device count.
             if (ReceivedCount != m_devices.Count)
                 return;
 
-            bool stop = false;
+            bool stop = m_readError;
             foreach (IDevice d in m_devices)
             {
                 if (stop)
                     break;
-                // Only the values passed to this final callback are checked for receive errors.
-                // The outer loop goes over devices but does not use d.
+                // Receive errors from earlier callbacks are already in m_readError; the values
+                // passed to this final callback are checked here. The outer loop does not use d.
                 foreach (var val in args.Values)
                 {
                     if (val.Value.RcpPlusValueStatus.ReceiveError > 0)
@@ -437,6 +443,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (stop)
             {
+                ReadWriteError = true;
                 SetErrorMessageInGroup(ParentControl);
                 return;
             }
@@ -482,7 +489,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (ai.AttributeName == "valuemap")
                     {
                         ai.TargetIDynControl.SetAttribute(ai.AttributeName, vmV.Create(1));
-                        break;
                     }
                 }
             }
@@ -493,7 +499,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (ai.AttributeName == "valuemap")
                     {
                         ai.TargetIDynControl.SetAttribute(ai.AttributeName, vmM.Create(1));
-                        break;
                     }
                 }
             }
@@ -638,6 +643,32 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             ResumeLayout();
             SendEventValueReceived();
+        }
+
+        private int GetDescr(ValueCollection vc, IDStruct idStr)
+        {
+            int descr = 0;
+            int line = (idStr.Group == GIDs.Audio) ? 1 : idStr.GetIndex(0);
+            MulticastCoderIDs ids = vc.GetMulticastCoderIDs(line, m_streamCount, m_metadataAvailable);
+            if (ids == null)
+                return 0;
+            switch (idStr.Group)
+            {
+                case GIDs.Video:
+                    if (!ids.VideoCoderIDs.TryGetValue((MulticastCoderIDs.VideoStreamEn)idStr.GetIndex(1), out descr))
+                        descr = 0;
+                    break;
+                case GIDs.Metadata:
+                    if (ids.MetaDataID > 0)
+                        descr = ids.MetaDataID;
+                    break;
+                case GIDs.Audio:
+                    foreach (var item in ids.AudioCoderIDs)
+                        if (item.Key.ToString() == idStr.Index)
+                            descr = item.Value;
+                    break;
+            }
+            return descr;
         }
 
         private OpCode GetRcpCmd(IDStruct idStruct)
@@ -809,15 +840,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         break;
                     // G711 is checked before L16 and L16 before AAC, so a coder with several
                     // capabilities is filed under the first match. If two coders match the same
-                    // type, Add throws.
+                    // type, the later coder replaces the earlier one.
                     if ((item.CodingCapabilities & (int)AudioCodingCapabilitiesEn.CodingG711) == (int)AudioCodingCapabilitiesEn.CodingG711 ||
                         (item.CodingCapabilities & (int)AudioCodingCapabilitiesEn.CodingG711A) == (int)AudioCodingCapabilitiesEn.CodingG711A)
-                        ids.AudioCoderIDs.Add(MulticastCoderIDs.AudioCoderEn.G711, item.CodingNbr);
+                        ids.AudioCoderIDs[MulticastCoderIDs.AudioCoderEn.G711] = item.CodingNbr;
                     else if ((item.CodingCapabilities & (int)AudioCodingCapabilitiesEn.CodingL16BigEndian) == (int)AudioCodingCapabilitiesEn.CodingL16BigEndian ||
                         (item.CodingCapabilities & (int)AudioCodingCapabilitiesEn.CodingL16LittleEndian) == (int)AudioCodingCapabilitiesEn.CodingL16LittleEndian)
-                        ids.AudioCoderIDs.Add(MulticastCoderIDs.AudioCoderEn.L16, item.CodingNbr);
+                        ids.AudioCoderIDs[MulticastCoderIDs.AudioCoderEn.L16] = item.CodingNbr;
                     else if ((item.CodingCapabilities & (int)AudioCodingCapabilitiesEn.CodingAAC) == (int)AudioCodingCapabilitiesEn.CodingAAC)
-                        ids.AudioCoderIDs.Add(MulticastCoderIDs.AudioCoderEn.AAC, item.CodingNbr);
+                        ids.AudioCoderIDs[MulticastCoderIDs.AudioCoderEn.AAC] = item.CodingNbr;
 
                 }               
                 return ids;

@@ -158,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     dhcpIPv6NotSupported++;
                 }
 
-                if (values.ConfTrafficShaperLimitSupported)
+                if (values.ConfTrafficShaperLimitSupported || values.ConfTrafficShaperLimitExtSupported)
                 {
                     btSupported++;
                 }
@@ -618,9 +618,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     }
                 }
 
-                // The plain limit takes precedence here, so a device flagged for both writes only
-                // id_NetworkBandwidthThrottle and the extended branch below is skipped for it.
-                if (values.ConfTrafficShaperLimitSupported)
+                // The extended limit takes precedence here, so a device flagged for both writes only
+                // id_ConfTrafficShaperLimitExt and the plain branch is skipped for it.
+                if (values.ConfTrafficShaperLimitSupported && !values.ConfTrafficShaperLimitExtSupported)
                 {
                     if (m_registeredControlsByKey.TryGetValue(CIDs.BandwidthThrottle, out IDynControl idccBandwidthThrottle))
                     {

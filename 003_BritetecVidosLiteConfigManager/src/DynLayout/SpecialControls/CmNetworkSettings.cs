@@ -15,6 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		private static ClassInfo m_classInfo       = null;
         private DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
         private List <IDevice>        m_devices ;
+        private bool                  m_anyReceiveError ;
 
         public CmNetworkSettings()
         {
@@ -85,6 +86,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             
             // Clears per-device values from an earlier load so no stale device carries over.
             Reset() ;
+            m_anyReceiveError = false ;
 
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
 
@@ -181,19 +183,26 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             AddErrorMessages(args);
+            foreach (KeyValuePair<ushort, ForwarderValue> replyPair in args.Values)
+            {
+                if (replyPair.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    m_anyReceiveError = true ;
+                }
+            }
             ++ReceivedCount;
             // Processing starts only when the last outstanding reply has arrived, so the GUI is
             // filled once rather than once per device.
             if (ReceivedCount == RequestCount)
             {
-                bool bAnyErrorHasOccured = false ;
+                bool bAnyErrorHasOccured = m_anyReceiveError ;
 
                 foreach (IDevice deviceLoop in m_devices)
                 {
                     if( !bAnyErrorHasOccured )
                     {
-                        // Only the values of the reply that completed the count are inspected
-                        // here.
+                        // Errors of earlier replies are already in m_anyReceiveError; the reply
+                        // that completed the count is inspected here.
                         foreach (KeyValuePair<ushort, ForwarderValue> valuePair in args.Values)
                         {
                             if (valuePair.Value.RcpPlusValueStatus.ReceiveError > 0)
@@ -210,6 +219,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // filled.
                 if( bAnyErrorHasOccured )
                 {
+                    ReadWriteError = true ;
                     SetErrorMessageInGroup(ParentControl);
                     return ;
                 }

@@ -157,7 +157,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             // These controls are reset and told how many replies to expect, one per device, so
             // that differing device values show as multiple values.
-            foreach (IDynControl c in GetSlaves2(CIDs.AutomaticExposureArea, CIDs.FocusSpotMode, CIDs.Autofocus, CIDs.DayNearLimit, CIDs.NightNearLimit))
+            foreach (IDynControl c in GetSlaves2(CIDs.AutomaticExposureArea, CIDs.FocusSpotMode, CIDs.Autofocus, CIDs.DayNearLimit, CIDs.NightNearLimit, CIDs.VisibleLightMode, CIDs.VisibleLightIntensity))
             {
                 c.Reset();
                 c.RequestCount = m_devices.Count();

@@ -23,6 +23,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private List<IDevice> m_devices;
         private readonly DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
         private int m_loadValuesStage;
+        private bool m_receiveError;
         private BoolValueContainer[] m_sd;
         private readonly string sdNotFoundInAllDevices = tr("SD card not found in all devices. Click here for more details.");
 
@@ -120,6 +121,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Loading is always restarted at stage 1, after the per-device values and any earlier
             // layout have been cleared.
             m_loadValuesStage = 1;
+            m_receiveError = false;
 
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
 
@@ -249,13 +251,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             AddErrorMessages(args);
 
+            foreach (KeyValuePair<ushort, ForwarderValue> kwp in args.Values)
+            {
+                if (kwp.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    m_receiveError = true;
+                }
+            }
+
             ReceivedCount++;
 
             // The results are evaluated only once every forwarder request of the current stage has
-            // answered. Earlier callbacks only gather error messages.
+            // answered. Earlier callbacks only gather error messages and receive errors.
             if (ReceivedCount == RequestCount)
             {
-                var error = false;
+                var error = m_receiveError;
 
                 foreach (IDevice i in m_devices)
                 {
@@ -264,9 +274,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         break;
                     }
 
-                    // Only the values of the callback that completed the count are checked for
-                    // receive errors. The outer device loop repeats that same check and can stop
-                    // at most one pass early.
+                    // Errors of earlier callbacks are already in m_receiveError; the values of
+                    // the callback that completed the count are checked here. The outer device
+                    // loop repeats that same check and can stop at most one pass early.
                     foreach (KeyValuePair<ushort, ForwarderValue> kwp in args.Values)
                     {
                         if (kwp.Value.RcpPlusValueStatus.ReceiveError > 0)
@@ -279,6 +289,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 if (error)
                 {
+                    ReadWriteError = true;
                     SetErrorMessageInGroup(ParentControl);
                     return;
                 }

@@ -125,6 +125,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         protected Dictionary<int, VADevice> m_vaDevices = new Dictionary<int, VADevice>();
         protected CMDeviceConnector m_deviceConnector;
         private int m_treeItemGuid;
+        private bool m_readError;
 
         public CmVSGDeviceAssignment()
         {
@@ -225,6 +226,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             foreach (IDevice device in m_devices)
             {
                 ValueCollection vc = m_deviceValueCollection.CreateAddValueCollection(device);
+                if (vc.StreamingGatewayDevices == null)
+                    continue;
                 // The request counter is raised before each write so that completion can be
                 // matched against the number of writes sent.
                 m_requestCount++;
@@ -238,6 +241,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             base.Reset();
             m_deviceValueCollection.Clear();
             m_vaDevices.Clear();
+            m_readError = false;
         }
 
         public override void Freeze(bool on)
@@ -258,12 +262,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // counted.
             if (State == ControlState.Freeze) return;
             AddErrorMessages(args);
+            foreach (KeyValuePair<ushort, ForwarderValue> forwarderValuePair in args.Values)
+            {
+                if (forwarderValuePair.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    ReadWriteError = true;
+                    m_readError = true;
+                }
+            }
             ReceivedCount++;
             // The processing below runs only once, when the last outstanding response has arrived.
             if (ReceivedCount != RequestCount)
                 return;
 
-            bool readError = false;
+            bool readError = m_readError;
             foreach (IDevice devicex in m_devices)
             {
                 if (!readError)
@@ -359,6 +371,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // fill `vadevices` with the given values from the cameras
             foreach (ValueCollection vc in m_deviceValueCollection.Values)
             {
+                if (vc.StreamingGatewayDevices == null)
+                    continue;
                 foreach (KeyValuePair<int, VSGDevice> vsgDevices in vc.StreamingGatewayDevices.Devices)
                 {
                     // Only ONVIF entries become VADevices. Add throws if two cameras report the
@@ -640,6 +654,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     // Dragging back to the left tree leaves an empty placeholder with the same
                     // slot number in the right tree, so the numbered slots stay complete.
+                    if (treeNodeData.VADevice == null)
+                    {
+                        ddhNodeResult.Result = DragDropHandleNodesResult.ResultEn.Ignore;
+                        continue;
+                    }
                     TreeNodeData treeNodeDataNew = new TreeNodeData(CreateTreeItemGuid(), treeNodeData.ItemID);
                     treeNodeData.ItemID = 0;
                     ddhNodeResult.NewDestinationNode = CreateNodeLeft(treeNodeData, CreateTreeItemGuid().ToString());

@@ -36,6 +36,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       this.SetUInt16(0, length);
       this.SetUInt16(2, TAG_PTZ_CMD);
 
+      this.Command = command;
+      this.MaskId = maskID;
       this.m_valArr[4] = command;
       this.m_valArr[5] = maskID;
     }

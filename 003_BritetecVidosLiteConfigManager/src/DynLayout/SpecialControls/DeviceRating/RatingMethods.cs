@@ -445,7 +445,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                     // one stays.
                     if (SSLRating.CipherSuitesRating.TryGetValue((SSLRating.CipherSuites)ncsiCyperInfo, out missingCyper)
                         && SSLRating.CipherSuitesRating.TryGetValue((SSLRating.CipherSuites)ncsiCyphersuite, out negotiatedCyper)
-                        && missingCyper < negotiatedCyper)
+                        && missingCyper > negotiatedCyper)
                     {
                         ncsiCyphersuite = (int)ncsiCyperInfo;
                     }
@@ -584,7 +584,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                             entry.AddWarning(tr("Password enforcement disabled - password can be removed at any time."));
                             // Raises only a better grade to C and never improves a grade that is
                             // already worse.
-                            if (rating > DeviceRating.A)
+                            if (rating < DeviceRating.C)
                             {
                                 rating = DeviceRating.C;
                             }
@@ -619,17 +619,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                                     {
                                         entry.AddWarning(string.Format(tr("Empty password in Internet environment! '{0}'"), user.UserName));
                                         // Sets F directly, and the later checks cannot raise it
-                                        // back because they only move grades worse than A or B.
+                                        // back because they only move grades better than C or D.
                                         rating = DeviceRating.F;
                                     }
                                     if (user.UserGroup != RcppTools.ConfAdvUserSettings.UserGroupsEn.Service)
                                     {
-                                        if (rating > DeviceRating.A)
+                                        if (rating < DeviceRating.C)
                                         {
                                             rating = DeviceRating.C;
                                         }
                                     }
-                                    else if (rating > DeviceRating.B)
+                                    else if (rating > DeviceRating.B && rating < DeviceRating.D)
                                     {
                                         rating = DeviceRating.D;
                                     }

@@ -41,6 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
         {
             {     0xA0, DeviceRating.B },     //160
             {     0xE0, DeviceRating.A },   //224
+            {    0x100, DeviceRating.A },   //256
             {    0x180, DeviceRating.APlus }, //384
             {    0x209, DeviceRating.APlus }, //521
         };

@@ -220,7 +220,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                 SeciuritySettings.NetworkType.dedicated,
                 RatingMethods.SafeInPrivateNetwork));
 
-            // The port given here is 32.
+            // The port given here is 23.
             l.Add(TELNET, new ServiceEntry(
                 TELNET,
                 TELNET,
@@ -228,7 +228,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRatin
                 devices,
                 tr("Virtual terminal connection."),
                 new[] { ProtocolType.Tcp },
-                new ushort[] { 32 },
+                new ushort[] { 23 },
                 SeciuritySettings.NetworkType.dedicated,
                 RatingMethods.EnvironmentDependent));
 

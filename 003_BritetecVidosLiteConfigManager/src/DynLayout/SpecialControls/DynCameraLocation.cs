@@ -386,13 +386,34 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     cameraSurroundingItem.ElevationString = FixRangeFloat(slave10.ValueString, -32767, 32767, 5);
                 }
             }
-            // The same items are reused for every device. A field taken from one device's stored
-            // value stays filled for later devices, because the empty check then no longer
-            // matches.
+            string editedX = cameraPositionItem?.XString;
+            string editedY = cameraPositionItem?.YString;
+            string editedZ = cameraPositionItem?.ZString;
+            string editedLatitude = cameraPositionItem?.LatitudeString;
+            string editedLongitude = cameraPositionItem?.LongitudeString;
+            string editedHeight = cameraPositionItem?.HeightString;
+            string editedPan = cameraOrientationItem?.PanString;
+            string editedTilt = cameraOrientationItem?.TiltString;
+            string editedRoll = cameraOrientationItem?.RollString;
+            // The same items are reused for every device. Position and orientation fields are set
+            // back to the edited values for each device, so a field filled from one device's
+            // stored value is not written to the next.
             foreach (IDevice device in m_devices)
             {
                 if (cameraPositionItem != null)
                 {
+                    if (cameraPositionItem.Tag == ConfCameraPositionTagEn.LocalString)
+                    {
+                        cameraPositionItem.XString = editedX;
+                        cameraPositionItem.YString = editedY;
+                        cameraPositionItem.ZString = editedZ;
+                    }
+                    else if (cameraPositionItem.Tag == ConfCameraPositionTagEn.Wgs1984String)
+                    {
+                        cameraPositionItem.LatitudeString = editedLatitude;
+                        cameraPositionItem.LongitudeString = editedLongitude;
+                        cameraPositionItem.HeightString = editedHeight;
+                    }
                     ConfCameraPosition value = null;
                     if (m_confCameraPosition.TryGetValue(device, out value))
                     {
@@ -440,6 +461,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 if (cameraOrientationItem != null)
                 {
+                    cameraOrientationItem.PanString = editedPan;
+                    cameraOrientationItem.TiltString = editedTilt;
+                    cameraOrientationItem.RollString = editedRoll;
                     ConfCameraOrientation value2 = null;
                     if (m_confCameraOrientation.TryGetValue(device, out value2))
                     {
@@ -589,6 +613,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_mpPTZEnabled[0] = false;
             m_mpPTZEnabled[1] = false;
             m_mpPTZEnabled[2] = false;
+            m_valueForwaderError = false;
             m_confCameraPositionOptions.Clear();
             m_confCameraPosition.Clear();
             m_confCameraOrientation.Clear();
@@ -837,13 +862,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                         break;
                 }
-                // Type is set from the mount position, and this can override the "2" set by the
-                // location step above.
+                // Type is set from the mount position, keeping a "2" set by the location step
+                // above.
                 if (num == 0)
                 {
                     GetSlave("Type").ValueString = "0";
                 }
-                else
+                else if (GetSlave("Type").ValueString != "2")
                 {
                     GetSlave("Type").ValueString = "1";
                 }

@@ -131,9 +131,11 @@ public class DynChapPassword : DynPasswordEdit
         AlwaysDisabled = true;
         CancellationToken token = m_cts.Token;
         m_saveTask = Task.Run(() => (conf as MSS2008Config).SetChapPassword(ValueString), token);
-        // Unlike the load, this continuation calls AddValue on the task's thread, not through
-        // BeginInvoke.
-        m_saveTask.ContinueWith(t => AddValue(null, t, new ValueOptions { IsReadOperation = false }));
+        // As with the load, the result is handed back to the UI thread with BeginInvoke.
+        m_saveTask.ContinueWith(t => DControl?.BeginInvoke(new Action(() =>
+        {
+            AddValue(null, t, new ValueOptions { IsReadOperation = false });
+        })));
     }
 
     public override void AddValue(string id, object val, ValueOptions vo = null)

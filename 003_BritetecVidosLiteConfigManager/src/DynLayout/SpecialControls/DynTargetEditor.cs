@@ -20,8 +20,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     public class DynTargetEditor : DynTargetEditorBase<TargetEditorCtrl>
     {
         /// <summary>
-        /// Shared by all instances and created on the first LoadValues; OnApplyChanges and Dispose
-        /// use it without a null check.
+        /// Shared by all instances and created on the first LoadValues; OnApplyChanges uses it
+        /// without a null check.
         /// </summary>
         public static Ixdalin.StoreManagerUI.Storage.LunFormatting LunFormatting = null;
 
@@ -84,6 +84,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// Holds a value for every lun belonging to the currently selected target.
         /// </summary>
         private Dictionary<string, LunItem> m_lunItems = new Dictionary<string, LunItem>();
+        /// <summary>
+        /// Server and target the items in m_lunItems belong to.
+        /// </summary>
+        private string m_lunItemsOwner = null;
 
         public T DControl => m_control as T;
 
@@ -363,7 +367,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             // Must undo every subscription made in LoadValues, or events would reach this disposed
             // control.
-            Info.IDynParentControl.IResourceView.CurrentISystemConfig.scDBChanged -= CurrentISystemConfig_scDBChanged;
+            if (m_eventsRegistered)
+            {
+                Info.IDynParentControl.IResourceView.CurrentISystemConfig.scDBChanged -= CurrentISystemConfig_scDBChanged;
+            }
             Ixdalin.StoreManagerUI.IscsiDiscovery.ReceivedData -= OnIscsiDiscovery;
             if (m_timer != null && m_timer.Enabled)
             {
@@ -372,7 +379,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_eventsRegistered = false;
             // Deactivates the shared formatting object so it no longer refers to this control's
             // storage units.
-            DynTargetEditor.LunFormatting.Activate(null, null, null);
+            DynTargetEditor.LunFormatting?.Activate(null, null, null);
             base.Dispose();
         }
 
@@ -421,6 +428,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return;
             }
+            string lunOwner = iSCSI.ID + "/" + tNode.ID;
+            if (lunOwner != m_lunItemsOwner)
+            {
+                m_lunItems = new Dictionary<string, LunItem>();
+                m_lunItemsOwner = lunOwner;
+            }
             // Built fresh on each call so the view shows exactly the units now in the
             // configuration, in their configured order.
             List<LunItem> tmpLunItems = new List<LunItem>();
@@ -452,8 +465,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Ixdalin.StoreManagerUI.Storage.IscsiNode iscsiNode = tNode.Parent as Ixdalin.StoreManagerUI.Storage.IscsiNode;
             if (iscsiNode != null && DynTargetEditor.LunFormatting != null)
             {
-                // Shares the full item dictionary, including units of earlier targets, with the
-                // formatting object.
+                // Shares the item dictionary of the shown target with the formatting object.
                 DynTargetEditor.LunFormatting.Activate(iscsiNode.IP, tNode.ID, m_lunItems);
             }
         }

@@ -177,6 +177,23 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void EncoderModeWithCropIsDescribedAsCropped()
+        {
+            // An encoder mode record as the device lists them (0C7C: a u32 count, then 36-byte records): mode 2,
+            // 1080 high, 1920 wide, cropped, no frame skipping, no ROI, not balanced.
+            byte[] response = new byte[4 + 36];
+            response[3] = 1;
+            response[7] = 2;
+            response[10] = 0x04; response[11] = 0x38;
+            response[14] = 0x07; response[15] = 0x80;
+            response[4 + 15] = 1;
+
+            var desc = new Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.EncModeDesc(new System.ArraySegment<byte>(response, 4, 36));
+
+            Assert.Equal("2MP cropped", desc.ToString(null, false));
+        }
+
+        [Fact]
         public void RecordingProfileKeepsFlagsStreamsAndTimesInItsSlot()
         {
             var profile = new HDRecordProfile

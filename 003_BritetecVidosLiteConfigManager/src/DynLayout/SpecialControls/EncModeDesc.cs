@@ -169,15 +169,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         AsString = AsString.Replace(ResMP.Length > 0? "%mpres":"%mpres ", ResMP);
                     }
                 } 
-                else if (Roi || Skip > 1)
+                else if (Roi || Crop || Skip > 1)
                 { 
-                    // The key is built in the order roi, then skip, which matches the table keys.
-                    // "enc_codec" alone is never looked up, because this branch needs Roi or Skip
+                    // The key is built in the order roi, crop, then skip, which matches the table keys.
+                    // "enc_codec" alone is never looked up, because this branch needs Roi, Crop or Skip
                     // > 1.
                     string name = "enc_codec";
                     if (Roi)
                     {
                         name += "_roi";
+                    }
+                    if (Crop)
+                    {
+                        name += "_crop";
                     }
                     if (Skip > 1)
                     {

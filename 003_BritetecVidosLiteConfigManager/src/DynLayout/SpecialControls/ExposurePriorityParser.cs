@@ -280,11 +280,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         if (m_editor[id2] != null)
                         {
-                            // Only a zero mode byte under INCLUSION_ONLY changes anything here.
+                            // Only a zero mode byte changes anything here.
                             // The polygon is then shown as off (99) with the off colour. Every
-                            // other combination keeps the mode that CreatePolygon derived from the
+                            // other mode byte keeps the mode that CreatePolygon derived from the
                             // polygon payload.
-                            if (value[2] == 0 && allowedMode == AllowedModeEnum.INCLUSION_ONLY)
+                            if (value[2] == 0)
                             {
                                 m_editor[id2].Properties[@"PolygonMode"] = 99.ToString();
                                 m_editor[id2].Properties[@"PolygonColor"] = m_colors[RegionAction.ACTION_OFF];

@@ -218,13 +218,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						VcaParameterRange range = ParameterRange ??
 							new VcaParameterRange();
 
-						// The min and max come from the sensitivity range while the increment
-						// comes from the verification time range.
-						SetProperty(PMProperties.SmokeVerificationTimeMin, range.Min(VcaParameterRange.Type.SmokeSensitivity).ToString());
-						SetProperty(PMProperties.SmokeVerificationTimeMax, range.Max(VcaParameterRange.Type.SmokeSensitivity).ToString());
+						// The min, max and increment come from the verification time range.
+						SetProperty(PMProperties.SmokeVerificationTimeMin, range.Min(VcaParameterRange.Type.SmokeVerificationTime).ToString());
+						SetProperty(PMProperties.SmokeVerificationTimeMax, range.Max(VcaParameterRange.Type.SmokeVerificationTime).ToString());
 						SetProperty(PMProperties.SmokeVerificationTimeIncrement, range.Increment(VcaParameterRange.Type.SmokeVerificationTime).ToString());
-						SetProperty(PMProperties.FlameVerificationTimeMin, range.Min(VcaParameterRange.Type.FlameSensitivity).ToString());
-						SetProperty(PMProperties.FlameVerificationTimeMax, range.Max(VcaParameterRange.Type.FlameSensitivity).ToString());
+						SetProperty(PMProperties.FlameVerificationTimeMin, range.Min(VcaParameterRange.Type.FlameVerificationTime).ToString());
+						SetProperty(PMProperties.FlameVerificationTimeMax, range.Max(VcaParameterRange.Type.FlameVerificationTime).ToString());
 						SetProperty(PMProperties.FlameVerificationTimeIncrement, range.Increment(VcaParameterRange.Type.FlameVerificationTime).ToString());
 
 						// Editor limits for fire areas: up to 16 areas of up to 16 nodes each,

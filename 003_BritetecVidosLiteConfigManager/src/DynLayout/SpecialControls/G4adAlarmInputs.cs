@@ -16,11 +16,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             get
             {
-                // The factory delegate ignores its attributes and builds a G4adAlarmRules.
+                // The factory delegate ignores its attributes and builds a G4adAlarmInputs.
                 return new ClassInfo("g4adalarminputs",
                     delegate(Attributes a)
                     {
-                        return new G4adAlarmRules();
+                        return new G4adAlarmInputs();
                     }
                 );
             }

@@ -213,6 +213,35 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// The alarm inputs and alarm outputs groups of the PTZ page hold their own controls (both were built as alarm
+        /// rules, so the page showed the alarm rules three times).
+        /// </summary>
+        [Fact]
+        public async Task J43TheAlarmInputsAndOutputsOfThePtzPageAreTheirOwnControls()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    Type inputs = null, outputs = null;
+                    OnFormsPage(device, "ptz", (page, pump) =>
+                    {
+                        inputs = page.GetControlByCID("/ptz/g4adalarminputs/AlarmInputs")?.GetType();
+                        outputs = page.GetControlByCID("/ptz/g4adalarmoutputs/AlarmOutputs")?.GetType();
+                    });
+                    Assert.Equal(typeof(Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.G4adAlarmInputs), inputs);
+                    Assert.Equal(typeof(Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.G4adAlarmOutputs), outputs);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public async Task J46TheAlarmActionNameIsReadAndWritten()
         {

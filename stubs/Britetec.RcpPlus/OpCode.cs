@@ -42,8 +42,8 @@ namespace Britetec.RcpPlus
         CFG_3_KbdConnectSalvo = 0xF0180C30,
         CFG_3_KbdConnectSalvoWrite = 0xF0180C31,
         CFG_3_MonitorGroups = 0xF0190C30,
-        CFG_AUXRELAIS_NAME_STRG = 0xF01A1430,
-        CFG_AUXRELAIS_NAME_UNICODE = 0xF01B1430,
+        CFG_AUXRELAIS_NAME_STRG = 0x01091430, // CONF_RELAIS_NAME: G4adAlarmOutputs reads it as rcpp:01091430
+        CFG_AUXRELAIS_NAME_UNICODE = 0x01091431, // its write (rcpp:01091431)
         CG_DISCOVERY_DEVICE_LIST = 0xF01C0C30,
         CG_SOCKET_KNOCKER_STATUS = 0xF01D0C30,
         CH_DP_VIPROC_LINE = 0xF01E0C30,

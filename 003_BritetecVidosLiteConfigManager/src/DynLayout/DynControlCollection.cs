@@ -252,7 +252,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             //G4 CameraDriverParameter
             Add(new ClassInfo("g4adalarmrules", a => new SpecialControls.G4adAlarmRules(), null));
             Add(new ClassInfo("g4adalarminputs", a => new SpecialControls.G4adAlarmInputs(), null));
-            Add(new ClassInfo("g4adalarmoutputs", a => new SpecialControls.G4adAlarmRules(), null));
+            Add(new ClassInfo("g4adalarmoutputs", a => new SpecialControls.G4adAlarmOutputs(), null));
             Add(new ClassInfo("g4adpreposition", a => new SpecialControls.G4adPrePosition(), null));
             Add(new ClassInfo("g4adsector", a => new SpecialControls.G4adSector(), null));
             Add(new ClassInfo("g4adcustomtour", a => new SpecialControls.G4adCustomTour(), null));

@@ -11,9 +11,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             get
             {
-                // The factory ignores its attributes and always builds a new G4adAlarmRules, not a
-                // G4adAlarmOutputs.
-                return new ClassInfo("g4adalarmoutputs", (Attributes a) => new G4adAlarmRules());
+                // The factory ignores its attributes and always builds a new G4adAlarmOutputs.
+                return new ClassInfo("g4adalarmoutputs", (Attributes a) => new G4adAlarmOutputs());
             }
         }
 

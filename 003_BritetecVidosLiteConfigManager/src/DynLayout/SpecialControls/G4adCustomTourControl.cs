@@ -440,6 +440,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		private void LoadValuesPriv()
 		{ 
 			m_valuesToReceive = 0;
+			m_sendRequestDone = false;
 			System.Collections.IEnumerator command = m_commands.GetEnumerator();
 			while (command.MoveNext())
 			{
@@ -693,6 +694,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		private void AddScene()
 		{
 			if (m_listViewAvailableScenes.SelectedItems.Count != 1) return;
+			if (m_listViewAddedScenes.Items.Count >= SlotCount) return;
 			ListViewItem srcLvi = m_listViewAvailableScenes.SelectedItems[0];
 			if (srcLvi == null)
 				return;

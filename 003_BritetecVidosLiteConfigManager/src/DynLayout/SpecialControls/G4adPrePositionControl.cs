@@ -284,6 +284,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 			string biComId		= "";
 
+			m_sendRequestDone = false;
+
 			foreach (IDevice device in m_devices)
 			{
 				if (device != null)
@@ -308,10 +310,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			CheckReceive();
 		}
 		
-		private void SaveTitle()
+		private void SaveTitle(int preId)
 		{
-			int preId = m_comboBoxPrePositionNumber.SelectedIndex;
-
 			// A title that shows different values across devices is not written.
 			if(m_textBoxTitle.MultipleValue)
 				return;
@@ -494,7 +494,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		private void SaveTimerEventProcessor(Object myObject, EventArgs myEventArgs)
 		{
 			m_saveTimer.Stop();
-			SaveTitle();
+			SaveTitle(m_comboBoxPrePositionNumber.SelectedIndex);
 		}
 
 		// Index Changed Eventhandler m_comboBoxPrePositionNumber
@@ -505,6 +505,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			if (m_init)
 				return;
 			
+			// A title edit still waiting for the timer is saved to the pre-position it was typed for.
+			if (m_saveTimer.Enabled)
+			{
+				m_saveTimer.Stop();
+				SaveTitle(m_lastPrePositionNumber);
+			}
+
 			// A load started by switching pre-position does not raise the value-received event.
 			m_doNotSendValueReceived	= true;
 			m_lastPrePositionNumber		= m_comboBoxPrePositionNumber.SelectedIndex;

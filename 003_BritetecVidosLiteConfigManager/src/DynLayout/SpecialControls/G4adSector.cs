@@ -41,7 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private int m_valuesToSave;
         private int m_rwErrorCount;
         /// <summary>
-        /// Starts true and is set true again after all reads are issued, so CheckReceive only
+        /// Set false before the reads are issued and true again after, so CheckReceive only
         /// completes once every request is out.
         /// </summary>
         private bool m_sendRequestDone = true;
@@ -264,6 +264,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             // Counters are zeroed before any read is sent, because a reply can call CheckReceive
             // while the loop is still running.
+            m_sendRequestDone = false;
             m_receivedCount = 0;
             m_valuesToReceive = 0;
             m_rwErrorCount = 0;

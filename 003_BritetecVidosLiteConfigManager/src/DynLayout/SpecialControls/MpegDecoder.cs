@@ -299,6 +299,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Reset for save actions
             m_valuesToSave = 0;
             m_responseCount = 0;
+            m_rwErrorCount = 0;
 
             // Blocks LoadValues and CheckSaveStatus while the write loop runs; it is restored at
             // the end of the method. An early return on a parse failure leaves it false.

@@ -257,7 +257,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     // One failed step marks the whole sequential save as failed, but the remaining
                     // requests still run.
-                    m_sequentialRequestErrorCount++;
+                    if (!handled)
+                    {
+                        m_sequentialRequestErrorCount++;
+                    }
                     CheckSaveStatusSequentialRequest();
                 }
                 else
@@ -445,6 +448,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 if (kvp.Value.Count == 0)
                 {
+                    devicesToRemove.Add(kvp.Key);
                     continue;
                 }
                 DeviceValueRequest dvr = kvp.Value[0];
@@ -468,7 +472,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             // An empty round sends nothing, so completion is checked right away instead of waiting
             // for replies that will never come.
-            if (this.m_valuesToSave > 0)
+            if (this.m_valuesToSave > 0 && this.m_savedCount + this.m_rwErrorCount < this.m_valuesToSave)
             {
                 m_sendDone = true;
                 return;
@@ -540,6 +544,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public void CheckSaveStatusSequentialRequest()
         {
             if (m_sequentialRequestStatus != SequentialRequestStatusEn.Running)
+            {
+                return;
+            }
+
+            if (!m_sendDone || m_savedCount + m_rwErrorCount < m_valuesToSave)
             {
                 return;
             }

@@ -42,8 +42,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             GetSlave("Create.Until").ValueString = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
             GetSlave("RecordingToken").ValueString = "Cam1Rec0";
             GetSlave("Target").ValueString = "";
-            // The handler is attached on every load, so repeated loads attach it again and one
-            // Start change can send several export requests.
+            // The handler is detached before it is attached, so repeated loads keep a single
+            // handler and one Start change sends one export request.
+            GetSlave("Start").valueChanged -= StartExport;
             GetSlave("Start").valueChanged += StartExport;
         }
 
@@ -57,7 +58,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // containing XML markup changes the request body.
                 device.OnvifDeviceClass.RequestAsync(
                     new DeviceValueRequest("onvif:/Recording/ExportRecordedSegments",
-                        $"<trc:Time><tt:From>{GetSlave("Create.From").ValueString}</tt:From><tt:Until>{GetSlave("Create.Until").ValueString}</tt:Until></trc:Time><trc:RecordingToken>{GetSlave("Create.RecordingToken").ValueString}</trc:RecordingToken>", null));
+                        $"<trc:Time><tt:From>{GetSlave("Create.From").ValueString}</tt:From><tt:Until>{GetSlave("Create.Until").ValueString}</tt:Until></trc:Time><trc:RecordingToken>{GetSlave("RecordingToken").ValueString}</trc:RecordingToken>", null));
             }
         }
         /// <summary>

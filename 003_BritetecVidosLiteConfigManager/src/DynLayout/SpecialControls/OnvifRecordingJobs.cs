@@ -113,7 +113,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (child.LocalName == "Destination")
                     {
                         var recording = m_values[token]["/RecordingToken"].Value;
-                        m_tracks[token].Add(recording + child.InnerText);
+                        m_tracks[token].Add(recording + "\0" + child.InnerText);
                     }
                 }
             }
@@ -151,11 +151,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             
                             if (trackToken != null && type != null)
                             {
-                                // The key is recording token + track token, and the value is the
+                                // The key is recording token + "\0" + track token, and the value is the
                                 // track type per device, for example "Audio" or "Video". A
                                 // recording without a first child falls back to an empty recording
                                 // token.
-                                m_recordings[recordingToken + trackToken][vo.Device] = type;
+                                m_recordings[recordingToken + "\0" + trackToken][vo.Device] = type;
                             }
                         }
                     }
@@ -336,12 +336,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // checkbox named after their type reads "True".
                 foreach (var track in m_recordings)
                 {
-                    if (track.Key.StartsWith(recordingToken))
+                    if (track.Key.StartsWith(recordingToken + "\0", StringComparison.Ordinal))
                     {
                         var trackType = track.Value[device.OnvifDeviceClass];
                         if (trackType == "Video" || GetSlave(trackType).ValueString == "True")
                         {
-                            c.Source.Tracks.Add(new RecordingJobTrack(track.Key.Substring(recordingToken.Length)));
+                            c.Source.Tracks.Add(new RecordingJobTrack(track.Key.Substring(recordingToken.Length + 1)));
                         }
                     }
                 }

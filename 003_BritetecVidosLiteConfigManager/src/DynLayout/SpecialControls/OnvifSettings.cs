@@ -205,7 +205,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // zero devices both counts equal zero, so Media2 is chosen.
             if (versionCountMedia2 == Devices.Count())
                 m_serviceVersionMedia = ServiceEn.Media2;
-            else if (versionCountMedia2 == 0 && versionCountMedia == Devices.Count())
+            else if (versionCountMedia == Devices.Count())
                 m_serviceVersionMedia = ServiceEn.Media;
             else if (versionCountMedia == 0 && versionCountMedia2 == 0)
                 errorMsg = tr("Selected devices do not support service 'Media' or 'Media2'.");

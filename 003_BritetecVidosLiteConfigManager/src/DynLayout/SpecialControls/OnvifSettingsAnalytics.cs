@@ -219,8 +219,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     Sx = item.Transformation.Scale.X;
                     Sy = item.Transformation.Scale.Y;
-                    Tx = item.Transformation.Translate.Y;
-                    Ty = item.Transformation.Translate.X;
+                    Tx = item.Transformation.Translate.X;
+                    Ty = item.Transformation.Translate.Y;
                 }
                 else if (!item.IsNormalized)
                 {   
@@ -268,8 +268,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     Sx = item.Transformation.Scale.X;
                     Sy = item.Transformation.Scale.Y;
-                    Tx = item.Transformation.Translate.Y;
-                    Ty = item.Transformation.Translate.X;
+                    Tx = item.Transformation.Translate.X;
+                    Ty = item.Transformation.Translate.Y;
                 }
                 else if (!item.IsNormalized)
                 {
@@ -1070,7 +1070,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     cfgElementItem.CheckNormalized();
                     break;
                 case "PolylineArrayConfiguration":
-                    cfgElementItem.ObjectType = ObjectTypeEn.Polygon;
+                    cfgElementItem.ObjectType = ObjectTypeEn.Polyline;
                     XmlNode polyline = OnvifTools.GetNode(xmlNodeElementChild.ChildNodes, "PolylineArray/Polyline");
                     if (polyline != null)
                     {
@@ -1412,11 +1412,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             if (!m_onvifBaseControl.IDynControl.IsValueChanged) { return false; }
             DialogResult result = TopMostMessageBox.Show(tr("Settings for analytics contain unsaved changes.") + "\n" + FormsDynTabPage.InfoText.DoYouWantToSave, FormsDynTabPage.InfoText.Warning, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-            // When no config is selected, declining still falls through to saving.
-            if (result != DialogResult.Yes && m_selectedSettings.Config != null)
+            // Declining never saves; the element flags are cleared only when a config is selected.
+            if (result != DialogResult.Yes)
             {
                 m_onvifBaseControl.SetValueChanged(false);
-                foreach (ElementItem element in m_selectedSettings.Config.ElementItems)
+                foreach (ElementItem element in (m_selectedSettings.Config?.ElementItems ?? new List<ElementItem>()))
                 {
                     element.Changed = false;
                 }

@@ -188,12 +188,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             for (int i = 0; i < config.ElementItems.Count; ++i)
             {
                 var elementItem = config.ElementItems[i];
-                // Element items and editor shapes are paired by position. This relies on the
-                // editor returning shapes in the order InitEditor handed them over, where shape i
-                // got Id i + 1. Items beyond the editor's count are never touched.
-                if (elementItem.Polygon != null && vcaPolygons != null && i < vcaPolygons.Count)
+                // Element items and editor shapes are paired by Id. InitEditor gave the shape of
+                // element item i the Id i + 1. Items without a matching shape are never touched.
+                if (elementItem.Polygon != null && vcaPolygons != null && vcaPolygons.Any(p => p.Id == i + 1))
                 {
-                    var polygon = vcaPolygons[i];
+                    var polygon = vcaPolygons.First(p => p.Id == i + 1);
                     var polygon2 = m_selectedSettings.DrawArea.TransformFromVCA(polygon, elementItem);
                     // A changed vertex count or any moved vertex marks the item as changed.
                     // Unchanged items keep their XML as it is.
@@ -211,6 +210,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 break;
                             }
                         }
+                    }
+
+                    if (configType == ObjectTypeEn.MotionRegion && m_dynCreatedControls.Any(c => c.DynControl != null && c.DynControl.IsValueChanged))
+                    {
+                        elementItem.Changed = true;
                     }
 
                     if (elementItem.Changed)
@@ -371,7 +375,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             foreach (var simpleItem in config.SimpleItems)
             {
-                var itemDescr = moduleRuleDescription.GetItemDescription(simpleItem.Name);
+                var itemDescr = moduleRuleDescription?.GetItemDescription(simpleItem.Name);
                 if (itemDescr != null)
                 {
                     string type;
@@ -498,6 +502,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var config = GetSelectedVideoAnalyticsConfiguration();
             if (config == null)
             {
+                m_onvifBaseControl.IDynControl.Info.IDynParentControl.ResumeDrawing();
                 return;
             }
 
@@ -635,7 +640,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var polygons = new List<Polygon>();
             var config = m_selectedSettings.Config;
             // Shape i is given Id i + 1, which SaveValues relies on when pairing shapes back by
-            // position.
+            // Id.
             for (int i = 0; i < config.ElementItems.Count; i++)
             {
                 var elemItem = config.ElementItems[i];

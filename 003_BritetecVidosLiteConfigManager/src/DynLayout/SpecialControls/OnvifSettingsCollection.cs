@@ -141,7 +141,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // Selecting a relay in the list is not itself an unsaved change, so the flag
                     // is cleared before anything else runs.
                     iDynControl.IsValueChanged = false;
-                    // If the user is asked about unsaved changes, the selection change stops here
+                    // If the user chooses to save unsaved changes, the selection change stops here
                     // instead of loading the new relay.
                     if (ShallSaveValues())
                     {
@@ -724,7 +724,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }   
             else
             {
-                return true;
+                // A No answer drops the edits; the new relay's values replace them.
+                m_onvifBaseControl.SetValueChanged(false);
+                return false;
             }
         }
 

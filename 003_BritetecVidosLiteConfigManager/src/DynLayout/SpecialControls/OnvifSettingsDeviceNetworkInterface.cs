@@ -989,7 +989,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private string ParsePorts(string val)
         {
             // Returns only the first ";"-separated entry as a number, e.g. "80;8080" gives "80"; a
-            // value that does not convert to Int16 (such as "70000" or text) gives "0", and empty
+            // value that does not convert to UInt16 (such as "70000" or text) gives "0", and empty
             // input gives "".
             if (val.Length == 0)
             {
@@ -1003,7 +1003,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             int port = 0;
             try
             {
-                port = Convert.ToInt16(ports[0]);
+                port = Convert.ToUInt16(ports[0]);
             }
             catch { }
             return port.ToString();

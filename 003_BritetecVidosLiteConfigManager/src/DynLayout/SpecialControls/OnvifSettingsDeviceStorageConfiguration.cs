@@ -117,10 +117,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     slave = GetSlave(CIDs.CertPathValidationPolicyID);
                     if (!slave.MultipleValue) scFound.CertPathValidationPolicyID = slave.ValueString;
 
-                    string xmlNodeLocalPath = scFound.LocalPath == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":LocalPath", scFound.LocalPath);
-                    string xmlNodeStorageUri = scFound.StorageUri == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":StorageUri", scFound.StorageUri);
-                    string xmlNodeUserName = scFound.UserName == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":UserName", scFound.UserName);
-                    // Only the password is XML-escaped here; the other values go in as they stand.
+                    string xmlNodeLocalPath = scFound.LocalPath == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":LocalPath", SecurityElement.Escape(scFound.LocalPath));
+                    string xmlNodeStorageUri = scFound.StorageUri == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":StorageUri", SecurityElement.Escape(scFound.StorageUri));
+                    string xmlNodeUserName = scFound.UserName == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":UserName", SecurityElement.Escape(scFound.UserName));
+                    // User-entered values are XML-escaped before they are placed in the request.
                     string xmlNodePassword = scFound.Password == null ? "" : OnvifRules.CreateXmlNode(onvifPrefix + ":Password", SecurityElement.Escape(scFound.Password));
                     // The value-map form uses "|", which is turned into "-" before sending, for
                     // example "a|b" becomes "a-b".
@@ -129,9 +129,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // The User element is written if either part is set, so a login with only a
                     // user name still sends User.
                     string user = scFound.UserName != null || scFound.Password != null ? OnvifRules.CreateXmlNode(onvifPrefix + ":User", xmlNodeUserName + xmlNodePassword) : "";
-                    string type = "type='" + scFound.Type + "'";
+                    string type = "type='" + SecurityElement.Escape(scFound.Type) + "'";
                     if (!String.IsNullOrEmpty(scFound.Region))
-                        type += " Region='" + scFound.Region + "'";
+                        type += " Region='" + SecurityElement.Escape(scFound.Region) + "'";
                     List<DeviceValueRequest> l = new List<DeviceValueRequest>();
                     // An existing entry is sent as SetStorageConfiguration with its token; the
                     // "New" entry is sent as CreateStorageConfiguration without one.

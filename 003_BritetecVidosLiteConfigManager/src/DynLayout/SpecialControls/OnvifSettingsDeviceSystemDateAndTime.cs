@@ -262,7 +262,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 DateTime dtDate = DateTime.Now;
                 if (m_updateTime)
                 {
-                    dtDate = (GetSlave(CIDs.Date) as FormsDynDateTimePicker).Value;
+                    dtDate = (GetSlave(CIDs.Date) as FormsDynDateTimePicker).Value.Date + dtTime.TimeOfDay;
                 }
                 requests.Add(CreateSetRequest("UTCDateTime/Date/Year", dtDate.ToUniversalTime().Year.ToString()));
                 requests.Add(CreateSetRequest("UTCDateTime/Date/Month", dtDate.ToUniversalTime().Month.ToString()));

@@ -191,12 +191,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             IDevice d = vo.Device;
             XmlNode nodeOperation = d.OnvifDeviceClass.GetServiceOperationNode("Device/GetUsers", false, true);
-            if (nodeOperation == null)
-            {
-                return;
-            }
+            // A device without a user list still counts as a reply.
+            IEnumerable<XmlNode> userNodes = nodeOperation?.ChildNodes.Cast<XmlNode>() ?? Enumerable.Empty<XmlNode>();
 
-            foreach (XmlNode nodeLevel in nodeOperation.ChildNodes)
+            foreach (XmlNode nodeLevel in userNodes)
             {
                 if (nodeLevel.LocalName == "User")
                 {

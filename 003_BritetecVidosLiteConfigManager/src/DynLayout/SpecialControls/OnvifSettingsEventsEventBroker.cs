@@ -417,6 +417,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // new one is added in the same request list. An edit that keeps the address sends only
             // the add.
             bool deleteOld = (m_createEditAddress != null) && (address != m_createEditAddress);
+            string valuesKey = m_createEditAddress ?? address;
             String publishFilter = "";
             var pubfilter = GetSlave(CIDs.PublishFilter).ValueString;
             if (!String.IsNullOrEmpty(pubfilter))
@@ -435,16 +436,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     OnvifRules.CreateXmlNode("tev:Address",
                         GetSlave(CIDs.Protocol).ValueString + "://" + GetSlave(CIDs.Address).ValueString) +
                     OnvifRules.CreateXmlNode("tev:TopicPrefix",
-                        m_values[address]["TopicPrefix"].Get(device, GetSlave(CIDs.TopicPrefix))) +
+                        m_values[valuesKey]["TopicPrefix"].Get(device, GetSlave(CIDs.TopicPrefix))) +
                     CreateOptionalNode("tev:UserName",
-                        m_values[address]["UserName"].Get(device, GetSlave(CIDs.UserName))) +
+                        m_values[valuesKey]["UserName"].Get(device, GetSlave(CIDs.UserName))) +
                     CreateOptionalNode("tev:Password",
                         GetSlave(CIDs.Password).ValueString) +
                     CreateOptionalNode("tev:CertificateID",
-                        m_cpHelper.GetCertToken(GetSlave(CIDs.CertificateID), device, m_values[address]["CertificateID"])) +
+                        m_cpHelper.GetCertToken(GetSlave(CIDs.CertificateID), device, m_values[valuesKey]["CertificateID"])) +
                     publishFilter +
                     OnvifRules.CreateXmlNode("tev:QoS",
-                        m_values[address]["QoS"].Get(device, GetSlave(CIDs.QoS))) +
+                        m_values[valuesKey]["QoS"].Get(device, GetSlave(CIDs.QoS))) +
                     CreateOptionalNode("tev:CertPathValidationPolicyID", val as String)
                 )
             );
@@ -475,7 +476,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void DeleteEventBroker(IDynControl control)
         {
-            SetState(ControlState.Saving);
             int index;
             // The row index comes from the ID prefix before '/'. An empty row address aborts
             // without a prompt.
@@ -494,6 +494,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 if (res == DialogResult.Yes)
                 {
+                    SetState(ControlState.Saving);
                     foreach (var device in Devices)
                     {
                         
@@ -560,9 +561,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 foreach (var kv in m_registeredControlsByKey)
                 {
-                    // QoS is skipped because it was already set to its first entry above. Clearing
-                    // it would leave no level selected.
-                    if (kv.Key != CIDs.QoS && kv.Key.StartsWith("Param-"))
+                    // QoS and Protocol are skipped because they were already set to their first
+                    // entry above. Clearing them would leave no level or protocol selected.
+                    if (kv.Key != CIDs.QoS && kv.Key != CIDs.Protocol && kv.Key.StartsWith("Param-"))
                     {
                         kv.Value.ValueString = "";
                     }

@@ -621,14 +621,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 								exposureWindowAttributesSet = true;
 								// The attribute string has the form
 								// "bottom=..|top=..|right=..|left=..".
-								collection.GetNode(GetParentNodeName(cid)).ChildNodes.Add(new OCNode("tt", CIDs.Exposure_Window, GetExposureWindowAttributes()));
+								collection.GetNode(GetParentNodeName(CIDs.Exposure_Window)).ChildNodes.Add(new OCNode("tt", CIDs.Exposure_Window, GetExposureWindowAttributes()));
 							}
 						}
 						break;
 					default:
 						if (iDynControl.IsValueChanged)
 						{
-							collection.GetNode(GetParentNodeName(cid)).ChildNodes.Add(new OCNode("tt", cid, iDynControl.ValueString));
+							collection.GetNode(GetParentNodeName(cid)).ChildNodes.Add(new OCNode("tt", ControlManagerTools.GetName(cid), iDynControl.ValueString));
 						}
 						break;
 				}
@@ -1230,8 +1230,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		/// <summary>
 		/// Gathers the video source tokens of every device and returns only those that every
 		/// selected device reports. With three devices, a token counted 3 times is kept and one
-		/// counted 2 times is dropped. A token that a single device lists twice is counted twice,
-		/// so it can reach the device count without being on every device.
+		/// counted 2 times is dropped. A token that a single device lists twice is counted once
+		/// for that device.
 		/// </summary>
 		void CreateVideoSourcesList(List<string> tokens)
 		{
@@ -1242,6 +1242,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				List<string> tokensByDevice = new List<string>();
 				foreach (string st in device.MediaProfiles.GetVideoSourceSourceToken())
 				{
+					if (tokensByDevice.Contains(st)) continue;
 					tokensByDevice.Add(st);
 					int nr = 0;
 					if (!st2nr.TryGetValue(st, out nr))

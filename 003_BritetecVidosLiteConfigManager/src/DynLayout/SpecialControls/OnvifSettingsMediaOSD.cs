@@ -202,6 +202,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			if (OnvifServiceCapabilities.Get(
 				    m_serviceVersionMedia.ToString() + ".OSD", Devices) == "")
 			{
+				m_onvifBaseControl.IDynControl.SendEventValueReceived();
 				SetMessageInAllGroups(tr("OSD not supported by device."));
 				return;
 			}
@@ -515,7 +516,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				// Transparent is written only if the device reported it. Otherwise an empty string
 				// goes to CreateXmlNode in its place.
-				string transparent = color.IsTransparentSet ? color.Transparent.ToString() : "";
+				string transparent = color.IsTransparentSet
+					? String.Format("Transparent='{0}'", color.Transparent.ToString(CultureInfo.InvariantCulture))
+					: "";
 				s = OnvifRules.CreateXmlNode(namespaceXML + ":" + (fontColor ? "FontColor" : "BackgroundColor"),
 					transparent,
 					OnvifRules.CreateXmlNode(namespaceXML + ":Color",
@@ -1586,7 +1589,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		/// <summary>
 		/// Returns null when there is no Color child. Transparent is read from the attribute of the
-		/// Color element.
+		/// colour element itself.
 		/// </summary>
 		private OSDColor ParseOSDColor(XmlNode root)
 		{
@@ -1598,7 +1601,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				osdColor = new OSDColor(ParseOnvifSchemaColor(searchNode));
 
 				// get attribute Transparent
-				XmlNode attribute = searchNode.Attributes.GetNamedItem("Transparent");
+				XmlNode attribute = root.Attributes.GetNamedItem("Transparent");
 				if (attribute != null)
 				{
 					osdColor.Transparent = GuardedConvert.ToInt32(attribute.Value);

@@ -69,9 +69,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     }
                     // The request body is the device's own AudioSource element from GetProfiles
                     // with the text "AudioSource" replaced by "Configuration", so its tags become
-                    // the Configuration element the set call takes. The replacement hits every
-                    // occurrence in the markup, not only the element names.
-                    deviceValueRequestCollection.Add(new DeviceValueRequest("onvif:/Media2/SetAudioSourceConfiguration", audioSource.OuterXml.Replace("AudioSource", "Configuration")));
+                    // the Configuration element the set call takes. Only the outer element's own
+                    // tags are renamed, so names and tokens keep their text.
+                    string sourceXml = audioSource.OuterXml;
+                    string configurationName = audioSource.Name.Substring(0, audioSource.Name.Length - audioSource.LocalName.Length) + "Configuration";
+                    string closeTag = "</" + audioSource.Name + ">";
+                    sourceXml = "<" + configurationName + sourceXml.Substring(audioSource.Name.Length + 1);
+                    if (sourceXml.EndsWith(closeTag, StringComparison.Ordinal)) sourceXml = sourceXml.Substring(0, sourceXml.Length - closeTag.Length) + "</" + configurationName + ">";
+                    deviceValueRequestCollection.Add(new DeviceValueRequest("onvif:/Media2/SetAudioSourceConfiguration", sourceXml));
                 }
             }
         }

@@ -173,11 +173,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 m_saveRequestListByDevice.Add(device, requestList);
                             }
 
-                            // Replace renames every occurrence of the element name in the XML
-                            // text, including the closing tag. Under Media, for example,
+                            // Only the element's own opening and closing tags are renamed, so
+                            // names and tokens keep their text. Under Media, for example,
                             // "<tt:VideoSourceConfiguration ...>" becomes "<tt:Configuration
-                            // ...>". Any other text containing that name is renamed too.
-                            requestList.Add(new DeviceValueRequest((m_serviceVersionMedia == ServiceEn.Media) ? "onvif:/Media/SetVideoSourceConfiguration" : "onvif:/Media2/SetVideoSourceConfiguration", configNode.OuterXml.Replace(conf, "Configuration")));
+                            // ...>".
+                            string sourceXml = configNode.OuterXml;
+                            string configurationName = configNode.Name.Replace(conf, "Configuration");
+                            string closeTag = "</" + configNode.Name + ">";
+                            sourceXml = "<" + configurationName + sourceXml.Substring(configNode.Name.Length + 1);
+                            if (sourceXml.EndsWith(closeTag, StringComparison.Ordinal)) sourceXml = sourceXml.Substring(0, sourceXml.Length - closeTag.Length) + "</" + configurationName + ">";
+                            requestList.Add(new DeviceValueRequest((m_serviceVersionMedia == ServiceEn.Media) ? "onvif:/Media/SetVideoSourceConfiguration" : "onvif:/Media2/SetVideoSourceConfiguration", sourceXml));
                         }
                     }
                 }

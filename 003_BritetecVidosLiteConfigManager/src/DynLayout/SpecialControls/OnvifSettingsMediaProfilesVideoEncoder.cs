@@ -740,10 +740,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 GetSlave("Metadata_Compression").AddValue(null, attr.Value);
                         }
                     }
-                    // Rotation is read from the profile's "VideoSource" child. That element name
-                    // matches Media2 profiles, while the save path also handles Media's
-                    // "VideoSourceConfiguration".
-                    XmlNode sourceNode = OnvifTools.GetNode(node.ChildNodes, "VideoSource", true);
+                    // Rotation is read from the profile's "VideoSource" child under Media2 and
+                    // from "VideoSourceConfiguration" under Media, as in the save path.
+                    XmlNode sourceNode = OnvifTools.GetNode(node.ChildNodes, "VideoSource" + ((m_serviceVersionMedia == ServiceEn.Media) ? "Configuration" : ""), true);
                     if (sourceNode != null)
                     {
                         XmlNode nodeRoate = OnvifTools.GetNode(sourceNode.ChildNodes, "Extension/Rotate");
@@ -1113,11 +1112,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                     }
                                 }
                                 break;
-                            // Only an element named "H264" feeds GovLength here. For MPEG4 and
+                            // Elements named "H264" or "MPEG4" feed GovLength here; a device
+                            // that reports both gives only the one of the shown encoding. For
                             // H265 under Media, the GovLength value comes from the fallback below
                             // instead.
+                            case "MPEG4":
                             case "H264":
                                 {
+                                    if (node.LocalName != ctrlEncoding.ValueString && OnvifTools.GetNode(encoderNode.ChildNodes, ctrlEncoding.ValueString, false) != null)
+                                        break;
                                     int val = GuardedConvert.ToInt32(OnvifTools.GetValue(node, "GovLength"));
                                     if ((val < cGLMin.Value || val > cGLMax.Value) && chngedByUser)
                                         ctrlGovLength.AddValue(null, cGLMin.Value.ToString());
@@ -1369,6 +1372,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // every device has answered, or closes it when there is no common name.
             m_addMetadataDialog = new ComboBoxDialog(new List<string>(), tr("Add metadata configuration"), tr("Name"));
             m_addMetadataDialog.FormClosing += OnAddMetadataDialog_FormClosing;
+            m_metadataConfigurations.Clear();
 
             Dictionary<IDevice, List<DeviceValueRequest>> reqDict = new Dictionary<IDevice, List<DeviceValueRequest>>();
 
@@ -1494,8 +1498,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
             }
 
-            // The first answer per device is kept and repeats are ignored. The dictionary is not
-            // cleared between dialogs here, so entries from an earlier dialog stay in it.
+            // The first answer per device is kept and repeats are ignored. The dictionary is
+            // cleared by AddMetadata each time the dialog opens.
             if (!m_metadataConfigurations.ContainsKey(vo.Device))
                 m_metadataConfigurations.Add(vo.Device, metaList);
 

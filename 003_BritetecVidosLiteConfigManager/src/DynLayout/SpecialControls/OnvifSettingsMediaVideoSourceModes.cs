@@ -202,6 +202,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       // request is sent.
       if (videoSourceModeSupport == "")
       {
+        m_onvifBaseControl.IDynControl.SendEventValueReceived();
         SetMessageInAllGroups(tr("Video source mode not supported by device."));
         return;
       }
@@ -317,7 +318,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     private void SetReceivedVideoSourceModes()
     {
       ParseGetVideoSourceModes();
-      LoadVideoSourceModes();
     }
 
     public override void Freeze(bool on)
@@ -630,11 +630,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
           }
           // The first result stored for a device is kept, and later configurations of the same
-          // device are not added to it. GetVideoSourceModes then returns null for their tokens,
-          // and those configurations show no mode nodes.
+          // device are added to it under their own source tokens.
           if (!m_videoSourceModesCollection.VideoSourceModesByDevice.ContainsKey(pair.Key))
           {
             m_videoSourceModesCollection.VideoSourceModesByDevice.Add(pair.Key, dicVsm);
+          }
+          else
+          {
+            foreach (KeyValuePair<string, List<VideoSourceModes>> kv in dicVsm)
+            {
+              m_videoSourceModesCollection.VideoSourceModesByDevice[pair.Key][kv.Key] = kv.Value;
+            }
           }
         }
       }

@@ -277,7 +277,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // A finished path creation is then bound to secure web access. A string tag
                 // replaces the assignment of that old path ID, and a null tag adds a new
                 // assignment.
-                case 2: UpdatePathIDsInSslRequests(vo.Tag as string, responseNode); break;
+                case 2: if (responseNode != null && new Deserializer(responseNode).Read("CertificationPathID", null) != null) UpdatePathIDsInSslRequests(vo.Tag as string, responseNode); break;
             }
             if (m_saveRequestLists[partToWrite].Count == 0)
             {
@@ -411,12 +411,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 CreateCertificationPathRequest req = new CreateCertificationPathRequest();
                 req.CertificateIDs.CertificateID = cert.CertificateIDs;
-                // Each new path uses up the first remaining deleted path ID, then takes the next
-                // one, if any, as its tag. For example, with deleted IDs [A,B] and one new path, A
-                // is removed and the path is tagged B. SaveValuesStepper then replaces the
-                // assignment of B with the new path.
+                // Each new path takes the first remaining deleted path ID, if any, as its tag and
+                // uses it up. For example, with deleted IDs [A,B] and one new path, the path is
+                // tagged A and B is left. SaveValuesStepper then replaces the assignment of A with
+                // the new path.
+                string replaceID = deleteID.Count > 0 ? deleteID[0] : null;
                 if (deleteID.Count > 0) deleteID.RemoveAt(0);
-                result.Add(new DeviceValueRequest("onvif:/AdvancedSecurity/CreateCertificationPath", req, GetValueOptions(SaveValuesStepper, deleteID.Count > 0 ? deleteID[0] : null)));
+                result.Add(new DeviceValueRequest("onvif:/AdvancedSecurity/CreateCertificationPath", req, GetValueOptions(SaveValuesStepper, replaceID)));
             }
             // Deleted path IDs not used up by a creation get their server assignment removed.
             foreach (string certID in deleteID)
@@ -442,7 +443,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 string issuer = current.Details.GetNameInfo(X509NameType.SimpleName, true);
                 foreach (Certificate cert in m_certificates.Values)
                 {
-                    if (cert.Details != null)
+                    if (cert.Details != null && cert != current)
                     {
                         string sub = cert.Details.GetNameInfo(X509NameType.SimpleName, false);
                         if (sub == issuer)
@@ -551,7 +552,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 // Local placeholder ID until the device assigns the real one after upload. For
                 // example, with 4 certificates loaded the new one is "##4".
-                c.ID = "##" + m_certificates.Count.ToString();
+                int n = m_certificates.Count;
+                while (m_certificates.ContainsKey("##" + n.ToString())) n++;
+                c.ID = "##" + n.ToString();
                 m_certificates.Add(c.ID, c);
                 m_treeMap.AddNode(null, c.ID, c.ID, c.ID);
                 GetSlave(CIDs.Certificates).Set("AddNodes", m_treeMap.Nodes);
@@ -559,7 +562,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 OnValueChanged(GetSlave(CIDs.Certificates), CIDs.Certificates);
                 m_certToAdd.Add(c);
             }
-            OnValueChanged(null);
+            m_onvifBaseControl.SetValueChanged(true);
         }
 
         /// <summary>
@@ -578,13 +581,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     m_keyToDelete.Add(keyid);
                     m_keys.Remove(keyid);
                 }
+                bool pending = m_certToAdd.Remove(m_certificates[key]);
                 m_certificates.Remove(key);
                 m_treeMap.RemoveNode(key);
                 GetSlave(CIDs.Certificates).Set("RemoveNode", key);
-                if (key != null)
+                if (key != null && !pending)
                     m_certToDelete.Add(key);
             }
-            OnValueChanged(null);
+            m_onvifBaseControl.SetValueChanged(true);
         }
 
         /// <summary>
@@ -852,6 +856,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         void OnKeyStatus(string id, object val, ValueOptions vo)
         {
+            if (m_keyCreateTimer == null) return;
             ProgressDialog pg = vo.Tag as ProgressDialog;
             XmlNode response = VOOnvif.Response(vo);
             if (response != null)
@@ -875,6 +880,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             // Any other state, or no response, is treated as a failed key creation.
             m_keyCreateTimer.Stop();
+            m_keyCreateTimer.Dispose();
+            m_keyCreateTimer = null;
             pg.Close();
             pg.Dispose();
             TopMostMessageBox.Show(trx("Creating keypair failed"), trx("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);

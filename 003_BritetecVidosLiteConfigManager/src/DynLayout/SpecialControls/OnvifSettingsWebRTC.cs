@@ -230,7 +230,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var ctrl = GetSlave(key);
             // An edited single value applies only to the tab currently shown, or to a new tab.
             // Other tabs keep the values stored for each device.
-            if (!(ctrl is DummyDynControl) && !ctrl.MultipleValue && (CurrentKey == "" || CurrentKey == uri))
+            if (!(ctrl is DummyDynControl) && !ctrl.MultipleValue && CurrentKey == uri)
             {
                 return ctrl.ValueString;
             }
@@ -254,8 +254,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public override void SaveValues()
         {
             SetState(ControlState.Saving);
-            // This count is reset here, but the save replies are not counted anywhere in this
-            // class.
+            // Both counts are reset here, and the save replies are counted in AddValue.
+            ReceivedCount = 0;
             RequestCount = Info.IDynParentControl.IResourceView.Targets.Devices.Count();
             foreach (IDevice dev in Info.IDynParentControl.IResourceView.Targets.Devices)
             {

@@ -146,9 +146,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public override void SaveValues()
         {
             SetState(ControlState.Saving);
-            // Starts at 1 so RequestCount is always one more than the number of device writes.
-            // ValueWritten and RWError compare SavedCount against RequestCount - 1.
-            int requests = 1; //for master
+            // RequestCount is the number of replies: a device write and its own sync tool's reply
+            // for each device. ValueWritten and RWError compare SavedCount against RequestCount - 1.
+            int requests = 0;
             SavedCount = 0;
 
             // A new sync tool is made per save because the tool detaches its reply handler and
@@ -165,7 +165,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             foreach (IDevice d in m_devicesToBeUpdated)
             {
-                requests++;
+                requests += 2;
                 // The device is always written as "service". ValueWritten renames the stored user
                 // to "srvadmin" for storage manager devices.
                 d.URL.Username = "service";
@@ -233,7 +233,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
 
                 // Each written device is synced into the saved system configuration separately,
-                // through the one tool created in SaveValues.
+                // through its own tool, since a tool responds only once.
+                m_passwordSyncTool = new PasswordSyncTool(this);
                 m_passwordSyncTool.SaveValues(new List<IDevice>() { vo.Device }, data);
             }
 
@@ -256,6 +257,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void InitGUI()
         {
+            ParentControl.Visible = true;
             DControl.Visible = true;
             IDynControl passwordEdit = GetSlave(CIDs.Password);
             passwordEdit.Reset();

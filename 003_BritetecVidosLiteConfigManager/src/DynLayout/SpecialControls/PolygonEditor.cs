@@ -115,7 +115,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 if (m_parser == null)
                     m_parser = PolygonParser.GetParser(m_mode, m_name, m_parent);
-                if (m_profile > 0)
+                if (m_profile > 0 && m_parser != null)
                     m_parser.SetProfile(m_profile);
                 return m_parser;
             }
@@ -235,7 +235,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 SelectedPolygon.Properties[name] = value;
                 return;
             }
-            m_parser.SetProperty(name, value);
+            var parser = PolygonParser;
+            if (parser != null)
+                parser.SetProperty(name, value);
         }
 
         // Generate polygon visual mapping for UI dropdown
@@ -246,7 +248,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             PolygonParsers.Labels.TryGetValue(m_mode, out label);
 
             builder.Append(String.Format("{0}={1}", -1, tr("None")));
-            for (var i = 0; i < m_parser.MaxPolyCount; i++)
+            var parser = PolygonParser;
+            for (var i = 0; parser != null && i < parser.MaxPolyCount; i++)
             {
                 if (builder.Length != 0)
                 {
@@ -308,10 +311,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             else
             {
+                var parser = PolygonParser;
                 if (key == "GUIstring")
                 {
                     System.Text.StringBuilder builder = new System.Text.StringBuilder();
-                    for (byte i = 0; i < m_parser.MaxPolyCount; i++)
+                    for (byte i = 0; parser != null && i < parser.MaxPolyCount; i++)
                     {                        
                         if (this.ContainsKey(i))
                         {
@@ -328,7 +332,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     return builder.ToString();
                 }
 
-                value = m_parser.GetProperty(key).ToString();
+                if (parser != null)
+                    value = parser.GetProperty(key).ToString();
             }
 
             if (String.IsNullOrEmpty(value))

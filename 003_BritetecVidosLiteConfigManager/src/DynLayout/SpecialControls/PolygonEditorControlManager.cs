@@ -135,6 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {                
                 // A reported status is shown on the parent. Without one, the group gets a generic
                 // read/write error.
+                ReadWriteError = true;
                 if (statusInfo != null)
                     ParentControl.SetStatus(statusInfo, true);
                 else

@@ -107,8 +107,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		/// </summary>
 		/// <param name="id">Polygon ID</param>
 		public Polygon(byte id)
+			: this()
 		{
-			// This constructor does not chain to the default one, so property changes are not
+			// This constructor chains to the default one, so property changes are
 			// forwarded for polygons made this way.
 			Id = id;
 		}
@@ -122,6 +123,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 			Id = polygon.Id;
 			IsRect = polygon.IsRect;
+			Type = polygon.Type;
 			Vertices = new List<VertexUShort>();
 			
 			foreach (VertexUShort v in polygon.Vertices)

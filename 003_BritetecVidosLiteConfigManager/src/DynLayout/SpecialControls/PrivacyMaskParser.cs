@@ -244,6 +244,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // editor keeps its current masks.
                     if (value == null || value.Length < 4)
                     {
+                        CheckIO();
                         return;
                     }
 
@@ -277,8 +278,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         else if (tag == TAG_FIXED_CAMERA || tag == TAG_DOME_CAMERA)
                         {
                             // CreatePolygon moves pos past the record even when it throws.
-                            Polygon polygon = CreatePolygon(value, ref pos);
-                            m_editor.Add(polygon.Id, polygon);
+                            try
+                            {
+                                Polygon polygon = CreatePolygon(value, ref pos);
+                                m_editor.Add(polygon.Id, polygon);
+                            }
+                            catch (InvalidOperationException)
+                            {
+                            }
                         }
                         else if (m_opts != null && m_opts.RcpDomeSupport && tag == ConfPrivMskDomeConfig.TAG)
                         {
@@ -313,6 +320,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                     if (value == null || value.Length < 4)
                     {
+                        CheckIO();
                         return;
                     }
 

@@ -853,6 +853,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (m_orientation.MultipleValue || m_orientation.Value == 1)
                 {
                     SetStatus(StatusInfo.MultipleDevices, true);
+                    if (m_view is System.Windows.Forms.Control)
+                    {
+                        FormsPrivacyMasksControl.SendMessage((m_view as System.Windows.Forms.Control).Handle, WM_SETREDRAW, true, 0);
+                        (m_view as System.Windows.Forms.Control).Refresh();
+                    }
                     return;
                 }
             }

@@ -56,9 +56,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             lock (this)
             {
                 int index = e.Index;
-                // The check allows index == Count. An index past the last item would throw in
+                // The check rejects index == Count. An index past the last item would throw in
                 // Items[index].
-                if (index == -1 || this.Items.Count < index) return;
+                if (index == -1 || this.Items.Count <= index) return;
 
                 e.DrawBackground();
                 e.DrawFocusRectangle();

@@ -231,7 +231,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         /// <summary>
-        /// Whichever element is searched, a match is always written to the pattern combo box.
+        /// A match is selected in the combo box of the searched element.
         /// </summary>
         public void SelectComboBoxItemById(PageElements element, int id)
         {
@@ -241,7 +241,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     if (id == item.ID)
                     {
-                        m_comboBoxPattern.SelectedItem = item;
+                        (m_controls[element] as ComboBox).SelectedItem = item;
                         return;
                     }
                 }
@@ -347,9 +347,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // The buttons follow the editor's bottom edge, which moves whenever the image aspect
             // ratio changes the editor height.
             m_tableLayoutPanelButtons.Top = m_gridBoxEditor.Bottom + WinUtil.REM_1;
-            // With the NoVideo restriction the current image stays on screen and no further
+            // With the SnapshotOnly restriction the current image stays on screen and no further
             // snapshot is requested.
-            if ((Settings.Settings.Restrictions & Settings.Settings.RestrictionFlags.NoVideo) != 0)
+            if ((Settings.Settings.Restrictions & Settings.Settings.RestrictionFlags.SnapshotOnly) != 0)
             {
                 return;
             }
@@ -358,7 +358,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Starts one snapshot request. It does nothing unless the snapshot flag is set, a device
-        /// is known and the SnapshotOnly restriction is not set.
+        /// is known and the NoVideo restriction is not set.
         /// </summary>
         private void LoadImg()
         {
@@ -368,7 +368,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             if (m_privacyMaskLogic.SharedValues.Device != null
-                && (Settings.Settings.Restrictions & Settings.Settings.RestrictionFlags.SnapshotOnly) == 0)
+                && (Settings.Settings.Restrictions & Settings.Settings.RestrictionFlags.NoVideo) == 0)
             {
                 IDevice device = m_privacyMaskLogic.SharedValues.Device;
                 m_imageLoader.LoadPicture(device.GetSnapshotURL(Logic.ID, "M", true), device);

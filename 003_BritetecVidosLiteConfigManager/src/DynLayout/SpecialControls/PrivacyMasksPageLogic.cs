@@ -1080,6 +1080,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 SaveMask(3, 3);
             }
+
+            if (m_checkBoxZoomThresholdChanged)
+                SavePrMaskThreshold(m_view.GetCheckBoxChecked(PageElements.ZoomThresholdCheckBox, 0) ? 1 : 0);
         }
 
         /// <summary>
@@ -1240,8 +1243,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (m_init == true)
                 return;
 
-            // The area index is used directly as a dirty-flag slot, so areas 0 to 3 mark flags 0
-            // to 3. The BiCom save checks flags 1 to 4 for the area enables.
+            // The index is the box's Tag, its area index plus one, so areas 0 to 3 mark flags 1
+            // to 4. The BiCom save checks flags 1 to 4 for the area enables.
             m_changed[index] = true;
 
             SetPrivacyZoneColors();

@@ -371,7 +371,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     return;
                 }
 
-                var pool = systemConfig.SCPoolCollection.GetPool(selectedPool);
+                var pool = systemConfig.SCPoolCollection != null ? systemConfig.SCPoolCollection.GetPool(selectedPool) : null;
                 if (pool != null)
                 {
                     // The secondary target is only offered when the pool balances load or has a
@@ -517,6 +517,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Connects asynchronously and finishes loading on the UI thread through the captured
             // synchronization context.
             var systemConfig = GetCurrentISystemConfig(); 
+            if (systemConfig == null)
+            {
+                SetError(tr("I/O error"));
+                SendEventValueReceived();
+                return;
+            }
             systemConfig.ConnectAsync().ContinueWith(this.LoadValues, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
@@ -527,7 +533,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private void LoadValues(Task<DbStatus> status)
         {
             ISystemConfig systemConfig = GetCurrentISystemConfig();
-            if (systemConfig.ConnectionStatus != SystemConfig.SCDBConnectionStatus.Connected)
+            if (systemConfig == null || systemConfig.ConnectionStatus != SystemConfig.SCDBConnectionStatus.Connected)
             {
                 AddErrorMessage(tr("Please activate configuration."));
                 SendEventValueReceived();

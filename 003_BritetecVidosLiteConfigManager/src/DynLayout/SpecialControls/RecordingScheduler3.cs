@@ -62,6 +62,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         protected bool m_sendRequestDone = true;
         internal SharedSettingsRS SharedSettings = new SharedSettingsRS();
         private readonly List<string> m_valuesToLoad = new List<string>();
+        private bool m_writeFailed = false;
 
         protected static string HDMaxNumberOfPartitions = "rcpp:09000830n0";
         protected static string RecordModeSpans = "rcpp:09F60130n0";
@@ -320,6 +321,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (SharedSettings.ValueForwarderSet)
             {
                 m_receivedCount = ReceivedCount = 0;
+                m_writeFailed = false;
                 SharedSettings.Tasks.Start();
             }
             else
@@ -374,11 +376,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             ReceivedCount++;
 
+            foreach (var kvp in args.Values)
+            {
+                if (kvp.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    ReadWriteError = true;
+                }
+            }
+
             // Runs only when the last device's load task reports back. A receive error in the
             // values stops the load without setting the state to Loaded.
             if (ReceivedCount == RequestCount)
             {
-                bool failed = false;
+                bool failed = ReadWriteError;
                 foreach(var dev in SharedSettings.Devices)
                 {
                     if(failed)
@@ -423,14 +433,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             if (State == ControlState.Freeze) return;
             ReceivedCount++;
-            // Success is judged on the last completed task's arguments, and only when at least one
+            if (args.Success == false)
+            {
+                m_writeFailed = true;
+            }
+            // Success is judged on all completed tasks, and only when at least one
             // non-null device exists.
             if (ReceivedCount == RequestCount)
             {
                 if(SharedSettings.Target.Devices.OfType<IDevice>().Any(d => d != null) )
                     foreach (IDevice dev in SharedSettings.Target.Devices)
                     {
-                        if (args.Success == false)
+                        if (m_writeFailed)
                         {
                             ReadWriteError = true;
                             return;
@@ -440,8 +454,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 SendEventValueSaved();
                 return;
             }
-            // An intermediate write completion also raises the saved event.
-            SendEventValueSaved();
+            // An intermediate write completion raises no event.
         }
 
         public override void Reset()
@@ -771,6 +784,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             DControl.Enable(SharedSettings, true, false);
             foreach (IDevice dev in SharedSettings.Target.Devices)
             {
+                if (dev.RecordingManager == null)
+                {
+                    continue;
+                }
                 if (SharedSettings.IsRecordingsRunning)
                 {
                     dev.RecordingManager.StartRecordings();

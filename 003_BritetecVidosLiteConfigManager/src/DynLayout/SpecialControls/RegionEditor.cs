@@ -93,8 +93,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_imageLoader = new WebImageLoader(this);
             m_imageLoader.imageReceived = new Action<object, Image>(OnImageReceived);
             m_snapshotTimer = new Timer();
-            // The snapshot timer is set up here but never started in this class, so no snapshots
-            // are requested while it stays stopped.
+            // The snapshot timer is set up here and started once the first load has finished.
             m_snapshotTimer.Interval = 1000;
             m_snapshotTimer.Tick += new EventHandler(this.SnapshotTimerEventProcessor);
 
@@ -147,6 +146,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_init = false;
 
             Enabled = true;
+
+            if (!m_snapshotTimer.Enabled)
+                m_snapshotTimer.Start();
         }            
 
         public void LoadValues()
@@ -317,6 +319,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // because both checks add m_rwErrorCount.
             ++m_rwErrorCount;
             m_parent.AddErrorMessage(vo.ErrorMessage);
+
+            CheckReceive();
+            if (m_valuesToSave > 0)
+                CheckSaveStatus();
         }
 
         public void Reset()
@@ -466,6 +472,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                m_snapshotTimer.Dispose();
+                m_saveTimer.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -443,7 +443,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     samples[listindex].loadqueue.Enqueue(f);
                 }
                 if (j == 0 && start)
-                    m_loadTimer.Start();
+                {
+                    if (InvokeRequired)
+                        BeginInvoke(new MethodInvoker(m_loadTimer.Start));
+                    else
+                        m_loadTimer.Start();
+                }
             }
         }
         private DataObject generateDataObject(ListView listview)
@@ -473,6 +478,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             catch (Exception e)
             {
+                throw;
             }
             foreach (ListViewItem item in listview.Items)
             {
@@ -491,7 +497,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 catch
                 {
-
+                    throw;
                 }
             }
         }
@@ -537,6 +543,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         break;
                     case Keys.C:
                         lastDropObject = generateDataObject(listview);
+                        lastsource = null;
                         System.Windows.Forms.Clipboard.SetDataObject(lastDropObject, true);
                         break;
                     case Keys.V:
@@ -545,6 +552,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         break;
                     case Keys.X:
                         lastDropObject = generateDataObject(listview);
+                        lastsource = null;
                         listView_Cut(listview);
                         System.Windows.Forms.Clipboard.SetDataObject(lastDropObject, true);
                         break;
@@ -688,6 +696,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 lastDropObject = generateDataObject(listview);
                 listview.DoDragDrop(lastDropObject, DragDropEffects.Copy);
+                lastsource = null;
             }
         }
         private void listView_Reset(ListView listview, ImageList imagelist)
@@ -744,6 +753,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {   
                 try
                 {                    
+                    if (Directory.Exists(copypath))
+                        Directory.Delete(copypath, true);
                     Directory.CreateDirectory(copypath);
                     CopyToDirectory(posImagelistView, copypath + "\\1\\" );
                     CopyToDirectory(negImagelistView, copypath + "\\0\\" );

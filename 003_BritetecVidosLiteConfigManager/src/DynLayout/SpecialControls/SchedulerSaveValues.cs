@@ -104,10 +104,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             foreach (IDevice device in sharedSettings.Target.Devices)
             {
-                // Devices with no stored scene schedule fall back to this empty one; TryGetValue
-                // sets schedule to null on a miss, so the out value is what is used afterwards.
+                // Devices with no stored scene schedule fall back to this empty one; a stored
+                // schedule replaces it only when one is found.
                 SceneModeSchedule schedule = new SceneModeSchedule(string.Empty, 0);
-                sharedSettings.SceneModeSchedule.TryGetValue(device, out schedule);
+                if (sharedSettings.SceneModeSchedule.TryGetValue(device, out SceneModeSchedule storedSchedule))
+                {
+                    schedule = storedSchedule;
+                }
                 // Captured before the update so changes can be detected; UsedModes and the script
                 // are read again after SetScheduleWeekDays.
                 List<byte> originalSceneModes = schedule.UsedModes;

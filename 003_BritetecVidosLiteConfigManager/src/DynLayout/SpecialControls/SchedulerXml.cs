@@ -168,7 +168,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var ret = SetSchedulerValuesWeekdays(settings) && SetSchedulerValuesHolidays(settings);
             if (!ret)
                 Enable(settings, false);
-            return false;
+            return ret;
         }
 
         private bool VCADisabled

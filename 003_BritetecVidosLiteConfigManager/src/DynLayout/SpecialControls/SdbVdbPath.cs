@@ -107,7 +107,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 // The setting is written and the root server reconnected even when the user chose
                 // to keep the existing database in the folder.
-                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/SystemConfig", Text);
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/SystemConfig", Text.Length > 0 ? srcSdbPath : Text);
 
                 SystemConfigCollection.ReplaceRootServerAndConnect(true);
             }

@@ -343,6 +343,51 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The SNMP traps of the network page: the stand-in (firmware 6.10) hides the video alarm trap (01C2, on);
+        /// switching the relay trap on writes the trap table back with the hidden video alarm trap still on.
+        /// </summary>
+        [Fact]
+        public async Task J44TheSnmpTrapsAreWrittenWithTheHiddenVideoAlarmTrapKept()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    string shown = null;
+                    OnFormsPage(device, "network", (page, pump) =>
+                    {
+                        IDynControl traps = page.GetControlByCID("/network/snmp/Traps");
+                        for (int i = 0; i < 200 && traps.ValueString != "448"; i++)
+                            pump(100);
+                        shown = traps.ValueString;
+                        traps.GuiValue = "448|449";
+                        traps.IsValueChanged = true;
+                        IDynControl manager = page.GetControlByCID("/network/snmp/traps");
+                        manager.SaveValues();
+                        for (int i = 0; i < 100 && manager.State != ControlState.Loaded; i++)
+                            pump(100);
+                    });
+                    Assert.Equal("448", shown);
+                    var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));
+                    var table = new TaskCompletionSource<byte[]>();
+                    client.sendRequest(5000, (Britetec.RcpPlus.OpCode)0x0A110C30, 0, 0, (o, hdr, payload) =>
+                    {
+                        var bytes = new byte[payload.available()];
+                        payload.read(bytes, 0, bytes.Length);
+                        table.TrySetResult(bytes);
+                    }, null);
+                    Assert.Equal(new byte[] { 0x01, 0xC0, 0, 1, 0x01, 0xC1, 0, 1, 0x01, 0xC2, 0, 1 }, await table.Task);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
         /// The storage manager of the storage page reads the recording's storage values (local address, management
         /// mode, media, storage list, span data, iSCSI authentication) and shows recording 1 as off, as the stand-in's
         /// storage list is empty. Only this control is loaded: the page's CHAP password needs an iSCSI device.

@@ -36,6 +36,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         private bool m_videoAlarmStateEnabled = true;
 
+        private bool m_readError;
+
         protected override void OnValueChanged(IDynControl iDynControl)
         {
             base.OnValueChanged(iDynControl);
@@ -93,6 +95,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             Reset();
             m_devices.Clear();
+            m_videoAlarmStateEnabled = true;
+            m_readError = false;
             foreach (IDevice dev in Info.IDynParentControl.IResourceView.Targets.Devices)
             {
                 m_devices.Add(dev);
@@ -167,7 +171,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 {
                                     byteArr[targetOffset] |= 0b_0000_0001;
                                 }
-                                else                                            // unchecked ?
+                                else if (m_videoAlarmStateEnabled || forwarderCode != VideoAlarmStateCode)   // unchecked ?
                                 {
                                     byteArr[targetOffset] &= 0b_1111_1110;
                                 }
@@ -202,11 +206,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             ++ReceivedCount;
 
-            // The error check only looks at the replies of the callback that completes the count,
-            // and it rescans that same set once per device.
+            foreach (var forwarders in args.Values)
+                if (forwarders.Value.RcpPlusValueStatus.ReceiveError > 0)
+                    m_readError = true;
+
+            // Receive errors of earlier callbacks are collected in m_readError; the replies of the
+            // callback that completes the count are checked again here, once per device.
             if (ReceivedCount == RequestCount)
             {
-                var hasReceiveError = false;
+                var hasReceiveError = m_readError;
 
                 foreach (IDevice dev in m_devices)
                 {

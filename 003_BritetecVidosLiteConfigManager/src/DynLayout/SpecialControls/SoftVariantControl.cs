@@ -149,8 +149,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 uinttype.Value = (UInt32)device.Type;
             }
 
-            // Two replies are expected, matching the two reads made for each device below.
-            BeginLoad(2);
+            // Two replies are expected per device, matching the two reads made for each device below.
+            BeginLoad(2 * m_devices.Count);
 
             if (uinttype.MultipleValue)
             {

@@ -143,6 +143,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             BeginLoad();
 
             m_device = Info.IDynParentControl.IResourceView.Targets.Devices.FirstOrDefault() as Resources.Devices.IDevice;
+            if (m_device == null)
+            {
+                EndLoad();
+                return;
+            }
 
             // The monitor count comes from the device type, not from the device answer; both the
             // GUI rows and the saved array use this count.
@@ -375,10 +380,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // Set valuemap for the dynamic controls
                     if (ad.AttributeName == "valuemap")
                     {
-                        // Only the first valuemap attribute entry is set.
                         ad.TargetIDynControl.SetAttribute(ad.AttributeName, valueMap);
-                        // Once we find it do not continue
-                        break;
                     }
                 }
             }

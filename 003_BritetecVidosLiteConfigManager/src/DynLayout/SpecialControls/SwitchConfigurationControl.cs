@@ -36,6 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
     private int m_valuesToSave = 0;
 
     private int m_rwErrorCount = 0;
+    private bool m_forwarderReadError = false;
 
     public int SavedCount { get { return m_savedCount; } set { m_savedCount = value; } }
     public int ValuesToSave { get { return m_valuesToSave; } set { m_valuesToSave = value; } }
@@ -137,6 +138,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       m_receivedCount = 0;
       m_valuesToReceive = 0;
       m_rwErrorCount = 0;
+      m_forwarderReadError = false;
 
       m_devices.Clear();
       foreach (var i in devices)
@@ -327,13 +329,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       }
 
       m_receivedCount++;
+      foreach (var kvp in args.Values)
+      {
+        if (kvp.Value.RcpPlusValueStatus.ReceiveError > 0)
+        {
+          m_forwarderReadError = true;
+        }
+      }
       // InitGUI runs only after the last forwarder task finishes. All four first-stage replies
       // must already be counted, since they make up the rest of the total.
       if (m_receivedCount == m_valuesToReceive)
       {
-        bool rwError = false;
-        // This loop only looks at the values carried by the current callback, and the loop over
-        // devices has no effect on that. An error in an earlier task's values is not seen here.
+        bool rwError = m_forwarderReadError;
+        // This loop only looks at the values carried by the current callback. Errors from earlier
+        // tasks are already gathered in m_forwarderReadError.
         foreach (var i in m_devices)
         {
           if (!rwError)
@@ -1314,8 +1323,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
           value = i.GetDeviceValue((ushort)0x0A6E);
           if (value != null)
           {
-            // The priority is read here as one byte, but it is written back as a UInt32.
-            m_comboBoxSwitchRstpPrio.AddValue(null, value.GetByte(0));
+            // The priority is read and written back as a UInt32.
+            m_comboBoxSwitchRstpPrio.AddValue(null, value.GetUInt32(0));
           }
           value = i.GetDeviceValue((ushort)0x0A6F);
           if (value != null)

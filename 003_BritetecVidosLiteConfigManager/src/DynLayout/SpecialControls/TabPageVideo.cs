@@ -294,7 +294,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             set
             {
                 m_disabled = value;
-                LockControl(m_locked);
+                var locked = m_locked;
+                m_locked = !locked;
+                LockControl(locked);
             }
         }
 
@@ -874,9 +876,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         ((Camera)firstCamera.Value).NumberOfVcaProfiles = Convert.ToUInt32(val);
 
                         // Each profile-name request expects one answer per container, so the
-                        // expected count grows by the number of containers for every profile
+                        // expected count grows by the number of target cameras for every profile
                         // index.
-                        var valuesToAdd = m_deviceValueContainer.Count;
+                        var valuesToAdd = VCAControl.SharedSettings.Targets.Cameras.Count();
 
                         //here is no violation regarding the main principle of the taggedValues because we are requesting data from first profiles and not receiving it
                         for (int idx = 1; idx <= minProfiles; ++idx)

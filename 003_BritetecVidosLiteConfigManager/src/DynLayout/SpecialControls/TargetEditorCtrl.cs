@@ -297,7 +297,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     case LunState.ERROR: 
                         // ERROR is reached repeatedly, so the prefix is added only once; a
                         // leftover "Retrieving state..." becomes a communication-error text first.
-                        if (!message.StartsWith(tr("Error:")))
+                        if (message == null || !message.StartsWith(tr("Error:")))
                         {
                             if(message == tr("Retrieving state..."))
                                 message = tr("A communication error occurred...");

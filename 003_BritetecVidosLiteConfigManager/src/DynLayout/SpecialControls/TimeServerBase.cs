@@ -27,6 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private ArrayList m_devices = new ArrayList();
         private bool m_useSummertime = true;
+        private bool m_useSummertimeSetting = true;
         private bool m_isVipXFamilyV250;
         private bool m_mixedDevices;
         private bool m_dayLightSaveTimeTableChanged;
@@ -310,6 +311,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (key == "usesummertime")
             {
                 m_useSummertime = DynLayoutTools.ToBool(val);
+                m_useSummertimeSetting = m_useSummertime;
             }
         }
 
@@ -365,6 +367,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             m_isVipXFamilyV250 = false;
             m_mixedDevices = false;
+            m_useSummertime = m_useSummertimeSetting;
             m_devices.Clear();
 
             int vrmProxyCount = 0;
@@ -631,13 +634,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // If the time table has been changed
                 if (m_dayLightSaveTimeTableChanged)
                 {
-                    m_requestCount++;
                     RcpPlusValue dltTableValue = device.GetDeviceValue(RcppID.DAYLIGHT_SAVE_TIME_TABLE_SET);
                     if (dltTableValue != null)
                     {
                         object dltTableObject;
                         if (dltTableValue.TryGetValue(0, out dltTableObject))
                         {
+                            m_requestCount++;
                             device.WriteDeviceValue(RcppID.DAYLIGHT_SAVE_TIME_TABLE_SET, 0, dltTableObject, GetValueOptions(null));
                         }
                     }

@@ -192,7 +192,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 m_groupBoxPassword.Enabled = !value;
                 m_textBoxPassword.Enabled = !value;
                 m_textBoxPasswordConfirm.Enabled = !value;
-                m_tabControl.Enabled = value;
+                m_tabControl.Enabled = value && !(m_listBoxGroups.SelectedItem != null && m_groups.TryGetValue(m_listBoxGroups.SelectedItem, out var selectedGroup) && (selectedGroup.GroupID == 1 || selectedGroup.GroupID == 101));
                 UpdateButtonStates();
             }
         }
@@ -791,10 +791,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         /// <summary>
-        /// Rebuilds the selected group's Permission from scratch out of the check boxes. Bits with
-        /// no box here are therefore cleared on the first edit. For example, a new group made with
-        /// 0xffbfffff drops to just the checked bits. SelectedItem must be a key of m_groups when
-        /// this runs.
+        /// Rebuilds the bits of the selected group's Permission that have a check box here out of
+        /// the check boxes. Bits with no box here are kept as they are. SelectedItem must be a key
+        /// of m_groups when this runs.
         /// </summary>
         private void UpdatePreviledges()
         {
@@ -805,7 +804,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             UserManagementAssistent.Group group = m_groups[m_listBoxGroups.SelectedItem!];
 
-            uint previledges = 0x00000000;
+            uint previledges = group.Permission & ~((uint)Rights.smViewLiveVideo | (uint)Rights.smMakeScreenshot | (uint)Rights.smPlaybackRecordings | (uint)Rights.smDeleteRecordings | (uint)Rights.smProtectRecordings | (uint)Rights.smUnprotectRecordings | (uint)Rights.smExportRecordings | (uint)Rights.smStartBackup | (uint)Rights.smDeleteBackup | (uint)Rights.smSecurityLogon | (uint)Rights.smUseTranscoder | (uint)Rights.vidosUseVIDOSpermissions | (uint)Rights.vidosCloseApplication | (uint)Rights.vidosCloseFullScreen | (uint)Rights.vidosConfiguration | (uint)Rights.vidosModifyPreset | (uint)Rights.vidosRecordingMenu | (uint)Rights.vidosConnectMenu);
 
             if (m_checkBoxViewLiveVideo.Checked)
             {
@@ -1375,7 +1374,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Edit and Remove need a selection in the focused list. They are also disabled for group
-        /// IDs 1 and 42 and for the srvadmin user. Add is always enabled.
+        /// IDs 1 and 101 and for the srvadmin user. Add is always enabled.
         /// </summary>
         private void UpdateButtonStates()
         {
@@ -1398,7 +1397,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (m_listBoxGroups.SelectedItem != null)
                 {
                     UserManagementAssistent.Group group = m_groups[m_listBoxGroups.SelectedItem];
-                    if (group.GroupID == 1 || group.GroupID == 42)
+                    if (group.GroupID == 1 || group.GroupID == 101)
                     {
                         m_buttonEdit.Enabled = false;
                         m_buttonRemove.Enabled = false;

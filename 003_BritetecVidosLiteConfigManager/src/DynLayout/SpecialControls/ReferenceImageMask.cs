@@ -423,15 +423,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Second stage of Save: writes the assembled block, then the area select value. Both
-        /// responses count toward m_toDo of 2.
+        /// responses count toward m_toDo, after the first write's response.
         /// </summary>
         public void SaveData(IDevice device)
         {
             if (device == null)
                 throw new ArgumentNullException();
 
-            // Two more write responses are expected; the counter set by Save is overwritten.
-            m_toDo = 2;
+            // The first write's response has already been counted, so two more are expected.
+            m_toDo = 3;
 
             device.WriteDeviceValue(
                 (OpCode)195824689, // BAC0C31

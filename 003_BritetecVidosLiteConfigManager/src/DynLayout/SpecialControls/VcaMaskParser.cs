@@ -487,7 +487,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (device == null)
                 throw new ArgumentNullException();
 
-            m_toDo = 2;
+            // The first write's response has already been counted, so two more are expected.
+            m_toDo = 3;
 
             device.WriteDeviceValue(
                 (OpCode)195824689, // BAC0C31

@@ -290,7 +290,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (key == "Master")
             {
-                m_registeredControlsByKey[iDynControl.IndexCtrl.IdIndex.ToString()] = null;
+                m_registeredControlsByKey.TryRemove(iDynControl.IndexCtrl.IdIndex.ToString(), out _);
                 if (this.m_base != null) this.m_base.valueChanged -= new DynLayoutDefs.ValueChangedDelegate(OnValueChanged);
             }
             else if (s_tabControlAttributes.Contains(attibuteName))
@@ -503,6 +503,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (this.Info.IDynParentControl.IResourceView.Targets.Cameras.Count() == 0)
             {
                 Trace.WriteLine("VcaProfiles: Device has no camera!");
+                SendEventValueReceived();
                 return;
             }
             
@@ -659,7 +660,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             // Falls back to 10 only when the attribute is absent from parsing
                             // entirely. A failed TryParse still resets the value to 0.
                             UInt16 tm = 10;
-                            UInt16.TryParse( m_attribute[s_AggregationTime], out tm);
+                            string tmText;
+                            if (m_attribute.TryGetValue(s_AggregationTime, out tmText)) UInt16.TryParse( tmText, out tm);
                             byte[] bytes = new byte[2];
                             // Sent big-endian in 2 bytes. For example, 300 becomes 0x01 0x2C.
                             bytes[0] = (byte) (tm >> 8);
@@ -696,7 +698,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     switch ( dessType) {
                         case DeviceType.Analog_AUTODOME:
                         case DeviceType.Analog_Dome:
-                            vo.WriteTimeout = extendedTimeout;
+                            valueOptions.WriteTimeout = extendedTimeout;
                             break;
                         default:
                             break;
@@ -885,11 +887,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                     }
                 }
+                m_ruleChanged = true;
                 SendValuesChanged();
             }
             // The response is cached under its path so that GetXML serves it without a query.
-            // Adding the same path twice throws ArgumentException.
-            m_attribute.Add( p, result);
+            // Adding the same path again replaces the cached response.
+            m_attribute[p] = result;
             ignoreSetpath = p;
             return s;
         }

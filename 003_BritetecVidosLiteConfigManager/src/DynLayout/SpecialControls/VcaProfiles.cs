@@ -249,9 +249,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             else if (key == "Master")
             {
-                // The key stays in the dictionary with a null value, which
-                // SetValuesForRegistredControls would dereference on the next load.
-                m_registeredControlsByKey[iDynControl.IndexCtrl.IdIndex.ToString()] = null;
+                // The key is removed from the dictionary so that
+                // SetValuesForRegistredControls no longer visits it on the next load.
+                m_registeredControlsByKey.TryRemove(iDynControl.IndexCtrl.IdIndex.ToString(), out _);
                 iDynControl.valueChanged -= OnValueChanged;
             }
             else if (s_tabControlAttributes.Contains(attributeName) && m_indexControl == iDynControl)

@@ -314,6 +314,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             m_rwErrorCount++;
             m_parent.AddErrorMessage(vo.ErrorMessage);
+            if (m_valuesToReceive > 0)
+                CheckReceive();
+            if (m_valuesToSave > 0)
+                CheckSaveStatus();
         }
 
         public void Freeze(bool on)
@@ -461,6 +465,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_tabControl.SelectedIndex = 0;
             m_tabControl.Size = new System.Drawing.Size(554, 640);
             m_tabControl.TabIndex = 1;
+            m_tabControl.SelectedIndexChanged += OnSelectedTabPageChanged;
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             Controls.Add(m_tabControl);

@@ -198,7 +198,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (RcppUtil.IsEqualTag(id, OpCode.VCAMskData))
                 {
                     int p=0;
-                    if (data == null || data.Length < 4) return;
+                    if (data == null || data.Length < 4) { ++m_finished; CheckIO(); return; }
                     m_editor.Clear();
                     // Walks a sequence of tags, each starting with a 2-byte length that counts the
                     // whole tag, its own 4-byte header included. A length below 4 or one running
@@ -488,11 +488,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void StartConfig(Action<bool> continueWith)
         {
-            // A stop request is always sent before the start, so a device left in configuration
-            // mode is put back into a known state first.
-            m_device.WriteBiComValue(ConfigurationDeviceModeInit, 0, m_control.GetValueOptions(this.OnStopConfig));//Set camera ok
+            // When configuration mode is not yet entered, a stop request is sent before the start,
+            // so a device left in configuration mode is put back into a known state first.
             if (!m_inited)
             {
+                m_device.WriteBiComValue(ConfigurationDeviceModeInit, 0, m_control.GetValueOptions(this.OnStopConfig));//Set camera ok
                 Device.ValueResponseEvent resp = null;
                 resp = (c, o, vo) =>
                 {
@@ -602,8 +602,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             device.WriteDeviceValue(OpCode.VCAMskDataWrite, cameraLine, buffer, GetValueOptions());
 
-            // m_opts must have been loaded. Save before a successful load dereferences null here.
-            bool hasDomeSupport = m_opts.RcppSupportOnDome != 0 && polygons.Count > 0 && polygons[0] != null;
+            // Without loaded options, the dome is not positioned.
+            bool hasDomeSupport = m_opts != null && m_opts.RcppSupportOnDome != 0 && polygons.Count > 0 && polygons[0] != null;
 
             if(hasDomeSupport)
             {

@@ -239,5 +239,18 @@ namespace ConfigManager.Tests
             Assert.Equal(2, ids.AudioCoderIDs.Count);
             Assert.Equal(5, ids.AudioCoderIDs[CmMulticast.MulticastCoderIDs.AudioCoderEn.L16]);
         }
+
+        [Fact]
+        public void AVrmRelayActionIsWrittenBackAsItWasRead()
+        {
+            // A relay action as the device sends it (D06D): id, type 3, the name "\u0100 1" in big-endian UTF-16 with its
+            // terminator, the size of the relay data, then the relay data.
+            byte[] read = new byte[] { 0x00, 0x07, 0x00, 0x03, 0x01, 0x00, 0x00, 0x20, 0x00, 0x31, 0x00, 0x00, 0x00, 0x00, 0x00, 0x04, 0x00, 0x02, 0x01, 0x05 };
+
+            var action = Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.VrmAlarmAction.ActionInfo.Parse(read);
+
+            Assert.Equal("\u0100 1", action.Name);
+            Assert.Equal(read, action.CreatePayload());
+        }
     }
 }

@@ -200,11 +200,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     IDynControl iDynamicFunction = keyControl.Value;
                     KnownKeys keyEnum;
-                    // Unlike Get, this TryParse is case-sensitive, so a control key only saves
-                    // when it matches the enum name's casing. Disabled or null controls are left
+                    // Like Get, this TryParse ignores case. Disabled or null controls are left
                     // untouched and keep their changed flag.
                     if (iDynamicFunction != null && !iDynamicFunction.AlwaysDisabled
-                        && Enum.TryParse(keyControl.Key, out keyEnum)
+                        && Enum.TryParse(keyControl.Key, true, out keyEnum)
                         )
                     {
                         var val = kvp.Value.Get(keyEnum);
@@ -250,6 +249,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             public string Name = String.Empty;
 
             private static byte[] Termination = new byte[2];
+            private byte[] RelayData;
 
             public class Email
             {
@@ -331,15 +331,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     case KnownKeys.Relay:
                         break;
                     case KnownKeys.VirtualAlarm:
-                        // Parsed numbers are merged into the existing list. Entries missing from
-                        // value are not removed, non-numeric parts are ignored, and duplicates are
-                        // skipped.
+                        // The list is replaced by the parsed numbers. Non-numeric parts are
+                        // ignored, and duplicates are skipped.
                         var splits = value.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                         if(VirtualAlarms == null)
                         {
                             VirtualAlarms = new List<ushort>();
                         }
+                        VirtualAlarms.Clear();
                         foreach(var split in splits)
                         {
                             ushort val = 0;
@@ -411,6 +411,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                         break;
                     case ActionTypes.Relay:
+                        if (RelayData != null)
+                        {
+                            BlockCopy(ref payload, RelayData, ref offset);
+                        }
                         break;
                 }
                 {
@@ -430,10 +434,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return payload;
             }
             /// <summary>
-            /// This reads a big-endian UTF-16 string ending at the first two consecutive zero
-            /// bytes. offset moves past the terminator, but the returned text excludes it. For
-            /// example, 00 41 00 00 gives count 4, then 2 bytes are decoded, yielding "A". Without
-            /// a terminator, the rest of the array is taken.
+            /// This reads a big-endian UTF-16 string ending at the first zero character, two zero
+            /// bytes at an even position. offset moves past the terminator, but the returned text
+            /// excludes it. For example, 00 41 00 00 gives count 4, then 2 bytes are decoded,
+            /// yielding "A". Without a terminator, the rest of the array is taken.
             /// </summary>
             private static string GetUnicode(byte[] array, ref int offset)
             {
@@ -444,7 +448,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         return false;
                     }
-                    if (b == 0)
+                    if (b == 0 && (i % 2 == 0 || nullCount == 1))
                     {
                         nullCount++;
                     }
@@ -478,7 +482,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     info.ID = array.ToUInt16(offset); offset += 2;
                     info.Type = (ActionTypes)array.ToUInt16(offset); offset += 2;
                     info.Name = GetUnicode(array, ref offset);
-                    // The size field is read only to advance past it; the type-specific data is
+                    // The size field is used only to keep relay data; other type-specific data is
                     // parsed by layout rather than by this length.
                     var size = array.ToUInt32(offset); offset += 4;
                     switch(info.Type)
@@ -490,6 +494,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             info.Mail.Body = GetUnicode(array, ref offset);
                             break;
                         case ActionTypes.Relay:
+                            info.RelayData = array.Skip(offset).Take((int)size).ToArray();
+                            offset += info.RelayData.Length;
                             break;
                         case ActionTypes.VirtualAlarm:
                             var cnt = array.ToUInt16(offset); offset += 2;

@@ -342,6 +342,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 case StartViprocConfigEditing:
                     m_configEditingMode = ConfigEditingMode.Run;
                     m_msgLock = false;
+                    CheckSave();
                     break;
                 case StopViprocConfigEditing:
                     m_configEditingMode = ConfigEditingMode.Idle;
@@ -356,8 +357,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     ++m_savedCount;
                     CheckSave();
                     break;
-                // The two default-config writes only mark Done; the send timer armed in the
-                // AnalysisType stage later picks this up.
+                // The two default-config writes mark Done; CheckSave then arms the send timer
+                // so the Done stage runs.
                 case ViprocTaggedConfig:
                     ++m_savedCount;
                     if (m_savedCount == m_valuesToSave && m_sendRequestDone)
@@ -365,6 +366,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         m_saveValuesMode = SaveValuesMode.Done;
                     }
 
+                    CheckSave();
                     break;
                 case ViprocParams:
                     ++m_savedCount;
@@ -373,6 +375,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         m_saveValuesMode = SaveValuesMode.Done;
                     }
 
+                    CheckSave();
                     break;
                 default:
                     CheckSave();

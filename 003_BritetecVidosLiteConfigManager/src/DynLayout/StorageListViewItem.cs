@@ -366,10 +366,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 					m_enableRec1 = enable && m_userEnableRec1;
 					m_enableRec2 = enable && m_userEnableRec2;
 				}
-                // Applies the newly computed flags to the boxes straight away and resets the
-                // user-enable flags to true.
-                ResetEnableState(1);
-                ResetEnableState(2);
+                // Applies the newly computed flags to the boxes straight away.
+                m_rec1.Enabled = m_enableRec1;
+                m_rec2.Enabled = m_enableRec2;
 			}
 			else
 			{

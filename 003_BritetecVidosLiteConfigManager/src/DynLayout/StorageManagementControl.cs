@@ -490,6 +490,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             // opening.
             e.Cancel = m_lstManagedStorage.SelectedItems.Count == 0;
             m_ctxFormat.Enabled = m_ctxMigrate.Enabled = true;
+            m_ctxMigrate.Visible = true;
 
             int formatState = 0;
             int migratingState = 0;
@@ -512,7 +513,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 }
 
                 // Migrate is hidden as soon as one selected medium neither needs formatting nor is
-                // new. It is not made visible again here.
+                // new. It is made visible again at the start of each opening.
                 if (!item.Descriptor.fsSpan.RequiresFormatting() && !item.Descriptor.newlyAdd)
                 {
                     m_ctxMigrate.Visible = false;
@@ -879,7 +880,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             bool hasOldFs = desc.fsSpan.RequiresMigration();
             if (desc.fsSpan.RequiresFormatting() || hasOldFs)
             {
-                if (desc.spanManager != StorageList.StorageDescriptor.SpanManager.FORMAT_AND_START ||
+                if (desc.spanManager != StorageList.StorageDescriptor.SpanManager.FORMAT_AND_START &&
                     desc.spanManager != StorageList.StorageDescriptor.SpanManager.MIGRATE_AND_START)
                 {
                     if (!silent)
@@ -2076,8 +2077,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_hdProfiles = new List<byte[]>(m_device.Camera.Count());
                 foreach (KeyValuePair<int, ISubDevice> camera in m_device.Camera)
                 {
-                    m_device.ReadDeviceValue(m_recProfileRead, (UInt16)camera.Value.ID, m_parent.GetValueOptions(new Device.ValueResponseEvent(this.OnDeviceValueReceived)));
                     ++m_hdRecCnt;
+                    m_device.ReadDeviceValue(m_recProfileRead, (UInt16)camera.Value.ID, m_parent.GetValueOptions(new Device.ValueResponseEvent(this.OnDeviceValueReceived)));
                 }
             }
             else
@@ -2369,6 +2370,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 // CPPX use different Op Code.
                 m_recProfileRead = (OpCode)0x0AD00C30u;
                 m_recProfileSecWrite = (OpCode)0x0AD10C31u;
+            }
+            else
+            {
+                m_recProfileRead = (OpCode)0x0A0D0C30u;
+                m_recProfileSecWrite = (OpCode)0x0A910C31u;
             }
             #endregion
 
@@ -2681,8 +2687,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 lock (m_loadValuesJob)
                 {
                     // Runs the deferred load. If no deferred job exists, Device is null and
-                    // LoadValuesS1 returns right after storing it.
-                    LoadValuesS1(m_loadValuesJob.Device, m_loadValuesJob.UpdateLoop);
+                    // nothing is loaded.
+                    if (m_loadValuesJob.Device != null)
+                    {
+                        LoadValuesS1(m_loadValuesJob.Device, m_loadValuesJob.UpdateLoop);
+                    }
                     m_loadValuesJob.Clear();
                 }
             }

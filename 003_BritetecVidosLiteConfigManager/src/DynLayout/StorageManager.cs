@@ -422,9 +422,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			m_statusUpdateTimer.Stop();
 			// Expected replies: six parameter reads per device, each answered once through
-			// OnValueResponse, whether it brings a value or an error. Two devices start the count
-			// at 12.
-			m_loadValues = 6 * Info.IDynParentControl.IResourceView.Targets.Devices.Count();
+			// OnValueResponse, whether it brings a value or an error. One more is held while the
+			// reads are issued and released at the end, so replies cannot take the counter to zero
+			// before every read is counted. Two devices start the count at 12 + 1.
+			m_loadValues = 6 * Info.IDynParentControl.IResourceView.Targets.Devices.Count() + 1;
 
 			// Each read is issued once and is answered per device. The ids below are matched as
 			// exact strings in OnValueResponse, so casing and suffix must stay identical there.
@@ -437,7 +438,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			// Each span read adds one to the pending count because OnRecSpanReadDone reports back
 			// through OnValueResponse. A device meeting both firmware checks adds three, so two
-			// such devices give 12 + 6 = 18.
+			// such devices give 12 + 1 + 6 = 19.
 			foreach (var di in m_storageInfo.Values)
 			{
 				// Span data is read for recording 1 and recording 2. The count is raised only for
@@ -445,19 +446,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				// stuck above zero.
 				if (RcppUtil.IsDeviceFirmwareVersion(di.Device, ">=", 1024u))
 				{
+					System.Threading.Interlocked.Add(ref m_loadValues, 2);
 					di.SpanMgr.ReadRecSpanData(1);
 					di.SpanMgr.ReadRecSpanData(2);
-					m_loadValues += 2;
 				}
 
 				if (RcppUtil.IsDeviceFirmwareVersion(di.Device, ">=", 1104u))
 				{
-					m_loadValues++;
+					System.Threading.Interlocked.Increment(ref m_loadValues);
 					// The count is raised before the read is issued, so a quick reply cannot take
 					// the counter to zero while other reads are still pending.
 					di.Device.ReadDeviceValue(OpIscsiAuthRead, 0, GetValueOptions(OnValueResponse, null));
 				}
 			}
+
+			// Releases the count held while the reads were issued.
+			OnValueResponse("", null, null);
 		}
 
 		private void m_spanReader_FsSpanReadDone(FsSpanReader sender, bool success, StorageList.StorageDescriptor desc)
@@ -555,7 +559,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			// The counter is decremented on every reply, success or error. Completion runs only
 			// once the last reply arrives with no error. After an error it never runs, and the
 			// page stays in its error state.
-			if (--m_loadValues == 0 && !ReadWriteError)
+			if (System.Threading.Interlocked.Decrement(ref m_loadValues) == 0 && !ReadWriteError)
 				Info.IDynParentControl.Sync.BeginInvoke(new Action(OnLoadValuesCompleted), null);
 		}
 
@@ -958,6 +962,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				// External targets fill cells 2 and 3 in list order.
 				int outer = 2;
 
+				if (di.StorageList != null)
 				foreach (StorageList.StorageDescriptor stor in di.StorageList.Storage)
 				{
 					var data = di.SpanMgr.GetRecSpanData((ushort)recording.Index, stor);
@@ -1438,6 +1443,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		public override void SaveValues()
 		{
 			m_statusUpdateTimer.Stop();
+			m_written = 0;
 
 			bool changed = false;
 
@@ -1538,7 +1544,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				}
 
 				// While ANR is disabled and not already on, a 0 is written to turn it off.
-				if (m_anrCheckbox != null && m_anrCheckbox.AlwaysDisabled && !m_anrCheckbox.MultipleValue && m_anrCheckbox.ValueString != "1")
+				if (m_anrCheckbox != null && m_anrCheckbox.AlwaysDisabled && !m_anrCheckbox.MultipleValue && m_anrCheckbox.ValueString != "1" && 0 != string.Compare(bool.TrueString, m_anrCheckbox.ValueString, true))
 				{
 					di.Device.WriteDeviceValue(OpAnrWrite, 1, 0, GetValueOptions(OnWritten, null));
 					m_written++;

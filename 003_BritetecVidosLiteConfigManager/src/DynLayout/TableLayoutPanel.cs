@@ -292,7 +292,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 var newControl = AddControl(controlToken);
                 newControls.Add(newControl);
                 // Snippets without their own tlplocation are appended as a new row at column 0.
-                if (!controlToken.Attributes.ContainsKey("tlplocation"))
+                if (null != newControl && !controlToken.Attributes.ContainsKey("tlplocation"))
                 {
                     AddControl(0, RowCount, newControl);
                 }

@@ -710,13 +710,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							count++;
 						}
 					}
+					else
+					{
+						count++;
+					}
 				}
 				byte[] bytes2 = new byte[count * 16];
 				int j = 0;
 				for (int i = 0; i < smp.Size; i++)
 				{
-					uint ipV4 = BitConverter.ToUInt32(IPAddress.Parse(m_transcoder.URL.IpAddressV4).GetAddressBytes(), 0);
-					if (smp.SpanManagers[i].StorageIPaddress != ipV4)
+					if (!m_transcoder.URL.IsValidIpAddressV4 || smp.SpanManagers[i].StorageIPaddress != BitConverter.ToUInt32(IPAddress.Parse(m_transcoder.URL.IpAddressV4).GetAddressBytes(), 0))
 					{
 						Array.Copy(bytes, 16 * i, bytes2, 16 * j++, 16);
 					}
@@ -867,6 +870,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							{
 								deviceUrl.Port = (ushort)panel.HTTPSPort;
 							}
+						}
+						else
+						{
+							deviceUrl = null;
 						}
 
 						if (device == null && deviceUrl != null)
@@ -1072,6 +1079,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 								{
 									cameraDevice.WriteDeviceValue((OpCode)0x09140031, 1, 1, m_parent.GetValueOptions(OnValueResponse));
 								}
+								d = strList[dataChangedArgument.ActuallySelectedDevice];
 								if (d == null || d.AutodetectItem == null)
 								{
 									return;
@@ -1194,6 +1202,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			if (e.Error)
 			{
+				HideMessage();
 				return;
 			}
 			m_autodetectXmlCollection = (AutodetectXmlCollection)e.Result;

@@ -60,9 +60,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 return;
 
             m_nodeByID.Remove(id);
-            // Only root nodes leave m_nodes here. A child stays attached to its parent, and its
-            // descendants stay in the ID index.
+            RemoveFromIndex(n);
+            // Root nodes leave m_nodes here. A child leaves its parent, and its descendants leave
+            // the ID index.
+            if (n.ParentNode != null)
+                n.ParentNode.ChildNodes.Remove(n);
             m_nodes.Remove(n);
+        }
+
+        private void RemoveFromIndex(CNode node)
+        {
+            m_nodeByID.Remove(node.ID);
+            foreach (CNode child in node.ChildNodes)
+                RemoveFromIndex(child);
         }
 
         #endregion

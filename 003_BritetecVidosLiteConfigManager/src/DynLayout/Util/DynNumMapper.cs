@@ -318,11 +318,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.Util
             }
             else
             {
+                // Step rounding comes before the clamp, so the result always stays within min and
+                // max, e.g. step 5 with max 13 gives 13.
+                if(m_step!=0) value = Math.Round(value / m_step) * m_step;
                 if (value > m_max) value= m_max;
                 if (value < m_min) value = m_min;
-                // Step rounding comes after the clamp, so it can move a value just outside min or
-                // max, e.g. step 5 with max 12 gives 10.
-                if(m_step!=0) value = Math.Round(value / m_step) * m_step;
                 m_displayValue = value;
                 if (m_map != null && (double)value == m_map[0].ValueAsDouble)
                 {
@@ -517,6 +517,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.Util
                 else
                 {
                     m_map = new ValueMap(val);
+                    m_mapIndex = -1;
                     // With more than one entry, min and max become the index range 0..count-1 and
                     // overwrite any minval or maxval set earlier.
                     if (m_map.Count > 1)

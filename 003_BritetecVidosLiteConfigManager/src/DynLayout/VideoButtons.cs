@@ -1202,11 +1202,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     if (id > 10)
                     {
                         OnError(null);
-                        // Only a local file can be exported. Delete is switched off here, because
-                        // SetModes is called with delete false for every source.
+                        // Only a local file can be exported or deleted.
                         m_recordingfileName = m_recordingFilesMap[id];
                         m_timeLineControl.LoadRecording(m_recordingfileName, (uint)id);
-                        SetModes(PtzButton, TimeLine, StreamSelector, Recording, true, false, OpenFile);
+                        SetModes(PtzButton, TimeLine, StreamSelector, Recording, true, true, OpenFile);
                     }
                     else if (id <= 10)
                     {
@@ -1519,8 +1518,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     }
                     break;
                 // The zip holds the current .mp4 and its .ind index, stored under their bare
-                // names. Any failure, including a missing index file, is logged and not shown to
-                // the user.
+                // names. Any failure, including a missing index file, is logged, shown to the
+                // user, and the partial archive is removed.
                 case Actions.Export:
                     {
                         var dest = "";
@@ -1534,6 +1533,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                             if (retVal == DialogResult.OK)
                             {
                                 dest = saveFileDialog.FileName;
+                                if (File.Exists(dest))
+                                    File.Delete(dest);
                                 using (ZipArchive archive = ZipFile.Open(saveFileDialog.FileName, ZipArchiveMode.Create))
                                 {
                                     archive.CreateEntryFromFile(m_recordingfileName, Path.GetFileName(m_recordingfileName), CompressionLevel.Optimal);
@@ -1545,6 +1546,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         catch (Exception e)
                         {
                             Log("Cannot write to " + dest + " : " + e);
+                            if (dest != "" && File.Exists(dest))
+                            {
+                                try
+                                {
+                                    File.Delete(dest);
+                                }
+                                catch (Exception)
+                                {
+                                }
+                            }
+                            TopMostMessageBox.Show(String.Format(tr("Cannot export recording! \"{0}\""), e.Message), tr("Error"),
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
                     break;

@@ -1152,7 +1152,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             else
             {
-                m_parent.SetAttribute("needreset", "false");
+                m_parent.SetAttribute("needreset", "true");
                 m_labelStatus.Text = tr("Device will be restarted when settings are saved.");
             }
 

@@ -92,9 +92,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             get
             {
-                // Splitting on both '\r' and '\n' gives an empty entry between them, so "a\r\nb"
-                // gives three lines, not two.
-                return this.Text.Split("\r\n".ToCharArray());
+                // "\r\n" is matched before a lone '\r' or '\n', so "a\r\nb" gives two lines.
+                return this.Text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
             }
             set
             {

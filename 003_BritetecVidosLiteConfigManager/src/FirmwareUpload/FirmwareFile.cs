@@ -342,7 +342,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             {
                 ff = FirmwareFile.GetFirmwareFile(order[i], firmwareFiles);
 
-                if (ff != null)
+                if (ff != null && !newFirmwareFileCollection.Contains(ff))
                     newFirmwareFileCollection.Add(ff);
             }
 

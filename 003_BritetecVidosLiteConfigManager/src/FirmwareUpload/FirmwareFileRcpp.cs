@@ -268,8 +268,8 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 
         /// <summary>
         /// Turns the 4 version bytes into lowercase hex, then reorders it. Bytes 01 02 03 04 give
-        /// "01020304", then major "03", minor "04", patch "0" + "1" + "01" = "0101", so
-        /// "03.04.0101". The first leading zero is then dropped, giving "3.04.0101".
+        /// "01020304", then major "03", minor "04", patch "0" + "2" + "01" = "0201", so
+        /// "03.04.0201". The first leading zero is then dropped, giving "3.04.0201".
         /// </summary>
         private static string ParseVersion(byte[] versionBytes)
         {

@@ -449,9 +449,10 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                 FileInfo dir = new FileInfo(fwFile);
                 if (dir.Exists)
                 {
-                    // Extension comparison is case-sensitive, so ".BIN" is not registered as IP
+                    // Extension comparison ignores case, so ".BIN" is also registered as IP
                     // panel firmware.
-                    if (dir.Extension == ".bin" || dir.Extension == ".32x" || dir.Extension == ".fw")
+                    string ext = dir.Extension.ToLowerInvariant();
+                    if (ext == ".bin" || ext == ".32x" || ext == ".fw")
                     {
                         m_componentFirmwareFiles.Add(new FirmwareFile(FirmwareFile.FFType.fw, dir));
                     }

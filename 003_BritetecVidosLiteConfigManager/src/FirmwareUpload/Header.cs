@@ -79,8 +79,10 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
             {
                 // Parses lazily once; if parsing fails the version stays 0.0.0 and a later call
                 // retries.
-                if (!string.IsNullOrEmpty(this.VersionString) && this.m_version.Equals(new Version(0, 0, 0)))
-                    System.Version.TryParse(this.VersionString, out this.m_version);
+                System.Version parsed;
+                if (!string.IsNullOrEmpty(this.VersionString) && this.m_version.Equals(new Version(0, 0, 0))
+                    && System.Version.TryParse(this.VersionString, out parsed))
+                    this.m_version = parsed;
 
                 return this.m_version;
             }

@@ -3184,6 +3184,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 }
                 if (localError)
                 {
+                    this.ReadWriteError = true;
                     this.SetErrorMessageInGroup(this.ParentControl);
                 }
                 else

@@ -565,6 +565,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
                 if (errorFound)
                 {
+                    ReadWriteError = true;
                     SetErrorMessageInGroup(ParentControl);
                 }
                 else

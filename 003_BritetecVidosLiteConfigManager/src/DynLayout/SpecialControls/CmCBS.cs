@@ -331,6 +331,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				}
 				if (errDetected)
 				{
+					ReadWriteError = true;
 					if (m_controlMode == ControlModeEn.Default)
 					{
 						SetErrorMessageInGroup(ParentControl);

@@ -235,7 +235,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
 
                 if (hasReceiveError)
+                {
+                    ReadWriteError = true;
                     return;
+                }
 
                 InitGUI();
                 SendEventValueReceived();

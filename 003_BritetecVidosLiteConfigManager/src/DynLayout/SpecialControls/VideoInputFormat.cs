@@ -638,7 +638,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     }
                 }
                 if (readError)
+                {
+                    ReadWriteError = true;
                     return;
+                }
                 SendEventValueReceived();
             }
         }

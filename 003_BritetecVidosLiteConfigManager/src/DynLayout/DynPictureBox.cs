@@ -239,7 +239,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 					Image img = null;
 					if (!string.IsNullOrEmpty (val))
 						{
-						m_image = val;
 						// Names with a dot go to the appearance images, and other names to
 						// IconManager, whose failures are swallowed.
 						if (val.Contains ("."))

@@ -61,16 +61,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             m_logic.WavePosition.Clear();
 
-            if (sLength == 0)
-            {
-                if (m_logic.NumErrors != 0)
-                {
-                    m_logic.SendInvalidChars(0, s);
-                }
-                m_logic.NumErrors = 0;
-                return;
-            }
-
             Int32 start = 0, end = 0, numErrors = 0;
             bool InErrors = false;
 
@@ -245,18 +235,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             string s = Text;
             Int32 sLength = s.Length;
-
-            // An empty text clears the positions and the error count before returning.
-            if (sLength == 0)
-            {
-                m_logic.WavePosition.Clear();
-                if (m_logic.NumErrors != 0)
-                {
-                    m_logic.SendInvalidChars(0, s);
-                }
-                m_logic.NumErrors = 0;
-                return;
-            }
 
             Int32 start = 0, end = 0, numErrors = 0;
 

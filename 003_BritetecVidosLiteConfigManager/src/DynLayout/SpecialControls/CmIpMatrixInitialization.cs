@@ -156,7 +156,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         }
 
         public override void SaveValues() {
-            // Only the currently selected display is written; changes for another display are
+            // Only the display shown (m_shownLine) is written; changes for another display are
             // dropped or confirmed in ShallSaveValues before switching.
             int line = m_shownLine;
             List<RWValueContainer> valuesDef = new List<RWValueContainer>();

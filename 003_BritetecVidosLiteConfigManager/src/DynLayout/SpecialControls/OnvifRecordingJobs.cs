@@ -106,7 +106,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         last = false;
                     }
 
-                    // A Destination is recorded as recording token + destination, which is the
+                    // A Destination is recorded as recording token + "\0" + destination, which is the
                     // same key format used by m_recordings, so the two sets can be matched later.
                     // This relies on "/RecordingToken" already having been assigned, which holds
                     // because it comes before Source in the job configuration.
@@ -331,7 +331,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     AutoCreateReceiver = GetValue("/Source/AutoCreateReceiver", device) == "True"
                 };
 
-                // Tracks are matched by prefix because the keys are recording + track tokens.
+                // Tracks are matched by the prefix recording + "\0", as the keys are recording + "\0" + track tokens.
                 // Video tracks are always included. Other track types are included only when the
                 // checkbox named after their type reads "True".
                 foreach (var track in m_recordings)

@@ -1672,6 +1672,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         /// <summary>
+        /// The node's XML with only its own opening and closing tags renamed to name, so names and tokens in it keep
+        /// their text.
+        /// </summary>
+        protected static string RenameElement(XmlNode node, string name)
+        {
+            string xml = "<" + name + node.OuterXml.Substring(node.Name.Length + 1);
+            string closeTag = "</" + node.Name + ">";
+            return xml.EndsWith(closeTag, StringComparison.Ordinal) ? xml.Substring(0, xml.Length - closeTag.Length) + "</" + name + ">" : xml;
+        }
+
+        /// <summary>
         /// Writes a Multicast element for the device. An address edited by the user takes priority;
         /// otherwise the device's stored IPv4 and then IPv6 address is used. The family is guessed
         /// from ':' (IPv6) or '.' (IPv4).

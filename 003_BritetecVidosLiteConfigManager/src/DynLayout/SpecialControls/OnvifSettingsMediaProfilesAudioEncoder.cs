@@ -71,11 +71,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // with the text "AudioSource" replaced by "Configuration", so its tags become
                     // the Configuration element the set call takes. Only the outer element's own
                     // tags are renamed, so names and tokens keep their text.
-                    string sourceXml = audioSource.OuterXml;
-                    string configurationName = audioSource.Name.Substring(0, audioSource.Name.Length - audioSource.LocalName.Length) + "Configuration";
-                    string closeTag = "</" + audioSource.Name + ">";
-                    sourceXml = "<" + configurationName + sourceXml.Substring(audioSource.Name.Length + 1);
-                    if (sourceXml.EndsWith(closeTag, StringComparison.Ordinal)) sourceXml = sourceXml.Substring(0, sourceXml.Length - closeTag.Length) + "</" + configurationName + ">";
+                    string sourceXml = RenameElement(audioSource, audioSource.Name.Substring(0, audioSource.Name.Length - audioSource.LocalName.Length) + "Configuration");
                     deviceValueRequestCollection.Add(new DeviceValueRequest("onvif:/Media2/SetAudioSourceConfiguration", sourceXml));
                 }
             }

@@ -177,11 +177,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             // names and tokens keep their text. Under Media, for example,
                             // "<tt:VideoSourceConfiguration ...>" becomes "<tt:Configuration
                             // ...>".
-                            string sourceXml = configNode.OuterXml;
-                            string configurationName = configNode.Name.Replace(conf, "Configuration");
-                            string closeTag = "</" + configNode.Name + ">";
-                            sourceXml = "<" + configurationName + sourceXml.Substring(configNode.Name.Length + 1);
-                            if (sourceXml.EndsWith(closeTag, StringComparison.Ordinal)) sourceXml = sourceXml.Substring(0, sourceXml.Length - closeTag.Length) + "</" + configurationName + ">";
+                            string sourceXml = RenameElement(configNode, configNode.Name.Replace(conf, "Configuration"));
                             requestList.Add(new DeviceValueRequest((m_serviceVersionMedia == ServiceEn.Media) ? "onvif:/Media/SetVideoSourceConfiguration" : "onvif:/Media2/SetVideoSourceConfiguration", sourceXml));
                         }
                     }

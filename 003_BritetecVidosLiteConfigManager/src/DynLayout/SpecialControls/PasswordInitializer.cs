@@ -151,10 +151,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             int requests = 0;
             SavedCount = 0;
 
-            // A new sync tool is made per save because the tool detaches its reply handler and
-            // drops its control after responding once.
-            m_passwordSyncTool = new PasswordSyncTool(this);
-
             string pwd = GetSlave(CIDs.Password).ValueString;
             // A failed check returns while the state is still Saving and RequestCount is
             // unchanged, so no write is sent.

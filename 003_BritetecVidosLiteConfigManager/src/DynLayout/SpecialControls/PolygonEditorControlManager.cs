@@ -140,7 +140,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     ParentControl.SetStatus(statusInfo, true);
                 else
                 {
-                    ReadWriteError = true;
                     SetErrorMessageInGroup(ParentControl);
                 }
             }

@@ -340,7 +340,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             finished = saved;
             camera = cameraLine;
-            // Save waits for one write response; SaveData then raises the expectation to 2.
+            // Save waits for one write response; SaveData then raises the expectation to 3 (that one included).
             m_toDo = 1;
 
             // Requires m_opts from a previous Load; a NullReferenceException occurs otherwise.

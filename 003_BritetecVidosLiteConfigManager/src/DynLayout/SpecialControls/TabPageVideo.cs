@@ -875,7 +875,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         KeyValuePair<int, ISubDevice> firstCamera = vo.Device.Camera.First();
                         ((Camera)firstCamera.Value).NumberOfVcaProfiles = Convert.ToUInt32(val);
 
-                        // Each profile-name request expects one answer per container, so the
+                        // Each profile-name request expects one answer per target camera, so the
                         // expected count grows by the number of target cameras for every profile
                         // index.
                         var valuesToAdd = VCAControl.SharedSettings.Targets.Cameras.Count();

@@ -370,15 +370,7 @@ namespace ConfigManager.Tests
                             pump(100);
                     });
                     Assert.Equal("448", shown);
-                    var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));
-                    var table = new TaskCompletionSource<byte[]>();
-                    client.sendRequest(5000, (Britetec.RcpPlus.OpCode)0x0A110C30, 0, 0, (o, hdr, payload) =>
-                    {
-                        var bytes = new byte[payload.available()];
-                        payload.read(bytes, 0, bytes.Length);
-                        table.TrySetResult(bytes);
-                    }, null);
-                    Assert.Equal(new byte[] { 0x01, 0xC0, 0, 1, 0x01, 0xC1, 0, 1, 0x01, 0xC2, 0, 1 }, await table.Task);
+                    Assert.Equal(new byte[] { 0x01, 0xC0, 0, 1, 0x01, 0xC1, 0, 1, 0x01, 0xC2, 0, 1 }, await FirmwareTests.ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x0A110C30, 0));
                 }
                 finally
                 {

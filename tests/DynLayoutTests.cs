@@ -148,7 +148,7 @@ namespace ConfigManager.Tests
                 for (int i = 0; i < 100 && (address == null || address[19] != 254); i++)
                 {
                     await Task.Delay(100);
-                    address = await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0xD0520C30);
+                    address = await FirmwareTests.ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0xD0520C30, 0);
                 }
                 Assert.Equal(new byte[] { 127, 0, 0, 254 }, address.Skip(16).Take(4).ToArray());
                 device.Dispose();
@@ -177,7 +177,7 @@ namespace ConfigManager.Tests
                 for (int i = 0; i < 100 && (zone == null || zone[2] != 0x1C); i++)
                 {
                     await Task.Delay(100);
-                    zone = await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x024E0430);
+                    zone = await FirmwareTests.ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x024E0430, 0);
                 }
                 Assert.Equal(new byte[] { 0, 0, 0x1C, 0x20 }, zone);
                 device.Dispose();
@@ -208,7 +208,7 @@ namespace ConfigManager.Tests
                 for (int i = 0; i < 100 && services.Get("HTTP")?.Enable != 0; i++)
                 {
                     await Task.Delay(100);
-                    services = new ConfNetworkServices(await ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x0C620C30));
+                    services = new ConfNetworkServices(await FirmwareTests.ReadStandIn(standIn, (Britetec.RcpPlus.OpCode)0x0C620C30, 0));
                 }
                 Assert.Equal(0u, services.Get("HTTP").Enable);
                 Assert.Equal(1u, services.Get("RCP").Enable);
@@ -345,19 +345,6 @@ namespace ConfigManager.Tests
                     device.Dispose();
             }
             File.Delete(file);
-        }
-
-        private static Task<byte[]> ReadStandIn(StandIn standIn, Britetec.RcpPlus.OpCode opCode)
-        {
-            var client = new Britetec.RcpPlus.RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new System.Net.NetworkCredential("service", "pw"));
-            var tcs = new TaskCompletionSource<byte[]>();
-            client.sendRequest(5000, opCode, 0, 0, (o, hdr, payload) =>
-            {
-                var bytes = new byte[payload.available()];
-                payload.read(bytes, 0, bytes.Length);
-                tcs.TrySetResult(hdr.status == 0 ? bytes : null);
-            }, null);
-            return tcs.Task;
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>What the stand-in holds for a value, read over its own RCP+ connection.</summary>
-        private static Task<byte[]> ReadStandIn(StandIn standIn, OpCode opCode, ushort num)
+        internal static Task<byte[]> ReadStandIn(StandIn standIn, OpCode opCode, ushort num)
         {
             var client = new RcpClient($"rcpp://127.0.0.1:{standIn.RcpPort}", new NetworkCredential("service", "pw"));
             var tcs = new TaskCompletionSource<byte[]>();

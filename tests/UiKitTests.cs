@@ -166,6 +166,32 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void FlatTabControl_AClickOnTheDeleteButtonOfTheSelectedTabAsksToDeleteIt()
+        {
+            RunOnUiThread(() =>
+            {
+                using (var form = new Form { Size = new Size(400, 200) })
+                {
+                    var tabs = new global::FlatTabControl.FlatTabControl { Dock = DockStyle.Fill, TabsRemovable = true };
+                    tabs.TabPages.Add(new TabPage("First view"));
+                    tabs.TabPages.Add(new TabPage("Second view"));
+                    form.Controls.Add(tabs);
+                    form.Show();
+                    int deleted = -1;
+                    tabs.TabDeleteButtonPressed += (s, e) => deleted = e.TabPageIndex;
+
+                    // The 12 x 12 button sits 16 pixels in from the selected tab's right edge.
+                    Rectangle tab = tabs.GetTabRect(0);
+                    Point button = new Point(tab.Right - 10, 8);
+                    var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                    typeof(Control).GetMethod("OnMouseMove", flags).Invoke(tabs, new object[] { new MouseEventArgs(MouseButtons.None, 0, button.X, button.Y, 0) });
+                    typeof(Control).GetMethod("OnMouseDown", flags).Invoke(tabs, new object[] { new MouseEventArgs(MouseButtons.Left, 1, button.X, button.Y, 0) });
+                    Assert.Equal(0, deleted);
+                }
+            });
+        }
+
+        [Fact]
         public void CssTheme_ResolvesVariablesShorthandsAndSelectorLists_ElseFallback()
         {
             CssThemeParser css = new CssThemeParser();

@@ -214,6 +214,16 @@ namespace FlatTabControl
           break;
         }
       }
+      if (checkDelete)
+      {
+        RectangleF hoverTextRect;
+        bool hoverDelete = this.TabsRemovable && this.m_mouseHoverIndex >= 0 && this.m_mouseHoverIndex == this.SelectedIndex && this.GetTabDeleteRect(this.GetTabDrawrect(this.m_mouseHoverIndex, out hoverTextRect)).IntersectsWith(rectangle);
+        if (hoverDelete != this.m_mouseHoverDelete)
+        {
+          this.m_mouseHoverDelete = hoverDelete;
+          this.Invalidate();
+        }
+      }
       if (mouseHoverIndex == this.m_mouseHoverIndex)
         return;
       if (mouseHoverIndex >= 0)
@@ -588,7 +598,7 @@ namespace FlatTabControl
               if (num1 >= 0 && num2 > num1)
                 text = this.EditTabText.Substring(num1, num2 - num1);
               // Cut deletes the selection before the copied text goes to the clipboard. With no
-              // selection, ChangeText still moves the caret to the end.
+              // selection, ChangeText leaves the text and the caret as they are.
               if (e.KeyCode == Keys.X)
                 this.ChangeText(false, false, "\0");
               if (!string.IsNullOrEmpty(text))
@@ -646,8 +656,8 @@ namespace FlatTabControl
       // tail.
       if (text.Length > this.m_maxTabNameLength)
         text = text.Substring(0, this.m_maxTabNameLength);
-      // The caret always ends up at the end of the whole new text, not after the inserted part.
-      charNr = text.Length;
+      // The caret ends up right after the inserted part, or where the removed part began.
+      charNr = Math.Min(Math.Max(num1, 0) + ((int) @add[0] != 0 ? @add.Length : 0), text.Length);
       // Each call goes through the EditTabText setter, so tabTextChanged fires once for every
       // keystroke as well as when editing ends.
       this.EditTabText = text;
@@ -706,7 +716,7 @@ namespace FlatTabControl
         this.tabTextChanged(this.EditMode, this.m_tabOldText, this.EditTabText);
       // If the mouse is over no tab, activation ends up in this branch as well, unless an index
       // has to be forced.
-      if (!activate || this.m_mouseHoverIndex == -1)
+      if (!activate || this.m_mouseHoverIndex == -1 && forceToEdit == -1)
       {
         // These fields are reset before tabEditStarted is raised, so on this path listeners get
         // index -1 and an empty text.

@@ -139,7 +139,7 @@ namespace Ixdalin.StoreManagerUI
 				{
 					return null;
 				}
-				return (m_systemConfig.Device as RcppDevice).Client;
+				return (m_systemConfig.Device as RcppDevice)?.Client;
 			}
 		}
 
@@ -202,8 +202,13 @@ namespace Ixdalin.StoreManagerUI
 			{
 				if (RcppCLient == null)
 				{
-					// Returning here raises no ReceivedData, so the queue slot stays taken and
-					// later jobs do not start.
+					// Without a client the discovery is reported as an error, which frees the
+					// queue slot.
+					if (IscsiDiscovery.ReceivedData != null)
+					{
+						Trace.WriteLine(DateTime.Now.ToString() + "," + DateTime.Now.Millisecond.ToString() + " Discovery finished: ip=" + m_iscsiNode.IP);
+						IscsiDiscovery.ReceivedData(m_iscsiNode, Status.Error);
+					}
 					return;
 				}
 				lock (s_runningDiscoverys)
@@ -475,11 +480,11 @@ namespace Ixdalin.StoreManagerUI
 					text4 = node.ChildNodes[i].InnerText;
 				}
 			}
-			if (tNode != null)
+			if (tNode != null && int.TryParse(text2, out int sizeMB))
 			{
-				// SizeMB must be a decimal integer; a missing size leaves an empty string and
-				// Convert throws.
-				DiskNode disk = new DiskNode(text, Convert.ToInt32(text2, 10), text3, text4, tNode, m_systemConfig.ID)
+				// SizeMB must be a decimal integer; a volume whose size is missing or not a
+				// number is not added.
+				DiskNode disk = new DiskNode(text, sizeMB, text3, text4, tNode, m_systemConfig.ID)
 				{
 					NotInDB = true
 				};

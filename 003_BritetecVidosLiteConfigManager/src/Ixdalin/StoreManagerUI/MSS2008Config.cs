@@ -234,6 +234,7 @@ namespace Ixdalin.StoreManagerUI
                     }
                 }
                 ManagementObjectCollection vhdsOC = m_conf.Query(@"WMI", "SELECT * FROM WT_Disk");
+                if (vhdsOC == null) return false;
                 // Existing virtual disks are counted as capacity, because setup deletes them
                 // before creating new ones.
                 foreach (ManagementObject vhd in vhdsOC)
@@ -475,6 +476,7 @@ namespace Ixdalin.StoreManagerUI
                 displayDetails("\nDeleting VHDs...");
                 displayStepProgress(1, 0);
                 ManagementObjectCollection vhdsOC = m_conf.Query(@"WMI", "SELECT * FROM WT_Disk");
+                if (vhdsOC == null) return false;
                 ManagementScope scope = m_conf.Connect(@"CIMV2");
                 int c = 0;
                 foreach (ManagementObject vhd in vhdsOC)
@@ -601,8 +603,10 @@ namespace Ixdalin.StoreManagerUI
                         if (m_isServ2012)
                             file += "x";
                         displayDetails("Creating VHD " + file);
-                        // Any failure shrinks the request by 1 MB and tries again until creation
-                        // succeeds.
+                        // Any failure shrinks the request by 1 MB and tries again, at most 100 times
+                        // and never below the smallest LUN size, so a failure that shrinking does
+                        // not cure, such as an existing file, ends the setup.
+                        int tries = 0;
                         do
                         {
                             ManagementBaseObject p;
@@ -634,6 +638,12 @@ namespace Ixdalin.StoreManagerUI
                             catch // create smaller size
                             {
                                 creationFailed = true;
+                                if (++tries >= 100 || size * MB <= c_minLunCapacityGB * GB)
+                                {
+                                    displayDetails("VHDs could not be created.");
+                                    displayStepStatus(3, StorageResourceBaseConfigOutput.Status.error);
+                                    return false;
+                                }
                                 size--;
                             }
                         } while (creationFailed);
@@ -657,6 +667,7 @@ namespace Ixdalin.StoreManagerUI
                 displayDetails("\nMounting VHDs...");
                 displayStepProgress(4, 0);
                 ManagementObjectCollection vhdsOC = m_conf.Query(@"WMI", "SELECT * FROM WT_Disk");
+                if (vhdsOC == null) return false;
                 int c = 0;
                 foreach (ManagementObject vhd in vhdsOC)
                 {

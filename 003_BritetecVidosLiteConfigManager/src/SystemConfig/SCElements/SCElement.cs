@@ -1248,12 +1248,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
 
         public SecureString SecurePassword
         {
-            get { return GetInnerSecureXML("password"); }
+            get { return SecureStringTools.SecureString(Password, false); }
         }
 
+        // The password is text: markup characters in it are stored escaped.
         public String Password
         {
-            get { return GetInnerXML("password"); }
+            get { return GetXMLNode("password", DbXML)?.InnerText ?? String.Empty; }
         }
 
         public String ManagementIP

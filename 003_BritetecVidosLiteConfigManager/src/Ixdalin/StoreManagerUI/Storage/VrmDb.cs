@@ -90,7 +90,7 @@ namespace Ixdalin.StoreManagerUI.Storage
 				// The password element is written only when a password is set.
 				if(nodeData.IscsiDbInfo.securePassword.Length > 0)
 				{
-					sb.Append(string.Format("<password>{0}</password>", nodeData.IscsiDbInfo.securePassword.GetString()));
+					sb.Append(string.Format("<password>{0}</password>", System.Security.SecurityElement.Escape(nodeData.IscsiDbInfo.securePassword.GetString())));
 				}
 
 				// A null snmpSettings explicitly writes SNMP as disabled. Otherwise no snmpenabled

@@ -355,7 +355,7 @@ namespace Ixdalin.StoreManagerUI
         /// </summary>
         private void CheckAuthentication()
         {
-            if (!IsHandleCreated && InvokeRequired)
+            if (IsDisposed || (!IsHandleCreated && InvokeRequired))
             {
                 return;
             }
@@ -523,6 +523,10 @@ namespace Ixdalin.StoreManagerUI
             m_password.KeyPress -= this.password_KeyPress;
             m_password.TextChanged -= this.OnValueChanged;
             m_vrm.SelectedIndexChanged -= this.OnValueChanged;
+            if (m_device != null)
+            {
+                m_device.initialValuesReceived -= this.dev_initialValuesReceived;
+            }
 
             base.Dispose(disposing);
         }

@@ -49,6 +49,10 @@ namespace Ixdalin.StoreManagerUI
         /// Clone of the node which has been initially selected by the user.
         /// </summary>
         Storage.IscsiNode m_iscsiNode;
+        /// <summary>
+        /// Snapshot of the targets and LUNs assigned when the dialog was opened.
+        /// </summary>
+        Storage.IscsiNode m_iscsiNodeInitial;
         System.Windows.Forms.Label m_label_restoreDB;
         System.Windows.Forms.CheckBox m_checkBox_restoreDB;
         ISystemConfig m_systemConfig;
@@ -314,16 +318,20 @@ namespace Ixdalin.StoreManagerUI
 
             IscsiNode iNode = new IscsiNode(iNodeSource);
             m_iscsiNode = iNode;
+            m_iscsiNodeInitial = new IscsiNode(iNodeSource);
             m_treeListView_sm.Nodes.Add(iNode);
             foreach (SCTarget target in iscsiTemp.Elements)
             {
                 TargetNode tNode = new TargetNode(iNode, target.ID, systemConfig.ID);
                 iNode.Nodes.Add(tNode);
+                TargetNode tNodeInitial = new TargetNode(m_iscsiNodeInitial, target.ID, systemConfig.ID);
+                m_iscsiNodeInitial.Nodes.Add(tNodeInitial);
 
                 foreach (SCLun lun in target.Elements)
                 {
                     DiskNode dNode = new DiskNode(lun.ID, lun.Type, tNode, systemConfig.ID);
                     tNode.Nodes.Add(dNode);
+                    tNodeInitial.Nodes.Add(new DiskNode(lun.ID, lun.Type, tNodeInitial, systemConfig.ID));
                 }
             }
 
@@ -794,13 +802,13 @@ namespace Ixdalin.StoreManagerUI
         }
 
         /// <summary>
-        /// True when the LUN was already assigned when the dialog opened. m_iscsiNode is the copy
-        /// made at construction and drag-and-drop does not change it. This is used so that only
+        /// True when the LUN was already assigned when the dialog opened. m_iscsiNodeInitial is the
+        /// copy made at construction and drag-and-drop does not change it. This is used so that only
         /// newly added LUNs are marked for restore.
         /// </summary>
         private bool containsDiskNodeInitially(DiskNode node)
         {
-            IscsiNode tempNode = m_iscsiNode;
+            IscsiNode tempNode = m_iscsiNodeInitial;
             if (tempNode.IP == ((node.Parent as TargetNode).Parent as IscsiNode).IP)
             {
                 for (int i = 0; i < tempNode.Nodes.Count; i++)

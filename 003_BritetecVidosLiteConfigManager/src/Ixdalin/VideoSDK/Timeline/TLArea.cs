@@ -1761,8 +1761,7 @@ namespace Ixdalin.VideoSDK.Timeline
             ulong posms2000;
 
             // Recording hop mode works only on the precise recording marks of each track and
-            // always returns true, so the caller seeks again even when no better position was
-            // found.
+            // returns true when a jump position was found, so the caller seeks there.
             if (m_hopFilterWork == MarkTypes.NormalRecording)
             {
                 // Hopping
@@ -1850,7 +1849,7 @@ namespace Ixdalin.VideoSDK.Timeline
                     // with the 2 second offset is sought at 10:00:01.
                     posUtc = currentHopPosUtc.AddSeconds(-1);
                 }
-                return true;
+                return changedHopPosUtc;
             }
             posms2000 = Time.getms2000(posUtc);
 
@@ -1875,12 +1874,12 @@ namespace Ixdalin.VideoSDK.Timeline
                     }
                     if ((m_playbackSpeed < 0)
                         && (posms2000 > m_minHopTimeJumpMs2000) && (posms2000 < m_maxHopTimeMs2000)
-                        && (m_minHopTimeJumpMs2000 != m_maxHopTimeJumpInitMs2000))
+                        && (m_minHopTimeJumpMs2000 != m_minHopTimeJumpInitMs2000))
                     {
-                        // Backward: seek to the previous mark end first, then report the lower
-                        // jump time so the caller seeks there.
-                        SeekPreviousMarkEnd(m_hopFilterWork);
+                        // Backward: take the lower jump time for the caller first, then seek to
+                        // the previous mark end.
                         posUtc = m_minHopTimeJump;
+                        SeekPreviousMarkEnd(m_hopFilterWork);
                         return true;
                     }
                 }

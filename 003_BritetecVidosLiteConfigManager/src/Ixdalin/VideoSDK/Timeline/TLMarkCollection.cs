@@ -110,7 +110,8 @@ namespace Ixdalin.VideoSDK.Timeline
                     if (((list[i] as IMark).Type & types) != (list[i] as IMark).Type)
                         keep.Add(list[i]);
                 }
-                list = keep;
+                list.Clear();
+                list.AddRange(keep);
             }
 
             if (DataChanged != null) m_DataChangedTimer.Enabled = true;

@@ -26,8 +26,8 @@ namespace Ixdalin.VideoSDK.Timeline
 		{
 			get
 			{
-				// Returns null when the slot holds an ITLTrack that is not a TLTrack.
-				return list[index] as TLTrack;
+				// Returns the ITLTrack stored in the slot.
+				return (ITLTrack)list[index];
 			}
 			set 
 			{
@@ -94,8 +94,8 @@ namespace Ixdalin.VideoSDK.Timeline
 		
 		public void CopyTo(Array array, int index)
 		{
-			// Every element must be a TLTrack, or the foreach cast throws.
-			foreach (TLTrack tmpTrack in list)
+			// Every element must be an ITLTrack, or the foreach cast throws.
+			foreach (ITLTrack tmpTrack in list)
 			{
 				array.SetValue (tmpTrack, index);
 				index++;

@@ -179,7 +179,8 @@ namespace Ixdalin.VideoSDK.Timeline
             // Maps the value onto the free travel of the slider, e.g. height 192, 15-pixel
             // buttons, range 0 to 10: track 162, slider 14 or minSliderHeight, path 162 - 14 =
             // 148, value 5 gives 15 + 148 * 5 / 10 = 89.
-            m_position = up.Height + (getSliderPath() * (m_value - m_minimum)) / m_maximum;
+            int range = m_maximum - m_minimum;
+            m_position = up.Height + (range != 0 ? (getSliderPath() * (m_value - m_minimum)) / range : 0);
         }
 
         private int getSliderTop()
@@ -343,10 +344,13 @@ namespace Ixdalin.VideoSDK.Timeline
             set
             {
                 m_minimum = value;
+                int oldValue = m_value;
                 if (m_value < value)
                 {
                     m_value = value;
                 }
+                setSliderTop();
+                if (oldValue != m_value) OnValueChanged();
                 Invalidate();
             }
         }
@@ -361,6 +365,7 @@ namespace Ixdalin.VideoSDK.Timeline
             {
                 if (m_maximum != value)
                 {
+                    int oldValue = m_value;
                     m_maximum = value;
 
                     if (m_value > value)
@@ -375,6 +380,8 @@ namespace Ixdalin.VideoSDK.Timeline
                         m_maximum = m_minimum + 1;
                     }
 
+                    setSliderTop();
+                    if (oldValue != m_value) OnValueChanged();
                     this.Invalidate();
                 }
             }

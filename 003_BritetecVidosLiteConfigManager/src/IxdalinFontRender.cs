@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -159,7 +160,7 @@ namespace Britetec.VidosLite.ConfigManager
             sb.AppendLine("public interface IIxdalinFont {\r\n");
             foreach (var e in Styles)
             {
-                sb.AppendLine("\tDictionary<float, IIxdalinFont> " + e.ToString() + " { get; }");
+                sb.AppendLine("\tDictionary<float, FontInfo> " + e.ToString() + " { get; }");
             }
             sb.AppendLine("}\r\n");
 
@@ -171,7 +172,7 @@ namespace Britetec.VidosLite.ConfigManager
                 // The class name drops spaces and dots, e.g. family "Arial" at scale 1.5 gives
                 // "ArialScale15". Scales must stay distinct, because Dictionary.Add throws on a
                 // duplicate key.
-                string scaleClassName = String.Format("{0}Scale{1:0.###}", 
+                string scaleClassName = String.Format(CultureInfo.InvariantCulture, "{0}Scale{1:0.###}", 
                     fontgroup.FirstOrDefault().FontFamilyName.Replace(" ", "")
                     ,fontgroup.Key).Replace(".","");
                 interfaceclassName.Add(fontgroup.Key, scaleClassName);
@@ -180,14 +181,14 @@ namespace Britetec.VidosLite.ConfigManager
                 {
                     sb.AppendLine("");
                     string varName = String.Format("m_{0}", e.ToString());
-                    sb.AppendLine("\t Dictionary<float, FontInfo> " + varName + " = new  Dictionary<float, IIxdalinFont>(){");
+                    sb.AppendLine("\t Dictionary<float, FontInfo> " + varName + " = new  Dictionary<float, FontInfo>(){");
 
                     foreach (var f in fontgroup.Where(f=> f.Style == e))
                     {
                         // Height and offset are truncated to int here, while FontSize keeps one
                         // decimal.
-                        string list = String.Format("new FontInfo(new Font(\"{0}\", {1:0.0}f, FontStyle.{2}), (int){3}, (int){4})", f.FontFamilyName, f.FontSize, f.Style.ToString(), (int)f.LetterHeight, (int)f.LetterOffset);
-                        sb.AppendLine("\t\t{" + String.Format("{0:0.###}f", f.REM) + ", " + list + "},");
+                        string list = String.Format(CultureInfo.InvariantCulture, "new FontInfo(new Font(\"{0}\", {1:0.0}f, FontStyle.{2}), (int){3}, (int){4})", f.FontFamilyName, f.FontSize, f.Style.ToString(), (int)f.LetterHeight, (int)f.LetterOffset);
+                        sb.AppendLine("\t\t{" + String.Format(CultureInfo.InvariantCulture, "{0:0.###}f", f.REM) + ", " + list + "},");
                     }
                     sb.AppendLine("\t };");
                     sb.AppendLine("\t public Dictionary<float, FontInfo> " + e.ToString() + " { get {return "+varName+"; } }");
@@ -200,7 +201,7 @@ namespace Britetec.VidosLite.ConfigManager
 
             foreach (var e in interfaceclassName)
             {
-                sb.AppendLine("\t\t{" + String.Format("{0:0.000}f", e.Key) + ", new " + e.Value + "()},");
+                sb.AppendLine("\t\t{" + String.Format(CultureInfo.InvariantCulture, "{0:0.000}f", e.Key) + ", new " + e.Value + "()},");
             }
             sb.AppendLine("\t};");
 

@@ -174,9 +174,9 @@ namespace Britetec.VidosLite.ConfigManager.LayoutManagement
 
         /// <summary>
         /// Hover state background for buttons
-        /// Extracted from .p-button:not(:disabled):hover { background: #F3F4F6; }
+        /// Extracted from --surface-hover: #F3F4F6
         /// </summary>
-        public static Color HoverBackground => GetComponentColor(".p-button:not(:disabled):hover", "background", Color.FromArgb(243, 244, 246));
+        public static Color HoverBackground => GetCssVariableColor("surface-hover", Color.FromArgb(243, 244, 246));
 
         /// <summary>
         /// Active/Highlighted state background

@@ -36,6 +36,7 @@ namespace Britetec.VidosLite.ConfigManager
                 mouseDownPriv += value;
 
                 // install the message filter
+                Application.RemoveMessageFilter(this);
                 Application.AddMessageFilter(this);
             }
             remove

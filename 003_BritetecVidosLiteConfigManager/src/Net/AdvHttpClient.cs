@@ -66,7 +66,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
         private bool CertificateCustomValidationCallback(HttpRequestMessage request, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors policyErrors)
         {   
-            string url = request.RequestUri.AbsoluteUri.Substring(0, request.RequestUri.AbsoluteUri.Length - request.RequestUri.AbsolutePath.Length);
+            string url = request.RequestUri.GetLeftPart(UriPartial.Authority);
             List<X509Certificate2> certs = new List<X509Certificate2>();
             if(chain!=null)
             {
@@ -180,14 +180,18 @@ namespace Britetec.VidosLite.ConfigManager.Net
         }
         public void GetAsync(string requestUri, List<Collections.StringPairObject> headers, Response callback, object userToken,Stream responseStream=null, CancellationToken ct = default)
         {
-            if (headers != null)
+            var method = GetHttpMethod(null);
+            HttpRequestMessage request = GetRequest(requestUri, null, method);
+            if (headers != null && request != null)
             {
                 foreach (var elem in headers)
                 {
-                    try { Client.DefaultRequestHeaders.Add(elem.Name, elem.Value); } catch { }
+                    try { request.Headers.Add(elem.Name, elem.Value); } catch { }
                 }
             }
-            SendAsync(requestUri, null, callback, userToken,responseStream, ct);
+            AdvHttpClientResponse resp = GetResp(requestUri, request, method, userToken, null, responseStream);
+
+            Client.SendAsync(request, callback, resp, ct);
         }
 
 

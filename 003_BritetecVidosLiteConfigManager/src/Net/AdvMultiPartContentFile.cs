@@ -36,11 +36,11 @@ namespace Britetec.VidosLite.ConfigManager.Net
                 long result = ContentDisposition.Length + ContentType.Length;
                 if (m_file != null && System.IO.File.Exists(m_file.FullPath))
                 {
-                    // A non-positive Size means the whole file is used, so the length is read from
-                    // disk.
+                    // A non-positive Size means the file is used from the offset to its end, so the
+                    // length is read from disk.
                     if (m_file.Size <= 0)
                     {
-                        result += new FileInfo(m_file.FullPath).Length;
+                        result += new FileInfo(m_file.FullPath).Length - (m_file.Offset > 0 ? m_file.Offset : 0);
                     }
                     else
                     {

@@ -28,8 +28,8 @@ namespace Britetec.VidosLite.ConfigManager.Net
         }
 
         /// <summary>
-        /// Returns base64 of "user:password" in UTF-8; with an empty password only the user name is
-        /// encoded, without a colon.
+        /// Returns base64 of "user:password" in UTF-8; with an empty password the user name is
+        /// encoded followed by a colon.
         /// </summary>
         public static String GetAuthHeader(String userName, SecureString password)
         {
@@ -44,7 +44,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
             }
             else
             {
-                authString = userName;
+                authString = String.Format("{0}:", userName);
             }
             bytes = Encoding.UTF8.GetBytes(authString);
             // The plain credential text and the byte copy are wiped once the base64 string exists.

@@ -180,6 +180,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
             Client.LogoutAsync();
             Settings.PasswordVault.Delete(VaultKey);
             m_cancellationTokenSource.Cancel();
+            m_cancellationTokenSource = new CancellationTokenSource();
         }
 
         private static int FreePort()
@@ -245,52 +246,66 @@ namespace Britetec.VidosLite.ConfigManager.Net
             return Task.Run(async () =>
             {
                 HttpListener localHttpListener = new HttpListener();
-                localHttpListener.Prefixes.Add(listener);
-                localHttpListener.Start();
-                CmLog.Log(LoggingCategory.Oauth2, $"HttpListener started, waiting for callback (timeout: {LOGIN_TIMEOUT_MIN} minutes)");
-
-                AutoResetEvent stopWaitHandle = new AutoResetEvent(false);
-                HttpListenerContext context = null;
-
-                IAsyncResult asyncResult = localHttpListener.BeginGetContext(ar =>
+                try
                 {
-                    context = localHttpListener.EndGetContext(ar);
-                    CmLog.Log(LoggingCategory.Oauth2, "HttpListener context received");
-                    stopWaitHandle.Set();
-                }, null);
+                    localHttpListener.Prefixes.Add(listener);
+                    localHttpListener.Start();
+                    CmLog.Log(LoggingCategory.Oauth2, $"HttpListener started, waiting for callback (timeout: {LOGIN_TIMEOUT_MIN} minutes)");
 
-                // Waits at most 5 × 60 × 1000 = 300000 ms.
-                bool received = asyncResult.AsyncWaitHandle.WaitOne(LOGIN_TIMEOUT_MIN * 60 * 1000, true);
-                if (!received)
-                {
-                    CmLog.Log(LoggingCategory.Oauth2, $"HttpListener timeout after {LOGIN_TIMEOUT_MIN} minutes");
-                    return new NamedPipe.PipeResponse { Error = tr("No response within expected timeout") };
+                    AutoResetEvent stopWaitHandle = new AutoResetEvent(false);
+                    HttpListenerContext context = null;
+
+                    IAsyncResult asyncResult = localHttpListener.BeginGetContext(ar =>
+                    {
+                        try
+                        {
+                            context = localHttpListener.EndGetContext(ar);
+                            CmLog.Log(LoggingCategory.Oauth2, "HttpListener context received");
+                        }
+                        catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
+                        {
+                            CmLog.Log(LoggingCategory.Oauth2, "HttpListener closed before a callback was received");
+                        }
+                        stopWaitHandle.Set();
+                    }, null);
+
+                    // Waits at most 5 × 60 × 1000 = 300000 ms.
+                    bool received = asyncResult.AsyncWaitHandle.WaitOne(LOGIN_TIMEOUT_MIN * 60 * 1000, true);
+                    if (!received)
+                    {
+                        CmLog.Log(LoggingCategory.Oauth2, $"HttpListener timeout after {LOGIN_TIMEOUT_MIN} minutes");
+                        return new NamedPipe.PipeResponse { Error = tr("No response within expected timeout") };
+                    }
+
+                    // The async result can be signalled before the callback has assigned context. This
+                    // second wait makes sure context has been set.
+                    stopWaitHandle.WaitOne();
+
+                    if (context == null)
+                    {
+                        CmLog.Log(LoggingCategory.Oauth2, "HttpListener context is null");
+                        return new NamedPipe.PipeResponse { Error = tr("Internal context error") };
+                    }
+
+                    CmLog.Log(LoggingCategory.Oauth2, "HttpListener callback successful - Path: " + context.Request.Url?.AbsolutePath);
+
+                    // The script closes the browser tab. ProviderInformation is already loaded here
+                    // because PrepareLoginAsync ran before the browser was opened.
+                    string responseHtml = string.Format("<html><head><title></title><script type=\"text/javascript\">window.close();</script><head><body><a href={0}>Logout</a></body></html>",
+                        m_client.Options.ProviderInformation.EndSessionEndpoint);
+                    byte[] buffer = Encoding.UTF8.GetBytes(responseHtml);
+                    context.Response.ContentLength64 = buffer.Length;
+                    await context.Response.OutputStream.WriteAsync(buffer, 0, buffer.Length, token);
+                    context.Response.OutputStream.Close();
+
+                    // RawUrl carries the query with the code and state that ProcessResponseAsync
+                    // checks against the prepared state.
+                    return new NamedPipe.PipeResponse { Message = context.Request.RawUrl };
                 }
-
-                // The async result can be signalled before the callback has assigned context. This
-                // second wait makes sure context has been set.
-                stopWaitHandle.WaitOne();
-
-                if (context == null)
+                finally
                 {
-                    CmLog.Log(LoggingCategory.Oauth2, "HttpListener context is null");
-                    return new NamedPipe.PipeResponse { Error = tr("Internal context error") };
+                    localHttpListener.Close();
                 }
-
-                CmLog.Log(LoggingCategory.Oauth2, "HttpListener callback successful - Path: " + context.Request.Url?.AbsolutePath);
-
-                // The script closes the browser tab. ProviderInformation is already loaded here
-                // because PrepareLoginAsync ran before the browser was opened.
-                string responseHtml = string.Format("<html><head><title></title><script type=\"text/javascript\">window.close();</script><head><body><a href={0}>Logout</a></body></html>",
-                    m_client.Options.ProviderInformation.EndSessionEndpoint);
-                byte[] buffer = Encoding.UTF8.GetBytes(responseHtml);
-                context.Response.ContentLength64 = buffer.Length;
-                await context.Response.OutputStream.WriteAsync(buffer, 0, buffer.Length, token);
-                context.Response.OutputStream.Close();
-
-                // RawUrl carries the query with the code and state that ProcessResponseAsync
-                // checks against the prepared state.
-                return new NamedPipe.PipeResponse { Message = context.Request.RawUrl };
             }, token);
         }
 
@@ -486,15 +501,20 @@ namespace Britetec.VidosLite.ConfigManager.Net
                 {
                     // Fires the refresh 5 seconds before the access token expires. For example, a
                     // token expiring 300 s from now is refreshed after 295 s.
-                    TimeSpan delay = refreshOffset.Value.DateTime.Subtract(DateTime.Now).Subtract(new TimeSpan(0, 0, 5));
+                    TimeSpan delay = refreshOffset.Value.Subtract(DateTimeOffset.Now).Subtract(new TimeSpan(0, 0, 5));
+                    if (delay < TimeSpan.Zero)
+                    {
+                        delay = TimeSpan.Zero;
+                    }
+                    CancellationTokenSource refreshCancellation = m_cancellationTokenSource;
                     CmLog.Log(LoggingCategory.Oauth2, $"Scheduling token refresh in {delay.TotalMinutes:F2} minutes (expires at: {refreshOffset.Value.DateTime})");
 
                     Task.Delay(delay).ContinueWith(t =>
                     {
-                        // Shutdown and Disconnect both cancel this source, and this class never
-                        // creates a new one. After either call, every scheduled refresh is skipped
-                        // for the rest of this instance's life.
-                        if (t.IsCanceled || t.IsFaulted || Client == null || m_cancellationTokenSource.IsCancellationRequested)
+                        // Shutdown and Disconnect both cancel the source captured when this refresh
+                        // was scheduled. Disconnect then creates a new source, so refreshes of a
+                        // later login still run.
+                        if (t.IsCanceled || t.IsFaulted || Client == null || refreshCancellation.IsCancellationRequested)
                         {
                             CmLog.Log(LoggingCategory.Oauth2, $"Token refresh cancelled - IsCanceled: {t.IsCanceled}, IsFaulted: {t.IsFaulted}, ClientNull: {Client == null}");
                             return;

@@ -232,7 +232,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
                     this.SetProxyCredentials(proxy);
                     break;
                 case ProxyModes.PAC:
-                    hostSetting = AutoUrl;
+                    hostSetting = this.ProxyPAC;
                     proxy = new PacProxy(this.ProxyPAC);
                     break;
             }
@@ -260,9 +260,9 @@ namespace Britetec.VidosLite.ConfigManager.Net
             ProxyPass = Settings.Settings.GetString(Pass, false, true);
             ProxyDomain = Settings.Settings.GetString(Domain, false, true);
             // Entries may be separated by CR, LF, ';' or ','. For example, "a, b;\r\nc" gives
-            // ["a","b","c"]. Empty pieces are dropped before trimming, so a piece made only of
-            // spaces stays as an empty string.
-            var exceptions = Settings.Settings.GetString(Exceptions, false, true).Split("\r\n;,".ToCharArray()).Where(x => !string.IsNullOrEmpty(x)).Select(x => x.Trim(" ".ToCharArray()));
+            // ["a","b","c"]. Pieces are trimmed before empty ones are dropped, so a piece made only
+            // of spaces is removed.
+            var exceptions = Settings.Settings.GetString(Exceptions, false, true).Split("\r\n;,".ToCharArray()).Select(x => x.Trim(" ".ToCharArray())).Where(x => !string.IsNullOrEmpty(x));
             ProxyExceptions = exceptions.ToArray();
         }
 

@@ -77,7 +77,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
                     // Waits until either the caller's timeout token fires or this request's own
                     // source is cancelled; only the timeout path reports 408.
                     WaitHandle.WaitAny(waitHandles);
-                    if (m_task.IsCanceled)
+                    if (waitHandles[1].WaitOne(0))
                     {
                         // Cancelled
                         return;
@@ -332,6 +332,8 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
         private Stream GetRequestContent(HttpRequestMessage req)
         {
+            if (req.Content == null)
+                return null;
             if (req.Content is AdvStreamContent)
                 return (req.Content as AdvStreamContent).Stream;
             var stream = new MemoryStream();
@@ -665,7 +667,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
                 if (h.action != 0x81)
                 {
                     // SplitMessage 0x81
-                    if ((int)resp.HttpResponseMessage.StatusCode > 400)
+                    if ((int)resp.HttpResponseMessage.StatusCode >= 400)
                     {
                         resp.ErrorMessage = resp.HttpResponseMessage.ReasonPhrase;
                     }

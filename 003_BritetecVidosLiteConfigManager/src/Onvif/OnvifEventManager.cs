@@ -130,7 +130,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
             if (m_disposed)
                 return;
 
-            Log(LoggingCategory.ONVIFEventsManager, string.Format("OnvifEventManager: OnUnsubscribe, successful={0}, addr={1}, error message={2}", !vo.Error, m_subscriptionReference, vo.ErrorMessage));
+            Log(LoggingCategory.ONVIFEventsManager, string.Format("OnvifEventManager: OnUnsubscribe, successful={0}, addr={1}, error message={2}", !vo.Error, vo.sTag, vo.ErrorMessage));
         }
 
         void Unsubscribe()
@@ -145,13 +145,14 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
             // query are sent as the URL path and the full address as the WS-Addressing To header.
             Uri uri = new Uri(m_subscriptionReference);
 
-            ValueOptions valueOptions = new VOOnvif(DeviceManager.SynchronizingObject, new Resources.Devices.Device.ValueResponseEvent(OnUnsubscribe), null)
+            ValueOptions valueOptions = new VOOnvif(DeviceManager.SynchronizingObject, new Resources.Devices.Device.ValueResponseEvent(OnUnsubscribe), m_subscriptionReference)
             {
                 UrlPath = uri.PathAndQuery,
                 EnvelopeHeaderAuxContent = $"<wsa:Action>http://docs.oasis-open.org/wsn/bw-2/SubscriptionManager/UnsubscribeRequest</wsa:Action><wsa:To>{m_subscriptionReference}</wsa:To>"
             };
 
             m_device.RequestAsync(new DeviceValueRequest("onvif:/Events/Unsubscribe", "", valueOptions));
+            m_subscriptionReference = null;
         }
 
         #endregion
@@ -216,7 +217,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 
             Uri uri = new Uri(m_subscriptionReference);
 
-            ValueOptions valueOptions = new VOOnvif(DeviceManager.SynchronizingObject, new Resources.Devices.Device.ValueResponseEvent(OnPullMessages), null)
+            ValueOptions valueOptions = new VOOnvif(DeviceManager.SynchronizingObject, new Resources.Devices.Device.ValueResponseEvent(OnPullMessages), m_subscriptionReference)
             {
                 HttpClient = m_httpClient,
                 UrlPath = uri.PathAndQuery,
@@ -247,7 +248,8 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                     {
                         bool flag = false;
 
-                        // Iterates the topic set without taking its lock.
+                        // Iterates the topic set under its lock.
+                        lock (m_subscribedTopics)
                         foreach (string sTopic in m_subscribedTopics)
                         {
                             // A topic ending in "//." matches any incoming topic whose
@@ -361,6 +363,10 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
         public void OnPullMessages(string path, object val, ValueOptions vo)
         {
             Log(LoggingCategory.ONVIFEventsManager, string.Format("OnvifEventManager: PullMessages, successful={0}", !vo.Error));
+
+            // A reply to a pull of a subscription that was dropped or replaced since ends that loop.
+            if (vo.sTag != m_subscriptionReference)
+                return;
 
             // A failed pull ends the loop and cancels the subscription on the device; a new one is
             // only created when topics are subscribed again from an empty set.

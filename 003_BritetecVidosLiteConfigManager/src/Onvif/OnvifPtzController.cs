@@ -198,7 +198,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
             PTZRequest ptzRequest = new PTZRequest();
 
             ptzRequest.RequestXML = $"<tptz:ProfileToken>{m_mediaProfileToken}</tptz:ProfileToken>" +
-                $"<tptz:Velocity><tt:PanTilt x=\"{pan}\" y=\"{tilt}\"/><tt:Zoom x=\"{zoom}\"/></tptz:Velocity>" +
+                $"<tptz:Velocity><tt:PanTilt x=\"{pan.ToString(System.Globalization.CultureInfo.InvariantCulture)}\" y=\"{tilt.ToString(System.Globalization.CultureInfo.InvariantCulture)}\"/><tt:Zoom x=\"{zoom.ToString(System.Globalization.CultureInfo.InvariantCulture)}\"/></tptz:Velocity>" +
                 $"<tptz:Timeout>PT{m_ptzTimeout}S</tptz:Timeout>";
             ptzRequest.Operation = "onvif:/PTZ/ContinuousMove";
 
@@ -469,11 +469,11 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                 {
                     return;
                 }
-            }
 
-            // Sends a copy so the stored move stays unchanged for later resends.
-            AddPTZRequest(new PTZRequest(m_ptzRequestLastPTZ));
-            m_continuousMoveTimer.Start();
+                // Sends a copy so the stored move stays unchanged for later resends.
+                AddPTZRequest(new PTZRequest(m_ptzRequestLastPTZ));
+                m_continuousMoveTimer.Start();
+            }
         }
     }
 

@@ -320,7 +320,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 							}
 
 							// Echoes the whole edited response back as the request body.
-							return this.CreatePostXmlDataGenericNodes(response);
+							return response != null ? this.CreatePostXmlDataGenericNodes(response) : "";
 						}
 					}
 				}
@@ -771,29 +771,36 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 			nodes.Add("Type");
 			nodes.Add("Name");
 			nodes.Add("TTL");
+			Dictionary<string, string> edited = new Dictionary<string, string>();
 
 			foreach (DeviceValueRequest param in operation.Params)
 			{
-				// Edited values come first in the body, followed by the cached fallbacks.
+				// Edited values are collected here and written with the cached fallbacks in
+				// Type, Name, TTL order.
 				if (param.Path.EndsWith("/Type"))
 				{
-					sb.Append(CreateXmlNode("tds:Type", param.Value));
+					edited["Type"] = param.Value;
 					nodes.Remove("Type");
 				}
 				else if (param.Path.EndsWith("/Name"))
 				{
-					sb.Append(CreateXmlNode("tds:Name", param.Value));
+					edited["Name"] = param.Value;
 					nodes.Remove("Name");
 				}
 				else if (param.Path.EndsWith("/TTL"))
 				{
-					sb.Append(CreateXmlNode("tds:TTL", param.Value));
+					edited["TTL"] = param.Value;
 					nodes.Remove("TTL");
 				}
 			}
 
-			foreach (string node in nodes)
+			foreach (string node in new string[] { "Type", "Name", "TTL" })
 			{
+				if (!nodes.Contains(node))
+				{
+					sb.Append(CreateXmlNode("tds:" + node, edited[node]));
+					continue;
+				}
 				string val = OnvifTools.GetValue(DDNS, node);
 				if (val.Length > 0)
 				{

@@ -983,6 +983,14 @@ namespace ConfigManager.Tests
             }
         }
 
+        [Fact]
+        public void J39ATargetWithARepeatedElementIsPutInOrder()
+        {
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<Target><Format>MP4</Format><Entry>a</Entry><Storage>s</Storage><Entry>b</Entry></Target>");
+            Britetec.VidosLite.ConfigManager.Onvif.OnvifTools.OrderNodes(xml.DocumentElement, new[] { "Storage", "Format", "Entry" });
+            Assert.Equal("<Target><Storage>s</Storage><Format>MP4</Format><Entry>a</Entry><Entry>b</Entry></Target>", xml.DocumentElement.OuterXml);
+        }
 #endif
     }
 }

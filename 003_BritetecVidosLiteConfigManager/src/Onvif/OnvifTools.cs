@@ -259,21 +259,26 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 
 		public static void OrderNodes(XmlNode parent, string[] order)
 		{
-			Dictionary<string, XmlNode> childNodes = new Dictionary<string, XmlNode>();
+			Dictionary<string, List<XmlNode>> childNodes = new Dictionary<string, List<XmlNode>>();
 			// Attributes are copied first because RemoveAll drops attributes as well as children;
 			// they are re-appended at the end.
 			XmlAttribute[] attributes = new XmlAttribute[parent.Attributes.Count];
 			parent.Attributes.CopyTo(attributes, 0);
 
 			foreach (XmlNode node in parent.ChildNodes)
-				childNodes.Add(node.LocalName, node);
+			{
+				if (!childNodes.ContainsKey(node.LocalName))
+					childNodes.Add(node.LocalName, new List<XmlNode>());
+				childNodes[node.LocalName].Add(node);
+			}
 			parent.RemoveAll(); // remove all previous elements
 
 			foreach (string name in order)
 			{
-				XmlNode value;
+				List<XmlNode> value;
 				if (childNodes.TryGetValue(name, out value))
-					parent.AppendChild(value); // append them in the order
+					foreach (XmlNode child in value)
+						parent.AppendChild(child); // append them in the order
 			}
 
 			foreach (XmlAttribute attr in attributes)
@@ -906,7 +911,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 					break;
 				case OnvifSchemaItemElementTypeEn.Enum:
 					control = "combobox";
-					if (onvifSchemaItem.Values.Count > 0)
+					if (onvifSchemaItem.Values.Count > 0 && !attributeDict.ContainsKey("valuemap"))
 					{
 						foreach (string value in onvifSchemaItem.Values)
 							vmc.Add(value);

@@ -97,9 +97,9 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                                 continue;
                             }
 
-                            // Splitting on ':' must yield exactly two parts, so a value that
-                            // itself contains ':' (such as a full URL with a scheme) is rejected.
-                            string[] arrTmp = arr[1].Split(":".ToCharArray());
+                            // Splitting at the first ':' only, so a value that itself
+                            // contains ':' (such as a full URL with a scheme) is kept whole.
+                            string[] arrTmp = arr[1].Split(":".ToCharArray(), 2);
                             if (arrTmp == null || arrTmp.Length != 2 || arrTmp[0] != "ServiceOperation" || string.IsNullOrEmpty(arrTmp[1]))
                             {
                                 Log(true, "DisassembleOnvifLogFile: Invalid ServiceOperation");

@@ -5,8 +5,8 @@ using System.Text;
 namespace Britetec.VidosLite.ConfigManager.Onvif
 {
     /// <summary>
-    /// Builds request XML by plain string appending; values and attributes are written as given,
-    /// without escaping.
+    /// Builds request XML by plain string appending; element values are escaped, attributes are written
+    /// as given, without escaping.
     /// </summary>
     public abstract class Serializer : Resources.Devices.DeviceValueRequest.IAttachment
     {
@@ -30,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
             sb.Append('<');
             sb.Append(name);
             sb.Append('>');
-            sb.Append(value);
+            sb.Append(System.Security.SecurityElement.Escape(value == null ? null : value.ToString()));
             sb.Append("</");
             sb.Append(name);
             sb.Append('>');

@@ -34,6 +34,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
             UrlPath = vo.UrlPath;
             EnvelopeAuxNamespace = vo.EnvelopeAuxNamespace;
             EnvelopeHeaderAuxContent = vo.EnvelopeHeaderAuxContent;
+            HttpClient = vo.HttpClient;
             Params = vo.Params;
             Operation = vo.Operation;
         }
@@ -54,9 +55,8 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 
         public static XmlNode Response(ValueOptions vo)
         {
-            // Gives null when vo is not a VOOnvif; a VOOnvif whose Operation is null still reaches
-            // .Response.
-            return (vo as VOOnvif)?.Operation.Response;
+            // Gives null when vo is not a VOOnvif or when its Operation is null.
+            return (vo as VOOnvif)?.Operation?.Response;
         }
     }
 }

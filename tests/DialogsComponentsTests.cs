@@ -108,6 +108,12 @@ namespace ConfigManager.Tests
 
             Assert.NotEmpty(Directory.GetFiles(Config.GetCertificatesPath(), "cam-test_*.crt"));
         }
+
+        [Fact]
+        public void CertificateList_ShowsTheExpiryAsMonthDayYear()
+        {
+            Assert.Equal("12.10.2036", Britetec.VidosLite.ConfigManager.RcppTools.ConfCertificateListItem.GetNotAfterHR("361210160855Z"));
+        }
 #endif
 
 #if BACKUP_NAMING

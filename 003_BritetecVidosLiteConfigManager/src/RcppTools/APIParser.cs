@@ -290,8 +290,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             if (notAfter.Length < 12)
                 return "";
 
-            string md = notAfter.Substring(4, 2);
-            string dd = notAfter.Substring(2, 2);
+            string md = notAfter.Substring(2, 2);
+            string dd = notAfter.Substring(4, 2);
             string yy = notAfter.Substring(0, 2);
             return String.Format("{0}.{1}.20{2}", md, dd, yy);
         }

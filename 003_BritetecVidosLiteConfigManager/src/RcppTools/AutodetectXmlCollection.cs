@@ -222,7 +222,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     return null;
                 }
 
-                device = new RcppDevice(DeviceType.VideoSIP, autodetectItem.UnitName, xurl);
+                device = new RcppDevice(DeviceTypes.GetDeviceType(devType), autodetectItem.UnitName, xurl);
 
                 device.SWVersion = autodetectItem.SWVersion;
                 device.MacAddress = autodetectItem.MAC;

@@ -991,6 +991,15 @@ namespace ConfigManager.Tests
             Britetec.VidosLite.ConfigManager.Onvif.OnvifTools.OrderNodes(xml.DocumentElement, new[] { "Storage", "Format", "Entry" });
             Assert.Equal("<Target><Storage>s</Storage><Format>MP4</Format><Entry>a</Entry><Entry>b</Entry></Target>", xml.DocumentElement.OuterXml);
         }
+
+        [Fact]
+        public void J39AStorageAccountWithALongNonAsciiNameKeepsItsUserName()
+        {
+            var account = new ConfAccountSettings(new byte[264], 0) { Name = new string('\u00e4', 20), UserName = "admin" };
+            var stored = new ConfAccountSettings(account.GetByteArr(), 0);
+            Assert.Equal("admin", stored.UserName);
+            Assert.Equal(new string('\u00e4', 16), stored.Name);
+        }
 #endif
     }
 }

@@ -77,10 +77,15 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     Name = Name.Substring(0, 32);
                 }
                 var unicodeEncoder = System.Text.Encoding.Unicode;
-                // Name is stored as UTF-8, unlike the other strings; a 32-character name of
-                // non-ASCII text can exceed the 32-byte slot.
+                // Name is stored as UTF-8, unlike the other strings; the encoded bytes are cut at
+                // a character boundary to fit the 32-byte slot.
                 byte[] converted = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, System.Text.Encoding.UTF8, unicodeEncoder.GetBytes(Name));
-                ConvertArray.Copy(ref arr, nOffs, converted.Length, converted);
+                int nNameLen = Math.Min(converted.Length, 32);
+                while (nNameLen > 0 && nNameLen < converted.Length && (converted[nNameLen] & 0xC0) == 0x80)
+                {
+                    nNameLen--;
+                }
+                ConvertArray.Copy(ref arr, nOffs, nNameLen, converted);
             }
             nOffs += 32;
 

@@ -40,7 +40,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			{ 4		, BinUtil.Parsers[DataType.STRING] },
 			{ 5		, BinUtil.Parsers[DataType.STRING] },
 			{ 6		, BinUtil.Parsers[DataType.STRING] },
-			{ 7		, x=> (UInt32)BinUtil.Parsers[DataType.RCPP_UINT32](x) & (1<<24) },
+			{ 7		, x=> ((UInt32)BinUtil.Parsers[DataType.RCPP_UINT32](x) & (1<<24)) != 0 },
 			{ 8		, BinUtil.Parsers[DataType.STRING] },
 			{ 9		, BinUtil.Parsers[DataType.STRING] },
 			{ 10	, BinUtil.Parsers[DataType.STRING] },

@@ -125,6 +125,13 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void ACapabilityListBuiltFromCountsReportsEachAudioOutputOnce()
+        {
+            var list = new ConfCapabilityList(new Dictionary<int, string> { { 1, "Camera 1" } }, 0, 1, 2, 0, 0);
+            Assert.Equal(2, list.AudioOutputCount);
+        }
+
+        [Fact]
         public void BiComFrontendTypeTellsSeriesLensAndVideoStandard()
         {
             BiComDeviceProperties dome = new BiComDeviceProperties(DeviceType.AutoDomeDevice);

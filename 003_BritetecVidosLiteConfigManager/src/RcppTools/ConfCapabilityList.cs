@@ -244,9 +244,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 		{
 			if (capArr == null)
 				return;
-			// A one-byte array passes this check, but the tag read below touches indexes 0 and 1,
-			// and the lengths read after it touch indexes 2 to 5.
-			if (capArr.Length < 1)
+			// The tag read below touches indexes 0 and 1, and the lengths read after it touch
+			// indexes 2 to 5.
+			if (capArr.Length < 6)
 				return;
 
 			// Read capability list tag
@@ -587,8 +587,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
 		/// <summary>
 		/// Init derives every count from the section lists, so it must run after the lists are
-		/// filled. It is not idempotent: the encoder map keeps earlier keys, and audio outputs are
-		/// added to any previous value.
+		/// filled. It is not idempotent: the encoder map keeps earlier keys.
 		/// </summary>
 		private void Init()
 		{
@@ -628,6 +627,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			ushort comp = 0;
 			// Count audio inputs.
 			m_audioInputCount = 0;
+			m_audioOutputCount = 0;
 			foreach (SectionAudio section in m_sectionAudio)
 			{
 				if (section != null)
@@ -644,8 +644,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 						else if (comp == section.Compression)
 							m_audioInputCount++;
 					}
-					// In DeviceCapabilityPriv this adds to the count set just before, so each
-					// output is counted twice.
+					// Outputs are counted from zero, so each output section is counted once.
 					if (section.Type == 2)
 						m_audioOutputCount++;
 				}

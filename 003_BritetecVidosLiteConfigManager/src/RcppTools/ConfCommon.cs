@@ -164,7 +164,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 				case ConfCertificateTagEn.DoNotImportDatesPhrase:
 				case ConfCertificateTagEn.PrivateKeyDataFormat:
 				case ConfCertificateTagEn.PrivateKeyData:
-					// Do nothing
+					// Skip the data
+					index += (length - 4);
 					break;
 			}
 		}

@@ -68,6 +68,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             {
                 return;
             }
+            m_items.Clear();
             // 14 bytes is 6 header bytes plus two 4-byte monitors, and 22 bytes is 6 plus four.
             // When the length fits neither, 14 is still used and any trailing bytes are dropped.
             int sizeOfItem = 14; // Default dual monitor

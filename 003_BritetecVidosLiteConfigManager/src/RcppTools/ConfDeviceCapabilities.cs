@@ -1032,7 +1032,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             hash += NbrAudioOut;
             hash += AudioOptions.GetHashCode();
             hash += E_PTZ ? 1:0;
-            hash += BiComDeviceCapabilities.RawValue?.GetHashCode() ?? 0;
+            hash += BiComDeviceCapabilities.RawValue?.Aggregate(0, (h, b) => h * 31 + b) ?? 0;
             hash += ImagePipeFeaturesCollection.GeCollectiontHashCode();
             hash += BestFace ? 1:0;
             hash += (int)PlatformType;
@@ -1043,8 +1043,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             hash += SerialPort ? 1 : 0;
             hash += NTCIP ? 1 : 0;
             hash += GB28181;
-            // Arrays hash by reference, so two equal font support payloads give different values.
-            hash += m_fontSupport?.GetHashCode()?? 0;
+            // The font support bytes are hashed by content, so two equal payloads give the same value.
+            hash += m_fontSupport?.Aggregate(0, (h, b) => h * 31 + b) ?? 0;
             hash += Recorder?.GetHashCode() ?? 0;
             hash += PtzOnClient ? 1 : 0;
             hash += VirtualLines;

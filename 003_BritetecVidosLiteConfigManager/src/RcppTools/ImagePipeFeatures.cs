@@ -216,8 +216,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     }
 
     /// <summary>
-    /// The hash is the sum of the raw arrays' hashes, so it changes when an array is replaced
-    /// rather than when its contents change. The order of the dictionary does not affect the sum.
+    /// The hash is the sum of the raw arrays' content hashes, so an array replaced by an equal one
+    /// keeps it. The order of the dictionary does not affect the sum.
     /// </summary>
     public int GeCollectiontHashCode()
     {
@@ -228,7 +228,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
           if (kvp.Value.RawValue != null)
           {
-            hash += kvp.Value.RawValue.GetHashCode();
+            hash += kvp.Value.RawValue.Aggregate(0, (h, b) => h * 31 + b);
           }
 
         }

@@ -151,9 +151,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 				{
 					case ConfIscsiDisvCacheTagEn.TargetIp:
 						{
-							// A 4-byte payload is an IPv4 address; 20 bytes are treated as an
-							// address too, and IPAddress throws for a length it cannot accept,
-							// which becomes null.
+							// A 4-byte payload is an IPv4 address; a 20-byte payload carries an
+							// IPv6 address in its first 16 bytes, and IPAddress throws for a
+							// length it cannot accept, which becomes null.
 							if (len == 4)
 							{
 								byte[] ip = new byte[4];
@@ -171,8 +171,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 							}
 							else if (len == 20)
 							{
-								byte[] ip = new byte[20];
-								Array.Copy(arr, index, ip, 0, 20);
+								byte[] ip = new byte[16];
+								Array.Copy(arr, index, ip, 0, 16);
 								IPAddress ipAddress;
 								try
 								{
@@ -356,8 +356,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 							}
 							else if (len == 20)
 							{
-								byte[] ip = new byte[len];
-								Array.Copy(arr, index, ip, 0, len);
+								byte[] ip = new byte[16];
+								Array.Copy(arr, index, ip, 0, 16);
 								IPAddress ipAddress;
 								try
 								{

@@ -29,7 +29,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
             vvItems.AddRange(RcppValueView.Get(typeof(ConfVideoH264EncConfigBulk), confVideoH264EncConfigBulk));
             // This needs m_confVideoH264EncConfig, which is null when the buffer was too short.
-            vvItems.AddRange(ConfVideoH264EncConfig.GetValueViewItems(confVideoH264EncConfigBulk.m_confVideoH264EncConfig.m_value));
+            if (confVideoH264EncConfigBulk.m_confVideoH264EncConfig != null)
+            {
+                vvItems.AddRange(ConfVideoH264EncConfig.GetValueViewItems(confVideoH264EncConfigBulk.m_confVideoH264EncConfig.m_value));
+            }
 
             return vvItems;
         }

@@ -26,9 +26,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             // Skips the 4-byte size/tag header. The fields after it are id, flags, rotation, extra
             // flags, then 32-bit little-endian width, height and framerate.
             index = index + 4;
-            // The tag is read at absolute offset 2, the first item's header, and not at index plus
-            // 2.
-            this.Tag = ConvertArray.ToUInt16(data, 2);
+            // The tag is read from this item's own header, two bytes before the fields.
+            this.Tag = ConvertArray.ToUInt16(data, index - 2);
             var byte1 = GetByte(index + 1);
             this.Cropped = (byte1 & 0x01) != 0;
             this.CustomRotation = (byte1 & 0x10) != 0;

@@ -75,8 +75,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     return;
                 }
                 m_readWlanLinkQuality = device.TypeInfo.FeatureSet.HasFlag(DeviceFeature.WLAN);
-                // Once set, this flag is cleared neither here nor by ReleaseDevice, so it stays
-                // set for later devices.
+                // This flag is cleared by ReleaseDevice, so it stays set only for a qualifying
+                // device.
                 if (device.Type == Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.VRM && device.SWVersionInt >= 1632)
                 {
                     m_checkWlanOperatingMode = true;
@@ -168,6 +168,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 m_readCpuLoadCoderInst[0] = false;
                 m_readCpuLoadCoderInst[1] = false;
                 m_readEthLink = false;
+                m_checkWlanOperatingMode = false;
                 if (m_device != null)
                 {
                     m_device = null;

@@ -80,6 +80,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             if (m_stop)
             {
+                m_devicesToCheckCount--;
                 return;
             }
 

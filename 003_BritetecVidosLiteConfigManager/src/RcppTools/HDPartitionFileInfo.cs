@@ -43,10 +43,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			// Each record is 16 bytes, so a 64-byte block gives 4 records.
 			m_count = (int)(arr.Length / 16);
 
-			// A length that is not a multiple of 16 leaves m_count set but m_fileInfo unallocated,
-			// so callers may see a count with no data behind it.
+			// A length that is not a multiple of 16 leaves no records.
 			if (m_count*16 != arr.Length)
+			{
+				m_count = 0;
 				return;
+			}
 
 			m_fileInfo = new HDPartitionFileInfoValue[m_count];
 

@@ -33,7 +33,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         private UInt32 m_videoLossAlarm;
 
         // Names must be the same as properties
-        public string[,] VVItems => new string[,] { { "Alarm recording pre alarm ring flag", "AlarmRecordingPreAlarmRingFlag" },
+        public string[,] VVItems => new string[,] { { "Alarm recording pre alarm ring flag", "ContinuousPreAlarmFlag" },
                                                     { "Audio recording disable flag", "AudioRecordingDisableFlag" },
                                                     { "Meta recording disable flag", "MetaRecordingDisableFlag" },
                                                     { "Alarm file backup flag", "AlarmFileBackupFlag" },

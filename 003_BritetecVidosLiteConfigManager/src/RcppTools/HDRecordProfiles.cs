@@ -59,7 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
 		public byte[] Get()
 		{
-			// Get fails if any slot is still null, as happens after the default constructor.
+			// Get returns null if any slot is still null, as happens after the default constructor.
 			if (m_profile == null || m_profile.Length == 0)
 			{
 				return null;
@@ -68,6 +68,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			
 			for (int i=0;i<m_profile.Length;i++)
 			{
+				if (m_profile[i] == null)
+					return null;
 				Britetec.VidosLite.ConfigManager.Utility.ConvertArray.Copy(ref arr, i*56, 56, m_profile[i].Get());
 			}
 			return arr;

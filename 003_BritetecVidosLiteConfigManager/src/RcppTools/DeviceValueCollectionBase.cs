@@ -179,13 +179,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             SeqWrite(rs.WriteQueue, rs.Device);
         }
         /// <summary>
-        /// Throws when vo is null, because vo.Device is read first. Returns false for a device with
-        /// no collection.
+        /// Returns false when vo is null or for a device with no collection.
         /// </summary>
         public bool ProcessValue(string id, object val, ValueOptions vo = null, bool error = false)
         {
             T val2;
-            if (!TryGetValue(vo.Device, out val2))
+            if (vo == null || !TryGetValue(vo.Device, out val2))
             {
                 return false;
             }

@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public virtual bool ProcessValue(string id, object val, ValueOptions vo = null, bool error = false)
         {
             RWValueItem rWValueItem = null;
-            if (!RWValueItems.TryGetValue(vo, out rWValueItem))
+            if (vo == null || !RWValueItems.TryGetValue(vo, out rWValueItem))
             {
                 return false;
             }

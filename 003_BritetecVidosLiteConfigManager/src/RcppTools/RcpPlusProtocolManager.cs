@@ -384,6 +384,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             string result = "";
 
             bool isFirst = true;
+            string baseCommand = command;
 
             foreach (IDevice dev in ioTarget.Devices)
             {
@@ -395,13 +396,13 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     uint opCode = 0;
                     ushort numDescr = 0;
 
-                    bool parse = RcpPlusValue.ParseControlId(command, ref opCode, ref numDescr);
+                    bool parse = RcpPlusValue.ParseControlId(baseCommand, ref opCode, ref numDescr);
 
                     if (!parse) return "";
 
-                    // command is reassigned inside the loop, so later devices parse the id already
-                    // converted for an earlier one.
-                    command = ProtocolManagerTools.ConvertValueID(command, dev.GetVideoCoderId(numDescr, StreamID));
+                    // command is rebuilt from the original id for each device, so every device
+                    // converts the id as it was passed in.
+                    command = ProtocolManagerTools.ConvertValueID(baseCommand, dev.GetVideoCoderId(numDescr, StreamID));
                 }
 
                 if (command.Length == 0) return "";

@@ -87,6 +87,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 						valAsArr = new byte[len];
 						ConvertArray.FromInt32(ref valAsArr, 0, (int)tagVal.Value, ByteOrder.LittleEndian);
 					}
+					else
+					{
+						continue;
+					}
 					// The length prefix counts its own four header bytes, so an int entry writes
 					// 8.
 					arr.AddRange(ConvertArray.FromUInt16((ushort)(len + 4)));

@@ -426,7 +426,7 @@ public class RecordingManagerRecording : IDisposable
             {
                 for (ushort input = 1; input <= capabilities.HighestVideoInputNo; input = (ushort)(input + 1))
                 {
-                    if (ManagerRunning[input] && m_startedRecordings.Contains(input))
+                    if (input >= ManagerRunning.Length || ManagerRunning[input] && m_startedRecordings.Contains(input))
                     {
                         m_startedRecordings.Remove(input);
                     }
@@ -692,11 +692,19 @@ public class RecordingManagerRecording : IDisposable
             {
                 m_startRecording = 0;
                 PrintDebug("StartRecording," + m_recordingName + "Succeeded");
+                if (this.statusChanged != null)
+                {
+                    this.statusChanged(RMAction.StartRecording, m_recording, succeeded: true, m_device);
+                }
             }
             else if (m_startRecordingSucceeded + m_startRecordingFailed == m_startRecordingExpected)
             {
                 m_startRecording = 0;
                 PrintDebug("StartRecording," + m_recordingName + "Failed");
+                if (this.statusChanged != null)
+                {
+                    this.statusChanged(RMAction.StartRecording, m_recording, succeeded: false, m_device);
+                }
             }
         }
     }

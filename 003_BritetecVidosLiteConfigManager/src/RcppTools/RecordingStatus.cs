@@ -216,6 +216,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             public int total;
             public byte requestSpanSwitch;
             public bool switched;
+            public bool readDone;
         }
 
         #endregion
@@ -389,8 +390,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             // Complete when one backup reply has arrived for each of this device's listed cameras
             // and all REC_STATUS replies are in.
+            if (rt.readDone)
+                return;
             if (rt.backupRecStatus.Count == rt.device.Camera.Count(c => this.m_devices.Cameras.Contains<ISubDevice>(c.Value)) && rt.recStatus.Count == rt.total)
             {
+                rt.readDone = true;
                 this.m_numRead++;
                 if (StatusRead != null)
                 {

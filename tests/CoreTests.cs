@@ -84,6 +84,15 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void IPv6UrlsKeepTheirLastGroupAndTheirPort()
+        {
+            var bracketed = new Britetec.VidosLite.ConfigManager.RcppTools.Url("rcpp://[fe80::1]:1757");
+            Assert.Equal("[fe80::1]", bracketed.Host);
+            Assert.Equal(1757, bracketed.Port);
+            Assert.Equal("[fe80::1:2]", new Britetec.VidosLite.ConfigManager.RcppTools.Url("fe80::1:2").Host);
+        }
+
+        [Fact]
         public void PasswordIsPutIntoAMaskedSecureUrl()
         {
             var url = SecureStringTools.SecureString("rcpp://admin:***@10.0.0.1", false);

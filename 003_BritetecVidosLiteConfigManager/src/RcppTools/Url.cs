@@ -678,7 +678,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			else {
 				if (onlyOneColon) {
 					m_ipVersion = IPVersionEn.IPv6;
-					m_ipAddressV6 = host;
+					m_ipAddressV6 = domain;
 				}
 				else {
 					// The first character decides between IPv4 and a domain name. "1host" would be
@@ -698,9 +698,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 				m_ipAddressV6 += ":";
 			}
 
-			if (m_ipVersion != IPVersionEn.IPv6) {
-				// A port is only read for non-IPv6 hosts. A trailing colon with nothing after it
-				// is ignored.
+			if (m_ipVersion != IPVersionEn.IPv6 || (domain[0] == '[' && portPos > 0 && domain[portPos - 1] == ']')) {
+				// A port is only read for non-IPv6 hosts or bracketed IPv6 hosts. A trailing colon
+				// with nothing after it is ignored.
 				if (portPos > 0 && portPos < (domain.Length - 1)) {
 					try {
 						// A value that is not a number, or above 65535, throws and is caught

@@ -73,7 +73,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             // Or sets bits in the first byte; And then clears every bit of the second byte, and
             // the first and last two bytes keep their values.
-            BitArray Or = new BitArray(new byte[] {  130,   0,      255,    255 });
+            BitArray Or = new BitArray(new byte[] {  130,   0,      0,      0 });
 
             BitArray And = new BitArray(new byte[] {  255,   0,      255,    255 });
 

@@ -81,14 +81,14 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             int start = 0;
             while(start < arr.Length)
             {
-                // In V1NDx items have no line field, so every item gets the same line and a second
-                // item would make Items.Add throw on the duplicate key.
-                VocsItem item = VocsItem.Create(ConfigVersion, arr, ref start, line);
+                // In V1NDx items have no line field, so the first item takes the given line and each
+                // later item the next one.
+                VocsItem item = VocsItem.Create(ConfigVersion, arr, ref start, line++);
                 if (item == null)
                     break;
 
-                // Add throws on a repeated line.
-                Items.Add(item.Line, item);
+                // A repeated line replaces the earlier item.
+                Items[item.Line] = item;
             }
         }
 

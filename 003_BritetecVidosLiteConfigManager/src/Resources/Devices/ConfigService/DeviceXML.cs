@@ -261,13 +261,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService
 
 
         /// <summary>
-        /// The value is appended without escaping, so characters such as '&lt;' or '&amp;' in it
-        /// become part of the markup.
+        /// The value is escaped before it is appended, so characters such as '&lt;' or '&amp;' in it
+        /// stay text.
         /// </summary>
         public static void AppendNode(StringBuilder sb, DNode node, string value)
         {
             AppendStartNode(sb, node);
-            sb.Append(value);
+            sb.Append(System.Security.SecurityElement.Escape(value));
             AppendEndNode(sb, node);
         }
 
@@ -337,7 +337,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService
                 foreach (KeyValuePair<int, ISubDevice> subDevicePair in device.Camera)
                 {
                     AppendStartNode(sb, DNode.Camera, new Attr(Attrib.Line, subDevicePair.Key.ToString()).ToAttributes());
-                    sb.Append(subDevicePair.Value.Name);
+                    sb.Append(System.Security.SecurityElement.Escape(subDevicePair.Value.Name));
                     AppendEndNode(sb, DNode.Camera);
                 }
             }

@@ -435,7 +435,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService
                         found = true;
                         try
                         {
-                            existingElement = parent.SelectSingleNode(string.Format("//*[@id='{0}']", id)) as DevElement;
+                            existingElement = parent.SelectSingleNode(string.Format("//*[@id='{0}']", ip)) as DevElement;
                         }
                         catch { }
                     }

@@ -29,7 +29,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService
                     {
                         // Counts same-named siblings up to and including e, giving a 1-based
                         // position that matches XPath numbering.
-                        foreach (var sibling in e.ParentNode.SelectNodes(e.LocalName))
+                        foreach (var sibling in e.ParentNode.ChildNodes.OfType<XmlElement>()
+                                     .Where(s => s.LocalName == e.LocalName && s.NamespaceURI == e.NamespaceURI))
                         {
                             ++index;
                             if (sibling == e)

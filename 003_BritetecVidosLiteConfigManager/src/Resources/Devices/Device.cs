@@ -366,9 +366,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 while (chainElements.MoveNext())
                 {
                     X509ChainElement chainElement = (X509ChainElement)chainElements.Current;
-                    if (chainElement.Certificate != null)
+                    // The chain starts with the leaf, which is already held.
+                    if (chainElement.Certificate != null && !chainElement.Certificate.Equals(certificate))
                     {
-                        m_tls.AddServerCertificate(certificate);
+                        m_tls.AddServerCertificate(chainElement.Certificate);
                     }
                 }
                 CertificateValidationFinished(new X509Certificate2Collection(m_tls.ServerCertificate.ToArray()), trusted, error);
@@ -2030,7 +2031,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             if (this.PreConnect != null)
             {
-                await this.PreConnect(this);
+                try
+                {
+                    await this.PreConnect(this);
+                }
+                catch (Exception ex)
+                {
+                    CmLog.Log(LoggingCategory.Error, "Device.LoadInitialValues: " + ex.Message);
+                    m_initialValuesState = InitialValuesState.Off;
+                    initialValuesReceived?.Invoke(this, false);
+                }
             }
         }
 
@@ -2046,9 +2056,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 m_startLoadInitialValuesTimer.Elapsed += StartLoadInitialValuesTimerEvent;
             }
 
-            // An argument of 0 sets Interval to 0, which System.Timers.Timer rejects with an
-            // exception.
-            m_startLoadInitialValuesTimer.Interval = sec * 1000;
+            // An argument of 0 uses the shortest interval, because System.Timers.Timer rejects an
+            // interval of 0.
+            m_startLoadInitialValuesTimer.Interval = Math.Max(sec * 1000, 1);
             m_startLoadInitialValuesTimer.Enabled = true;
         }
 

@@ -730,10 +730,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                             // The layout is copied before parent pages are added,
                                             // so the shared collection entry is not modified.
                                             m_configXml = new ConfigXml(m_configXml);
+                                            List<string> childPageGroups = new List<string>(m_configXml.ConfigXmlPageGroups);
                                             foreach (var page in parentConfigXmlPages)
                                             {
-                                                // check if group already exists
-                                                if (m_configXml.ConfigXmlPageGroups.Contains(page.PageGroup))
+                                                // check if group already exists in the child layout
+                                                if (childPageGroups.Contains(page.PageGroup))
                                                 {
                                                     string parentPageGroup = String.Format(tr("Parent {0}"), page.PageGroup);
                                                     if (!m_configXml.ConfigXmlPageGroups.Contains(parentPageGroup))
@@ -741,6 +742,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                                     ConfigXmlPage newPage = new ConfigXmlPage(m_configXml, page);
                                                     newPage.AbsoluteCID = "/Parent" + newPage.AbsoluteCID;
                                                     newPage.PageGroup = parentPageGroup;
+                                                    m_configXml.ConfigXmlPages.Add(newPage);
+                                                }
+                                                else
+                                                {
+                                                    if (!m_configXml.ConfigXmlPageGroups.Contains(page.PageGroup))
+                                                        m_configXml.ConfigXmlPageGroups.Add(page.PageGroup);
+                                                    ConfigXmlPage newPage = new ConfigXmlPage(m_configXml, page);
+                                                    newPage.AbsoluteCID = "/Parent" + newPage.AbsoluteCID;
                                                     m_configXml.ConfigXmlPages.Add(newPage);
                                                 }
                                             }
@@ -877,7 +886,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                             m_dynTabControl.InfoMessageItem = new InfoMessageItem();
                         }
                         InfoMessageItem infoMessageItem = m_dynTabControl.InfoMessageItem;
-                        infoMessageItem.Update(ConfigurationManagerTranslated, GetErrorMessage(), InfoMessageIcon.Wrench);
+                        bool anyBooting = m_targets.Devices.Any(d => (d.Warning != null) && d.Warning.Contains(Device.BootingWarning));
+                        infoMessageItem.Update(ConfigurationManagerTranslated, anyBooting ? GetWarningMessage() : GetErrorMessage(), InfoMessageIcon.Wrench);
                     }
                 }
             }

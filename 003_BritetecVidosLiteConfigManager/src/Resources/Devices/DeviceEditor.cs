@@ -286,7 +286,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 		private void M_textBoxURL_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
 		{
-			if (e.KeyCode == Keys.Return)
+			if (e.KeyCode == Keys.Return && m_buttonOK.Enabled)
 				m_buttonOK_Click(this, new EventArgs());
 		}
 
@@ -578,8 +578,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			RemovePrefix();
 
-			// Assigning URL only updates m_url. The text box is not rewritten here.
-			URL = new Url(prefix + m_textBoxURL.Text);
+			// The text box is rewritten with the new scheme, and m_url follows it.
+			string rest = m_textBoxURL.Text;
+			int schemeIndex = rest.IndexOf("://");
+			if (schemeIndex >= 0)
+				rest = rest.Substring(schemeIndex + 3);
+			m_textBoxURL.Text = prefix + rest;
+			URL = new Url(m_textBoxURL.Text);
 		}
 
 

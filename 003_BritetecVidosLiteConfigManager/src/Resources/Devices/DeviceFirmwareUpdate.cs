@@ -229,6 +229,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		#region member functions
 
 		private System.Timers.Timer m_bootStateTimer = null;
+		private readonly object m_bootStateLock = new object();
 
 		/// <summary>
 		/// async void, because it is a timer handler; exceptions here are not seen by any caller.
@@ -253,12 +254,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			// requested, and OnInitialValuesReceived or a later tick moves the state on.
 			if (Device.InitialValuesState == InitialValuesState.Complete || Device.InitialValuesState == InitialValuesState.PartialComplete)
 			{
-				DeleteBootStateTimer();
-				// Checked again because another thread may have left Booting while this tick was
-				// awaiting.
-				if (State == FirmwareUpdateState.Booting)
+				lock (m_bootStateLock)
 				{
-					State = FirmwareUpdateState.Available;
+					DeleteBootStateTimer();
+					// Checked again because another thread may have left Booting while this tick was
+					// awaiting.
+					if (State == FirmwareUpdateState.Booting)
+					{
+						State = FirmwareUpdateState.Available;
+					}
 				}
 			}
 			else
@@ -323,7 +327,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			if (succeeded)
 			{
-				State = FirmwareUpdateState.Available;
+				lock (m_bootStateLock)
+				{
+					if (State == FirmwareUpdateState.Booting)
+					{
+						State = FirmwareUpdateState.Available;
+					}
+				}
 			}
 		}
 

@@ -250,8 +250,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     if (m_device.StatusAvailable || (m_device.XmlDeviceDetails != null && m_device.XmlDeviceDetails.IpAddressV4 == IP))
                     {
-                        var s = new SCReplaceDeviceItemCollection();
-                        s.ReplaceIpAddress(m_device, IP, false, null);
+                        if (m_mode != TaskMode.DHCP_TCP && m_mode != TaskMode.DHCP_UDP)
+                        {
+                            var s = new SCReplaceDeviceItemCollection();
+                            s.ReplaceIpAddress(m_device, IP, false, null);
+                        }
                         SetStatus(DeviceNode.StatusEn.Completed);
                         SetTargetIP();
                         return;
@@ -322,6 +325,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             protected bool m_netDynamic;
             protected int toBeSaved = 1;
+            private bool m_writeFailed = false;
 
             /// <summary>
             /// DHCP mode; IP holds the text "DHCP" only for logging.
@@ -414,13 +418,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
                 if (isError)
                 {
+                    m_writeFailed = true;
                     LogRcpp("Error write '" + id + "'", isError);
                     SetError(RcppDevice.GetErrorString(vo.Status, (UInt32)rspCode));
                 }
                 else
                 {
                     LogRcpp("Written '" + id + "'");
-                    if (toBeSaved == 0)
+                    if (toBeSaved == 0 && !m_writeFailed)
                         OnAllSaved();
                 }
             }

@@ -577,6 +577,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				if(onDestroyed != null)
 				{
 					destroyers.ForEach(destroyer => destroyer.finished += onDestroyed);
+					ddm.Start();
 				}
 				else
 				{
@@ -800,12 +801,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			try
 			{
-				// Builds the device build number from oldVersion. The character at index 3 goes
+				// Builds the device build number from oldVersion. The character at index 2 goes
 				// first, unless it is '0', and then come the first two characters. For example,
-				// "5903100" gives "0" at index 3, which is dropped, plus "59", so o = 59. If
-				// oldVersion is shorter than 4 characters, Substring throws and the method returns
+				// "5903100" gives "0" at index 2, which is dropped, plus "59", so o = 59. If
+				// oldVersion is shorter than 3 characters, Substring throws and the method returns
 				// false.
-				string part1 = oldVersion.Substring(3, 1);
+				string part1 = oldVersion.Substring(2, 1);
 				if (part1 == "0") part1 = "";
 				part1 += oldVersion.Substring(0, 2);
 
@@ -2093,12 +2094,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				if (errMsg.Length > 0) break;
 			}
 
-			// With showMessages off, a detected problem still returns true, because only the
-			// message branch returns false.
-			if (errMsg.Length > 0 & showMessages)
+			// A detected problem returns false. The message is shown only when showMessages is
+			// on.
+			if (errMsg.Length > 0)
 			{
-				TopMostMessageBox.Show(errMsg,
-					DeviceTools.tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				if (showMessages)
+					TopMostMessageBox.Show(errMsg,
+						DeviceTools.tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
 				return false;
 			}

@@ -106,7 +106,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 // Clears byte 1, the same byte that the cloning constructor replaces with the
                 // variant id. Example: 0x10010F01 becomes 0x10010001.
-                return ( DeviceType )( DeviceTypeConverters.ToUint( DeviceType ) & 0xFF00FFFF );
+                return ( DeviceType )( DeviceTypeConverters.ToUint( DeviceType ) & 0xFFFF00FF );
             }
         }
 
@@ -302,7 +302,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 deviceClass = DeviceClassEn.PanoramicCamera;
             }
-            else if ( platform == DTPlatform.VideoJet || platform == DTPlatform.CPP_ENC || string.Compare( name, "VideoJet", true ) >= 0 || string.Compare( name, "VIP X", true ) >= 0 )
+            else if ( platform == DTPlatform.VideoJet || platform == DTPlatform.CPP_ENC || name.StartsWith( "VideoJet", StringComparison.OrdinalIgnoreCase ) || name.StartsWith( "VIP X", StringComparison.OrdinalIgnoreCase ) )
             {
                 deviceClass = DeviceClassEn.Encoder;
             }

@@ -1052,7 +1052,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             string respErrMsg = null;
             if( vo.Error || ResponseContainsError(response, out respErrMsg) )
             {
-                if( isInitialValue && InitValuesV2.Contains(vo.CommandID) )
+                if( isInitialValue && InitValuesV2.Contains(vo.CommandID) && !InitValuesV1.Contains(vo.CommandID) )
                 {
                     SetInitialValuesToLoad(1);
                     LoadNextInitialValues();

@@ -190,6 +190,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             foreach (Url url in cleanUrls)
             {
+                if (devices.ContainsKey(url.ID))
+                {
+                    continue;
+                }
+
                 RcppDevice device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, url.IpAddress, url);
                 TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
                 deviceTasks[device] = tcs;
@@ -199,8 +204,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 device.initialValuesReceived += onInitialValuesReceived;
                 device.LoadInitialValues(LoadInitialValuesMode.All);
 
-                // Adding twice with the same ID throws here. The selection map is already merged
-                // by ID, but the address list is not.
+                // Each ID is added once; further addresses for the same device are skipped above.
+                // The selection map is already merged by ID, but the address list is not.
                 devices.Add(url.ID, device);
             }
 
@@ -211,8 +216,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 await Task.WhenAll(deviceTasks.Values.Select(tcs => tcs.Task));
             }
 
+            HashSet<string> targetedIDs = new HashSet<string>();
             foreach (Url url in cleanUrls)
             {
+                if (!targetedIDs.Add(url.ID))
+                {
+                    continue;
+                }
+
                 IDevice device;
                 List<int> cameras;
                 if (devices.TryGetValue(url.ID, out device) &&

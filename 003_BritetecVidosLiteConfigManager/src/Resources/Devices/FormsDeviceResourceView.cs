@@ -400,6 +400,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         }
                     }
 
+                    m_dirty = false;
                     NetworkScanDone(hosts);
                 }
 

@@ -172,6 +172,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         {
                             case InitialValuesState.Requested:
                             case InitialValuesState.Received:
+                                device.initialValuesReceived -= Device_initialValuesReceived;
                                 device.initialValuesReceived += Device_initialValuesReceived;
                                 break;
                         }
@@ -511,6 +512,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // Remove obsolete devices from tree view
             foreach (DBTreeListViewNode node in nodesToRemove)
             {
+                if (node.DBSourceObject is IDevice removedDevice)
+                    removedDevice.initialValuesReceived -= Device_initialValuesReceived;
                 Nodes.Remove(node);
                 node.Dispose();
             }

@@ -160,7 +160,7 @@ public class NetworkScanVSDK
     string swversion = "";
 
     // Hardware drivers, these have no sw version so we ensure a true generic was requested.
-    if (deviceInfo.ProgID.Contains("DVR5000") || deviceInfo.ProgID.Contains("DiBos")) return "";
+    if (deviceInfo.ProgID != null && (deviceInfo.ProgID.Contains("DVR5000") || deviceInfo.ProgID.Contains("DiBos"))) return "";
 
     IDeviceInfo4 di4 = deviceInfo as IDeviceInfo4;
     if (di4 == null) return "";

@@ -534,6 +534,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 IMessageConsumer[] array = value2;
                 foreach (IMessageConsumer mc in array)
                 {
+                    if (mc == null)
+                    {
+                        continue;
+                    }
                     // Consumers subscribed without their own sync object fall back to the
                     // DeviceManager's. BeginInvoke does not wait, so slow consumers do not block
                     // the receive thread.

@@ -142,7 +142,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // An error reply carries the error code in the byte right after the operation
                     // byte, when present; either way the waiting caller is answered and the
                     // command leaves the in-progress list.
-                    if (cmdBuff[4 + index] == (byte)BiComOperation.otError)     //Success = 0x80, Failed = 0x81   0x0c8080004c8180004f766572666c6f7700
+                    if (cmdBuff.Length > 4 + index && cmdBuff[4 + index] == (byte)BiComOperation.otError)     //Success = 0x80, Failed = 0x81   0x0c8080004c8180004f766572666c6f7700
                     {
                         if (cmdBuff.Length > 5 + index)
                         {
@@ -526,9 +526,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 else
                 {
                     // A failed read of an unknown opcode still creates an empty cache entry so
-                    // later lookups find it; this add is not done under the table lock.
+                    // later lookups find it; this add is done under the table lock.
                     deviceValue = new RcpPlusValue(hdr.opCode, this);
-                    m_rcpPlusValues.Add(deviceValue.TagCode, deviceValue);
+                    lock (m_rcpPlusValues)
+                    {
+                        if (m_rcpPlusValues[deviceValue.TagCode] == null) m_rcpPlusValues.Add(deviceValue.TagCode, deviceValue);
+                    }
                 }
                 // Status 160 on a client identification read switches on the access option check.
                 if (hdr.opCode == OpCode.CLIENT_IDENT && hdr.status == 160)

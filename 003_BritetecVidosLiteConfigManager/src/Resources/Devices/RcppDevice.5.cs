@@ -514,7 +514,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		{
 			if (vo.CommandID == null)
 			{
-				vo.CommandID = RcpPlusValue.GetCmd(opcode, numDescr);
+				vo.CommandID = RcpPlusValue.GetCmd((uint)opcode, numDescr);
 			}
 			object val = null;
 			val = rcppValue.GetValue(numDescr);

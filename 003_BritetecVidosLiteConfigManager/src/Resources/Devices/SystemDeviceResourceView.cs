@@ -99,13 +99,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_serverLogInTimer = new System.Timers.Timer();
             m_serverLogInTimer.Elapsed += ServerLogInTimerEventProcessor;
             m_serverLogInTimer.Interval = 1000;
-            // The login timer raises Elapsed through the DeviceManager synchronizing object; the
-            // first-scan timer has none, so it fires on a thread-pool thread.
+            // Both timers raise Elapsed through the DeviceManager synchronizing object.
             m_serverLogInTimer.SynchronizingObject = DeviceManager.SynchronizingObject;
 
             m_firstNetworkScanDoneTimer = new System.Timers.Timer();
             m_firstNetworkScanDoneTimer.Elapsed += FirstNetworkScanDoneTimerEventProcessor;
             m_firstNetworkScanDoneTimer.Interval = 50;
+            m_firstNetworkScanDoneTimer.SynchronizingObject = DeviceManager.SynchronizingObject;
         }
 
         /// <summary>

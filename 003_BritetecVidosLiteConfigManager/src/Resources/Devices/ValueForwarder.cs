@@ -35,6 +35,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             Dictionary<ushort, ForwarderValue> forwarderValues = new Dictionary<ushort, ForwarderValue>();
             foreach (ForwarderValue fv in values)
             {
+                if (fv == null)
+                    continue;
                 ushort tagCode = RcpPlusValue.GetRcppTagCode(fv.OpCode);
                 ForwarderValue forwarderValue = null;
                 if (!forwarderValues.TryGetValue(tagCode, out forwarderValue))
@@ -67,8 +69,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         }
 
         /// <summary>
-        /// A Hashtable entry whose value is not a ForwarderValue becomes null; Init skips it, but
-        /// it still counts towards the completion total.
+        /// A Hashtable entry whose value is not a ForwarderValue becomes null and is skipped, so
+        /// it does not count towards the completion total.
         /// </summary>
         public ValueForwarderLoadTask(IDynControl ctrl, IDevice device, Hashtable values, ValueForwarderDoneEvent onDone) : this(ctrl, device, values.Cast<DictionaryEntry>().Select(x => x.Value as ForwarderValue).ToList(), onDone)
         {
@@ -335,16 +337,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                     }
                                     foreach (ushort nd in fv.NumDesciptors)
 									{
-                                        ++m_ValuesExpected;
                                         // The value is taken from the device's stored values at
                                         // the moment of sending, so it must have been stored
                                         // before this task starts.
                                         object val = rpv.GetValue(nd);//Store value must be executed before -->For example Compression will be changed by DIFw before valueforwarder task is started!
-										// A descriptor with no stored value still counts as
-										// expected but is never written, so its segment cannot
-										// complete by responses.
+										// A descriptor with no stored value is neither written
+										// nor counted as expected.
 										if (val != null)
 										{
+                                            ++m_ValuesExpected;
                                             m_device.WriteDeviceValue(fv.OpCode, nd, val, vo);
                                             ++count;
                                         }
@@ -434,6 +435,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                     if (!fv.Done)
                                     {
                                         fv.Done = true;
+                                        ++m_Done;
                                     }
                                 }
                             }
@@ -443,6 +445,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     else
                     {
                         SaveForwarderSegment();
+                        // The next segment reports completion itself, from its own check or its
+                        // responses, so it is not posted a second time here.
+                        return;
                     }
                 }
             }
@@ -609,7 +614,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             if (m_numDescriptors == null)
             {
-                m_numDescriptors = new List<int>();
+                m_numDescriptors = NumDesciptors.ToList();
             }
 
             // Duplicate descriptors are ignored, so each is read only once.

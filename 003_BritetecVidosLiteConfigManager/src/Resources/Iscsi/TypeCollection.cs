@@ -303,10 +303,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Iscsi
       }
 
       // Old database names are mapped to the current E-Series entries. If either entry is missing,
-      // for example after the catalogue was cleared, the indexer throws KeyNotFoundException out
-      // of Init.
-      m_storagesByDbType.Add(eseriesobsolete, m_storages[ISCSIDeviceType.NetApp_E2600]);
-      m_storagesByDbType.Add(eseriesdcobsolete, m_storages[ISCSIDeviceType.NetApp_E2600_DC]);
+      // for example after the catalogue was cleared, that old name is not mapped.
+      TypeInfo eseriesInfo;
+      if (m_storages.TryGetValue(ISCSIDeviceType.NetApp_E2600, out eseriesInfo))
+        m_storagesByDbType.Add(eseriesobsolete, eseriesInfo);
+      if (m_storages.TryGetValue(ISCSIDeviceType.NetApp_E2600_DC, out eseriesInfo))
+        m_storagesByDbType.Add(eseriesdcobsolete, eseriesInfo);
     }
 
     /// <summary>

@@ -85,11 +85,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.SystemConfig
     }
 
     /// <summary>
-    /// The expertModeChanged subscription is not removed here; OnSettingsChanged itself does not
-    /// check m_shutdown.
+    /// The expertModeChanged subscription is removed here as well; OnSettingsChanged also checks
+    /// m_shutdown.
     /// </summary>
     private void DisconnectEvents()
     {
+      Settings.Settings.expertModeChanged -= new Settings.Settings.SettingsChangedEvent(OnSettingsChanged);
 
       Config.dbChangedByExternal -= new Config.DBChangedByExternalEvent(OnSystemDBChangedByExternalEvent);
 
@@ -129,6 +130,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.SystemConfig
       }
       else
       {
+
+        if (m_shutdown || GlobalState.Instance.IsShutdown)
+          return;
 
         if (path == "/config/ConfigManager/ExpertMode")
         {

@@ -282,8 +282,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 			int devOnPortCount = DeviceManager.GetDeviceListByUrlID(url.ID).Count();
 			IDevice urlDev = DeviceManager.GetDeviceByUrlID(url.ID);
 
-			// The two lookups agree here, including the case where both return null.
-			if (macDev == urlDev)
+			// The two lookups agree here on the same device.
+			if (macDev != null && macDev == urlDev)
 			{
 				return true;
 			}

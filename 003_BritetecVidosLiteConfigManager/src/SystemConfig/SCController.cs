@@ -150,8 +150,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                         {
                            // After the comma, the characters are read one at a time by position. A
                            // part shorter than three characters makes Substring throw. The try
-                           // blocks around the data bits and stop bits turn that into null, but
-                           // the parity read at index 1 has no try block.
+                           // blocks around the data bits and stop bits turn that into null, and
+                           // the parity read at index 1 returns null when the part is too short.
                            interfaceSerialPort.DataBits = System.Convert.ToInt32(sspc.Substring(0, 1));
                         }
                         catch
@@ -160,6 +160,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                         }
 
                         // patity
+                        if (sspc.Length < 2)
+                        {
+                           return null;
+                        }
                         switch ( sspc.Substring(1, 1) )
                         {
                            case "N":

@@ -367,6 +367,15 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void ADevicePasswordWithAnAmpersandStaysInTheDeviceXml()
+        {
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", "<device id='dev1'><url>rcpp://service:p&amp;w@127.0.0.1</url><name>Cam 1</name><group></group></device>");
+
+            Assert.Equal("rcpp://service:p&w@127.0.0.1", sc.SCDeviceCollection["dev1"].CurrentXML.SelectSingleNode("url").InnerText);
+        }
+
+        [Fact]
         public void SuspendedChangesAreReportedOnceAsModified()
         {
             ISystemConfig sc = Open();

@@ -292,9 +292,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                         string variant = GetNodeValue(s_typeIdChildNames[ChildNodesTypes.variant], string.Empty, true, typeIds as XmlElement);
                         if (!string.IsNullOrEmpty(variant))
                             return variant;
-                        // Fallback to submodel when variant is empty. This lookup is not scoped to
-                        // the typeids element, unlike the variant lookup above.
-                        string submodel = GetNodeValue(s_typeIdChildNames[ChildNodesTypes.submodel], string.Empty);
+                        // Fallback to submodel when variant is empty. This lookup is scoped to
+                        // the typeids element, like the variant lookup above.
+                        string submodel = GetNodeValue(s_typeIdChildNames[ChildNodesTypes.submodel], string.Empty, true, typeIds as XmlElement);
                         if (!string.IsNullOrEmpty(submodel))
                             return submodel;
                     }
@@ -490,7 +490,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                   // comes first among the children.
                   m_url.SecureURL.UseUnsafe((urlString =>
                   {
-                      urlElem.InnerXml = urlString;
+                      urlElem.InnerText = urlString;
                   }));
                   
                   return resXml;

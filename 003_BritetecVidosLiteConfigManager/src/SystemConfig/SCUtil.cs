@@ -463,7 +463,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
       //Update the KeyValueCollection
       url.SecureURL.UseUnsafe(urlString =>
       {
-        config?.SetValue(devXPath, urlString);
+        config?.SetEscapedValue(devXPath, urlString);
       });
     }
 

@@ -521,18 +521,18 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     fireAndRemove = null;
                 };
 
-                // The timeout allows 200 ms per plain item. It is taken before the thread drains
-                // the queue, and secure items are not counted. For 3 plain items it is 600 ms.
-                // With only secure items it is 0, so it fires at once.
-                var tsk = Task.Delay(this.m_items.Count * 200);
+                // The timeout allows 200 ms per queued item, plain or secure. It is taken before the
+                // thread drains the queues. For 3 items it is 600 ms.
+                var tsk = Task.Delay((this.m_items.Count + this.m_secureItems.Count) * 200);
                 tsk.ContinueWith((t) =>
                 {
                     // The timeout only reports failure if the one-shot handler is still attached,
                     // meaning no real result has arrived. Either path detaches it, so continueWith
                     // runs once.
-                    if (fireAndRemove != null && this.onDone.GetInvocationList().Contains(fireAndRemove))
+                    var handler = fireAndRemove;
+                    if (handler != null && this.onDone.GetInvocationList().Contains(handler))
                     {
-                        this.onDone?.Invoke(this, false);
+                        handler(this, false);
                     }
                 });
 
@@ -613,7 +613,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 // is reported here with success = true, even though no change went through.
                 if (m_pathToBeSet.Count == 0)
                 {
-                    this.onDone(this, true);
+                    this.onDone?.Invoke(this, true);
                 }
             }
         }
@@ -820,6 +820,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     AddRemoveItemsReply(addRemoveItem, true);
                 }
             }
+
+            if (m_addRemoveItems.Count == 0)
+            {
+                NetworkScanRcpPlusDevices.Resume();
+                this.reply?.Invoke(this, !m_failed);
+            }
         }
         #endregion public methods
 
@@ -838,10 +844,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             if (!success)
                 m_failed = true;
 
-            m_completed++;
-            // The reply fires once every config has reported. m_completed is not locked, and
-            // replies come from worker and reply threads.
-            if (m_completed == m_addRemoveItems.Count)
+            // The reply fires once every config has reported. m_completed is incremented
+            // atomically, because replies come from worker and reply threads.
+            if (Interlocked.Increment(ref m_completed) == m_addRemoveItems.Count)
             {
                 NetworkScanRcpPlusDevices.Resume();
 

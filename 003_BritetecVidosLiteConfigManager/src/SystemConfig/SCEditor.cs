@@ -633,8 +633,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         /// <summary>
         /// NetworkScan is suspended for the whole save and resumed in finally even if SavePriv
-        /// throws. The empty catch swallows any exception, so a failed save leaves the dialog open
-        /// with its controls disabled.
+        /// throws. The catch logs and reports any exception, and a failed save leaves the dialog
+        /// open with its controls disabled.
         /// </summary>
         private void Save()
         {
@@ -646,8 +646,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 SavePriv();
                 return;
             }
-            catch
+            catch (Exception ex)
             {
+                this.Cursor = System.Windows.Forms.Cursors.Default;
+                CmLog.Log(LoggingType.Error, "SCEditor.Save() failed: " + ex);
+                Britetec.VidosLite.ConfigManager.Dialogs.TopMostMessageBox.Show(tr("Changes could not be saved.") + "\n" + ex.Message,
+                    tr("Error"),
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
             }
             finally
             {

@@ -146,12 +146,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
       XmlElement element = SCFactory.Instance.Doc.CreateElement(SCUtils.NodeNamesByTypes[scCollection.NodeType]);
       this.Create(element, systemConfig, outOfSync);
       List<int> orderIds = new List<int>();
-      List<string> arrKeys = new List<string>(m_elementsDict.Keys);
+      List<string> arrKeys = new List<string>(scCollection.m_elementsDict.Keys);
       foreach (string key in arrKeys)
       {
         T newItem;
         T oldItem = null;
-        if (m_elementsDict.TryGetValue(key, out oldItem))
+        if (scCollection.m_elementsDict.TryGetValue(key, out oldItem))
         {
           if (oldItem != null)
           {
@@ -348,7 +348,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
           foreach (XmlAttribute childNodeAttribute in childNode.Attributes)
           {
             if (childNodeAttribute.Name != idAttribute)
-              m_systemConfig.SetValue(xPath + childNode.LocalName + "/@" + childNodeAttribute.Name, childNodeAttribute.Value);
+              m_systemConfig.SetValue(xPath + "/" + childNode.LocalName + "/@" + childNodeAttribute.Name, childNodeAttribute.Value);
           }
         }
       }
@@ -379,7 +379,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
       synced.AddRange(this.m_toUpdate);
       foreach (string toUpdate in synced)
       {
-        this[toUpdate].Sync();
+        T syncItem = this[toUpdate];
+        if (syncItem != null)
+          syncItem.Sync();
       }
 
       m_outOfSync = false;

@@ -369,9 +369,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
                 sourceIDValue = toUpdate.Attributes[nameID].Value;
             }
 
-            // The whole replacement runs under the configuration's write lock, so readers holding
-            // the same lock never see the target with its attributes and children removed.
-            m_systemConfig.SafetyLock.EnterWriteLock();
+            // The whole replacement runs under the element's write lock (the configuration's lock
+            // when there is one), so readers holding the same lock never see the target with its
+            // attributes and children removed.
+            m_lock.EnterWriteLock();
             try
             {
                 // Change is detected by comparing the serialized xml before and after. A rewrite
@@ -410,7 +411,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
             }
             finally
             {
-                m_systemConfig.SafetyLock.ExitWriteLock();
+                m_lock.ExitWriteLock();
             }
 
             return changed;
@@ -497,12 +498,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
                 }
 
                 // update node value
-                if (updateNode.NodeType == XmlNodeType.Text && target.Value != updateNode.Value)
+                XmlNode targetText = updateNode.NodeType == XmlNodeType.Text ? GetNodeByName("#text", target) : null;
+                if (updateNode.NodeType == XmlNodeType.Text && (targetText == null || targetText.Value != updateNode.Value))
                 {
-                    if (target.Value == null)
+                    if (targetText == null)
                         target.AppendChild(target.OwnerDocument.CreateTextNode(updateNode.Value));
                     else
-                        target.Value = updateNode.Value;
+                        targetText.Value = updateNode.Value;
                     changed = true;
                 }
             }
@@ -568,9 +570,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
             // check for child nodes of ChildNamesValues which don't exist, if neccesarry create them
             foreach (KeyValuePair<string, string> childNames in ChildNamesValues)
             {
-                // A key without '/' is a plain child name and is found by scanning the direct
-                // children. Any other key is evaluated as XPath.
-                bool fast = childNames.Key.IndexOf('/') == -1;
+                // A key without '/' or a leading '@' is a plain child name and is found by scanning
+                // the direct children. Any other key is evaluated as XPath.
+                bool fast = childNames.Key.IndexOf('/') == -1 && !childNames.Key.StartsWith("@");
                 if (GetXMLNode(childNames.Key, DbXML, fast) == null)
                 {
                     string defVal = childNames.Value;
@@ -961,6 +963,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
             // After the base merge, the cached value and m_element are taken from the source
             // element itself. The return value reflects the sync flag, not whether anything
             // changed.
+            string nameID = string.Empty;
+            bool needCheck = SCUtils.GetIDName(toUpdate, out nameID) && !string.IsNullOrEmpty(nameID);
+            if (toUpdate == null || toUpdate.LocalName != SCUtils.NodeNamesByTypes[NodeType] ||
+                (needCheck && (toUpdate.Attributes == null || toUpdate.Attributes[nameID] == null || toUpdate.Attributes[nameID].Value != ID)))
+            {
+                return false;
+            }
+
             base.Update(toUpdate, fromDB);
 
             m_innerXml = toUpdate.InnerXml;

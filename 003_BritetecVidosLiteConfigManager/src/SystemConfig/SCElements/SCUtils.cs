@@ -270,7 +270,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
                 int startIdx = 0;
                 while (startIdx < xpath.Length)
                 {
-                    int idx = xpath.IndexOf('|', startIdx);
+                    int idx = xpath.IndexOf('/', startIdx);
                     if (idx == -1)
                     {
                         result[ctr++] = xpath.Substring(startIdx);

@@ -263,12 +263,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         /// <summary>
-        /// The first failure or completion ignores later replies; finished is raised once, when the
-        /// last expected xpath arrives.
+        /// Completion ignores later replies; a failure is remembered and finished is raised once,
+        /// when the last expected xpath arrives.
         /// </summary>
         private void DBChangeReply(string srvID, string xpath, bool success)
         {
-            if (m_error || m_done)
+            if (m_done)
                 return;
             // The error is recorded before the match check, so even an unmatched failed reply
             // marks the run as failed.

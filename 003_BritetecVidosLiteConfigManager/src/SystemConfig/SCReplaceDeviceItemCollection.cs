@@ -37,6 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         /// </summary>
         private static SCReplaceDeviceItemCollection m_scReplaceDeviceItemCollection;
         private ConcurrentBag<SCReplaceDeviceItem> m_scReplaceDeviceItem = new ConcurrentBag<SCReplaceDeviceItem>();
+        private readonly object m_scReplaceDeviceItemLock = new object();
         #endregion
 
         #region -----Functions-----
@@ -72,7 +73,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         {
             SCReplaceDeviceItem i = new SCReplaceDeviceItem(device, newUrl, checkDuplicateAddresses, ipAddressOnly);
             i.finished += SCReplaceDeviceItem_Finished;
-            m_scReplaceDeviceItem.Add(i);
+            lock (m_scReplaceDeviceItemLock)
+            {
+                m_scReplaceDeviceItem.Add(i);
+            }
         }
 
         public void StartReplace()
@@ -121,7 +125,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             // removed.
             SCReplaceDeviceItem scReplaceDeviceItem = new SCReplaceDeviceItem();
             scReplaceDeviceItem.finished += SCReplaceDeviceItem_Finished;
-            m_scReplaceDeviceItem.Add(scReplaceDeviceItem);
+            lock (m_scReplaceDeviceItemLock)
+            {
+                m_scReplaceDeviceItem.Add(scReplaceDeviceItem);
+            }
             scReplaceDeviceItem.ReplaceUrl(device, newUrl, checkDuplicateAddresses, ipAddressOnly, affectedConfigs);
         }
 
@@ -134,17 +141,22 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             // Unsubscribed first so a repeated finished call from the same item is not handled
             // again.
             scReplaceDeviceItem.finished -= this.SCReplaceDeviceItem_Finished;
-            if (m_scReplaceDeviceItem.Contains(scReplaceDeviceItem))
+            bool empty;
+            lock (m_scReplaceDeviceItemLock)
             {
-                device = scReplaceDeviceItem.Device;
-                scReplaceDeviceItem.Dispose();
-                // ConcurrentBag has no removal of one item, so a new bag without it replaces the
-                // field.
-                m_scReplaceDeviceItem = new ConcurrentBag<SCReplaceDeviceItem>(
-                    m_scReplaceDeviceItem.Except(new SCReplaceDeviceItem[] { scReplaceDeviceItem }));
+                if (m_scReplaceDeviceItem.Contains(scReplaceDeviceItem))
+                {
+                    device = scReplaceDeviceItem.Device;
+                    scReplaceDeviceItem.Dispose();
+                    // ConcurrentBag has no removal of one item, so a new bag without it replaces the
+                    // field.
+                    m_scReplaceDeviceItem = new ConcurrentBag<SCReplaceDeviceItem>(
+                        m_scReplaceDeviceItem.Except(new SCReplaceDeviceItem[] { scReplaceDeviceItem }));
+                }
+                empty = m_scReplaceDeviceItem.Count == 0;
             }
             finished?.Invoke(device, success);
-            if (allFinished != null && m_scReplaceDeviceItem.Count == 0)
+            if (allFinished != null && empty)
             {
                 allFinished();
             }

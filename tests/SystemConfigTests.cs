@@ -171,6 +171,30 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void TheDevicesOfMyDevicesAreListedWithThoseInAFolder()
+        {
+            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
+            {
+                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
+            }
+            ISystemConfig sc = Open();
+            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
+            sc.SetValue("/system/devices/device[@id='dev2']", DeviceXml("dev2", 2, "Cam 2"));
+
+            // Cam 1 in the folder Hall, Cam 2 at the root, as the snapshot list reads them.
+            var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.Devices);
+            var group = tree.AddNode(null, new SCTreeNode("Hall", (uint)SCTreeNodeType.Group), false);
+            foreach (var (parent, id) in new[] { (group, "dev1"), ((SCTreeNode)null, "dev2") })
+            {
+                SCDevice scDev = sc.SCDeviceCollection[id];
+                var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, scDev.Name, (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
+                tree.AddNode(parent, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.Devices), false);
+            }
+
+            Assert.Equal(new[] { "Cam 1", "Cam 2" }, tree.GetDevices().Select(d => d.Name).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
         public void AScanDeviceDroppedOnAGroupOfTheDeviceAllocatorIsAddedAfterAGroupWasDeleted()
         {
             Open();

@@ -565,7 +565,7 @@ public class SCTreeView : DBTreeListView
 
         if (node.Tag is IDevice)
         {
-            dev = dev.Concat(node.Tag as IDevice);
+            (dev as ICollection<IDevice>)?.Add(node.Tag as IDevice);
         }
 
         if (node.IsType(SCTreeNodeType.Group))   //Recursive applies only to folders
@@ -581,7 +581,7 @@ public class SCTreeView : DBTreeListView
 
     public override IEnumerable<IDevice> RetrieveDevicesFromStructure()
     {
-        IEnumerable<IDevice> dev = GetSelectedDevicesList();
+        List<IDevice> dev = GetSelectedDevicesList().ToList();
 
         SCTreeNode node = (SCTreeNode)SelectedNode;
         if (node != null && node.IsType(SCTreeNodeType.Group))
@@ -1779,7 +1779,7 @@ public class SCTreeView : DBTreeListView
                         deviceNodée.Nodes.Clear();
 
                     // Add the Camera / Transcoder
-                    if (device.Camera.Count() > 1)
+                    if (device.Camera.Count() > 0)
                     {
                         Logging.CmLog.Log(Logging.LogDestinationType.OutputDialog, "Add cameras for device with url " + device.URL.ID);
 

@@ -87,14 +87,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         SyncTak tak = obj as SyncTak;
 
-        // Equality ignores Value, so a second camera rename for the same camera while one is
-        // queued is dropped, and the first name wins. FW and CTN tasks always have CameraID 0, so
-        // only one of each is kept per device.
-        return this.SyncMode == tak.SyncMode && this.CameraID == tak.CameraID;
+        // Equality also compares Value, so a second camera rename for the same camera while one is
+        // queued is added after it, and the last name wins. FW and CTN tasks always have CameraID 0, so
+        // only one of each per value is kept per device.
+        return this.SyncMode == tak.SyncMode && this.CameraID == tak.CameraID && this.Value == tak.Value;
       }
       public override int GetHashCode()
       {
-        // The hash is consistent with Equals because it uses only the same two fields.
+        // The hash is consistent with Equals because it uses only fields that Equals compares.
         return (int)SyncMode + CameraID;
       }
     }
@@ -395,10 +395,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         SCCamera camera = scDevice.GetCamera(cameraID);
 
-        // This is a return, not a continue, so a device entry without this camera stops the sync
-        // for every entry after it in the collection.
+        // A device entry without this camera is skipped, and the sync goes on with the next entry
+        // in the collection.
         if (camera == null)
-          return;
+          continue;
 
         string newName = "";
 

@@ -227,6 +227,16 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void RecordingProfileKeepsANameOfTwentyNineBytes()
+        {
+            var profile = new HDRecordProfile { ProfileName = "Weekend night recording front" };
+
+            var read = new HDRecordProfile(profile.Get(), 0);
+
+            Assert.Equal("Weekend night recording front", read.ProfileName);
+        }
+
+        [Fact]
         public void MulticastAudioCodersOfTheSameCodecDoNotStopTheLoad()
         {
             // Coder 3 is G.711 u-law, coder 4 G.711 A-law (both filed as G711), coder 5 L16.

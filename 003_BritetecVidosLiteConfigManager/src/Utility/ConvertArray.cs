@@ -285,7 +285,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             // Bytes past the encoded text are left as they were, with no zero padding or
             // terminator.
-            for (int i = 0; i < bytes.Length && i < len - start; ++i)
+            for (int i = 0; i < bytes.Length && i < len; ++i)
             {
                 arr[start + i] = bytes[i];
             }

@@ -226,10 +226,9 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Array
             byte[] utf8bytes = Encoding.UTF8.GetBytes(val);
             for (int t = 0; t < utf8bytes.Length; t++)
             {
-                // len works as an exclusive end index in arr, not as a count: at most len - start
-                // bytes are written. Nothing is padded or terminated. A multi-byte UTF-8 character
-                // at the limit is cut partway.
-                if (t >= (len - start))
+                // len is the field length from start: at most len bytes are written. Nothing is
+                // padded or terminated. A multi-byte UTF-8 character at the limit is cut partway.
+                if (t >= len)
                 {
                     break;
                 }

@@ -179,6 +179,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             if (m_dialog.ContainsKey(de.ID))
             {
                 dlg = (FlyingInfoDialog)m_dialog[de.ID];
+                // A window the user has closed is already disposed; its queued Remove clears the entry.
+                if ((dlg != null) && dlg.IsDisposed)
+                {
+                    return;
+                }
                 dlg.Text = de.Caption;
                 dlg.Message = de.Message;
             }

@@ -627,10 +627,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 case TypeCode.Decimal:
                     return decimal.MinValue;
                 case TypeCode.Double:
-                    // double.MinValue is outside the decimal range, so the guarded conversion
-                    // returns 0. The same happens for the double MaxValue and for both Single
+                    // double.MinValue is outside the decimal range, so the decimal limit is
+                    // used instead. The same applies to the double MaxValue and to both Single
                     // limits.
-                    return GuardedConvert.ToDecimal(double.MinValue);
+                    return decimal.MinValue;
                 case TypeCode.Int16:
                     return Int16.MinValue;
                 case TypeCode.Int32:
@@ -640,7 +640,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 case TypeCode.SByte:
                     return sbyte.MinValue;
                 case TypeCode.Single:
-                    return GuardedConvert.ToDecimal(Single.MinValue);
+                    return decimal.MinValue;
                 case TypeCode.UInt16:
                     return 0;
                 case TypeCode.UInt32:
@@ -661,7 +661,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 case TypeCode.Decimal:
                     return decimal.MaxValue;
                 case TypeCode.Double:
-                    return GuardedConvert.ToDecimal(double.MaxValue);
+                    return decimal.MaxValue;
                 case TypeCode.Int16:
                     return Int16.MaxValue;
                 case TypeCode.Int32:
@@ -671,7 +671,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 case TypeCode.SByte:
                     return sbyte.MaxValue;
                 case TypeCode.Single:
-                    return GuardedConvert.ToDecimal(Single.MaxValue);
+                    return decimal.MaxValue;
                 case TypeCode.UInt16:
                     return UInt16.MaxValue;
                 case TypeCode.UInt32:

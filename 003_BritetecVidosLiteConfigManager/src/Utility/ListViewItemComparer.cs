@@ -20,9 +20,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		}
 		public int Compare(object a, object b)
 		{
-			// A row without the column sorts before rows that have it. If both lack it, the result
-			// depends on argument order.
-			if (((ListViewItem)a).SubItems.Count < m_col + 1) return -1;
+			// A row without the column sorts before rows that have it. If both lack it, they
+			// compare as equal.
+			if (((ListViewItem)a).SubItems.Count < m_col + 1) return ((ListViewItem)b).SubItems.Count < m_col + 1 ? 0 : -1;
 			if (((ListViewItem)b).SubItems.Count < m_col + 1) return 1;
 
 			string x, y;

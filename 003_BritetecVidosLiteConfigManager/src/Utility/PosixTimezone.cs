@@ -33,8 +33,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility {
 
 			if (pos < val[0].Length) {
 				// When a second offset follows the first, it is parsed here; if no digits are
-				// found, daylight defaults to the standard bias plus 60 minutes.
-				DaylightBias = ParseTimeMinutes(val[0], ref pos, Bias + 60);
+				// found, daylight defaults to the standard bias minus 60 minutes.
+				DaylightBias = ParseTimeMinutes(val[0], ref pos, Bias - 60);
 			}
 			else {
 				DaylightBias = Bias;
@@ -56,7 +56,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility {
 					normalized += "UTC";
 
 					// A one-hour daylight shift is left implicit, matching the POSIX default.
-					if (DaylightBias - Bias != 60) {
+					if (DaylightBias - Bias != -60) {
 						normalized += DateTimeTools.BiasFromMinutes(DaylightBias - Bias);
 					}
 					normalized += "," + Start;

@@ -347,10 +347,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             if (!string.IsNullOrEmpty(payload))
             {
-                // The "0x" prefix is removed for every type, although numeric types are then
-                // parsed in base 10.
+                // The "0x" prefix is removed for every type; numeric types given with it are then
+                // parsed in base 16.
+                var fromBase = 10;
                 if (payload.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                {
                     payload = payload.Substring(2);
+                    fromBase = 16;
+                }
                 byte[] payloadData = null;
 
                 switch (dt)
@@ -359,21 +363,21 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     case RcppDataType.TOctet:
                         // single byte
                         payloadData = new byte[1];
-                        // Single-byte values are given in decimal, so "255" is allowed and "256"
-                        // throws.
-                        payloadData[0] = Convert.ToByte(payload, fromBase: 10);  
+                        // Single-byte values are given in decimal or with a hex prefix, so "255" is
+                        // allowed and "256" throws.
+                        payloadData[0] = Convert.ToByte(payload, fromBase: fromBase);  
                         break;
 
                     case RcppDataType.TWord:
-                        payloadData = ArrayConverters.ToUInt16Arr(GuardedConvert.ToUInt16(payload, 10), ByteOrder.HiLoByte);
+                        payloadData = ArrayConverters.ToUInt16Arr(GuardedConvert.ToUInt16(payload, fromBase), ByteOrder.HiLoByte);
                         break;
 
                     case RcppDataType.TDWord:
-                        payloadData = ArrayConverters.ToUInt32Arr(GuardedConvert.ToUInt32(payload, 10), ByteOrder.HiLoByte);
+                        payloadData = ArrayConverters.ToUInt32Arr(GuardedConvert.ToUInt32(payload, fromBase), ByteOrder.HiLoByte);
                         break;
 
                     case RcppDataType.TInt:
-                        payloadData = ArrayConverters.ToInt32Arr(GuardedConvert.ToInt32(payload), ByteOrder.HiLoByte);
+                        payloadData = ArrayConverters.ToInt32Arr(fromBase == 16 ? Convert.ToInt32(payload, 16) : GuardedConvert.ToInt32(payload), ByteOrder.HiLoByte);
                         break;
 
                     case RcppDataType.POctet:
@@ -395,8 +399,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             // Only 16 bits of the command are kept, leaving room for the type and direction bytes.
             uint commandUint = ParseHexToUInt16(command);
             // Anything other than WRITE, in any letter case, is sent as a read; a null direction
-            // throws.
-            var rw = direction.Equals("WRITE", StringComparison.OrdinalIgnoreCase) ? (byte)0x31 : (byte)0x30; // '1': write, '0':read 
+            // is a read as well.
+            var rw = string.Equals(direction, "WRITE", StringComparison.OrdinalIgnoreCase) ? (byte)0x31 : (byte)0x30; // '1': write, '0':read 
 
             // Packs command, type and direction into one word; for example command 0x0001 with
             // type value 2 and a write gives 0x00010231.

@@ -115,6 +115,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         /// </summary>
         public void ParseHDPartitionGeo (byte[] arr)
         {
+            if (m_HDPartitionGeo == null)
+                m_HDPartitionGeo = new HDPartitionGeo();
             m_HDPartitionGeo.Set(arr);
         }
 

@@ -145,6 +145,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
 				this.m_comboBoxSearch.LostFocus -= new EventHandler(OnComboBoxSearch_LostFocus);
 
+				this.m_comboBoxSearch.LocationChanged -= new System.EventHandler(OnLocationChanged);
+
+				this.m_comboBoxSearch.SizeChanged -= new System.EventHandler(OnCBSizeChanged);
+
 				this.m_comboBoxSearch = null;
 			}
 
@@ -412,7 +416,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		void OnComboBoxSearch_PreviewKeyDown(object sender, 
 			PreviewKeyDownEventArgs e)
 		{
-			if (e.KeyCode == Keys.Tab)
+			if (e.KeyCode == Keys.Tab && m_listBoxProperties.Visible)
 			{
 				e.IsInputKey = false;
 				this.OnlistBoxProperties_SelectedIndexChanged(null, null);

@@ -287,7 +287,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
             foreach (PropertyInfo prop in GetPropertyList(type))
             {
-                if (parent != null && parent.PropertyChain.Any(p => p.PropertyType.IsAssignableFrom(prop.PropertyType) || prop.PropertyType.IsAssignableFrom(p.PropertyType))) return;
+                if (parent != null && parent.PropertyChain.Any(p => p.PropertyType.IsAssignableFrom(prop.PropertyType) || prop.PropertyType.IsAssignableFrom(p.PropertyType))) continue;
                 if (parent != null && !ReflectionProperty.IsSimpleType(prop.PropertyType) && prop.PropertyType.FullName.StartsWith("System.")) continue;
                 ReflectionProperty reflectionProperty = new ReflectionProperty(prop, parent);
                 dict.Add(reflectionProperty);
@@ -309,7 +309,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 if (pi.CanRead && pi.Name == path[level])
                 {
                     object subObj = pi.GetValue(o, null);
-                    if (subObj == null)
+                    if (subObj == null && path.Length != level + 1)
                         return false;
                     if (path.Length == level + 1)
                     {
@@ -341,7 +341,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 if (field.Name == path[level])
                 {
                     object subObj = field.GetValue(o);
-                    if (subObj == null)
+                    if (subObj == null && path.Length != level + 1)
                         return false;
                     if (path.Length == level + 1)
                     {

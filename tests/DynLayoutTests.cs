@@ -585,6 +585,20 @@ namespace ConfigManager.Tests
             Assert.Equal("5", box.ValueString);
         }
 
+        /// <summary>
+        /// A combo box item picked by an expression (valuemapexpr) written with spaces around the operator is selected
+        /// when the value meets it.
+        /// </summary>
+        [Fact]
+        public void AComboBoxItemWhoseExpressionHasSpacesIsPickedByAValueThatMeetsIt()
+        {
+            IDynControl box = DynControlCollection.Control["combobox"].CreateControl(null);
+            box.SetAttribute("valuemap", "1=Low|2=High");
+            box.SetAttribute("valuemapexpr", "2:$value > 10");
+            box.ValueString = "15";
+            Assert.Equal("2", box.ValueString);
+        }
+
         [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {

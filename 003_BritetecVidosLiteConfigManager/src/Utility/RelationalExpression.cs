@@ -84,6 +84,19 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
 		    int leftOp = 0;
 		    int rightOp = 0;
+		    bool leftBool;
+		    bool rightBool;
+
+		    // Boolean operands (results of earlier passes) for equality
+		    if((_operator == "==" || _operator == "!=") &&
+		        bool.TryParse(_leftOp.Trim(), out leftBool) &&
+		        bool.TryParse(_rightOp.Trim(), out rightBool))
+            {
+		        if((leftBool == rightBool) == (_operator == "=="))
+		            return "true";
+		        else
+		            return "false";
+		    }
 
 		    // If conversion fails, throw an exception
 		    try
@@ -164,6 +177,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		    string operand = "";
 		    int j = start;
 
+		    // Skip whitespace between operand and operator
+		    while(j >= 0 && char.IsWhiteSpace(expression[j]))
+            {
+		        operand = operand.Insert(0, expression[j].ToString());
+		        j--;
+		    }
+
 		    // Get previous non-whitespace (might be left operand)
 		    while(j >= 0)
             {
@@ -172,6 +192,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		            operand = operand.Insert(0, expression[j].ToString());
 		            j--;
 			    }
+                else if(char.IsLetter(expression[j]))
+                {
+		            operand = operand.Insert(0, expression[j].ToString());
+		            j--;
+                }
                 else if(expression[j] == '-')
                 {
 		            operand = operand.Insert(0, expression[j].ToString());
@@ -199,6 +224,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		    int j = start;
 		    bool foundMinus = false;
 
+		    // Skip whitespace between operator and operand
+		    while(j < expression.Length && char.IsWhiteSpace(expression[j]))
+            {
+		        operand += expression[j].ToString();
+		        j++;
+		    }
+
 		    // Get next non-whitespace (might be right operand)
 		    while(j < expression.Length)
             {
@@ -207,6 +239,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		            operand += expression[j].ToString();
 		            j++;
 		        }
+                else if(char.IsLetter(expression[j]))
+                {
+		            operand += expression[j].ToString();
+		            j++;
+                }
                 else if(expression[j] == '-' && !foundMinus)
                 {
 		            operand += expression[j].ToString();

@@ -109,10 +109,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     return float.TryParse(x, NumberStyles.Any, CultureInfo.InvariantCulture, out f) ? f : 0;
                 }).ToList();
 
-                // Indexing [1] throws when scale( holds a single value, before the count check can
-                // reject it.
-                scale = new SizeF(s1[0], s1[1]);
-                return s1.Count == 2;
+                // A single value in scale( applies uniformly to both axes.
+                scale = new SizeF(s1[0], s1.Count > 1 ? s1[1] : s1[0]);
+                return s1.Count == 1 || s1.Count == 2;
             }
             else
             {
@@ -204,7 +203,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 			                if (!string.IsNullOrEmpty(h) && h.Equals(hash))
 			                {
                                 stream.Position = 0;
-				                result = new Bitmap(stream);
+				                using (var loaded = new Bitmap(stream))
+				                {
+				                    result = new Bitmap(loaded);
+				                }
 			                }
                         }
                         stream.Close();
@@ -246,17 +248,17 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private async static Task<Bitmap> GetBitmapFromFile( string file, Size size, SizeF scale )
         {
             Bitmap b = null;
-            // The hash is computed over the file name string passed in, not over the file's
-            // contents.
-            if ( TryGetFromCache( out b, ToHexString(GetHash(file)), file, GetKey(size), GetKey(scale) ) )
+            // The hash is computed over the file's contents.
+            string svgText = LoadXML( file );
+            if ( TryGetFromCache( out b, ToHexString(GetHash(svgText)), file, GetKey(size), GetKey(scale) ) )
             {
                 return b;
             }
 
-            b = await GetBitmap( LoadXML( file ), size, scale );
+            b = await GetBitmap( svgText, size, scale );
             if ( b != null )
             {
-                Cache( b, GetHash( file ), file, GetKey( size ), GetKey( scale ) );
+                Cache( b, GetHash( svgText ), file, GetKey( size ), GetKey( scale ) );
             }
             return b;
         }
@@ -431,6 +433,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 await semaphore.WaitAsync(5000); // max 5 s
             }
             catch {}
+
+            web.DocumentCompleted -= done;
+            web.Dispose();
 
             return bitmap;
         }

@@ -43,9 +43,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             int insertIndex = -1;
             for (int i = 0; i < m_items.Count; i++)
             {
-                // Only the comparer results 0, 1 and -1 are handled. Any other value leaves the
-                // item passed over, as -1 does.
-                switch (m_comparer.Compare(m_items[i].Key, key))
+                // The comparer result is reduced to its sign, so any negative value is handled
+                // as -1 and any positive value as 1.
+                switch (System.Math.Sign(m_comparer.Compare(m_items[i].Key, key)))
                 {
                     case 0:
                         // An equal key goes directly after the first equal item met.

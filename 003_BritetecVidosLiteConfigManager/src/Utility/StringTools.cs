@@ -199,14 +199,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                         return Insert( valStr, valStr.Length, c.ToString(), charCountDiff );
                     case AlignEn.Right:
                         return Insert( valStr, 0, c.ToString(), charCountDiff );
+                    case AlignEn.Center:
+                        return Insert( Insert( valStr, valStr.Length, c.ToString(), charCountDiff - charCountDiff / 2 ), 0, c.ToString(), charCountDiff / 2 );
                 }
             }
             else if ( charCountDiff == 0 )
                 return valStr;
 
-			// Reached when the text is too long, and also for Center, which has no case above and
-			// so behaves like truncation. When padding is needed, digits is less than the length
-			// and Substring then throws.
+			// Reached when the text is too long, so only the rightmost digits are kept.
 			return valStr.Substring( valStr.Length - digits, digits );
         }
 

@@ -14,9 +14,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
     {
         private TaskFactory()
         {
-            // Swaps the scheduler inside the shared Task.Factory via a private field, so every
-            // user of Task.Factory in the process gets this scheduler; the other factory classes
-            // do the same, so the last one constructed wins.
+            // Swaps the scheduler inside this class's own task factory via a private field, so only
+            // tasks started through Factory get this scheduler; the other factory classes each
+            // keep their own factory and limit.
             m_taskFactory.GetType().InvokeMember(
               "m_defaultScheduler",
               BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField,
@@ -46,7 +46,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static TaskFactory s_instance;
 
         // the factory used to enqueue new background tasks
-        private System.Threading.Tasks.TaskFactory m_taskFactory = System.Threading.Tasks.Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
     }
 
     /// <summary>
@@ -56,7 +56,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
     {
         private ConfigViewTaskFactory()
         {
-            // Writes the same private field of the same shared Task.Factory with a cap of 50.
+            // Writes the same private field of this class's own task factory with a cap of 50.
             m_taskFactory.GetType().InvokeMember(
               "m_defaultScheduler",
               BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField,
@@ -84,7 +84,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static ConfigViewTaskFactory s_instance;
 
         // the factory used to enqueue new background tasks
-        private System.Threading.Tasks.TaskFactory m_taskFactory = System.Threading.Tasks.Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
     {
         private ESeriesTaskFactory()
         {
-            // Same shared-field write as above with a cap of 50.
+            // Same field write as above on this class's own factory with a cap of 50.
             m_taskFactory.GetType().InvokeMember(
               "m_defaultScheduler",
               BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.SetField,
@@ -122,7 +122,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static ESeriesTaskFactory s_instance;
 
         // the factory used to enqueue new background tasks
-        private System.Threading.Tasks.TaskFactory m_taskFactory = System.Threading.Tasks.Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
     }
 
     /// <summary>
@@ -160,7 +160,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static DBTaskFactory s_instance;
 
         // the factory used to enqueue new background tasks
-        private System.Threading.Tasks.TaskFactory m_taskFactory = System.Threading.Tasks.Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
     }
 
     /// <summary>
@@ -198,7 +198,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static ConfigXMLTaskFactory s_instance;
 
         // the factory used to enqueue new background tasks
-        private System.Threading.Tasks.TaskFactory m_taskFactory = System.Threading.Tasks.Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
     }
 
     /// <summary>
@@ -236,7 +236,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static DeviceManagerTaskFactory s_instance;
 
         // the factory used to enqueue new background tasks
-        private System.Threading.Tasks.TaskFactory m_taskFactory = System.Threading.Tasks.Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
     }
 
     /// <summary>

@@ -594,5 +594,25 @@ namespace ConfigManager.Tests
                 second.Disconnect();
             }
         }
+
+        /// <summary>
+        /// The user accounts of the user management are written into the database and read back; a password with
+        /// markup characters comes back as it was typed.
+        /// </summary>
+        [Fact]
+        public async System.Threading.Tasks.Task AUserPasswordWithMarkupCharactersIsReadBackAsTyped()
+        {
+            ISystemConfig sc = Open();
+            var assistent = new UserManagementAssistent();
+            Assert.True(assistent.ReadDatabase(sc));
+            assistent.GetGroup(sc, "operator");
+            assistent.UserManagementData[sc].Users["operator"].Password = "a<b&c";
+            // The file database sends no write reply, so the wait for it is cut short; the write itself is done.
+            await assistent.WriteDatabase(sc, new System.Threading.CancellationTokenSource(500).Token);
+
+            var reader = new UserManagementAssistent();
+            Assert.True(reader.ReadDatabase(sc));
+            Assert.Equal("a<b&c", reader.UserManagementData[sc].Users["operator"].Password);
+        }
     }
 }

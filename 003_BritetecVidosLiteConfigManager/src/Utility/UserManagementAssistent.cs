@@ -369,8 +369,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
     {
       string data = "";
 
-      data += "<user name=\"" + u.Name + "\">";
-      data += "<password>" + u.Password + "</password>";
+      data += "<user name=\"" + System.Security.SecurityElement.Escape(u.Name) + "\">";
+      data += "<password>" + System.Security.SecurityElement.Escape(u.Password) + "</password>";
       data += "<group>" + u.GroupID.ToString() + "</group>";
       data += "</user>";
 
@@ -381,7 +381,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
       string data = "";
 
       data += "<group id=\"" + g.GroupID.ToString() + "\">";
-      data += "<name>" + g.Name + "</name>";
+      data += "<name>" + System.Security.SecurityElement.Escape(g.Name) + "</name>";
       data += "<priority>" + g.Priority.ToString() + "</priority>";
       data += "<permissions>" + g.Permission.ToString() + "</permissions>";
       data += "</group>";
@@ -486,11 +486,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
       {
         // On a server, group 1 is held by a user named "srvadmin". Every other group is held by a
         // user with the requested name.
-        UserManagementAssistent.User user = GetUser(systemConfig, "srvadmin", newGroupID);
+        UserManagementAssistent.User user = GetUser(systemConfig, "srvadmin", g.GroupID);
       }
       else
       {
-        UserManagementAssistent.User user = GetUser(systemConfig, gName, newGroupID);
+        UserManagementAssistent.User user = GetUser(systemConfig, gName, g.GroupID);
       }
 
 

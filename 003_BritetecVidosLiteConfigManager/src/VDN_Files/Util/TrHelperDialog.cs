@@ -366,11 +366,14 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
                     if (dataSourceDB != null)
                     {
                         TrInfo tr2 = dataSourceDB.FirstOrDefault(x => info.ID == x.ID);
-                        int index = dataSourceDB.IndexOf(tr2);
-                        if (index < 30)
-                            continue;
+                        if (tr2 != null)
+                        {
+                            int index = dataSourceDB.IndexOf(tr2);
+                            if (index < 30)
+                                continue;
 
-                        dataSourceDB.Remove(tr);
+                            dataSourceDB.Remove(tr2);
+                        }
                     }
 
                     dataChanged = true;
@@ -579,18 +582,19 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
             {
                 try
                 {
-                    // A missing or unreadable file gives an empty document, so the saved file then
-                    // holds only the changed entries.
+                    // An unreadable file stops the save, so its entries are kept and the changes
+                    // stay pending.
                     doc.Load(Translator.TranslationDatabasePath);
                 }
                 catch
                 {
+                    return;
                 }
             }
 
-            // The first node must be a TrDatabase element. A root with another name is replaced by
+            // The root must be a TrDatabase element. A root with another name is replaced by
             // one with that name that keeps its children, and an empty document gets a new root.
-            XmlElement db = doc.FirstChild as XmlElement;
+            XmlElement db = doc.DocumentElement;
             if (db == null)
             {
                 db = doc.CreateElement("TrDatabase");
@@ -612,6 +616,8 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
             // used for the whole file.
             if(db.HasAttribute("lang") == false)
                 db.SetAttribute("lang", changed[0].Lang);
+
+            List<TrInfo> pending = new List<TrInfo>(changed);
 
             foreach (XmlNode node in db.ChildNodes)
             {
@@ -659,10 +665,11 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
             }
             catch (Exception)
             {
+                changed = pending;
+                return;
             }
 
-            // Reached also when writing failed, since that exception is swallowed; the pending
-            // changes are dropped either way.
+            // Reached only when writing succeeded; the pending changes are dropped.
             m_save.Enabled = false;
             changed.Clear();
             // Reloads so the grids show what the file holds now.
@@ -679,7 +686,7 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
         /// </summary>
         private void SaveXML(XmlDocument doc, string filepath)
         {
-            XmlElement db = doc.FirstChild as XmlElement;
+            XmlElement db = doc.DocumentElement;
             using (StreamWriter outputFile = new StreamWriter(filepath, false, Encoding.UTF8))
             {
                 outputFile.WriteLine(string.Format("<TrDatabase lang='{0}'>", db.GetAttribute("lang")));
@@ -734,6 +741,9 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
         private void TrHelperDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
             Instnace = null;
+            m_updateTimer.Stop();
+            m_updateTimer.Elapsed -= new ElapsedEventHandler(OnUpdateTimer);
+            Translator.LastTranslatedChanged -= Translator_LastTranslatedChanged;
         }
         private void OnTextChanged(object sender, EventArgs e)
         {

@@ -577,12 +577,11 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 			}
 			else if (id.IndexOf(StorageControl.cRaidDP.ToString()) > -1)
 			{
-				// Only arrays whose type supports disk pools offer DDP. This branch assumes
-				// IscsiNodeData is already set.
-				ISCSIDeviceType type = m_validator.IscsiNodeData.IscsiDbInfo.deviceType;
-				TypeInfo typeInfo = TypeCollection.get(type);
+				// Only arrays whose type supports disk pools offer DDP. Without IscsiNodeData,
+				// DDP is not offered.
+				TypeInfo typeInfo = m_validator.IscsiNodeData != null ? TypeCollection.get(m_validator.IscsiNodeData.IscsiDbInfo.deviceType) : null;
 				string options1 = "1=RAID 5|2=RAID 6 (reliability focused)";
-				if(typeInfo.DiskpoolSupport)
+				if(typeInfo != null && typeInfo.DiskpoolSupport)
 				{
 					options1 += "|3=DDP";
 				}

@@ -746,6 +746,29 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task J40AVcaProfileTheCameraLacksAnswersItsReaderWithAnError()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    // camera.txt holds no VCA profile 2: the stand-in fails its read with an empty payload.
+                    var answered = new TaskCompletionSource<ValueOptions>();
+                    var target = new IoTarget(device);
+                    new Britetec.VidosLite.ConfigManager.VcaTools.VcaProtocolManager(new LineResourceView(CM_Resource.Devices, null, target))
+                        .LoadValue("vca:C006000000p2", new ValueOptions((id, val, vo) => answered.TrySetResult(vo)) { Sync = null }, target);
+                    Assert.Same(answered.Task, await Task.WhenAny(answered.Task, Task.Delay(10000)));
+                    Assert.True((await answered.Task).Error);
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task J41TheImageAndEncodingPageIsPlaced()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))

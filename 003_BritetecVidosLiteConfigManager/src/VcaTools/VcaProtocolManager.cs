@@ -109,10 +109,20 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                 }
                 else
                 {
+                    // Each waiter gets its own copy, so later changes to the caller's vo do not
+                    // alter the queued request.
+                    ValueOptions vo2 = new ValueOptions(vo);
+                    vo2.CommandID = id;
+                    vo2.Device = camera.Device;
+
                     // Only the first caller sends a read request. Later callers just enqueue while
                     // the queue is non-empty, so one reply answers them all.
                     if (camera.VcaLoadQueue == null || camera.VcaLoadQueue.IsEmpty)
                     {
+                        // Created and filled before sending, so an early reply finds this waiter.
+                        camera.VcaLoadQueue = new ConcurrentQueue<ValueOptions>();
+                        camera.VcaLoadQueue.Enqueue(vo2);
+
                         if (!camera.Vca.ContainsKey(profile))
                             camera.Vca.Add(profile, new VCAConfigProfile());
 
@@ -131,17 +141,9 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                         }
                         else
                             camera.Device.RcppDeviceClass.Client.sendRequest(0, (OpCode)0x08020c30, 0, (ushort)camera.ID, onRcpValue, camera);
-                        // Created after sending. A reply arriving before this line finds no queue
-                        // and leaves these waiting requests unanswered.
-                        camera.VcaLoadQueue = new ConcurrentQueue<ValueOptions>();
                     }
-
-                    // Each waiter gets its own copy, so later changes to the caller's vo do not
-                    // alter the queued request.
-                    ValueOptions vo2 = new ValueOptions(vo);
-                    vo2.CommandID = id;
-                    vo2.Device = camera.Device;
-                    camera.VcaLoadQueue.Enqueue(vo2);
+                    else
+                        camera.VcaLoadQueue.Enqueue(vo2);
                 }
             }
         }
@@ -176,6 +178,9 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
 
                 Camera camera = obj as Camera;
 
+                if (hdr.opCode != (OpCode)0x08020c30)
+                    failLoadQueue(camera, hdr);
+
                 if (hdr.opCode == (OpCode)0x08020c30)
                 {
                     // The raw buffer is kept even when the read failed. Tags are decoded only on
@@ -203,6 +208,22 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                         }
                     }
                 }
+            }
+            else
+                failLoadQueue(obj as Camera, hdr);
+        }
+
+        private void failLoadQueue(Camera camera, RcpHeader hdr)
+        {
+            ConcurrentQueue<ValueOptions>? queue = camera?.VcaLoadQueue;
+            if (queue == null)
+                return;
+            while (queue.TryDequeue(out ValueOptions? vo))
+            {
+                if (hdr.status != 0)
+                    vo.SendError(hdr.status, "");
+                else
+                    vo.SendError(-1, "");
             }
         }
 

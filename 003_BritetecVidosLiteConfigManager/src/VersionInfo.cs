@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 
 namespace Britetec.VidosLite.ConfigManager
@@ -60,7 +61,7 @@ namespace Britetec.VidosLite.ConfigManager
                 return version;
             }
         }
-        public DateTime BuildTime => DateTime.UtcNow;
+        public DateTime BuildTime => File.GetLastWriteTimeUtc(Assembly.GetExecutingAssembly().Location);
 
         #endregion properties
     }

@@ -298,10 +298,10 @@ namespace Garnerex.DormeTra.ConfigManager.WebAppsHost
                 if (m_auth2 != null)
                 {
                     logger?.LogDebug("Adding OAuth2Provider with OAuth2 implementation: {OAuth2Type}", m_auth2.GetType().Name);
-                    // Requires a logger provider: the OAuth2Provider constructor calls
-                    // CreateLogger on it without a null check.
+                    // The OAuth2Provider constructor calls CreateLogger on the provider, so a
+                    // null logger provider is replaced with the no-op one.
                     services.AddSingleton<Ixdalin.Trs.WebApp.Host.Interfaces.IOAuth2Provider>(
-                        new OAuth2Provider(m_auth2, m_logProvider));
+                        new OAuth2Provider(m_auth2, m_logProvider ?? Microsoft.Extensions.Logging.Abstractions.NullLoggerProvider.Instance));
                 }
                 else
                 {
@@ -320,8 +320,11 @@ namespace Garnerex.DormeTra.ConfigManager.WebAppsHost
                 {
                     logger?.LogDebug("Configuring logging with minimum level: Debug");
                     logging.SetMinimumLevel(LogLevel.Debug);
-                    // A null logger provider is handed to AddProvider unchanged when none was set.
-                    logging.AddProvider(m_logProvider);
+                    // The logger provider is added only when one was set.
+                    if (m_logProvider != null)
+                    {
+                        logging.AddProvider(m_logProvider);
+                    }
                 },
                 ho =>
                 {

@@ -139,7 +139,7 @@ namespace Ixdalin.Trs.WebApp.Host
         }
 
         /// <summary>
-        /// Mapping from app names to passwords.
+        /// Mapping from app names to their start URLs.
         /// </summary>
         // ReSharper disable once UnusedMember.Global
         // ReSharper disable once MemberCanBePrivate.Global

@@ -90,10 +90,9 @@ internal class OAuth2Service : IOAuth2Service, IDisposable
                 throw new AuthenticationException("Token retrieval failed");
             }
 
-            // The caller receives the same SecureString instance held in tokenState; a later login
-            // or refresh disposes it, so callers must use it before the next call that replaces
-            // the token.
-            return tokenState.AccessToken;
+            // The caller receives its own copy of the SecureString held in tokenState, so a later
+            // login or refresh that disposes the stored instance does not affect it.
+            return tokenState.AccessToken.Copy();
         }
         finally
         {

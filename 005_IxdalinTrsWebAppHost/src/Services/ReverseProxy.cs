@@ -163,9 +163,8 @@ public class ReverseProxy
 
         // Switch to websocket
         var websocketScheme = targetUri.Scheme == "https" ? "wss" : "ws";
-        // Only host and path and query are kept, so a non-default port on the backend URI is
-        // dropped here, and any scheme other than https maps to ws.
-        targetUri = new Uri($"{websocketScheme}://{targetUri.Host}{targetUri.PathAndQuery}");
+        // Host, port, path and query are kept, and any scheme other than https maps to ws.
+        targetUri = new Uri($"{websocketScheme}://{targetUri.Authority}{targetUri.PathAndQuery}");
 
         // Open the websocket connection to the client
         WebSocket clientWebSocket = await context.WebSockets.AcceptWebSocketAsync().ConfigureAwait(false);
@@ -308,18 +307,18 @@ public class ReverseProxy
         // Ensure the original body stream is seekable
         original.EnableBuffering();
 
-        // A body sent without a Content-Length, for example chunked, is treated as empty and not
-        // forwarded.
-        if (original.Body is null || original.ContentLength is null or 0)
+        // A body sent without a Content-Length is forwarded only when a Transfer-Encoding, for
+        // example chunked, is present; otherwise it is treated as empty.
+        if (original.Body is null || original.ContentLength == 0
+            || (original.ContentLength is null && !original.Headers.ContainsKey("Transfer-Encoding")))
         {
             return;
         }
 
         original.Body.Position = 0;
         var contentStream = new MemoryStream();
-        // The content length is used as the copy buffer size, so an empty or oversized length
-        // would fail the cast or the copy.
-        await original.Body.CopyToAsync(contentStream, (int)original.ContentLength.Value, cancellationToken)
+        // The whole body is buffered with the default copy buffer size.
+        await original.Body.CopyToAsync(contentStream, 81920, cancellationToken)
             .ConfigureAwait(false);
         contentStream.Position = 0;
 
@@ -336,11 +335,17 @@ public class ReverseProxy
 
     private static void CopyQueryParameters(HttpRequest original, ref Uri targetUri)
     {
-        // Repeated keys are joined into one comma-separated value by StringValues.ToString, so
-        // a=1&a=2 is sent as a=1,2 (URL-encoded).
-        var queryParams = QueryHelpers.ParseQuery(original.QueryString.Value)
-            .ToDictionary((q) => q.Key, (q) => q.Value.ToString());
-        targetUri = new Uri(QueryHelpers.AddQueryString(targetUri.OriginalString, queryParams));
+        // Repeated keys keep their separate values, so a=1&a=2 is sent as a=1&a=2.
+        var uri = targetUri.OriginalString;
+        foreach (var q in QueryHelpers.ParseQuery(original.QueryString.Value))
+        {
+            foreach (var value in q.Value)
+            {
+                uri = QueryHelpers.AddQueryString(uri, q.Key, value);
+            }
+        }
+
+        targetUri = new Uri(uri);
     }
 
     private static void RewriteRequestUri(HttpRequestMessage copy, Uri targetUri)
@@ -416,11 +421,12 @@ public class ReverseProxy
             TaskContinuationOptions.ExecuteSynchronously,
             TaskScheduler.Default).ConfigureAwait(false);
 
-        // Only octet-stream and image types are returned as bytes; every other type is decoded as
-        // UTF-8 text, which corrupts other binary formats.
-        if (contentType != null && (contentType.StartsWith("application/octet-stream", StringComparison.Ordinal) || contentType.StartsWith("image/", StringComparison.Ordinal)))
+        // Any response with a content type is returned as bytes; a response without one is
+        // decoded as UTF-8 text.
+        if (contentType != null)
         {
             // Return binary content with the original content type
+            copy.StatusCode = statusCode;
             return new FileStreamResult(new MemoryStream(content), contentType);
         }
 

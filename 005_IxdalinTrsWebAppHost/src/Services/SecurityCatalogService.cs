@@ -201,7 +201,14 @@ namespace Ixdalin.Trs.WebApp.Host.Services
             // The file is hashed before the lookup, so it is read even when no entry exists. The
             // inner dictionary uses the default comparer, so path must match the catalog key
             // exactly, including case, while webApp is matched ignoring case.
-            if (this.HashesPerApp.TryGetValue(webApp, out Dictionary<string, byte[]> hashes))
+            Dictionary<string, byte[]> hashes;
+            bool found;
+            lock (this.HashesPerApp)
+            {
+                found = this.HashesPerApp.TryGetValue(webApp, out hashes);
+            }
+
+            if (found)
             {
                 if (hashes.TryGetValue(path, out byte[] hashValue))
                 {

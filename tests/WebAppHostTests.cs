@@ -181,6 +181,33 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task AppsSubfolderWithoutManifestIsSkippedAndTheOtherAppsAreServed()
+        {
+            var (cert, key) = NewSigner();
+            var root = NewFolder();
+            var demo = Directory.CreateDirectory(Path.Combine(root, "apps", "demo")).FullName;
+            File.WriteAllText(Path.Combine(demo, "manifest.json"), Manifest("demo", "1.0.0", "{}"));
+            SignCatalog(demo, cert, key);
+            Directory.CreateDirectory(Path.Combine(root, "apps", "notes"));
+
+            var services = new ServiceCollection().AddLogging().AddSingleton<ISignatureVerifier>(new TrustedSigner(cert));
+            var kestrel = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>()).Build();
+            kestrel.SetHttpUri(new Uri("http://127.0.0.1:0"));
+            services.AddWebAppHost<NoCameras>(HostType.FromString("configurationManager"), o =>
+            {
+                o.ContentRootPath = root;
+                o.KestrelConfig = kestrel;
+                o.WebAppAutoUpdateEnabled = false;
+                o.UseDefaultOAuth2Configuration = false;
+            });
+            using var provider = services.BuildServiceProvider();
+            var server = provider.GetRequiredService<IWebServer>();
+            await server.InitializeAsync(CancellationToken.None);
+
+            Assert.Equal(new[] { "demo" }, server.WebApps.Keys.ToArray());
+        }
+
+        [Fact]
         public async Task AutoUpdateAsksTheSourceAndUnpacksTheNewestCompatibleRelease()
         {
             var root = NewFolder();

@@ -43,16 +43,6 @@ internal class WebAppManager : IWebAppManager
     {
         var appsFolder = Path.Combine(webRoot, AppsFolder);
         var apps = new Dictionary<string, IWebAppInfo>();
-        foreach (var app in AppNames())
-        {
-            logger.LogDebug("Found web app: {App}", app);
-            var (sourcePath, manifest) = await InitWebAppAsync(app, cancellationToken).ConfigureAwait(false);
-            if (sourcePath != null && manifest != null)
-            {
-                DirectoryHelper.CopyDirectory(sourcePath, Path.Combine(appsFolder, app));
-                apps.Add(app, new WebAppInfo(manifest, ResolveStartupParams(app, manifest)));
-            }
-        }
 
         // A manifest in the content root means the host serves one app itself; it is copied into
         // the web root next to the apps folder.
@@ -61,7 +51,7 @@ internal class WebAppManager : IWebAppManager
             var manifest = GetAppManifest(options.Value.ContentRootPath, string.Empty);
             if (manifest == null)
             {
-                // A present but unparsable root manifest discards every app found above, not just
+                // A present but unparsable root manifest discards every app, not just
                 // the root one.
                 return new Dictionary<string, IWebAppInfo>();
             }
@@ -78,6 +68,17 @@ internal class WebAppManager : IWebAppManager
             }
 
             apps.Add(appId, new WebAppInfo(manifest, parameters.ToSecureString()));
+        }
+
+        foreach (var app in AppNames())
+        {
+            logger.LogDebug("Found web app: {App}", app);
+            var (sourcePath, manifest) = await InitWebAppAsync(app, cancellationToken).ConfigureAwait(false);
+            if (sourcePath != null && manifest != null)
+            {
+                DirectoryHelper.CopyDirectory(sourcePath, Path.Combine(appsFolder, app));
+                apps.Add(app, new WebAppInfo(manifest, ResolveStartupParams(app, manifest)));
+            }
         }
 
         return apps;
@@ -149,10 +150,14 @@ internal class WebAppManager : IWebAppManager
         {
             logger.LogInformation("Web app {WebApp} was updated", appName);
             // A fresh download is checked again, as the updater may have replaced files; if it
-            // fails, the earlier trusted download, if any, is kept.
+            // fails, the download folder is not used.
             if (IsWebAppTrusted(downloadBasePath, appName))
             {
                 manifest = updatedManifest;
+            }
+            else
+            {
+                manifest = null;
             }
         }
         else
@@ -201,11 +206,10 @@ internal class WebAppManager : IWebAppManager
                 return WebAppManifestHelper.ParseWebAppManifest(appFolderPath, "manifest.json");
             }
 
-            // Only InvalidOperationException is caught below, so a missing manifest ends in this
-            // exception reaching the caller instead of null.
+            // A missing manifest is logged below and ends in null for the caller.
             throw new DirectoryNotFoundException($"Web app manifest file not found in {appFolderPath}. Please ensure the manifest file is present and correctly named.");
         }
-        catch (InvalidOperationException ex)
+        catch (Exception ex) when (ex is InvalidOperationException or DirectoryNotFoundException)
         {
             logger.LogError(ex, "Manifest resolving has failed: {Message}", ex.Message);
         }

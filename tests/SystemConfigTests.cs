@@ -133,8 +133,9 @@ namespace ConfigManager.Tests
             Assert.Equal("127.0.0.1", sc.SCDeviceCollection["dev1"].URL.ID);
         }
 
-        [Fact]
-        public void ASaveOfTheDeviceAllocatorKeepsTheDevicesAfterAGroupUpdate()
+        // Cam 1 (dev1) and Cam 2 (dev2) in a new database, and a device tree of the given style with Cam 1 in the
+        // folder Hall and Cam 2 at the root.
+        private (ISystemConfig, SCTreeView) CamerasInHallAndAtTheRoot(SCTreeView.ViewStyleEn style)
         {
             if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
             {
@@ -144,15 +145,22 @@ namespace ConfigManager.Tests
             sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
             sc.SetValue("/system/devices/device[@id='dev2']", DeviceXml("dev2", 2, "Cam 2"));
 
-            // The allocator's tree after Cam 1 was moved into a group: Cam 2 follows it, at the root.
-            var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.DevicesEditor);
+            var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), style);
             var group = tree.AddNode(null, new SCTreeNode("Hall", (uint)SCTreeNodeType.Group), false);
             foreach (var (parent, id) in new[] { (group, "dev1"), ((SCTreeNode)null, "dev2") })
             {
                 SCDevice scDev = sc.SCDeviceCollection[id];
                 var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, scDev.Name, (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
-                tree.AddNode(parent, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.DevicesEditor), false);
+                tree.AddNode(parent, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], style), false);
             }
+            return (sc, tree);
+        }
+
+        [Fact]
+        public void ASaveOfTheDeviceAllocatorKeepsTheDevicesAfterAGroupUpdate()
+        {
+            // The allocator's tree after Cam 1 was moved into a group: Cam 2 follows it, at the root.
+            var (sc, tree) = CamerasInHallAndAtTheRoot(SCTreeView.ViewStyleEn.DevicesEditor);
 
             // SCEditor.Save's pass that writes the group of each device and creates the devices the database lacks.
             var editor = (SCEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(SCEditor));
@@ -173,23 +181,8 @@ namespace ConfigManager.Tests
         [Fact]
         public void TheDevicesOfMyDevicesAreListedWithThoseInAFolder()
         {
-            if (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.DeviceTypeInfo.Count == 0)
-            {
-                Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypes.Init();
-            }
-            ISystemConfig sc = Open();
-            sc.SetValue("/system/devices/device[@id='dev1']", DeviceXml("dev1", 1, "Cam 1"));
-            sc.SetValue("/system/devices/device[@id='dev2']", DeviceXml("dev2", 2, "Cam 2"));
-
             // Cam 1 in the folder Hall, Cam 2 at the root, as the snapshot list reads them.
-            var tree = new SCTreeView(new Britetec.VidosLite.ConfigManager.Controls.ResourceView(), SCTreeView.ViewStyleEn.Devices);
-            var group = tree.AddNode(null, new SCTreeNode("Hall", (uint)SCTreeNodeType.Group), false);
-            foreach (var (parent, id) in new[] { (group, "dev1"), ((SCTreeNode)null, "dev2") })
-            {
-                SCDevice scDev = sc.SCDeviceCollection[id];
-                var device = new Britetec.VidosLite.ConfigManager.Resources.Devices.RcppDevice(Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.Camera_RcpPlus_Installer, scDev.Name, (Britetec.VidosLite.ConfigManager.RcppTools.Url)scDev.URL);
-                tree.AddNode(parent, new SCTreeNode(scDev, device, sc.RuntimeID, 0, false, true, new string[0], SCTreeView.ViewStyleEn.Devices), false);
-            }
+            var (_, tree) = CamerasInHallAndAtTheRoot(SCTreeView.ViewStyleEn.Devices);
 
             Assert.Equal(new[] { "Cam 1", "Cam 2" }, tree.GetDevices().Select(d => d.Name).OrderBy(n => n).ToArray());
         }

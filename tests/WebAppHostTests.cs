@@ -157,18 +157,7 @@ namespace ConfigManager.Tests
             SignCatalog(changed, cert, key);
             File.WriteAllText(Path.Combine(changed, "index.html"), "changed text");
 
-            // The host's own services, with the test signer as the trusted one.
-            var services = new ServiceCollection().AddLogging().AddSingleton<ISignatureVerifier>(new TrustedSigner(cert));
-            var kestrel = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>()).Build();
-            kestrel.SetHttpUri(new Uri("http://127.0.0.1:0"));
-            services.AddWebAppHost<NoCameras>(HostType.FromString("configurationManager"), o =>
-            {
-                o.ContentRootPath = root;
-                o.KestrelConfig = kestrel;
-                o.WebAppAutoUpdateEnabled = false;
-                o.UseDefaultOAuth2Configuration = false;
-            });
-            using var provider = services.BuildServiceProvider();
+            using var provider = HostServices(root, cert);
             var server = provider.GetRequiredService<IWebServer>();
             await server.InitializeAsync(CancellationToken.None);
             using var http = new HttpClient { BaseAddress = server.Uris.First() };
@@ -190,17 +179,7 @@ namespace ConfigManager.Tests
             SignCatalog(demo, cert, key);
             Directory.CreateDirectory(Path.Combine(root, "apps", "notes"));
 
-            var services = new ServiceCollection().AddLogging().AddSingleton<ISignatureVerifier>(new TrustedSigner(cert));
-            var kestrel = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>()).Build();
-            kestrel.SetHttpUri(new Uri("http://127.0.0.1:0"));
-            services.AddWebAppHost<NoCameras>(HostType.FromString("configurationManager"), o =>
-            {
-                o.ContentRootPath = root;
-                o.KestrelConfig = kestrel;
-                o.WebAppAutoUpdateEnabled = false;
-                o.UseDefaultOAuth2Configuration = false;
-            });
-            using var provider = services.BuildServiceProvider();
+            using var provider = HostServices(root, cert);
             var server = provider.GetRequiredService<IWebServer>();
             await server.InitializeAsync(CancellationToken.None);
 
@@ -310,6 +289,22 @@ namespace ConfigManager.Tests
                 }
             }
             return ms.ToArray();
+        }
+
+        // The host's own services for the content root, on a free loopback port, with the test signer as the trusted one.
+        private static ServiceProvider HostServices(string root, X509Certificate cert)
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<ISignatureVerifier>(new TrustedSigner(cert));
+            var kestrel = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>()).Build();
+            kestrel.SetHttpUri(new Uri("http://127.0.0.1:0"));
+            services.AddWebAppHost<NoCameras>(HostType.FromString("configurationManager"), o =>
+            {
+                o.ContentRootPath = root;
+                o.KestrelConfig = kestrel;
+                o.WebAppAutoUpdateEnabled = false;
+                o.UseDefaultOAuth2Configuration = false;
+            });
+            return services.BuildServiceProvider();
         }
 
         private static (X509Certificate, AsymmetricKeyParameter) NewSigner()

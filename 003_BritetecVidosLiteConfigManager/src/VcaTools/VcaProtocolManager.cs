@@ -178,9 +178,6 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
 
                 Camera camera = obj as Camera;
 
-                if (hdr.opCode != (OpCode)0x08020c30)
-                    failLoadQueue(camera, hdr);
-
                 if (hdr.opCode == (OpCode)0x08020c30)
                 {
                     // The raw buffer is kept even when the read failed. Tags are decoded only on
@@ -208,6 +205,8 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                         }
                     }
                 }
+                else
+                    failLoadQueue(camera, hdr);
             }
             else
                 failLoadQueue(obj as Camera, hdr);

@@ -215,7 +215,7 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
-        /// Issue 41.2: after a message box (the storage page's questions) the window has the keyboard focus again, so F5
+        /// After a message box (the storage page's questions) the window has the keyboard focus again, so F5
         /// reaches it; under Xvfb, as on a machine without a window manager, no window had it and F5 reloaded nothing.
         /// </summary>
         [Fact]
@@ -246,9 +246,9 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
-        /// Issue 45.3: after a click on a navigation item the item of the page shown is marked, and Table View while its table
+        /// After a click on a navigation item the item of the page shown is marked, and Table View while its table
         /// is open; the click's own toggle (ListItem.OnMouseUp, after the handlers) undid the mark the handlers had set.
-        /// Issue 48.3: a click on the page's item under the open table closes the table (the view did not change, so nothing did).
+        /// A click on the page's item under the open table closes the table (the view did not change, so nothing did).
         /// </summary>
         [Fact]
         public void Main_ANavigationClickMarksThePageShownAndTableViewWhileTheTableIsOpen()

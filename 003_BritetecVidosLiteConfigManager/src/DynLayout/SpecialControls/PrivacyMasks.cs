@@ -31,7 +31,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// own static, so each T registers separately.
         /// </summary>
         private static ClassInfo m_classInfo = null;
-        private int m_indexLoaded = 0; // increment: 2019-03-24(4.29) / Issue 9658
+        private int m_indexLoaded = 0;
         private const int WM_SETREDRAW = 0x000B;
         #endregion
 
@@ -186,7 +186,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             int cnt = 0;
 
-            if (index != m_indexLoaded) // increment: 2019-03-24(4.29) / Issue 9658
+            if (index != m_indexLoaded)
             {
                 m_indexLoaded = index;
 

@@ -181,14 +181,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         private void InitGuiValues()
         {
-            ByteValueContainer[] array = new ByteValueContainer[BandsCount];
-            BoolValueContainer[] array2 = new BoolValueContainer[BandsCount];
-            ByteValueContainer[] array3 = new ByteValueContainer[BandsCount];
+            ByteValueContainer[] triggerLevels = new ByteValueContainer[BandsCount];
+            BoolValueContainer[] bandsEnabled = new BoolValueContainer[BandsCount];
+            ByteValueContainer[] sensitivities = new ByteValueContainer[BandsCount];
             for (int i = 0; i < BandsCount; i++)
             {
-                array[i] = new ByteValueContainer();
-                array2[i] = new BoolValueContainer();
-                array3[i] = new ByteValueContainer();
+                triggerLevels[i] = new ByteValueContainer();
+                bandsEnabled[i] = new BoolValueContainer();
+                sensitivities[i] = new ByteValueContainer();
             }
             // Every device's config is written into the same containers. A band whose value
             // differs between devices ends up flagged as multiple and shows as indeterminate.
@@ -200,33 +200,33 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 ConfAuprocConfig confAuprocConfig = valueCollection.AuprocConfig[Line];
                 for (int i = 0; i < BandsCount; i++)
                 {
-                    array[i].Value = confAuprocConfig.TriggerLevels[i];
+                    triggerLevels[i].Value = confAuprocConfig.TriggerLevels[i];
                     // A band counts as enabled whenever its trigger level is above zero. No
                     // separate enable flag is kept.
-                    array2[i].Value = confAuprocConfig.TriggerLevels[i] > 0;
-                    array3[i].Value = confAuprocConfig.Sensitivities[i];
+                    bandsEnabled[i].Value = confAuprocConfig.TriggerLevels[i] > 0;
+                    sensitivities[i].Value = confAuprocConfig.Sensitivities[i];
                 }
             }
-            CheckState[] array4 = new CheckState[BandsCount];
+            CheckState[] checkStates = new CheckState[BandsCount];
             for (int j = 0; j < BandsCount; j++)
             {
-                DControl.EqualizerTrigger.Items[j].Multiple = array[j].MultipleValue;
+                DControl.EqualizerTrigger.Items[j].Multiple = triggerLevels[j].MultipleValue;
                 // A band with differing values across devices is shown as zero rather than as any
                 // one device's value.
-                DControl.EqualizerTrigger.Items[j].Value = (array[j].MultipleValue ? ((byte)0) : array[j].Value);
-                if (array2[j].MultipleValue)
+                DControl.EqualizerTrigger.Items[j].Value = (triggerLevels[j].MultipleValue ? ((byte)0) : triggerLevels[j].Value);
+                if (bandsEnabled[j].MultipleValue)
                 {
-                    array4[j] = CheckState.Indeterminate;
+                    checkStates[j] = CheckState.Indeterminate;
                 }
                 else
                 {
-                    array4[j] = (array2[j].Value ? CheckState.Checked : CheckState.Unchecked);
+                    checkStates[j] = (bandsEnabled[j].Value ? CheckState.Checked : CheckState.Unchecked);
                 }
-                DControl.EqualizerSensitivity.Items[j].Multiple = array3[j].MultipleValue;
-                DControl.EqualizerSensitivity.Items[j].Value = (array3[j].MultipleValue ? ((byte)0) : array3[j].Value);
+                DControl.EqualizerSensitivity.Items[j].Multiple = sensitivities[j].MultipleValue;
+                DControl.EqualizerSensitivity.Items[j].Value = (sensitivities[j].MultipleValue ? ((byte)0) : sensitivities[j].Value);
             }
             DControl.EqualizerTrigger.CalcAverageTriggerLevel();
-            DControl.EqualizerTrigger.CheckState = array4;
+            DControl.EqualizerTrigger.CheckState = checkStates;
             DControl.EqualizerTrigger.Flags = 0;
             DControl.EqualizerSensitivity.CalcAverageTriggerLevel();
             // Polling starts only after the panel has loaded, and only for a single device,
@@ -278,10 +278,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ValueCollection valueCollection = m_deviceValueCollection.CreateAddValueCollection(vo.Device);
             if (RcppUtil.IsEqualTag(id, (OpCode)175836208u))
             {
-                byte[] array = (byte[])val;
-                if (array != null)
+                byte[] levels = (byte[])val;
+                if (levels != null)
                 {
-                    DControl.EqualizerTrigger.Levels = array;
+                    DControl.EqualizerTrigger.Levels = levels;
                     // Live level replies do not count toward the load total and return early, so
                     // polling never enters or re-enters the loaded state.
                     return;
@@ -293,10 +293,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             else if (RcppUtil.IsEqualTag(id, (OpCode)175770672u))
             {
-                byte[] array2 = (byte[])val;
-                if (array2 != null)
+                byte[] config = (byte[])val;
+                if (config != null)
                 {
-                    valueCollection.AddConfAuprocConfig(Line, new ConfAuprocConfig(array2));
+                    valueCollection.AddConfAuprocConfig(Line, new ConfAuprocConfig(config));
                     GetSlave("active").AddValue(string.Empty, valueCollection.GetAuprocConfig(Line).AlarmOn ? "1" : "0");
                     ReceivedCount++;
                 }

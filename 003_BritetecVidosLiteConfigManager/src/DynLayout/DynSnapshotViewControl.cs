@@ -112,8 +112,8 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             {
                 if (this.selectionChanged != null)
                 {
-                    int num = (int)m.LParam;
-                    this.selectionChanged(num & 0xFFFF, num >> 16);
+                    int lParam = (int)m.LParam;
+                    this.selectionChanged(lParam & 0xFFFF, lParam >> 16);
                 }
                 // The flag is set from the high word whether or not anyone listens to
                 // selectionChanged, so double-click suppression follows the selection even without
@@ -491,14 +491,14 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
         Vca.vcaStateChanged -= OnConnectionStateChanged;
         Vca.vcaStateChanged += OnConnectionStateChanged;
         Vca.ExternalConfiguration = config.ByteConfig;
-        // The first flag records a plugin change. It must be read before SetPluginID, which
+        // reloadPlugin first records a plugin change. It must be read before SetPluginID, which
         // updates Vca.PluginId.
-        bool flag = Vca.PluginId != config.PluginID;
+        bool reloadPlugin = Vca.PluginId != config.PluginID;
         bool isConnected = Vca.IsConnected;
         // pluginSet is true only when the plugin was applied while already connected; in that case
         // no reload is needed.
         bool pluginSet = Vca.SetPluginID(config.PluginID) && isConnected;
-        bool flag2 = false;
+        bool refreshConfig = false;
         // When not connected, Connect is expected to load the plugin. A reload is still issued
         // below if the plugin ID changed.
         if (!isConnected)
@@ -510,15 +510,15 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             switch (ConnectionState)
             {
                 case VcaConfigStates.Connected:
-                    if (flag)
+                    if (reloadPlugin)
                     {
-                        flag = !pluginSet;
+                        reloadPlugin = !pluginSet;
                     }
                     else
                     {
                         // The plugin is unchanged on a connected session, so only the
                         // configuration or display is refreshed, with no reload.
-                        flag2 = true;
+                        refreshConfig = true;
                     }
                     break;
                 case VcaConfigStates.LoadingPlugin:
@@ -529,15 +529,15 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
                 case VcaConfigStates.Error:
                     // In transitional or error states, a reload happens only if SetPluginID could
                     // not apply the plugin.
-                    flag = !pluginSet;
+                    reloadPlugin = !pluginSet;
                     break;
             }
         }
-        if (flag)
+        if (reloadPlugin)
         {
             Vca.ReloadPlugin(forceDownload: false);
         }
-        else if (flag2)
+        else if (refreshConfig)
         {
             if (Vca.SupportVcaConfig)
             {
@@ -575,9 +575,9 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
     {
         if (m_liveVideo.Control.Parent == this)
         {
-            int num = m_videoButtons?.Height ?? 0;
-            Height += num - lastButtonHeight;
-            lastButtonHeight = num;
+            int buttonHeight = m_videoButtons?.Height ?? 0;
+            Height += buttonHeight - lastButtonHeight;
+            lastButtonHeight = buttonHeight;
         }
     }
 
@@ -735,14 +735,14 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
         // reconnect. The profile and protocol come from the current button combo boxes, or empty
         // when there are none.
         ILiveVideo liveVideo = LiveVideoCache.Instnace.Get(this, GetDevice(), m_videoInput, m_stream, profile, protocol);
-        bool flag = false;
+        bool reusedFromCache = false;
         if (liveVideo != null)
         {
-            // The first flag marks a cache hit. A hit that is already parented here only needs
+            // reusedFromCache marks a cache hit. A hit that is already parented here only needs
             // resizing.
             liveVideo.FreezeWithVCA = true;
             m_liveVideo = liveVideo;
-            flag = true;
+            reusedFromCache = true;
             if (liveVideo.Control != null && liveVideo.Control.Parent == this)
             {
                 FitVideoSize(liveVideo);
@@ -769,7 +769,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             {
                 m_liveVideo = new SnapshotView(m_parent.Info.Sync, m_parent.Info.IDynParentControl.IResourceView.Targets.FirstCamera());
             }
-            flag = false;
+            reusedFromCache = false;
         }
         else if (m_liveVideo.Vca != null)
         {
@@ -803,7 +803,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             FitVideoSize(m_liveVideo);
             // A cached video that already knows its resolution is fitted again from scratch, so a
             // size stored from another page does not block the resize.
-            if (flag && !m_liveVideo.VideoResolution.IsEmpty)
+            if (reusedFromCache && !m_liveVideo.VideoResolution.IsEmpty)
             {
                 m_lastSize = Size.Empty;
                 FitVideoSize(m_liveVideo);
@@ -1032,11 +1032,11 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
         {
             return;
         }
-        bool flag = m_dialog != null && m_dialog.FormBorderStyle == FormBorderStyle.None;
+        bool fullScreen = m_dialog != null && m_dialog.FormBorderStyle == FormBorderStyle.None;
         // The video counts as docked when it is not parented here, which is the reverse of what
         // the name suggests.
         bool docked = m_liveVideo.Control.Parent != this;
-        m_videoButtons?.SetVideoState(flag, docked);
+        m_videoButtons?.SetVideoState(fullScreen, docked);
     }
 
     private void DialogClosed(object sender, FormClosedEventArgs e)
@@ -1184,15 +1184,15 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
         // than 90% of the page clears the last size, which forces a refit.
         if (m_dialog != null || e.status != VideoStatusEnum.VideoStreamStopped)
         {
-            double num = (double)source.VideoResolution.Width / (double)source.VideoResolution.Height;
+            double videoAspectRatio = (double)source.VideoResolution.Width / (double)source.VideoResolution.Height;
             if (!m_lastSize.IsEmpty)
             {
                 if (m_parent != null && source.Control != null && m_parent.Info.IDynParentControl is FormsDynTabPage && source.Control.Height > (int)((float)(m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Height * 0.9))
                 {
                     m_lastSize = Size.Empty;
                 }
-                double num2 = (double)m_lastSize.Width / (double)m_lastSize.Height;
-                if (Math.Round(num, 2) == Math.Round(num2, 2))
+                double lastAspectRatio = (double)m_lastSize.Width / (double)m_lastSize.Height;
+                if (Math.Round(videoAspectRatio, 2) == Math.Round(lastAspectRatio, 2))
                 {
                     return;
                 }
@@ -1219,12 +1219,12 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
 
     private void FitVideoSize(ILiveVideo video)
     {
-        int num = ((base.Parent != null) ? base.Parent.Width : m_maxwidth);
+        int availableWidth = ((base.Parent != null) ? base.Parent.Width : m_maxwidth);
         // 65535 as the parent width is treated as unbounded and replaced with the tab page width.
         // This assumes the dynamic parent is a FormsDynTabPage.
-        if (num == 65535 && m_parent != null)
+        if (availableWidth == 65535 && m_parent != null)
         {
-            num = (m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Width;
+            availableWidth = (m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Width;
         }
         if (base.Parent != null)
         {
@@ -1237,15 +1237,15 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
                     // widths. Layout errors keep the earlier width.
                     TableLayoutPanelCellPosition cellPosition = tableLayoutPanel.GetCellPosition(this);
                     int columnSpan = tableLayoutPanel.GetColumnSpan(this);
-                    int num2 = 0;
+                    int spannedWidth = 0;
                     for (int i = cellPosition.Column; i < cellPosition.Column + columnSpan; i++)
                     {
                         if (i >= 0)
                         {
-                            num2 += tableLayoutPanel.GetColumnWidths()[i];
+                            spannedWidth += tableLayoutPanel.GetColumnWidths()[i];
                         }
                     }
-                    num = num2;
+                    availableWidth = spannedWidth;
                 }
                 catch
                 {
@@ -1253,13 +1253,13 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
             }
             // The width is capped at the tab page width, then reduced by this control's padding
             // and margin.
-            if (m_parent != null && num > (m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Width)
+            if (m_parent != null && availableWidth > (m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Width)
             {
-                num = (m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Width;
+                availableWidth = (m_parent.Info.IDynParentControl as FormsDynTabPage).TabPage.Width;
             }
-            num -= base.Padding.Left + base.Padding.Right + base.Margin.Left + base.Margin.Right;
+            availableWidth -= base.Padding.Left + base.Padding.Right + base.Margin.Left + base.Margin.Right;
         }
-        LiveVideoTools.FitSize(video, num, MaxHeight, m_maxwidth);
+        LiveVideoTools.FitSize(video, availableWidth, MaxHeight, m_maxwidth);
         // A synchronous repaint happens only when the fitted size actually changed.
         if (m_lastSize.Width != video.Control.Width || m_lastSize.Height != video.Control.Height)
         {

@@ -103,7 +103,7 @@ public partial class DynSnapshotViewControl : UserControl, IDynSnapshotViewContr
     {
         // WM_COPYDATA (74) and the custom message 1092 are handled alike; every other message goes
         // straight to the base handler.
-        if (m.Msg == 74 || m.Msg == 1092)
+        if (m.Msg == WM_COPYDATA || m.Msg == WM_CONFIGCHANGED)
         {
             // A wParam of 1 marks a selection report; the low 16 bits of lParam carry the first
             // value and the high 16 bits the second. For example, lParam 0x00030002 raises

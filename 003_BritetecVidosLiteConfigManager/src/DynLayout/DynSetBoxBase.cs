@@ -91,12 +91,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// </summary>
         string FromBitfield(string val)
         {
-            ulong val2 = 0;
+            ulong bits = 0;
             if (val.Length > 0)
             {
                 try
                 {
-                    val2 = Convert.ToUInt64(val);
+                    bits = Convert.ToUInt64(val);
                 }
                 catch (Exception ex)
                 {
@@ -108,7 +108,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             var first = true;
             for (int i = 0; i < 64; ++i)
             {
-                if ((val2 & v) != 0)
+                if ((bits & v) != 0)
                 {
                     if (!first)
                         sb.Append('|');

@@ -913,25 +913,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             foreach (Resources.Devices.Camera camera in cameras)
             {
                 Dictionary<OpCode, RcpPlusValue> cachedValues;
-                RcpPlusValue val0;
-                RcpPlusValue val1;
-                RcpPlusValue val2;
+                RcpPlusValue tunnelDecoderUsed;
+                RcpPlusValue ivaPackPresent;
+                RcpPlusValue classificationModes;
  
                 if (values.TryGetValue(camera, out cachedValues) && 
-                    cachedValues.TryGetValue(RCPP.SERIAL_TO_TUNNEL_DECODER_USED, out val0) &&
-                    cachedValues.TryGetValue(RCPP.IVA_PACK_PRESENT, out val1) &&
-                    cachedValues.TryGetValue(RCPP.VCA_CLASSIFICATION_MODE_AVAIL, out val2))
+                    cachedValues.TryGetValue(RCPP.SERIAL_TO_TUNNEL_DECODER_USED, out tunnelDecoderUsed) &&
+                    cachedValues.TryGetValue(RCPP.IVA_PACK_PRESENT, out ivaPackPresent) &&
+                    cachedValues.TryGetValue(RCPP.VCA_CLASSIFICATION_MODE_AVAIL, out classificationModes))
                 {
                     object outObj;
                     // The tunnel-decoder value is indexed by camera ID, while the IVA-pack value
                     // is read at index 0.
-                    val0.TryGetValue((ushort)camera.ID, out outObj);
+                    tunnelDecoderUsed.TryGetValue((ushort)camera.ID, out outObj);
                     object outObj2;
-                    val1.TryGetValue(0, out outObj2);
+                    ivaPackPresent.TryGetValue(0, out outObj2);
                     object outObj3;
-                    if (val2.TryGetValue((ushort)camera.ID, out outObj3))
+                    if (classificationModes.TryGetValue((ushort)camera.ID, out outObj3))
                     {
-                        byte supportedModes = (byte)val2.GetInt((ushort)camera.ID);
+                        byte supportedModes = (byte)classificationModes.GetInt((ushort)camera.ID);
                         bool inPTZVCD;
                         ConfDeviceCapabilities cdc;
                         inPTZVCD = camera.Device.Capabilities.TryGetRcpp(out cdc) &&
@@ -944,7 +944,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     }
                     // If the IVA pack is present and camera.ID's serial-to-tunnel decoder value is
                     // 0, the pages are hidden.
-                    if (val1.GetBool(0) && val0.GetInt((ushort)camera.ID) == 0)
+                    if (ivaPackPresent.GetBool(0) && tunnelDecoderUsed.GetInt((ushort)camera.ID) == 0)
                         return true.ToString();
                 }
             }

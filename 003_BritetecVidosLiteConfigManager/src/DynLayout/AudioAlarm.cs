@@ -52,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             public const string Active = "active";
         }
 
-        public OpCode[] CONF_AUPROC_ALARM_SUBSCRIPTION = new OpCode[1] { (OpCode)175705136u };
+        public OpCode[] CONF_AUPROC_ALARM_SUBSCRIPTION = new OpCode[1] { RcppOpCodes.CONF_AUPROC_ALARM };
 
         private DeviceValueCollection m_deviceValueCollection = new DeviceValueCollection();
 
@@ -154,8 +154,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ReceivedCount = 0;
             foreach (IDevice device in base.Info.IDynParentControl.IResourceView.Targets.Devices)
             {
-                device.ReadDeviceValue((OpCode)175770672u, Line, new ValueOptions(this));
-                device.ReadDeviceValue((OpCode)175903792u, Line, new ValueOptions(this));
+                device.ReadDeviceValue(RcppOpCodes.CONF_AUPROC_CONFIG_r, Line, new ValueOptions(this));
+                device.ReadDeviceValue(RcppOpCodes.CONF_AUPROC_NAME_r, Line, new ValueOptions(this));
             }
             // Live levels, alarm flags and audio only make sense for one device. With several
             // targets no subscription, timer or stream is started.
@@ -260,10 +260,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         value.AlarmOn = i != 0;
                     }
-                    device.WriteDeviceValue((OpCode)175770673u, Line, value.CreateConfig(), new ValueOptions(this));
+                    device.WriteDeviceValue(RcppOpCodes.CONF_AUPROC_CONFIG_w, Line, value.CreateConfig(), new ValueOptions(this));
                     if (!string.IsNullOrEmpty(name))
                     {
-                        device.WriteDeviceValue((OpCode)175903793u, Line, name, new ValueOptions(this));
+                        device.WriteDeviceValue(RcppOpCodes.CONF_AUPROC_NAME_w, Line, name, new ValueOptions(this));
                     }
                 }
             }
@@ -276,7 +276,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 return;
             }
             ValueCollection valueCollection = m_deviceValueCollection.CreateAddValueCollection(vo.Device);
-            if (RcppUtil.IsEqualTag(id, (OpCode)175836208u))
+            if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_AUPROC_MEL))
             {
                 byte[] levels = (byte[])val;
                 if (levels != null)
@@ -291,7 +291,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     ReadWriteError = true;
                 }
             }
-            else if (RcppUtil.IsEqualTag(id, (OpCode)175770672u))
+            else if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_AUPROC_CONFIG_r))
             {
                 byte[] config = (byte[])val;
                 if (config != null)
@@ -305,7 +305,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     ReadWriteError = true;
                 }
             }
-            else if (RcppUtil.IsEqualTag(id, (OpCode)175903792u))
+            else if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_AUPROC_NAME_r))
             {
                 if (val != null)
                 {
@@ -330,7 +330,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (m_running)
             {
-                Device.ReadDeviceValue((OpCode)175836208u, Line, GetValueOptions());
+                Device.ReadDeviceValue(RcppOpCodes.CONF_AUPROC_MEL, Line, GetValueOptions());
             }
         }
 
@@ -368,7 +368,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             // Failures of the live level poll are ignored because they repeat every 100 ms and
             // would flood the error list.
-            if (State != ControlState.Freeze && !RcppUtil.IsEqualTag(id, (OpCode)175836208u))
+            if (State != ControlState.Freeze && !RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_AUPROC_MEL))
             {
                 AddErrorMessage(vo.ErrorMessage);
             }
@@ -402,7 +402,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public void MessageReceived(IDevice device, OpCode opCode, ushort num, object val)
         {
-            if (opCode == (OpCode)175705136u && num == Line)
+            if (opCode == RcppOpCodes.CONF_AUPROC_ALARM && num == Line)
             {
                 byte[] array = (byte[])val;
                 // Bytes 2 and 3 form a 16-bit big-endian alarm flag mask, e.g. 0x01,0x02 gives

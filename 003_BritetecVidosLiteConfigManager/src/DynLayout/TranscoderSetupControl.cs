@@ -233,7 +233,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 						}
 						m_toSaveCount++;
 						// The input number is the row index plus one, e.g. row 0 writes input 1.
-						m_transcoder.WriteDeviceValue((OpCode)0x0B520C31, (ushort)(i + 1), val, m_parent.GetValueOptions(OnValueResponse));
+						m_transcoder.WriteDeviceValue(RcppOpCodes.CONF_ADD_REMOTE_DEVICE_w, (ushort)(i + 1), val, m_parent.GetValueOptions(OnValueResponse));
 						m_savedDevices[i] = 0;
 					}
 					else if (m_cameraConfigPanel[i].AutodetectItem != null)
@@ -277,7 +277,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 						val = confAddRemoteDevice.GetByteArr();
 
 						m_toSaveCount++;
-						m_transcoder.WriteDeviceValue((OpCode)0x0B520C31, (ushort)(i + 1), val, m_parent.GetValueOptions(OnValueResponse));
+						m_transcoder.WriteDeviceValue(RcppOpCodes.CONF_ADD_REMOTE_DEVICE_w, (ushort)(i + 1), val, m_parent.GetValueOptions(OnValueResponse));
 						m_savedDevices[i] = m_cameraConfigPanel[i].DeviceListSelection;
 					}
 				}
@@ -309,7 +309,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							val = confAddRemoteDevice.GetByteArr();
 
 							m_toSaveCount++;
-							m_transcoder.WriteDeviceValue((OpCode)0x0B520C31, (ushort)(i + 1), val, m_parent.GetValueOptions(OnValueResponse));
+							m_transcoder.WriteDeviceValue(RcppOpCodes.CONF_ADD_REMOTE_DEVICE_w, (ushort)(i + 1), val, m_parent.GetValueOptions(OnValueResponse));
 						}
 					}
 				}
@@ -363,8 +363,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			}
 			ShowMessage();
 			Hashtable reqValues = new Hashtable();
-			reqValues.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x09540230), new ForwarderValue((OpCode)0x09540230, 0, 1, 5000, 0));
-			reqValues.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0A0E0230), new ForwarderValue((OpCode)0x0A0E0230, 0, 1, 5000, 0));
+			reqValues.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_LOCAL_HTTP_PORT_r), new ForwarderValue(RcppOpCodes.CONF_LOCAL_HTTP_PORT_r, 0, 1, 5000, 0));
+			reqValues.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_LOCAL_HTTPS_PORT_r), new ForwarderValue(RcppOpCodes.CONF_LOCAL_HTTPS_PORT_r, 0, 1, 5000, 0));
 
 			new ValueForwarderLoadTask(m_parent, m_transcoder, reqValues, ValueForwarderDoneRead);
 
@@ -693,7 +693,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			// When a camera's recording is stopped, its storage table is read back and rewritten
 			// without the 16-byte entries whose storage IP equals the transcoder's IPv4 address.
 			// Two passes are made: one to size the output, one to copy.
-			if (RcppUtil.IsEqualTag(id, (OpCode)0x0A360C30))
+			if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_REC_SPAN_MGR_r))
 			{
 				SpanManagerParser smp = new SpanManagerParser((byte[])val);
 				byte[] bytes = (byte[])val;
@@ -724,9 +724,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 						Array.Copy(bytes, 16 * i, bytes2, 16 * j++, 16);
 					}
 				}
-				vo.Device?.WriteDeviceValue((OpCode)0x0A360C31, 1, bytes2, m_parent.GetValueOptions(OnValueResponse));
+				vo.Device?.WriteDeviceValue(RcppOpCodes.CONF_REC_SPAN_MGR_w, 1, bytes2, m_parent.GetValueOptions(OnValueResponse));
 			}
-			else if (RcppUtil.IsEqualTag(id, (OpCode)0x0B590C30))
+			else if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_UPNP_SEARCH_IP_CONN_SERVICE_r))
 			{
 				byte[] strVal = (byte[])val;
 				if (strVal == null)
@@ -823,7 +823,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 					{
 						if (m_portForwardingConfPanel[i].HTTPPort != 0 || m_portForwardingConfPanel[i].HTTPSPort != 0)
 						{
-							m_transcoder.WriteDeviceValue((OpCode)0x0B5A0C31, (ushort)(i + 1), udn, m_parent.GetValueOptions(OnValueResponse));
+							m_transcoder.WriteDeviceValue(RcppOpCodes.CONF_UPNP_TCP_FWD_w, (ushort)(i + 1), udn, m_parent.GetValueOptions(OnValueResponse));
 						}
 					}
 				}
@@ -836,11 +836,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				return;
 			// The stop-recording write confirmed for a camera triggers the storage-table read that
 			// SetValue filters.
-			if (RcppUtil.IsEqualTag(id, (OpCode)0x09140031))
+			if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_HD_MGR_STOP_w))
 			{
-				vo.Device.ReadDeviceValue((OpCode)0x0A360C30, 1, m_parent.GetValueOptions(OnValueResponse));
+				vo.Device.ReadDeviceValue(RcppOpCodes.CONF_REC_SPAN_MGR_r, 1, m_parent.GetValueOptions(OnValueResponse));
 			}
-			else if (RcppUtil.IsEqualTag(id, (OpCode)0x0B520C31))
+			else if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_ADD_REMOTE_DEVICE_w))
 			{
 				// Completion only happens when the last outstanding assignment write is answered.
 				m_toSaveCount--;
@@ -901,7 +901,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		{
 			if (m_parent == null || m_parent.State == ControlState.Freeze)
 				return;
-			if (RcppUtil.IsEqualTag(id, (OpCode)0x0B520C31))
+			if (RcppUtil.IsEqualTag(id, RcppOpCodes.CONF_ADD_REMOTE_DEVICE_w))
 			{
 				// Errors count down the same counter as successes, so completion is also reached
 				// when a write fails.
@@ -952,7 +952,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			{
 				if (m_transcoder == null)
 					return;
-				m_transcoder.ReadDeviceValue((OpCode)0x0B590C30, 0, m_parent.GetValueOptions(OnValueResponse));
+				m_transcoder.ReadDeviceValue(RcppOpCodes.CONF_UPNP_SEARCH_IP_CONN_SERVICE_r, 0, m_parent.GetValueOptions(OnValueResponse));
 			}
 		}
 
@@ -1077,7 +1077,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 								IDevice cameraDevice = this.GetDevice(remoteDevice != null ? remoteDevice.HttpForwarderPort : (ushort)0, (d != null) ? d.URL : null);
 								if (cameraDevice != null)
 								{
-									cameraDevice.WriteDeviceValue((OpCode)0x09140031, 1, 1, m_parent.GetValueOptions(OnValueResponse));
+									cameraDevice.WriteDeviceValue(RcppOpCodes.CONF_HD_MGR_STOP_w, 1, 1, m_parent.GetValueOptions(OnValueResponse));
 								}
 								d = strList[dataChangedArgument.ActuallySelectedDevice];
 								if (d == null || d.AutodetectItem == null)
@@ -1124,7 +1124,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							IDevice cameraDevice = this.GetDevice(remoteDevice != null ? remoteDevice.HttpForwarderPort : (ushort)0, (d != null) ? d.URL : null);
 							if (cameraDevice != null)
 							{
-								cameraDevice.WriteDeviceValue((OpCode)0x09140031, 1, 1, m_parent.GetValueOptions(OnValueResponse));
+								cameraDevice.WriteDeviceValue(RcppOpCodes.CONF_HD_MGR_STOP_w, 1, 1, m_parent.GetValueOptions(OnValueResponse));
 							}
 							m_cameraConfigPanel[dataChangedArgument.CameraNumber].Password = "";
 							m_cameraConfigPanel[dataChangedArgument.CameraNumber].MACAddress = "";

@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToArrayList();
 
 			Hashtable valuesTable = new Hashtable();
-			valuesTable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0xB5E0C30), new ForwarderValue((OpCode)0xB5E0C30, 1, 4u, 5000, 0));
+			valuesTable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_ACCOUNT_SETTINGS_r), new ForwarderValue(RcppOpCodes.CONF_ACCOUNT_SETTINGS_r, 1, 4u, 5000, 0));
 
 			foreach (IDevice device in m_devices)
 			{

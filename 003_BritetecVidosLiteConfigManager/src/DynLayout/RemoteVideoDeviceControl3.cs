@@ -857,7 +857,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_IDeviceArray[deviceIndex].WriteDeviceValue(
                 OpStartRecording,
                 (ushort)1,
-                (int)1,
+                1,
                 m_parent.GetValueOptions(this.OnValueResponse, null));
         }
 
@@ -872,7 +872,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_IDeviceArray[index].WriteDeviceValue(
                 OpStopRecording,
                 (ushort)1,
-                (int)1,
+                1,
                 m_parent.GetValueOptions(this.OnValueResponse, null));
         }
 
@@ -944,7 +944,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 return;
             }
 
-            dev.WriteDeviceValue(OpVideoProcessingWrite, (ushort)1, (int)1, m_parent.GetValueOptions(this.OnValueResponse, null));
+            dev.WriteDeviceValue(OpVideoProcessingWrite, (ushort)1, 1, m_parent.GetValueOptions(this.OnValueResponse, null));
         }
 
         // Read viproc dll names (for one video source) from transcoder
@@ -1580,7 +1580,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_transcoder.WriteDeviceValue(
                 OpStorageConfirmConfiguration,
                 (ushort)1,
-                (object)cmd,
+                cmd,
                 m_parent.GetValueOptions(this.OnValueResponse, null));
         }
 

@@ -1019,8 +1019,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         private int GetVideoInputCount(IDevice device)
         {
-            int count = device.Capabilities.VideoInputCount;
-            return count;
+            return device.Capabilities.VideoInputCount;
         }
 
         public string GetLineSrcCode(BesObject besObject)

@@ -1376,8 +1376,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     return ConvertArray.ToInt16(val, 0);
                 case 4:
                 case 8:
-                    var a = ConvertArray.ToInt32(val, 0);
-                    return a;
+                    return ConvertArray.ToInt32(val, 0);
                 default:
                     return val;
             }

@@ -88,11 +88,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 		public sealed class Target
 		{
-			public readonly static Target Local1 = new Target(0);
-			public readonly static Target Local2 = new Target(1);
-			public readonly static Target iSCSI1 = new Target(2);
-			public readonly static Target iSCSI2 = new Target(3);
-			public readonly static Target VRM = new Target(4);
+			public readonly static Target Local1 = new Target(Local1Index);
+			public readonly static Target Local2 = new Target(Local2Index);
+			public readonly static Target iSCSI1 = new Target(Iscsi1Index);
+			public readonly static Target iSCSI2 = new Target(Iscsi2Index);
+			public readonly static Target VRM = new Target(VrmIndex);
 
 			public int Index;
 

@@ -594,9 +594,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (DynImageButton.TryGetIxdalinIcon(img, out icon))
                 {
                     if (icon.Colors != null && icon.Colors.Length > 0)
-                        Galrodor.Imagelist.AddFromImage(Icons.IconManager.GetImageFromIxdalinFont(icon.IconText, icon.Colors[0], (int)m_imageList.ImageSize.Height), m_imageList);
+                        Galrodor.Imagelist.AddFromImage(Icons.IconManager.GetImageFromIxdalinFont(icon.IconText, icon.Colors[0], m_imageList.ImageSize.Height), m_imageList);
                     else
-                        Galrodor.Imagelist.AddFromImage(Icons.IconManager.GetImageFromIxdalinFont(icon.IconText, (int)m_imageList.ImageSize.Height), m_imageList);
+                        Galrodor.Imagelist.AddFromImage(Icons.IconManager.GetImageFromIxdalinFont(icon.IconText, m_imageList.ImageSize.Height), m_imageList);
                 }
                 else
                     m_imageList.Images.Add(Icons.IconManager.GetImage(img));

@@ -12,18 +12,18 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Base64
             // the next '-'.
             if (text.StartsWith("--"))
             {
-                int num = text.IndexOf('\n');
-                while (num < text.Length && char.IsWhiteSpace(text[num]))
+                int bodyStart = text.IndexOf('\n');
+                while (bodyStart < text.Length && char.IsWhiteSpace(text[bodyStart]))
                 {
-                    num++;
+                    bodyStart++;
                 }
-                int num2 = text.IndexOf('-', num) - 1;
+                int bodyEnd = text.IndexOf('-', bodyStart) - 1;
                 // With no closing '-' the result is null rather than an exception.
-                if (num2 < 0)
+                if (bodyEnd < 0)
                 {
                     return null;
                 }
-                text = text.Substring(num, num2 - num + 1);
+                text = text.Substring(bodyStart, bodyEnd - bodyStart + 1);
             }
             return Convert.FromBase64String(text);
         }

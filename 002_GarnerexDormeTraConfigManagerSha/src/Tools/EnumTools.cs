@@ -26,19 +26,19 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Tools
                         // Separators are delimiter plus a space, for example "A, B".
                         stringValue.Append(delimiter + " ");
                     }
-                    string camName = null;
+                    string description = null;
                     MemberInfo[] memInfo = value.GetType().GetMember(value.ToString());
                     if (memInfo != null && memInfo.Length > 0)
                     {
                         object[] attrs = memInfo[0].GetCustomAttributes(typeof(DescriptionAttribute), false);
                         if (attrs != null && attrs.Length > 0)
                         {
-                            camName = ((DescriptionAttribute)attrs[0]).Description;
+                            description = ((DescriptionAttribute)attrs[0]).Description;
                         }
                     }
-                    if (!string.IsNullOrEmpty(camName))
+                    if (!string.IsNullOrEmpty(description))
                     {
-                        stringValue.Append(camName);
+                        stringValue.Append(description);
                     }
                     else
                     {
@@ -60,19 +60,19 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Tools
             {
                 if (Convert.ToInt32(state) == id)
                 {
-                    string camName = null;
+                    string description = null;
                     MemberInfo[] memInfo = state.GetType().GetMember(state.ToString());
                     if (memInfo != null && memInfo.Length > 0)
                     {
                         object[] attrs = memInfo[0].GetCustomAttributes(typeof(DescriptionAttribute), false);
                         if (attrs != null && attrs.Length > 0)
                         {
-                            camName = ((DescriptionAttribute)attrs[0]).Description;
+                            description = ((DescriptionAttribute)attrs[0]).Description;
                         }
                     }
-                    if (!string.IsNullOrEmpty(camName))
+                    if (!string.IsNullOrEmpty(description))
                     {
-                        return camName;
+                        return description;
                     }
 
                     return state.ToString();

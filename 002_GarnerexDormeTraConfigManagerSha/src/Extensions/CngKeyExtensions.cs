@@ -16,16 +16,16 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
         /// </summary>
         public static byte[] GetCSR(this CngKey key, X500DistinguishedName certName, CngAlgorithm hashAlg)
         {
-            var data1 = new Asn1Stream(8192);
+            var csr = new Asn1Stream(8192);
 
-            data1.Write(GetRequestInfo(key, certName));
+            csr.Write(GetRequestInfo(key, certName));
 
             // Snapshot taken before anything else is appended, so the signature covers only the
             // encoded request info.
-            var data2 = data1.ToArray();// data of RequestInfo
-            data1.WriteRaw(key.GetSignatureAlgorithm(hashAlg).ToInnerArray());
+            var requestInfo = csr.ToArray();// data of RequestInfo
+            csr.WriteRaw(key.GetSignatureAlgorithm(hashAlg).ToInnerArray());
 
-            var signature = Sign(key, data2, hashAlg);
+            var signature = Sign(key, requestInfo, hashAlg);
 
             // Sign returns null for unsupported key groups. In that case no signature element is
             // written.
@@ -35,14 +35,14 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
                 // WriteECSignature. RSA signatures are written as a bit string.
                 if (CngAlgorithmExtensions.IsRSA(key.Algorithm))
                 {
-                    data1.WriteBitStream(signature);
+                    csr.WriteBitStream(signature);
                 }
                 else
                 {
-                    data1.WriteECSignature(signature);
+                    csr.WriteECSignature(signature);
                 }
             }
-            return data1.ToArray();
+            return csr.ToArray();
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
 
         public static IEnumerable<string> GetSupportedAlgorithms(this SafeNCryptProviderHandle handle, int operation = 16)
         {
-            var listOfKeyNames = new List<string>();
+            var algorithmNames = new List<string>();
             int algCount;
             IntPtr algorithmPointer;
             NCrypt.NCryptEnumAlgorithms(handle, operation, out algCount, out algorithmPointer, 0);
@@ -58,7 +58,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
 
                 try
                 {
-                    listOfKeyNames.Add(Marshal.PtrToStringUni(algName));
+                    algorithmNames.Add(Marshal.PtrToStringUni(algName));
                 }
                 catch (System.Exception)
                 {
@@ -69,7 +69,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             // A single native array holds all entries, so it is freed once after every name has
             // been copied.
             NCrypt.NCryptFreeBuffer(algorithmPointer);
-            return listOfKeyNames;
+            return algorithmNames;
         }
     }
 }

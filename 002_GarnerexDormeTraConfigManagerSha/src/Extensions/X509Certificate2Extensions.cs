@@ -89,17 +89,17 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             var publicKeyInfo = certificate.PublicKey.EncodedKeyValue;
             // Calculate the decoded size of the PublicKeyInfo
 
-            var decodedSize = (uint)72;
-            var pDecodedSize = new IntPtr(decodedSize);
+            var structType = (uint)72;
+            var pStructType = new IntPtr(structType);
             var buffer = Marshal.AllocHGlobal(4000);
             var publicKeyInfoEnc = Marshal.AllocHGlobal(publicKeyInfo.RawData.Length);
             Marshal.Copy(publicKeyInfo.RawData, 0, publicKeyInfoEnc, publicKeyInfo.RawData.Length);
 
             // In: capacity of buffer. Out: the number of bytes the decode produced, which sizes
             // the copy below.
-            var decodedSize1 = (uint)4000;
-            var pPublicKeyInfo = Crypt32.CryptDecodeObject(CryptEncodingFlags.X509_ASN_ENCODING, pDecodedSize,
-                publicKeyInfoEnc, publicKeyInfo.RawData.Length, CryptDecodeFlags.None, buffer, ref decodedSize1);
+            var decodedSize = (uint)4000;
+            var pPublicKeyInfo = Crypt32.CryptDecodeObject(CryptEncodingFlags.X509_ASN_ENCODING, pStructType,
+                publicKeyInfoEnc, publicKeyInfo.RawData.Length, CryptDecodeFlags.None, buffer, ref decodedSize);
             if (pPublicKeyInfo == false)
             {
                 // On decode failure the caller receives a null blob.
@@ -107,7 +107,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             }
 
             // pPublicKeyInfo has now the PublicKeyInfo as a byte pointer.
-            var publicKeyInfoDecoded = new byte[decodedSize1];
+            var publicKeyInfoDecoded = new byte[decodedSize];
             Marshal.Copy(buffer, publicKeyInfoDecoded, 0, publicKeyInfoDecoded.Length);
             Marshal.FreeHGlobal(buffer);
             Marshal.FreeHGlobal(publicKeyInfoEnc);

@@ -1,6 +1,7 @@
 namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
 {
     using AlgorithmNames = Garnerex.DormeTra.ConfigManager.Shared.Constants.CngAlgorithmName;
+    using Garnerex.DormeTra.ConfigManager.Shared.Constants;
     using System.Security.Cryptography;
 
     public static class CngAlgorithmExtensions
@@ -14,21 +15,21 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
         {
             if (isRSA)
             {
-                if (algorithm == CngAlgorithm.Sha1) return "1.2.840.113549.1.1.5"; 
-                if (algorithm == CngAlgorithm.Sha256) return "1.2.840.113549.1.1.11";
-                if (algorithm == CngAlgorithm.Sha384) return "1.2.840.113549.1.1.12";
-                if (algorithm == CngAlgorithm.Sha512) return "1.2.840.113549.1.1.13";
+                if (algorithm == CngAlgorithm.Sha1) return CryptoConstants.RsaSha1Oid; 
+                if (algorithm == CngAlgorithm.Sha256) return CryptoConstants.RsaSha256Oid;
+                if (algorithm == CngAlgorithm.Sha384) return CryptoConstants.RsaSha384Oid;
+                if (algorithm == CngAlgorithm.Sha512) return CryptoConstants.RsaSha512Oid;
             }
             else
             {
                 // Gives ECDSA signature OIDs for every non-RSA key.
-                if (algorithm == CngAlgorithm.Sha1) return "1.2.840.10045.4.1";
-                if (algorithm == CngAlgorithm.Sha256) return "1.2.840.10045.4.3.2";
-                if (algorithm == CngAlgorithm.Sha384) return "1.2.840.10045.4.3.3";
-                if (algorithm == CngAlgorithm.Sha512) return "1.2.840.10045.4.3.4";
+                if (algorithm == CngAlgorithm.Sha1) return CryptoConstants.EcdsaSha1Oid;
+                if (algorithm == CngAlgorithm.Sha256) return CryptoConstants.EcdsaSha256Oid;
+                if (algorithm == CngAlgorithm.Sha384) return CryptoConstants.EcdsaSha384Oid;
+                if (algorithm == CngAlgorithm.Sha512) return CryptoConstants.EcdsaSha512Oid;
             }
 
-            return "1.2.840.113549.1.1.11"; // Default sha256WithRSAEncryption
+            return CryptoConstants.RsaSha256Oid; // Default sha256WithRSAEncryption
         }
 
         /// <summary>

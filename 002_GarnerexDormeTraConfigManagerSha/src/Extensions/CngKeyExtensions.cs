@@ -1,5 +1,6 @@
 using Ixdalin.Obvaria.ConfigManager.MicroCA.Certificates.Csr;
 using Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 using Garnerex.DormeTra.ConfigManager.Shared.NativeInterop;
 using System;
 using System.Runtime.InteropServices;
@@ -58,11 +59,11 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             var size = (uint)0;
             // Two-call pattern: the first call only reports the needed size, and the second fills
             // the buffer.
-            if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), 1, 1, oid.Value, 0, IntPtr.Zero, IntPtr.Zero, ref size))
+            if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), CryptoConstants.AtKeyExchange, CryptoConstants.X509AsnEncoding, oid.Value, 0, IntPtr.Zero, IntPtr.Zero, ref size))
             {
                 // Get Certificate PublicKeyInfo structure
                 var pPublicKeyInfo = Marshal.AllocHGlobal((int)size);
-                if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), 1, 1, oid.Value, 0, IntPtr.Zero, pPublicKeyInfo, ref size))
+                if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), CryptoConstants.AtKeyExchange, CryptoConstants.X509AsnEncoding, oid.Value, 0, IntPtr.Zero, pPublicKeyInfo, ref size))
                 {
                     // Convert unmanaged PublicKeyInfo into managed
                     var certPublicKeyInfo = (CertPublicKeyInfo)Marshal.PtrToStructure(pPublicKeyInfo, typeof(CertPublicKeyInfo));
@@ -163,7 +164,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             // its parameter.
             if (key.AlgorithmGroup == CngAlgorithmGroup.ECDsa || key.AlgorithmGroup == CngAlgorithmGroup.ECDiffieHellman)
             {
-                pki.WriteOid(new[] { "1.2.840.10045.2.1", oid.Value });
+                pki.WriteOid(new[] { CryptoConstants.EccPublicKeyOid, oid.Value });
             }
             else
             {
@@ -172,10 +173,10 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
 
             var size = (uint)0;
             // If either export call fails, the stream holds only the algorithm identifier.
-            if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), 1, 1, oid.Value, 0, IntPtr.Zero, IntPtr.Zero, ref size))
+            if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), CryptoConstants.AtKeyExchange, CryptoConstants.X509AsnEncoding, oid.Value, 0, IntPtr.Zero, IntPtr.Zero, ref size))
             {
                 var pPublicKeyInfo = Marshal.AllocHGlobal((int)size);
-                if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), 1, 1, oid.Value, 0, IntPtr.Zero, pPublicKeyInfo, ref size))
+                if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), CryptoConstants.AtKeyExchange, CryptoConstants.X509AsnEncoding, oid.Value, 0, IntPtr.Zero, pPublicKeyInfo, ref size))
                 {
                     var certPublicKeyInfo = (CertPublicKeyInfo)Marshal.PtrToStructure(pPublicKeyInfo, typeof(CertPublicKeyInfo));
                     var publicKeyBlob = new byte[(int)certPublicKeyInfo.PublicKey.cbData];

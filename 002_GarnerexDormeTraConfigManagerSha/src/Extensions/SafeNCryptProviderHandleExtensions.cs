@@ -1,3 +1,4 @@
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 using Garnerex.DormeTra.ConfigManager.Shared.NativeInterop;
 using Microsoft.Win32.SafeHandles;
 using System;
@@ -40,7 +41,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             return listOfKeyNames;
         }
 
-        public static IEnumerable<string> GetSupportedAlgorithms(this SafeNCryptProviderHandle handle, int operation = 16)
+        public static IEnumerable<string> GetSupportedAlgorithms(this SafeNCryptProviderHandle handle, int operation = CryptoConstants.CryptSignatureOperation)
         {
             var algorithmNames = new List<string>();
             int algCount;

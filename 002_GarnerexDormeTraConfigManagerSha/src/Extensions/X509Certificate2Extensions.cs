@@ -121,7 +121,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             var keyAlg = cert.PublicKey.Oid.Value;
             // For the generic EC public key OID, the curve is named by the OID in the algorithm
             // parameters.
-            if (keyAlg == "1.2.840.10045.2.1")
+            if (keyAlg == CryptoConstants.EccPublicKeyOid)
             {
                 var asn1Params = new Asn1Stream(cert.GetKeyAlgorithmParameters(), 0, -1);
                 keyAlg = asn1Params.ReadOID();
@@ -261,7 +261,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
 
 
             var ret = 0;
-            if (oid.Value == "1.2.840.10045.2.1")
+            if (oid.Value == CryptoConstants.EccPublicKeyOid)
             {
                 algGroup = cert.GetAlgorithmGroup(false);
                 var asn1Params = new Asn1Stream(cert.GetKeyAlgorithmParameters(), 0, -1);
@@ -299,7 +299,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Extensions
             var keyLength = cert.KeySizeFromCertificate(out algGroup);
             var oid = Oid.FromOidValue(cert.GetKeyAlgorithm(), OidGroup.All);
             var name = oid.FriendlyName;
-            if (oid.Value == "1.2.840.10045.2.1")
+            if (oid.Value == CryptoConstants.EccPublicKeyOid)
             {
                 var asn1Params = new Asn1Stream(cert.GetKeyAlgorithmParameters(), 0, -1);
                 var eccParameter = asn1Params.ReadOID();

@@ -1,4 +1,5 @@
 using Garnerex.DormeTra.ConfigManager.Shared.Converters.Array;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +57,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
                 else if (tag == 6)
                 {
                     // Only this OID is extracted; other OIDs are read past and the search goes on.
-                    if ("1.3.6.1.4.1.3967.20.1" == stream.ReadOID())
+                    if (CryptoConstants.Asn1ExtensionOid == stream.ReadOID())
                     {                       
                         // The optional critical BOOLEAN (tag 1) may sit between the OID and the
                         // OCTET STRING.
@@ -119,7 +120,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
 
             // Writes the OID, a false critical flag and the OCTET STRING in the order
             // FindExtension reads them back.
-            astream.WriteOid("1.3.6.1.4.1.3967.20.1", false, false);
+            astream.WriteOid(CryptoConstants.Asn1ExtensionOid, false, false);
             astream.WriteBool(false);
             astream.WriteOctetString(GetExtensionContent());
 

@@ -111,7 +111,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Tools
                 case 0xF008:
                     // Takes the command group from the high half of opCode. For example,
                     // 0x0BE90000 gives 0x0BE9.
-                    ushort opCodeType = (ushort)((long)(opCode & 0xFFFF0000) >> 16);
+                    ushort opCodeType = (ushort)((opCode & 0xFFFF0000) >> 16);
                     switch (opCodeType)
                     {
                         // In this group, 0xF007 and 0xF008 have no text and fall through to the

@@ -463,7 +463,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
                     + 2 ];
                 Array.Copy( result, rawWithNull, result.Length );
                 rawWithNull[ rawWithNull.Length - 2 ] = 5;
-                rawWithNull[ rawWithNull.Length - 1 ] = (byte) 0;
+                rawWithNull[ rawWithNull.Length - 1 ] = 0;
                 this.Write( rawWithNull );
             }
             else if ( asSequence )

@@ -370,7 +370,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Array
             }
 
             // Big-endian: 12 34 56 78 gives 0x12345678.
-            return (Int32)(((Int32)((((Int32)((((Int32)(arr[start + 0]) << 8) + arr[start + 1]) << 8) + arr[start + 2]) << 8) + arr[start + 3])));
+            return (((((arr[start + 0] << 8) + arr[start + 1]) << 8) + arr[start + 2]) << 8) + arr[start + 3];
         }
 
         /// <summary> To Int32 </summary>
@@ -511,7 +511,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Array
                 return string.Empty;
             }
 
-            return ToString(target as byte[], 0, targetArr.Length);
+            return ToString(targetArr, 0, targetArr.Length);
         }
 
         /// <summary> To string from Unicode (16 bits)</summary>

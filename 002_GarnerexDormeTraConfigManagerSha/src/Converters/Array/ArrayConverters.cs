@@ -45,9 +45,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Array
         /// <summary> From UInt16 </summary>
         public static byte[] FromUInt16(UInt16 val)
         {
-            byte[] arr = new byte[2] { (byte)((val & 0xFF00) >> 8), (byte)((val & 0x00FF) >> 0) };
-
-            return arr;
+            return new byte[2] { (byte)((val & 0xFF00) >> 8), (byte)((val & 0x00FF) >> 0) };
         }
 
         /// <summary> From UInt32 </summary>
@@ -69,9 +67,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Array
         /// <summary> From UInt32 </summary>
         public static byte[] FromUInt32(UInt32 val)
         {
-            byte[] arr = new byte[4] { (byte)((val & 0xFF000000) >> 24), (byte)((val & 0x00FF0000) >> 16), (byte)((val & 0x0000FF00) >> 8), (byte)((val & 0x000000FF) >> 0) };
-
-            return arr;
+            return new byte[4] { (byte)((val & 0xFF000000) >> 24), (byte)((val & 0x00FF0000) >> 16), (byte)((val & 0x0000FF00) >> 8), (byte)((val & 0x000000FF) >> 0) };
         }
 
         /// <summary> From string (not unicode) </summary>
@@ -239,8 +235,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Converters.Array
         /// <summary> From string (not unicode) </summary>
         public static byte[] FromStringUTF8(string val)
         {
-            byte[] utf8bytes = Encoding.UTF8.GetBytes(val);
-            return utf8bytes;
+            return Encoding.UTF8.GetBytes(val);
         }
 
         /// <summary> From UInt32 </summary>

@@ -394,15 +394,15 @@ namespace Garnerex.DormeTra.ConfigManager.WebAppsHost
             // "01234567-89ab-cdef-0123-456789abcdef". Dashes already in the input are not removed
             // first, so a dashed GUID yields shifted groups.
             string raw = guid.Substring(0, 32).ToLower();
-            string[] t = new string[GUIDpositions.Length];
+            string[] groups = new string[GUIDpositions.Length];
             int pos = 0;
             for (int i = 0; i < GUIDpositions.Length; i++)
             {
-                t[i] = raw.Substring(pos, GUIDpositions[i]);
+                groups[i] = raw.Substring(pos, GUIDpositions[i]);
                 pos += GUIDpositions[i];
             }
 
-            return string.Join("-", t);
+            return string.Join("-", groups);
         }
         public static string ToHexString(byte[] byteArray)
         {

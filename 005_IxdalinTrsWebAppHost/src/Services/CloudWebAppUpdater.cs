@@ -47,16 +47,16 @@ namespace Ixdalin.Trs.WebApp.Host.Services
         logger.LogInformation("Looking for updates for host {Host} with Openface version {HostVersion} and webapp version {WebAppVersion}", hostType, hostOpenfaceVersion, currentWebAppVersion);
 
         // Both values must be non-null to proceed; the tuple is (artifact filename, web app
-        // version) despite the variable name.
-        var (latestCompatibleRelease, latestWebAppVersion) = await GetLatestCompatibleReleaseVersionAsync(webAppName, currentWebAppVersion, hostOpenfaceVersion, hostType, allowPrereleases).ConfigureAwait(false);
-        if (latestCompatibleRelease == null || latestWebAppVersion == null)
+        // version).
+        var (artifactFilename, latestWebAppVersion) = await GetLatestCompatibleReleaseVersionAsync(webAppName, currentWebAppVersion, hostOpenfaceVersion, hostType, allowPrereleases).ConfigureAwait(false);
+        if (artifactFilename == null || latestWebAppVersion == null)
         {
           logger.LogInformation("No newer release found for host {Host} with Openface version {HostVersion} and webapp version {WebAppVersion}", hostType, hostOpenfaceVersion, currentWebAppVersion);
           return null;
         }
 
-        logger.LogInformation("Found newer release: {LatestCompatibleRelease}", latestCompatibleRelease);
-        string? downloadPath = await DownloadReleaseAsync(webAppName, latestCompatibleRelease, downloadBasePath, cancellationToken).ConfigureAwait(false);
+        logger.LogInformation("Found newer release: {LatestCompatibleRelease}", artifactFilename);
+        string? downloadPath = await DownloadReleaseAsync(webAppName, artifactFilename, downloadBasePath, cancellationToken).ConfigureAwait(false);
         if (downloadPath == null) { return null; }
 
         logger.LogInformation("Downloaded new release to {DownloadPath}", downloadPath);

@@ -227,16 +227,16 @@ internal class WebAppManager : IWebAppManager
     private string QueryParameters(WebAppManifest manifest)
     {
         // The manifest must have an entry for the configured host type, else the indexer throws.
-        var dictionary = manifest.HostInitialization[options.Value.HostType].ConvertToQueryParamsDictionary();
+        var queryParams = manifest.HostInitialization[options.Value.HostType].ConvertToQueryParamsDictionary();
         // The key is replaced only when the manifest already asks for it, so the key never goes to
         // apps that do not declare apiKey.
-        if (dictionary.ContainsKey("apiKey") && apiKeyProvider != null)
+        if (queryParams.ContainsKey("apiKey") && apiKeyProvider != null)
         {
-            dictionary["apiKey"] = new[] { apiKeyProvider.ApiKey };
+            queryParams["apiKey"] = new[] { apiKeyProvider.ApiKey };
         }
 
         var builder = new QueryBuilder();
-        foreach (var q in dictionary)
+        foreach (var q in queryParams)
         {
             builder.Add(q.Key, q.Value);
         }

@@ -28,7 +28,7 @@ using StandIn = DeviceStandIn.Device;
 namespace ConfigManager.Tests
 {
     /// <summary>
-    /// The device pages of recording (J39), VCA (J40), image and encoding (J41) and decoders and monitor walls (J42),
+    /// The device pages of recording, VCA, image and encoding and decoders and monitor walls,
     /// built from conf/DeviceConfig/pages/*.xml against the device stand-in.
     /// </summary>
     public class DevicePagesRecordingVcaEncodingDecodersTests
@@ -158,7 +158,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39TheRecordingPageIsPlacedAndTheHolidayImportReadsAnIcsFile()
+        public async Task TheRecordingPageIsPlacedAndTheHolidayImportReadsAnIcsFile()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -236,7 +236,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39ARecordingProfileChangeIsSaved()
+        public async Task ARecordingProfileChangeIsSaved()
         {
             // The save writes line 1's encoder profiles (CompressionProf), which the load reads as MPEG4CompressionSettings:
             // under two tags that value was never read, so its write was never sent and the save ended after 10 s.
@@ -270,7 +270,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39APaintedWeekdayIsWrittenToTheScheduleThePageReads()
+        public async Task APaintedWeekdayIsWrittenToTheScheduleThePageReads()
         {
             // Monday 8:00-12:15 painted Off is written to the weekly schedule (0A0B) that the load reads: it went to a
             // placeholder command and was lost on reload.
@@ -306,7 +306,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39AWeekdayPaintedAfterAReloadIsWritten()
+        public async Task AWeekdayPaintedAfterAReloadIsWritten()
         {
             // The page's camera list asks the camera for the configured cameras of a switching group (D105), which it
             // does not hold: the second failed read (F5) rebuilt the camera's lines from that empty mask, so the save
@@ -353,7 +353,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39TheWeekdaysRepaintTheScheduleALoadSets()
+        public async Task TheWeekdaysRepaintTheScheduleALoadSets()
         {
             // A load set each day's units without repainting the day: where nothing else repainted it (the first paint
             // came before the values, the recording kept the sheet read-only), the schedule stayed empty in the window.
@@ -395,7 +395,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39TheRecordingPageLetGoDisposesItsCoveredScheduler()
+        public async Task TheRecordingPageLetGoDisposesItsCoveredScheduler()
         {
             // The page let go (the device view's RemoveTabPages, as the Remote Portal's database replaces the root) disposed
             // the scheduler's group box, which destroyed the scheduler's handle and whose lock cover let the scheduler go;
@@ -431,7 +431,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39ASchedulerSaveKeepsTheVcaHolidays()
+        public async Task ASchedulerSaveKeepsTheVcaHolidays()
         {
             // With line 1's VCA scheduled (0A65 254) the load reads the VCA schedule and holidays (0A66, 0A67) that the
             // save writes and the VCA profiles' names: it read the schedules under placeholder commands of the RCP+
@@ -465,7 +465,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39AnImportedAllDayEventKeepsItsDays()
+        public async Task AnImportedAllDayEventKeepsItsDays()
         {
             // DTEND of an all-day event is exclusive: 4 to 6 July are two days (the import made them three).
             int year = DateTime.Now.Year + 1;
@@ -519,7 +519,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39AHolidayRangePickedInTheCalendarKeepsBothDays()
+        public async Task AHolidayRangePickedInTheCalendarKeepsBothDays()
         {
             // 15 and 16 December picked with "+" are two days: the range's end was its last day plus one second, so one was written.
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
@@ -559,7 +559,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39ARowWhoseVcaWasChangedPaintsItsNewValueInAColourOfItsOwn()
+        public async Task ARowWhoseVcaWasChangedPaintsItsNewValueInAColourOfItsOwn()
         {
             // The selected row changed to another VCA profile: painting went on with its old value (Select returned
             // at once for the row selected already), and the new value took the old value's colour.
@@ -623,7 +623,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39ARowMergedIntoAnotherLeavesThatRowSelectedAndTheFocusInTheList()
+        public async Task ARowMergedIntoAnotherLeavesThatRowSelectedAndTheFocusInTheList()
         {
             // The merged row went with the selector that had the focus: the focus moved to row 1 (Off), whose Enter
             // selected it, so painting went on with Off, and the window lost its keys (F5).
@@ -645,7 +645,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39TheScheduleAreaFollowsTheRowsOfItsSheets()
+        public async Task TheScheduleAreaFollowsTheRowsOfItsSheets()
         {
             // The tab control kept the height its sheets had when it was made (one row): the Reset button was cut at
             // open, and a third row was hidden below it.
@@ -662,7 +662,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J40TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
+        public async Task TheVcaPageBuildsTheAnalyticsControlsWithTheVideoSdkOfTheProgram()
         {
             // The VCA controls are built only where the video SDK is found (else each is a "not supported" line).
             Assert.True(Britetec.VidosLite.ConfigManager.Settings.Settings.MediaFeatureInstaled());
@@ -689,7 +689,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J40TheVcaPageIsOfferedToACameraAndNotToADecoder()
+        public async Task TheVcaPageIsOfferedToACameraAndNotToADecoder()
         {
             // device.txt alone is a decoder (no video input); its VCA page built VcaProfile on no camera (crash handler).
             foreach (var (data, offered) in new[] { (Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt"), false), (Camera, true) })
@@ -715,7 +715,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J40F5ReadsTheVcaModeChangedOnTheDevice()
+        public async Task F5ReadsTheVcaModeChangedOnTheDevice()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -746,7 +746,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J40AVcaProfileTheCameraLacksAnswersItsReaderWithAnError()
+        public async Task AVcaProfileTheCameraLacksAnswersItsReaderWithAnError()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -769,7 +769,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J41TheImageAndEncodingPageIsPlaced()
+        public async Task TheImageAndEncodingPageIsPlaced()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -799,7 +799,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J41TheReloadedEncodingPageLoadsOneMaskSnapshotAtATime()
+        public async Task TheReloadedEncodingPageLoadsOneMaskSnapshotAtATime()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -837,7 +837,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J41TheProfileBoxLocksTheActiveVcaProfileOfTheCamera()
+        public async Task TheProfileBoxLocksTheActiveVcaProfileOfTheCamera()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
             {
@@ -863,7 +863,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J42TheDecoderPageShowsTheExtendedConfigurationOfTheStandIn()
+        public async Task TheDecoderPageShowsTheExtendedConfigurationOfTheStandIn()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -890,7 +890,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J42LoadingTheDecoderPageWritesNothing()
+        public async Task LoadingTheDecoderPageWritesNothing()
         {
             // The keyboard salvo reads its tour and camera tables (0A3E, 0A31): typed as writes, each load wrote them empty.
             TextWriter console = Console.Out;
@@ -918,7 +918,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J42TurningOffTheSsdWriteProtectionIsSavedAndReadBack()
+        public async Task TurningOffTheSsdWriteProtectionIsSavedAndReadBack()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -952,7 +952,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public void J40TheCalibrationPageShowsItsRequirementsWhereTheEngineLibraryIsMissing()
+        public void TheCalibrationPageShowsItsRequirementsWhereTheEngineLibraryIsMissing()
         {
             // The native calibration engine is not here (as wherever it is missing): the control's handle, its state
             // timer and its load go on and show the requirements text instead of ending the program.
@@ -973,7 +973,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J39TheStorageManagerMakesTheSecondRecordingForItsType()
+        public async Task TheStorageManagerMakesTheSecondRecordingForItsType()
         {
             // A storage page with the type of recording 2 (type2) but no Recording/2 group: the storage manager makes
             // the second recording for it when it loads (it took the second of one recording and failed, and with it the
@@ -1007,7 +1007,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public void J39ATargetWithARepeatedElementIsPutInOrder()
+        public void ATargetWithARepeatedElementIsPutInOrder()
         {
             var xml = new System.Xml.XmlDocument();
             xml.LoadXml("<Target><Format>MP4</Format><Entry>a</Entry><Storage>s</Storage><Entry>b</Entry></Target>");
@@ -1016,7 +1016,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public void J39AStorageAccountWithALongNonAsciiNameKeepsItsUserName()
+        public void AStorageAccountWithALongNonAsciiNameKeepsItsUserName()
         {
             var account = new ConfAccountSettings(new byte[264], 0) { Name = new string('\u00e4', 20), UserName = "admin" };
             var stored = new ConfAccountSettings(account.GetByteArr(), 0);

@@ -131,7 +131,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J43TheBiComValueOfThePtzPageIsReadFromTheDeviceAndAChangeIsWrittenThroughBiCom()
+        public async Task TheBiComValueOfThePtzPageIsReadFromTheDeviceAndAChangeIsWrittenThroughBiCom()
         {
             var (before, after) = await ChangeAndReadBack("ptz", "/ptz/bicom/IlluminatorSetup", "3", "5");
             Assert.Equal("3", before);
@@ -143,7 +143,7 @@ namespace ConfigManager.Tests
         /// rows show the stand-in's functions (a load answered first without a value left the rows empty).
         /// </summary>
         [Fact]
-        public async Task J43ThePrePositionMappingShowsTheRowsOfTheDevice()
+        public async Task ThePrePositionMappingShowsTheRowsOfTheDevice()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -176,7 +176,7 @@ namespace ConfigManager.Tests
         /// the hidden cover, so the group showed only its header).
         /// </summary>
         [Fact]
-        public async Task J43ThePrePositionsListShowsInItsGroupWithTheTitlesOfTheDome()
+        public async Task ThePrePositionsListShowsInItsGroupWithTheTitlesOfTheDome()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Data("device.txt", "camera.txt", "ptzcamera.txt") }))
             {
@@ -218,7 +218,7 @@ namespace ConfigManager.Tests
         /// rules, so the page showed the alarm rules three times).
         /// </summary>
         [Fact]
-        public async Task J43TheAlarmInputsAndOutputsOfThePtzPageAreTheirOwnControls()
+        public async Task TheAlarmInputsAndOutputsOfThePtzPageAreTheirOwnControls()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -243,7 +243,7 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
-        public async Task J46TheAlarmActionNameIsReadAndWritten()
+        public async Task TheAlarmActionNameIsReadAndWritten()
         {
             var (before, after) = await ChangeAndReadBack("alarms", "/alarms/vrm/Name", "Door alarm", "Gate alarm");
             Assert.Equal("Door alarm", before);
@@ -255,7 +255,7 @@ namespace ConfigManager.Tests
         /// band's box, which gave it the default level of a box the user ticks (50), and every save wrote that.
         /// </summary>
         [Fact]
-        public async Task J46TheAudioAlarmShowsTheTriggerLevelsOfTheDevice()
+        public async Task TheAudioAlarmShowsTheTriggerLevelsOfTheDevice()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -285,7 +285,7 @@ namespace ConfigManager.Tests
         /// written into the script (whose save waits for the device's compile result) and read back.
         /// </summary>
         [Fact]
-        public async Task J46TheAlarmTaskScriptsMailPortIsReadAndWrittenInTheScript()
+        public async Task TheAlarmTaskScriptsMailPortIsReadAndWrittenInTheScript()
         {
             var (before, after) = await ChangeAndReadBack("alarms", "/alarms/script/MailPort", "25", "587");
             Assert.Equal("25", before);
@@ -298,7 +298,7 @@ namespace ConfigManager.Tests
         /// assignment keeps its value.
         /// </summary>
         [Fact]
-        public void J46AWrittenAlarmTaskScriptReadsBackWithAValidChecksumAndWritesBackAsItWas()
+        public void AWrittenAlarmTaskScriptReadsBackWithAValidChecksumAndWritesBackAsItWas()
         {
             var script = new Britetec.VidosLite.ConfigManager.BoolEngineScript.BesManager(3);
             script.Parse("//{{relais_start\r\nRelay(1):=Motion(1); // notify\r\nif(Input(1)) then Relay(2):=true;\r\n//}}relais_end\r\nx := 1;\r\n");
@@ -314,7 +314,7 @@ namespace ConfigManager.Tests
         /// with the relay commands whose replies the control takes (rcpp:01C10030, rcpp:01091430).
         /// </summary>
         [Fact]
-        public async Task J46TheRelayStatesShowTheRelayOfTheCamera()
+        public async Task TheRelayStatesShowTheRelayOfTheCamera()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Data("device.txt", "camera.txt") }))
             {
@@ -347,7 +347,7 @@ namespace ConfigManager.Tests
         /// switching the relay trap on writes the trap table back with the hidden video alarm trap still on.
         /// </summary>
         [Fact]
-        public async Task J44TheSnmpTrapsAreWrittenWithTheHiddenVideoAlarmTrapKept()
+        public async Task TheSnmpTrapsAreWrittenWithTheHiddenVideoAlarmTrapKept()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -385,7 +385,7 @@ namespace ConfigManager.Tests
         /// storage list is empty. Only this control is loaded: the page's CHAP password needs an iSCSI device.
         /// </summary>
         [Fact]
-        public async Task J38TheStorageManagerLoadsTheRecordingTargetOfTheDevice()
+        public async Task TheStorageManagerLoadsTheRecordingTargetOfTheDevice()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -418,7 +418,7 @@ namespace ConfigManager.Tests
         /// the host name is read and set here through that ONVIF device as the network interface settings do.
         /// </summary>
         [Fact]
-        public async Task J45TheOnvifHostNameIsReadAndWrittenOverSoap()
+        public async Task TheOnvifHostNameIsReadAndWrittenOverSoap()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -448,7 +448,7 @@ namespace ConfigManager.Tests
         /// priority saved is read back.
         /// </summary>
         [Fact]
-        public async Task J45TheOnvifPageShowsTheUsersAndRecordingJobsOfTheDeviceAndSavesAJob()
+        public async Task TheOnvifPageShowsTheUsersAndRecordingJobsOfTheDeviceAndSavesAJob()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -496,7 +496,7 @@ namespace ConfigManager.Tests
         /// its GetUsers) and read back.
         /// </summary>
         [Fact]
-        public async Task J45AnOnvifUsersLevelIsSavedAndReadBack()
+        public async Task AnOnvifUsersLevelIsSavedAndReadBack()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -546,7 +546,7 @@ namespace ConfigManager.Tests
         /// no recording manager).
         /// </summary>
         [Fact]
-        public void J45TheOnvifDeviceOfAnRcppDeviceIsOfTheOnvifFamilyAndNotManagedByAVrm()
+        public void TheOnvifDeviceOfAnRcppDeviceIsOfTheOnvifFamilyAndNotManagedByAVrm()
         {
             var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.1:1"));
             try

@@ -13,7 +13,7 @@ using StandIn = DeviceStandIn.Device;
 namespace ConfigManager.Tests
 {
     /// <summary>
-    /// The device actions of the tree's context menu, the toolbar and the Tools menu (J22-J28)
+    /// The device actions of the tree's context menu, the toolbar and the Tools menu
     /// against the device stand-in on 127.0.0.1.
     /// </summary>
     public class DeviceActionsTests
@@ -101,7 +101,7 @@ namespace ConfigManager.Tests
         [Fact]
         public void TheLiveVideoDialogOffersItsVideoContextMenu()
         {
-            // J26: the dialog's only controls are the video area's context menu (freeze, audio, camera control).
+            // The dialog's only controls are the video area's context menu (freeze, audio, camera control).
             var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("rcpp://service:pw@127.0.0.1:1"));
             using (var dialog = new Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog(device, 1, Britetec.VidosLite.ConfigManager.Dialogs.LiveVideoDialog.EncoderType.One, false))
             {
@@ -114,7 +114,7 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task SnapshotScanFindsTheVideoInputsACameraReportsAtConnect()
         {
-            // J27: the scan makes one snapshot per Capabilities.VideoInputCount, which the capability list read at connect gives.
+            // The scan makes one snapshot per Capabilities.VideoInputCount, which the capability list read at connect gives.
             string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
             string data = System.IO.Path.Combine(dir, "device.txt") + "," + System.IO.Path.Combine(dir, "camera.txt");
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
@@ -130,7 +130,7 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task TheHealthMonitorsRecordingFiguresComeFromTheRecordingManager()
         {
-            // J28: the monitor's recording bar counts the lines the recording manager reads as running (camera.txt: recording 1).
+            // The monitor's recording bar counts the lines the recording manager reads as running (camera.txt: recording 1).
             string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
             string data = System.IO.Path.Combine(dir, "device.txt") + "," + System.IO.Path.Combine(dir, "camera.txt");
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
@@ -148,7 +148,7 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task TheDefaultPingOfAReadyDeviceAnswersTrue()
         {
-            // J23: the rediscovery after a network change (DeviceDiscover) pings with the default protocol until the
+            // The rediscovery after a network change (DeviceDiscover) pings with the default protocol until the
             // answer is true; the stand-in reports the ready value 100 (09E30830).
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
             {
@@ -164,7 +164,7 @@ namespace ConfigManager.Tests
         [Fact]
         public void TheDisplayStampingLogoIsResizedFromTheCopyOfItsPicture()
         {
-            // J31: the upload resizes a copy of the file's picture, which has 0 dpi under Mono (SetResolution refused it).
+            // The upload resizes a copy of the file's picture, which has 0 dpi under Mono (SetResolution refused it).
             using (var picture = new System.Drawing.Bitmap(200, 150))
             using (var copy = new System.Drawing.Bitmap(picture))
             using (var logo = CMImageConverter.Resize(copy, 128, 128))
@@ -176,7 +176,7 @@ namespace ConfigManager.Tests
         [Fact]
         public void TheNetworkSettingsDialogsDhcpBoxIsChosenByAClick()
         {
-            // J23: the DHCP box has AutoCheck off; the kit's box turns on the click, and the address fields go off.
+            // The DHCP box has AutoCheck off; the kit's box turns on the click, and the address fields go off.
             var device = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("rcpp://service:pw@127.0.0.1:1"));
             using (var dialog = new DeviceNetworkSettingsDialog(new System.Collections.ArrayList { device }))
             {
@@ -195,7 +195,7 @@ namespace ConfigManager.Tests
         [Fact]
         public async Task ThePtzDomesLiveVideoOffersTheCameraControl()
         {
-            // J26 PTZ: ptzcamera.txt's hardware version is a PTZ type of the device type table, so the device counts as a
+            // PTZ: ptzcamera.txt's hardware version is a PTZ type of the device type table, so the device counts as a
             // PTZ camera and its live video's context menu offers "Camera control..." (which opens the PTZ control dialog).
             string dir = System.IO.Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
             string data = string.Join(",", new[] { "device.txt", "camera.txt", "ptzcamera.txt" }.Select(f => System.IO.Path.Combine(dir, f)));

@@ -274,7 +274,7 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
-        /// J16/J22: the message list (devices already in the database, values not imported) opens and closes with OK
+        /// The message list (devices already in the database, values not imported) opens and closes with OK
         /// (its Load called kernel32 Beep, which Mono lacks).
         /// </summary>
         [Fact]
@@ -304,7 +304,7 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
-        /// J17: the box of a Project Assistant file that cannot be read offers Abort, Retry and Ignore (it had no button).
+        /// The box of a Project Assistant file that cannot be read offers Abort, Retry and Ignore (it had no button).
         /// </summary>
         [Fact]
         public void TheMessageBoxOffersAbortRetryAndIgnore()

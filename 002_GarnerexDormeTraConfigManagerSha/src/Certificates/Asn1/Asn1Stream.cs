@@ -173,7 +173,7 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Certificates.Asn1
 
         public byte[] ReadSequenceRaw()
         {
-            return this.ReadTagRaw( 0x30, 0 );
+            return this.ReadTagRaw( (int) Asn1Types.Sequence, (int) Asn1Class.Universal );
         }
 
         public byte[] ReadTagRaw(int tag)

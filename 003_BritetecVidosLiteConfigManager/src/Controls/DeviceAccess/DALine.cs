@@ -37,11 +37,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DeviceAccess
         {
             InitializeComponent();
 
-            m_EventHandlers[0] = new EventHandler(OnEventHandler_0);
-            m_EventHandlers[1] = new EventHandler(OnEventHandler_1);
-            m_EventHandlers[2] = new EventHandler(OnEventHandler_2);
-            m_EventHandlers[3] = new EventHandler(OnEventHandler_3);
-            m_EventHandlers[4] = new EventHandler(OnEventHandler_4);
+            m_EventHandlers[0] = new EventHandler(PermissionItem0_Click);
+            m_EventHandlers[1] = new EventHandler(PermissionItem1_Click);
+            m_EventHandlers[2] = new EventHandler(PermissionItem2_Click);
+            m_EventHandlers[3] = new EventHandler(PermissionItem3_Click);
+            m_EventHandlers[4] = new EventHandler(PermissionItem4_Click);
             
             m_label.ToolTipActive = true;
         }
@@ -136,27 +136,27 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DeviceAccess
             }
         }
 
-        private void OnEventHandler_0(object sender, EventArgs e)
+        private void PermissionItem0_Click(object sender, EventArgs e)
         {
             SetPermission(m_permissions[0]);
         }
 
-        private void OnEventHandler_1(object sender, EventArgs e)
+        private void PermissionItem1_Click(object sender, EventArgs e)
         {
             SetPermission(m_permissions[1]);
         }
 
-        private void OnEventHandler_2(object sender, EventArgs e)
+        private void PermissionItem2_Click(object sender, EventArgs e)
         {
             SetPermission(m_permissions[2]);
         }
 
-        private void OnEventHandler_3(object sender, EventArgs e)
+        private void PermissionItem3_Click(object sender, EventArgs e)
         {
             SetPermission(m_permissions[3]);
         }
 
-        private void OnEventHandler_4(object sender, EventArgs e)
+        private void PermissionItem4_Click(object sender, EventArgs e)
         {
             SetPermission(m_permissions[4]);
         }

@@ -287,46 +287,46 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			m_receivedValue = "";
 			// The prefix test uses a trimmed copy. The handlers receive the command exactly as
 			// typed.
-			string text = command.TrimStart((char[])null);
-			text = text.TrimEnd((char[])null);
+			string trimmed = command.TrimStart((char[])null);
+			trimmed = trimmed.TrimEnd((char[])null);
 			// Blank or whitespace-only input does nothing and gives no output.
-			if (text.Length == 0)
+			if (trimmed.Length == 0)
 			{
 				return;
 			}
-			if (text.StartsWith("rcpp:"))
+			if (trimmed.StartsWith("rcpp:"))
 			{
 				SendCmdRcpp(command);
 			}
-			else if (text.StartsWith("bicom:"))
+			else if (trimmed.StartsWith("bicom:"))
 			{
 				SendCmdBiCom(command);
 			}
-			else if (text.StartsWith("xpath:"))
+			else if (trimmed.StartsWith("xpath:"))
 			{
 				SendCmdXpath(command);
 			}
-			else if (text.StartsWith("winreg:"))
+			else if (trimmed.StartsWith("winreg:"))
 			{
 				SendCmdWinreg(command);
 			}
-			else if (text.StartsWith("onvif:"))
+			else if (trimmed.StartsWith("onvif:"))
 			{
 				SendCmdOnvif(command);
 			}
-			else if (text.StartsWith("cgidrh:"))
+			else if (trimmed.StartsWith("cgidrh:"))
 			{
 				SendCmdCgidrh(command);
 			}
-            else if (text.StartsWith("system:"))
+            else if (trimmed.StartsWith("system:"))
 			{
 				SendCmdSystem(command);
 			}
-			else if (text.StartsWith("message:"))
+			else if (trimmed.StartsWith("message:"))
 			{
 				SetMessage(command);
 			}
-			else if (text.StartsWith("-h") || text.StartsWith("?") || text.StartsWith("-?") || text.StartsWith("--help") || text.StartsWith("help"))
+			else if (trimmed.StartsWith("-h") || trimmed.StartsWith("?") || trimmed.StartsWith("-?") || trimmed.StartsWith("--help") || trimmed.StartsWith("help"))
 			{
 				PrintHelp();
 			}
@@ -339,64 +339,64 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				return;
 			}
 			string s = "";
-			string text = "";
-			byte[] array = null;
-			uint num = 0u;
-			ushort num2 = 0;
+			string payloadText = "";
+			byte[] payload = null;
+			uint opCode = 0u;
+			ushort numDescr = 0;
 			if (command.StartsWith("rcpp:-h"))
 			{
 				PrintHelpRcpPlus();
 				return;
 			}
-			string[] array2 = command.Split(" ".ToCharArray());
-			if (array2 == null)
+			string[] tokens = command.Split(" ".ToCharArray());
+			if (tokens == null)
 			{
 				return;
 			}
-			if (array2.Length >= 1)
+			if (tokens.Length >= 1)
 			{
-				s = array2[0];
+				s = tokens[0];
 			}
-			if (!RcppTools.RcpPlusValue.ParseControlId(s, ref num, ref num2))
+			if (!RcppTools.RcpPlusValue.ParseControlId(s, ref opCode, ref numDescr))
 			{
 				return;
 			}
-			if (array2.Length >= 2)
+			if (tokens.Length >= 2)
 			{
 				// Token 0 is the control id and the remaining tokens form the payload. When the
 				// opcode bits under mask 0xC30 equal 0xC30, the tokens are joined with no
 				// separator and parsed as ASCII hex into bytes. For example, "rcpp:0D450C30n0 0001
 				// 0004" becomes "00010004", which is 4 bytes. Any other opcode, such as 0x00191430
 				// (0x00191430 & 0xC30 = 0x430), keeps the tokens as text joined by single spaces.
-				if ((num & 0xC31u) == 3121 || (num & 0xC30u) == 3120)
+				if ((opCode & 0xC31u) == 3121 || (opCode & 0xC30u) == 3120)
 				{
-					string text2 = "";
-					for (int i = 1; i < array2.Length; i++)
+					string hexPayload = "";
+					for (int i = 1; i < tokens.Length; i++)
 					{
-						text2 += array2[i];
+						hexPayload += tokens[i];
 					}
 					// A hex-type command with no payload text becomes an empty byte array rather
 					// than null, so it still takes the byte-array branch below.
-					if (text2.Length == 0)
+					if (hexPayload.Length == 0)
 					{
-						array = new byte[0];
+						payload = new byte[0];
 					}
 					else
 					{
-						array = Ut.ParseAsciiHexToByteArr(text2, 0, 0);
+						payload = Ut.ParseAsciiHexToByteArr(hexPayload, 0, 0);
 					}
 				}
 				else
 				{
-					for (int j = 1; j < array2.Length; j++)
+					for (int j = 1; j < tokens.Length; j++)
 					{
 						if (j > 1)
 						{
-							text = text + " " + array2[j];
+							payloadText = payloadText + " " + tokens[j];
 						}
 						else
 						{
-							text += array2[j];
+							payloadText += tokens[j];
 						}
 					}
 				}
@@ -408,33 +408,33 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				m_richTextBoxOutput.ScrollToCaret();
 				return;
 			}
-			foreach (IDevice item in deviceList)
+			foreach (IDevice device in deviceList)
 			{
 				// Bit 0 of the opcode selects the direction. 0x00191431 writes and 0x00191430
 				// reads. A read may still carry a payload, given as bytes or text, as a request
 				// argument.
-				if ((num & 1) == 1)
+				if ((opCode & 1) == 1)
 				{
-					if (array != null)
+					if (payload != null)
 					{
-						item.WriteDeviceValue((OpCode)num, num2, array, GetValueOptions());
+						device.WriteDeviceValue((OpCode)opCode, numDescr, payload, GetValueOptions());
 					}
 					else
 					{
-						item.WriteDeviceValue((OpCode)num, num2, text, GetValueOptions());
+						device.WriteDeviceValue((OpCode)opCode, numDescr, payloadText, GetValueOptions());
 					}
 				}
-				else if (array != null)
+				else if (payload != null)
 				{
-					item.ReadDeviceValue((OpCode)num, num2, array, RcppTools.RcpPlusValue.GetRcppDataType((OpCode)num), GetValueOptions());
+					device.ReadDeviceValue((OpCode)opCode, numDescr, payload, RcppTools.RcpPlusValue.GetRcppDataType((OpCode)opCode), GetValueOptions());
 				}
-				else if (text.Length > 0)
+				else if (payloadText.Length > 0)
 				{
-					item.ReadDeviceValue((OpCode)num, num2, text, RcppTools.RcpPlusValue.GetRcppDataType((OpCode)num), GetValueOptions());
+					device.ReadDeviceValue((OpCode)opCode, numDescr, payloadText, RcppTools.RcpPlusValue.GetRcppDataType((OpCode)opCode), GetValueOptions());
 				}
 				else
 				{
-					item.ReadDeviceValue((OpCode)num, num2, GetValueOptions());
+					device.ReadDeviceValue((OpCode)opCode, numDescr, GetValueOptions());
 				}
 			}
 		}
@@ -451,27 +451,27 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				return;
 			}
 			string s = "";
-			string text = "";
-			string[] array = command.Split(" ".ToCharArray());
-			if (array == null)
+			string value = "";
+			string[] tokens = command.Split(" ".ToCharArray());
+			if (tokens == null)
 			{
 				return;
 			}
-			if (array.Length >= 1)
+			if (tokens.Length >= 1)
 			{
-				s = array[0];
+				s = tokens[0];
 			}
-			if (array.Length >= 2)
+			if (tokens.Length >= 2)
 			{
-				for (int i = 1; i < array.Length; i++)
+				for (int i = 1; i < tokens.Length; i++)
 				{
 					if (i > 1)
 					{
-						text = text + " " + array[i];
+						value = value + " " + tokens[i];
 					}
 					else
 					{
-						text += array[i];
+						value += tokens[i];
 					}
 				}
 			}
@@ -487,7 +487,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				m_richTextBoxOutput.ScrollToCaret();
 				return;
 			}
-			foreach (IDevice item in deviceList)
+			foreach (IDevice device in deviceList)
 			{
 				switch (biComOperation)
 				{
@@ -516,16 +516,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				case BiComOperation.WriteNumber:
 				case BiComOperation.WriteArray:
 				case BiComOperation.Connect:
-					item.WriteBiComValue(s, text, GetValueOptions());
+					device.WriteBiComValue(s, value, GetValueOptions());
 					continue;
 				}
-				if (text.Length > 0)
+				if (value.Length > 0)
 				{
-					item.ReadBiComValue(s, text, ByteOrder.Unknown, GetValueOptions());
+					device.ReadBiComValue(s, value, ByteOrder.Unknown, GetValueOptions());
 				}
 				else
 				{
-					item.ReadBiComValue(s, GetValueOptions());
+					device.ReadBiComValue(s, GetValueOptions());
 				}
 			}
 		}
@@ -536,75 +536,75 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			{
 				return;
 			}
-			string text = "";
-			string text2 = "";
-			string text3 = "";
+			string id = "";
+			string path = "";
+			string value = "";
 			if (command.StartsWith("xpath:-h"))
 			{
 				PrintHelpXpath();
 				return;
 			}
-			string[] array = command.Split(" ".ToCharArray());
-			if (array == null)
+			string[] tokens = command.Split(" ".ToCharArray());
+			if (tokens == null)
 			{
 				return;
 			}
-			if (array.Length >= 1)
+			if (tokens.Length >= 1)
 			{
-				text = array[0];
+				id = tokens[0];
 				// The command is split at its spaces, so no db= marker reaches GetXpath: the console's
 				// own configuration file stays the one read and written below.
-				text2 = SCUtil.GetXpath(text);
+				path = SCUtil.GetXpath(id);
 			}
-			if (array.Length >= 2)
+			if (tokens.Length >= 2)
 			{
-				for (int i = 1; i < array.Length; i++)
+				for (int i = 1; i < tokens.Length; i++)
 				{
 					if (i > 1)
 					{
-						text3 = text3 + " " + array[i];
+						value = value + " " + tokens[i];
 					}
 					else
 					{
-						text3 += array[i];
+						value += tokens[i];
 					}
 				}
 			}
-			if (text.Length == 0 || text2.Length == 0)
+			if (id.Length == 0 || path.Length == 0)
 			{
 				return;
 			}
-			if (text3.Length == 0)
+			if (value.Length == 0)
 			{
-				string text4 = "";
+				string receivedValue = "";
 				// Application config paths go to Config. Everything else goes to the current
 				// system config, and if none is set, nothing is read or written.
 				if (m_configFile == Config.ConfigFile.AppConfig)
 				{
-					text4 = Config.GetValue(m_configFile, text2, "");
+					receivedValue = Config.GetValue(m_configFile, path, "");
 				}
 				else if (m_systemConfig != null)
 				{
-					text4 = m_systemConfig.GetValue(text2, "");
+					receivedValue = m_systemConfig.GetValue(path, "");
 				}
-				m_richTextBoxOutput.AppendText("\n" + text + " received: " + text4);
+				m_richTextBoxOutput.AppendText("\n" + id + " received: " + receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else
 			{
 				// An empty value means "read", so writing an empty string needs the literal "" as
 				// the value.
-				if (text3 == "\"\"")
+				if (value == "\"\"")
 				{
-					text3 = "";
+					value = "";
 				}
 				if (m_configFile == Config.ConfigFile.AppConfig)
 				{
-					Config.SetValue(m_configFile, text2, text3);
+					Config.SetValue(m_configFile, path, value);
 				}
 				else if (m_systemConfig != null)
 				{
-					m_systemConfig.SetValue(text2, text3);
+					m_systemConfig.SetValue(path, value);
 				}
 			}
 		}
@@ -616,7 +616,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				return;
 			}
 			// 7 is the length of "cgidrh:". The rest is passed to the device unchanged.
-			string text = command.Substring(7);
+			string request = command.Substring(7);
 			List<IDevice> deviceList = GetDeviceList();
 			if (deviceList.Count == 0)
 			{
@@ -625,14 +625,14 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			}
 			else
 			{
-				foreach (IDevice item in deviceList)
+				foreach (IDevice device in deviceList)
 				{
 					ValueOptions valueOptions = GetValueOptions();
 					valueOptions.Tag = command;
 					// A request counts as a read only if it contains "=get". That decides whether
 					// the reply is printed as "received" or as "written".
-					valueOptions.IsReadOperation = text.Contains("=get");
-					item.ReadDeviceValue(text, valueOptions);
+					valueOptions.IsReadOperation = request.Contains("=get");
+					device.ReadDeviceValue(request, valueOptions);
 				}
 			}
 		}
@@ -643,54 +643,54 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			{
 				return;
 			}
-			string text = "";
-			string text2 = "";
+			string key = "";
+			string newValue = "";
 			if (command.StartsWith("winreg:-h"))
 			{
 				PrintHelpWinreg();
 				return;
 			}
-			string[] array = command.Split(" ".ToCharArray());
-			if (array == null)
+			string[] tokens = command.Split(" ".ToCharArray());
+			if (tokens == null)
 			{
 				return;
 			}
-			if (array.Length >= 1)
+			if (tokens.Length >= 1)
 			{
-				text = array[0];
+				key = tokens[0];
 			}
-			if (array.Length >= 2)
+			if (tokens.Length >= 2)
 			{
-				for (int i = 1; i < array.Length; i++)
+				for (int i = 1; i < tokens.Length; i++)
 				{
 					if (i > 1)
 					{
-						text2 = text2 + " " + array[i];
+						newValue = newValue + " " + tokens[i];
 					}
 					else
 					{
-						text2 += array[i];
+						newValue += tokens[i];
 					}
 				}
 			}
-			if (text.Length != 0)
+			if (key.Length != 0)
 			{
-				if (text2.Length == 0)
+				if (newValue.Length == 0)
 				{
 					// When the value cannot be read, this marker text is printed in place of the
 					// value.
-					string value = RegistryAccess.GetValue(text, "__READ_ERROR__");
-					m_richTextBoxOutput.AppendText("\n" + text + " received: " + value);
+					string value = RegistryAccess.GetValue(key, "__READ_ERROR__");
+					m_richTextBoxOutput.AppendText("\n" + key + " received: " + value);
 					m_richTextBoxOutput.ScrollToCaret();
 				}
 				else
 				{
 					// As with xpath, the literal "" writes an empty string.
-					if (text2 == "\"\"")
+					if (newValue == "\"\"")
 					{
-						text2 = "";
+						newValue = "";
 					}
-					RegistryAccess.SetValue(text, text2);
+					RegistryAccess.SetValue(key, newValue);
 				}
 			}
 		}
@@ -701,48 +701,48 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			{
 				return;
 			}
-			string text = "";
-			string text2 = "";
+			string path = "";
+			string value = "";
 			if (command.StartsWith("onvif:-h"))
 			{
 				PrintHelpOnvif();
 				return;
 			}
 			OnvifDevice.OnvifOperationAttachment onvifOperationAttachment = null;
-			string[] array = command.Split(" ".ToCharArray());
-			if (array == null)
+			string[] tokens = command.Split(" ".ToCharArray());
+			if (tokens == null)
 			{
 				return;
 			}
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < tokens.Length; i++)
 			{
 				if (i == 0)
 				{
-					text = array[i];
+					path = tokens[i];
 					continue;
 				}
-				string[] array2 = array[i].Split("=".ToCharArray());
+				string[] nameValue = tokens[i].Split("=".ToCharArray());
 				// Tokens of the form name='value' become request attachments, with the single
 				// quotes removed. All other tokens after the path are joined with spaces into a
 				// plain value.
-				if (array2.Length == 2)
+				if (nameValue.Length == 2)
 				{
 					if (onvifOperationAttachment == null)
 					{
 						onvifOperationAttachment = new OnvifDevice.OnvifOperationAttachment();
 					}
-					onvifOperationAttachment.Add(array2[0], array2[1].Trim("'".ToCharArray()));
+					onvifOperationAttachment.Add(nameValue[0], nameValue[1].Trim("'".ToCharArray()));
 				}
-				else if (text2.Length > 0)
+				else if (value.Length > 0)
 				{
-					text2 = text2 + " " + array[i];
+					value = value + " " + tokens[i];
 				}
 				else
 				{
-					text2 += array[i];
+					value += tokens[i];
 				}
 			}
-			if (text.Length != 0)
+			if (path.Length != 0)
 			{
 				List<IDevice> deviceList = GetDeviceList();
 				if (deviceList.Count == 0)
@@ -754,21 +754,21 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				{
 					List<DeviceValueRequest> requestList = new List<DeviceValueRequest>();
 					// If a plain value is present, it is sent and any attachments are not used.
-					if (text2.Length > 0)
+					if (value.Length > 0)
 					{
-						requestList.Add(new DeviceValueRequest(text, text2, GetValueOptions()));
+						requestList.Add(new DeviceValueRequest(path, value, GetValueOptions()));
 					}
 					else
 					{
-						requestList.Add(new DeviceValueRequest(text, onvifOperationAttachment, GetValueOptions()));
+						requestList.Add(new DeviceValueRequest(path, onvifOperationAttachment, GetValueOptions()));
 					}
 					{
-						foreach (IDevice item in deviceList)
+						foreach (IDevice device in deviceList)
 						{
 							// Devices without an ONVIF class are skipped without any output.
-							if (item.OnvifDeviceClass != null)
+							if (device.OnvifDeviceClass != null)
 							{
-								item.OnvifDeviceClass.RequestAsync(requestList);
+								device.OnvifDeviceClass.RequestAsync(requestList);
 							}
 						}
 						return;
@@ -830,8 +830,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				// example "1024,768".
 				command = command.Remove(0, 8);
 				command = command.TrimStart((char[])null);
-				string[] array = command.Split(',');
-				if (array.Length != 2)
+				string[] sizeParts = command.Split(',');
+				if (sizeParts.Length != 2)
 				{
 					m_richTextBoxOutput.AppendText("\nwrong number of parameters.");
 					m_richTextBoxOutput.ScrollToCaret();
@@ -841,7 +841,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				int height = 0;
 				try
 				{
-					width = Convert.ToInt32(array[0]);
+					width = Convert.ToInt32(sizeParts[0]);
 				}
 				catch
 				{
@@ -851,7 +851,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				}
 				try
 				{
-					height = Convert.ToInt32(array[1]);
+					height = Convert.ToInt32(sizeParts[1]);
 				}
 				catch
 				{
@@ -975,15 +975,15 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			{
 				return;
 			}
-			uint num = 0u;
-			ushort num2 = 0;
-			if (!RcppTools.RcpPlusValue.ParseControlId(text, ref num, ref num2))
+			uint opCode = 0u;
+			ushort numDescr = 0;
+			if (!RcppTools.RcpPlusValue.ParseControlId(text, ref opCode, ref numDescr))
 			{
 				return;
 			}
 			OpCode[] opCodes = new OpCode[1]
 			{
-				(OpCode)num
+				(OpCode)opCode
 			};
 			switch (c)
 			{
@@ -1044,9 +1044,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			}
 			lock (m_devices)
 			{
-				foreach (IDevice item in selectedDevices)
+				foreach (IDevice device in selectedDevices)
 				{
-					m_devices.Add(item);
+					m_devices.Add(device);
 				}
 			}
 			m_systemConfig = GlobalState.Instance.MainViewResource.GetIResourceView(m_resource).CurrentISystemConfig;
@@ -1185,9 +1185,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			string value = "";
 			// Lines are read from 10 down to 0. Because WriteSettings stores the newest entry as
 			// line 1, the newest entry ends up last in m_cmdHistory.
-			for (int num = 10; num >= 0; num--)
+			for (int line = 10; line >= 0; line--)
 			{
-				value = Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/SystemConsole/CmdHistoryLine" + num, "");
+				value = Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/SystemConsole/CmdHistoryLine" + line, "");
 				if (value.Length > 0)
 				{
 					m_cmdHistory.Add(value);
@@ -1202,23 +1202,23 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				return;
 			}
 			string value = "";
-			int num = 1;
-			string text = "*<>\n";
+			int line = 1;
+			string stripChars = "*<>\n";
 			// Entries are saved newest first as lines 1 to 10, so at most 10 commands persist.
-			for (int num2 = m_cmdHistory.Count - 1; num2 >= 0; num2--)
+			for (int i = m_cmdHistory.Count - 1; i >= 0; i--)
 			{
-				value = Convert.ToString(m_cmdHistory[num2]);
+				value = Convert.ToString(m_cmdHistory[i]);
 				value = value.Trim();
 				// Blanks and the characters '*', '<', '>' and newline are stripped from both ends.
 				// Entries that end up empty are not saved and do not use up a line number.
-				value = value.Trim(text.ToCharArray());
+				value = value.Trim(stripChars.ToCharArray());
 				if (value.Length == 0)
 				{
 					continue;
 				}
-				Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/SystemConsole/CmdHistoryLine" + num, value);
-				num++;
-				if (num >= 11)
+				Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/SystemConsole/CmdHistoryLine" + line, value);
+				line++;
+				if (line >= 11)
 				{
 					break;
 				}
@@ -1231,7 +1231,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			{
 				return;
 			}
-			string text = vo.Device.URL.ID + ". ";
+			string prefix = vo.Device.URL.ID + ". ";
 			if (vo.Error)
 			{
 				if (vo.Device != null)
@@ -1241,22 +1241,22 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 					case DeviceClassType.Rcpp:
 						// Only the low 16 bits of the status are passed for the error text. For
 						// example, 0x00010005 is looked up as 0x0005.
-						m_richTextBoxOutput.AppendText("\n" + text + id + " error: " + RcppDevice.GetErrorString(65535 & vo.Status, 0u));
+						m_richTextBoxOutput.AppendText("\n" + prefix + id + " error: " + RcppDevice.GetErrorString(65535 & vo.Status, 0u));
 						break;
 					case DeviceClassType.Onvif:
-						m_richTextBoxOutput.AppendText("\n" + text + id + " error: " + vo.ErrorMessage);
+						m_richTextBoxOutput.AppendText("\n" + prefix + id + " error: " + vo.ErrorMessage);
 						break;
 					}
 				}
 				else
 				{
-					m_richTextBoxOutput.AppendText("\n" + text + id + " read/write error");
+					m_richTextBoxOutput.AppendText("\n" + prefix + id + " read/write error");
 				}
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (!vo.IsReadOperation)
 			{
-				m_richTextBoxOutput.AppendText("\n" + text + id + " written");
+				m_richTextBoxOutput.AppendText("\n" + prefix + id + " written");
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (id.StartsWith("rcpp:"))
@@ -1264,31 +1264,31 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 				// RCP+ and BiCom values are formatted with array contents printed, in decimal or
 				// hex according to the Hex button. The last value is kept for the copy button.
 				m_receivedValue = StringTools.ToString(val, m_valueBaseDecimal, printArrayContent: true);
-				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
+				m_richTextBoxOutput.AppendText("\n" + prefix + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (id.StartsWith("bicom:"))
 			{
 				m_receivedValue = ((val != null) ? StringTools.ToString(val, m_valueBaseDecimal, printArrayContent: true) : "");
-				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
+				m_richTextBoxOutput.AppendText("\n" + prefix + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (id.StartsWith("onvif:"))
 			{
 				m_receivedValue = ((val != null) ? val.ToString() : "");
-				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
+				m_richTextBoxOutput.AppendText("\n" + prefix + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (id.StartsWith("scgi:"))
 			{
 				m_receivedValue = ((val != null) ? val.ToString() : "");
-				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
+				m_richTextBoxOutput.AppendText("\n" + prefix + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else if (id.StartsWith("cgidrh:"))
 			{
 				m_receivedValue = ((val != null) ? val.ToString() : "");
-				m_richTextBoxOutput.AppendText("\n" + text + id + " received: " + m_receivedValue);
+				m_richTextBoxOutput.AppendText("\n" + prefix + id + " received: " + m_receivedValue);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 		}
@@ -1321,17 +1321,17 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			}
 			else if (RcppDevice.GetDataType(opCode) == RcppTools.RcppDataType.POctet)
 			{
-				byte[] array = (byte[])val;
-				if (array == null)
+				byte[] bytes = (byte[])val;
+				if (bytes == null)
 				{
 					return;
 				}
-				string text = "";
-				for (int i = 0; i < array.Length; i++)
+				string hex = "";
+				for (int i = 0; i < bytes.Length; i++)
 				{
-					text += $" {array[i]:X2}";
+					hex += $" {bytes[i]:X2}";
 				}
-				m_richTextBoxOutput.AppendText("\nmessage received: " + cmd + " value: " + text);
+				m_richTextBoxOutput.AppendText("\nmessage received: " + cmd + " value: " + hex);
 				m_richTextBoxOutput.ScrollToCaret();
 			}
 			else
@@ -1415,29 +1415,29 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			TextViewer textViewer = new TextViewer("", 3u, readFile: false, saveFileOnOk: false);
 			textViewer.Text = "Batch";
 			DialogResult dialogResult = textViewer.ShowDialog();
-			string text = "";
+			string batch = "";
 			if (dialogResult == DialogResult.OK)
 			{
-				text = textViewer.Value;
+				batch = textViewer.Value;
 			}
 			textViewer.Dispose();
-			if (text.Length == 0)
+			if (batch.Length == 0)
 			{
 				return;
 			}
-			System.IO.TextReader textReader = new System.IO.StringReader(text);
-			string text2 = textReader.ReadLine();
+			System.IO.TextReader textReader = new System.IO.StringReader(batch);
+			string line = textReader.ReadLine();
 			// Batch lines run one at a time in order, and empty lines are skipped. Replies arrive
 			// through the callback, so they can print after later commands.
-			while (text2 != null)
+			while (line != null)
 			{
-				if (text2.Length != 0)
+				if (line.Length != 0)
 				{
-					m_richTextBoxOutput.AppendText("\n" + text2);
+					m_richTextBoxOutput.AppendText("\n" + line);
 					m_richTextBoxOutput.ScrollToCaret();
-					SendCmd(text2);
+					SendCmd(line);
 				}
-				text2 = textReader.ReadLine();
+				line = textReader.ReadLine();
 			}
 			textReader.Close();
 		}
@@ -1525,16 +1525,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.InitialDirectory = m_initialDirectoryOpen;
 			openFileDialog.Filter = "All files (*.*)|*.*";
-			string text = "";
+			string fileName = "";
 			DialogResult dialogResult = openFileDialog.ShowDialog();
 			if (dialogResult == DialogResult.OK)
 			{
-				text = openFileDialog.FileName;
+				fileName = openFileDialog.FileName;
 				m_initialDirectoryOpen = PathFileTools.GetPath(openFileDialog.FileName, true, true);
 			}
 			openFileDialog.Dispose();
 			// A cancelled dialog leaves the last folder unchanged and sends nothing.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(fileName))
 			{
 				return;
 			}
@@ -1547,47 +1547,47 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 			// The file name, without its extension, carries the command, with '_' standing for
 			// ':', because ':' cannot appear in a Windows file name. For example,
 			// "rcpp_0A0E0230n0.bin" gives "rcpp:0A0E0230n0".
-			string text2 = PathFileTools.GetFileName(text, withExtension: false).Replace('_', ':');
-			if (string.IsNullOrEmpty(text2))
+			string command = PathFileTools.GetFileName(fileName, withExtension: false).Replace('_', ':');
+			if (string.IsNullOrEmpty(command))
 			{
 				return;
 			}
-			if (text2.StartsWith("rcpp:"))
+			if (command.StartsWith("rcpp:"))
 			{
-				OpCode opCode = RcppTools.RcpPlusValue.GetOpCode(text2);
+				OpCode opCode = RcppTools.RcpPlusValue.GetOpCode(command);
 				// The opcode from the file name is forced to its write form by setting bit 0, so a
 				// file named for the read opcode 0A0E0230 sends with 0A0E0231.
-				OpCode opCode2 = (OpCode)((uint)opCode | 1u);
-				ushort rcppNumDescr = RcppTools.RcpPlusValue.GetRcppNumDescr(text2);
-				bool flag = true;
+				OpCode writeOpCode = (OpCode)((uint)opCode | 1u);
+				ushort rcppNumDescr = RcppTools.RcpPlusValue.GetRcppNumDescr(command);
+				bool asByteArr = true;
 				// String and Unicode parameters are read from the file as text. Every other data
 				// type is read as raw bytes and is shown below as bin-ASCII.
 				if (RcppTools.RcpPlusValue.GetRcppDataType(opCode) == RcppTools.RcppDataType.PString || RcppTools.RcpPlusValue.GetRcppDataType(opCode) == RcppTools.RcppDataType.PUnicode)
 				{
-					flag = false;
+					asByteArr = false;
 				}
-				ReadResult readResult = FileTools.Read(text, flag);
+				ReadResult readResult = FileTools.Read(fileName, asByteArr);
 				if (!string.IsNullOrEmpty(readResult.Error))
 				{
 					return;
 				}
 				string str = "";
-				str = ((!flag) ? readResult.ContentString : ConvertArray.ToBinAscii(readResult.Content));
-				m_richTextBoxOutput.AppendText($"\nsend {RcppTools.RcpPlusValue.GetCmd(opCode2, rcppNumDescr)}, value: \"{str}\"");
+				str = ((!asByteArr) ? readResult.ContentString : ConvertArray.ToBinAscii(readResult.Content));
+				m_richTextBoxOutput.AppendText($"\nsend {RcppTools.RcpPlusValue.GetCmd(writeOpCode, rcppNumDescr)}, value: \"{str}\"");
 				m_richTextBoxOutput.ScrollToCaret();
-				foreach (IDevice item in deviceList)
+				foreach (IDevice device in deviceList)
 				{
-					if (flag)
+					if (asByteArr)
 					{
-						item.WriteDeviceValue(opCode2, rcppNumDescr, readResult.Content, GetValueOptions());
+						device.WriteDeviceValue(writeOpCode, rcppNumDescr, readResult.Content, GetValueOptions());
 					}
 					else
 					{
-						item.WriteDeviceValue(opCode2, rcppNumDescr, readResult.ContentString, GetValueOptions());
+						device.WriteDeviceValue(writeOpCode, rcppNumDescr, readResult.ContentString, GetValueOptions());
 					}
 				}
 			}
-			else if (!text2.StartsWith("bicom:"))
+			else if (!command.StartsWith("bicom:"))
 			{
 				TopMostMessageBox.Show("Unsupported protocol", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}

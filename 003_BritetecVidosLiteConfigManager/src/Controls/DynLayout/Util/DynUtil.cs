@@ -28,8 +28,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 		{
 			if (idCon.StartsWith("rcpp:"))
 			{
-				int num = idRet.IndexOf("n");
-				if (num <= 0)
+				int nIndex = idRet.IndexOf("n");
+				if (nIndex <= 0)
 				{
 					return string.Equals(idCon, idRet);
 				}
@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 				// the result with idCon. For example "rcpp:1234_3n5" is compared as
 				// "rcpp:1234_0n5". When "n" is missing or is the first character, the ids are
 				// compared as they are.
-				return idCon.Equals(idRet.Substring(0, num - 1) + "0" + idRet.Substring(num));
+				return idCon.Equals(idRet.Substring(0, nIndex - 1) + "0" + idRet.Substring(nIndex));
 			}
 			if (idCon.StartsWith("bicom:"))
 			{
@@ -190,33 +190,33 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 				{
 					continue;
 				}
-				if (device.Capabilities.TryGetRcpp(out var capabilities2))
+				if (device.Capabilities.TryGetRcpp(out var rcppCapabilities))
 				{
 					// Each device overwrites the flags set by earlier devices, so the outcome
 					// depends on the order and on the last device that reports recorder
 					// capabilities.
-					enableStream1 = capabilities2.Recorder.SupportedRecorderMode(Recorder.RecorderModeEn.StandardRecording);
-					enableStream2 = capabilities2.Recorder.SupportedRecorderMode(Recorder.RecorderModeEn.DualRecording);
+					enableStream1 = rcppCapabilities.Recorder.SupportedRecorderMode(Recorder.RecorderModeEn.StandardRecording);
+					enableStream2 = rcppCapabilities.Recorder.SupportedRecorderMode(Recorder.RecorderModeEn.DualRecording);
 				}
-				RcpPlusValue deviceValue = device.GetDeviceValue(2614);
-				RcpPlusValue deviceValue2 = device.GetDeviceValue(2697);
+				RcpPlusValue spanValue = device.GetDeviceValue(2614);
+				RcpPlusValue managementValue = device.GetDeviceValue(2697);
 				// When either device value is missing, stream 2 is disabled, the mode goes back to
 				// -2 and no further devices are checked, so this result overrides every device
 				// seen before.
-				if (deviceValue == null || deviceValue2 == null)
+				if (spanValue == null || managementValue == null)
 				{
 					enableStream2 = false;
 					managementMode = -2;
 					break;
 				}
-				int @byte = deviceValue2.GetByte(0);
+				int @byte = managementValue.GetByte(0);
 				// Starts at -2 as "not yet set"; the first device sets its mode byte, and any
 				// later device with a different byte turns it into -1 to mark mixed modes across
 				// the selection.
 				managementMode = ((managementMode != -2 && managementMode != @byte) ? (-1) : @byte);
-				if (deviceValue != null)
+				if (spanValue != null)
 				{
-					byte[] byteArray = deviceValue.GetByteArray(2);
+					byte[] byteArray = spanValue.GetByteArray(2);
 					// Stream 2 needs a non-empty byte array from the value read with 2614, and it
 					// stays off while the mode byte is 2.
 					if (byteArray == null || byteArray.Length == 0 || @byte == 2)
@@ -259,17 +259,17 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 				foreach (FileInfo fileInfo in files)
 				{
 					TextReader textReader = new StreamReader(fileInfo.FullName);
-					string text = textReader.ReadLine();
-					while (text != null)
+					string line = textReader.ReadLine();
+					while (line != null)
 					{
-						if (text.Length <= 0 || !text.StartsWith("deviceSignature="))
+						if (line.Length <= 0 || !line.StartsWith("deviceSignature="))
 						{
-							text = textReader.ReadLine();
+							line = textReader.ReadLine();
 							continue;
 						}
 						// 16 is the length of "deviceSignature=". The rest of the line is a
 						// regular expression that is matched anywhere in the signature.
-						string pattern = text.Substring(16);
+						string pattern = line.Substring(16);
 						if (pattern.Length <= 0 || !Regex.Match(signature, pattern).Success)
 						{
 							// Only the first deviceSignature line in each file counts. An empty or
@@ -298,53 +298,53 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 		/// </summary>
 		public static string ComposeValueMap(Dictionary<string, string> items, string desiredItems, bool KeyAsTextPrefix)
 		{
-			string text = "";
-			string[] array = desiredItems.Split("|".ToCharArray());
-			foreach (string text2 in array)
+			string valueMap = "";
+			string[] keys = desiredItems.Split("|".ToCharArray());
+			foreach (string key in keys)
 			{
-				if (items.TryGetValue(text2, out var value))
+				if (items.TryGetValue(key, out var value))
 				{
-					if (text.Length > 0)
+					if (valueMap.Length > 0)
 					{
-						text += "|";
+						valueMap += "|";
 					}
 					if (KeyAsTextPrefix)
 					{
-						text += $"{text2}={text2}: {value}";
+						valueMap += $"{key}={key}: {value}";
 					}
 					else
 					{
-						text = text + text2 + "=" + value;
+						valueMap = valueMap + key + "=" + value;
 					}
 				}
 			}
-			return text;
+			return valueMap;
 		}
 
 		public static string ComposeValueMap(Dictionary<string, string> items, List<int> desiredItems, bool KeyAsTextPrefix)
 		{
 			// Sorts the caller's list in place, so the caller sees the new order afterwards.
 			desiredItems.Sort();
-			string text = "";
+			string valueMap = "";
 			foreach (int desiredItem in desiredItems)
 			{
 				if (items.TryGetValue(desiredItem.ToString(), out var value))
 				{
-					if (text.Length > 0)
+					if (valueMap.Length > 0)
 					{
-						text += "|";
+						valueMap += "|";
 					}
 					if (KeyAsTextPrefix)
 					{
-						text += $"{desiredItem}={desiredItem}: {value}";
+						valueMap += $"{desiredItem}={desiredItem}: {value}";
 					}
 					else
 					{
-						text = text + desiredItem + "=" + value;
+						valueMap = valueMap + desiredItem + "=" + value;
 					}
 				}
 			}
-			return text;
+			return valueMap;
 		}
 
 		public static string ComposeMinvalMaxvalAttributes(TypeCode typeCode)
@@ -381,8 +381,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 
 		public static string ComposeMinvalMaxvalAttributes(TypeCode typeCode, List<string> attributes)
 		{
-			string text = "";
-			string text2 = "";
+			string minValue = "";
+			string maxValue = "";
 			foreach (string attribute in attributes)
 			{
 				if (attribute.StartsWith("minval="))
@@ -390,11 +390,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 					// Offset 8 skips "minval='" and then the closing quote is trimmed, so the
 					// input must look like minval='value'. Values are used as given, without a
 					// check that they fit the type.
-					text = attribute.Substring(8).TrimEnd('\'');
+					minValue = attribute.Substring(8).TrimEnd('\'');
 				}
 				if (attribute.StartsWith("maxval="))
 				{
-					text2 = attribute.Substring(8).TrimEnd('\'');
+					maxValue = attribute.Substring(8).TrimEnd('\'');
 				}
 			}
 			// For each bound that has no value of its own, the full range of the type is used.
@@ -402,27 +402,27 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 			switch (typeCode)
 			{
 			case TypeCode.Decimal:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : decimal.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : 79228162514264337593543950335m.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : decimal.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : 79228162514264337593543950335m.ToString())}'";
 			case TypeCode.Double:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : double.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : double.MaxValue.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : double.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : double.MaxValue.ToString())}'";
 			case TypeCode.Single:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : float.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : float.MaxValue.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : float.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : float.MaxValue.ToString())}'";
 			case TypeCode.Byte:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(text) ? 0.ToString() : text, string.IsNullOrEmpty(text2) ? 255.ToString() : text2);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? 0.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 255.ToString() : maxValue);
 			case TypeCode.SByte:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(text) ? (-128).ToString() : text, string.IsNullOrEmpty(text2) ? 127.ToString() : text2);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? (-128).ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 127.ToString() : maxValue);
 			case TypeCode.Int16:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(text) ? (-32768).ToString() : text, string.IsNullOrEmpty(text2) ? 32767.ToString() : text2);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? (-32768).ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 32767.ToString() : maxValue);
 			case TypeCode.UInt16:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(text) ? 0.ToString() : text, string.IsNullOrEmpty(text2) ? 65535.ToString() : text2);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? 0.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 65535.ToString() : maxValue);
 			case TypeCode.Int32:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : int.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : int.MaxValue.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : int.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : int.MaxValue.ToString())}'";
 			case TypeCode.UInt32:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : 0u.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : uint.MaxValue.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : 0u.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : uint.MaxValue.ToString())}'";
 			case TypeCode.Int64:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : long.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : long.MaxValue.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : long.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : long.MaxValue.ToString())}'";
 			case TypeCode.UInt64:
-				return $"minval='{((!string.IsNullOrEmpty(text)) ? text : 0uL.ToString())}' maxval='{((!string.IsNullOrEmpty(text2)) ? text2 : ulong.MaxValue.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : 0uL.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : ulong.MaxValue.ToString())}'";
 			default:
 				return "";
 			}

@@ -352,20 +352,19 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 			switch (typeCode)
 			{
 			case TypeCode.Decimal:
-				// The literal is decimal.MaxValue.
-				return $"minval='{decimal.MinValue}' maxval='{79228162514264337593543950335m}'";
+				return $"minval='{decimal.MinValue}' maxval='{decimal.MaxValue}'";
 			case TypeCode.Double:
 				return $"minval='{double.MinValue}' maxval='{double.MaxValue}'";
 			case TypeCode.Single:
 				return $"minval='{float.MinValue}' maxval='{float.MaxValue}'";
 			case TypeCode.Byte:
-				return string.Format("minval='{0}' maxval='{1}'", 0.ToString(), 255.ToString());
+				return string.Format("minval='{0}' maxval='{1}'", 0.ToString(), byte.MaxValue.ToString());
 			case TypeCode.SByte:
-				return string.Format("minval='{0}' maxval='{1}'", (-128).ToString(), 127.ToString());
+				return string.Format("minval='{0}' maxval='{1}'", sbyte.MinValue.ToString(), sbyte.MaxValue.ToString());
 			case TypeCode.Int16:
-				return string.Format("minval='{0}' maxval='{1}'", (-32768).ToString(), 32767.ToString());
+				return string.Format("minval='{0}' maxval='{1}'", short.MinValue.ToString(), short.MaxValue.ToString());
 			case TypeCode.UInt16:
-				return string.Format("minval='{0}' maxval='{1}'", 0.ToString(), 65535.ToString());
+				return string.Format("minval='{0}' maxval='{1}'", 0.ToString(), ushort.MaxValue.ToString());
 			case TypeCode.Int32:
 				return $"minval='{int.MinValue}' maxval='{int.MaxValue}'";
 			case TypeCode.UInt32:
@@ -402,19 +401,19 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util
 			switch (typeCode)
 			{
 			case TypeCode.Decimal:
-				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : decimal.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : 79228162514264337593543950335m.ToString())}'";
+				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : decimal.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : decimal.MaxValue.ToString())}'";
 			case TypeCode.Double:
 				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : double.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : double.MaxValue.ToString())}'";
 			case TypeCode.Single:
 				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : float.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : float.MaxValue.ToString())}'";
 			case TypeCode.Byte:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? 0.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 255.ToString() : maxValue);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? 0.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? byte.MaxValue.ToString() : maxValue);
 			case TypeCode.SByte:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? (-128).ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 127.ToString() : maxValue);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? sbyte.MinValue.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? sbyte.MaxValue.ToString() : maxValue);
 			case TypeCode.Int16:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? (-32768).ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 32767.ToString() : maxValue);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? short.MinValue.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? short.MaxValue.ToString() : maxValue);
 			case TypeCode.UInt16:
-				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? 0.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? 65535.ToString() : maxValue);
+				return string.Format("minval='{0}' maxval='{1}'", string.IsNullOrEmpty(minValue) ? 0.ToString() : minValue, string.IsNullOrEmpty(maxValue) ? ushort.MaxValue.ToString() : maxValue);
 			case TypeCode.Int32:
 				return $"minval='{((!string.IsNullOrEmpty(minValue)) ? minValue : int.MinValue.ToString())}' maxval='{((!string.IsNullOrEmpty(maxValue)) ? maxValue : int.MaxValue.ToString())}'";
 			case TypeCode.UInt32:

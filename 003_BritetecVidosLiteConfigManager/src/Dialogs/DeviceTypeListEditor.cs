@@ -180,8 +180,7 @@ public class DeviceTypeListEditor : Form
             m_init = false;
             return;
         }
-        string[] array2 = array;
-        foreach (string text in array2)
+        foreach (string text in array)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -252,8 +251,7 @@ public class DeviceTypeListEditor : Form
             m_init = false;
             return;
         }
-        string[] array2 = array;
-        foreach (string text in array2)
+        foreach (string text in array)
         {
             if (string.IsNullOrEmpty(text))
             {

@@ -102,15 +102,15 @@ public class DeviceTypeListEditor : Form
         // Only the first instance fills the static tables; later instances reuse them.
         if (m_deviceTypeByID.Count == 0)
         {
-            foreach (KeyValuePair<DeviceType, DeviceTypeInfo> item2 in DeviceTypes.DeviceTypeInfo)
+            foreach (KeyValuePair<DeviceType, DeviceTypeInfo> typeEntry in DeviceTypes.DeviceTypeInfo)
             {
-                if (item2.Value.ID > 0u)
+                if (typeEntry.Value.ID > 0u)
                 {
                     // On a duplicate ID the first type keeps the ID and each later one only raises
                     // the message, so the ID lookup resolves to the first type.
-                    if (m_deviceTypeByID.ContainsKey(item2.Value.ID))
+                    if (m_deviceTypeByID.ContainsKey(typeEntry.Value.ID))
                     {
-                        TopMostMessageBox.Show($"DeviceType '{item2.Value.Name}' contains id '{item2.Value.ID}' that is already in use!",
+                        TopMostMessageBox.Show($"DeviceType '{typeEntry.Value.Name}' contains id '{typeEntry.Value.ID}' that is already in use!",
                                                "Error",
                                                MessageBoxButtons.OK,
                                                MessageBoxIcon.Hand,
@@ -118,15 +118,15 @@ public class DeviceTypeListEditor : Form
                     }
                     else
                     {
-                        m_deviceTypeByID.Add(item2.Value.ID, item2.Key);
-                        m_deviceTypeInfoByID.Add(item2.Value.ID, item2.Value);
+                        m_deviceTypeByID.Add(typeEntry.Value.ID, typeEntry.Key);
+                        m_deviceTypeInfoByID.Add(typeEntry.Value.ID, typeEntry.Value);
                     }
                 }
                 // Enum names are unique in the enum, so this check only guards against adding the
                 // same key twice.
-                if (!m_deviceTypeByEnumName.ContainsKey(item2.Key.ToString()))
+                if (!m_deviceTypeByEnumName.ContainsKey(typeEntry.Key.ToString()))
                 {
-                    m_deviceTypeByEnumName.Add(item2.Key.ToString(), item2.Key);
+                    m_deviceTypeByEnumName.Add(typeEntry.Key.ToString(), typeEntry.Key);
                 }
             }
         }
@@ -174,24 +174,24 @@ public class DeviceTypeListEditor : Form
             item.Selected = false;
         }
         // Entries are comma-separated; empty entries, as from "1A,,2B", are skipped.
-        string[] array = m_textBoxIDs.Text.Split([',']);
-        if (array.Length == 0)
+        string[] entries = m_textBoxIDs.Text.Split([',']);
+        if (entries.Length == 0)
         {
             m_init = false;
             return;
         }
-        foreach (string text in array)
+        foreach (string entry in entries)
         {
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(entry))
             {
                 continue;
             }
             // Each entry is read as base 16, so "10" selects ID 0x0010, not 10. A result of 0 is
             // reported as invalid, because no listed type has ID 0.
-            ushort num = GuardedConvert.ToUInt16(text.Trim(), 16);
-            if (num == 0)
+            ushort id = GuardedConvert.ToUInt16(entry.Trim(), 16);
+            if (id == 0)
             {
-                TopMostMessageBox.Show($"Invalid ID: '{text}'",
+                TopMostMessageBox.Show($"Invalid ID: '{entry}'",
                                        "Error",
                                        MessageBoxButtons.OK,
                                        MessageBoxIcon.Hand,
@@ -200,10 +200,10 @@ public class DeviceTypeListEditor : Form
             }
             // An ID may parse but belong to no known type; that gets its own message and is
             // skipped.
-            DeviceTypeInfo deviceTypeInfoByID = GetDeviceTypeInfoByID(num);
+            DeviceTypeInfo deviceTypeInfoByID = GetDeviceTypeInfoByID(id);
             if (deviceTypeInfoByID == null)
             {
-                TopMostMessageBox.Show($"Unknown type: '{num}'",
+                TopMostMessageBox.Show($"Unknown type: '{id}'",
                                        "Error",
                                        MessageBoxButtons.OK,
                                        MessageBoxIcon.Hand,
@@ -245,22 +245,22 @@ public class DeviceTypeListEditor : Form
             item.Checked  = false;
             item.Selected = false;
         }
-        string[] array = m_textBoxEnums.Text.Split([',']);
-        if (array.Length == 0)
+        string[] entries = m_textBoxEnums.Text.Split([',']);
+        if (entries.Length == 0)
         {
             m_init = false;
             return;
         }
-        foreach (string text in array)
+        foreach (string entry in entries)
         {
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(entry))
             {
                 continue;
             }
-            DeviceTypeInfo deviceTypeInfoByEnum = GetDeviceTypeInfoByEnum(text.Trim());
+            DeviceTypeInfo deviceTypeInfoByEnum = GetDeviceTypeInfoByEnum(entry.Trim());
             if (deviceTypeInfoByEnum == null)
             {
-                TopMostMessageBox.Show($"Invalid Enum: '{text}'",
+                TopMostMessageBox.Show($"Invalid Enum: '{entry}'",
                                        "Error",
                                        MessageBoxButtons.OK,
                                        MessageBoxIcon.Hand,
@@ -459,37 +459,37 @@ public class DeviceTypeListEditor : Form
         foreach (KeyValuePair<DeviceType, DeviceTypeInfo> item in DeviceTypes.DeviceTypeInfo)
         {
             // All protocol flags that are set, joined by spaces.
-            string text = EnumTools.GetStringSetFlagsFromIntEnumValue<DTProtocol>(item.Value.Protocol, ' ');
-            string text2 = "";
-            string text3 = "";
+            string protocols = EnumTools.GetStringSetFlagsFromIntEnumValue<DTProtocol>(item.Value.Protocol, ' ');
+            string hwId = "";
+            string variantIds = "";
             // Hardware and variant columns are filled only for types with the RcpPlus flag and
             // stay empty otherwise.
             if ((item.Value.Protocol & DTProtocol.RcpPlus) == DTProtocol.RcpPlus)
             {
                 Dictionary<ulong, DeviceType> value = null;
-                text2 = $"0x{item.Value.RcppHwId:X2}";
+                hwId = $"0x{item.Value.RcppHwId:X2}";
                 if (DeviceTypes.DeviceTypeByHidPidVid.TryGetValue(item.Value.RcppHwId, out value))
                 {
                     var stringBuilder2 = new StringBuilder();
                     // One hardware ID can map to several types; only the variant keys that point
                     // back to this type are listed.
-                    foreach (KeyValuePair<ulong, DeviceType> item2 in value)
+                    foreach (KeyValuePair<ulong, DeviceType> variantEntry in value)
                     {
-                        if (item2.Value == item.Key)
+                        if (variantEntry.Value == item.Key)
                         {
                             if (stringBuilder2.Length > 0)
                             {
                                 stringBuilder2.Append(" ");
                             }
-                            stringBuilder2.Append($"0x{item2.Key:X16}");
+                            stringBuilder2.Append($"0x{variantEntry.Key:X16}");
                         }
                     }
-                    text3 = stringBuilder2.ToString();
+                    variantIds = stringBuilder2.ToString();
                 }
             }
             // Name fills both name columns. The enum value is also written as eight hex digits,
             // e.g. 0x1234 gives 0x00001234.
-            stringBuilder.AppendLine($"{item.Value.ID};{item.Value.Name};{item.Value.Name};{item.Key};0x{(uint)item.Key:X8};{text};{text2};{text3}");
+            stringBuilder.AppendLine($"{item.Value.ID};{item.Value.Name};{item.Value.Name};{item.Key};0x{(uint)item.Key:X8};{protocols};{hwId};{variantIds}");
         }
         OutputDialog.ShowOutputDialog();
         OutputDialog.SelectTab(OutputDialog.DestinationEn.Output);
@@ -505,24 +505,24 @@ public class DeviceTypeListEditor : Form
     private void m_buttonFreeIDs_Click(object sender, EventArgs e)
     {
         var    stringBuilder = new StringBuilder();
-        int    num           = 0;
-        ushort num2          = 1;
+        int    count           = 0;
+        ushort id          = 1;
         while (true)
         {
-            if (!m_deviceTypeByID.ContainsKey(num2))
+            if (!m_deviceTypeByID.ContainsKey(id))
             {
                 if (stringBuilder.Length > 0)
                 {
                     stringBuilder.Append(", ");
                 }
-                stringBuilder.Append(num2.ToString());
-                num++;
-                if (num >= 10)
+                stringBuilder.Append(id.ToString());
+                count++;
+                if (count >= 10)
                 {
                     break;
                 }
             }
-            num2++;
+            id++;
         }
         OutputDialog.ShowOutputDialog();
         OutputDialog.SelectTab(OutputDialog.DestinationEn.Output);
@@ -572,8 +572,8 @@ public class DeviceTypeListEditor : Form
             {
                 // The V-ID column is the low byte of the enum value, e.g. 0x1234 gives 0x34, shown
                 // as 52.
-                int num = (int)item.Key & 0xFF;
-                stringBuilder.Append($"{item.Value.Platform,-15}{item.Value.DeviceClass,-20}{item.Value.ProjectCodeName,-20}{item.Value.Name,-38}{item.Value.ProductID,-7}{num,-20}\n");
+                int variantId = (int)item.Key & 0xFF;
+                stringBuilder.Append($"{item.Value.Platform,-15}{item.Value.DeviceClass,-20}{item.Value.ProjectCodeName,-20}{item.Value.Name,-38}{item.Value.ProductID,-7}{variantId,-20}\n");
             }
         }
         m_richTextBoxSourceCode.Text = stringBuilder.ToString();

@@ -1097,8 +1097,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 							}
 							text.Append(m_dynControl.Status.Details);
 						}
-						string text2 = StringTools.WordWrap(text.ToString(), this.GetWidth() - m_pictureBox.Right, g, Font);
-						SizeF size = g.MeasureString(text2, Font);
+						string wrappedText = StringTools.WordWrap(text.ToString(), this.GetWidth() - m_pictureBox.Right, g, Font);
+						SizeF size = g.MeasureString(wrappedText, Font);
 
 						// The text top aligns the letter body with the icon's vertical center:
 						// margin + (icon height − letter height)/2 − letter top offset.
@@ -1112,7 +1112,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 						{
 							using (SolidBrush bdrush = new SolidBrush(m_pictureBox.ForeColor))
 							{
-								g.DrawString(text2, FontInfo.Font, bdrush, m_pictureBox.Right, (int)Math.Floor(logicalHeight), s_stringFormat);
+								g.DrawString(wrappedText, FontInfo.Font, bdrush, m_pictureBox.Right, (int)Math.Floor(logicalHeight), s_stringFormat);
 							}
 						}
 					}

@@ -2363,16 +2363,16 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                     }
                     if (!String.IsNullOrEmpty(treeNode.Name))
                     {
-                        List<DBTreeListViewNode> list2 = null;
-                        if (m_nodesByName.TryGetValue(treeNode.Name, out list2))
+                        List<DBTreeListViewNode> nameNodes = null;
+                        if (m_nodesByName.TryGetValue(treeNode.Name, out nameNodes))
                         {
-                            if (list2 != null && list2.Contains(treeNode))
+                            if (nameNodes != null && nameNodes.Contains(treeNode))
                             {
-                                list2.Remove(treeNode);
+                                nameNodes.Remove(treeNode);
                             }
-                            if (list2 == null || list2.Count == 0)
+                            if (nameNodes == null || nameNodes.Count == 0)
                             {
-                                m_nodesByName.TryRemove(treeNode.Name, out list2);
+                                m_nodesByName.TryRemove(treeNode.Name, out nameNodes);
                             }
                         }
                     }

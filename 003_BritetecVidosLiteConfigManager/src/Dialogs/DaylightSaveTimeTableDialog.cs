@@ -709,9 +709,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
       IEnumerator enumerator = m_listView.Items.GetEnumerator();
       while (enumerator.MoveNext())
       {
-        DSTListViewItem item2 = (DSTListViewItem)enumerator.Current;
-        if (item2 != null && item2.ID > removedIndex)
-          item2.ID = item2.ID-1;
+        DSTListViewItem laterItem = (DSTListViewItem)enumerator.Current;
+        if (laterItem != null && laterItem.ID > removedIndex)
+          laterItem.ID = laterItem.ID-1;
       }
 
       item = new DSTListViewItem("-");

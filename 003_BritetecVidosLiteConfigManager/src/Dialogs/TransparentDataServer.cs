@@ -223,16 +223,16 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
       ConvertArray.Copy(ref buffer, 4, val.Length, val);
 
-      string val2 = "";	
+      string hex = "";	
 
       if (val.Length != 0)
       {
         for (int i = 0; i < val.Length; i++)
         {
-            val2 += string.Format("{0:X2} ", val[i]);
+            hex += string.Format("{0:X2} ", val[i]);
         }
 
-        if (print != null) print("Client data: " + val2);
+        if (print != null) print("Client data: " + hex);
 
         if (m_device != null)
         {

@@ -321,28 +321,28 @@ using Resources.Devices;
 
       // A payload that is not a byte array throws an InvalidCastException here, and the null check
       // after it cannot catch that.
-      byte[] val1 = (byte[])val;
+      byte[] bytes = (byte[])val;
 
-      if (val1 == null || val1.Length == 0)
+      if (bytes == null || bytes.Length == 0)
       {
         return;
       }
 
-      string val2 = "";	
+      string hex = "";	
             
       // Each byte becomes two hex digits and a space, so bytes 0x0A and 0xFF are logged as "0A FF
       // ".
-      for (int i = 0; i < val1.Length; i++)
+      for (int i = 0; i < bytes.Length; i++)
       {
-        val2 += string.Format("{0:X2} ", val1[i]);
+        hex += string.Format("{0:X2} ", bytes[i]);
       }
 
-      m_richTextBox.AppendText("\nDevice data: " + val2);
+      m_richTextBox.AppendText("\nDevice data: " + hex);
 
       if (m_server != null)
       {
         // The raw payload, without any header, is forwarded to the newest connected client only.
-        m_server.Send(val1);
+        m_server.Send(bytes);
       }
 
     }

@@ -386,20 +386,20 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.AllPurposeControls
         {
             if (id.ToLower().IsEqualTag(NumberOfViprocConfigs))
             {
-                uint num = 0;
+                uint profileCount = 0;
                 try
                 {
-                    // A value that cannot be converted leaves num at 0, which sets minprofile to
+                    // A value that cannot be converted leaves profileCount at 0, which sets minprofile to
                     // 0.
-                    num = Convert.ToUInt32( val);
+                    profileCount = Convert.ToUInt32( val);
                 }
                 catch
                 {
                 }
 
-                if (num < minprofile)
+                if (profileCount < minprofile)
                 {
-                    minprofile = num;
+                    minprofile = profileCount;
                 }
 
                 // Once every count reply is in, the counters are cleared and the profile map is

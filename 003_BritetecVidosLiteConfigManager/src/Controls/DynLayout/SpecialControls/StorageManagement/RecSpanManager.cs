@@ -451,7 +451,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
         /// </summary>
         private void OnValueResponseRead(string id, object val, ValueOptions vo)
         {
-            int num = RcppUtil.GetValueNumDescr(id);
+            int numDescr = RcppUtil.GetValueNumDescr(id);
             if (RcppUtil.IsEqualTag(id, (OpCode)0x0a360c30))
             {
                 byte[] data = vo.Error ? null : val as byte[];
@@ -459,16 +459,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
                 for (int i = 0; i < spans.Length; i++)
                 {
                     spans[i] = RecSpanMgrData.FromByteArray(data, i * RecSpanMgrData.len);
-                    spans[i].recording = (ushort)num;
+                    spans[i].recording = (ushort)numDescr;
                 }
-                if (!vo.Error && num >= 1 && num <= m_spans.Length)
-                    m_spans[num - 1] = spans;
+                if (!vo.Error && numDescr >= 1 && numDescr <= m_spans.Length)
+                    m_spans[numDescr - 1] = spans;
                 if (RecSpanReadDone != null)
-                    RecSpanReadDone(this, !vo.Error, spans, (ushort)num, m_device);
+                    RecSpanReadDone(this, !vo.Error, spans, (ushort)numDescr, m_device);
             }
-            else if (RcppUtil.IsEqualTag(id, (OpCode)0x0a851030) && num >= 1 && num <= m_remoteDevices.Length)
+            else if (RcppUtil.IsEqualTag(id, (OpCode)0x0a851030) && numDescr >= 1 && numDescr <= m_remoteDevices.Length)
             {
-                m_remoteDevices[num - 1] = new RemoteDevice(vo.Error || val == null ? "" : val.ToString(), num);
+                m_remoteDevices[numDescr - 1] = new RemoteDevice(vo.Error || val == null ? "" : val.ToString(), numDescr);
                 if (++m_receivedIps < m_remoteDevices.Length)
                     return;
                 if (!m_readSecondary)

@@ -1178,10 +1178,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
         /// <param name="data"></param>
         public void ParseConfStorageList(byte[] data)
         {
-            int num = data.Length / StorageDescriptor.len;
-            StorageDescriptor[] storages = new StorageDescriptor[num];
+            int storageCount = data.Length / StorageDescriptor.len;
+            StorageDescriptor[] storages = new StorageDescriptor[storageCount];
             byte numberOfLocalStorages = 0; // without exported iSCSI storages
-            for(int i = 0; i < num; i++)
+            for(int i = 0; i < storageCount; i++)
             {
                 // Every 20-byte record is parsed at offsets 0, 20, 40 and so on; the descriptor at
                 // offset 0 resets the shared export counter, so a list must always be parsed from
@@ -1218,24 +1218,24 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
             // The cache is updated in place only when the length is unchanged and every new entry
             // matches a cached one by IP, lun, target and type. The first miss breaks out of the
             // loop and the whole list is replaced instead.
-            if (m_storage != null && num == m_storage.Length)
+            if (m_storage != null && storageCount == m_storage.Length)
             {
                 // An empty list that replaces an empty cache counts as unchanged, so no read-done
                 // event is raised.
-                if (num == 0)
+                if (storageCount == 0)
                 {
                     isFound = true;
                 }
                 else
                 { 
                     // iterate throug all read devices 
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < storageCount; i++)
                     {
                         StorageDescriptor item = storages[i];
                         isFound = false;
 
                         // search this device in in ca
-                        for (int j = 0; j < num; j++)
+                        for (int j = 0; j < storageCount; j++)
                         {
                             if (m_storage[j].CompareTo(item))
                             {

@@ -141,20 +141,20 @@ public class AlarmStateHandler
         {
             return;
         }
-        byte[] array = (byte[])val;
-        if (array == null || array.Length < 2)
+        byte[] bytes = (byte[])val;
+        if (bytes == null || bytes.Length < 2)
         {
             return;
         }
         // Big-endian status word from the first two bytes; e.g. bytes 0x40,0x01 give 0x4001, which
         // is ON with the global-change image active.
-        uint num = ((uint)array[0] << 8) + (uint)array[1];
+        uint statusWord = ((uint)bytes[0] << 8) + (uint)bytes[1];
         // Unknown cameras do not change the stored states, but their bits still drive the images
         // below.
         if (m_alarmState.ContainsKey(key))
         {
             // Zero means off; any nonzero value is ON unless bit 0x80 is set, which means ERROR.
-            m_alarmState[key] = ((num == 0) ? State.OFF : (((num & 0x80) == 0) ? State.ON : State.ERROR));
+            m_alarmState[key] = ((statusWord == 0) ? State.OFF : (((statusWord & 0x80) == 0) ? State.ON : State.ERROR));
         }
         // Overall state by priority: any ERROR wins and stops the scan, otherwise any ON,
         // otherwise OFF.
@@ -179,23 +179,23 @@ public class AlarmStateHandler
         // state.
         if (m_pictureBoxGlobalChange != null)
         {
-            m_pictureBoxGlobalChange.Image = (((num & 0x4000) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
+            m_pictureBoxGlobalChange.Image = (((statusWord & 0x4000) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
         }
         if (m_pictureBoxToBright != null)
         {
-            m_pictureBoxToBright.Image = (((num & 0x2000) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
+            m_pictureBoxToBright.Image = (((statusWord & 0x2000) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
         }
         if (m_pictureBoxToDark != null)
         {
-            m_pictureBoxToDark.Image = (((num & 0x1000) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
+            m_pictureBoxToDark.Image = (((statusWord & 0x1000) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
         }
         if (m_pictureBoxToNoisy != null)
         {
-            m_pictureBoxToNoisy.Image = (((num & 0x400) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
+            m_pictureBoxToNoisy.Image = (((statusWord & 0x400) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
         }
         if (m_pictureBoxUseReference != null)
         {
-            m_pictureBoxUseReference.Image = (((num & 0x100) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
+            m_pictureBoxUseReference.Image = (((statusWord & 0x100) != 0) ? Appearance.GetImage("Event_24.png") : Appearance.GetImage("EventInactive_24.png"));
         }
     }
 
@@ -259,14 +259,14 @@ public class AlarmStateHandler
         {
             return;
         }
-        byte[] array = (byte[])val;
-        if (array == null || array.Length < 5)
+        byte[] bytes = (byte[])val;
+        if (bytes == null || bytes.Length < 5)
         {
             return;
         }
         // Seconds come from a 16-bit value starting at byte offset 3, which is why at least 5
         // bytes are required.
-        int seconds = (int)ConvertArray.ToInt16(array, 3);
+        int seconds = (int)ConvertArray.ToInt16(bytes, 3);
         if (m_labelSecondsToAlarm != null)
         {
             m_labelSecondsToAlarm.Text = tr("Seconds to alarm:") + " " + seconds;

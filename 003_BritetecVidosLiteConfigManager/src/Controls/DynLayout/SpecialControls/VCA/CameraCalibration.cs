@@ -37,10 +37,10 @@ public class CameraCalibration : DynControl<CameraCalibrationControl>
     {
         if (m_supportedState == SupportState.Unknown)
         {
-            int num = 0;
+            int requirementsResult = 0;
             try
             {
-                num = CaAPI.CheckSystemRequirements();
+                requirementsResult = CaAPI.CheckSystemRequirements();
             }
             catch (DllNotFoundException)
             {
@@ -48,7 +48,7 @@ public class CameraCalibration : DynControl<CameraCalibrationControl>
             }
             // Only a return value of exactly 1 counts as supported; any other value is treated as
             // unmet requirements.
-            m_supportedState = ((num == 1) ? SupportState.Supported : SupportState.UnmatchedMinRequirements);
+            m_supportedState = ((requirementsResult == 1) ? SupportState.Supported : SupportState.UnmatchedMinRequirements);
         }
         return m_supportedState == SupportState.Supported;
     }
@@ -83,8 +83,8 @@ public class CameraCalibration : DynControl<CameraCalibrationControl>
         }
         if (base.m_control is CameraCalibrationControl cameraCalibrationControl)
         {
-            bool flag = cameraCalibrationControl.HasUnsavedChanges();
-            GlobalState.Instance.MainWindow?.SetSaveButtonState(flag);
+            bool hasUnsavedChanges = cameraCalibrationControl.HasUnsavedChanges();
+            GlobalState.Instance.MainWindow?.SetSaveButtonState(hasUnsavedChanges);
             // While the activation dialog shown by SaveValues is open, the page stays in Saving
             // and the save button is disabled, whatever the change flag says.
             if (cameraCalibrationControl.IsShowingCalibrationActivationDialog())
@@ -95,11 +95,11 @@ public class CameraCalibration : DynControl<CameraCalibrationControl>
             }
             // Leaving Saving always passes through Loaded first, so a pending change after the
             // dialog closes still ends in Changed on the following check.
-            if (base.State == ControlState.Saving || !flag)
+            if (base.State == ControlState.Saving || !hasUnsavedChanges)
             {
                 SetState(ControlState.Loaded);
             }
-            if (flag && base.State != ControlState.Freeze)
+            if (hasUnsavedChanges && base.State != ControlState.Freeze)
             {
                 SetState(ControlState.Changed);
             }

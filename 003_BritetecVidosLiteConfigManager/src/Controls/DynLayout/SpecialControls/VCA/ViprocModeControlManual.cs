@@ -352,7 +352,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     // Empty or NUL-leading labels get a generated "Pre-position N" name.
                     if (label.Length == 0 || label.StartsWith("\0"))
                     {
-                        label = tr("Pre-position") + " " + ((Int32)(pair.Value.ID)).ToString(); ;
+                        label = tr("Pre-position") + " " + pair.Value.ID.ToString(); ;
                     }
 
                     scenes.Add(pair.Value.ID, label);
@@ -639,7 +639,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 {
                     if (pair.Value.ViprocDllName.StartsWith("viproc_s"))
                     {
-                        VcaTrackingSettings trackingSettings = m_configuration.GetTag((UInt32)Ids.TrackingSettings, m_configuration.Id) as VcaTrackingSettings;
+                        VcaTrackingSettings trackingSettings = m_configuration.GetTag(Ids.TrackingSettings, m_configuration.Id) as VcaTrackingSettings;
                         if (tabpage.m_trackingMode != null)
                         {
                             // A tracking mode queued by SetIVAPro is written into the
@@ -667,7 +667,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 m_comboBoxAnalysisType.AddValue(null, "viproc_s_traffic");
                                 if (bOne)
                                 {
-                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)0]);
+                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[0]);
                                     bOne = false;
                                 }
                                 break;
@@ -678,7 +678,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 m_comboBoxAnalysisType.AddValue(null, "viproc_s_lite");
                                 if (bOne)
                                 {
-                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)6]);
+                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[6]);
                                     bOne = false;
                                 }
                                 break;                            
@@ -696,7 +696,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 m_comboBoxAnalysisType.AddValue(null, "viproc_s_weapon");
                                 if (bOne)
                                 {
-                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)3]);
+                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[3]);
                                     bOne = false;
                                 }
                                 break;
@@ -706,7 +706,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                     m_comboBoxAnalysisType.AddValue(null, "viproc_s_ppe");
                                     if (bOne)
                                     {
-                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)4]);
+                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[4]);
                                         bOne = false;
                                     }
                                 }
@@ -716,7 +716,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                     m_comboBoxAnalysisType.AddValue(null, "viproc_s_build");
                                     if (bOne)
                                     {
-                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)1]);
+                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[1]);
                                         bOne = false;
                                     }
                                 }
@@ -725,7 +725,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 m_comboBoxAnalysisType.AddValue(null, "viproc_s_build");
                                 if (bOne)
                                 {
-                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)1]);
+                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[1]);
                                     bOne = false;
                                 }
                                 break;
@@ -736,7 +736,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                     m_comboBoxAnalysisType.AddValue(null, "viproc_s_appearance");
                                     if (bOne)
                                     {
-                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)5]);
+                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[5]);
                                         bOne = false;
                                     }
                                 }
@@ -746,7 +746,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                     m_comboBoxAnalysisType.AddValue(null, "viproc_s_build");
                                     if (bOne)
                                     {
-                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)1]);
+                                        m_comboBoxTrackingParameter.SetValueMap(tooltips[1]);
                                         bOne = false;
                                     }
                                 }
@@ -764,7 +764,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 m_comboBoxAnalysisType.AddValue(null, "viproc_s_perimeter");
                                 if (bOne)
                                 {
-                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[(Int32)2]);
+                                    m_comboBoxTrackingParameter.SetValueMap(tooltips[2]);
                                     bOne = false;
                                 }
                                 break;
@@ -1008,7 +1008,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_viprocAlarmMask = new ViprocAlarm(alarmMask.Mask);
             }
 
-            IVcaConfiguration detectorParams = m_configuration.GetContainer((UInt32)Ids.DetectorParamsContainer);
+            IVcaConfiguration detectorParams = m_configuration.GetContainer(Ids.DetectorParamsContainer);
 
             if (detectorParams != null)
             {
@@ -1233,7 +1233,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     {
                         // A missing or unreadable sample tag only logs, and saving continues
                         // without samples.
-                        sodfile = (VcaSODSampleZipFile)m_viprocDetectorParams.GetTag((UInt32)Ids.SodSampleCollection);
+                        sodfile = (VcaSODSampleZipFile)m_viprocDetectorParams.GetTag(Ids.SodSampleCollection);
                     }
                     catch (Exception ex)
                     {
@@ -1265,7 +1265,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                             }
                         }
                         
-                        m_viprocDetectorParams.RemoveTag((UInt32)Ids.SodSampleCollection);
+                        m_viprocDetectorParams.RemoveTag(Ids.SodSampleCollection);
                     }
                     else if (m_viprocDetectorParams.Length <= 8)
                     {
@@ -1652,7 +1652,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     if (vo.Device != null)
                     {
                         RcpPlusValue rpv;
-                        rpv = vo.Device.GetDeviceValue((ushort)Opcodes.DoubleCounter);
+                        rpv = vo.Device.GetDeviceValue(Opcodes.DoubleCounter);
                         m_motionDebounceTime = rpv.GetByte(uicamnum);
                     }
                     break;
@@ -2089,7 +2089,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
             // The tracking tag is read from the parsed configuration. If it is missing, the
             // selection is ignored.
-            VcaTrackingSettings trackingSettings = m_configuration.GetTag((UInt32)Ids.TrackingSettings, m_configuration.Id) as VcaTrackingSettings;
+            VcaTrackingSettings trackingSettings = m_configuration.GetTag(Ids.TrackingSettings, m_configuration.Id) as VcaTrackingSettings;
 
             if (trackingSettings != null)
             {
@@ -2428,7 +2428,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             if (vo.Device != null)
             {
                 RcpPlusValue rpv;
-                rpv = vo.Device.GetDeviceValue((ushort)Opcodes.AlarmAggregationTime);
+                rpv = vo.Device.GetDeviceValue(Opcodes.AlarmAggregationTime);
                 m_aggregationTime = rpv.GetByte(uicamnum);
                 // Converts the written value back to slider units the same way: 30 shows as 3.
                 m_sliderAggregationTime.ValueString = Convert.ToString(m_aggregationTime / 10);
@@ -2457,7 +2457,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             if (vo.Device != null)
             {
                 RcpPlusValue rpv;
-                rpv = vo.Device.GetDeviceValue((ushort)Opcodes.DoubleCounter);
+                rpv = vo.Device.GetDeviceValue(Opcodes.DoubleCounter);
                 m_motionDebounceTime = rpv.GetByte(uicamnum);
             }
 
@@ -2493,7 +2493,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             if (vo.Device != null)
             {
                 RcpPlusValue rpv;
-                rpv = vo.Device.GetDeviceValue((ushort)Opcodes.AlarmMask);
+                rpv = vo.Device.GetDeviceValue(Opcodes.AlarmMask);
                 if (rpv == null)
                     return;
                 Byte[] mask = rpv.GetByteArray(uicamnum);
@@ -3041,7 +3041,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             if (updateSOD)
             {
                 // Update detector params
-                IVcaConfiguration detectorParams = config.GetContainer((UInt32)Ids.DetectorParamsContainer);
+                IVcaConfiguration detectorParams = config.GetContainer(Ids.DetectorParamsContainer);
 
                 if (detectorParams != null)
                 {
@@ -3090,8 +3090,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 VcaConfiguration configuration = new VcaConfiguration(temp);
                 // Sample collections travel in the file but are exported to disk and removed from
                 // the parameter block before it is sent.
-                VcaSODSampleZipFile sodfile = (VcaSODSampleZipFile)configuration.GetTag((UInt32)Ids.SodSampleCollection);
-                configuration.RemoveTag((UInt32)Ids.SodSampleCollection);
+                VcaSODSampleZipFile sodfile = (VcaSODSampleZipFile)configuration.GetTag(Ids.SodSampleCollection);
+                configuration.RemoveTag(Ids.SodSampleCollection);
                 List<Camera> cameras = new List<Camera>();
                 foreach (KeyValuePair<DeviceValueKey, DeviceValueContainer> pair in tabpage.DeviceValueContainer)
                 {
@@ -3157,7 +3157,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     // again.
                     if (m_viprocDetectorParams != null)
                     {
-                        m_viprocDetectorParams.RemoveTag((UInt32)Ids.SodSampleCollection);
+                        m_viprocDetectorParams.RemoveTag(Ids.SodSampleCollection);
                         if (handlers.ContainsKey(ViprocDetectorParams))
                         {
                             DetectorParams(m_viprocDetectorParams.Buffer);

@@ -2991,7 +2991,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             {
                 if (rcppValue.IsNumDescrSet(0))
                 {
-                    m_nbrOfFans = (uint)rcppValue.GetUInt32(0);
+                    m_nbrOfFans = rcppValue.GetUInt32(0);
                 }
             }
             else if (rcppValue.opCode == OpcModEn.SW_CMD_GET_FAN_SPEED)

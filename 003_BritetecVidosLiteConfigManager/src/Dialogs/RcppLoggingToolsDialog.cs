@@ -35,7 +35,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
             if (!File.Exists(filePath))
                 return false;
-            m_rcppDevice = new RcppDevice((DeviceType)DeviceType.RemoteRcpp, string.Empty,new RcppTools.Url());
+            m_rcppDevice = new RcppDevice(DeviceType.RemoteRcpp, string.Empty,new RcppTools.Url());
             var lines = File.ReadAllLines(filePath);
             var urlPrefix = "tls connect ";
 

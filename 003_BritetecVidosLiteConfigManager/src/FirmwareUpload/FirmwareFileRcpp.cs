@@ -69,7 +69,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                         // Stacked and Linux-common headers act as containers, so the next header
                         // starts right after them, not after their payload.
                         if (!new[] {UploadTarget.UPLOAD_TARGET_STACKED_FILE, UploadTarget.UPLOAD_TARGET_LINUX_COMMON}.Contains(header.Target))
-                            offset += (long)header.LengthWithContent;
+                            offset += header.LengthWithContent;
                         
                     } while (offset < fs.Length);
                 }

@@ -92,7 +92,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
 
         public static bool TryGetSize(string value, out int target)
         {
-            target = (int)(0);
+            target = 0;
             float floatvalue = 0;
             if (TryGetSizeFloat(value, out floatvalue))
             {

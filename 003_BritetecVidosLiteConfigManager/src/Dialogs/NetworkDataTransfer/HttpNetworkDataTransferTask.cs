@@ -202,8 +202,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
                 }
                 // The file name is prefixed with the URL ID so that files from several devices in
                 // one folder do not collide, e.g. "<id>_log.txt".
-                string url = PathFileTools.ReplaceIllegalChars(string.Format("{0}_{1}", m_url.ID, (string)tf.FileName), 'p');
-                url = Path.Combine((string)tf.FolderPath, url);
+                string url = PathFileTools.ReplaceIllegalChars(string.Format("{0}_{1}", m_url.ID, tf.FileName), 'p');
+                url = Path.Combine(tf.FolderPath, url);
                 // An existing file is truncated rather than appended to.
                 FileMode fm = File.Exists(url) ? FileMode.Truncate : FileMode.Create;
                 Stream downloadStream = new FileStream(url, fm, FileAccess.ReadWrite);

@@ -489,7 +489,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 
             public string ToStatusString()
             {
-                switch((ManagerStatus)(mgrStatus))
+                switch(mgrStatus)
                 {
                     case ManagerStatus.INACTIVE:    return tr("Inactive");
                     case ManagerStatus.STARTING:    return tr("Starting");
@@ -504,7 +504,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
                             // (3) is shown as 4/5.
                             s += "(" + ((byte)((byte)migrationStatus.stage + 1)).ToString() + "/" 
                                 + m_numSteps.ToString() + ") ";
-                            s += (byte)migrationStatus.progress + "%";
+                            s += migrationStatus.progress + "%";
                         } 
                         else 
                         {
@@ -567,7 +567,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 
             public string ToSingleStatusString()
             {
-                if ((ManagerStatus)(mgrStatus) == ManagerStatus.ONLINE && fsSpan.Size != 0)
+                if (mgrStatus == ManagerStatus.ONLINE && fsSpan.Size != 0)
                 {
                     string units;
                     double newValue;

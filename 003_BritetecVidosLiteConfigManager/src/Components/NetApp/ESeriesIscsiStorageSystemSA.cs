@@ -366,7 +366,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
             {
                 // Dividing what is left by the groups left puts the remainder on later groups.
                 // Example: 25 drives give 8, 8, 9.
-                uint volumeGroupDriveCount = (uint)(driveCount / volumeGroupCount);
+                uint volumeGroupDriveCount = driveCount / volumeGroupCount;
 
                 driveCount -= volumeGroupDriveCount;
                 candidateInformation.Add(volumeGroupDriveCount);//the capacity of the entire group of drives before using the raid level
@@ -395,9 +395,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
             UInt64 diskCapacityExtents = (UInt64)(diskCapacityGB * 2 * 1024 * KB);
 
             // subtract the metadata extents
-            UInt64 lessFivePercentReserved = (UInt64)(diskCapacityExtents - 5 * 1024 * 1024);
+            UInt64 lessFivePercentReserved = diskCapacityExtents - 5 * 1024 * 1024;
 
-            UInt64 freeDriveSizeMB = (UInt64)(lessFivePercentReserved / MB);
+            UInt64 freeDriveSizeMB = lessFivePercentReserved / MB;
 
 
             UInt64 disk_cap_extents = freeDriveSizeMB;

@@ -13,8 +13,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         {
             switch (m.Msg)
             {
-                case 74:
-                case 1092:
+                case WM_COPYDATA:
+                case WM_CONFIGCHANGED:
                     if (m.WParam == (System.IntPtr)1)
                     {
                         if (this.selectionChanged != null)
@@ -29,7 +29,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                         this.configurationChanged(true);
                     }
                     break;
-                case 1093:
+                case WM_ELEMENTCHANGED:
                     if (this.elementChanged != null)
                     {
                         this.elementChanged();

@@ -838,8 +838,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             {
                 prop = Columns[i].Tag as ColumnsDescriptor;
                 string value;
-                bool flag = TryGetHeaderText(prop, level, out value);
-                if (flag)
+                if (TryGetHeaderText(prop, level, out value))
                 {
                     if (!first.Equals(value))
                     {
@@ -853,8 +852,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             {
                 prop = Columns[j].Tag as ColumnsDescriptor;
                 string value;
-                bool flag = TryGetHeaderText(prop, level, out value);
-                if (flag)
+                if (TryGetHeaderText(prop, level, out value))
                 {
                     if (!first.Equals(value))
                     {
@@ -876,8 +874,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                 {
                     prop = Columns[j].Tag as ColumnsDescriptor;
                     string value;
-                    bool flag = TryGetHeaderText(prop, level, out value);
-                    if (flag)
+                    if (TryGetHeaderText(prop, level, out value))
                     {
                         if (uniqueCount.Count == 0 ||
                             uniqueCount.Last() != value)

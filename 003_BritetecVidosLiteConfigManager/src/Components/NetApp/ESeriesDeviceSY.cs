@@ -58,8 +58,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.NetApp
 
         string IESeriesDevice.getIp()
         {
-            string res = getIp();
-            return res;
+            return getIp();
         }
 
         bool IESeriesDevice.getSubmodelId(out int submodelId)

@@ -173,8 +173,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018
             {
                 if (Parent != null)
                 {
-                    int ss = Parent.Controls.IndexOf(this);
-                    return ss;
+                    return Parent.Controls.IndexOf(this);
                 }
                 return -1;
             }

@@ -157,8 +157,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             {
                 return "";
             }
-            string str = this.DControl.GetOption(key);
-            return str;
+            return this.DControl.GetOption(key);
         }
 
         /// <summary>

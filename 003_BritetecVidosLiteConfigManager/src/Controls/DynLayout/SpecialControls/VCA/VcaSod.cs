@@ -188,15 +188,15 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					{
 						foreach (var innerTag in profileNameTag)
 						{
-							var obj = (VcaSODDetectorName)innerTag;
+							var detectorName = (VcaSODDetectorName)innerTag;
 							// Each detector ID keeps the profile number in its upper 16 bits and a
 							// per-profile index in the lower 16 bits, so the first ID of a name
 							// entry gives the profile key. Example: 0x00020001 yields profile 2.
-							uint id = obj.DetectorId.First() >> 16;
-							m_namemap[obj.Name] = id;
-							m_idmap[id] = obj;
+							uint id = detectorName.DetectorId.First() >> 16;
+							m_namemap[detectorName.Name] = id;
+							m_idmap[id] = detectorName;
 
-							foreach (uint uid in obj.DetectorId)
+							foreach (uint uid in detectorName.DetectorId)
 							{
 								detectorsCount++;
 							}
@@ -208,9 +208,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					emptyConfig = detectorsCount == 0;
 					StringBuilder map = new StringBuilder();
 					int index = 1;
-					foreach (var obj in m_idmap)
+					foreach (var entry in m_idmap)
 					{
-						var value = obj.Value;
+						var value = entry.Value;
 						if (value != null)
 						{
 							foreach (uint uid in value.DetectorId)
@@ -1165,15 +1165,15 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 			uint new_id = id;
 			if (!string.IsNullOrEmpty(name))
 			{
-				uint tmp;
-				VcaSODDetectorName obj = null;
-				if (m_namemap.TryGetValue(name, out tmp) && m_idmap.TryGetValue(tmp, out obj))
+				uint profileKey;
+				VcaSODDetectorName detectorName = null;
+				if (m_namemap.TryGetValue(name, out profileKey) && m_idmap.TryGetValue(profileKey, out detectorName))
 				{
-					var ids = new List<uint>(obj.DetectorId);
+					var ids = new List<uint>(detectorName.DetectorId);
 					// Renaming to a name that already exists joins that profile: the new ID starts
 					// at index 1 of that profile and steps up past indexes already taken, trying
 					// at most sixteen.
-					new_id = (tmp << 16) + 1;
+					new_id = (profileKey << 16) + 1;
 					for (int j = 0; j < s_maxDetectors; ++j)
 					{
 						if (!ids.Contains(new_id))
@@ -1185,12 +1185,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				}
 				else
 				{
-					tmp = id >> 16;
-					if (m_idmap.TryGetValue(tmp, out obj))
+					profileKey = id >> 16;
+					if (m_idmap.TryGetValue(profileKey, out detectorName))
 					{
 						// A profile holding more than one ID cannot keep the renamed detector, so
 						// it moves to the key reserved for a new profile.
-						if (obj.DetectorId.Length > 1)
+						if (detectorName.DetectorId.Length > 1)
 						{
 							new_id = m_newProfileKey;
 						}

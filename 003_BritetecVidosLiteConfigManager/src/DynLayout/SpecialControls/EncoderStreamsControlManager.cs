@@ -867,15 +867,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			OpCode[] array = this.profileCommands;
 			foreach (KeyValuePair<object, ushort[]> keyValuePair in this.GetEncoderSettingsNumDesc(device, false))
 			{
-				foreach (ushort num in keyValuePair.Value)
+				foreach (ushort numDesc in keyValuePair.Value)
 				{
 					this.m_requestCount++;
-					device.ReadDeviceValue(MPEG4Names, num, new ValueOptions(this, keyValuePair.Key));
+					device.ReadDeviceValue(MPEG4Names, numDesc, new ValueOptions(this, keyValuePair.Key));
 				}
 			}
 			foreach (KeyValuePair<object, ushort[]> keyValuePair2 in this.GetEncoderSettingsNumDesc(device, true))
 			{
-				foreach (ushort num2 in keyValuePair2.Value)
+				foreach (ushort numDesc in keyValuePair2.Value)
 				{
 					foreach (OpCode opCode in array)
 					{
@@ -884,7 +884,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							if (opCode != GopStuct || this.FrameRateDependsOnGob(device))
 							{
 								this.m_requestCount++;
-								device.ReadDeviceValue(opCode, (ushort)num2, new ValueOptions(this, keyValuePair2.Key));
+								device.ReadDeviceValue(opCode, numDesc, new ValueOptions(this, keyValuePair2.Key));
 							}
 						}
 					}
@@ -1032,10 +1032,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						}
 						else
 						{
-							ushort item2;
-							if (this.TryGetEncoderPreset(camera2, stream.Key, out item2))
+							ushort preset;
+							if (this.TryGetEncoderPreset(camera2, stream.Key, out preset))
 							{
-								custom.Add(item2);
+								custom.Add(preset);
 							}
 						}
 					}
@@ -1221,18 +1221,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				return;
 			}
 			this.BeginSave();
-			bool flag = false;
-			foreach (int num in EncoderStreamsControlManager.validStreams)
+			bool profileSet = false;
+			foreach (int stream in EncoderStreamsControlManager.validStreams)
 			{
-				uint num2;
-				if (this.m_streamControls[num].Coder != null && this.m_streamControls[num].Coder.IsValueChanged && uint.TryParse(this.m_streamControls[num].Coder.ValueString, out num2))
+				uint coderMode;
+				if (this.m_streamControls[stream].Coder != null && this.m_streamControls[stream].Coder.IsValueChanged && uint.TryParse(this.m_streamControls[stream].Coder.ValueString, out coderMode))
 				{
 					foreach (ISubDevice subDevice in this.Target.Cameras)
 					{
 						Camera camera = subDevice as Camera;
 						this.m_requestCount++;
-						ushort videoCoderId = camera.GetVideoCoderId(num);
-						camera.Device.WriteDeviceValue((OpCode)((uint)CoderOperationModeRead | 1u), videoCoderId, num2, new ValueOptions(this, null));
+						ushort videoCoderId = camera.GetVideoCoderId(stream);
+						camera.Device.WriteDeviceValue((OpCode)((uint)CoderOperationModeRead | 1u), videoCoderId, coderMode, new ValueOptions(this, null));
 					}
 				}
 			}
@@ -1243,11 +1243,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					if (keyValuePair.Key != EncoderStreamsControlManager.S1 && keyValuePair.Value.Profile != null && this.IsCopyStream(keyValuePair.Key))
 					{
-						uint num3 = 0U;
-						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out num3))
+						uint profile = 0U;
+						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out profile))
 						{
-							this.SetEncoderProfile(keyValuePair.Key, num3);
-							flag = true;
+							this.SetEncoderProfile(keyValuePair.Key, profile);
+							profileSet = true;
 						}
 					}
 				}
@@ -1271,16 +1271,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					if (keyValuePair2.Key != EncoderStreamsControlManager.S1 && this.IsCopyStream(keyValuePair2.Key) && keyValuePair2.Value.MainProperty != null && keyValuePair2.Value.MainProperty.IsValueChanged)
 					{
-						uint num4 = 0U;
-						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out num4))
+						uint profile = 0U;
+						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out profile))
 						{
-							this.SetEncoderProfile(keyValuePair2.Key, num4);
-							flag = true;
+							this.SetEncoderProfile(keyValuePair2.Key, profile);
+							profileSet = true;
 						}
 					}
 				}
 			}
-			if (flag || EncoderStreamsControlManager.validStreams.Any((int x) => this.m_streamControls[x].Profile != null && this.m_streamControls[x].Profile.IsValueChanged))
+			if (profileSet || EncoderStreamsControlManager.validStreams.Any((int x) => this.m_streamControls[x].Profile != null && this.m_streamControls[x].Profile.IsValueChanged))
 			{
 				this.SaveVideoLineValue(EncoderProfile, (Camera cam) => (!this.m_encoderProfile.ContainsKey(cam)) ? null : this.m_encoderProfile[cam]);
 			}
@@ -1293,16 +1293,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						IDynControl dynControl = this.m_streamControls[key][keyValuePair3.Key];
 						if (dynControl != null && !dynControl.MultipleValue && dynControl.IsValueChanged)
 						{
-							uint num5;
-							if (uint.TryParse(dynControl.ValueString, out num5))
+							uint value;
+							if (uint.TryParse(dynControl.ValueString, out value))
 							{
 								foreach (KeyValuePair<Camera, Dictionary<ushort, uint>> keyValuePair4 in this.ProfileContainers[keyValuePair3.Value])
 								{
-									ushort num6;
-									if (this.TryGetEncoderPreset(keyValuePair4.Key, key, out num6))
+									ushort preset;
+									if (this.TryGetEncoderPreset(keyValuePair4.Key, key, out preset))
 									{
 										this.m_requestCount++;
-										keyValuePair4.Key.Device.WriteDeviceValue((OpCode)((uint)keyValuePair3.Value | 1u), num6, num5, new ValueOptions(this, null));
+										keyValuePair4.Key.Device.WriteDeviceValue((OpCode)((uint)keyValuePair3.Value | 1u), preset, value, new ValueOptions(this, null));
 									}
 									else
 									{
@@ -1330,23 +1330,23 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			for (int i = 0; i < data.Length; i += (int)((ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(data, i, 2))))
 			{
-				ushort num = (ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(data, i + 2, 2));
+				ushort tag = (ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(data, i + 2, 2));
 				byte stream = 0;
 				byte coder = 0;
-				bool flag = false;
-				int num2 = i + 4;
-				if (num == 2)
+				bool perEncoder = false;
+				int offset = i + 4;
+				if (tag == 2)
 				{
-					flag = true;
-					stream = data[num2];
-					coder = data[num2 + 1];
-					num2 += 4;
+					perEncoder = true;
+					stream = data[offset];
+					coder = data[offset + 1];
+					offset += 4;
 				}
-				EncoderStreamsControlManager.Resolution item = new EncoderStreamsControlManager.Resolution(flag, stream, coder)
+				EncoderStreamsControlManager.Resolution item = new EncoderStreamsControlManager.Resolution(perEncoder, stream, coder)
 				{
-					ID = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(data, num2, 4)),
-					Width = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(data, num2 + 4, 4)),
-					Height = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(data, num2 + 8, 4))
+					ID = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(data, offset, 4)),
+					Width = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(data, offset + 4, 4)),
+					Height = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(data, offset + 8, 4))
 				};
 				list.Add(item);
 			}
@@ -1370,13 +1370,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			int i = 0;
 			while (i < payload.Length)
 			{
-				ushort num = (ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(payload, i, 2));
-				ushort num2 = (ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(payload, i + 2, 2));
-				uint opcode = (uint)num2 << 16 | 2096u;
+				ushort length = (ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(payload, i, 2));
+				ushort tag = (ushort)BinUtil.Parsers[DataType.UWORD].Invoke(new ArraySegment<byte>(payload, i + 2, 2));
+				uint opcode = (uint)tag << 16 | 2096u;
 				switch ((OpCode)opcode)
 				{
 				case MPEG4Names:
-					this.SetEncoderName(cameras, BinUtil.Parsers[DataType.ASCII].Invoke(new ArraySegment<byte>(payload, i + 4, (int)num - 4)), numDescr);
+					this.SetEncoderName(cameras, BinUtil.Parsers[DataType.ASCII].Invoke(new ArraySegment<byte>(payload, i + 4, (int)length - 4)), numDescr);
 					break;
 				case FrameRate:
 				case TargetBitrate:
@@ -1384,7 +1384,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				case MaxBitrate:
 				case MaxBitrateJPEG:
 				{
-					uint value = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(payload, i + 4, (int)num - 4));
+					uint value = (uint)BinUtil.Parsers[DataType.U32].Invoke(new ArraySegment<byte>(payload, i + 4, (int)length - 4));
 					Dictionary<Camera, Dictionary<ushort, uint>> dictionary;
 					if (this.ProfileContainers.TryGetValue((OpCode)opcode, out dictionary))
 					{
@@ -1406,15 +1406,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					break;
 				}
 				}
-				i += (int)num;
+				i += (int)length;
 			}
 		}
 
 		public override void AddValue(string id, object val, ValueOptions vo = null)
 		{
-			uint num = 0U;
+			uint opcode = 0U;
 			ushort numDesc = 1;
-			if (base.State == ControlState.Freeze || val == null || string.IsNullOrEmpty(id) || !RcpPlusValue.ParseControlId(id, ref num, ref numDesc) || vo == null)
+			if (base.State == ControlState.Freeze || val == null || string.IsNullOrEmpty(id) || !RcpPlusValue.ParseControlId(id, ref opcode, ref numDesc) || vo == null)
 			{
 				return;
 			}
@@ -1431,7 +1431,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			List<Camera> cameras = list;
 			byte[] array = val as byte[];
-			OpCode[] array2 = new OpCode[]
+			OpCode[] binaryOpcodes = new OpCode[]
 			{
 				BaseOperationModeCaps,
 				BaseOperationModeCapsVerbose,
@@ -1439,19 +1439,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				BaseOperationMode,
 				CoderOperationModeOptions
 			};
-			if (array2.Contains((OpCode)num) && array == null)
+			if (binaryOpcodes.Contains((OpCode)opcode) && array == null)
 			{
 				this.ReadWriteError = true;
 			}
 			else
 			{
-				switch ((OpCode)num)
+				switch ((OpCode)opcode)
 				{
 				case VidoInputFormat:
 				case BaseFrameRate:
 					if (camera != null)
 					{
-						this.CameraContainers[(OpCode)num][camera] = Convert.ToUInt32(val);
+						this.CameraContainers[(OpCode)opcode][camera] = Convert.ToUInt32(val);
 					}
 					break;
 				case MPEG4Names:
@@ -1465,7 +1465,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					this.LoadCoderSettings(camera, this.m_h264OperationModeCaps[camera].StreamCount);
 					break;
 				case GopStuct:
-					this.AddToProfileContainer(cameras, (OpCode)num, numDesc, Convert.ToByte(val));
+					this.AddToProfileContainer(cameras, (OpCode)opcode, numDesc, Convert.ToByte(val));
 					break;
 				case EncoderCurrentProfile:
 					if (camera != null && !this.m_encCurrentProfile.ContainsKey(camera))
@@ -1509,7 +1509,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				case MaxBitrate:
 				case MaxBitrateJPEG:
 				case CoderOperationModeRead:
-					this.AddToProfileContainer(cameras, (OpCode)num, numDesc, Convert.ToUInt32(val));
+					this.AddToProfileContainer(cameras, (OpCode)opcode, numDesc, Convert.ToUInt32(val));
 					break;
 				}
 				this.ReceivedCount++;
@@ -1557,8 +1557,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				return;
 			}
 			uint num = ConvertArray.ToUInt32(response, 0);
-			int num2 = (response.Length - 4) / 36;
-			for (int i = 0; i < num2; i++)
+			int count = (response.Length - 4) / 36;
+			for (int i = 0; i < count; i++)
 			{
 				EncModeDesc encModeDesc = new EncModeDesc(new ArraySegment<byte>(response, 4 + i * 36, 36));
 				if (!this.m_encModeDesc.ContainsKey(encModeDesc.EncBaseModeId))
@@ -1669,19 +1669,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						if (targetIDynControl != null)
 						{
 							string text = "";
-							int num;
-							string key2;
-							if (this.TryGetStreamID(keyValuePair.Key, out num, out key2))
+							int stream;
+							string controlId;
+							if (this.TryGetStreamID(keyValuePair.Key, out stream, out controlId))
 							{
-								bool flag;
-								bool flag2;
-								text = this.GetValue(key2, num, out flag, out flag2);
+								bool isMultiple;
+								bool isDisabled;
+								text = this.GetValue(controlId, stream, out isMultiple, out isDisabled);
 							}
 							else
 							{
-								bool flag;
-								bool flag2;
-								text = this.GetValue(keyValuePair.Key, -1, out flag, out flag2);
+								bool isMultiple;
+								bool isDisabled;
+								text = this.GetValue(keyValuePair.Key, -1, out isMultiple, out isDisabled);
 							}
 							if (text != null)
 							{
@@ -1760,19 +1760,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				dc.RequestCount = this.Target.Cameras.Count<ISubDevice>();
 				foreach (Camera camera in this.Target.Cameras)
 				{
-					bool flag = this.IsCopyStream(stream, camera);
-					ushort num2;
-					Dictionary<ushort, uint> dictionary2;
-					uint num3;
-					if (this.TryGetEncoderPreset(camera, (!flag) ? stream : EncoderStreamsControlManager.S1, out num2) && dictionary.TryGetValue(camera, out dictionary2) && dictionary2.TryGetValue(num2, out num3))
+					bool copyStream = this.IsCopyStream(stream, camera);
+					ushort preset;
+					Dictionary<ushort, uint> presetValues;
+					uint value;
+					if (this.TryGetEncoderPreset(camera, (!copyStream) ? stream : EncoderStreamsControlManager.S1, out preset) && dictionary.TryGetValue(camera, out presetValues) && presetValues.TryGetValue(preset, out value))
 					{
-						dc.AddValue(dc.Info.ID, num3, null);
+						dc.AddValue(dc.Info.ID, value, null);
 					}
 					else
 					{
 						dc.AddErrorMessage("");
 					}
-					if (flag)
+					if (copyStream)
 					{
 						dc.AlwaysDisabled = true;
 					}
@@ -1780,14 +1780,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			else
 			{
-				int num4;
+				int streamID;
 				string controlId;
-				if (this.TryGetStreamID(this.GetKey(dc), out num4, out controlId))
+				if (this.TryGetStreamID(this.GetKey(dc), out streamID, out controlId))
 				{
-					bool flag;
+					bool isMultiple;
 					bool alwaysDisabled;
-					string value = this.GetValue(controlId, stream, out flag, out alwaysDisabled);
-					if (flag)
+					string value = this.GetValue(controlId, stream, out isMultiple, out alwaysDisabled);
+					if (isMultiple)
 					{
 						dc.MultipleValue = true;
 					}
@@ -1881,12 +1881,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			this.SetRegistredAttributes(controlsToset);
 			this.RegisterEventsHandlers(true);
-			foreach (int num2 in EncoderStreamsControlManager.validStreams)
+			foreach (int stream in EncoderStreamsControlManager.validStreams)
 			{
-				this.UpdateMaxBitrate(this.m_streamControls[num2].MaxBitrate);
-				this.UpdateMaxBitrate(this.m_streamControls[num2].MaxBitrateJPEG);
-				this.UpdateFrameRateState(num2);
-				this.SetIVAOverlay(num2);
+				this.UpdateMaxBitrate(this.m_streamControls[stream].MaxBitrate);
+				this.UpdateMaxBitrate(this.m_streamControls[stream].MaxBitrateJPEG);
+				this.UpdateFrameRateState(stream);
+				this.SetIVAOverlay(stream);
 			}
 		}
 
@@ -2070,13 +2070,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					return;
 				}
-				foreach (Camera key3 in this.Target.Cameras)
+				foreach (Camera camera in this.Target.Cameras)
 				{
-					ushort num2;
-					Dictionary<ushort, uint> dictionary2;
-					if (this.TryGetEncoderPreset(key3, streamID, out num2) && dictionary.TryGetValue(key3, out dictionary2))
+					ushort preset;
+					Dictionary<ushort, uint> presetValues;
+					if (this.TryGetEncoderPreset(camera, streamID, out preset) && dictionary.TryGetValue(camera, out presetValues))
 					{
-						dictionary2[num2] = val;
+						presetValues[preset] = val;
 						this.IsValueChanged = true;
 					}
 				}
@@ -2146,26 +2146,26 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				return;
 			}
-			int num = -1;
-			if (!this.TryGetStreamID(idc, out num) || this.m_streamControls[num] == null)
+			int stream = -1;
+			if (!this.TryGetStreamID(idc, out stream) || this.m_streamControls[stream] == null)
 			{
 				return;
 			}
-			uint num2 = 0U;
-			if (uint.TryParse(idc.ValueString, out num2))
+			uint coderMode = 0U;
+			if (uint.TryParse(idc.ValueString, out coderMode))
 			{
 				foreach (ISubDevice subDevice in this.Target.Cameras)
 				{
 					Camera camera = subDevice as Camera;
-					ushort videoCoderId = camera.Device.GetVideoCoderId((ushort)camera.ID, num);
-					this.ProfileContainers[CoderOperationModeRead][camera][videoCoderId] = num2;
+					ushort videoCoderId = camera.Device.GetVideoCoderId((ushort)camera.ID, stream);
+					this.ProfileContainers[CoderOperationModeRead][camera][videoCoderId] = coderMode;
 				}
 			}
-			List<IDynControl> list = new List<IDynControl>(this.m_streamControls[num].EncoderProfileControls);
+			List<IDynControl> list = new List<IDynControl>(this.m_streamControls[stream].EncoderProfileControls);
 			list.AddRange(new IDynControl[]
 			{
-				this.m_streamControls[num].MainProperty,
-				this.m_streamControls[num].Profile
+				this.m_streamControls[stream].MainProperty,
+				this.m_streamControls[stream].Profile
 			});
 			this.SetValuesForRegistredControls(list);
 			this.IsValueChanged = true;
@@ -2209,8 +2209,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		private void UpdateStream(int changedStream, int targetStream)
 		{
-			bool flag = false;
-			string text = (this.m_fwVersionBe450 > 0) ? this.GetH264ModesFromUI(changedStream, targetStream, out flag) : EncoderStreamsControlManager.opModeFW450;
+			bool multiple = false;
+			string text = (this.m_fwVersionBe450 > 0) ? this.GetH264ModesFromUI(changedStream, targetStream, out multiple) : EncoderStreamsControlManager.opModeFW450;
 			if (this.m_streamControls[targetStream].MainProperty.Get("valuemap").ToString() != text)
 			{
 				this.m_streamControls[targetStream].MainProperty.SetAttribute("valuemap", text);
@@ -2219,8 +2219,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			if (text.Length > 0)
 			{
 				ValueMap valueMap = new ValueMap(text);
-				bool flag2 = targetStreamValue.Length != 0 && valueMap.Any((ValueMapItem item) => item.Value == targetStreamValue);
-				this.m_streamControls[targetStream].MainProperty.ValueString = (flag2 ? targetStreamValue : valueMap.First<ValueMapItem>().Value);
+				bool valueInMap = targetStreamValue.Length != 0 && valueMap.Any((ValueMapItem item) => item.Value == targetStreamValue);
+				this.m_streamControls[targetStream].MainProperty.ValueString = (valueInMap ? targetStreamValue : valueMap.First<ValueMapItem>().Value);
 				this.m_streamControls[targetStream].MainProperty.IsValueChanged = true;
 				this.OnMainPropertyChanged(this.m_streamControls[targetStream].MainProperty);
 			}
@@ -2326,19 +2326,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		private void UpdateMaxBitrate(IDynControl idc)
 		{
-			int num = -1;
-			if (!this.TryGetStreamID(idc, out num) || this.m_streamControls[num] == null || this.m_streamControls[num].Profile == null || this.m_streamControls[num].Profile.MultipleValue || this.m_streamControls[num].MaxBitrate == null || this.m_streamControls[num].TargetBitrate == null)
+			int stream = -1;
+			if (!this.TryGetStreamID(idc, out stream) || this.m_streamControls[stream] == null || this.m_streamControls[stream].Profile == null || this.m_streamControls[stream].Profile.MultipleValue || this.m_streamControls[stream].MaxBitrate == null || this.m_streamControls[stream].TargetBitrate == null)
 			{
 				return;
 			}
-			int num2 = 0;
-			if (int.TryParse(this.m_streamControls[num].TargetBitrate.ValueString, out num2))
+			int targetBitrate = 0;
+			if (int.TryParse(this.m_streamControls[stream].TargetBitrate.ValueString, out targetBitrate))
 			{
-				int num3 = 0;
-				object obj = this.m_streamControls[num].MaxBitrate.Get("maxval");
-				if (obj != null && int.TryParse(obj.ToString(), out num3) && num2 < num3)
+				int maxBitrate = 0;
+				object maxVal = this.m_streamControls[stream].MaxBitrate.Get("maxval");
+				if (maxVal != null && int.TryParse(maxVal.ToString(), out maxBitrate) && targetBitrate < maxBitrate)
 				{
-					this.m_streamControls[num].MaxBitrate.SetAttribute("minval", num2.ToString());
+					this.m_streamControls[stream].MaxBitrate.SetAttribute("minval", targetBitrate.ToString());
 				}
 			}
 		}
@@ -2387,20 +2387,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						ConfDeviceCapabilities.StreamPriorityStreamsEn sp = enumerator.Current;
 						if (this.Target.Devices.All((IDevice d) => d.Capabilities.TryGetRcpp(out ConfDeviceCapabilities confDeviceCapabilities) && (confDeviceCapabilities.StreamPriorityStreams & sp) != 0))
 						{
-							int num = 1;
-							int num2 = (int)sp;
-							while (num2 != 1 && num2 > 0)
+							int streamNumber = 1;
+							int mask = (int)sp;
+							while (mask != 1 && mask > 0)
 							{
-								num2 >>= 1;
-								num++;
+								mask >>= 1;
+								streamNumber++;
 							}
-							if (num2 != 0)
+							if (mask != 0)
 							{
 								if (stringBuilder.Length > 0)
 								{
 									stringBuilder.Append("|");
 								}
-								stringBuilder.AppendFormat("{0}={1}", (uint)sp, string.Format("Stream {0}", num));
+								stringBuilder.AppendFormat("{0}={1}", (uint)sp, string.Format("Stream {0}", streamNumber));
 							}
 						}
 					}
@@ -2453,16 +2453,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			case "activeProfile":
 				return this.GetActiveProfileValue(stream, out isMultiple, out isDisabled);
 			}
-			bool flag;
-			bool flag2;
-			int encoderProfile = this.GetEncoderProfile(stream, out flag, out flag2);
+			bool multiple;
+			bool invalid;
+			int encoderProfile = this.GetEncoderProfile(stream, out multiple, out invalid);
 			if (key == "profile")
 			{
-				if (flag)
+				if (multiple)
 				{
 					isMultiple = true;
 				}
-				if (stream != EncoderStreamsControlManager.S1 && !flag && this.IsCopyStream(stream))
+				if (stream != EncoderStreamsControlManager.S1 && !multiple && this.IsCopyStream(stream))
 				{
 					isDisabled = true;
 					encoderProfile = -1;
@@ -2471,7 +2471,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					encoderProfile = -1;
 				}
-				if (flag2)
+				if (invalid)
 				{
 					isDisabled = true;
 				}
@@ -2479,7 +2479,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			if (key == "profileValueMap" || key == "activeProfileValueMap")
 			{
-				return this.GetProfiles(stream, encoderProfile, flag);
+				return this.GetProfiles(stream, encoderProfile, multiple);
 			}
 			return string.Empty;
 		}
@@ -3146,11 +3146,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		private bool IsCopyStream(int stream)
 		{
-			bool flag;
-			bool flag2;
-			uint num = this.MainOperationMode(stream, out flag, out flag2);
+			bool multiple;
+			bool invalid;
+			uint mode = this.MainOperationMode(stream, out multiple, out invalid);
 			EncModeDesc encModeDesc;
-			return !flag && !flag2 && (num == 0U || (this.m_encModeDesc.TryGetValue(num, out encModeDesc) && encModeDesc.Copy));
+			return !multiple && !invalid && (mode == 0U || (this.m_encModeDesc.TryGetValue(mode, out encModeDesc) && encModeDesc.Copy));
 		}
 
 		private bool IsCopyStream(int stream, Camera camera)
@@ -3227,20 +3227,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					stringBuilder.Append(string.Format("-1={0}", text));
 				}
 			}
-			foreach (ushort num in EncoderStreamsControlManager.encoderProfiles)
+			foreach (ushort profile in EncoderStreamsControlManager.encoderProfiles)
 			{
 				StringValueContainer stringValueContainer = new StringValueContainer();
 				foreach (ISubDevice subDevice in this.Target.Cameras)
 				{
-					ushort num2 = num;
-					bool flag;
-					if (this.m_profilePerCoder.TryGetValue(subDevice.Device, out flag) && flag)
+					ushort preset = profile;
+					bool perCoder;
+					if (this.m_profilePerCoder.TryGetValue(subDevice.Device, out perCoder) && perCoder)
 					{
-						num2 |= (ushort)(subDevice.Device.GetVideoCoderId((ushort)subDevice.ID, stream) << 8);
+						preset |= (ushort)(subDevice.Device.GetVideoCoderId((ushort)subDevice.ID, stream) << 8);
 					}
 					Dictionary<ushort, string> dictionary;
 					string value;
-					if (this.m_mpeg4Names.TryGetValue(subDevice as Camera, out dictionary) && dictionary.TryGetValue(num2, out value))
+					if (this.m_mpeg4Names.TryGetValue(subDevice as Camera, out dictionary) && dictionary.TryGetValue(preset, out value))
 					{
 						stringValueContainer.Value = value;
 					}
@@ -3256,9 +3256,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				}
 				else if (string.IsNullOrEmpty(stringValueContainer.Value))
 				{
-					value2 = string.Format(EncoderStreamsControlManager.profileN, num);
+					value2 = string.Format(EncoderStreamsControlManager.profileN, profile);
 				}
-				stringBuilder.Append(string.Format("{0}={1}: {2}", num, num, value2));
+				stringBuilder.Append(string.Format("{0}={1}: {2}", profile, profile, value2));
 			}
 			return stringBuilder.ToString();
 		}
@@ -3302,8 +3302,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		protected static uint CheckResolution(int stream, int profile, Dictionary<Camera, Dictionary<ushort, uint>> mpeg4Resolution, Dictionary<Camera, byte[]> baseOperationMode, Dictionary<IDevice, EncoderStreamsControlManager.BaseOperationModeType> baseOperationModeType, IIoTarget target, Dictionary<IDevice, bool> profilePerCoder, out bool mpeg4resolution, out bool multiple, out bool disabled, Dictionary<uint, EncModeDesc> modeDesc)
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool hasSD = false;
+			bool hasHD = false;
 			multiple = false;
 			disabled = false;
 			mpeg4resolution = false;
@@ -3317,25 +3317,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					int startIndex;
 					if (EncoderStreamsControlManager.bomo.TryGetValue(stream, out startIndex) && startIndex + 4 <= array.Length)
 					{
-						uint num = Utils.ToUInt32(array, startIndex) & 16777215U;
-						if (EncoderStreamsControlManager.IsCopyStream(num, modeDesc))
+						uint mode = Utils.ToUInt32(array, startIndex) & 16777215U;
+						if (EncoderStreamsControlManager.IsCopyStream(mode, modeDesc))
 						{
-							num = (Utils.ToUInt32(array, EncoderStreamsControlManager.bomo[EncoderStreamsControlManager.S1]) & 16777215U);
+							mode = (Utils.ToUInt32(array, EncoderStreamsControlManager.bomo[EncoderStreamsControlManager.S1]) & 16777215U);
 						}
-						if (!list.Contains(num))
+						if (!list.Contains(mode))
 						{
-							list.Add(num);
+							list.Add(mode);
 						}
 					}
 				}
-				flag = (Enumerable.Where<uint>(list, (uint mode) => Enumerable.Contains<uint>(EncoderStreamsControlManager.SDModes, mode) || (modeDesc != null && modeDesc.ContainsKey(mode) && modeDesc[mode].SD)).Count<uint>() > 0);
-				flag2 = (Enumerable.Where<uint>(list, (uint mode) => EncoderStreamsControlManager.HDModes.ContainsKey(mode) || (modeDesc != null && modeDesc.ContainsKey(mode) && !modeDesc[mode].SD)).Count<uint>() > 0);
+				hasSD = (Enumerable.Where<uint>(list, (uint mode) => Enumerable.Contains<uint>(EncoderStreamsControlManager.SDModes, mode) || (modeDesc != null && modeDesc.ContainsKey(mode) && modeDesc[mode].SD)).Count<uint>() > 0);
+				hasHD = (Enumerable.Where<uint>(list, (uint mode) => EncoderStreamsControlManager.HDModes.ContainsKey(mode) || (modeDesc != null && modeDesc.ContainsKey(mode) && !modeDesc[mode].SD)).Count<uint>() > 0);
 			}
 			else
 			{
-				flag = true;
+				hasSD = true;
 			}
-			mpeg4resolution = flag;
+			mpeg4resolution = hasSD;
 			IEnumerable<KeyValuePair<IDevice, EncoderStreamsControlManager.BaseOperationModeType>> operationModeTypes = from kvp in baseOperationModeType
 			where target.Devices.Contains(kvp.Key)
 			select kvp;
@@ -3357,7 +3357,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				return EncoderStreamsControlManager.GetSDResolutionForProfile(stream, profile, mpeg4Resolution, target, profilePerCoder, out multiple, out disabled);
 			}
-			if (flag2)
+			if (hasHD)
 			{
 				if (list.Count > 1)
 				{
@@ -3379,23 +3379,23 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				return;
 			}
-			int num = -1;
-			int.TryParse(this.m_streamControls[stream].Profile.ValueString, out num);
-			if (num <= 0)
+			int profile = -1;
+			int.TryParse(this.m_streamControls[stream].Profile.ValueString, out profile);
+			if (profile <= 0)
 			{
 				return;
 			}
 			foreach (KeyValuePair<Camera, Dictionary<ushort, uint>> keyValuePair in this.ProfileContainers[MPEG4Resolution])
 			{
-				ushort num2 = (ushort)num;
-				bool flag;
-				if (this.m_profilePerCoder.TryGetValue(keyValuePair.Key.Device, out flag) && flag)
+				ushort preset = (ushort)profile;
+				bool perCoder;
+				if (this.m_profilePerCoder.TryGetValue(keyValuePair.Key.Device, out perCoder) && perCoder)
 				{
-					num2 |= (ushort)(keyValuePair.Key.Device.GetVideoCoderId((ushort)keyValuePair.Key.ID, stream) << 8);
+					preset |= (ushort)(keyValuePair.Key.Device.GetVideoCoderId((ushort)keyValuePair.Key.ID, stream) << 8);
 				}
-				if (keyValuePair.Value.ContainsKey(num2))
+				if (keyValuePair.Value.ContainsKey(preset))
 				{
-					keyValuePair.Value[num2] = value;
+					keyValuePair.Value[preset] = value;
 				}
 			}
 		}
@@ -3404,9 +3404,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 			multiple = false;
 			disabled = false;
-			bool flag2;
-			uint operationModeFromBaseOpMode = this.MainOperationMode(stream, out multiple, out flag2);
-			if (flag2 || multiple)
+			bool invalid;
+			uint operationModeFromBaseOpMode = this.MainOperationMode(stream, out multiple, out invalid);
+			if (invalid || multiple)
 			{
 				disabled = true;
 				return string.Empty;
@@ -3427,17 +3427,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			multiple |= (this.m_baseOperationModeType.Count != this.Target.Devices.Count<IDevice>() || this.m_baseOperationModeType.Values.Distinct<EncoderStreamsControlManager.BaseOperationModeType>().Count<EncoderStreamsControlManager.BaseOperationModeType>() != 1);
 			foreach (KeyValuePair<Camera, byte[]> keyValuePair in this.m_encoderProfile)
 			{
-				int num = Utils.ToInt32(keyValuePair.Value, startIndex);
-				if (num == 0)
+				int profile = Utils.ToInt32(keyValuePair.Value, startIndex);
+				if (profile == 0)
 				{
 					stringValueContainer.Value = "";
 					disabled = true;
 				}
-				bool flag3;
-				bool flag4;
-				stringValueContainer.Value = EncoderStreamsControlManager.GetResolution(stream, num, this.ProfileContainers[MPEG4Resolution], this.m_baseOperationMode, this.m_baseOperationModeType, new IoTarget(keyValuePair.Key), out flag3, out flag4, this.m_profilePerCoder, this.m_encModeDesc);
-				disabled |= flag4;
-				multiple |= flag3;
+				bool resolutionMultiple;
+				bool resolutionDisabled;
+				stringValueContainer.Value = EncoderStreamsControlManager.GetResolution(stream, profile, this.ProfileContainers[MPEG4Resolution], this.m_baseOperationMode, this.m_baseOperationModeType, new IoTarget(keyValuePair.Key), out resolutionMultiple, out resolutionDisabled, this.m_profilePerCoder, this.m_encModeDesc);
+				disabled |= resolutionDisabled;
+				multiple |= resolutionMultiple;
 			}
 			multiple |= stringValueContainer.MultipleValue;
 			return stringValueContainer.Value;
@@ -3525,39 +3525,39 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		internal static string GetResolutionValueMap(int stream, int profile, IIoTarget target, Dictionary<Camera, Dictionary<ushort, uint>> resolutionValue, Dictionary<Camera, EncoderStreamsControlManager.Resolution[]> possibleResolutions, Dictionary<Camera, uint> videoInputFormat, Dictionary<IDevice, EncoderStreamsControlManager.BaseOperationModeType> baseOperationModeType, Dictionary<IDevice, bool> profilePerCoder, Dictionary<Camera, byte[]> baseOperationMode = null, Dictionary<uint, EncModeDesc> modes = null)
 		{
-			bool flag;
-			bool flag2;
-			bool flag3;
-			uint num = EncoderStreamsControlManager.CheckResolution(stream, profile, resolutionValue, baseOperationMode, baseOperationModeType, target, profilePerCoder, out flag, out flag2, out flag3, modes);
-			if (flag)
+			bool mpeg4resolution;
+			bool multiple;
+			bool disabled;
+			uint resolution = EncoderStreamsControlManager.CheckResolution(stream, profile, resolutionValue, baseOperationMode, baseOperationModeType, target, profilePerCoder, out mpeg4resolution, out multiple, out disabled, modes);
+			if (mpeg4resolution)
 			{
 				if (possibleResolutions.Count == target.Cameras.Count<ISubDevice>())
 				{
-					int num2 = 0;
-					int num3 = 0;
+					int encoderSpecificCount = 0;
+					int commonCount = 0;
 					using (IEnumerator<EncoderStreamsControlManager.Resolution[]> enumerator = possibleResolutions.Values.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							EncoderStreamsControlManager.Resolution[] resArray = enumerator.Current;
-							num2 += Enumerable.Count<EncoderStreamsControlManager.Resolution>(resArray, (EncoderStreamsControlManager.Resolution x) => x.EncoderSpecific);
-							num3 += Enumerable.Count<EncoderStreamsControlManager.Resolution>(resArray, (EncoderStreamsControlManager.Resolution x) => !x.EncoderSpecific);
+							encoderSpecificCount += Enumerable.Count<EncoderStreamsControlManager.Resolution>(resArray, (EncoderStreamsControlManager.Resolution x) => x.EncoderSpecific);
+							commonCount += Enumerable.Count<EncoderStreamsControlManager.Resolution>(resArray, (EncoderStreamsControlManager.Resolution x) => !x.EncoderSpecific);
 						}
 					}
-					bool flag4 = num3 > 0;
-					bool flag5 = num2 > 0;
+					bool hasCommon = commonCount > 0;
+					bool hasEncoderSpecific = encoderSpecificCount > 0;
 					StringBuilder stringBuilder = new StringBuilder();
-					bool flag6 = false;
-					EncoderStreamsControlManager.Resolution[] array = Enumerable.FirstOrDefault<EncoderStreamsControlManager.Resolution[]>(possibleResolutions.Values);
-					EncoderStreamsControlManager.Resolution[] array2 = new EncoderStreamsControlManager.Resolution[0];
-					if (array != null)
+					bool resolutionListed = false;
+					EncoderStreamsControlManager.Resolution[] firstResolutions = Enumerable.FirstOrDefault<EncoderStreamsControlManager.Resolution[]>(possibleResolutions.Values);
+					EncoderStreamsControlManager.Resolution[] sortedResolutions = new EncoderStreamsControlManager.Resolution[0];
+					if (firstResolutions != null)
 					{
-						array2 = Enumerable.ToArray<EncoderStreamsControlManager.Resolution>(Enumerable.OrderByDescending<EncoderStreamsControlManager.Resolution, uint>(array, (EncoderStreamsControlManager.Resolution x) => x.Height));
+						sortedResolutions = Enumerable.ToArray<EncoderStreamsControlManager.Resolution>(Enumerable.OrderByDescending<EncoderStreamsControlManager.Resolution, uint>(firstResolutions, (EncoderStreamsControlManager.Resolution x) => x.Height));
 					}
-					if (flag4 == flag5)
+					if (hasCommon == hasEncoderSpecific)
 					{
-						flag3 = true;
-						flag2 = true;
+						disabled = true;
+						multiple = true;
 					}
 					else
 					{
@@ -3576,11 +3576,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							}
 						}
 						bool crop = encModeDesc != null && encModeDesc.Crop;
-						EncoderStreamsControlManager.Resolution[] array4 = array2;
+						EncoderStreamsControlManager.Resolution[] array4 = sortedResolutions;
 						for (int i = 0; i < array4.Length; i++)
 						{
 							EncoderStreamsControlManager.Resolution res = array4[i];
-							if ((!flag4 || !res.EncoderSpecific) && (!flag5 || (res.EncoderSpecific && (int)res.Stream == stream)))
+							if ((!hasCommon || !res.EncoderSpecific) && (!hasEncoderSpecific || (res.EncoderSpecific && (int)res.Stream == stream)))
 							{
 								string text = res.ToString(crop);
 								if (possibleResolutions.Values.All((EncoderStreamsControlManager.Resolution[] otherResolutions) => Enumerable.Any<EncoderStreamsControlManager.Resolution>(otherResolutions, (EncoderStreamsControlManager.Resolution r) => r.ID == res.ID)))
@@ -3590,7 +3590,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 										stringBuilder.Append("|");
 									}
 									stringBuilder.Append(text);
-									flag6 |= (res.ID == num);
+									resolutionListed |= (res.ID == resolution);
 								}
 								else if (possibleResolutions.Values.All((EncoderStreamsControlManager.Resolution[] otherResolutions) => Enumerable.Any<EncoderStreamsControlManager.Resolution>(otherResolutions, (EncoderStreamsControlManager.Resolution r) => r.ToString() == text)))
 								{
@@ -3599,36 +3599,36 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 										stringBuilder.Append("|");
 									}
 									stringBuilder.Append(text);
-									flag6 |= (res.ID == num);
+									resolutionListed |= (res.ID == resolution);
 								}
 							}
 						}
 					}
-					if (profile != -1 && !flag6 && !flag2)
+					if (profile != -1 && !resolutionListed && !multiple)
 					{
 						foreach (KeyValuePair<Camera, EncoderStreamsControlManager.Resolution[]> keyValuePair in possibleResolutions)
 						{
 							foreach (EncoderStreamsControlManager.Resolution res2 in keyValuePair.Value)
 							{
-								if ((!flag4 || !res2.EncoderSpecific) && (!flag5 || (res2.EncoderSpecific && (int)res2.Stream == stream)))
+								if ((!hasCommon || !res2.EncoderSpecific) && (!hasEncoderSpecific || (res2.EncoderSpecific && (int)res2.Stream == stream)))
 								{
 									if (stringBuilder.Length > 0)
 									{
 										stringBuilder.Append("|");
 									}
 									stringBuilder.Append(res2.ToString());
-									flag6 = true;
+									resolutionListed = true;
 									break;
 								}
 							}
 						}
-						if (!flag6)
+						if (!resolutionListed)
 						{
 							if (stringBuilder.Length > 0)
 							{
 								stringBuilder.Append("|");
 							}
-							stringBuilder.AppendFormat("{0}={0}", num);
+							stringBuilder.AppendFormat("{0}={0}", resolution);
 						}
 					}
 					return stringBuilder.ToString();
@@ -3672,22 +3672,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				}
 				return DynLayoutTools.GetVideoResolutions(stream, true, target.Cameras);
 			}
-			if (!flag && !flag2)
+			if (!mpeg4resolution && !multiple)
 			{
-				string val = num.ToString();
-				if (EncoderStreamsControlManager.HDModes.ContainsKey(num))
+				string val = resolution.ToString();
+				if (EncoderStreamsControlManager.HDModes.ContainsKey(resolution))
 				{
-					val = EncoderStreamsControlManager.HDModes[num];
+					val = EncoderStreamsControlManager.HDModes[resolution];
 				}
 				else
 				{
 					EncModeDesc encModeDesc2;
-					if (modes != null && modes.TryGetValue(num, out encModeDesc2))
+					if (modes != null && modes.TryGetValue(resolution, out encModeDesc2))
 					{
 						val = string.Format("{0} x {1}", encModeDesc2.Width, encModeDesc2.Height);
 					}
 				}
-				return string.Format("{0}={1}", num, val);
+				return string.Format("{0}={1}", resolution, val);
 			}
 			return string.Empty;
 		}
@@ -3920,30 +3920,30 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				string text = string.Format("{0}={1}", this.ID, (this.Width == 0u || this.Height == 0u) ? EncoderStreamsControlManager.tr("Best") : string.Format("{0} x {1}", this.Width, this.Height));
 				if (this.Width != 0u && this.Height != 0u)
 				{
-					decimal num = Math.Round((decimal)this.Width / (decimal)this.Height, 3);
-					string text2;
-					if (this.aspectRatios.TryGetValue(num, out text2))
+					decimal aspectRatio = Math.Round((decimal)this.Width / (decimal)this.Height, 3);
+					string ratioName;
+					if (this.aspectRatios.TryGetValue(aspectRatio, out ratioName))
 					{
-						text += string.Format(" ({0})", text2);
+						text += string.Format(" ({0})", ratioName);
 					}
 					else
 					{
-						string text3 = string.Empty;
+						string rangeName = string.Empty;
 						foreach (KeyValuePair<string, RangeDecimal> keyValueValidator in aspectRatioRanges)
 						{
-							if (keyValueValidator.Value.InsideRange(num))
+							if (keyValueValidator.Value.InsideRange(aspectRatio))
 							{
-								text3 = keyValueValidator.Key;
+								rangeName = keyValueValidator.Key;
 								break;
 							}
 						}
-						if (!string.IsNullOrEmpty(text3))
+						if (!string.IsNullOrEmpty(rangeName))
 						{
-							text += string.Format(" ({0})", text3);
+							text += string.Format(" ({0})", rangeName);
 						}
 						else
 						{
-							text += string.Format(" ({0:0.00}:1)", num);
+							text += string.Format(" ({0:0.00}:1)", aspectRatio);
 						}
 					}
 					if (crop)

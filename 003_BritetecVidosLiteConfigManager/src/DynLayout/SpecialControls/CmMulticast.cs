@@ -399,10 +399,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 {
                                     if(obj == null)
                                         continue;
-                                    byte[] val8 = (byte[])obj;
-                                    if (val8 == null || val8.Length != 3)
+                                    byte[] coderEntry = (byte[])obj;
+                                    if (coderEntry == null || coderEntry.Length != 3)
                                         continue;
-                                    ConfRcpCoderList.MediaTypeEn type = (ConfRcpCoderList.MediaTypeEn)val8[0];
+                                    ConfRcpCoderList.MediaTypeEn type = (ConfRcpCoderList.MediaTypeEn)coderEntry[0];
                                     // Each line's coder list is stored under the media type echoed
                                     // back in its payload. This lets the video and audio stages
                                     // fill the same ValueCollection.
@@ -548,23 +548,23 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (ids == null)
                         continue;
                     String strid = "";
-                    foreach (var item2 in ids.VideoCoderIDs)
+                    foreach (var coder in ids.VideoCoderIDs)
                     {
-                        strid = IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Address);
-                        GetSlave(strid).AddValue("", ipAddr.GetString((ushort)item2.Value));
+                        strid = IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Address);
+                        GetSlave(strid).AddValue("", ipAddr.GetString((ushort)coder.Value));
                         if (!m_numDescrByCtrlID.ContainsKey(strid))
-                            m_numDescrByCtrlID.Add(strid, item2.Value);
-                        strid = IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Port);
-                        GetSlave(strid).AddValue("", port.GetString((ushort)item2.Value));
+                            m_numDescrByCtrlID.Add(strid, coder.Value);
+                        strid = IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Port);
+                        GetSlave(strid).AddValue("", port.GetString((ushort)coder.Value));
                         if (!m_numDescrByCtrlID.ContainsKey(strid))
-                            m_numDescrByCtrlID.Add(strid, item2.Value);
+                            m_numDescrByCtrlID.Add(strid, coder.Value);
                         // Coder number N maps to bit N-1 of the streaming mask. Example: coder 3
                         // gives shift 2 and mask 0x4. The right shift then brings the tested bit
                         // down to 1 or 0.
-                        int shift = item2.Value - 1;
+                        int shift = coder.Value - 1;
                         uint mask = (uint)(1 << shift);
                         bool active = ((streamsNum & mask) >> shift == 1);
-                        GetSlave(IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Streaming)).AddValue("", active);
+                        GetSlave(IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Streaming)).AddValue("", active);
                     }
                     if (ids.MetaDataID > 0 && m_metadataAvailable)
                     {
@@ -578,16 +578,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             m_numDescrByCtrlID.Add(strid, ids.MetaDataID);
                     }
                     if(line == 1 && m_audioAvailable)
-                        foreach (var item2 in ids.AudioCoderIDs)
+                        foreach (var coder in ids.AudioCoderIDs)
                         {
-                            strid = IdTools.ComposeAudioID(item2.Key.ToString(), CIDs.Address);
-                            GetSlave(strid).AddValue("", ipAddrAudio.GetString((ushort)item2.Value));
+                            strid = IdTools.ComposeAudioID(coder.Key.ToString(), CIDs.Address);
+                            GetSlave(strid).AddValue("", ipAddrAudio.GetString((ushort)coder.Value));
                             if (!m_numDescrByCtrlID.ContainsKey(strid))
-                                m_numDescrByCtrlID.Add(strid, item2.Value);
-                            strid = IdTools.ComposeAudioID(item2.Key.ToString(), CIDs.Port);
-                            GetSlave(strid).AddValue("", portAudio.GetString((ushort)item2.Value));
+                                m_numDescrByCtrlID.Add(strid, coder.Value);
+                            strid = IdTools.ComposeAudioID(coder.Key.ToString(), CIDs.Port);
+                            GetSlave(strid).AddValue("", portAudio.GetString((ushort)coder.Value));
                             if (!m_numDescrByCtrlID.ContainsKey(strid))
-                                m_numDescrByCtrlID.Add(strid, item2.Value);
+                                m_numDescrByCtrlID.Add(strid, coder.Value);
                         }
                 }
                 RcpPlusValue TTL = item.Key.GetDeviceValue((ushort)0x0267);
@@ -604,22 +604,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (ids == null)
                     continue;
                 IDynControl ipAddr = null;
-                foreach(var item2 in ids.VideoCoderIDs)
+                foreach(var coder in ids.VideoCoderIDs)
                 {
-                    ipAddr = GetSlave(IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Address));
+                    ipAddr = GetSlave(IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Address));
                     bool loopback = true;
                     // When devices disagree on the address, the Enable box shows a mixed state,
                     // and loopback stays true, so Port and Streaming are disabled.
                     if(ipAddr.MultipleValue)
-                        GetSlave(IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Enable)).MultipleValue = true;
+                        GetSlave(IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Enable)).MultipleValue = true;
                     else
                     {
-                        GetSlave(IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Enable)).ValueString = (ipAddr.ValueString != "0.0.0.0").ToString();
+                        GetSlave(IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Enable)).ValueString = (ipAddr.ValueString != "0.0.0.0").ToString();
                         loopback = (ipAddr.ValueString == "0.0.0.0");
                         ipAddr.AlwaysDisabled = loopback;
                     }
-                    GetSlave(IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Port)).AlwaysDisabled = loopback;
-                    GetSlave(IdTools.ComposeVideoID(line, (int)item2.Key, CIDs.Streaming)).AlwaysDisabled = loopback;
+                    GetSlave(IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Port)).AlwaysDisabled = loopback;
+                    GetSlave(IdTools.ComposeVideoID(line, (int)coder.Key, CIDs.Streaming)).AlwaysDisabled = loopback;
                 }
                 if (ids.MetaDataID > 0 && m_metadataAvailable)
                 {
@@ -632,13 +632,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     GetSlave(IdTools.ComposeMetaID(line, CIDs.Port)).AlwaysDisabled = !enable;
                 }
                 if(line == 1 && m_audioAvailable)
-                    foreach(var item2 in ids.AudioCoderIDs)
+                    foreach(var coder in ids.AudioCoderIDs)
                     {
-                        ipAddr = GetSlave(IdTools.ComposeAudioID(item2.Key.ToString(), CIDs.Address));
+                        ipAddr = GetSlave(IdTools.ComposeAudioID(coder.Key.ToString(), CIDs.Address));
                         bool enable = (!ipAddr.MultipleValue && ipAddr.ValueString != "0.0.0.0");
-                        GetSlave(IdTools.ComposeAudioID(item2.Key.ToString(), CIDs.Enable)).ValueString = enable.ToString();
+                        GetSlave(IdTools.ComposeAudioID(coder.Key.ToString(), CIDs.Enable)).ValueString = enable.ToString();
                         ipAddr.AlwaysDisabled = !enable;
-                        GetSlave(IdTools.ComposeAudioID(item2.Key.ToString(), CIDs.Port)).AlwaysDisabled = !enable;
+                        GetSlave(IdTools.ComposeAudioID(coder.Key.ToString(), CIDs.Port)).AlwaysDisabled = !enable;
                     }
             }
             ResumeLayout();

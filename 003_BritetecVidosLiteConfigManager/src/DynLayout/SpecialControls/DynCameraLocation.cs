@@ -154,16 +154,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         // When Type changes, an empty combo is cleared before its dependent fields
                         // are rebuilt, so the rebuild does not run on a stale value.
-                        IDynControl slave = GetSlave("Location");
-                        if (slave != null && slave.ValueString.Length == 0)
+                        IDynControl locationControl = GetSlave("Location");
+                        if (locationControl != null && locationControl.ValueString.Length == 0)
                         {
-                            ((DynComboBox)slave).SetSelectedItem(null);
+                            ((DynComboBox)locationControl).SetSelectedItem(null);
                         }
                         SetLocationCoordinates();
-                        IDynControl slave2 = GetSlave("MountPosition");
-                        if (slave2 != null && slave2.ValueString.Length == 0)
+                        IDynControl mountPositionControl = GetSlave("MountPosition");
+                        if (mountPositionControl != null && mountPositionControl.ValueString.Length == 0)
                         {
-                            ((DynComboBox)slave2).SetSelectedItem(null);
+                            ((DynComboBox)mountPositionControl).SetSelectedItem(null);
                         }
                         SetMountPositionCoordinates();
                         EnableLocationControls();
@@ -221,9 +221,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             }
             List<ForwarderValue> forwarderValues;
-            foreach (IDevice item in devices)
+            foreach (IDevice selectedDevice in devices)
             {
-                m_devices.Add(item);
+                m_devices.Add(selectedDevice);
             }
 
             // Tasks created between BeginLoad and EndLoad are counted, so the completion check
@@ -257,51 +257,51 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             BeginSave();
             int type = NOT_SET;
-            IDynControl slave = GetSlave("Type");
-            if (slave != null && !slave.MultipleValue)
+            IDynControl typeControl = GetSlave("Type");
+            if (typeControl != null && !typeControl.MultipleValue)
             {
-                type = GuardedConvert.ToInt32(slave.ValueString);
+                type = GuardedConvert.ToInt32(typeControl.ValueString);
             }
             ConfCameraPositionItem cameraPositionItem = null;
-            IDynControl slave2 = GetSlave("Location");
-            IDynControl slave3 = GetSlave("LocationX");
-            IDynControl slave4 = GetSlave("LocationY");
-            IDynControl slave5 = GetSlave("LocationZ");
-            if (slave2 != null && !slave2.MultipleValue)
+            IDynControl locationControl = GetSlave("Location");
+            IDynControl locationXControl = GetSlave("LocationX");
+            IDynControl locationYControl = GetSlave("LocationY");
+            IDynControl locationZControl = GetSlave("LocationZ");
+            if (locationControl != null && !locationControl.MultipleValue)
             {
                 cameraPositionItem = new ConfCameraPositionItem();
                 // With the Type combo in use, location is written as "not set" unless Type is 2.
-                int num = ((m_typeControlEnabled && type != 2) ? NOT_SET : GuardedConvert.ToInt32(slave2.ValueString));
-                switch ((ConfCameraPositionTagEn)(byte)num)
+                int location = ((m_typeControlEnabled && type != 2) ? NOT_SET : GuardedConvert.ToInt32(locationControl.ValueString));
+                switch ((ConfCameraPositionTagEn)(byte)location)
                 {
                     case ConfCameraPositionTagEn.Local:
                         cameraPositionItem.Tag = ConfCameraPositionTagEn.LocalString;
-                        if (slave3 != null && !slave3.MultipleValue)
+                        if (locationXControl != null && !locationXControl.MultipleValue)
                         {
-                            cameraPositionItem.XString = FixRangeFloat(slave3.ValueString, -32767, 32767, 5);
+                            cameraPositionItem.XString = FixRangeFloat(locationXControl.ValueString, -32767, 32767, 5);
                         }
-                        if (slave4 != null && !slave4.MultipleValue)
+                        if (locationYControl != null && !locationYControl.MultipleValue)
                         {
-                            cameraPositionItem.YString = FixRangeFloat(slave4.ValueString, -32767, 32767, 5);
+                            cameraPositionItem.YString = FixRangeFloat(locationYControl.ValueString, -32767, 32767, 5);
                         }
-                        if (slave5 != null && !slave5.MultipleValue)
+                        if (locationZControl != null && !locationZControl.MultipleValue)
                         {
-                            cameraPositionItem.ZString = FixRangeFloat(slave5.ValueString, -32767, 32767, 5);
+                            cameraPositionItem.ZString = FixRangeFloat(locationZControl.ValueString, -32767, 32767, 5);
                         }
                         break;
                     case ConfCameraPositionTagEn.Wgs1984:
                         cameraPositionItem.Tag = ConfCameraPositionTagEn.Wgs1984String;
-                        if (slave3 != null && !slave3.MultipleValue)
+                        if (locationXControl != null && !locationXControl.MultipleValue)
                         {
-                            cameraPositionItem.LatitudeString = FixDegreeFloat(slave3.ValueString, 12);
+                            cameraPositionItem.LatitudeString = FixDegreeFloat(locationXControl.ValueString, 12);
                         }
-                        if (slave4 != null && !slave4.MultipleValue)
+                        if (locationYControl != null && !locationYControl.MultipleValue)
                         {
-                            cameraPositionItem.LongitudeString = FixDegreeFloat(slave4.ValueString, 12);
+                            cameraPositionItem.LongitudeString = FixDegreeFloat(locationYControl.ValueString, 12);
                         }
-                        if (slave5 != null && !slave5.MultipleValue)
+                        if (locationZControl != null && !locationZControl.MultipleValue)
                         {
-                            cameraPositionItem.HeightString = FixRangeFloat(slave5.ValueString, -32767, 32767, 5);
+                            cameraPositionItem.HeightString = FixRangeFloat(locationZControl.ValueString, -32767, 32767, 5);
                         }
                         break;
                     case ConfCameraPositionTagEn.No:
@@ -310,28 +310,28 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
             }
             ConfCameraOrientationItem cameraOrientationItem = null;
-            IDynControl slave6 = GetSlave("MountPosition");
-            IDynControl slave7 = GetSlave("MountPositionPan");
-            IDynControl slave8 = GetSlave("MountPositionTilt");
-            IDynControl slave9 = GetSlave("MountPositionRoll");
-            if (slave6 != null && !slave6.MultipleValue)
+            IDynControl mountPositionControl = GetSlave("MountPosition");
+            IDynControl mountPanControl = GetSlave("MountPositionPan");
+            IDynControl mountTiltControl = GetSlave("MountPositionTilt");
+            IDynControl mountRollControl = GetSlave("MountPositionRoll");
+            if (mountPositionControl != null && !mountPositionControl.MultipleValue)
             {
                 cameraOrientationItem = new ConfCameraOrientationItem();
-                int num2 = NOT_SET;
+                int mountPosition = NOT_SET;
                 // If the mount position combo is empty, the location combo's value is used
                 // instead, so a set location still produces a calibrated orientation tag.
                 if (!m_typeControlEnabled || type != NOT_SET)
                 {
-                    if (slave6.ValueString.Length > 0)
+                    if (mountPositionControl.ValueString.Length > 0)
                     {
-                        num2 = GuardedConvert.ToInt32(slave6.ValueString);
+                        mountPosition = GuardedConvert.ToInt32(mountPositionControl.ValueString);
                     }
-                    else if (!slave2.MultipleValue && slave2.ValueString.Length > 0)
+                    else if (!locationControl.MultipleValue && locationControl.ValueString.Length > 0)
                     {
-                        num2 = GuardedConvert.ToInt32(slave2.ValueString);
+                        mountPosition = GuardedConvert.ToInt32(locationControl.ValueString);
                     }
                 }
-                switch (num2)
+                switch (mountPosition)
                 {
                     case NOT_SET:
                         cameraOrientationItem.Tag = OrientationCalibrationTagEn.No;
@@ -354,28 +354,28 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                         break;
                 }
-                if (slave7 != null && !slave7.MultipleValue)
+                if (mountPanControl != null && !mountPanControl.MultipleValue)
                 {
                     // Pan is forced to "0" unless Type is 2, matching how location is saved.
-                    cameraOrientationItem.PanString = ((m_typeControlEnabled && type != 2) ? "0" : FixDegreeFloat(slave7.ValueString, 6));
+                    cameraOrientationItem.PanString = ((m_typeControlEnabled && type != 2) ? "0" : FixDegreeFloat(mountPanControl.ValueString, 6));
                 }
                 // Tilt and roll are only sent in full-support mode. The devices' values are left
                 // untouched otherwise.
                 if (cameraOrientationItem.Tag == OrientationCalibrationTagEn.FullSupportString)
                 {
-                    if (slave8 != null && !slave8.MultipleValue)
+                    if (mountTiltControl != null && !mountTiltControl.MultipleValue)
                     {
-                        cameraOrientationItem.TiltString = FixDegreeFloat(slave8.ValueString, 6);
+                        cameraOrientationItem.TiltString = FixDegreeFloat(mountTiltControl.ValueString, 6);
                     }
-                    if (slave9 != null && !slave9.MultipleValue)
+                    if (mountRollControl != null && !mountRollControl.MultipleValue)
                     {
-                        cameraOrientationItem.RollString = FixDegreeFloat(slave9.ValueString, 6);
+                        cameraOrientationItem.RollString = FixDegreeFloat(mountRollControl.ValueString, 6);
                     }
                 }
             }
             ConfCameraSurroundingItem cameraSurroundingItem = null;
-            IDynControl slave10 = GetSlave("CameraHeight");
-            if (slave10 != null && !slave10.MultipleValue)
+            IDynControl cameraHeightControl = GetSlave("CameraHeight");
+            if (cameraHeightControl != null && !cameraHeightControl.MultipleValue)
             {
                 cameraSurroundingItem = new ConfCameraSurroundingItem();
                 // Without the Type combo, or with Type "not set", the item keeps its default tag
@@ -383,7 +383,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (m_typeControlEnabled && type != NOT_SET)
                 {
                     cameraSurroundingItem.Tag = ConfCameraSurroundingTagEn.ParallelString;
-                    cameraSurroundingItem.ElevationString = FixRangeFloat(slave10.ValueString, -32767, 32767, 5);
+                    cameraSurroundingItem.ElevationString = FixRangeFloat(cameraHeightControl.ValueString, -32767, 32767, 5);
                 }
             }
             string editedX = cameraPositionItem?.XString;
@@ -414,11 +414,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         cameraPositionItem.LongitudeString = editedLongitude;
                         cameraPositionItem.HeightString = editedHeight;
                     }
-                    ConfCameraPosition value = null;
-                    if (m_confCameraPosition.TryGetValue(device, out value))
+                    ConfCameraPosition devicePosition = null;
+                    if (m_confCameraPosition.TryGetValue(device, out devicePosition))
                     {
-                        ConfCameraPositionItem item = value.GetItem(cameraPositionItem.Tag);
-                        if (item != null)
+                        ConfCameraPositionItem devicePositionItem = devicePosition.GetItem(cameraPositionItem.Tag);
+                        if (devicePositionItem != null)
                         {
                             switch (cameraPositionItem.Tag)
                             {
@@ -428,29 +428,29 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                     // so only edited fields change.
                                     if (cameraPositionItem.XString.Length == 0)
                                     {
-                                        cameraPositionItem.XString = item.XString;
+                                        cameraPositionItem.XString = devicePositionItem.XString;
                                     }
                                     if (cameraPositionItem.YString.Length == 0)
                                     {
-                                        cameraPositionItem.YString = item.YString;
+                                        cameraPositionItem.YString = devicePositionItem.YString;
                                     }
                                     if (cameraPositionItem.ZString.Length == 0)
                                     {
-                                        cameraPositionItem.ZString = item.ZString;
+                                        cameraPositionItem.ZString = devicePositionItem.ZString;
                                     }
                                     break;
                                 case ConfCameraPositionTagEn.Wgs1984String:
                                     if (cameraPositionItem.LongitudeString.Length == 0)
                                     {
-                                        cameraPositionItem.LongitudeString = item.LongitudeString;
+                                        cameraPositionItem.LongitudeString = devicePositionItem.LongitudeString;
                                     }
                                     if (cameraPositionItem.LatitudeString.Length == 0)
                                     {
-                                        cameraPositionItem.LatitudeString = item.LatitudeString;
+                                        cameraPositionItem.LatitudeString = devicePositionItem.LatitudeString;
                                     }
                                     if (cameraPositionItem.HeightString.Length == 0)
                                     {
-                                        cameraPositionItem.HeightString = item.HeightString;
+                                        cameraPositionItem.HeightString = devicePositionItem.HeightString;
                                     }
                                     break;
                             }
@@ -464,25 +464,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     cameraOrientationItem.PanString = editedPan;
                     cameraOrientationItem.TiltString = editedTilt;
                     cameraOrientationItem.RollString = editedRoll;
-                    ConfCameraOrientation value2 = null;
-                    if (m_confCameraOrientation.TryGetValue(device, out value2))
+                    ConfCameraOrientation deviceOrientation = null;
+                    if (m_confCameraOrientation.TryGetValue(device, out deviceOrientation))
                     {
-                        ConfCameraOrientationItem item2 = value2.GetItem(cameraOrientationItem.Tag);
-                        if (item2 != null)
+                        ConfCameraOrientationItem deviceOrientationItem = deviceOrientation.GetItem(cameraOrientationItem.Tag);
+                        if (deviceOrientationItem != null)
                         {
                             if (cameraOrientationItem.PanString.Length == 0)
                             {
-                                cameraOrientationItem.PanString = item2.PanString;
+                                cameraOrientationItem.PanString = deviceOrientationItem.PanString;
                             }
                             if (cameraOrientationItem.Tag == OrientationCalibrationTagEn.FullSupportString)
                             {
                                 if (cameraOrientationItem.TiltString.Length == 0)
                                 {
-                                    cameraOrientationItem.TiltString = item2.TiltString;
+                                    cameraOrientationItem.TiltString = deviceOrientationItem.TiltString;
                                 }
                                 if (cameraOrientationItem.RollString.Length == 0)
                                 {
-                                    cameraOrientationItem.RollString = item2.RollString;
+                                    cameraOrientationItem.RollString = deviceOrientationItem.RollString;
                                 }
                             }
                         }
@@ -494,15 +494,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // support with a non-zero value.
                 if (!m_bvcSupportPlaneAsSurroundingModel.MultipleValue && m_bvcSupportPlaneAsSurroundingModel.Value > 0 && cameraSurroundingItem != null)
                 {
-                    ConfCameraSurrounding value3 = null;
-                    if (m_confCameraSurrounding.TryGetValue(device, out value3))
+                    ConfCameraSurrounding deviceSurrounding = null;
+                    if (m_confCameraSurrounding.TryGetValue(device, out deviceSurrounding))
                     {
-                        ConfCameraSurroundingItem item3 = value3.GetItem(cameraSurroundingItem.Tag);
-                        if (item3 != null && cameraSurroundingItem.ElevationString.Length == 0)
+                        ConfCameraSurroundingItem deviceSurroundingItem = deviceSurrounding.GetItem(cameraSurroundingItem.Tag);
+                        if (deviceSurroundingItem != null && cameraSurroundingItem.ElevationString.Length == 0)
                         {
                             // Unless Type is 2, the elevation stays empty instead of inheriting
                             // the device value.
-                            cameraSurroundingItem.ElevationString = ((m_typeControlEnabled && type != 2) ? "" : item3.ElevationString);
+                            cameraSurroundingItem.ElevationString = ((m_typeControlEnabled && type != 2) ? "" : deviceSurroundingItem.ElevationString);
                         }
                     }
                     m_requestCount++;
@@ -646,26 +646,26 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         m_confCameraPosition.Add(device, confCameraPosition);
                     }
-                    foreach (ConfCameraPositionItem item in confCameraPosition.Items)
+                    foreach (ConfCameraPositionItem positionItem in confCameraPosition.Items)
                     {
-                        switch (item.Tag)
+                        switch (positionItem.Tag)
                         {
                             case ConfCameraPositionTagEn.No:
-                                m_confCameraPositionVC.Tag.Value = (byte)item.Tag;
+                                m_confCameraPositionVC.Tag.Value = (byte)positionItem.Tag;
                                 break;
                             case ConfCameraPositionTagEn.LocalString:
-                                m_confCameraPositionVC.Tag.Value = (byte)item.Tag;
-                                m_confCameraPositionVC.X.Value = item.XString;
-                                m_confCameraPositionVC.Y.Value = item.YString;
-                                m_confCameraPositionVC.Z.Value = item.ZString;
+                                m_confCameraPositionVC.Tag.Value = (byte)positionItem.Tag;
+                                m_confCameraPositionVC.X.Value = positionItem.XString;
+                                m_confCameraPositionVC.Y.Value = positionItem.YString;
+                                m_confCameraPositionVC.Z.Value = positionItem.ZString;
                                 break;
                             case ConfCameraPositionTagEn.Wgs1984String:
-                                m_confCameraPositionVC.Tag.Value = (byte)item.Tag;
+                                m_confCameraPositionVC.Tag.Value = (byte)positionItem.Tag;
                                 // For WGS 84, X holds latitude and Y holds longitude, matching the
                                 // Latitude and Longitude labels and SaveValues.
-                                m_confCameraPositionVC.Y.Value = item.LongitudeString;
-                                m_confCameraPositionVC.X.Value = item.LatitudeString;
-                                m_confCameraPositionVC.Z.Value = item.HeightString;
+                                m_confCameraPositionVC.Y.Value = positionItem.LongitudeString;
+                                m_confCameraPositionVC.X.Value = positionItem.LatitudeString;
+                                m_confCameraPositionVC.Z.Value = positionItem.HeightString;
                                 break;
                         }
                     }
@@ -678,22 +678,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         m_confCameraOrientation.Add(device, confCameraOrientation);
                     }
-                    foreach (ConfCameraOrientationItem item2 in confCameraOrientation.Items)
+                    foreach (ConfCameraOrientationItem orientationItem in confCameraOrientation.Items)
                     {
-                        switch (item2.Tag)
+                        switch (orientationItem.Tag)
                         {
                             case OrientationCalibrationTagEn.No:
-                                m_confCameraOrientationVC.Tag.Value = (byte)item2.Tag;
+                                m_confCameraOrientationVC.Tag.Value = (byte)orientationItem.Tag;
                                 break;
                             case OrientationCalibrationTagEn.PanOnlyString:
-                                m_confCameraOrientationVC.Tag.Value = (byte)item2.Tag;
-                                m_confCameraOrientationVC.Pan.Value = item2.PanString;
+                                m_confCameraOrientationVC.Tag.Value = (byte)orientationItem.Tag;
+                                m_confCameraOrientationVC.Pan.Value = orientationItem.PanString;
                                 break;
                             case OrientationCalibrationTagEn.FullSupportString:
-                                m_confCameraOrientationVC.Tag.Value = (byte)item2.Tag;
-                                m_confCameraOrientationVC.Pan.Value = item2.PanString;
-                                m_confCameraOrientationVC.Tilt.Value = item2.TiltString;
-                                m_confCameraOrientationVC.Roll.Value = item2.RollString;
+                                m_confCameraOrientationVC.Tag.Value = (byte)orientationItem.Tag;
+                                m_confCameraOrientationVC.Pan.Value = orientationItem.PanString;
+                                m_confCameraOrientationVC.Tilt.Value = orientationItem.TiltString;
+                                m_confCameraOrientationVC.Roll.Value = orientationItem.RollString;
                                 break;
                         }
                     }
@@ -710,16 +710,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     m_confCameraSurrounding.Add(device, confCameraSurrounding);
                 }
-                foreach (ConfCameraSurroundingItem item3 in confCameraSurrounding.Items)
+                foreach (ConfCameraSurroundingItem surroundingItem in confCameraSurrounding.Items)
                 {
-                    switch (item3.Tag)
+                    switch (surroundingItem.Tag)
                     {
                         case ConfCameraSurroundingTagEn.No:
-                            m_confCameraSurroundingVC.Tag.Value = (byte)item3.Tag;
+                            m_confCameraSurroundingVC.Tag.Value = (byte)surroundingItem.Tag;
                             break;
                         case ConfCameraSurroundingTagEn.ParallelString:
-                            m_confCameraSurroundingVC.Tag.Value = (byte)item3.Tag;
-                            m_confCameraSurroundingVC.Elevation.Value = item3.ElevationString;
+                            m_confCameraSurroundingVC.Tag.Value = (byte)surroundingItem.Tag;
+                            m_confCameraSurroundingVC.Elevation.Value = surroundingItem.ElevationString;
                             break;
                     }
                 }
@@ -787,10 +787,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 else
                 {
-                    bool flag = false;
+                    bool fullSupport = false;
                     if (!m_ConfCameraPositionOptionsVC.OrientationCalibration.MultipleValue && m_ConfCameraPositionOptionsVC.OrientationCalibration.Value == 2)
                     {
-                        flag = true;
+                        fullSupport = true;
                     }
                     switch ((ConfCameraPositionTagEn)m_confCameraPositionVC.Tag.Value)
                     {
@@ -800,14 +800,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         case ConfCameraPositionTagEn.LocalString:
                             // In full-support mode a stored position sets Type to 2, which makes
                             // the location fields visible.
-                            if (flag)
+                            if (fullSupport)
                             {
                                 GetSlave("Type").ValueString = "2";
                             }
                             GetSlave("Location").ValueString = "1";
                             break;
                         case ConfCameraPositionTagEn.Wgs1984String:
-                            if (flag)
+                            if (fullSupport)
                             {
                                 GetSlave("Type").ValueString = "2";
                             }
@@ -822,10 +822,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // 4 means custom. It changes to 1 (wall), 3 (ceiling) or 2 only when the stored
                 // roll is 0 and the tilt is exactly 0, 90 or 270. Angles are truncated to an
                 // integer first, so a tilt of 90.7 still counts as 90.
-                int num = 4;
+                int mountPosition = 4;
                 if (m_confCameraOrientationVC.Tag.Value == 0)
                 {
-                    num = NOT_SET;
+                    mountPosition = NOT_SET;
                 }
                 switch ((OrientationCalibrationEn)m_ConfCameraPositionOptionsVC.OrientationCalibration.Value)
                 {
@@ -845,26 +845,26 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         m_mpPTZEnabled[0] = true;
                         m_mpPTZEnabled[1] = true;
                         m_mpPTZEnabled[2] = true;
-                        if (num != 0 && (int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Roll.Value) == 0)
+                        if (mountPosition != 0 && (int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Roll.Value) == 0)
                         {
                             if ((int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Tilt.Value) == 0)
                             {
-                                num = 1;
+                                mountPosition = 1;
                             }
                             else if ((int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Tilt.Value) == 90)
                             {
-                                num = 3;
+                                mountPosition = 3;
                             }
                             else if ((int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Tilt.Value) == 270)
                             {
-                                num = 2;
+                                mountPosition = 2;
                             }
                         }
                         break;
                 }
                 // Type is set from the mount position, keeping a "2" set by the location step
                 // above.
-                if (num == 0)
+                if (mountPosition == 0)
                 {
                     GetSlave("Type").ValueString = "0";
                 }
@@ -872,7 +872,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     GetSlave("Type").ValueString = "1";
                 }
-                GetSlave("MountPosition").ValueString = num.ToString();
+                GetSlave("MountPosition").ValueString = mountPosition.ToString();
                 if (m_confCameraOrientationVC.Pan.MultipleValue)
                 {
                     GetSlave("MountPositionPan").MultipleValue = true;
@@ -922,18 +922,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void SetLocationCoordinatesFromVZ()
         {
-            IDynControl slave = GetSlave("Location");
-            if (slave != null && !slave.MultipleValue)
+            IDynControl locationControl = GetSlave("Location");
+            if (locationControl != null && !locationControl.MultipleValue)
             {
-                switch (slave.ValueString)
+                switch (locationControl.ValueString)
                 {
                     case "1":
                         {
-                            foreach (IDynControl slave2 in GetSlaves2("LocationX", "LocationY", "LocationZ"))
+                            foreach (IDynControl coordinateControl in GetSlaves2("LocationX", "LocationY", "LocationZ"))
                             {
-                                slave2.SetAttribute("decimalplaces", "5");
-                                slave2.SetAttribute("minval", "-32767");
-                                slave2.SetAttribute("maxval", "32767");
+                                coordinateControl.SetAttribute("decimalplaces", "5");
+                                coordinateControl.SetAttribute("minval", "-32767");
+                                coordinateControl.SetAttribute("maxval", "32767");
                             }
                             break;
                         }
@@ -941,11 +941,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // FixDegreeFloat on save, while height keeps the metre range.
                     case "2":
                         {
-                            foreach (IDynControl slave3 in GetSlaves2("LocationX", "LocationY"))
+                            foreach (IDynControl degreeControl in GetSlaves2("LocationX", "LocationY"))
                             {
-                                slave3.SetAttribute("decimalplaces", "12");
-                                slave3.SetAttribute("minval", "0");
-                                slave3.SetAttribute("maxval", "360");
+                                degreeControl.SetAttribute("decimalplaces", "12");
+                                degreeControl.SetAttribute("minval", "0");
+                                degreeControl.SetAttribute("maxval", "360");
                             }
                             GetSlave("LocationZ").SetAttribute("decimalplaces", "5");
                             GetSlave("LocationZ").SetAttribute("minval", "-32767");
@@ -982,18 +982,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void SetLocationCoordinates()
         {
-            IDynControl slave = GetSlave("Location");
-            if (slave == null)
+            IDynControl locationControl = GetSlave("Location");
+            if (locationControl == null)
             {
                 return;
             }
-            foreach (IDynControl slave2 in GetSlaves2("LocationX", "LocationY", "LocationZ"))
+            foreach (IDynControl control in GetSlaves2("LocationX", "LocationY", "LocationZ"))
             {
-                slave2.Reset();
+                control.Reset();
             }
             // Returning to the stored coordinate system restores the stored coordinates. Any other
             // system starts at zero.
-            if (m_confCameraPositionVC.Tag.Value == (byte)GuardedConvert.ToInt32(slave.ValueString))
+            if (m_confCameraPositionVC.Tag.Value == (byte)GuardedConvert.ToInt32(locationControl.ValueString))
             {
                 SetLocationCoordinatesFromVZ();
                 return;
@@ -1005,19 +1005,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void SetMountPositionCoordinates()
         {
-            IDynControl slave = GetSlave("MountPosition");
-            if (slave == null)
+            IDynControl mountPositionControl = GetSlave("MountPosition");
+            if (mountPositionControl == null)
             {
                 return;
             }
-            foreach (IDynControl slave2 in GetSlaves2("MountPositionTilt", "MountPositionRoll"))
+            foreach (IDynControl control in GetSlaves2("MountPositionTilt", "MountPositionRoll"))
             {
-                slave2.Reset();
+                control.Reset();
             }
-            int num = GuardedConvert.ToInt32(slave.ValueString);
+            int mountPosition = GuardedConvert.ToInt32(mountPositionControl.ValueString);
             // The preset mounts 1 to 3 imply roll 0 and a fixed tilt. Custom and "not set" restore
             // the stored values.
-            if (num >= 1 && num <= 3)
+            if (mountPosition >= 1 && mountPosition <= 3)
             {
                 GetSlave("MountPositionRoll").ValueString = "0";
             }
@@ -1029,7 +1029,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 GetSlave("MountPositionRoll").ValueString = m_confCameraOrientationVC.Roll.Value;
             }
-            switch (num)
+            switch (mountPosition)
             {
                 case 1:
                     GetSlave("MountPositionTilt").ValueString = "0";
@@ -1066,13 +1066,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // "32767".
             result = Math.Min(Math.Max((double)min, result), (double)max);
             string text = result.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            int num = text.IndexOf('.');
+            int dotIndex = text.IndexOf('.');
             // Truncates rather than rounds: "12.3456789" with postdec 5 becomes "12.34567". A
             // value that ToString renders in exponent form has no '.' handling for the exponent
             // and is kept as is.
-            if (num >= 0 && text.Length - num - 1 > postdec)
+            if (dotIndex >= 0 && text.Length - dotIndex - 1 > postdec)
             {
-                text = text.Substring(0, num + postdec + 1);
+                text = text.Substring(0, dotIndex + postdec + 1);
             }
             return text;
         }
@@ -1093,25 +1093,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Maps any non-negative angle into [0, 360): 450 becomes 90, 360 becomes 0.
             result %= 360.0;
             string text = result.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            int num = text.IndexOf('.');
-            if (num >= 0 && text.Length - num - 1 > postdec)
+            int dotIndex = text.IndexOf('.');
+            if (dotIndex >= 0 && text.Length - dotIndex - 1 > postdec)
             {
-                text = text.Substring(0, num + postdec + 1);
+                text = text.Substring(0, dotIndex + postdec + 1);
             }
             return text;
         }
 
         private void EnableLocationControls()
         {
-            IDynControl slave = GetSlave("Type");
+            IDynControl typeControl = GetSlave("Type");
             // If the Type control is missing while Type is in use, nothing changes. If Type is not
-            // in use, the slave is not dereferenced below.
-            if (slave == null && m_typeControlEnabled)
+            // in use, the Type control is not dereferenced below.
+            if (typeControl == null && m_typeControlEnabled)
             {
                 return;
             }
             // With Type in use, location fields and pan show only when Type is 2.
-            if (!m_locationControlEnabled || (m_typeControlEnabled && (slave.MultipleValue || slave.ValueString != "2")))
+            if (!m_locationControlEnabled || (m_typeControlEnabled && (typeControl.MultipleValue || typeControl.ValueString != "2")))
             {
                 // Pan is hidden together with the location fields, even though the mount controls
                 // manage its enabled state.
@@ -1119,78 +1119,78 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             }
             GetSlave("Location").Visible = true;
-            IDynControl slave2 = GetSlave("Location");
-            if (slave2 == null)
+            IDynControl locationControl = GetSlave("Location");
+            if (locationControl == null)
             {
                 return;
             }
-            bool flag = true;
-            if (slave2.MultipleValue)
+            bool showCoordinates = true;
+            if (locationControl.MultipleValue)
             {
-                flag = false;
+                showCoordinates = false;
             }
             else
             {
-                switch (slave2.ValueString)
+                switch (locationControl.ValueString)
                 {
                     case "0":
-                        flag = false;
+                        showCoordinates = false;
                         break;
                     case "1":
                         GetSlave("LocationX").Info.Label = "X [m]";
                         GetSlave("LocationY").Info.Label = "Y [m]";
                         GetSlave("LocationZ").Info.Label = "Z [m]";
-                        flag = true;
+                        showCoordinates = true;
                         break;
                     case "2":
                         GetSlave("LocationX").Info.Label = "Latitude";
                         GetSlave("LocationY").Info.Label = "Longitude";
                         GetSlave("LocationZ").Info.Label = "Ground level [m]";
-                        flag = true;
+                        showCoordinates = true;
                         break;
                 }
             }
-            SetControlVisibleByKey(new string[4] { "LocationX", "LocationY", "LocationZ", "MountPositionPan" }, flag);
+            SetControlVisibleByKey(new string[4] { "LocationX", "LocationY", "LocationZ", "MountPositionPan" }, showCoordinates);
         }
 
         private void EnableMountPositionControls()
         {
-            IDynControl slave = GetSlave("Type");
-            if (slave == null && m_typeControlEnabled)
+            IDynControl typeControl = GetSlave("Type");
+            if (typeControl == null && m_typeControlEnabled)
             {
                 return;
             }
-            bool flag = true;
+            bool showMountControls = true;
             // Mount controls and camera height are hidden when Type is "not set" or mixed.
-            if (!m_mountPositionControlEnabled || (m_typeControlEnabled && (slave.MultipleValue || slave.ValueString == "0")))
+            if (!m_mountPositionControlEnabled || (m_typeControlEnabled && (typeControl.MultipleValue || typeControl.ValueString == "0")))
             {
-                flag = false;
+                showMountControls = false;
             }
-            SetControlVisibleByKey(new string[4] { "MountPosition", "MountPositionTilt", "MountPositionRoll", "CameraHeight" }, flag);
-            if (!flag)
+            SetControlVisibleByKey(new string[4] { "MountPosition", "MountPositionTilt", "MountPositionRoll", "CameraHeight" }, showMountControls);
+            if (!showMountControls)
             {
                 return;
             }
-            IDynControl slave2 = GetSlave("MountPosition");
-            if (slave2 == null)
+            IDynControl mountPositionControl = GetSlave("MountPosition");
+            if (mountPositionControl == null)
             {
                 return;
             }
             IEnumerable<IDynControl> slaves = GetSlaves2("MountPositionPan", "MountPositionTilt", "MountPositionRoll");
-            if (slave2.MultipleValue)
+            if (mountPositionControl.MultipleValue)
             {
-                foreach (IDynControl slave3 in slaves)
+                foreach (IDynControl mountAngleControl in slaves)
                 {
-                    slave3.AlwaysDisabled = true;
+                    mountAngleControl.AlwaysDisabled = true;
                 }
                 return;
             }
-            switch (slave2.ValueString)
+            switch (mountPositionControl.ValueString)
             {
                 case "0":
-                    foreach (IDynControl slave4 in slaves)
+                    foreach (IDynControl angleControl in slaves)
                     {
-                        slave4.AlwaysDisabled = true;
+                        angleControl.AlwaysDisabled = true;
                     }
                     break;
                 case "1":
@@ -1199,9 +1199,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // Preset mounts fix tilt and roll, so only pan can be edited, and only if
                     // calibration allows it.
                     GetSlave("MountPositionPan").AlwaysDisabled = !m_mpPTZEnabled[0];
-                    foreach (IDynControl slave5 in GetSlaves2("MountPositionTilt", "MountPositionRoll"))
+                    foreach (IDynControl tiltRollControl in GetSlaves2("MountPositionTilt", "MountPositionRoll"))
                     {
-                        slave5.AlwaysDisabled = true;
+                        tiltRollControl.AlwaysDisabled = true;
                     }
                     break;
                 case "4":

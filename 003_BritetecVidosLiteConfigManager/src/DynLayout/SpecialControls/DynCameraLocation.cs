@@ -845,7 +845,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         m_mpPTZEnabled[0] = true;
                         m_mpPTZEnabled[1] = true;
                         m_mpPTZEnabled[2] = true;
-                        if (mountPosition != 0 && (int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Roll.Value) == 0)
+                        if (mountPosition != NOT_SET && (int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Roll.Value) == 0)
                         {
                             if ((int)GuardedConvert.ToDouble(m_confCameraOrientationVC.Tilt.Value) == 0)
                             {
@@ -864,7 +864,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 // Type is set from the mount position, keeping a "2" set by the location step
                 // above.
-                if (mountPosition == 0)
+                if (mountPosition == NOT_SET)
                 {
                     GetSlave("Type").ValueString = "0";
                 }

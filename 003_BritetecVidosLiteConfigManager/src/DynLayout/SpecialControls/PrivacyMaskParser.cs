@@ -91,9 +91,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             ModeToUint = val =>
             {
-                bool flag = false;
-                bool.TryParse(val, out flag);
-                return (flag) ? "1" : "0";
+                bool enabled = false;
+                bool.TryParse(val, out enabled);
+                return (enabled) ? "1" : "0";
             };
             ModeFromUint = val =>
             {
@@ -138,9 +138,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return;
             }
-            bool flag = false;
-            bool.TryParse(polygon.Properties["PolygonEnabled"], out flag);
-            polygon.Properties["PolygonColor"] = (flag) ? colorActive : colorInactive;
+            bool isEnabled = false;
+            bool.TryParse(polygon.Properties["PolygonEnabled"], out isEnabled);
+            polygon.Properties["PolygonColor"] = (isEnabled) ? colorActive : colorInactive;
         }
 
         public void Reset()
@@ -351,20 +351,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         protected override byte[] ToByteArray(Polygon polygon)
         {
-            ushort num = (ushort)(polygon.Vertices.Count * 4 + 12);
-            byte[] array = new byte[num];
-            int num2 = 0;
+            ushort length = (ushort)(polygon.Vertices.Count * 4 + 12);
+            byte[] array = new byte[length];
+            int offset = 0;
 
-            Buffer.BlockCopy(BitConverter.GetBytes(num).Reverse().ToArray(), 0, array, num2, 2);
-            num2 += 2;
+            Buffer.BlockCopy(BitConverter.GetBytes(length).Reverse().ToArray(), 0, array, offset, 2);
+            offset += 2;
 
-            Buffer.BlockCopy(BitConverter.GetBytes((m_opts != null && m_opts.RcpDomeSupport) ? TAG_DOME_CAMERA : TAG_FIXED_CAMERA).Reverse().ToArray(), 0, array, num2, 2);
-            num2 += 2;
+            Buffer.BlockCopy(BitConverter.GetBytes((m_opts != null && m_opts.RcpDomeSupport) ? TAG_DOME_CAMERA : TAG_FIXED_CAMERA).Reverse().ToArray(), 0, array, offset, 2);
+            offset += 2;
 
-            Buffer.SetByte(array, num2++, GetBoolPropAsByte(polygon, "PolygonEnabled"));
-            Buffer.SetByte(array, num2++, polygon.Id);
+            Buffer.SetByte(array, offset++, GetBoolPropAsByte(polygon, "PolygonEnabled"));
+            Buffer.SetByte(array, offset++, polygon.Id);
             // The count is cast to a byte, so more than 255 vertices would not fit.
-            Buffer.SetByte(array, num2++, (byte)polygon.Vertices.Count);
+            Buffer.SetByte(array, offset++, (byte)polygon.Vertices.Count);
 
             byte value = m_reserverd1;
             if (m_opts != null && m_opts.RcpDomeSupport)
@@ -372,15 +372,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 value = GetBoolPropAsByte(polygon, "PolygonZoomThreshold");
             }
 
-            Buffer.SetByte(array, num2++, value);
+            Buffer.SetByte(array, offset++, value);
 
-            Buffer.BlockCopy(BitConverter.GetBytes(m_reserverd2).Reverse().ToArray(), 0, array, num2, 4);
-            num2 += 4;
+            Buffer.BlockCopy(BitConverter.GetBytes(m_reserverd2).Reverse().ToArray(), 0, array, offset, 4);
+            offset += 4;
 
             foreach (var item in polygon.Vertices)
             {
-                Buffer.BlockCopy(item.ByteArrayValue, 0, array, num2, 4);
-                num2 += 4;
+                Buffer.BlockCopy(item.ByteArrayValue, 0, array, offset, 4);
+                offset += 4;
             }
 
             return array;
@@ -392,44 +392,44 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         protected override Polygon CreatePolygon(byte[] arr, ref int start)
         {
-            int num = start;
-            int num2 = (int)Utils.ToUInt16(arr, num);
-            num += 2;
+            int offset = start;
+            int length = (int)Utils.ToUInt16(arr, offset);
+            offset += 2;
 
-            ushort num3 = Utils.ToUInt16(arr, num);
+            ushort tag = Utils.ToUInt16(arr, offset);
 
-            if (num3 != TAG_FIXED_CAMERA && num3 != TAG_DOME_CAMERA)
+            if (tag != TAG_FIXED_CAMERA && tag != TAG_DOME_CAMERA)
             {
-                start += num2;
+                start += length;
                 throw new InvalidOperationException();
             }
 
-            if (num2 < 12 || start + num2 > arr.Length)
+            if (length < 12 || start + length > arr.Length)
             {
-                start += num2;
+                start += length;
                 throw new InvalidOperationException();
             }
 
-            num += 2;
+            offset += 2;
 
-            bool isEnabled = arr[num++] == 1;
-            byte polygonIndex = arr[num++];
-            byte points = arr[num++];
-            byte zoomThreshold = arr[num++];
+            bool isEnabled = arr[offset++] == 1;
+            byte polygonIndex = arr[offset++];
+            byte points = arr[offset++];
+            byte zoomThreshold = arr[offset++];
 
 
-            if (m_reserverd2 != Utils.ToUInt32(arr, num))
+            if (m_reserverd2 != Utils.ToUInt32(arr, offset))
             {
-                start += num2;
+                start += length;
                 throw new InvalidOperationException();
             }
 
-            num += 4;
+            offset += 4;
 
             // Checks that the vertices fit inside the declared record length before reading them.
-            if (num + points * 4 > start + num2)
+            if (offset + points * 4 > start + length)
             {
-                start += num2;
+                start += length;
                 throw new InvalidOperationException();
             }
 
@@ -437,7 +437,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             for (int i = 0; i < points; i++)
             {
-                vertices.Add(new VertexUShort(arr, ref num));
+                vertices.Add(new VertexUShort(arr, ref offset));
             }
 
             // In rectangle mode, the corners are reordered to run the other way when the first
@@ -455,13 +455,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             // The record must end exactly after the last vertex. Extra trailing bytes are
             // rejected.
-            if (num != start + num2)
+            if (offset != start + length)
             {
-                start += num2;
+                start += length;
                 throw new InvalidOperationException();
             }
 
-            start += num2;
+            start += length;
 
             var polygon = new Polygon(polygonIndex, vertices, RectMode);
             polygon.Properties["PolygonEnabled"] = ((isEnabled) ? bool.TrueString : bool.FalseString);

@@ -381,22 +381,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_missingValuesRequestCount = 0;
 
             ValueMapCreator vmc = new ValueMapCreator();
-            int num = 0;
+            int row = 0;
             foreach (ConfKbdConfigCameraStr iter in m_valueCollection.KbdConfig.Cameras)
             {
-                vmc.Add(num.ToString());
-                num++;
+                vmc.Add(row.ToString());
+                row++;
             }
             // Creates one row per camera, labelled 0..n-1. The indices used below must follow the
             // same enumeration order.
             SetValmapControls(vmc.Create(1));
 
-            num = 0;
+            row = 0;
             foreach (ConfKbdConfigCameraStr iter in m_valueCollection.KbdConfig.Cameras)
             {
-                GetSlave(ControlManagerTools.ComposeTarget(num, "Key")).ValueString = iter.Key.ToString();
+                GetSlave(ControlManagerTools.ComposeTarget(row, "Key")).ValueString = iter.Key.ToString();
 
-                IDynControl iDynControl = GetSlave(ControlManagerTools.ComposeTarget(num, "MapKey"));
+                IDynControl iDynControl = GetSlave(ControlManagerTools.ComposeTarget(row, "MapKey"));
                 if (null != m_valueCollection.KbdConfigCameraMapping)
                 {
 
@@ -417,7 +417,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
 
                 Url url = iter.GetUrl();
-                GetSlave(ControlManagerTools.ComposeTarget(num, "URL")).ValueString = url.URL;
+                GetSlave(ControlManagerTools.ComposeTarget(row, "URL")).ValueString = url.URL;
 
                 // The suffix is removed before the device lookup, because the device is registered
                 // under its base URL ID.
@@ -441,7 +441,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (string.IsNullOrEmpty(sName))
                         sName = device.Name;
 
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Name")).ValueString = sName;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Name")).ValueString = sName;
 
                     string id = "";
                     if (device.DeviceClassType == DeviceClassType.Rcpp)
@@ -462,25 +462,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
 
                     }
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "DeviceID")).ValueString = id;
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Type")).ValueString = device.TypeInfo.Name;
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "CTN")).ValueString = device.CTN;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "DeviceID")).ValueString = id;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Type")).ValueString = device.TypeInfo.Name;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "CTN")).ValueString = device.CTN;
                 }
-                GetSlave(ControlManagerTools.ComposeTarget(num, "Line")).ValueString = iter.Line.ToString();
-                GetSlave(ControlManagerTools.ComposeTarget(num, "Coder")).ValueString = iter.Coder.ToString();
+                GetSlave(ControlManagerTools.ComposeTarget(row, "Line")).ValueString = iter.Line.ToString();
+                GetSlave(ControlManagerTools.ComposeTarget(row, "Coder")).ValueString = iter.Coder.ToString();
                 // The option string is searched as raw text, so older configurations without the
                 // IsONVIF flag are still recognised. ONVIF streams have no selectable coder.
                 if (iter.URLOptions.Contains("ONVIF")) //In a perfect world should use ConfKbdConfigCameraStr.IsONVIF property. Bad for legacy config.
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Coder")).AlwaysDisabled = true;
-                GetSlave(ControlManagerTools.ComposeTarget(num, "Preset")).ValueString = iter.Preset.ToString();
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Coder")).AlwaysDisabled = true;
+                GetSlave(ControlManagerTools.ComposeTarget(row, "Preset")).ValueString = iter.Preset.ToString();
 
                 Dictionary<string, string> urlOptions = iter.GetUrlOptions();
                 // Protocol and multicast are not shown for ONVIF streams; their transport comes
                 // from the onvifTransportProtocol option.
                 if (urlOptions.TryGetValue("type", out var type) && type == "ONVIF")
                 {
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Protocol")).Visible = false;
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Multicast")).Visible = false;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Protocol")).Visible = false;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Multicast")).Visible = false;
                 }
                 else
                 {
@@ -503,12 +503,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         }
                     }
 
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Protocol")).ValueString = urlProtocol;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Protocol")).ValueString = urlProtocol;
 
                     string multicast = "";
                     if (urlProtocol == "tcp")
                     {
-                        GetSlave(ControlManagerTools.ComposeTarget(num, "Multicast")).Visible = false;
+                        GetSlave(ControlManagerTools.ComposeTarget(row, "Multicast")).Visible = false;
                     }
                     else
                     {
@@ -519,10 +519,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             multicast = "true";
                     }
 
-                    GetSlave(ControlManagerTools.ComposeTarget(num, "Multicast")).ValueString = multicast;
+                    GetSlave(ControlManagerTools.ComposeTarget(row, "Multicast")).ValueString = multicast;
 
                 }
-                num++;
+                row++;
             }
 
             ResumeLayout();

@@ -1219,8 +1219,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private string GetProfileID(byte stream)
         {
-            int num = GetProfileIDNum(stream);
-            return (num == -1) ? "Unknown" : num.ToString();
+            int profileNum = GetProfileIDNum(stream);
+            return (profileNum == -1) ? "Unknown" : profileNum.ToString();
         }
 
         private int GetProfileIDNum(byte stream)
@@ -1250,8 +1250,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             try
             {
-                int num = GetProfileIDNum(stream);
-                if (num >= byte.MinValue && num <= byte.MaxValue)
+                int profileNum = GetProfileIDNum(stream);
+                if (profileNum >= byte.MinValue && profileNum <= byte.MaxValue)
                     return System.Convert.ToByte(GetProfileIDNum(stream));
             }
             catch { }

@@ -547,12 +547,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.Util
             }
             else if (key == "decimalplaces")
             {
-                int val2 = 0;
-                if (int.TryParse(val, out val2))
+                int decimalPlaces = 0;
+                if (int.TryParse(val, out decimalPlaces))
                 {
-                    if (m_decimalPlaces != val2)
+                    if (m_decimalPlaces != decimalPlaces)
                     {
-                        DecimalPlaces = val2;
+                        DecimalPlaces = decimalPlaces;
                     }
                 }
             }

@@ -1094,9 +1094,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                             break;
                                         case ServiceEn.Media2:
                                             {
-                                                string val2 = OnvifTools.GetValue(node, "FrameRateLimit");
-                                                if (frameRateLimitMap.KeyExists(val2) || !chngedByUser)
-                                                    ctrlFrameRateLimit2.AddValue(null, val2);
+                                                string frameRateLimit = OnvifTools.GetValue(node, "FrameRateLimit");
+                                                if (frameRateLimitMap.KeyExists(frameRateLimit) || !chngedByUser)
+                                                    ctrlFrameRateLimit2.AddValue(null, frameRateLimit);
                                                 else
                                                     ctrlFrameRateLimit2.AddValue(null, frameRateLimitMap.GetFirstKey());
 

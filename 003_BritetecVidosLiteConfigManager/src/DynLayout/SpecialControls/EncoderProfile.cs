@@ -941,8 +941,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                             streamID = 1;
                                             profile = GetProfile(m_streamControls[1].Resolution);
                                         }
-                                        string val1 = EncoderStreamsControlManager.GetResolutionValueMap(streamID, profile, Target, Mpeg4Resolution, Mpeg4Resolutions, VideoInputFormat, BaseOperationModeType, ProfilePerCoder);
-                                        sb.Append(val1);
+                                        string resolutionValueMap = EncoderStreamsControlManager.GetResolutionValueMap(streamID, profile, Target, Mpeg4Resolution, Mpeg4Resolutions, VideoInputFormat, BaseOperationModeType, ProfilePerCoder);
+                                        sb.Append(resolutionValueMap);
                                     }
                                     break;
                                 case IFrameDistVM:

@@ -922,17 +922,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					OpCode[] commands = this.profileCommands;
 					Dictionary<object, ushort[]> encoderSettingsNumDesc = this.GetEncoderSettingsNumDesc(device, true);
 					numDesc.Add(device, encoderSettingsNumDesc);
-					List<ushort> numDesc2 = new List<ushort>();
+					List<ushort> numDescList = new List<ushort>();
 					foreach (KeyValuePair<object, ushort[]> keyValuePair in encoderSettingsNumDesc)
 					{
-						numDesc2.AddRange(keyValuePair.Value);
+						numDescList.AddRange(keyValuePair.Value);
 					}
 					List<ForwarderValue> list = new List<ForwarderValue>();
 					if (encoderSettingsNumDesc.Count > 0)
 					{
 						foreach (OpCode opCode in commands)
 						{
-							list.Add(new ForwarderValue(opCode, numDesc2));
+							list.Add(new ForwarderValue(opCode, numDescList));
 						}
 					}
 					if (list.Count > 0)
@@ -950,24 +950,24 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 								RcpPlusValue deviceValue = device.GetDeviceValue(keyValuePair2.Value.OpCode);
 								foreach (int num in keyValuePair2.Value.NumDesciptors)
 								{
-									ushort num2 = (ushort)num;
-									object obj = null;
+									ushort descriptor = (ushort)num;
+									object tag = null;
 									foreach (KeyValuePair<object, ushort[]> keyValuePair3 in dictionary)
 									{
-										if (keyValuePair3.Value.Contains(num2))
+										if (keyValuePair3.Value.Contains(descriptor))
 										{
-											obj = keyValuePair3.Key;
+											tag = keyValuePair3.Key;
 											break;
 										}
 									}
 									object val;
-									if (deviceValue != null && deviceValue.TryGetValue(num2, out val))
+									if (deviceValue != null && deviceValue.TryGetValue(descriptor, out val))
 									{
-										ValueOptions valueOptions = new ValueOptions(this, obj);
+										ValueOptions valueOptions = new ValueOptions(this, tag);
 										valueOptions.Device = device;
 										int requestCount = this.RequestCount;
 										this.RequestCount = requestCount + 1;
-										this.AddValue(RcpPlusValue.GetCmd(keyValuePair2.Value.OpCode, num2), val, valueOptions);
+										this.AddValue(RcpPlusValue.GetCmd(keyValuePair2.Value.OpCode, descriptor), val, valueOptions);
 									}
 								}
 							}
@@ -1015,7 +1015,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					return dictionary;
 				}
 			}
-			foreach (Camera camera2 in this.SelectedCameras(device))
+			foreach (Camera camera in this.SelectedCameras(device))
 			{
 				List<ushort> custom = new List<ushort>();
 				using (IEnumerator<KeyValuePair<int, EncoderStreamsControlManager.StreamControls>> enumerator3 = this.ValidStreams.GetEnumerator())
@@ -1027,20 +1027,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						{
 							new List<ushort>(EncoderStreamsControlManager.encoderProfiles).ForEach(delegate(ushort desc)
 							{
-								custom.Add((ushort)((int)desc | (int)camera2.GetVideoCoderId(stream.Key) << 8));
+								custom.Add((ushort)((int)desc | (int)camera.GetVideoCoderId(stream.Key) << 8));
 							});
 						}
 						else
 						{
 							ushort preset;
-							if (this.TryGetEncoderPreset(camera2, stream.Key, out preset))
+							if (this.TryGetEncoderPreset(camera, stream.Key, out preset))
 							{
 								custom.Add(preset);
 							}
 						}
 					}
 				}
-				dictionary.Add(camera2, custom.Distinct<ushort>().ToArray<ushort>());
+				dictionary.Add(camera, custom.Distinct<ushort>().ToArray<ushort>());
 			}
 			return dictionary;
 		}
@@ -1126,9 +1126,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					list = list.Distinct<IDevice>().ToList<IDevice>();
 					foreach (IDevice device in list)
 					{
-						foreach (ISubDevice subDevice2 in device.Camera.Values)
+						foreach (ISubDevice subDevice in device.Camera.Values)
 						{
-							Camera camera = subDevice2 as Camera;
+							Camera camera = subDevice as Camera;
 							if (camera != null && !camera.VirtualLine)
 							{
 								this.m_requestCount++;
@@ -1141,11 +1141,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			if (this.m_streamControls.Any((KeyValuePair<int, EncoderStreamsControlManager.StreamControls> sc) => sc.Value.Profile != null))
 			{
-				foreach (Camera camera2 in this.Target.Cameras)
+				foreach (Camera camera in this.Target.Cameras)
 				{
 					this.m_requestCount++;
-					ValueOptions options = new ValueOptions(this, camera2);
-					camera2.Device.ReadDeviceValue(EncoderProfile, (ushort)camera2.ID, null, RcpPlusValue.GetRcppDataType(EncoderProfile), options);
+					ValueOptions options = new ValueOptions(this, camera);
+					camera.Device.ReadDeviceValue(EncoderProfile, (ushort)camera.ID, null, RcpPlusValue.GetRcppDataType(EncoderProfile), options);
 					options.Callback = delegate(string id, object val, ValueOptions vo)
 					{
 						if (vo.Error)
@@ -1154,22 +1154,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						}
 						else
 						{
-							Camera camera4 = vo.Tag as Camera;
+							Camera camera = vo.Tag as Camera;
 							this.ReceivedCount++;
-							this.m_encoderProfile[camera4] = (val as byte[]);
-							if (this.SelectedCameras(camera4.Device).All((Camera c) => this.m_encoderProfile.ContainsKey(c)))
+							this.m_encoderProfile[camera] = (val as byte[]);
+							if (this.SelectedCameras(camera.Device).All((Camera c) => this.m_encoderProfile.ContainsKey(c)))
 							{
-								if (camera4.Device.SWVersionInt >= 1616u)
+								if (camera.Device.SWVersionInt >= 1616u)
 								{
 									this.m_requestCount++;
-									camera4.Device.ReadDeviceValue(BaseOperationModeTypeReq, 0, new ValueOptions(this, null));
+									camera.Device.ReadDeviceValue(BaseOperationModeTypeReq, 0, new ValueOptions(this, null));
 									this.m_requestCount++;
-									camera4.Device.ReadDeviceValue(CoderSpecificEncProf, 0, new ValueOptions(this, null));
+									camera.Device.ReadDeviceValue(CoderSpecificEncProf, 0, new ValueOptions(this, null));
 								}
 								else
 								{
-									this.m_profilePerCoder.Add(camera4.Device, false);
-									this.LoadEncoderSettings(camera4.Device);
+									this.m_profilePerCoder.Add(camera.Device, false);
+									this.LoadEncoderSettings(camera.Device);
 								}
 							}
 						}
@@ -1177,12 +1177,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					};
 				}
 			}
-			foreach (ISubDevice subDevice3 in this.Target.Cameras)
+			foreach (ISubDevice subDevice in this.Target.Cameras)
 			{
-				if (subDevice3.Device.SWVersionInt >= 1616u)
+				if (subDevice.Device.SWVersionInt >= 1616u)
 				{
 					this.m_requestCount++;
-					subDevice3.Device.ReadDeviceValue(EncProfileResolutionsOptions, (ushort)subDevice3.ID, new ValueOptions(this, subDevice3));
+					subDevice.Device.ReadDeviceValue(EncProfileResolutionsOptions, (ushort)subDevice.ID, new ValueOptions(this, subDevice));
 				}
 			}
 			this.EndLoad();
@@ -1849,30 +1849,30 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					}
 				}
 			}
-			foreach (IDynControl dynControl2 in (from kvp in this.m_registeredControlsByKey
+			foreach (IDynControl dynControl in (from kvp in this.m_registeredControlsByKey
 			where controlsToset == null || controlsToset.Contains(kvp.Value)
 			select kvp).Select((KeyValuePair<string, IDynControl> kvp) => kvp.Value))
 			{
-				EncoderStreamsControlManager.StreamControls.StreamControl sc2;
-				int stream2;
-				if (dynControl2 != null && this.TryMap(dynControl2, out sc2, out stream2) && !this.GetKey(dynControl2).Contains("coder"))
+				EncoderStreamsControlManager.StreamControls.StreamControl sc;
+				int stream;
+				if (dynControl != null && this.TryMap(dynControl, out sc, out stream) && !this.GetKey(dynControl).Contains("coder"))
 				{
-					this.SetValueForRegistredControl(dynControl2, sc2, stream2);
-					if (sc2 == EncoderStreamsControlManager.StreamControls.StreamControl.TargetBitrate || sc2 == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrate || sc2 == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrateJPEG)
+					this.SetValueForRegistredControl(dynControl, sc, stream);
+					if (sc == EncoderStreamsControlManager.StreamControls.StreamControl.TargetBitrate || sc == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrate || sc == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrateJPEG)
 					{
 						int coder;
-						if (this.GetCoderControlValue(stream2, out coder))
+						if (this.GetCoderControlValue(stream, out coder))
 						{
-							switch (sc2)
+							switch (sc)
 							{
 							case EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrate:
-								dynControl2.Visible = (coder != 0);
+								dynControl.Visible = (coder != 0);
 								break;
 							case EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrateJPEG:
-								dynControl2.Visible = (coder == 0);
+								dynControl.Visible = (coder == 0);
 								break;
 							case EncoderStreamsControlManager.StreamControls.StreamControl.TargetBitrate:
-								dynControl2.Visible = (coder != 0);
+								dynControl.Visible = (coder != 0);
 								break;
 							}
 						}
@@ -2062,11 +2062,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			EncoderStreamsControlManager.StreamControls.StreamControl key;
 			int num;
-			OpCode key2;
-			if (this.TryMap(idc, out key, out num) && this.profileOpCodes.TryGetValue(key, out key2))
+			OpCode opCode;
+			if (this.TryMap(idc, out key, out num) && this.profileOpCodes.TryGetValue(key, out opCode))
 			{
 				Dictionary<Camera, Dictionary<ushort, uint>> dictionary;
-				if (!this.ProfileContainers.TryGetValue(key2, out dictionary))
+				if (!this.ProfileContainers.TryGetValue(opCode, out dictionary))
 				{
 					return;
 				}
@@ -2108,9 +2108,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			this.m_lastSelectedProfileControl = idc;
 			this.LoadEncoderSettingsAsync(delegate
 			{
-				foreach (IDynControl dynControl2 in this.m_streamControls[streamID].EncoderProfileControls)
+				foreach (IDynControl control in this.m_streamControls[streamID].EncoderProfileControls)
 				{
-					dynControl2.AlwaysDisabled = false;
+					control.AlwaysDisabled = false;
 				}
 				this.SetValuesForRegistredControls(this.m_streamControls[streamID].EncoderProfileControls);
 				this.IsValueChanged = true;
@@ -2266,12 +2266,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			if (this.IsCopyStream(stream))
 			{
-				List<AttributeInfo> list2;
-				if (this.m_registredAttibutesByKey.TryGetValue(string.Format("{0}.{1}", 1, "vcaoverlayValueMap"), out list2) && list2.Count > 0)
+				List<AttributeInfo> stream1Attributes;
+				if (this.m_registredAttibutesByKey.TryGetValue(string.Format("{0}.{1}", 1, "vcaoverlayValueMap"), out stream1Attributes) && stream1Attributes.Count > 0)
 				{
 					list.ForEach(delegate(AttributeInfo ai)
 					{
-						ai.TargetIDynControl.ValueString = list2.FirstOrDefault<AttributeInfo>().TargetIDynControl.ValueString;
+						ai.TargetIDynControl.ValueString = stream1Attributes.FirstOrDefault<AttributeInfo>().TargetIDynControl.ValueString;
 					});
 				}
 			}
@@ -2662,24 +2662,24 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						Array.Copy(h264OperationModeCaps.ByteConfig, i + j * 4, array, j * 4, 4);
 					}
 					float res = -1f;
-					StringBuilder stringBuilder2 = new StringBuilder();
+					StringBuilder description = new StringBuilder();
 					int streamNumber = 1;
 					while (list.Count > 0)
 					{
 						uint first = list.First<uint>();
 						string firstName = this.GetModeName((int)first, streamNumber - 1, false);
 						IEnumerable<uint> source = list.TakeWhile((uint val) => val == first || this.GetModeName((int)val, streamNumber - 1 + list.IndexOf(val), false) == firstName);
-						if (stringBuilder2.Length > 0)
+						if (description.Length > 0)
 						{
-							stringBuilder2.Append(" / ");
+							description.Append(" / ");
 						}
 						if (source.Count<uint>() == 1)
 						{
-							stringBuilder2.AppendFormat("Stream {0}: {1}", streamNumber, this.GetModeName((int)first, streamNumber - 1, false));
+							description.AppendFormat("Stream {0}: {1}", streamNumber, this.GetModeName((int)first, streamNumber - 1, false));
 						}
 						else
 						{
-							stringBuilder2.AppendFormat("Stream {0}-{1}: {2}", streamNumber, streamNumber + source.Count<uint>() - 1, this.GetModeName((int)first, streamNumber, false));
+							description.AppendFormat("Stream {0}-{1}: {2}", streamNumber, streamNumber + source.Count<uint>() - 1, this.GetModeName((int)first, streamNumber, false));
 						}
 						EncModeDesc encModeDesc;
 						if (res < 0f && this.m_encModeDesc.TryGetValue(first, out encModeDesc))
@@ -2690,13 +2690,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						list.RemoveRange(0, source.Count<uint>());
 					}
 					BigInteger bigInteger = new BigInteger(array);
-					List<string> list2;
-					if (!sortedList.TryGetValue(res, out list2))
+					List<string> entries;
+					if (!sortedList.TryGetValue(res, out entries))
 					{
-						list2 = new List<string>();
-						sortedList.Add(res, list2);
+						entries = new List<string>();
+						sortedList.Add(res, entries);
 					}
-					list2.Add(bigInteger.ToString() + "=" + stringBuilder2.ToString());
+					entries.Add(bigInteger.ToString() + "=" + description.ToString());
 				}
 				foreach (KeyValuePair<float, List<string>> keyValuePair2 in sortedList)
 				{
@@ -3249,16 +3249,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					stringBuilder.Append("|");
 				}
-				string value2 = stringValueContainer.Value;
+				string name = stringValueContainer.Value;
 				if (stringValueContainer.MultipleValue)
 				{
-					value2 = Translations.Multiple;
+					name = Translations.Multiple;
 				}
 				else if (string.IsNullOrEmpty(stringValueContainer.Value))
 				{
-					value2 = string.Format(EncoderStreamsControlManager.profileN, profile);
+					name = string.Format(EncoderStreamsControlManager.profileN, profile);
 				}
-				stringBuilder.Append(string.Format("{0}={1}: {2}", profile, profile, value2));
+				stringBuilder.Append(string.Format("{0}={1}: {2}", profile, profile, name));
 			}
 			return stringBuilder.ToString();
 		}
@@ -3608,15 +3608,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					{
 						foreach (KeyValuePair<Camera, EncoderStreamsControlManager.Resolution[]> keyValuePair in possibleResolutions)
 						{
-							foreach (EncoderStreamsControlManager.Resolution res2 in keyValuePair.Value)
+							foreach (EncoderStreamsControlManager.Resolution res in keyValuePair.Value)
 							{
-								if ((!hasCommon || !res2.EncoderSpecific) && (!hasEncoderSpecific || (res2.EncoderSpecific && (int)res2.Stream == stream)))
+								if ((!hasCommon || !res.EncoderSpecific) && (!hasEncoderSpecific || (res.EncoderSpecific && (int)res.Stream == stream)))
 								{
 									if (stringBuilder.Length > 0)
 									{
 										stringBuilder.Append("|");
 									}
-									stringBuilder.Append(res2.ToString());
+									stringBuilder.Append(res.ToString());
 									resolutionListed = true;
 									break;
 								}
@@ -3681,10 +3681,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				}
 				else
 				{
-					EncModeDesc encModeDesc2;
-					if (modes != null && modes.TryGetValue(resolution, out encModeDesc2))
+					EncModeDesc encModeDesc;
+					if (modes != null && modes.TryGetValue(resolution, out encModeDesc))
 					{
-						val = string.Format("{0} x {1}", encModeDesc2.Width, encModeDesc2.Height);
+						val = string.Format("{0} x {1}", encModeDesc.Width, encModeDesc.Height);
 					}
 				}
 				return string.Format("{0}={1}", resolution, val);
@@ -3728,8 +3728,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			try
 			{
-				int num2 = Convert.ToInt32(fps);
-				return DynLayoutTools.GetFpsMap(this.Target.Devices, num2, -1, -1, i);
+				int frameRate = Convert.ToInt32(fps);
+				return DynLayoutTools.GetFpsMap(this.Target.Devices, frameRate, -1, -1, i);
 			}
 			catch
 			{

@@ -811,10 +811,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 			foreach (IDevice dev in this.Target.Devices)
 			{
-				foreach (ushort num in numDesc)
+				foreach (ushort descriptor in numDesc)
 				{
 					this.m_requestCount++;
-					dev.ReadDeviceValue(opcode, num, new ValueOptions(this, tag));
+					dev.ReadDeviceValue(opcode, descriptor, new ValueOptions(this, tag));
 				}
 			}
 		}
@@ -981,10 +981,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		private Dictionary<object, ushort[]> GetEncoderSettingsNumDesc(IDevice device, bool onlyActive)
 		{
-			bool flag;
-			this.m_profilePerCoder.TryGetValue(device, out flag);
+			bool profilePerCoder;
+			this.m_profilePerCoder.TryGetValue(device, out profilePerCoder);
 			Dictionary<object, ushort[]> dictionary = new Dictionary<object, ushort[]>();
-			if (!flag)
+			if (!profilePerCoder)
 			{
 				if (!onlyActive)
 				{
@@ -1004,10 +1004,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						List<ushort> list = new List<ushort>();
 						foreach (KeyValuePair<int, EncoderStreamsControlManager.StreamControls> keyValuePair in this.ValidStreams)
 						{
-							ushort item;
-							if (this.TryGetEncoderPreset(camera, keyValuePair.Key, out item))
+							ushort preset;
+							if (this.TryGetEncoderPreset(camera, keyValuePair.Key, out preset))
 							{
-								list.Add(item);
+								list.Add(preset);
 							}
 						}
 						dictionary.Add(camera, list.Distinct<ushort>().ToArray<ushort>());
@@ -1048,16 +1048,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		private bool TryGetEncoderPreset(Camera camera, int stream, out ushort profile)
 		{
 			profile = 0;
-			byte[] array;
-			if (!this.m_encoderProfile.TryGetValue(camera, out array) || array == null)
+			byte[] profileBytes;
+			if (!this.m_encoderProfile.TryGetValue(camera, out profileBytes) || profileBytes == null)
 			{
 				return false;
 			}
-			if (EncoderStreamsControlManager.EncoderProfileOffset[stream] + 4 > array.Length)
+			if (EncoderStreamsControlManager.EncoderProfileOffset[stream] + 4 > profileBytes.Length)
 			{
 				return false;
 			}
-			profile = (ushort)Utils.ToUInt32(array, EncoderStreamsControlManager.EncoderProfileOffset[stream]);
+			profile = (ushort)Utils.ToUInt32(profileBytes, EncoderStreamsControlManager.EncoderProfileOffset[stream]);
 			bool profilePerCoder;
 			if (this.m_profilePerCoder.TryGetValue(camera.Device, out profilePerCoder) && profilePerCoder)
 			{
@@ -1614,17 +1614,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		public override void RegisterControl(IDynControl iDynControl, string attibuteName, string key)
 		{
-			int num;
+			int stream;
 			string controlId;
-			if (this.TryGetStreamID(key, out num, out controlId))
+			if (this.TryGetStreamID(key, out stream, out controlId))
 			{
 				if (attibuteName == null || attibuteName == "value" || attibuteName == "id")
 				{
-					this.m_streamControls[num].Set(iDynControl, controlId, null);
+					this.m_streamControls[stream].Set(iDynControl, controlId, null);
 				}
 				else
 				{
-					this.m_streamControls[num].Set(iDynControl, controlId, new AttributeInfo(iDynControl, attibuteName));
+					this.m_streamControls[stream].Set(iDynControl, controlId, new AttributeInfo(iDynControl, attibuteName));
 				}
 			}
 			if (iDynControl.Info.ControlID == "StreamLimits")
@@ -1641,17 +1641,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				key = this.GetKey(iDynControl);
 			}
-			int num;
+			int stream;
 			string controlId;
-			if (this.TryGetStreamID(key, out num, out controlId))
+			if (this.TryGetStreamID(key, out stream, out controlId))
 			{
 				if (attibuteName == null || attibuteName == "value" || attibuteName == "id")
 				{
-					this.m_streamControls[num].Remove(iDynControl, controlId, null);
+					this.m_streamControls[stream].Remove(iDynControl, controlId, null);
 				}
 				else
 				{
-					this.m_streamControls[num].Remove(iDynControl, controlId, new AttributeInfo(iDynControl, attibuteName));
+					this.m_streamControls[stream].Remove(iDynControl, controlId, new AttributeInfo(iDynControl, attibuteName));
 				}
 			}
 			base.DeregisterControl(iDynControl, attibuteName, key);
@@ -1700,19 +1700,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				this.StreamLimits.Visible = false;
 			}
-			int num = 0;
+			int maxItemCount = 0;
 			foreach (KeyValuePair<int, EncoderStreamsControlManager.StreamControls> keyValuePair in this.ValidStreams)
 			{
 				if (keyValuePair.Value.MainProperty != null)
 				{
 					IComboBox comboBox = keyValuePair.Value.MainProperty.ControlObject as IComboBox;
-					if (comboBox.Items.Count > num)
+					if (comboBox.Items.Count > maxItemCount)
 					{
-						num = comboBox.Items.Count;
+						maxItemCount = comboBox.Items.Count;
 					}
 				}
 			}
-			if (num == 1)
+			if (maxItemCount == 1)
 			{
 				foreach (KeyValuePair<int, EncoderStreamsControlManager.StreamControls> keyValuePair2 in this.ValidStreams)
 				{
@@ -2193,8 +2193,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			if (!this.m_updatingMainProperties)
 			{
 				this.m_updatingMainProperties = true;
-				int num = this.m_h264OperationModeCaps.Max((KeyValuePair<Camera, H264OperationModeCaps> x) => x.Value.StreamCount);
-				for (int i = streamID + 1; i <= num; i++)
+				int maxStreamCount = this.m_h264OperationModeCaps.Max((KeyValuePair<Camera, H264OperationModeCaps> x) => x.Value.StreamCount);
+				for (int i = streamID + 1; i <= maxStreamCount; i++)
 				{
 					this.UpdateStream(streamID, i);
 				}
@@ -2287,7 +2287,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				return;
 			}
-			bool flag = false;
+			bool frameRateEnabled = false;
 			IEnumerable<uint> enumerable;
 			if (!this.IsCopyStream(stream))
 			{
@@ -2303,9 +2303,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						UInt32ValueContainer uint32ValueContainer = new UInt32ValueContainer();
 						foreach (KeyValuePair<Camera, Dictionary<ushort, uint>> keyValuePair in this.ProfileContainers[GopStuct])
 						{
-							ushort num;
+							ushort preset;
 							uint value;
-							if (this.TryGetEncoderPreset(keyValuePair.Key, stream, out num) && keyValuePair.Value.TryGetValue(num, out value))
+							if (this.TryGetEncoderPreset(keyValuePair.Key, stream, out preset) && keyValuePair.Value.TryGetValue(preset, out value))
 							{
 								uint32ValueContainer.Value = value;
 							}
@@ -2313,15 +2313,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						boolValueContainer.Value = (!uint32ValueContainer.MultipleValue && uint32ValueContainer.ValueCount == this.Target.Cameras.Count<ISubDevice>() && uint32ValueContainer.Value == 0U);
 					}
 				}
-				flag = (!boolValueContainer.MultipleValue && boolValueContainer.Value);
+				frameRateEnabled = (!boolValueContainer.MultipleValue && boolValueContainer.Value);
 			}
 			enumerable = this.CameraContainers[BaseFrameRate].Values.Distinct<uint>();
 			if (enumerable.Count<uint>() != 1)
 			{
-				flag = false;
+				frameRateEnabled = false;
 				this.m_streamControls[stream].FrameRate.MultipleValue = true;
 			}
-			this.m_streamControls[stream].FrameRate.AlwaysDisabled = !flag;
+			this.m_streamControls[stream].FrameRate.AlwaysDisabled = !frameRateEnabled;
 		}
 
 		private void UpdateMaxBitrate(IDynControl idc)
@@ -2363,13 +2363,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				return false;
 			}
-			string[] array = key.Split(".".ToCharArray());
-			if (array.Length != 2)
+			string[] parts = key.Split(".".ToCharArray());
+			if (parts.Length != 2)
 			{
 				return false;
 			}
-			controlID = array[1];
-			return int.TryParse(array[0], out streamID) && EncoderStreamsControlManager.validStreams.Contains(streamID);
+			controlID = parts[1];
+			return int.TryParse(parts[0], out streamID) && EncoderStreamsControlManager.validStreams.Contains(streamID);
 		}
 
 		private string GetValue(string key, int stream, out bool isMultiple, out bool isDisabled)
@@ -2488,11 +2488,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 			multiple = false;
 			invalid = (this.m_baseOperationMode.Count != this.Target.Cameras.Count<ISubDevice>());
-			bool flag;
-			uint operationModeFromBaseOpMode = this.MainOperationMode(stream, out multiple, out flag);
+			bool modeInvalid;
+			uint operationModeFromBaseOpMode = this.MainOperationMode(stream, out multiple, out modeInvalid);
 			if (invalid || multiple)
 			{
-				invalid = flag;
+				invalid = modeInvalid;
 				return 0U;
 			}
 			if (EncoderStreamsControlManager.IsCopyStream(operationModeFromBaseOpMode, this.m_encModeDesc))
@@ -2577,13 +2577,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				H264OperationModeCaps h264OperationModeCaps;
 				if (this.m_h264OperationModeCaps.TryGetValue(key, out h264OperationModeCaps))
 				{
-					int num = -1;
+					int current = -1;
 					EncoderStreamsControlManager.StreamControls streamControls;
 					if (this.m_streamControls.TryGetValue(changedStream, out streamControls))
 					{
-						int.TryParse(streamControls.MainProperty.ValueString, out num);
+						int.TryParse(streamControls.MainProperty.ValueString, out current);
 					}
-					List<int> modes = h264OperationModeCaps.GetModes(changedStream, targetStream, num);
+					List<int> modes = h264OperationModeCaps.GetModes(changedStream, targetStream, current);
 					list.Add(modes);
 				}
 			}

@@ -2657,8 +2657,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					List<uint> list = new List<uint>();
 					for (int j = 0; j < h264OperationModeCaps.StreamCount; j++)
 					{
-						uint num = Utils.ToUInt32(h264OperationModeCaps.ByteConfig, i + j * 4);
-						list.Add(num);
+						uint mode = Utils.ToUInt32(h264OperationModeCaps.ByteConfig, i + j * 4);
+						list.Add(mode);
 						Array.Copy(h264OperationModeCaps.ByteConfig, i + j * 4, array, j * 4, 4);
 					}
 					float res = -1f;
@@ -2730,15 +2730,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				return string.Empty;
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (int num in modes)
+			foreach (int mode in modes)
 			{
 				if (stringBuilder.Length > 0)
 				{
 					stringBuilder.Append("|");
 				}
-				stringBuilder.Append(num);
+				stringBuilder.Append(mode);
 				stringBuilder.Append("=");
-				string modeName = this.GetModeName(num, stream, true);
+				string modeName = this.GetModeName(mode, stream, true);
 				stringBuilder.Append(modeName);
 			}
 			return stringBuilder.ToString();
@@ -2751,18 +2751,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				return string.Empty;
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (uint num in modes)
+			foreach (uint mode in modes)
 			{
 				if (stringBuilder.Length > 0)
 				{
 					stringBuilder.Append("|");
 				}
-				stringBuilder.Append(num);
+				stringBuilder.Append(mode);
 				stringBuilder.Append("=");
 				string value;
-				if (!EncoderStreamsControlManager.CoderDiplayName.TryGetValue((CoderOperationMode)num, out value))
+				if (!EncoderStreamsControlManager.CoderDiplayName.TryGetValue((CoderOperationMode)mode, out value))
 				{
-					stringBuilder.Append(Enum.GetName(typeof(EncoderStreamsControlManager.CoderOperationMode), num));
+					stringBuilder.Append(Enum.GetName(typeof(EncoderStreamsControlManager.CoderOperationMode), mode));
 				}
 				else
 				{
@@ -3164,14 +3164,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			{
 				return false;
 			}
-			uint num = 0U;
-			byte[] array;
-			if (this.m_baseOperationMode.TryGetValue(camera, out array) && startIndex + 4 <= array.Length)
+			uint mode = 0U;
+			byte[] baseOperationMode;
+			if (this.m_baseOperationMode.TryGetValue(camera, out baseOperationMode) && startIndex + 4 <= baseOperationMode.Length)
 			{
-				num = Utils.ToUInt32(array, startIndex);
+				mode = Utils.ToUInt32(baseOperationMode, startIndex);
 			}
 			EncModeDesc encModeDesc;
-			return num == 0U || (this.m_encModeDesc.TryGetValue(num, out encModeDesc) && encModeDesc.Copy);
+			return mode == 0U || (this.m_encModeDesc.TryGetValue(mode, out encModeDesc) && encModeDesc.Copy);
 		}
 
 		private static bool IsCopyStream(uint baseoperationMode, Dictionary<uint, EncModeDesc> desc)
@@ -3184,8 +3184,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 			multiple = false;
 			invalid = (this.m_encoderProfile.Count != this.Target.Cameras.Count<ISubDevice>());
-			bool flag;
-			this.MainOperationMode(stream, out flag, out invalid);
+			bool modeMultiple;
+			this.MainOperationMode(stream, out modeMultiple, out invalid);
 			invalid |= this.IsCopyStream(stream);
 			Int32ValueContainer int32ValueContainer = new Int32ValueContainer();
 			foreach (KeyValuePair<Camera, byte[]> keyValuePair in this.m_encoderProfile)
@@ -3274,14 +3274,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				where target.Cameras.Contains(kvp.Key)
 				select kvp)
 				{
-					int num = profile;
-					bool flag;
-					if (profilePerCoder.TryGetValue(keyValuePair.Key.Device, out flag) && flag)
+					int preset = profile;
+					bool perCoder;
+					if (profilePerCoder.TryGetValue(keyValuePair.Key.Device, out perCoder) && perCoder)
 					{
-						num |= (int)((ushort)(keyValuePair.Key.Device.GetVideoCoderId((ushort)keyValuePair.Key.ID, stream) << 8));
+						preset |= (int)((ushort)(keyValuePair.Key.Device.GetVideoCoderId((ushort)keyValuePair.Key.ID, stream) << 8));
 					}
 					uint value;
-					if (keyValuePair.Value.TryGetValue((ushort)num, out value))
+					if (keyValuePair.Value.TryGetValue((ushort)preset, out value))
 					{
 						uint32ValueContainer.Value = value;
 					}
@@ -3445,9 +3445,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		internal static string GetResolution(int stream, int profile, Dictionary<Camera, Dictionary<ushort, uint>> mpeg4Resolution, Dictionary<Camera, byte[]> baseOperationMode, Dictionary<IDevice, EncoderStreamsControlManager.BaseOperationModeType> baseOperationModeType, IIoTarget target, out bool multiple, out bool disabled, Dictionary<IDevice, bool> profilePerCoder, Dictionary<uint, EncModeDesc> modes = null)
 		{
-			bool flag;
-			uint num = EncoderStreamsControlManager.CheckResolution(stream, profile, mpeg4Resolution, baseOperationMode, baseOperationModeType, target, profilePerCoder, out flag, out multiple, out disabled, modes);
-			if (flag)
+			bool mpeg4resolution;
+			uint resolution = EncoderStreamsControlManager.CheckResolution(stream, profile, mpeg4Resolution, baseOperationMode, baseOperationModeType, target, profilePerCoder, out mpeg4resolution, out multiple, out disabled, modes);
+			if (mpeg4resolution)
 			{
 				List<uint> fixedResolutions = EncoderStreamsControlManager.GetFixedResolutions(stream, target);
 				if (fixedResolutions.Count > 0)
@@ -3458,15 +3458,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					}
 					else if ((long)fixedResolutions.Count<uint>() == (long)target.Cameras.Count<ISubDevice>())
 					{
-						num = fixedResolutions.FirstOrDefault<uint>();
+						resolution = fixedResolutions.FirstOrDefault<uint>();
 					}
 					else
 					{
-						multiple |= (fixedResolutions.FirstOrDefault<uint>() != num);
+						multiple |= (fixedResolutions.FirstOrDefault<uint>() != resolution);
 					}
 				}
 			}
-			return num.ToString();
+			return resolution.ToString();
 		}
 
 		internal string GetActiveProfileValue(int stream, out bool isMultiple, out bool isDisabled)
@@ -3498,11 +3498,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				if (subDevice.Device.Capabilities.TryGetCommon(out confCapabilityList))
 				{
 					SectionVideo sectionVideo = confCapabilityList.GetSectionVideo(subDevice.ID, stream);
-					uint num;
+					uint index;
 					string text;
-					if (sectionVideo != null && sectionVideo.ResolutionsCount() == 1 && DynLayoutTools.TryGetResolution((SectionVideo.ResolutionEnum)sectionVideo.Resolution, out num, out text, true, true))
+					if (sectionVideo != null && sectionVideo.ResolutionsCount() == 1 && DynLayoutTools.TryGetResolution((SectionVideo.ResolutionEnum)sectionVideo.Resolution, out index, out text, true, true))
 					{
-						list.Add(num);
+						list.Add(index);
 					}
 				}
 			}
@@ -3696,7 +3696,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 			uint fps = 0U;
 			int i = 60;
-			int num = 0;
+			int lineCount = 0;
 			HashSet<IDevice> hashSet = new HashSet<IDevice>();
 			foreach (ISubDevice subDevice in this.Target.Cameras)
 			{
@@ -3704,16 +3704,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					if (!hashSet.Contains(subDevice.Device))
 					{
-						num++;
+						lineCount++;
 					}
 				}
 				else
 				{
-					num++;
+					lineCount++;
 				}
 				hashSet.Add(subDevice.Device);
 			}
-			if (this.CameraContainers[BaseFrameRate].Count == num)
+			if (this.CameraContainers[BaseFrameRate].Count == lineCount)
 			{
 				IEnumerable<uint> enumerable = this.CameraContainers[BaseFrameRate].Values.Distinct<uint>();
 				if (enumerable.Count<uint>() == 0)
@@ -4307,12 +4307,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					return "";
 				}
-				int num = val.LastIndexOf('/');
-				if (num < 0)
+				int slashIndex = val.LastIndexOf('/');
+				if (slashIndex < 0)
 				{
 					return val;
 				}
-				return val.Substring(num + 1);
+				return val.Substring(slashIndex + 1);
 			}
 
 			private string GetIdCtrlName(string val)
@@ -4321,12 +4321,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					return "";
 				}
-				int num = val.LastIndexOf('.');
-				if (num < 0)
+				int dotIndex = val.LastIndexOf('.');
+				if (dotIndex < 0)
 				{
 					return val;
 				}
-				return val.Substring(num + 1);
+				return val.Substring(dotIndex + 1);
 			}
 
 			public void Remove(IDynControl control, string key, AttributeInfo ai = null)

@@ -66,7 +66,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (key == "loadValuesEnabled")
             {
                 // This key is handled here only and is not passed on to the base class.
-                LoadValuesEnabled = (bool)GuardedConvert.ToBoolean(val);
+                LoadValuesEnabled = GuardedConvert.ToBoolean(val);
                 return;
             }
             base.SetAttribute(key, val);

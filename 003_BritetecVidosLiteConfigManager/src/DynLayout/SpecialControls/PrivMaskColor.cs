@@ -20,9 +20,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 byte[] result = new byte[8];
                 int pos = 0;
-                Buffer.BlockCopy(BitConverter.GetBytes((ushort)m_length).Reverse().ToArray(), 0, result, pos, 2);
+                Buffer.BlockCopy(BitConverter.GetBytes(m_length).Reverse().ToArray(), 0, result, pos, 2);
                 pos += 2;
-                Buffer.BlockCopy(BitConverter.GetBytes((ushort)m_tag).Reverse().ToArray(), 0, result, pos, 2);
+                Buffer.BlockCopy(BitConverter.GetBytes(m_tag).Reverse().ToArray(), 0, result, pos, 2);
                 pos += 2;
                 result[pos++] = ColorMode;
                 result[pos++] = Red;

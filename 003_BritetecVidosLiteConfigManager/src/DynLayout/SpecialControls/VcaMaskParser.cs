@@ -237,7 +237,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             int iPoly = 0;
 
             // write number of vertices
-            polyNew[iPoly++] = (byte)(((int)64) | (byte)(polygon.Vertices.Count - 3));
+            polyNew[iPoly++] = (byte)(64 | (byte)(polygon.Vertices.Count - 3));
 
             // unknown additional byte:
             polyNew[iPoly++] = (byte)0;

@@ -197,7 +197,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
       m_controlChanged = 0;
 
       for (int i = 0; i < m_privacyZonePos.Length; i++) {
-        m_privacyZonePos[i].X1 = m_privacyZonePos[i].X2 = m_privacyZonePos[i].Y1 = m_privacyZonePos[i].Y2 = (int)0;
+        m_privacyZonePos[i].X1 = m_privacyZonePos[i].X2 = m_privacyZonePos[i].Y1 = m_privacyZonePos[i].Y2 = 0;
       }
 
       m_checkBoxVirtualMaskEnabled.Checked = false;

@@ -252,7 +252,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Buffer.BlockCopy(BitConverter.GetBytes(len).Reverse().ToArray(), 0, b, offset, 2);
             offset += 2;
 
-            Buffer.BlockCopy(BitConverter.GetBytes((ushort)TAG_POLYGON).Reverse().ToArray(), 0, b, offset, 2);
+            Buffer.BlockCopy(BitConverter.GetBytes(TAG_POLYGON).Reverse().ToArray(), 0, b, offset, 2);
             offset += 2;
 
             bool isEnabled = false;
@@ -312,8 +312,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             offset += 2;
 
             var isEnabled = arr[offset++] == 0x01;
-            byte myID = (byte)arr[offset++];
-            byte vertexCount = (byte)arr[offset++];
+            byte myID = arr[offset++];
+            byte vertexCount = arr[offset++];
 
             // Example: a len of 28 holds at most (28 - 12) / 4 = 4 vertices.
             if (12 + vertexCount * 4 > len)
@@ -347,7 +347,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             start = start + len;
-            Polygon polygon = new Polygon((byte)myID++, vertices, RectMode);
+            Polygon polygon = new Polygon(myID++, vertices, RectMode);
             polygon.Properties["PolygonEnabled"] = isEnabled ? bool.TrueString : bool.FalseString;
             polygon.Properties["PolygonColor"] = isEnabled ? colorActive : colorInactive;
             polygon.PropertyChanged += this.OnPropertyChanged;

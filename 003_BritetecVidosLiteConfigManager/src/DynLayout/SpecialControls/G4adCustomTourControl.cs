@@ -527,7 +527,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						if (dev != null)
 						{
 							m_valuesToSave++;
-							dev.WriteBiComValue(cmd.Cmd, (ushort)cmd.Payload, m_parent.GetValueOptions().IntTag(cmd.ID));
+							dev.WriteBiComValue(cmd.Cmd, cmd.Payload, m_parent.GetValueOptions().IntTag(cmd.ID));
 						}
 					}
 					// The index advances only for commands that were sent. An empty or null entry

@@ -387,7 +387,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         iVC = new Int32ValueContainer();
                         iBriteTec.Add(i, iVC);
                     }
-                    iVC.Value = (Int32)kvp.Value.Scene[i];
+                    iVC.Value = kvp.Value.Scene[i];
                     
                 }
             }

@@ -133,7 +133,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 // Keys are 0-based and shown 1-based with a tab after the number. The move-right
                 // handler depends on this tab to find the name.
-                string str = ((int)(info.Key + 1)).ToString() + ")\t";
+                string str = (info.Key + 1).ToString() + ")\t";
                 if (info.Value.MultipleValue)
                 {
                     str += Translations.Multiple;
@@ -185,7 +185,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // An entry is shown only if every loaded device reported it (ValueCount equals
                     // DevicesCount) and it points to an existing position. Tour values are 1-based
                     // and position keys 0-based, so value 5 maps to key 4.
-                    if (info.Value.ValueCount == m_values.DevicesCount && m_values.m_ivcPrepositionTour.ContainsKey(((int)(info.Value.Value - 1))))
+                    if (info.Value.ValueCount == m_values.DevicesCount && m_values.m_ivcPrepositionTour.ContainsKey(info.Value.Value - 1))
                     {
                         string str = "";
                         if (info.Value.MultipleValue)
@@ -195,17 +195,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         else
                         {
                             StringValueContainer svc = null;
-                            if(m_values.m_svcPrepositionTitle.TryGetValue((int)(info.Value.Value-1), out svc))
+                            if(m_values.m_svcPrepositionTitle.TryGetValue(info.Value.Value-1, out svc))
                             {
                                 str = svc.Value;
                             }
                             else
                             {
-                                str = string.Format(tr("Pre-position {0}"), (int)info.Value.Value);
+                                str = string.Format(tr("Pre-position {0}"), info.Value.Value);
                             }
                         }
 
-                        m_listBoxCustomTour.Items.Add(new Controls.ListBoxItem(str, (int)(info.Value.Value - 1)));
+                        m_listBoxCustomTour.Items.Add(new Controls.ListBoxItem(str, info.Value.Value - 1));
                     }
                 }
             }

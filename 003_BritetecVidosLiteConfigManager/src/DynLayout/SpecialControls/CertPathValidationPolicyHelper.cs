@@ -346,7 +346,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return values[dev];
             }
-            value = dc.ValueString as string;
+            value = dc.ValueString;
 
             if (Info.Count == 1)
                 return value;

@@ -355,7 +355,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     strbValueMap.Append('|');
                 }
 
-                strbValueMap.Append(string.Format("{0}={1}", (int)labelIdValue.Value, labelIdValue.Key));
+                strbValueMap.Append(string.Format("{0}={1}", labelIdValue.Value, labelIdValue.Key));
             }
 
             if (TableLayoutControlServices != null)

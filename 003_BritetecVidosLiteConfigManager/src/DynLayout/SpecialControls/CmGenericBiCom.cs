@@ -143,7 +143,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     res = 0;
                     return false;
                 }
-                res = (decimal) GuardedConvert.ToDecimal(oRes);
+                res = GuardedConvert.ToDecimal(oRes);
                 return true;
             }
 

@@ -535,7 +535,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         // Mode 0 chooses the relative range (index 0) and any other value chooses
                         // the absolute range (index 1). The threshold is set to that range's
                         // minimum so it stays valid.
-                        n_newIndex = GuardedConvert.ToUInt32(((IDynControl)iDynControl).ValueString, 10) == 0 ? 0 : 1;
+                        n_newIndex = GuardedConvert.ToUInt32(iDynControl.ValueString, 10) == 0 ? 0 : 1;
                         SetMinMaxRangeScale(GetSlave(CIDs.DetectionThreshold), n_tvc, n_newIndex);
                         GetSlave(CIDs.DetectionThreshold).ValueString = n_tvc.Range[n_newIndex].MinVal.ToString();
                     }
@@ -544,7 +544,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     SetValueChanged();
                     if (m_tvcHtdSettings.TryGetValue(CIDs.WorkingPointTemperature, out n_tvc))
                     {
-                        n_newIndex = GuardedConvert.ToUInt32(((IDynControl)iDynControl).ValueString, 10) == 0 ? 0 : 1;
+                        n_newIndex = GuardedConvert.ToUInt32(iDynControl.ValueString, 10) == 0 ? 0 : 1;
                         SetMinMaxRangeScale(GetSlave(CIDs.WorkingPointTemperature), n_tvc, n_newIndex);
                         GetSlave(CIDs.WorkingPointTemperature).ValueString = n_tvc.Range[n_newIndex].MinVal.ToString();
                     }
@@ -553,7 +553,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     SetValueChanged();
                     // The working point can be edited only in mode 1 and only with the value
                     // privilege.
-                    GetSlave(CIDs.WorkingPoint).AlwaysDisabled = (((IDynControl)iDynControl).ValueString == "0" || !n_perm.HasFlag(PrivilegesEn.SetWorkingPointValue));
+                    GetSlave(CIDs.WorkingPoint).AlwaysDisabled = (iDynControl.ValueString == "0" || !n_perm.HasFlag(PrivilegesEn.SetWorkingPointValue));
                     break;
                 case CIDs.AlarmThresholdMode:
                     SetValueChanged();
@@ -561,7 +561,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     Boolean n_enabled = true;
                     // The UI values are ATM_Auto (0), ATM_Relative (10) and ATM_Absolute (11).
                     // Auto disables the threshold and keeps range index 0.
-                    switch (((IDynControl)iDynControl).ValueString)
+                    switch (iDynControl.ValueString)
                     {
                         case "0":
                             n_enabled = false;

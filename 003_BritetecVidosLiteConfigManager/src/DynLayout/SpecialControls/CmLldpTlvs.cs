@@ -233,7 +233,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             intval = (uint)val.GetUInt16(descr);
                             break;
                         case RcppDataType.TDWord:
-                            intval = (uint)val.GetUInt32(descr);
+                            intval = val.GetUInt32(descr);
                             break;
                         default:
                             // Values of any other data type are skipped, so they do not narrow the

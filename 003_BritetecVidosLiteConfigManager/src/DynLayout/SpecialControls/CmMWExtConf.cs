@@ -284,16 +284,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 ValueCollection values = m_deviceValueCollection.CreateAddValueCollection(dev);
 
                 RcpPlusValue item = dev.GetDeviceValue(DEV_MW_EXT_CONF);
-                if (item!=null) values.SSDCapabilities = (uint)item.GetUInt32(0);
+                if (item!=null) values.SSDCapabilities = item.GetUInt32(0);
 
                 item = dev.GetDeviceValue(DEV_MW_EXT_CONF_WP);
-                if (item!=null) values.SSDWriteProtectionMode = (uint)item.GetUInt32(0);
+                if (item!=null) values.SSDWriteProtectionMode = item.GetUInt32(0);
 
                 item = dev.GetDeviceValue(DEV_MW_EXT_CONF_SSD_ENCRYPTION);
-                if (item!=null) values.SSDEncryptionMode = (uint)item.GetUInt32(0);
+                if (item!=null) values.SSDEncryptionMode = item.GetUInt32(0);
 
                 item = dev.GetDeviceValue(DEV_MW_EXT_CONF_USB);
-                if (item!=null) values.USBMode = (uint)item.GetUInt32(0);
+                if (item!=null) values.USBMode = item.GetUInt32(0);
             }
 
             InitGUI();

@@ -307,14 +307,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 values.Add(new ForwarderValue((OpCode)0x02860230, vidIDs));
                 // Scalar values such as the streaming mask, TTL and IGMP version are read with
                 // descriptor 0 and a count of 1. They are not read per coder.
-                values.Add(new ForwarderValue((OpCode)0x099A0830, (int)0, 1));
+                values.Add(new ForwarderValue((OpCode)0x099A0830, 0, 1));
                 if (m_audioAvailable)
                 {
                     values.Add(new ForwarderValue((OpCode)0x0CD21030, audIDs));
                     values.Add(new ForwarderValue((OpCode)0x01B20230, audIDs));
                 }
-                values.Add(new ForwarderValue((OpCode)0x02670130, (int)0, 1));
-                values.Add(new ForwarderValue((OpCode)0x09E50130, (int)0, 1));
+                values.Add(new ForwarderValue((OpCode)0x02670130, 0, 1));
+                values.Add(new ForwarderValue((OpCode)0x09E50130, 0, 1));
                 new ValueForwarderLoadTask(this, device, values, ValueForwarderDoneRead);
             }
         }

@@ -90,7 +90,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_comboBoxTour.SelectedIndex = 0;
 
             //----- Create Duration controls
-            m_duration = DynControlFactory.CreateDynControl<DynSpinBox>("duration", (IDynControlGroup)m_parent) as DynSpinBox;
+            m_duration = DynControlFactory.CreateDynControl<DynSpinBox>("duration", (IDynControlGroup)m_parent);
             m_duration.DControl.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             m_duration.DControl.Top = m_labelDuration.Top;
             m_duration.DControl.Left = 200;
@@ -109,7 +109,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             for (int i = 0; i < CameraNumCount; i++)
             {
                 m_cameraNum[i] = DynControlFactory.CreateDynControl<DynComboBox>(
-                    "CameraNum/" + i.ToString(), (IDynControlGroup)m_parent) as DynComboBox;
+                    "CameraNum/" + i.ToString(), (IDynControlGroup)m_parent);
                 m_cameraNum[i].DControl.Anchor = AnchorStyles.Top | AnchorStyles.Left;
                 m_cameraNum[i].DControl.Top = aTop;
                 m_cameraNum[i].DControl.Left = aLeft;

@@ -356,7 +356,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             if (!opt.Value.TryGetValue(tempValue, out optVal)) continue;
                             optVal[0] = baseValue;
                             m_requestCount++;
-                            opt.Key.Device.WriteDeviceValue((OpCode)(BitRateOptimization + 1), tempValue, optVal, new ValueOptions(this));
+                            opt.Key.Device.WriteDeviceValue(BitRateOptimization + 1, tempValue, optVal, new ValueOptions(this));
                         }
                     }
                     IDynControl res1 = m_streamControls[key1].Resolution;
@@ -375,7 +375,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             if (!res.Value.TryGetValue(tempValue, out optVal)) continue;
                             m_requestCount++;
                             res.Value[tempValue] = resoltuionValue;
-                            res.Key.Device.WriteDeviceValue((OpCode)(MPEG4Resolution + 1), tempValue, resoltuionValue, new ValueOptions(this));
+                            res.Key.Device.WriteDeviceValue(MPEG4Resolution + 1, tempValue, resoltuionValue, new ValueOptions(this));
                         }
                     }
                 }
@@ -1818,7 +1818,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     int stream = streamCtrl.Key;
                     foreach (var cam in Target.Cameras)
                     {
-                        ushort tempValue = ((ushort)prof);
+                        ushort tempValue = prof;
                         bool perCoder;
                         if (ProfilePerCoder.TryGetValue(cam.Device, out perCoder) && perCoder)
                             tempValue |= (ushort)(cam.Device.GetVideoCoderId((ushort)cam.ID, stream) << 8);

@@ -207,7 +207,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         void Remove()
         {
-            OnvifScope osc1 = (OnvifScope)m_treeMap.GetLastSelectedNodeL1Object;
+            OnvifScope osc1 = m_treeMap.GetLastSelectedNodeL1Object;
             // Nothing is selected, or the scope is "Fixed": fixed scopes can never be removed.
             if (osc1 == null || osc1.Type == "Fixed")
                 return;
@@ -232,7 +232,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         void SelectedScopeIndexChanged()
         {
-            OnvifScope osc = (OnvifScope)m_treeMap.GetLastSelectedNodeL1Object;
+            OnvifScope osc = m_treeMap.GetLastSelectedNodeL1Object;
             // Remove stays disabled with no selection or a "Fixed" selection, matching the guard
             // in Remove.
             GetSlave(CIDs.Remove).AlwaysDisabled = (osc == null || osc.Type == "Fixed");

@@ -343,7 +343,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             // ListImages must stay in the same order as the EventIcon values, because the icon
             // number is used directly as the index.
-            control.SetAttribute("image", ListImages[(int)icon]);
+            control.SetAttribute("image", ListImages[icon]);
             control.SetAttribute("tooltip", tooltip);
         }
 

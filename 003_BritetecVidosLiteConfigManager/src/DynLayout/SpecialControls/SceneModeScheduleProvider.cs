@@ -32,7 +32,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 // Commands without a Payload parameter give no value, so their rule leaves the
                 // quarter unchanged.
-                BesParam payload = (BesParam)selected.First().Params.Cast<BesParam>().Where(param => param.Name == Payload).DefaultIfEmpty(null).First();
+                BesParam payload = selected.First().Params.Cast<BesParam>().Where(param => param.Name == Payload).DefaultIfEmpty(null).First();
                 if (payload == null)
                     return null;
                 string value = payload.Values[0] as string;
@@ -77,7 +77,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             private string IsActivated(string name)
             {
                 var selected = m_timers.Where(kw => kw.InstName == name);
-                var timer = (BesKeyword)selected.DefaultIfEmpty(null).First();
+                var timer = selected.DefaultIfEmpty(null).First();
                 if (timer == null)
                     return "0";
 

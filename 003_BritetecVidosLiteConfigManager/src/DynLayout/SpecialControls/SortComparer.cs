@@ -142,7 +142,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Reset();
             BeginLoad();
 
-            m_device = Info.IDynParentControl.IResourceView.Targets.Devices.FirstOrDefault() as Resources.Devices.IDevice;
+            m_device = Info.IDynParentControl.IResourceView.Targets.Devices.FirstOrDefault();
             if (m_device == null)
             {
                 EndLoad();

@@ -338,7 +338,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (m_useSummertime && !m_mixedDevices)
             {
                 // only day light saving time enabled
-                IDynCheckBox checkbox = (IDynCheckBox)GetSlave<IDynCheckBox>("TimeSettings");
+                IDynCheckBox checkbox = GetSlave<IDynCheckBox>("TimeSettings");
                 if (!GetSlave("TimeSettings").MultipleValue && (checkbox != null) && (checkbox.Checked == true) && !GetSlave("TimeZone").MultipleValue)
                 {
                     int timeBias = 0;
@@ -585,7 +585,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 try { timeBias = Convert.ToInt32(GetSlave("TimeZone").ValueString); } catch { }
 
-                IDynCheckBox checkbox = (IDynCheckBox)GetSlave<IDynCheckBox>("TimeSettings");
+                IDynCheckBox checkbox = GetSlave<IDynCheckBox>("TimeSettings");
                 if (m_useSummertime && !GetSlave("TimeSettings").MultipleValue && (checkbox != null) && checkbox.Checked)
                 {
                     timeBias += 3600;

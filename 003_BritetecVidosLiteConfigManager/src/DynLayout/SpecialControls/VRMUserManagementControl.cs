@@ -1670,14 +1670,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 // if user selected other group overwrite default group
-                group = m_groups[(dlg.Group as string)!];
+                group = m_groups[dlg.Group];
 
                 // add user to database
                 UserManagementAssistent.User userSer = new(group.GroupID, dlg.UserName, dlg.Password);
                 m_userMgmtAssi.UserManagementData[m_systemconfig].Users.Add(userSer.Name, userSer);
 
                 // if the displayed group is the selected in both added the user to the database and list
-                if ((dlg.Group as string) == (m_listBoxGroups.SelectedItem as string))
+                if (dlg.Group == (m_listBoxGroups.SelectedItem as string))
                 {
                     m_users.Add(userSer.Name, userSer);
 
@@ -1747,7 +1747,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 // save new group (user could be changed to other group)
-                UserManagementAssistent.Group newGroup = m_groups[(dlg.Group as string)!];
+                UserManagementAssistent.Group newGroup = m_groups[dlg.Group];
 
                 // if user was moved to a different group delete the user from the old list and java structure
                 if (oldGroup != newGroup)

@@ -938,7 +938,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 }
 
                                 // For CPP7 lite to hide resolutions.
-                                if ((int)dev.TypeInfo.ProductID == 99)
+                                if (dev.TypeInfo.ProductID == 99)
                                 {
                                     hideResolution = false;
                                 }

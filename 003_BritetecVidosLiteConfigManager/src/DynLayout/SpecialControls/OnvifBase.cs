@@ -52,8 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public static IDynControl CreateDynControl(Attributes a)
         {
-            OnvifBase cnt = new OnvifBase();
-            return cnt;
+            return new OnvifBase();
         }
 
         public static ClassInfo GetClassInfo()

@@ -111,14 +111,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public static IDynControl CreateDynControl(Attributes a)
         {
-            SoftVariantControl classControl = new SoftVariantControl();
-            return classControl;
+            return new SoftVariantControl();
         }
 
         public static IDynControl CreateDynControlParams()
         {
-            SoftVariantControl classControl = new SoftVariantControl();
-            return classControl;
+            return new SoftVariantControl();
         }
 
         public static ClassInfo GetClassInfo()

@@ -286,8 +286,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public static IDynControl CreateDynControl(Attributes a)
         {
-            TimeServerBase dynControl = new TimeServerBase();
-            return dynControl;
+            return new TimeServerBase();
         }
 
         /// <summary>
@@ -321,8 +320,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private U GetSlave<U>(string key) where U : class, IDynControl
         {
             IDynControl slave = GetSlave(key);
-            U control = slave as U;
-            return control;
+            return slave as U;
         }
 
         /// <summary>

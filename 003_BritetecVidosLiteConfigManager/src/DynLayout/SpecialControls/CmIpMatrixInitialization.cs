@@ -207,8 +207,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
                     return 1;
                 }
                 else {
-                    int c = (layout.vArray + layout.vExtraColumn) * layout.vArray;
-                    return c;
+                    return (layout.vArray + layout.vExtraColumn) * layout.vArray;
                 }
             }
             int camthumbs = 0;
@@ -219,8 +218,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
             else {
                 camthumbs = layout.vThumbnails;
             }
-            int c2 = layout.vArray + camthumbs;
-            return c2;
+            return layout.vArray + camthumbs;
         }
 
         protected override void InitGUI() {

@@ -362,8 +362,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 value = OnvifTools.GetValue(node, nodePath);
             }
 
-            var xmlNode = OnvifTools.CreateStringXMLNode(ns, nodeName, value);
-            return xmlNode;
+            return OnvifTools.CreateStringXMLNode(ns, nodeName, value);
         }
 
         protected string CreateStringXMLAttributeWithValue(string controlKey, XmlNode node, string attrName)
@@ -387,8 +386,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             // The value is inserted without XML escaping, so a quote character in it would break
             // the attribute.
-            var xmlAttrNode = String.Format("{0}=\"{1}\"", attrName, value);
-            return xmlAttrNode;
+            return String.Format("{0}=\"{1}\"", attrName, value);
         }
 
         protected void HideIDynControlIfReceivedCountIs0(string[] controlID)

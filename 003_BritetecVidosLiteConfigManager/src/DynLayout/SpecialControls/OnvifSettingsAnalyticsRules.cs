@@ -1020,8 +1020,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return null;
             }
-            var VCAConfig = new VcaConfiguration(data);
-            return VCAConfig;
+            return new VcaConfiguration(data);
         }
 
         /// <summary>

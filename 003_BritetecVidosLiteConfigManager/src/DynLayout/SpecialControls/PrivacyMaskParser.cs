@@ -340,8 +340,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private byte GetBoolPropAsByte(Polygon polygon, string prop)
         {
             string value = string.Empty;
-            byte b = (byte)((!polygon.Properties.TryGetValue(prop, out value) || value != bool.TrueString) ? 0 : 1);
-            return b;
+            return (byte)((!polygon.Properties.TryGetValue(prop, out value) || value != bool.TrueString) ? 0 : 1);
         }
 
         /// <summary>

@@ -105,8 +105,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         public static bool TryGet(string key, out string value)
         {
-            var result = Values.TryGetValue(key, out value);
-            return result;
+            return Values.TryGetValue(key, out value);
         }
 
         public static string Get(string key, bool load = false)

@@ -465,8 +465,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     count -= nullCount;
                 }
-                var str = Encoding.BigEndianUnicode.GetString(segment.ToArray(), 0, count);
-                return str;
+                return Encoding.BigEndianUnicode.GetString(segment.ToArray(), 0, count);
             }
             /// <summary>
             /// Any read past the end is swallowed by the empty catch. The caller then gets an

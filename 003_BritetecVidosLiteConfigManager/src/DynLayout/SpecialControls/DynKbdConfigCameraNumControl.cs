@@ -164,10 +164,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // The tour table is fetched with indices 1-5 and the camera table with indices 1-32,
             // matching SalvoCount and KbdConfigCameraCount.
             nValueList.Add(RcpPlusValue.GetRcppTagCode(OpCode.KBD_CONFIG_SALVO_CMD),
-                new ForwarderValue(OpCode.KBD_CONFIG_SALVO_CMD, 1, 5, 5000, 0));
+                new ForwarderValue(OpCode.KBD_CONFIG_SALVO_CMD, 1, SalvoCount, 5000, 0));
 
             nValueList.Add(RcpPlusValue.GetRcppTagCode(OpCode.KBD_CONFIG_CAMERA_SUCCESS_CMD),
-                new ForwarderValue(OpCode.KBD_CONFIG_CAMERA_SUCCESS_CMD, 1, 32, 5000, 0));
+                new ForwarderValue(OpCode.KBD_CONFIG_CAMERA_SUCCESS_CMD, 1, KbdConfigCameraCount, 5000, 0));
 
             //----- Init load device tasks
             foreach (IDevice aDevice in m_devices)

@@ -77,7 +77,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 m_requestCount++;
                 device.ReadBiComValue("bicom:0006021001a", GetValueOptions("bicom:0006021001a"));
                 // Read bytes of mapping
-                for (int iii = 0; iii < 10; iii++)
+                for (int iii = 0; iii < PresetFunctionMapRowCount; iii++)
                 {
                     m_requestCount++;
                     // Each of the ten rows has its own parameter, 0x211 plus the row index times
@@ -197,7 +197,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // offered. For example, with 3 devices, a function reported by just 2 of them is left
             // out.
             string valuemap = m_deviceValueCollection.PresetFunctionMap.CreateComboBoxValueMap(m_devices.Count);
-            for (int j = 1; j <= 10; j++)
+            for (int j = 1; j <= PresetFunctionMapRowCount; j++)
             {
                 GetSlave(ControlManagerTools.ComposeTarget(j, CIDs.Function)).SetAttribute("valuemap", valuemap);
             }
@@ -206,7 +206,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // each control receives one value per device.
             foreach (var devValues in m_deviceValueCollection.Values)
             {
-                for (int i = 1; i <= 10; i++)
+                for (int i = 1; i <= PresetFunctionMapRowCount; i++)
                 {
                     var presetFunctionMapRow = devValues.GetPresetFunctionMapRow(i - 1);
                     if (presetFunctionMapRow != null)

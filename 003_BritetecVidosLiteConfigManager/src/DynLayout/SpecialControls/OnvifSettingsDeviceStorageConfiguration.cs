@@ -504,7 +504,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             public string Password { get; set; }
             public string Type { get; set; } = "";
             /// <summary>
-            /// SEC-7301 - Support Generic Integration configuration for Storage 
+            /// Support Generic Integration configuration for Storage 
             /// cidl said NVR: If p:Type is set to “Onvif” then the p:Region parameter must be of type #AllStrings to reference a device.
             /// </summary>
             public string Region;

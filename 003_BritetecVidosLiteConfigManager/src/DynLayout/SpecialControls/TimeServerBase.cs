@@ -395,7 +395,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     m_fwVersionCountBe620++;
                 }
 
-                // For DHCP spoof to std. time sync (ALL-1350)
+                // For DHCP spoof to std. time sync
                 if (RcppUtil.IsDeviceFirmwareVersion(device, ">=", 0x630u))
                 {
                     m_fwVersionCountBe630++;

@@ -537,7 +537,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
 
             ValueOptions valueOptions = GetValueOptions(OnValueResponse);
-            valueOptions.WriteTimeout = 10000; // VIC-4425            
+            valueOptions.WriteTimeout = 10000;
 
             m_valuesToSave = 0;
 

@@ -2878,14 +2878,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				case DeviceType.Init:
 					if (list != null && list.Count > 1)
 					{
-						bool flag = true;
-						foreach (DeviceType deviceType2 in list)
+						bool allHemispheric = true;
+						foreach (DeviceType listedDeviceType in list)
 						{
-							if (!flag)
+							if (!allHemispheric)
 							{
 								break;
 							}
-							switch (deviceType2)
+							switch (listedDeviceType)
 							{
 							case DeviceType.CPP3_Hemispheric_Indoor_Gen3_HMP_4000:
 							case DeviceType.CPP3_Hemispheric_Outdoor_Gen3_DINION_IP_4000_Series:
@@ -2895,9 +2895,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							case DeviceType.CPP4_1080p_Hemispherical_Outdoor_IP_Camera_NDP_5000_AL:
 								continue;
 							}
-							flag = false;
+							allHemispheric = false;
 						}
-						if (flag)
+						if (allHemispheric)
 						{
 							return "720p30 " + text;
 						}

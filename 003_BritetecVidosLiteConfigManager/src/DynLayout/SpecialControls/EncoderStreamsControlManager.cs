@@ -875,7 +875,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			foreach (KeyValuePair<object, ushort[]> keyValuePair2 in this.GetEncoderSettingsNumDesc(device, true))
 			{
-				foreach (ushort numDesc in keyValuePair2.Value)
+				foreach (ushort activeNumDesc in keyValuePair2.Value)
 				{
 					foreach (OpCode opCode in array)
 					{
@@ -884,7 +884,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							if (opCode != GopStuct || this.FrameRateDependsOnGob(device))
 							{
 								this.m_requestCount++;
-								device.ReadDeviceValue(opCode, numDesc, new ValueOptions(this, keyValuePair2.Key));
+								device.ReadDeviceValue(opCode, activeNumDesc, new ValueOptions(this, keyValuePair2.Key));
 							}
 						}
 					}
@@ -1015,7 +1015,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					return dictionary;
 				}
 			}
-			foreach (Camera camera in this.SelectedCameras(device))
+			foreach (Camera selectedCamera in this.SelectedCameras(device))
 			{
 				List<ushort> custom = new List<ushort>();
 				using (IEnumerator<KeyValuePair<int, EncoderStreamsControlManager.StreamControls>> enumerator3 = this.ValidStreams.GetEnumerator())
@@ -1027,20 +1027,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						{
 							new List<ushort>(EncoderStreamsControlManager.encoderProfiles).ForEach(delegate(ushort desc)
 							{
-								custom.Add((ushort)((int)desc | (int)camera.GetVideoCoderId(stream.Key) << 8));
+								custom.Add((ushort)((int)desc | (int)selectedCamera.GetVideoCoderId(stream.Key) << 8));
 							});
 						}
 						else
 						{
-							ushort preset;
-							if (this.TryGetEncoderPreset(camera, stream.Key, out preset))
+							ushort coderPreset;
+							if (this.TryGetEncoderPreset(selectedCamera, stream.Key, out coderPreset))
 							{
-								custom.Add(preset);
+								custom.Add(coderPreset);
 							}
 						}
 					}
 				}
-				dictionary.Add(camera, custom.Distinct<ushort>().ToArray<ushort>());
+				dictionary.Add(selectedCamera, custom.Distinct<ushort>().ToArray<ushort>());
 			}
 			return dictionary;
 		}
@@ -1126,9 +1126,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					list = list.Distinct<IDevice>().ToList<IDevice>();
 					foreach (IDevice device in list)
 					{
-						foreach (ISubDevice subDevice in device.Camera.Values)
+						foreach (ISubDevice cameraSubDevice in device.Camera.Values)
 						{
-							Camera camera = subDevice as Camera;
+							Camera camera = cameraSubDevice as Camera;
 							if (camera != null && !camera.VirtualLine)
 							{
 								this.m_requestCount++;
@@ -1141,11 +1141,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			if (this.m_streamControls.Any((KeyValuePair<int, EncoderStreamsControlManager.StreamControls> sc) => sc.Value.Profile != null))
 			{
-				foreach (Camera camera in this.Target.Cameras)
+				foreach (Camera targetCamera in this.Target.Cameras)
 				{
 					this.m_requestCount++;
-					ValueOptions options = new ValueOptions(this, camera);
-					camera.Device.ReadDeviceValue(EncoderProfile, (ushort)camera.ID, null, RcpPlusValue.GetRcppDataType(EncoderProfile), options);
+					ValueOptions options = new ValueOptions(this, targetCamera);
+					targetCamera.Device.ReadDeviceValue(EncoderProfile, (ushort)targetCamera.ID, null, RcpPlusValue.GetRcppDataType(EncoderProfile), options);
 					options.Callback = delegate(string id, object val, ValueOptions vo)
 					{
 						if (vo.Error)
@@ -1154,22 +1154,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						}
 						else
 						{
-							Camera camera = vo.Tag as Camera;
+							Camera taggedCamera = vo.Tag as Camera;
 							this.ReceivedCount++;
-							this.m_encoderProfile[camera] = (val as byte[]);
-							if (this.SelectedCameras(camera.Device).All((Camera c) => this.m_encoderProfile.ContainsKey(c)))
+							this.m_encoderProfile[taggedCamera] = (val as byte[]);
+							if (this.SelectedCameras(taggedCamera.Device).All((Camera c) => this.m_encoderProfile.ContainsKey(c)))
 							{
-								if (camera.Device.SWVersionInt >= 1616u)
+								if (taggedCamera.Device.SWVersionInt >= 1616u)
 								{
 									this.m_requestCount++;
-									camera.Device.ReadDeviceValue(BaseOperationModeTypeReq, 0, new ValueOptions(this, null));
+									taggedCamera.Device.ReadDeviceValue(BaseOperationModeTypeReq, 0, new ValueOptions(this, null));
 									this.m_requestCount++;
-									camera.Device.ReadDeviceValue(CoderSpecificEncProf, 0, new ValueOptions(this, null));
+									taggedCamera.Device.ReadDeviceValue(CoderSpecificEncProf, 0, new ValueOptions(this, null));
 								}
 								else
 								{
-									this.m_profilePerCoder.Add(camera.Device, false);
-									this.LoadEncoderSettings(camera.Device);
+									this.m_profilePerCoder.Add(taggedCamera.Device, false);
+									this.LoadEncoderSettings(taggedCamera.Device);
 								}
 							}
 						}
@@ -1177,12 +1177,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					};
 				}
 			}
-			foreach (ISubDevice subDevice in this.Target.Cameras)
+			foreach (ISubDevice targetSubDevice in this.Target.Cameras)
 			{
-				if (subDevice.Device.SWVersionInt >= 1616u)
+				if (targetSubDevice.Device.SWVersionInt >= 1616u)
 				{
 					this.m_requestCount++;
-					subDevice.Device.ReadDeviceValue(EncProfileResolutionsOptions, (ushort)subDevice.ID, new ValueOptions(this, subDevice));
+					targetSubDevice.Device.ReadDeviceValue(EncProfileResolutionsOptions, (ushort)targetSubDevice.ID, new ValueOptions(this, targetSubDevice));
 				}
 			}
 			this.EndLoad();
@@ -1243,10 +1243,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					if (keyValuePair.Key != EncoderStreamsControlManager.S1 && keyValuePair.Value.Profile != null && this.IsCopyStream(keyValuePair.Key))
 					{
-						uint profile = 0U;
-						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out profile))
+						uint s1Profile = 0U;
+						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out s1Profile))
 						{
-							this.SetEncoderProfile(keyValuePair.Key, profile);
+							this.SetEncoderProfile(keyValuePair.Key, s1Profile);
 							profileSet = true;
 						}
 					}
@@ -1271,10 +1271,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					if (keyValuePair2.Key != EncoderStreamsControlManager.S1 && this.IsCopyStream(keyValuePair2.Key) && keyValuePair2.Value.MainProperty != null && keyValuePair2.Value.MainProperty.IsValueChanged)
 					{
-						uint profile = 0U;
-						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out profile))
+						uint copiedProfile = 0U;
+						if (uint.TryParse(this.m_streamControls[EncoderStreamsControlManager.S1].Profile.ValueString, out copiedProfile))
 						{
-							this.SetEncoderProfile(keyValuePair2.Key, profile);
+							this.SetEncoderProfile(keyValuePair2.Key, copiedProfile);
 							profileSet = true;
 						}
 					}
@@ -1673,9 +1673,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							string controlId;
 							if (this.TryGetStreamID(keyValuePair.Key, out stream, out controlId))
 							{
-								bool isMultiple;
-								bool isDisabled;
-								text = this.GetValue(controlId, stream, out isMultiple, out isDisabled);
+								bool streamMultiple;
+								bool streamDisabled;
+								text = this.GetValue(controlId, stream, out streamMultiple, out streamDisabled);
 							}
 							else
 							{
@@ -1763,10 +1763,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					bool copyStream = this.IsCopyStream(stream, camera);
 					ushort preset;
 					Dictionary<ushort, uint> presetValues;
-					uint value;
-					if (this.TryGetEncoderPreset(camera, (!copyStream) ? stream : EncoderStreamsControlManager.S1, out preset) && dictionary.TryGetValue(camera, out presetValues) && presetValues.TryGetValue(preset, out value))
+					uint presetValue;
+					if (this.TryGetEncoderPreset(camera, (!copyStream) ? stream : EncoderStreamsControlManager.S1, out preset) && dictionary.TryGetValue(camera, out presetValues) && presetValues.TryGetValue(preset, out presetValue))
 					{
-						dc.AddValue(dc.Info.ID, value, null);
+						dc.AddValue(dc.Info.ID, presetValue, null);
 					}
 					else
 					{
@@ -1849,30 +1849,30 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					}
 				}
 			}
-			foreach (IDynControl dynControl in (from kvp in this.m_registeredControlsByKey
+			foreach (IDynControl registeredControl in (from kvp in this.m_registeredControlsByKey
 			where controlsToset == null || controlsToset.Contains(kvp.Value)
 			select kvp).Select((KeyValuePair<string, IDynControl> kvp) => kvp.Value))
 			{
-				EncoderStreamsControlManager.StreamControls.StreamControl sc;
-				int stream;
-				if (dynControl != null && this.TryMap(dynControl, out sc, out stream) && !this.GetKey(dynControl).Contains("coder"))
+				EncoderStreamsControlManager.StreamControls.StreamControl streamControl;
+				int controlStream;
+				if (registeredControl != null && this.TryMap(registeredControl, out streamControl, out controlStream) && !this.GetKey(registeredControl).Contains("coder"))
 				{
-					this.SetValueForRegistredControl(dynControl, sc, stream);
-					if (sc == EncoderStreamsControlManager.StreamControls.StreamControl.TargetBitrate || sc == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrate || sc == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrateJPEG)
+					this.SetValueForRegistredControl(registeredControl, streamControl, controlStream);
+					if (streamControl == EncoderStreamsControlManager.StreamControls.StreamControl.TargetBitrate || streamControl == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrate || streamControl == EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrateJPEG)
 					{
 						int coder;
-						if (this.GetCoderControlValue(stream, out coder))
+						if (this.GetCoderControlValue(controlStream, out coder))
 						{
-							switch (sc)
+							switch (streamControl)
 							{
 							case EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrate:
-								dynControl.Visible = (coder != 0);
+								registeredControl.Visible = (coder != 0);
 								break;
 							case EncoderStreamsControlManager.StreamControls.StreamControl.MaxBitrateJPEG:
-								dynControl.Visible = (coder == 0);
+								registeredControl.Visible = (coder == 0);
 								break;
 							case EncoderStreamsControlManager.StreamControls.StreamControl.TargetBitrate:
-								dynControl.Visible = (coder != 0);
+								registeredControl.Visible = (coder != 0);
 								break;
 							}
 						}
@@ -1881,12 +1881,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			this.SetRegistredAttributes(controlsToset);
 			this.RegisterEventsHandlers(true);
-			foreach (int stream in EncoderStreamsControlManager.validStreams)
+			foreach (int validStream in EncoderStreamsControlManager.validStreams)
 			{
-				this.UpdateMaxBitrate(this.m_streamControls[stream].MaxBitrate);
-				this.UpdateMaxBitrate(this.m_streamControls[stream].MaxBitrateJPEG);
-				this.UpdateFrameRateState(stream);
-				this.SetIVAOverlay(stream);
+				this.UpdateMaxBitrate(this.m_streamControls[validStream].MaxBitrate);
+				this.UpdateMaxBitrate(this.m_streamControls[validStream].MaxBitrateJPEG);
+				this.UpdateFrameRateState(validStream);
+				this.SetIVAOverlay(validStream);
 			}
 		}
 
@@ -3317,14 +3317,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					int startIndex;
 					if (EncoderStreamsControlManager.bomo.TryGetValue(stream, out startIndex) && startIndex + 4 <= array.Length)
 					{
-						uint mode = Utils.ToUInt32(array, startIndex) & 16777215U;
-						if (EncoderStreamsControlManager.IsCopyStream(mode, modeDesc))
+						uint baseMode = Utils.ToUInt32(array, startIndex) & 16777215U;
+						if (EncoderStreamsControlManager.IsCopyStream(baseMode, modeDesc))
 						{
-							mode = (Utils.ToUInt32(array, EncoderStreamsControlManager.bomo[EncoderStreamsControlManager.S1]) & 16777215U);
+							baseMode = (Utils.ToUInt32(array, EncoderStreamsControlManager.bomo[EncoderStreamsControlManager.S1]) & 16777215U);
 						}
-						if (!list.Contains(mode))
+						if (!list.Contains(baseMode))
 						{
-							list.Add(mode);
+							list.Add(baseMode);
 						}
 					}
 				}
@@ -3608,15 +3608,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					{
 						foreach (KeyValuePair<Camera, EncoderStreamsControlManager.Resolution[]> keyValuePair in possibleResolutions)
 						{
-							foreach (EncoderStreamsControlManager.Resolution res in keyValuePair.Value)
+							foreach (EncoderStreamsControlManager.Resolution fallbackRes in keyValuePair.Value)
 							{
-								if ((!hasCommon || !res.EncoderSpecific) && (!hasEncoderSpecific || (res.EncoderSpecific && (int)res.Stream == stream)))
+								if ((!hasCommon || !fallbackRes.EncoderSpecific) && (!hasEncoderSpecific || (fallbackRes.EncoderSpecific && (int)fallbackRes.Stream == stream)))
 								{
 									if (stringBuilder.Length > 0)
 									{
 										stringBuilder.Append("|");
 									}
-									stringBuilder.Append(res.ToString());
+									stringBuilder.Append(fallbackRes.ToString());
 									resolutionListed = true;
 									break;
 								}
@@ -3681,10 +3681,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				}
 				else
 				{
-					EncModeDesc encModeDesc;
-					if (modes != null && modes.TryGetValue(resolution, out encModeDesc))
+					EncModeDesc modeDesc;
+					if (modes != null && modes.TryGetValue(resolution, out modeDesc))
 					{
-						val = string.Format("{0} x {1}", encModeDesc.Width, encModeDesc.Height);
+						val = string.Format("{0} x {1}", modeDesc.Width, modeDesc.Height);
 					}
 				}
 				return string.Format("{0}={1}", resolution, val);

@@ -582,21 +582,21 @@ namespace FlatTabControl
               if (e.KeyCode != Keys.X && e.KeyCode != Keys.C || e.Modifiers != Keys.Control)
                 return;
               string text = string.Empty;
-              int num1 = this.m_tabNameCharIndexSelectionStart;
-              int num2 = this.m_tabNameCharIndexSelectionEnd;
+              int selStart = this.m_tabNameCharIndexSelectionStart;
+              int selEnd = this.m_tabNameCharIndexSelectionEnd;
               // The selection is ordered and clamped the same way as in ChangeText, so an empty
               // selection copies nothing.
-              if (num2 < num1)
+              if (selEnd < selStart)
               {
-                num2 = num1;
-                num1 = this.m_tabNameCharIndexSelectionEnd;
+                selEnd = selStart;
+                selStart = this.m_tabNameCharIndexSelectionEnd;
               }
-              if (num1 > this.EditTabTextLength)
-                num1 = this.EditTabTextLength;
-              if (num2 > this.EditTabTextLength)
-                num2 = this.EditTabTextLength;
-              if (num1 >= 0 && num2 > num1)
-                text = this.EditTabText.Substring(num1, num2 - num1);
+              if (selStart > this.EditTabTextLength)
+                selStart = this.EditTabTextLength;
+              if (selEnd > this.EditTabTextLength)
+                selEnd = this.EditTabTextLength;
+              if (selStart >= 0 && selEnd > selStart)
+                text = this.EditTabText.Substring(selStart, selEnd - selStart);
               // Cut deletes the selection before the copied text goes to the clipboard. With no
               // selection, ChangeText leaves the text and the caret as they are.
               if (e.KeyCode == Keys.X)
@@ -620,44 +620,44 @@ namespace FlatTabControl
     {
       if (this.EditMode == -1)
         return;
-      int num1 = this.m_tabNameCharIndexSelectionStart;
-      int num2 = this.m_tabNameCharIndexSelectionEnd;
+      int selStart = this.m_tabNameCharIndexSelectionStart;
+      int selEnd = this.m_tabNameCharIndexSelectionEnd;
       // Start and end can be reversed when the user drags leftwards, so they are put in order
       // first.
-      if (num2 < num1)
+      if (selEnd < selStart)
       {
-        num2 = num1;
-        num1 = this.m_tabNameCharIndexSelectionEnd;
+        selEnd = selStart;
+        selStart = this.m_tabNameCharIndexSelectionEnd;
       }
-      if (num1 == num2)
+      if (selStart == selEnd)
       {
         if (removeBefore)
-          --num1;
+          --selStart;
         if (removeAfter)
-          ++num2;
+          ++selEnd;
       }
       int charNr = 0;
       System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
       string editTabText = this.EditTabText;
-      // After a Backspace at position 0, num1 is -1 and no prefix is kept; the start is clamped to
+      // After a Backspace at position 0, selStart is -1 and no prefix is kept; the start is clamped to
       // the text length so Substring stays in range.
-      if (num1 >= 0)
+      if (selStart >= 0)
       {
-        if (num1 > this.EditTabTextLength)
-          num1 = this.EditTabTextLength;
-        stringBuilder.Append(editTabText.Substring(0, num1));
+        if (selStart > this.EditTabTextLength)
+          selStart = this.EditTabTextLength;
+        stringBuilder.Append(editTabText.Substring(0, selStart));
       }
       if ((int) @add[0] != 0)
         stringBuilder.Append(@add);
-      if (num2 < this.EditTabTextLength)
-        stringBuilder.Append(editTabText.Substring(num2));
+      if (selEnd < this.EditTabTextLength)
+        stringBuilder.Append(editTabText.Substring(selEnd));
       string text = stringBuilder.ToString();
       // Names are cut to m_maxTabNameLength (32 by default), so pasting past that limit drops the
       // tail.
       if (text.Length > this.m_maxTabNameLength)
         text = text.Substring(0, this.m_maxTabNameLength);
       // The caret ends up right after the inserted part, or where the removed part began.
-      charNr = Math.Min(Math.Max(num1, 0) + ((int) @add[0] != 0 ? @add.Length : 0), text.Length);
+      charNr = Math.Min(Math.Max(selStart, 0) + ((int) @add[0] != 0 ? @add.Length : 0), text.Length);
       // Each call goes through the EditTabText setter, so tabTextChanged fires once for every
       // keystroke as well as when editing ends.
       this.EditTabText = text;
@@ -911,12 +911,12 @@ namespace FlatTabControl
       Region region1 = g.Clip;
       // Without visible scroll arrows, the right limit is the display width plus the margin.
       // Otherwise it is the arrows' left edge in client coordinates.
-      int num1 = displayRectangle.Width + nMargin;
+      int tabsRight = displayRectangle.Width + nMargin;
       if (this.bUpDown && Win32.IsWindowVisible(this.scUpDown.Handle))
       {
         Rectangle lpRect = new Rectangle();
         Win32.GetWindowRect(this.scUpDown.Handle, ref lpRect);
-        num1 = this.RectangleToClient(lpRect).X;
+        tabsRight = this.RectangleToClient(lpRect).X;
       }
       if (this.TabCount == 0)
       {
@@ -933,7 +933,7 @@ namespace FlatTabControl
             // Drawing starts one tick late: the first blank paint only hooks the timer, and later
             // ticks paint the current frame centred in the area left of the scroll arrows.
             Image image = this.imageSwitcher.CurrentImage;
-            Point point = new Point((num1 - image.Width) / 2, (this.ClientRectangle.Height - image.Height) / 2);
+            Point point = new Point((tabsRight - image.Width) / 2, (this.ClientRectangle.Height - image.Height) / 2);
             g.DrawImage(image, point);
           }
         }
@@ -941,7 +941,7 @@ namespace FlatTabControl
       else
       {
         this.m_firstBlankPage = true;
-        Rectangle rectangle1 = new Rectangle(0, clientRectangle.Top, num1 - nMargin, clientRectangle.Height);
+        Rectangle rectangle1 = new Rectangle(0, clientRectangle.Top, tabsRight - nMargin, clientRectangle.Height);
         g.SetClip(rectangle1);
         // While tabs exist, the placeholder timer is detached so it stops invalidating the
         // control.
@@ -951,38 +951,38 @@ namespace FlatTabControl
           this.DrawTab(g, (System.Windows.Forms.TabPage) this.TabPages[index], index);
         g.Clip = region1;
       }
-      float num2 = rect.Bottom;
+      float headerBottom = rect.Bottom;
       // The pen is drawn centred on its line, so wider pens are raised by half their width to stay
       // inside the header. A 1-unit pen is raised by its full width.
-      float num3 = (double) FlatTabControl.baseLineNotSelected.Width <= 1.0 ? num2 - FlatTabControl.baseLineNotSelected.Width : num2 - FlatTabControl.baseLineNotSelected.Width / 2f;
+      float baseLineY = (double) FlatTabControl.baseLineNotSelected.Width <= 1.0 ? headerBottom - FlatTabControl.baseLineNotSelected.Width : headerBottom - FlatTabControl.baseLineNotSelected.Width / 2f;
       int width = this.Width;
       if (this.TabPages.Count > 0 && this.SelectedTab != null)
       {
         Rectangle tabRect = this.GetTabRect(this.SelectedIndex);
-        int num4 = tabRect.Right;
+        int selectedRight = tabRect.Right;
         // The trailing "+" tab gets no grey line under it, so that segment starts at its left
         // edge.
         if (this.m_tabsAppendable && this.SelectedTab.Text.Length == 1 && this.SelectedTab.Text[0] == '+')
-          num4 = tabRect.Left;
+          selectedRight = tabRect.Left;
         width = tabRect.Left;
         if (ColorScheme.TabControlTabsBorders)
-          ++num4;
-        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) num4, num3, (float) this.Width, num3);
-        int num5 = tabRect.X;
-        float num6 = num2 - FlatTabControl.baseLineSelected.Width;
-        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) width, num3, (float) num4, num3);
+          ++selectedRight;
+        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) selectedRight, baseLineY, (float) this.Width, baseLineY);
+        int selectedLeft = tabRect.X;
+        float selectedLineY = headerBottom - FlatTabControl.baseLineSelected.Width;
+        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) width, baseLineY, (float) selectedRight, baseLineY);
         // The coloured underline of the selected tab is inset by the renderer's padding on both
         // sides.
-        int num7 = num5 + BlueBarRenderer.PaddingLeftRight;
-        int num8 = num4 - BlueBarRenderer.PaddingLeftRight;
-        g.DrawLine(FlatTabControl.baseLineSelected, (float) num7, num6, (float) num8, num6);
+        int underlineLeft = selectedLeft + BlueBarRenderer.PaddingLeftRight;
+        int underlineRight = selectedRight - BlueBarRenderer.PaddingLeftRight;
+        g.DrawLine(FlatTabControl.baseLineSelected, (float) underlineLeft, selectedLineY, (float) underlineRight, selectedLineY);
       }
       if (rectangle.X < width)
-        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) rectangle.X, num3, (float) width, num3);
+        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) rectangle.X, baseLineY, (float) width, baseLineY);
       else if (rectangle.X == width && this.Border)
-        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) rectangle.X, num3, (float) rectangle.X, num3 + 1f);
+        g.DrawLine(FlatTabControl.baseLineNotSelected, (float) rectangle.X, baseLineY, (float) rectangle.X, baseLineY + 1f);
       if ((double) rect.X < (double) width)
-        g.DrawLine(FlatTabControl.baseLineNotSelected, rect.X, num3, (float) width, num3);
+        g.DrawLine(FlatTabControl.baseLineNotSelected, rect.X, baseLineY, (float) width, baseLineY);
       if (this.TabCount <= 0)
         return;
       // Fills the strip right of the last tab again, covering anything the native control drew
@@ -1090,9 +1090,9 @@ namespace FlatTabControl
             this.m_characterRegions = new RectangleF[regionArray.Length];
             for (int index = 0; index < regionArray.Length; ++index)
               this.m_characterRegions[index] = regionArray[index].GetBounds(g);
-            float num1 = textRect.X + textRect.Width / 2f;
-            float num2 = num1;
-            bool num3 = this.m_tabNameCharIndexSelectionStart != this.m_tabNameCharIndexSelectionEnd;
+            float selStartX = textRect.X + textRect.Width / 2f;
+            float selEndX = selStartX;
+            bool hasSelection = this.m_tabNameCharIndexSelectionStart != this.m_tabNameCharIndexSelectionEnd;
             float right = textRect.Right;
             float left = textRect.Left;
             if (this.m_characterRegions.Length != 0)
@@ -1109,35 +1109,34 @@ namespace FlatTabControl
                 right = (double) rectangleF.Right == 0.0 ? textRect.X + textRect.Width / 2f : rectangleF.Right + 2f;
               }
               // A selection index at or past the character count maps to the text's right edge.
-              num1 = this.m_tabNameCharIndexSelectionStart >= this.m_characterRegions.Length ? right : this.m_characterRegions[this.m_tabNameCharIndexSelectionStart].X;
-              num2 = this.m_tabNameCharIndexSelectionEnd >= this.m_characterRegions.Length ? right : this.m_characterRegions[this.m_tabNameCharIndexSelectionEnd].X;
+              selStartX = this.m_tabNameCharIndexSelectionStart >= this.m_characterRegions.Length ? right : this.m_characterRegions[this.m_tabNameCharIndexSelectionStart].X;
+              selEndX = this.m_tabNameCharIndexSelectionEnd >= this.m_characterRegions.Length ? right : this.m_characterRegions[this.m_tabNameCharIndexSelectionEnd].X;
             }
             this.m_activeTextArea = new RectangleF(left, textRect.Y, right - left, textRect.Height);
             // The caret is always placed at the selection end; the swap only orders the
             // highlight's left and right edges.
             if (this.m_tabNameCharIndexSelectionStart <= this.m_tabNameCharIndexSelectionEnd)
             {
-              this.SetCaretPosPriv(Convert.ToInt32(num2));
+              this.SetCaretPosPriv(Convert.ToInt32(selEndX));
             }
             else
             {
               if (this.m_tabNameCharIndexSelectionStart > this.m_tabNameCharIndexSelectionEnd)
               {
-                float num4 = num1;
-                float x = num2;
-                num1 = x;
-                num2 = num4;
-                this.SetCaretPosPriv(Convert.ToInt32(num2));
+                float oldStartX = selStartX;
+                selStartX = selEndX;
+                selEndX = oldStartX;
+                this.SetCaretPosPriv(Convert.ToInt32(selEndX));
               }
             }
-            if (num3)
+            if (hasSelection)
             {
               using (SolidBrush solidBrush = new SolidBrush(IxdalinColors.IxdalinBlue25))
               {
                 // The highlight is the height of the font, centred vertically in the text
                 // rectangle.
-                float num4 = textRect.Height - (float) this.Font.Height;
-                RectangleF rect = new RectangleF(num1, textRect.Y + num4 / 2f, num2 - num1, textRect.Height - num4);
+                float spareHeight = textRect.Height - (float) this.Font.Height;
+                RectangleF rect = new RectangleF(selStartX, textRect.Y + spareHeight / 2f, selEndX - selStartX, textRect.Height - spareHeight);
                 g.FillRectangle((Brush) solidBrush, rect);
               }
             }
@@ -1179,13 +1178,13 @@ namespace FlatTabControl
     {
       background = (Brush) null;
       border = (Pen) null;
-      bool flag1 = this.SelectedIndex == nIndex;
-      bool flag2 = nIndex == this.EditMode;
-      bool flag3 = this.m_mouseDownIndex == nIndex;
-      bool flag4 = this.m_mouseHoverIndex == nIndex;
+      bool tabSelected = this.SelectedIndex == nIndex;
+      bool tabInEditMode = nIndex == this.EditMode;
+      bool mouseDown = this.m_mouseDownIndex == nIndex;
+      bool isMouseHover = this.m_mouseHoverIndex == nIndex;
       if (this.CustomPaintTools != null)
       {
-        FlatTabControl.PaintTools paintTools = this.CustomPaintTools((System.Windows.Forms.TabPage) tabPage, flag1, flag2, flag3, flag4);
+        FlatTabControl.PaintTools paintTools = this.CustomPaintTools((System.Windows.Forms.TabPage) tabPage, tabSelected, tabInEditMode, mouseDown, isMouseHover);
         if (paintTools != null)
         {
           background = paintTools.background;
@@ -1196,10 +1195,10 @@ namespace FlatTabControl
       }
       if (!tabPage.Enabled)
         text = (Brush) new SolidBrush(FlatTabControl.tabTextDisabled);
-      else if (flag4)
+      else if (isMouseHover)
         text = (Brush) new SolidBrush(FlatTabControl.tabTextHover);
-      else if (flag1)
-        text = (Brush) new SolidBrush(flag3 ? FlatTabControl.tabTextSelectedMouseDown : FlatTabControl.tabTextSelected);
+      else if (tabSelected)
+        text = (Brush) new SolidBrush(mouseDown ? FlatTabControl.tabTextSelectedMouseDown : FlatTabControl.tabTextSelected);
       else
         text = (Brush) new SolidBrush(FlatTabControl.tabTextNotSelected);
       if (!tabPage.Enabled)
@@ -1211,15 +1210,15 @@ namespace FlatTabControl
       {
         Color[] colors = (Color[]) null;
         Color color = Color.Transparent;
-        if (flag1)
+        if (tabSelected)
         {
           color = FlatTabControl.borderSelected;
           // The gradient bounds start at the origin, with unselected tabs lowered by 3. This
           // matters only when the two colours differ.
           recBounds = new Rectangle(0, 0, recBounds.Width, recBounds.Height + 2);
-          if (flag2)
+          if (tabInEditMode)
             colors = FlatTabControl.editMode;
-          else if (flag3)
+          else if (mouseDown)
           {
             colors = FlatTabControl.backgroundSelectedMouseDown;
             color = FlatTabControl.borderSelectedMouseDown;
@@ -1231,9 +1230,9 @@ namespace FlatTabControl
         {
           color = FlatTabControl.borderNotSelected;
           recBounds = new Rectangle(0, 3, recBounds.Width, recBounds.Height + 2);
-          if (flag4)
+          if (isMouseHover)
             colors = FlatTabControl.backgroundMouseHover;
-          else if (flag3)
+          else if (mouseDown)
           {
             colors = FlatTabControl.backgroundSelectedMouseDown;
             color = FlatTabControl.borderNotSelectedMouseDown;
@@ -1286,11 +1285,11 @@ namespace FlatTabControl
       rect.Inflate(-1, -1);
       g.DrawRectangle(pen, rect);
       pen.Dispose();
-      int num1 = lpRect.Width / 2;
-      int num2 = (lpRect.Height - 16) / 2;
-      int num3 = (num1 - 16) / 2;
-      Rectangle destRect1 = new Rectangle(num3, num2, 16, 16);
-      Rectangle destRect2 = new Rectangle(num1 + num3, num2, 16, 16);
+      int halfWidth = lpRect.Width / 2;
+      int arrowTop = (lpRect.Height - 16) / 2;
+      int arrowLeft = (halfWidth - 16) / 2;
+      Rectangle destRect1 = new Rectangle(arrowLeft, arrowTop, 16, 16);
+      Rectangle destRect2 = new Rectangle(halfWidth + arrowLeft, arrowTop, 16, 16);
       Image image = this.leftRightImages.Images[1];
       if (image != null && this.TabCount > 0)
       {
@@ -1699,13 +1698,13 @@ namespace FlatTabControl
       /// </summary>
       public FlatTabControl.Square SetColor(Color color, int frames)
       {
-        int num1 = ((int) color.A - (int) this.Data.Color.A) / frames;
-        int num2 = ((int) color.R - (int) this.Data.Color.R) / frames;
-        int num3 = ((int) color.G - (int) this.Data.Color.G) / frames;
-        int num4 = ((int) color.B - (int) this.Data.Color.B) / frames;
+        int stepA = ((int) color.A - (int) this.Data.Color.A) / frames;
+        int stepR = ((int) color.R - (int) this.Data.Color.R) / frames;
+        int stepG = ((int) color.G - (int) this.Data.Color.G) / frames;
+        int stepB = ((int) color.B - (int) this.Data.Color.B) / frames;
         while (frames-- > 0)
         {
-          this.Data = new FlatTabControl.SquereData(this.Size, this.Data.Position, Color.FromArgb(this.Data.Color.A + num1, this.Data.Color.R + num2, this.Data.Color.G + num3, this.Data.Color.B + num4), this.Data.OverlapColor);
+          this.Data = new FlatTabControl.SquereData(this.Size, this.Data.Position, Color.FromArgb(this.Data.Color.A + stepA, this.Data.Color.R + stepR, this.Data.Color.G + stepG, this.Data.Color.B + stepB), this.Data.OverlapColor);
           this.Frames.Add(new FlatTabControl.SquereData(this.Data));
         }
         this.Data = new FlatTabControl.SquereData(this.Size, this.Data.Position, color, this.Data.OverlapColor);
@@ -1719,11 +1718,11 @@ namespace FlatTabControl
       /// </summary>
       public FlatTabControl.Square MoveTo(Point pos, int frames)
       {
-        int num1 = (pos.X - this.Data.Position.X) / frames;
-        int num2 = (pos.Y - this.Data.Position.Y) / frames;
+        int stepX = (pos.X - this.Data.Position.X) / frames;
+        int stepY = (pos.Y - this.Data.Position.Y) / frames;
         while (frames-- > 0)
         {
-          this.Data = new FlatTabControl.SquereData(this.Size, new Point(this.Data.Position.X + num1, this.Data.Position.Y + num2), this.Data.Color, this.Data.OverlapColor);
+          this.Data = new FlatTabControl.SquereData(this.Size, new Point(this.Data.Position.X + stepX, this.Data.Position.Y + stepY), this.Data.Color, this.Data.OverlapColor);
           this.Frames.Add(new FlatTabControl.SquereData(this.Data));
         }
         this.Data = new FlatTabControl.SquereData(this.Size, this.Data.Position, this.Data.Color, this.Data.OverlapColor);
@@ -1737,11 +1736,11 @@ namespace FlatTabControl
       /// </summary>
       public FlatTabControl.Square MoveTo(Point pos, Color overlapcolor, Color finalColor, int frames)
       {
-        int num1 = (pos.X - this.Data.Position.X) / frames;
-        int num2 = (pos.Y - this.Data.Position.Y) / frames;
+        int stepX = (pos.X - this.Data.Position.X) / frames;
+        int stepY = (pos.Y - this.Data.Position.Y) / frames;
         while (frames-- > 0)
         {
-          this.Data = new FlatTabControl.SquereData(this.Size, new Point(this.Data.Position.X + num1, this.Data.Position.Y + num2), this.Data.Color, overlapcolor);
+          this.Data = new FlatTabControl.SquereData(this.Size, new Point(this.Data.Position.X + stepX, this.Data.Position.Y + stepY), this.Data.Color, overlapcolor);
           this.Frames.Add(new FlatTabControl.SquereData(this.Data));
         }
         this.Data = new FlatTabControl.SquereData(this.Size, this.Data.Position, finalColor, overlapcolor);

@@ -77,86 +77,86 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 		public static string ListUnusedConfigFiles()
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
-			Dictionary<string, bool> dictionary2 = new Dictionary<string, bool>();
-			Dictionary<string, bool> dictionary3 = new Dictionary<string, bool>();
+			Dictionary<string, bool> pages = new Dictionary<string, bool>();
+			Dictionary<string, bool> groups = new Dictionary<string, bool>();
+			Dictionary<string, bool> macros = new Dictionary<string, bool>();
 			DirectoryInfo directoryInfo = null;
 			string path = "";
 			path = Config.GetDeviceConfigPath() + "\\pages";
 			// Trimming by length minus 5 keeps the "pages" folder name in the key, so keys look
 			// like "pages/x.xml" to match ref values.
-			GetFiles(path, dictionary, path.Length - 5);
+			GetFiles(path, pages, path.Length - 5);
 			directoryInfo = new DirectoryInfo(path);
 			DirectoryInfo[] directories = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo directoryInfo2 in directories)
+			foreach (DirectoryInfo subDirectory in directories)
 			{
-				GetFiles(directoryInfo2.FullName, dictionary, path.Length - 5);
+				GetFiles(subDirectory.FullName, pages, path.Length - 5);
 			}
 
 			path = Config.GetDeviceConfigPath() + "\\groups";
-			GetFiles(path, dictionary2, path.Length - 6);
+			GetFiles(path, groups, path.Length - 6);
 			directoryInfo = new DirectoryInfo(path);
 			DirectoryInfo[] directories2 = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo directoryInfo3 in directories2)
+			foreach (DirectoryInfo subDirectory in directories2)
 			{
-				if (!directoryInfo3.FullName.EndsWith("macros"))
+				if (!subDirectory.FullName.EndsWith("macros"))
 				{
-					GetFiles(directoryInfo3.FullName, dictionary2, path.Length - 6);
+					GetFiles(subDirectory.FullName, groups, path.Length - 6);
 				}
 			}
 			path = Config.GetDeviceConfigPath() + "\\groups\\macros";
 			// Macro keys are relative to the macros folder, with no folder prefix.
-			GetFiles(path, dictionary3, path.Length + 1);
-			MarkUsedFiles(Config.GetDeviceConfigPath(), dictionary, dictionary2, dictionary3);
+			GetFiles(path, macros, path.Length + 1);
+			MarkUsedFiles(Config.GetDeviceConfigPath(), pages, groups, macros);
 			path = Config.GetDeviceConfigPath() + "\\pages";
-			MarkUsedFiles(path, dictionary, dictionary2, dictionary3);
+			MarkUsedFiles(path, pages, groups, macros);
 			directoryInfo = new DirectoryInfo(path);
 			DirectoryInfo[] directories3 = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo directoryInfo4 in directories3)
+			foreach (DirectoryInfo subDirectory in directories3)
 			{
-				MarkUsedFiles(directoryInfo4.FullName, dictionary, dictionary2, dictionary3);
+				MarkUsedFiles(subDirectory.FullName, pages, groups, macros);
 			}
-			MarkUsedFiles(Config.GetStorageConfigPath(), dictionary, dictionary2, dictionary3);
+			MarkUsedFiles(Config.GetStorageConfigPath(), pages, groups, macros);
 			path = Config.GetDeviceConfigPath() + "\\groups";
-			MarkUsedFiles(path, dictionary, dictionary2, dictionary3);
+			MarkUsedFiles(path, pages, groups, macros);
 			directoryInfo = new DirectoryInfo(path);
 			DirectoryInfo[] directories4 = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo directoryInfo5 in directories4)
+			foreach (DirectoryInfo subDirectory in directories4)
 			{
-				MarkUsedFiles(directoryInfo5.FullName, dictionary, dictionary2, dictionary3);
+				MarkUsedFiles(subDirectory.FullName, pages, groups, macros);
 			}
-			stringBuilder.AppendLine(dictionary.Count + " pages found.");
+			stringBuilder.AppendLine(pages.Count + " pages found.");
 			stringBuilder.AppendLine("Unused pages:");
-			foreach (KeyValuePair<string, bool> item in dictionary)
+			foreach (KeyValuePair<string, bool> page in pages)
 			{
-				if (!item.Value)
+				if (!page.Value)
 				{
-					stringBuilder.AppendLine(item.Key);
+					stringBuilder.AppendLine(page.Key);
 				}
 			}
 			stringBuilder.AppendLine("");
-			stringBuilder.AppendLine(dictionary2.Count + " groups found.");
+			stringBuilder.AppendLine(groups.Count + " groups found.");
 			stringBuilder.AppendLine("Unused groups:");
-			foreach (KeyValuePair<string, bool> item2 in dictionary2)
+			foreach (KeyValuePair<string, bool> group in groups)
 			{
-				if (!item2.Value)
+				if (!group.Value)
 				{
-					stringBuilder.AppendLine(item2.Key);
+					stringBuilder.AppendLine(group.Key);
 				}
 			}
 			stringBuilder.AppendLine("");
-			stringBuilder.AppendLine(dictionary3.Count + " macros found.");
+			stringBuilder.AppendLine(macros.Count + " macros found.");
 			stringBuilder.AppendLine("Unused macros:");
-			foreach (KeyValuePair<string, bool> item3 in dictionary3)
+			foreach (KeyValuePair<string, bool> macro in macros)
 			{
-				if (!item3.Value)
+				if (!macro.Value)
 				{
-					stringBuilder.AppendLine(item3.Key);
+					stringBuilder.AppendLine(macro.Key);
 				}
 			}
-			dictionary.Clear();
-			dictionary2.Clear();
-			dictionary3.Clear();
+			pages.Clear();
+			groups.Clear();
+			macros.Clear();
 			return stringBuilder.ToString();
 		}
 
@@ -171,19 +171,19 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 		/// </summary>
 		public static int PseudoHash(string input)
 		{
-			int num = 0;
+			int hash = 0;
 			for (int i = 0; i < input.Length; i++)
 			{
-				num += i * input[i] % int.MaxValue;
+				hash += i * input[i] % int.MaxValue;
 			}
-			return num;
+			return hash;
 		}
 
 		public static string ComposeTmpConfigXmlPath(string srcConfigXmlPath)
 		{
-			int num = srcConfigXmlPath.LastIndexOfAny(new[] { '\\', '/' });
+			int lastSeparator = srcConfigXmlPath.LastIndexOfAny(new[] { '\\', '/' });
 			// Names the temp folder after the hash of the source's directory, as 8 hex digits.
-			return GetTempPath() + "\\" + $"{PseudoHash(srcConfigXmlPath.Substring(0, num)):X8}";
+			return GetTempPath() + "\\" + $"{PseudoHash(srcConfigXmlPath.Substring(0, lastSeparator)):X8}";
 		}
 
 		public static string ComposeConfigXmlLibFileNameNoExtension(bool isLibrary, CollectionType collectionType, string tmpConfigXmlPath, string signature)
@@ -228,44 +228,44 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 				foreach (FileInfo fileInfo in files)
 				{
 					TextReader textReader = new StreamReader(fileInfo.FullName);
-					string text = textReader.ReadLine();
-					string text2 = "";
-					while (text != null)
+					string line = textReader.ReadLine();
+					string refPath = "";
+					while (line != null)
 					{
-						if (text.Length > 0)
+						if (line.Length > 0)
 						{
-							int num = text.IndexOf("ref=");
-							if (num >= 0)
+							int refIndex = line.IndexOf("ref=");
+							if (refIndex >= 0)
 							{
 								// Skips "ref=" plus the opening quote, then cuts the text after
 								// the last ".xml".
-								text2 = text.Substring(num + 5).Trim();
-								int num2 = text2.LastIndexOf(".xml");
-								if (num2 > 0)
+								refPath = line.Substring(refIndex + 5).Trim();
+								int xmlIndex = refPath.LastIndexOf(".xml");
+								if (xmlIndex > 0)
 								{
-									text2 = text2.Substring(0, num2 + 4);
+									refPath = refPath.Substring(0, xmlIndex + 4);
 								}
-								if (text2.StartsWith("pages"))
+								if (refPath.StartsWith("pages"))
 								{
-									if (pages.ContainsKey(text2))
+									if (pages.ContainsKey(refPath))
 									{
-										pages[text2] = true;
+										pages[refPath] = true;
 									}
 								}
-								else if (text2.StartsWith("groups"))
+								else if (refPath.StartsWith("groups"))
 								{
-									if (groups.ContainsKey(text2))
+									if (groups.ContainsKey(refPath))
 									{
-										groups[text2] = true;
+										groups[refPath] = true;
 									}
 								}
-								else if (text.Contains("macro") && macros.ContainsKey(text2))
+								else if (line.Contains("macro") && macros.ContainsKey(refPath))
 								{
-									macros[text2] = true;
+									macros[refPath] = true;
 								}
 							}
 						}
-						text = textReader.ReadLine();
+						line = textReader.ReadLine();
 					}
 					textReader.Close();
 				}

@@ -32,10 +32,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                ushort num = (ushort)Properties.Count;
+                ushort propertyCount = (ushort)Properties.Count;
                 var array = new byte[PayloadLength];
                 Buffer.BlockCopy(BitConverter.GetBytes(Entity).Reverse().ToArray(), 0, array, 0, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(num).Reverse().ToArray(), 0, array, 4, 2);
+                Buffer.BlockCopy(BitConverter.GetBytes(propertyCount).Reverse().ToArray(), 0, array, 4, 2);
                 array[6] = CommandFlag;
                 array[7] = (byte)SortOrder;
                 // Throws on an empty property list when no sort property is set. The getter also
@@ -47,11 +47,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 Buffer.BlockCopy(BitConverter.GetBytes(SortProperty).Reverse().ToArray(), 0, array, 8, 2);
                 Buffer.BlockCopy(BitConverter.GetBytes(StartIndex).Reverse().ToArray(), 0, array, 10, 2);
                 Buffer.BlockCopy(BitConverter.GetBytes(MaxItems).Reverse().ToArray(), 0, array, 12, 2);
-                var num2 = 14;
+                var offset = 14;
                 foreach (ushort item in Properties)
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes(item).Reverse().ToArray(), 0, array, num2, 2);
-                    num2 += 2;
+                    Buffer.BlockCopy(BitConverter.GetBytes(item).Reverse().ToArray(), 0, array, offset, 2);
+                    offset += 2;
                 }
                 return array;
             }
@@ -67,54 +67,54 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// </summary>
         public void Parse(RcpInputStream stream, bool validate = false)
         {
-            var num = stream.readULong();
-            if (validate && num != Entity)
+            var entity = stream.readULong();
+            if (validate && entity != Entity)
             {
                 throw new Exception();
             }
-            Entity = num;
-            var num2 = stream.readUShort();
-            if (validate && num2 != Properties.Count)
+            Entity = entity;
+            var propertyCount = stream.readUShort();
+            if (validate && propertyCount != Properties.Count)
             {
                 throw new Exception();
             }
             // The command flag byte is skipped and never checked or stored.
             stream.readOctet();
-            var num3 = stream.readOctet();
-            if (validate && num3 != (byte)SortOrder)
+            var sortOrder = stream.readOctet();
+            if (validate && sortOrder != (byte)SortOrder)
             {
                 throw new Exception();
             }
-            SortOrder = (SortDirection)num3;
-            var num4 = stream.readUShort();
-            if (validate && num4 != SortProperty)
+            SortOrder = (SortDirection)sortOrder;
+            var sortProperty = stream.readUShort();
+            if (validate && sortProperty != SortProperty)
             {
                 throw new Exception();
             }
-            SortProperty = num4;
-            var num5 = stream.readUShort();
-            if (validate && num5 != StartIndex)
+            SortProperty = sortProperty;
+            var startIndex = stream.readUShort();
+            if (validate && startIndex != StartIndex)
             {
                 throw new Exception();
             }
-            StartIndex = num5;
-            var num6 = stream.readUShort();
-            if (validate && num6 != MaxItems)
+            StartIndex = startIndex;
+            var maxItems = stream.readUShort();
+            if (validate && maxItems != MaxItems)
             {
                 throw new Exception();
             }
-            MaxItems = num6;
-            for (var i = 0; i < num2; i++)
+            MaxItems = maxItems;
+            for (var i = 0; i < propertyCount; i++)
             {
-                var num7 = stream.readUShort();
-                if (validate && !Properties.Contains(num7))
+                var property = stream.readUShort();
+                if (validate && !Properties.Contains(property))
                 {
                     throw new Exception();
                 }
                 // Properties are merged without duplicates, so the list can grow across parses.
-                if (!Properties.Contains(num7))
+                if (!Properties.Contains(property))
                 {
-                    Properties.Add(num7);
+                    Properties.Add(property);
                 }
             }
         }

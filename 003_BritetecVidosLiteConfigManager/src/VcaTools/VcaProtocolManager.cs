@@ -137,10 +137,10 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                             config_w.AddItem(2050, new byte[4]);
                             RcpOutputStream payload = new RcpOutputStream();
                             payload.write(config_w.GetByteArray(), 0, (int)config_w.Length());
-                            camera.Device.RcppDeviceClass.Client.sendRequest(0, (OpCode)0x0A420c30, 0, (ushort)camera.ID, payload, onRcpValue, camera);
+                            camera.Device.RcppDeviceClass.Client.sendRequest(0, RcppOpCodes.CONF_VIPROC_TAGGED_CONFIG_r, 0, (ushort)camera.ID, payload, onRcpValue, camera);
                         }
                         else
-                            camera.Device.RcppDeviceClass.Client.sendRequest(0, (OpCode)0x08020c30, 0, (ushort)camera.ID, onRcpValue, camera);
+                            camera.Device.RcppDeviceClass.Client.sendRequest(0, RcppOpCodes.CONF_VIPROC_CUSTOM_PARAMETERS_r, 0, (ushort)camera.ID, onRcpValue, camera);
                     }
                     else
                         camera.VcaLoadQueue.Enqueue(vo2);
@@ -158,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                 byte[] buffer = new byte[payload.available()];
                 payload.read(buffer, 0, payload.available());
 
-                if (hdr.opCode == (OpCode)0x0A420c30)
+                if (hdr.opCode == RcppOpCodes.CONF_VIPROC_TAGGED_CONFIG_r)
                 {
                     ViprocTaggedConfig config_r = new ViprocTaggedConfig(buffer);
 
@@ -170,7 +170,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                             buffer = config_i.Payload;
                             // The profile reply is unwrapped and relabelled as a plain read, so
                             // one path below handles both reply kinds.
-                            hdr.opCode = (OpCode)0x08020c30; // treat it as VCA_READ
+                            hdr.opCode = RcppOpCodes.CONF_VIPROC_CUSTOM_PARAMETERS_r; // treat it as VCA_READ
                             configId = config_r.ConfigID; // set read profile in VcaConfigProfile; assuming that profile was just set before
                         }
                     }
@@ -178,7 +178,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
 
                 Camera camera = obj as Camera;
 
-                if (hdr.opCode == (OpCode)0x08020c30)
+                if (hdr.opCode == RcppOpCodes.CONF_VIPROC_CUSTOM_PARAMETERS_r)
                 {
                     // The raw buffer is kept even when the read failed. Tags are decoded only on
                     // success.
@@ -1011,7 +1011,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
             RcpOutputStream param = new RcpOutputStream();
             param.writeULong(profile);
             // No camera number is passed, unlike the config requests.
-            camera.Device.RcppDeviceClass?.Client?.sendRequest(0, (OpCode)0x0a380831, param, (o, h, p) => { tcs.SetResult(h.status != 3); }, null);
+            camera.Device.RcppDeviceClass?.Client?.sendRequest(0, RcppOpCodes.CONF_START_VIPROC_CONFIG_EDITING_w, param, (o, h, p) => { tcs.SetResult(h.status != 3); }, null);
             return tcs.Task.ContinueWith(t => t.Result);
         }
 
@@ -1023,7 +1023,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
             TaskCompletionSource<bool> tcs = new();
             RcpOutputStream param = new RcpOutputStream();
             param.writeULong(profile);
-            camera.Device.RcppDeviceClass?.Client?.sendRequest(0, (OpCode)0x0a390831, param, (o, h, p) => { tcs.SetResult(h.status != 3); }, null);
+            camera.Device.RcppDeviceClass?.Client?.sendRequest(0, RcppOpCodes.CONF_STOP_VIPROC_CONFIG_EDITING_w, param, (o, h, p) => { tcs.SetResult(h.status != 3); }, null);
             return tcs.Task.ContinueWith(t => t.Result);
         }
 
@@ -1079,7 +1079,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                 // A zero header ends the list, matching CopyTag's zero-size stop.
                 api_param.writeInt(0); // end
 
-                camera.Device.RcppDeviceClass?.Client?.sendRequest(0, (OpCode)0x08020c31, 0, (ushort)camera.ID, api_param,
+                camera.Device.RcppDeviceClass?.Client?.sendRequest(0, RcppOpCodes.CONF_VIPROC_CUSTOM_PARAMETERS_w, 0, (ushort)camera.ID, api_param,
                     (o, h, p) => {
                         bool rc = h.status != 3;
                         byte[] buffer = new byte[p.available()];

@@ -185,8 +185,8 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             Hashtable ht = new Hashtable();
             // The certificate list and usage options are read from every device; only after all
             // replies arrive does ProcessReceivedValuesFromValueForwarder run.
-            ht.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0BEB0C30), new ForwarderValue((OpCode)0x0BEB0C30, 0, 1, 5000, 0));
-            ht.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0BF30C30), new ForwarderValue((OpCode)0x0BF30C30, 0, 1, 5000, 0));
+            ht.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_CERTIFICATE_LIST), new ForwarderValue(RcppOpCodes.CONF_CERTIFICATE_LIST, 0, 1, 5000, 0));
+            ht.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_CERTIFICATE_USAGE_OPTIONS), new ForwarderValue(RcppOpCodes.CONF_CERTIFICATE_USAGE_OPTIONS, 0, 1, 5000, 0));
 
 
             foreach(var d in Devices)
@@ -367,7 +367,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         Hashtable ht = new Hashtable();
                         // The longer 60 second timeout is used here because the list is read right
                         // after the upload.
-                        ht.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0BEB0C30), new ForwarderValue((OpCode)0x0BEB0C30, 0, 1, 60000, 0));
+                        ht.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_CERTIFICATE_LIST), new ForwarderValue(RcppOpCodes.CONF_CERTIFICATE_LIST, 0, 1, 60000, 0));
 
                         foreach (var device in Info.IDynParentControl.IResourceView.Targets.Devices)
                         {
@@ -379,7 +379,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                                     {
                                         return;
                                     }
-                                    RcpPlusValue rcpPlusValue = d.GetDeviceValue(RcpPlusValue.GetRcppTagCode((OpCode)0x0BEB0C30));
+                                    RcpPlusValue rcpPlusValue = d.GetDeviceValue(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_CERTIFICATE_LIST));
                                     if (rcpPlusValue != null)
                                     {
                                         certs.Add(new ConfCertificateList(rcpPlusValue.GetByteArray(0), d));
@@ -607,7 +607,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             {
                 ValueCollection vc = dvk.Value;
                 ValueOptions vo = GetValueOptions(OnCertificateUpload, tag);
-                vc.RWValueItems.Add(vo, new RWValueItem((OpCode)0x0BE90C31, 0, confTagCollection.GetArray(), RcppDataType.POctet, vo));
+                vc.RWValueItems.Add(vo, new RWValueItem(RcppOpCodes.CONF_CERTIFICATE_w, 0, confTagCollection.GetArray(), RcppDataType.POctet, vo));
             }
             m_deviceValueCollection.SendDeviceValues();
 
@@ -651,7 +651,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     }
 
                     confTagCollection.AddTag(1, certIDs);
-                    vc.RWValueItems.Add(vo, new RWValueItem((OpCode)0x0BF20C31, 0, confTagCollection.GetArray(), RcppDataType.POctet, vo));
+                    vc.RWValueItems.Add(vo, new RWValueItem(RcppOpCodes.CONF_CERTIFICATE_USAGE_w, 0, confTagCollection.GetArray(), RcppDataType.POctet, vo));
                 }
             }
             m_deviceValueCollection.SendDeviceValues();
@@ -728,7 +728,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             foreach (var kv in m_deviceValueCollection)
             {
                 ValueCollection vc = kv.Value;
-                RcpPlusValue rcpPlusValue = kv.Key.GetDeviceValue(RcpPlusValue.GetRcppTagCode((OpCode)0x0BF30C30));
+                RcpPlusValue rcpPlusValue = kv.Key.GetDeviceValue(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_CERTIFICATE_USAGE_OPTIONS));
                 if (rcpPlusValue != null)
                 {
                     vc.CertificateUsageOptions = new ConfCertificateUsageOptions(rcpPlusValue.GetByteArray(0));
@@ -743,7 +743,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     }
                 }
 
-                rcpPlusValue = kv.Key.GetDeviceValue(RcpPlusValue.GetRcppTagCode((OpCode)0x0BEB0C30));
+                rcpPlusValue = kv.Key.GetDeviceValue(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_CERTIFICATE_LIST));
                 if (rcpPlusValue != null)
                 {
                     vc.CertificateList = new ConfCertificateList(rcpPlusValue.GetByteArray(0), kv.Key);
@@ -771,7 +771,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         ConfTagCollection confTagCollection = new ConfTagCollection();
                         confTagCollection.AddTag(0, (uint)usage);
                         ValueOptions vo = GetValueOptions(OnCertificateUsageLoaded, null);
-                        vc.RWValueItems.Add(vo, new RWValueItem((OpCode)0x0BF20C30, 0, confTagCollection.GetArray(), RcppDataType.POctet, vo));
+                        vc.RWValueItems.Add(vo, new RWValueItem(RcppOpCodes.CONF_CERTIFICATE_USAGE_r, 0, confTagCollection.GetArray(), RcppDataType.POctet, vo));
                     }
                 }
                 m_deviceValueCollection.SendDeviceValues();

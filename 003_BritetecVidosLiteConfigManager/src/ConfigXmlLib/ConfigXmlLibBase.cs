@@ -761,7 +761,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			IDynControl c = GetControlByCID(CID);
 			foreach (ISubDevice camera in m_parentControl.IResourceView.Targets.Cameras)
 			{
-				camera.Device.ReadDeviceValue((OpCode)0x0AD90C30, ((ushort)(camera.ID)), new ValueOptions(c, ReassignProfilesResponse));
+				camera.Device.ReadDeviceValue(RcppOpCodes.CONF_VIDEO_H264_ENC_CONFIG_BULK_r, ((ushort)(camera.ID)), new ValueOptions(c, ReassignProfilesResponse));
 			}
 		}
 
@@ -772,7 +772,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			RcpPlusValue.ParseControlId(id, ref tagCode, ref lun);
 			if ((vo.Device != null))
 			{
-				vo.Device.WriteDeviceValue((OpCode)0x0AD90C31, lun, val, new ValueOptions(vo) { Callback = null });
+				vo.Device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_H264_ENC_CONFIG_BULK_w, lun, val, new ValueOptions(vo) { Callback = null });
 			}
 		}
 
@@ -820,7 +820,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			ValueMapCreator creator = new ValueMapCreator();
 			foreach (ISubDevice camera in m_parentControl.IResourceView.Targets.Cameras)
 			{
-				RcpPlusValue value = camera.Device.GetDeviceValue((OpCode)0x0C7C0C30);
+				RcpPlusValue value = camera.Device.GetDeviceValue(RcppOpCodes.CONF_H264_ENC_BASE_OP_MODE_CAPS_VERBOSE);
 				if ((value == null))
 				{
 					// One camera without stream data empties the whole map, so a list is only
@@ -982,7 +982,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			int deviceCount = 0;
 			foreach (Camera camera in m_parentControl.IResourceView.Targets.Cameras.Cast<Camera>())
 			{
-				RcpPlusValue value = camera.Device.GetDeviceValue((OpCode)0x0C990C30);
+				RcpPlusValue value = camera.Device.GetDeviceValue(RcppOpCodes.CONF_ENC_PROFILE_RESOLUTION_OPTIONS);
 				if ((value != null))
 				{
 					byte[] data = value.GetByteArray(((ushort)(camera.ID)));

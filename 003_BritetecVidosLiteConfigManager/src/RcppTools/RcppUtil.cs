@@ -778,7 +778,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             {
                 foreach (IDevice device in devices)
                 {
-                    RcpPlusValue opValue = device.GetDeviceValue((OpCode)0x0C990C30);
+                    RcpPlusValue opValue = device.GetDeviceValue(RcppOpCodes.CONF_ENC_PROFILE_RESOLUTION_OPTIONS);
                     if (opValue == null)
                     {
                         // cmd not found
@@ -832,7 +832,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 // CFG_RECOMMENDED_IMAGE_POST_SIZES
                 foreach (IDevice device in devices)
                 {
-                    RcpPlusValue opValue = device.GetDeviceValue((OpCode)0x0D090C30);
+                    RcpPlusValue opValue = device.GetDeviceValue(RcppOpCodes.CONF_RECOMMENDED_JPEG_POSTING_RESOLUTIONS);
                     if (opValue == null)
                     {
                         // cmd not found

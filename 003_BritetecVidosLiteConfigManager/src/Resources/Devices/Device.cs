@@ -1092,11 +1092,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         if (scDevice.VariantID >= 0)
                         {
                             string device_type_GUI = null;
-                            new_dev.RcppDeviceClass.AddRcppValue((OpCode)0x0B070C30, 0, scDevice.TypesIDs, null, false);
+                            new_dev.RcppDeviceClass.AddRcppValue(RcppOpCodes.CONF_DEVICE_TYPE_IDS, 0, scDevice.TypesIDs, null, false);
                         }
                         else
                         {
-                            new_dev.RcppDeviceClass.AddRcppValue((OpCode)0xD03F0130, 0, vid, null, false);
+                            new_dev.RcppDeviceClass.AddRcppValue(RcppOpCodes.VRM_SUBMODEL_TYPE, 0, vid, null, false);
                             if (new_dev.XmlDeviceDetails == null)
                             {
                                 new_dev.XmlDeviceDetails = new XmlDeviceDetails();

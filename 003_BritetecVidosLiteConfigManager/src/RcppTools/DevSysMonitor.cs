@@ -188,7 +188,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             m_valuesTimer.Start();
             if (!m_initialized)
             {
-                m_device.ReadDeviceValue((OpCode)0x0A090830u, 0, ValueOptions());
+                m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_COUNT, 0, ValueOptions());
             }
         }
         public void Stop()
@@ -247,32 +247,32 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 // CPU numbers start at 1 and double as the value index of each read.
                 for (ushort num = 1; num <= m_cpuCount; num = (ushort)(num + 1))
                 {
-                    m_device.ReadDeviceValue((OpCode)0x0A0A0C30u, num, ValueOptions());
+                    m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_LOAD, num, ValueOptions());
                     if (m_readCpuLoadCoderInst[num - 1] && m_cpuLoadCoderInstEnabled[num - 1])
                     {
-                        m_device.ReadDeviceValue((OpCode)0x0A7D0C30u, num, ValueOptions());
+                        m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_LOAD_CODER_INST, num, ValueOptions());
                     }
                 }
                 if (m_readEthLink && m_ethLinkEnabled)
                 {
                     if (m_device.Type != Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Devices.DeviceType.MIC_IP_UHD_GEN2_VSA_7100)
                     {
-                        m_device.ReadDeviceValue((OpCode)0x0A800830u, 0, ValueOptions());
+                        m_device.ReadDeviceValue(RcppOpCodes.CONF_ETH_LINK_TROUGHPUT, 0, ValueOptions());
                     }
                     else
                     {
                         uint opCode = 3506703408u;
                         m_device.ReadDeviceValue((OpCode)opCode, 0, ValueOptions());
                     }
-                    m_device.ReadDeviceValue((OpCode)0x0A240130u, 0, ValueOptions());
+                    m_device.ReadDeviceValue(RcppOpCodes.CONF_ETH_LINK_STATUS, 0, ValueOptions());
                 }
                 if (m_readWlanLinkQuality)
                 {
-                    m_device.ReadDeviceValue((OpCode)0x0B1C0430u, 0, ValueOptions());
+                    m_device.ReadDeviceValue(RcppOpCodes.CONF_WLAN_LINK_QUALITY, 0, ValueOptions());
                 }
                 if (m_readUsbPortPlugStatus)
                 {
-                    m_device.ReadDeviceValue((OpCode)0x0D250830u, 0, ValueOptions());
+                    m_device.ReadDeviceValue(RcppOpCodes.CONF_USB_PORT_PLUG_STATUS, 0, ValueOptions());
                 }
                 // Seal status is read on every fifth tick, starting with the first.
                 if (tick++ % 5 == 0 && m_device is RcppDevice)
@@ -281,7 +281,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 }
                 if (m_checkWlanOperatingMode)
                 {
-                    m_device.ReadDeviceValue((OpCode)0x0AC70130u, 0, ValueOptions());
+                    m_device.ReadDeviceValue(RcppOpCodes.CONF_WLAN_OPERATING_MODE, 0, ValueOptions());
                 }
             }
         }

@@ -28,8 +28,8 @@ namespace Ixdalin.StoreManagerUI.Storage
     {
         public delegate void FormatFinishedEvent(DiskNode disk);
 
-        private const OpCode FormatStartOpCode = (OpCode)166071345u;
-        private const OpCode FormatSpanStatusOpCode = (OpCode)166071344u;
+        private const OpCode FormatStartOpCode = RcppOpCodes.CONF_FORMAT_FS_SPAN_w;
+        private const OpCode FormatSpanStatusOpCode = RcppOpCodes.CONF_FORMAT_FS_SPAN_r;
         private const ushort DefaultSpanSize = 30000;
         private const uint DefaultForcedFlag = 1000u;
 

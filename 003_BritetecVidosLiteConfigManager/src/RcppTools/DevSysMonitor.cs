@@ -41,7 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// </summary>
         private System.Timers.Timer m_valuesTimer = new System.Timers.Timer(1000.0);
         /// <summary>
-        /// One flag per CPU; polling reads index num-1, so at most two CPUs are supported.
+        /// One flag per CPU; polling reads index cpuNumber-1, so at most two CPUs are supported.
         /// </summary>
         private bool[] m_readCpuLoadCoderInst = new bool[2];
         private bool[] m_cpuLoadCoderInstEnabled = new bool[2];
@@ -245,12 +245,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     return;
                 }
                 // CPU numbers start at 1 and double as the value index of each read.
-                for (ushort num = 1; num <= m_cpuCount; num = (ushort)(num + 1))
+                for (ushort cpuNumber = 1; cpuNumber <= m_cpuCount; cpuNumber = (ushort)(cpuNumber + 1))
                 {
-                    m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_LOAD, num, ValueOptions());
-                    if (m_readCpuLoadCoderInst[num - 1] && m_cpuLoadCoderInstEnabled[num - 1])
+                    m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_LOAD, cpuNumber, ValueOptions());
+                    if (m_readCpuLoadCoderInst[cpuNumber - 1] && m_cpuLoadCoderInstEnabled[cpuNumber - 1])
                     {
-                        m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_LOAD_CODER_INST, num, ValueOptions());
+                        m_device.ReadDeviceValue(RcppOpCodes.CONF_CPU_LOAD_CODER_INST, cpuNumber, ValueOptions());
                     }
                 }
                 if (m_readEthLink && m_ethLinkEnabled)
@@ -375,10 +375,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     }
                     // Example: 0x00020001 gives downlink 1 and uplink 2 from the low and high
                     // 16-bit halves.
-                    ulong num = (ulong)val;
-                    int num2 = (int)(num & 65535);
-                    int num3 = (int)((num & 4294901760u) >> 16);
-                    ethLinkTroughputChanged(result, num2, num3);
+                    ulong packed = (ulong)val;
+                    int downlink = (int)(packed & 65535);
+                    int uplink = (int)((packed & 4294901760u) >> 16);
+                    ethLinkTroughputChanged(result, downlink, uplink);
                 }
                 else if (id.StartsWith("rcpp:D1040C30n"))
                 {
@@ -389,9 +389,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     var array = (byte[])val;
                     // This variant carries two 32-bit values at byte offsets 0 and 4 in place of
                     // packed halves.
-                    int num2 = (int)ConvertArray.ToUInt32(array, 0);
-                    int num3 = (int)ConvertArray.ToUInt32(array, 4);
-                    ethLinkTroughputChanged(result, num2, num3);
+                    int downlink = (int)ConvertArray.ToUInt32(array, 0);
+                    int uplink = (int)ConvertArray.ToUInt32(array, 4);
+                    ethLinkTroughputChanged(result, downlink, uplink);
                 }
                 else
                 {

@@ -33,15 +33,15 @@ namespace Ixdalin.StoreManagerUI
 		{
 			lock (m_jobs)
 			{
-				bool flag = false;
+				bool alreadyQueued = false;
 				foreach (IscsiDiscovery job in m_jobs)
 				{
 					if (job.IP == discovery.IP)
 					{
-						flag = true;
+						alreadyQueued = true;
 					}
 				}
-				if (!flag)
+				if (!alreadyQueued)
 				{
 					// New jobs go to the front, so the most recently requested address is
 					// discovered first; an address already waiting is not queued twice.
@@ -181,11 +181,11 @@ namespace Ixdalin.StoreManagerUI
 
 		public void PerformDiscovery()
 		{
-			string text = "";
+			string password = "";
 			SystemConfigServer systemConfigServer = m_systemConfig as SystemConfigServer;
 			if (systemConfigServer != null)
 			{
-				text = systemConfigServer.GetValue("/system/config/iscsipassword", "");
+				password = systemConfigServer.GetValue("/system/config/iscsipassword", "");
 			}
 			Trace.WriteLine(DateTime.Now.ToString() + "," + DateTime.Now.Millisecond.ToString() + " Perform discovery: ip=" + m_iscsiNode.IP);
 			// An empty address is reported as an error at once without contacting the device,
@@ -222,11 +222,11 @@ namespace Ixdalin.StoreManagerUI
 				}
 				// Payload is the 4-byte target IP followed by the CHAP password bytes; with an
 				// empty password it is just the 4 address bytes.
-				byte[] array = new byte[4 + text.Length];
-				ConvertArray.Copy(ref array, 0, 4, ConvertArray.ToUInt32Arr(m_iscsiNode.IP.GetIpAddressInt()));
-				ConvertArray.Copy(ref array, 4, text.Length, ConvertArray.FromString(text, false));
+				byte[] payload = new byte[4 + password.Length];
+				ConvertArray.Copy(ref payload, 0, 4, ConvertArray.ToUInt32Arr(m_iscsiNode.IP.GetIpAddressInt()));
+				ConvertArray.Copy(ref payload, 4, password.Length, ConvertArray.FromString(password, false));
 				RcpOutputStream rcpOutputStream = new RcpOutputStream();
-				rcpOutputStream.write(array, 0, array.Length);
+				rcpOutputStream.write(payload, 0, payload.Length);
 				RcppCLient.sendRequest(60000, (OpCode)164367408u, rcpOutputStream, cbIscsiDiscovery, this);
 			}
 		}
@@ -365,15 +365,15 @@ namespace Ixdalin.StoreManagerUI
 					}
 					if (IscsiDiscovery.Progress != null)
 					{
-						int num = 0;
+						int diskCount = 0;
 						List<TargetNode> targetNodes = m_iscsiNode.TargetNodes;
 						foreach (TargetNode item in targetNodes)
 						{
-							num += item.GetDisks().Count;
+							diskCount += item.GetDisks().Count;
 						}
 						// An initial step is reported before reading spans; with 3 disks this is
 						// 100 / 4 = 25.
-						IscsiDiscovery.Progress(m_iscsiNode, 100 / (1 + num));
+						IscsiDiscovery.Progress(m_iscsiNode, 100 / (1 + diskCount));
 					}
 					if (m_formatSpanReader != null)
 					{
@@ -457,34 +457,34 @@ namespace Ixdalin.StoreManagerUI
 
 		private void AddLun(XmlNode node, TargetNode tNode)
 		{
-			string text = "";
-			string text2 = "";
-			string text3 = "";
-			string text4 = "";
+			string lun = "";
+			string sizeText = "";
+			string lockStatus = "";
+			string fileSystem = "";
 			for (int i = 0; i < node.ChildNodes.Count; i++)
 			{
 				if (node.ChildNodes[i].Name == "Lun")
 				{
-					text = node.ChildNodes[i].InnerText;
+					lun = node.ChildNodes[i].InnerText;
 				}
 				else if (node.ChildNodes[i].Name == "SizeMB")
 				{
-					text2 = node.ChildNodes[i].InnerText;
+					sizeText = node.ChildNodes[i].InnerText;
 				}
 				else if (node.ChildNodes[i].Name == "LockStatus")
 				{
-					text3 = node.ChildNodes[i].InnerText;
+					lockStatus = node.ChildNodes[i].InnerText;
 				}
 				else if (node.ChildNodes[i].Name == "FileSystem")
 				{
-					text4 = node.ChildNodes[i].InnerText;
+					fileSystem = node.ChildNodes[i].InnerText;
 				}
 			}
-			if (tNode != null && int.TryParse(text2, out int sizeMB))
+			if (tNode != null && int.TryParse(sizeText, out int sizeMB))
 			{
 				// SizeMB must be a decimal integer; a volume whose size is missing or not a
 				// number is not added.
-				DiskNode disk = new DiskNode(text, sizeMB, text3, text4, tNode, m_systemConfig.ID)
+				DiskNode disk = new DiskNode(lun, sizeMB, lockStatus, fileSystem, tNode, m_systemConfig.ID)
 				{
 					NotInDB = true
 				};
@@ -546,12 +546,12 @@ namespace Ixdalin.StoreManagerUI
 			lock (lockobject)
 			{
 				m_run = true;
-				int num = 0;
-				int num2 = 0;
+				int disksRead = 0;
+				int diskCount = 0;
 				List<TargetNode> targetNodes = m_iscsiNode.TargetNodes;
 				foreach (TargetNode item in targetNodes)
 				{
-					num2 += item.GetDisks().Count;
+					diskCount += item.GetDisks().Count;
 				}
 				for (int i = 0; i < targetNodes.Count; i++)
 				{
@@ -583,10 +583,10 @@ namespace Ixdalin.StoreManagerUI
 						m_receivedDataEvent.Reset();
 						if (this.progress != null)
 						{
-							num++;
+							disksRead++;
 							// With 3 disks progress goes 25, 50, 75, and the final 100 is sent
 							// after the loop.
-							this.progress(m_iscsiNode, 100 * num / (1 + num2));
+							this.progress(m_iscsiNode, 100 * disksRead / (1 + diskCount));
 						}
 						if (!m_run)
 						{

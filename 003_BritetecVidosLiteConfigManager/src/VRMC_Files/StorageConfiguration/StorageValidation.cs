@@ -236,19 +236,19 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
       string unit = tr("Capacity [MB]");
       if (eSeriesConfig != null && eSeriesStorageLogicalDrive != null)
       {
-        uint num = eSeriesConfigValuesValid(eSeriesStorageLogicalDrive, out string text2);
+        uint capacityMB = eSeriesConfigValuesValid(eSeriesStorageLogicalDrive, out string reason);
         // A capacity of zero means invalid; any other value is shown as the resulting capacity.
-        bool flag = num != 0;
-        if (flag)
+        bool valid = capacityMB != 0;
+        if (valid)
         {
-          DiskNode.formatCapacity((int)num, eseries: true, ref text, ref unit);
+          DiskNode.formatCapacity((int)capacityMB, eseries: true, ref text, ref unit);
           m_layout.displayCapacity(text, unit);
         }
         else if (showMessageBox)
         {
-          System.Windows.Forms.MessageBox.Show(text2, tr("Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+          System.Windows.Forms.MessageBox.Show(reason, tr("Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
         }
-        return flag;
+        return valid;
       }
       return true;
     }
@@ -265,15 +265,15 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
       {
         return 0u;
       }
-      uint num = Convert.ToUInt32(m_layout.GetValueStringAsInt(StorageControl.cIscsiCapLuns));
-      int num2;
+      uint lunCapacityGB = Convert.ToUInt32(m_layout.GetValueStringAsInt(StorageControl.cIscsiCapLuns));
+      int spareCount;
       if (!m_layout.CheckIfControlExists(StorageControl.cIscsiTSpares))
       {
-        num2 = 0;
+        spareCount = 0;
       }
       else
       {
-        num2 = Convert.ToInt32(m_layout.GetValueStringAsInt(StorageControl.cIscsiTSpares));
+        spareCount = Convert.ToInt32(m_layout.GetValueStringAsInt(StorageControl.cIscsiTSpares));
       }
       Components.NetApp.RaidState raidType = Components.NetApp.RaidState.Raid5;
       if (m_layout.CheckIfControlExists(StorageControl.cRaidDP))
@@ -282,12 +282,12 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
       }
       // The entered capacity is in GB: 10 is the smallest allowed, and it is multiplied by 1024
       // for MB, so 10 becomes 10240.
-      if (num < 10)
+      if (lunCapacityGB < 10)
       {
         text += tr("The minimum LUN capacity is 10 GB.");
         return 0u;
       }
-      Components.NetApp.SetupSettings setupSettings = new Components.NetApp.SetupSettings((int)raidType, Convert.ToUInt32(num) * 1024u, Convert.ToUInt32(num2));
+      Components.NetApp.SetupSettings setupSettings = new Components.NetApp.SetupSettings((int)raidType, lunCapacityGB * 1024u, Convert.ToUInt32(spareCount));
       Components.NetApp.ISimulatedStorage simulatedStorage;
       eScSys.SimulateSetup(setupSettings, out simulatedStorage);
       // Too many LUNs: resimulate with the largest LUN size to tell whether raising the capacity
@@ -309,13 +309,13 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
       }
       // A gain over the used capacity, or asking for more spares than now exist, is accepted as a
       // real change.
-      if (simulatedStorage.ResultingCapacityMB > eScSys.UsedCapacityMB || num2 > storage.NumberOfSpares)
+      if (simulatedStorage.ResultingCapacityMB > eScSys.UsedCapacityMB || spareCount > storage.NumberOfSpares)
       {
         return simulatedStorage.ResultingCapacityMB;
       }
       // Without any gain, a retry with no spares shows whether the spares alone prevent any gain
       // in capacity.
-      if (num2 > 0)
+      if (spareCount > 0)
       {
         setupSettings.HotSpareCount = 0u;
         eScSys.SimulateSetup(setupSettings, out simulatedStorage);

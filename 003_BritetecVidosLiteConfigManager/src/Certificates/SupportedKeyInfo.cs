@@ -58,21 +58,21 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                                 // max, increment, default. Only the low 16 bits of each are read
                                 // here. For example, bytes 00 02 00 00 give 512.
                                 var prop = key.GetProperty("Lengths", CngPropertyOptions.None);
-                                var val8 = prop.GetValue();
+                                var lengths = prop.GetValue();
                                 int minSize = 0;
                                 int maxSize = 0;
                                 int incSize = 0;
-                                if (val8 != null)
+                                if (lengths != null)
                                 {
-                                    if (val8.Length > 1)
-                                        minSize = (val8[1] << 8) | val8[0];
-                                    if (val8.Length > 4)
-                                        maxSize = (val8[5] << 8) | val8[4];
+                                    if (lengths.Length > 1)
+                                        minSize = (lengths[1] << 8) | lengths[0];
+                                    if (lengths.Length > 4)
+                                        maxSize = (lengths[5] << 8) | lengths[4];
                                     else
                                         maxSize = minSize;
 
-                                    if (val8.Length > 8)
-                                        incSize = (val8[9] << 8) | val8[8];
+                                    if (lengths.Length > 8)
+                                        incSize = (lengths[9] << 8) | lengths[8];
                                 }
 
                                 // Software RSA with no reader is floored at 2048 bits.

@@ -37,11 +37,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             for (int day = 0; day < m_days; day++)
             {
-                for (int num = 0; num < m_entries; num++)
+                for (int entry = 0; entry < m_entries; entry++)
                 {
-                    m_start[day,num] = 0;
-                    m_stop[day,num] = 0;
-                    m_reserved[day,num] = 0;
+                    m_start[day,entry] = 0;
+                    m_stop[day,entry] = 0;
+                    m_reserved[day,entry] = 0;
                 }
 
                 m_multiple[day] = false;
@@ -63,11 +63,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
             for (int day = 0; day < m_days; day++)
             {
-                for (int num = 0; num < m_entries; num++)
+                for (int entry = 0; entry < m_entries; entry++)
                 {
-                    m_start[day,num] = ConvertArray.ToUInt16(arr, pos);
-                    m_stop[day,num] = ConvertArray.ToUInt16(arr, pos + 2);
-                    m_reserved[day, num] = ConvertArray.ToUInt32(arr, pos + 4);
+                    m_start[day,entry] = ConvertArray.ToUInt16(arr, pos);
+                    m_stop[day,entry] = ConvertArray.ToUInt16(arr, pos + 2);
+                    m_reserved[day, entry] = ConvertArray.ToUInt32(arr, pos + 4);
                     pos += 8;
                 }
             }
@@ -119,11 +119,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
             for (int day = 0; day < m_days; day++)
             {
-                for (int num = 0; num < m_entries; num++)
+                for (int entry = 0; entry < m_entries; entry++)
                 {
-                    ConvertArray.FromUInt16(ref ret, pos, m_start[day,num]);
-                    ConvertArray.FromUInt16(ref ret, pos + 2, m_stop[day,num]);
-                    ConvertArray.FromUInt32(ref ret, pos + 4, m_reserved[day, num]);
+                    ConvertArray.FromUInt16(ref ret, pos, m_start[day,entry]);
+                    ConvertArray.FromUInt16(ref ret, pos + 2, m_stop[day,entry]);
+                    ConvertArray.FromUInt32(ref ret, pos + 4, m_reserved[day, entry]);
                     pos += 8;
                 }
             }
@@ -161,11 +161,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// </summary>
         public void GetDay(ref byte[] ret, ref int pos, int day)
         {
-            for (int num = 0; num < m_entries; num++)
+            for (int entry = 0; entry < m_entries; entry++)
             {
-                ConvertArray.FromUInt16(ref ret, pos, m_start[day, num]);
-                ConvertArray.FromUInt16(ref ret, pos + 2, m_stop[day, num]);
-                ConvertArray.FromUInt32(ref ret, pos + 4, m_reserved[day, num]);
+                ConvertArray.FromUInt16(ref ret, pos, m_start[day, entry]);
+                ConvertArray.FromUInt16(ref ret, pos + 2, m_stop[day, entry]);
+                ConvertArray.FromUInt32(ref ret, pos + 4, m_reserved[day, entry]);
                 pos += 8;
             }
         }
@@ -196,11 +196,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             for (int day = 0; day < m_days; day++)
             {
-                for (int num = 0; num < m_entries; num++)
+                for (int entry = 0; entry < m_entries; entry++)
                 {
-                    m_start[day,num] = 0;
-                    m_stop[day,num] = 0;
-                    m_reserved[day,num] = 0;
+                    m_start[day,entry] = 0;
+                    m_stop[day,entry] = 0;
+                    m_reserved[day,entry] = 0;
                 }
             }
         }
@@ -211,11 +211,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             if (day < 0 || day >= m_days)
                 return;
 
-            for (int num = 0; num < m_entries; num++)
+            for (int entry = 0; entry < m_entries; entry++)
             {
-                m_start[day, num] = 0;
-                m_stop[day, num] = 0;
-                m_reserved[day, num] = 0;
+                m_start[day, entry] = 0;
+                m_stop[day, entry] = 0;
+                m_reserved[day, entry] = 0;
             }
         }
 

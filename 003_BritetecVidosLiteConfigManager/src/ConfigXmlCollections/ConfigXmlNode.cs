@@ -44,29 +44,29 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             }
             if (CID[0] == '/')
             {
-                AbsoluteCID = (AbsoluteCID = CID);
+                AbsoluteCID = CID;
                 return;
             }
             // With parent "/a/.x/b" and CID "c", the result is "/a/c".
-            int num = AbsoluteCID.IndexOf("/.");
-            if (num > 0)
+            int dotIndex = AbsoluteCID.IndexOf("/.");
+            if (dotIndex > 0)
             {
-                AbsoluteCID = AbsoluteCID.Substring(0, num + 1) + CID;
+                AbsoluteCID = AbsoluteCID.Substring(0, dotIndex + 1) + CID;
                 return;
             }
-            int num2 = AbsoluteCID.Length;
+            int parentEnd = AbsoluteCID.Length;
             int index;
-            // With parent "/a/b/c" and CID "../../d", index ends at 6, num2 points at "/b", and
+            // With parent "/a/b/c" and CID "../../d", index ends at 6, parentEnd points at "/b", and
             // the result is "/a/d".
             for (index = 0; CID.IndexOf("../", index) == index; index += 3)
             {
-                num2 = num2 > 0 ? AbsoluteCID.LastIndexOf("/", num2 - 1) : -1;
+                parentEnd = parentEnd > 0 ? AbsoluteCID.LastIndexOf("/", parentEnd - 1) : -1;
             }
             // If the "../" steps climb past the root, the CID is appended unchanged as a plain
             // relative segment.
-            if (index > 0 && num2 >= 0)
+            if (index > 0 && parentEnd >= 0)
             {
-                AbsoluteCID = AbsoluteCID.Substring(0, num2) + "/" + CID.Substring(index);
+                AbsoluteCID = AbsoluteCID.Substring(0, parentEnd) + "/" + CID.Substring(index);
                 return;
             }
             AbsoluteCID += "/";

@@ -57,10 +57,10 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 				}
 				return;
 			}
-			bool flag = debug;
-			if (flag || m_configXmlCollection[(int)collectionType] == null)
+			bool rebuild = debug;
+			if (rebuild || m_configXmlCollection[(int)collectionType] == null)
 			{
-				m_configXmlCollection[(int)collectionType] = ConfigXmlCollection.Create(collectionType, flag, debug);
+				m_configXmlCollection[(int)collectionType] = ConfigXmlCollection.Create(collectionType, rebuild, debug);
 			}
 			if (onConfigLoaded != null)
 			{

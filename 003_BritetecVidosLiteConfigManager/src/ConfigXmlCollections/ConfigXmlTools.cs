@@ -28,17 +28,17 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 				{
 					continue;
 				}
-				bool flag = true;
+				bool attributesMatch = true;
 				foreach (KeyValuePair<string, string> attribute in page.Attributes)
 				{
 					string value;
 					if (!configXmlPage.Attributes.TryGetValue(attribute.Key, out value) || value != attribute.Value)
 					{
-						flag = false;
+						attributesMatch = false;
 						break;
 					}
 				}
-				if (flag)
+				if (attributesMatch)
 				{
 					return configXmlPage;
 				}

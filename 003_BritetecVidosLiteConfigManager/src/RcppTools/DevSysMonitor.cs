@@ -424,8 +424,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     {
                         // Plug status 2 is shown as a detected WLAN stick at full quality and any
                         // other value as -1.
-                        int num4 = GuardedConvert.ToInt32(val);
-                        if (num4 == 2)
+                        int plugStatus = GuardedConvert.ToInt32(val);
+                        if (plugStatus == 2)
                         {
                             wlanLinkQualityChanged?.Invoke(100, tr("WLAN-Stick detected"));
                             return;

@@ -76,24 +76,24 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
                     dummyId++;
                     ID = "_id#" + dummyId;
                 }
-                string text = ID;
+                string cid = ID;
                 if (ID.StartsWith("cm:"))
                 {
-                    text = ID.Substring(ID.LastIndexOf(':') + 1);
+                    cid = ID.Substring(ID.LastIndexOf(':') + 1);
                 }
-                CID = text;
-                SetAttribute("cid", text);
+                CID = cid;
+                SetAttribute("cid", cid);
             }
             if (node.HasChildNodes)
             {
-                bool flag = false;
+                bool hasLabel = false;
                 for (int i = 0; i < node.ChildNodes.Count; i++)
                 {
                     switch (node.ChildNodes[i].Name)
                     {
                         case "label":
                             Label = node.ChildNodes[i].InnerText;
-                            flag = true;
+                            hasLabel = true;
                             continue;
                         // Source blocks are handed to the collection and not stored as attributes.
                         case "cssrc":
@@ -109,7 +109,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
                 }
                 // Text content is used as the label only when no label tag and no source were
                 // found.
-                if (!flag && base.ConfigXmlCsSrc == null && node.HasChildNodes && (node.FirstChild.NodeType == XmlNodeType.Text || node.FirstChild.NodeType == XmlNodeType.CDATA))
+                if (!hasLabel && base.ConfigXmlCsSrc == null && node.HasChildNodes && (node.FirstChild.NodeType == XmlNodeType.Text || node.FirstChild.NodeType == XmlNodeType.CDATA))
                 {
                     Label = node.InnerText;
                 }

@@ -246,7 +246,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 
                     if (!string.IsNullOrEmpty(topic))
                     {
-                        bool flag = false;
+                        bool isSubscribed = false;
 
                         // Iterates the topic set under its lock.
                         lock (m_subscribedTopics)
@@ -258,17 +258,17 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                             if (sTopic.EndsWith("//."))
                             {
                                 string topicExcludeNamespaces = OnvifTools.GetPathExcludeNamespace(topic);
-                                flag = topicExcludeNamespaces.StartsWith(sTopic.Substring(0, sTopic.Length - 3));
+                                isSubscribed = topicExcludeNamespaces.StartsWith(sTopic.Substring(0, sTopic.Length - 3));
                             }
                             else
                             {
-                                flag = topic == sTopic;
+                                isSubscribed = topic == sTopic;
                             }
-                            if (flag)
+                            if (isSubscribed)
                                 break;
                         }
 
-                        if (flag)
+                        if (isSubscribed)
                         {
                             // The response is only created on the first matching message, so it
                             // stays null and no event is raised when nothing matches.

@@ -25,8 +25,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             int pos = 0;
             // Each layout is two bytes; an odd trailing byte is ignored.
-            int num = arr.Length / 2;
-            for (int i = 0; i < num; i++)
+            int layoutCount = arr.Length / 2;
+            for (int i = 0; i < layoutCount; i++)
             {
                 Items.Add(new Item(arr, pos));
                 pos += 2;

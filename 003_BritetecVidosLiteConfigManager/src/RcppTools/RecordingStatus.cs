@@ -186,10 +186,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 RecordingStatus.BackupRecStatus state = states.FirstOrDefault(s => s.line == line);
                 if (RecordingStatus.BackupRecStatus.IsBackupRecActive(state))
                 {
-                    uint num = 0;
+                    uint fillPercent = 0;
                     if (state.unbackupedMB > 0U)
-                        num = 100U / (1U + (state.freeMB + state.backupedMB) / state.unbackupedMB);
-                    return string.Format(RecordingStatus.tr("ANR buffer fill level: {0}%"), num);
+                        fillPercent = 100U / (1U + (state.freeMB + state.backupedMB) / state.unbackupedMB);
+                    return string.Format(RecordingStatus.tr("ANR buffer fill level: {0}%"), fillPercent);
                 }
                 return RecordingStatus.tr("ANR not configured");
             }

@@ -77,10 +77,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				return (DeviceType) cbitem.Tag;
 			}
 			set {
-				int num = m_comboBoxType.FindString(this.tr(DeviceTypes.GetTypeString(value)));
-				if (num >= 0)
+				int index = m_comboBoxType.FindString(this.tr(DeviceTypes.GetTypeString(value)));
+				if (index >= 0)
 				{
-					m_comboBoxType.SelectedIndex = num;
+					m_comboBoxType.SelectedIndex = index;
 					SetCurrentType();
 				}
 			}

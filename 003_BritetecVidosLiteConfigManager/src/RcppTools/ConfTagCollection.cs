@@ -22,12 +22,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             ConfTagCollection confTags = new ConfTagCollection(value);
 
             List<ValueViewItem> vvItems = new List<ValueViewItem>();
-            int num = 0;
+            int index = 0;
             foreach (ConfTag confTag in confTags.Tags)
             {
                 // Each record is shown as an indexed node with its length, tag and payload as
                 // child nodes.
-                ValueViewItem item = new ValueViewItem(string.Format(" [{0}]", num), "");
+                ValueViewItem item = new ValueViewItem(string.Format(" [{0}]", index), "");
                 item.Nodes = new List<ValueViewItem>();
                 item.Nodes.Add(new ValueViewItem("Length", confTag.Length));
                 item.Nodes.Add(new ValueViewItem("Tag", confTag.Tag));
@@ -36,7 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                 vvItems.Add(item);
 
-                num++;
+                index++;
             }
 
             return vvItems;

@@ -286,12 +286,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     }
                     else
                     {
-                        int num;
+                        int cppVersion;
                         // The one or two characters after "CPP" are the number, e.g. "CPP1" gives 1001.
-                        if (platform[0].StartsWith("CPP") && int.TryParse(platform[0].Substring(3, Math.Min(2, platform[0].Length - 3)), out num))
+                        if (platform[0].StartsWith("CPP") && int.TryParse(platform[0].Substring(3, Math.Min(2, platform[0].Length - 3)), out cppVersion))
                         {
                             // Converts CPP versions not listed in enumeration list, converts for example CPP1K to 1001, according to enumeration
-                            dtPl = (DTPlatform)(1000 + num);
+                            dtPl = (DTPlatform)(1000 + cppVersion);
                         }
                     }
 

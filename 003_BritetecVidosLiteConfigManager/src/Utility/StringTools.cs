@@ -347,10 +347,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public static string ToRTF( string text )
         {
             StringBuilder strB = new StringBuilder();
-            string text1 = text;
-            for ( int i = 0; i < text1.Length; i++ )
+            for ( int i = 0; i < text.Length; i++ )
             {
-				char c = text1[i];
+				char c = text[i];
                 if ( c <= 127 )
                     strB.Append( c );
                 else

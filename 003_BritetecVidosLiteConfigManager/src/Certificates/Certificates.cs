@@ -2240,14 +2240,14 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             foreach (ValueCollection item in m_deviceValueCollection.Values.Cast<ValueCollection>())
             {
                 uint u = 0;
-                foreach (var item1 in item.CertificateUsage.Values)
+                foreach (var usageEntry in item.CertificateUsage.Values)
                 {
                     if (filter.Count > 0)
                     {
                         bool pass = false;
                         foreach (var usg in filter)
                         {
-                            if ((uint)usg == item1.ID)
+                            if ((uint)usg == usageEntry.ID)
                             {
                                 pass = true;
                                 break;
@@ -2256,7 +2256,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         if (!pass)
                             continue;
                     }
-                    u |= m_usageBits[item1.ID];
+                    u |= m_usageBits[usageEntry.ID];
                 }
                 if (allusages)
                     certUsage = u;
@@ -3414,9 +3414,9 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                             vmAffectsClientCertificate = true;
                             string cn = item.IssuerCommonName;
                             int clen = cn.Length;
-                            foreach (var item2 in store.Certificates)
+                            foreach (var storeCert in store.Certificates)
                             {
-                                if (item2.HasPrivateKey && item2.GetNameInfo(X509NameType.SimpleName, true) == cn)
+                                if (storeCert.HasPrivateKey && storeCert.GetNameInfo(X509NameType.SimpleName, true) == cn)
                                 {
                                     storeContainsClientClientKey = true;
                                 }

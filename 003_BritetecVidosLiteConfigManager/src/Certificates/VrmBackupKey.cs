@@ -424,14 +424,14 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
                         foreach (var item in certs)
                         {
-                            foreach (var item1 in item)
+                            foreach (var listItem in item)
                             {
                                 // The uploaded certificate is recognised as the self-signed entry
                                 // whose NotAfter equals the new certificate's; the first match on
                                 // any device gives the label.
-                                if (item1.IssuerCommonName == item1.SubjectCommonName && item1.NotAfter == ConfCertificateListItem.GetNotAfter(t.Result))
+                                if (listItem.IssuerCommonName == listItem.SubjectCommonName && listItem.NotAfter == ConfCertificateListItem.GetNotAfter(t.Result))
                                 {
-                                    certId = item1.EntryLabel;
+                                    certId = listItem.EntryLabel;
                                     break;
                                 }
                             }
@@ -644,9 +644,9 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     // appended, so the write adds to the usage instead of replacing it.
                     foreach (var item in vc.CertificateUsage.Values.Where(cu => cu.ID == (uint)usage))
                     {
-                        foreach (var item2 in item.CertificateKeyLabel)
+                        foreach (var keyLabel in item.CertificateKeyLabel)
                         {
-                            confTagCollection.AddTag(1, item2);
+                            confTagCollection.AddTag(1, keyLabel);
                         }
                     }
 

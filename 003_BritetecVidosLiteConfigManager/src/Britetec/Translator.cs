@@ -366,10 +366,10 @@ namespace Britetec {
                 // updateMsgList inside the loop is allowed.
                 foreach ( XmlElement item in updateMsgList.ToList().Where( x => x.HasAttribute( ID ) ) ) {
                     var id = item.GetAttribute( ID ) + ".";
-                    foreach ( XmlElement item2 in trContext ) {
-                        var id2 = item2.GetAttribute( ID );
+                    foreach ( XmlElement element in trContext ) {
+                        var id2 = element.GetAttribute( ID );
                         if ( id2.StartsWith( id ) ) {
-                            updateMsgList.Add( item2 );
+                            updateMsgList.Add( element );
                         }
                     }
                 }

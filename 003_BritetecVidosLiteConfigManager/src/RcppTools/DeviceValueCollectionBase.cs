@@ -183,12 +183,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// </summary>
         public bool ProcessValue(string id, object val, ValueOptions vo = null, bool error = false)
         {
-            T val2;
-            if (vo == null || !TryGetValue(vo.Device, out val2))
+            T collection;
+            if (vo == null || !TryGetValue(vo.Device, out collection))
             {
                 return false;
             }
-            val2.ProcessValue(id, val, vo, error);
+            collection.ProcessValue(id, val, vo, error);
             return true;
         }
     }

@@ -92,12 +92,12 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
             // A bare value is used as both key and label, so "5" is stored as "5=5".
             string key = val + "=" + val;
-            int val2;
+            int count;
 
-            if (m_countByValue.TryGetValue(key, out val2))
+            if (m_countByValue.TryGetValue(key, out count))
             {
-                val2 += 1;  
-                m_countByValue[key] = val2;
+                count += 1;  
+                m_countByValue[key] = count;
                 return;
             }
 

@@ -148,7 +148,7 @@ namespace FlatTabControl
           {
             if (this.EditMode != -1)
               this.SwitchTabEditable(false, false);
-            this.TabDeleteButtonPressed((object) this, new TabControlEventArgs((TabPage) this.SelectedTab, this.m_mouseHoverIndex, TabControlAction.Selected));
+            this.TabDeleteButtonPressed(this, new TabControlEventArgs(this.SelectedTab, this.m_mouseHoverIndex, TabControlAction.Selected));
           }
         }
         this.m_mouseDownIndex = this.m_mouseHoverIndex;
@@ -527,7 +527,7 @@ namespace FlatTabControl
         {
           if (this.EditMode != -1)
             this.SwitchTabEditable(false, false);
-          this.TabDeleteButtonPressed?.Invoke((object) this, new TabControlEventArgs((TabPage) this.SelectedTab, this.SelectedIndex, TabControlAction.Selected));
+          this.TabDeleteButtonPressed?.Invoke(this, new TabControlEventArgs(this.SelectedTab, this.SelectedIndex, TabControlAction.Selected));
           this.Invalidate();
         }
         else
@@ -723,7 +723,7 @@ namespace FlatTabControl
         this.m_tabNameCharIndexSelectionStart = -1;
         this.m_tabNameCharIndexSelectionEnd = -1;
         this.m_editModeIndex = -1;
-        this.m_tabOldText = (string) null;
+        this.m_tabOldText = null;
         this.HideCaretPriv();
         if (this.tabEditStarted != null)
           this.tabEditStarted(this.EditMode, this.EditTabText);
@@ -874,8 +874,8 @@ namespace FlatTabControl
       get
       {
         if (this.SelectedIndex != -1 && this.SelectedIndex < this.TabCount)
-          return (System.Windows.Forms.TabPage) this.TabPages[this.SelectedIndex];
-        return (System.Windows.Forms.TabPage) null;
+          return this.TabPages[this.SelectedIndex];
+        return null;
       }
       set
       {
@@ -907,7 +907,7 @@ namespace FlatTabControl
       g.FillRectangle((Brush) (this.UseWindowDefBG ? FlatTabControl.PageBGWin : FlatTabControl.PageBG), this.ClientRectangle);
       if (this.PaintPages && this.Border)
         g.DrawRectangle(FlatTabControl.pBorder, rectangle);
-      g.FillRectangle((Brush) FlatTabControl.HeaderBG, rect);
+      g.FillRectangle(FlatTabControl.HeaderBG, rect);
       Region region1 = g.Clip;
       // Without visible scroll arrows, the right limit is the display width plus the margin.
       // Otherwise it is the arrows' left edge in client coordinates.
@@ -948,7 +948,7 @@ namespace FlatTabControl
         if (this.imageSwitcher != null)
           this.imageSwitcher.Timer.Elapsed -= new ElapsedEventHandler(this.OnAnimate);
         for (int index = 0; index < this.TabCount; ++index)
-          this.DrawTab(g, (System.Windows.Forms.TabPage) this.TabPages[index], index);
+          this.DrawTab(g, this.TabPages[index], index);
         g.Clip = region1;
       }
       float headerBottom = rect.Bottom;
@@ -989,7 +989,7 @@ namespace FlatTabControl
       // there, and draws the baseline across it.
       Rectangle tabRect1 = this.GetTabRect(this.TabCount - 1);
       RectangleF rectangleF = new RectangleF((float) tabRect1.Right, rect.Y, rect.Width - (float) tabRect1.Right, rect.Height);
-      g.FillRectangle((Brush) FlatTabControl.HeaderBG, rectangleF);
+      g.FillRectangle(FlatTabControl.HeaderBG, rectangleF);
       g.DrawLine(FlatTabControl.baseLineNotSelected, rectangleF.X, rectangleF.Bottom - 1f, rectangleF.Right, rectangleF.Bottom - 1f);
     }
 
@@ -1022,9 +1022,9 @@ namespace FlatTabControl
       }
       else
       {
-        Brush background = (Brush) null;
-        Pen pen = (Pen) null;
-        Brush text = (Brush) null;
+        Brush background = null;
+        Pen pen = null;
+        Brush text = null;
         this.GetPaintTools(tabPage, nIndex, tabDrawrect, out background, out pen, out text);
         int tabControlTabsCornerRadius = ColorScheme.TabControlTabsCornerRadius;
         if (tabControlTabsCornerRadius > 0)
@@ -1137,7 +1137,7 @@ namespace FlatTabControl
                 // rectangle.
                 float spareHeight = textRect.Height - (float) this.Font.Height;
                 RectangleF rect = new RectangleF(selStartX, textRect.Y + spareHeight / 2f, selEndX - selStartX, textRect.Height - spareHeight);
-                g.FillRectangle((Brush) solidBrush, rect);
+                g.FillRectangle(solidBrush, rect);
               }
             }
           }
@@ -1154,7 +1154,7 @@ namespace FlatTabControl
     private Brush GetBrush(Color[] colors, Rectangle recBounds)
     {
       if (colors[0] == colors[1])
-        return (Brush) new SolidBrush(colors[0]);
+        return new SolidBrush(colors[0]);
       LinearGradientBrush linearGradientBrush = new LinearGradientBrush(recBounds, colors[0], colors[1], 90f, true);
       linearGradientBrush.InterpolationColors = new ColorBlend()
       {
@@ -1166,7 +1166,7 @@ namespace FlatTabControl
         },
         Positions = new float[3]{ 0.0f, 0.7f, 1f }
       };
-      return (Brush) linearGradientBrush;
+      return linearGradientBrush;
     }
 
     /// <summary>
@@ -1176,15 +1176,15 @@ namespace FlatTabControl
     /// </summary>
     private void GetPaintTools(System.Windows.Forms.TabPage tabPage, int nIndex, Rectangle recBounds, out Brush background, out Pen border, out Brush text)
     {
-      background = (Brush) null;
-      border = (Pen) null;
+      background = null;
+      border = null;
       bool tabSelected = this.SelectedIndex == nIndex;
       bool tabInEditMode = nIndex == this.EditMode;
       bool mouseDown = this.m_mouseDownIndex == nIndex;
       bool isMouseHover = this.m_mouseHoverIndex == nIndex;
       if (this.CustomPaintTools != null)
       {
-        FlatTabControl.PaintTools paintTools = this.CustomPaintTools((System.Windows.Forms.TabPage) tabPage, tabSelected, tabInEditMode, mouseDown, isMouseHover);
+        FlatTabControl.PaintTools paintTools = this.CustomPaintTools(tabPage, tabSelected, tabInEditMode, mouseDown, isMouseHover);
         if (paintTools != null)
         {
           background = paintTools.background;
@@ -1194,13 +1194,13 @@ namespace FlatTabControl
         }
       }
       if (!tabPage.Enabled)
-        text = (Brush) new SolidBrush(FlatTabControl.tabTextDisabled);
+        text = new SolidBrush(FlatTabControl.tabTextDisabled);
       else if (isMouseHover)
-        text = (Brush) new SolidBrush(FlatTabControl.tabTextHover);
+        text = new SolidBrush(FlatTabControl.tabTextHover);
       else if (tabSelected)
-        text = (Brush) new SolidBrush(mouseDown ? FlatTabControl.tabTextSelectedMouseDown : FlatTabControl.tabTextSelected);
+        text = new SolidBrush(mouseDown ? FlatTabControl.tabTextSelectedMouseDown : FlatTabControl.tabTextSelected);
       else
-        text = (Brush) new SolidBrush(FlatTabControl.tabTextNotSelected);
+        text = new SolidBrush(FlatTabControl.tabTextNotSelected);
       if (!tabPage.Enabled)
       {
         border = new Pen(FlatTabControl.borderDisabled, 1f);
@@ -1208,7 +1208,7 @@ namespace FlatTabControl
       }
       else
       {
-        Color[] colors = (Color[]) null;
+        Color[] colors = null;
         Color color = Color.Transparent;
         if (tabSelected)
         {
@@ -1277,7 +1277,7 @@ namespace FlatTabControl
       Rectangle clientRectangle = this.ClientRectangle;
       Rectangle lpRect = new Rectangle();
       Win32.GetClientRect(this.scUpDown.Handle, ref lpRect);
-      Brush brush = (Brush) new SolidBrush(SystemColors.Control);
+      Brush brush = new SolidBrush(SystemColors.Control);
       g.FillRectangle(brush, lpRect);
       brush.Dispose();
       Pen pen = new Pen(SystemColors.ControlDark);
@@ -1590,7 +1590,7 @@ namespace FlatTabControl
           {
             bool flag = false;
             Bitmap bitmap = new Bitmap(FlatTabControl.IxdalinActivity.Unit * 3 + FlatTabControl.IxdalinActivity.Spacing * 2, FlatTabControl.IxdalinActivity.Unit * 3 + FlatTabControl.IxdalinActivity.Spacing * 2);
-            using (Graphics graphics = Graphics.FromImage((Image) bitmap))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
             {
               flag = false;
               graphics.Clear(bgColor);
@@ -1610,24 +1610,24 @@ namespace FlatTabControl
                 if (frame1.Color != Color.Transparent)
                 {
                   using (SolidBrush solidBrush = new SolidBrush(frame1.Color))
-                    graphics.FillRectangle((Brush) solidBrush, frame1.Rect);
+                    graphics.FillRectangle(solidBrush, frame1.Rect);
                 }
                 if (frame2.Color != Color.Transparent)
                 {
                   using (SolidBrush solidBrush = new SolidBrush(frame2.Color))
-                    graphics.FillRectangle((Brush) solidBrush, frame2.Rect);
+                    graphics.FillRectangle(solidBrush, frame2.Rect);
                 }
                 if (color1 != Color.Transparent && frame1.Rect.IntersectsWith(frame2.Rect))
                 {
                   Rectangle rect = frame1.Rect;
                   rect.Intersect(frame2.Rect);
                   using (SolidBrush solidBrush = new SolidBrush(color1))
-                    graphics.FillRectangle((Brush) solidBrush, rect);
+                    graphics.FillRectangle(solidBrush, rect);
                 }
               }
             }
             if (flag)
-              imageArray[index] = (Image) bitmap;
+              imageArray[index] = bitmap;
           }
           // If another thread cached this colour first, this call replaces that entry with its own
           // array.

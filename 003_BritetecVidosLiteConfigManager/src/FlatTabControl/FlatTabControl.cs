@@ -908,7 +908,7 @@ namespace FlatTabControl
       if (this.PaintPages && this.Border)
         g.DrawRectangle(FlatTabControl.pBorder, rectangle);
       g.FillRectangle(FlatTabControl.HeaderBG, rect);
-      Region region1 = g.Clip;
+      Region savedClip = g.Clip;
       // Without visible scroll arrows, the right limit is the display width plus the margin.
       // Otherwise it is the arrows' left edge in client coordinates.
       int tabsRight = displayRectangle.Width + nMargin;
@@ -941,15 +941,15 @@ namespace FlatTabControl
       else
       {
         this.m_firstBlankPage = true;
-        Rectangle rectangle1 = new Rectangle(0, clientRectangle.Top, tabsRight - nMargin, clientRectangle.Height);
-        g.SetClip(rectangle1);
+        Rectangle tabsClip = new Rectangle(0, clientRectangle.Top, tabsRight - nMargin, clientRectangle.Height);
+        g.SetClip(tabsClip);
         // While tabs exist, the placeholder timer is detached so it stops invalidating the
         // control.
         if (this.imageSwitcher != null)
           this.imageSwitcher.Timer.Elapsed -= new ElapsedEventHandler(this.OnAnimate);
         for (int index = 0; index < this.TabCount; ++index)
           this.DrawTab(g, this.TabPages[index], index);
-        g.Clip = region1;
+        g.Clip = savedClip;
       }
       float headerBottom = rect.Bottom;
       // The pen is drawn centred on its line, so wider pens are raised by half their width to stay
@@ -987,8 +987,8 @@ namespace FlatTabControl
         return;
       // Fills the strip right of the last tab again, covering anything the native control drew
       // there, and draws the baseline across it.
-      Rectangle tabRect1 = this.GetTabRect(this.TabCount - 1);
-      RectangleF rectangleF = new RectangleF((float) tabRect1.Right, rect.Y, rect.Width - (float) tabRect1.Right, rect.Height);
+      Rectangle lastTabRect = this.GetTabRect(this.TabCount - 1);
+      RectangleF rectangleF = new RectangleF((float) lastTabRect.Right, rect.Y, rect.Width - (float) lastTabRect.Right, rect.Height);
       g.FillRectangle(FlatTabControl.HeaderBG, rectangleF);
       g.DrawLine(FlatTabControl.baseLineNotSelected, rectangleF.X, rectangleF.Bottom - 1f, rectangleF.Right, rectangleF.Bottom - 1f);
     }
@@ -1288,8 +1288,8 @@ namespace FlatTabControl
       int halfWidth = lpRect.Width / 2;
       int arrowTop = (lpRect.Height - 16) / 2;
       int arrowLeft = (halfWidth - 16) / 2;
-      Rectangle destRect1 = new Rectangle(arrowLeft, arrowTop, 16, 16);
-      Rectangle destRect2 = new Rectangle(halfWidth + arrowLeft, arrowTop, 16, 16);
+      Rectangle leftArrowRect = new Rectangle(arrowLeft, arrowTop, 16, 16);
+      Rectangle rightArrowRect = new Rectangle(halfWidth + arrowLeft, arrowTop, 16, 16);
       Image image = this.leftRightImages.Images[1];
       if (image != null && this.TabCount > 0)
       {
@@ -1298,13 +1298,13 @@ namespace FlatTabControl
         // right arrow is active only when the last tab reaches under the arrows.
         if (tabRect.Left < clientRectangle.Left)
         {
-          g.DrawImage(image, destRect1);
+          g.DrawImage(image, leftArrowRect);
         }
         else
         {
           image = this.leftRightImages.Images[3];
           if (image != null)
-            g.DrawImage(image, destRect1);
+            g.DrawImage(image, leftArrowRect);
         }
       }
       Image image1 = this.leftRightImages.Images[0];
@@ -1312,14 +1312,14 @@ namespace FlatTabControl
         return;
       if (this.GetTabRect(this.TabCount - 1).Right > clientRectangle.Width - lpRect.Width)
       {
-        g.DrawImage(image1, destRect2);
+        g.DrawImage(image1, rightArrowRect);
       }
       else
       {
         Image image2 = this.leftRightImages.Images[2];
         if (image2 == null)
           return;
-        g.DrawImage(image2, destRect2);
+        g.DrawImage(image2, rightArrowRect);
       }
     }
 
@@ -1354,30 +1354,30 @@ namespace FlatTabControl
       }
       else
       {
-        bool flag = false;
+        bool upDownFound = false;
         // Outside Windows (Mono) there is no native up-down child to look for.
         if (this.Handle == IntPtr.Zero || Environment.OSVersion.Platform != PlatformID.Win32NT)
           return;
-        IntPtr window1 = Win32.GetWindow(this.Handle, 5);
-        while (window1 != IntPtr.Zero)
+        IntPtr childWindow = Win32.GetWindow(this.Handle, 5);
+        while (childWindow != IntPtr.Zero)
         {
           // The class name is read into a 33-character buffer, at most 32 characters plus the
           // terminator.
           char[] lpClassName = new char[33];
-          string end = new string(lpClassName, 0, Win32.GetClassName(window1, lpClassName, 32));
-          if (end == "msctls_updown32")
+          string className = new string(lpClassName, 0, Win32.GetClassName(childWindow, lpClassName, 32));
+          if (className == "msctls_updown32")
           {
-            flag = true;
+            upDownFound = true;
             if (this.bUpDown)
               break;
-            this.scUpDown = new SubClass(window1, true);
+            this.scUpDown = new SubClass(childWindow, true);
             this.scUpDown.SubClassedWndProc += new SubClass.SubClassWndProcEventHandler(this.scUpDown_SubClassedWndProc);
             this.bUpDown = true;
             break;
           }
-          window1 = Win32.GetWindow(window1, 2);
+          childWindow = Win32.GetWindow(childWindow, 2);
         }
-        if (flag || !this.bUpDown)
+        if (upDownFound || !this.bUpDown)
           return;
         this.bUpDown = false;
       }

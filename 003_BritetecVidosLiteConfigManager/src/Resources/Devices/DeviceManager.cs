@@ -953,16 +953,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     return null;
                 }
-                HashSet<IDevice> value0 = null;
+                HashSet<IDevice> devices = null;
                 lock (this)
                 {
-                    if (m_deviceDictionary.TryGetValue(key, out value0))
+                    if (m_deviceDictionary.TryGetValue(key, out devices))
                     {
-                        if (value0.Count == 0)
+                        if (devices.Count == 0)
                         {
                             return null;
                         }
-                        return value0.First();
+                        return devices.First();
                     }
                 }
                 return null;
@@ -980,12 +980,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return null;
                 }
 
-                HashSet<IDevice> value0 = null;
+                HashSet<IDevice> devices = null;
                 lock (this)
                 {
-                    if (m_deviceDictionary.TryGetValue(key, out value0))
+                    if (m_deviceDictionary.TryGetValue(key, out devices))
                     {
-                        if (value0.Count == 0)
+                        if (devices.Count == 0)
                         {
                             return null;
                         }
@@ -997,7 +997,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         }
 
                         // return first available item 
-                        foreach (var d in value0)
+                        foreach (var d in devices)
                         {
                             if (rcppPort != 0 && d.URL.Port == rcppPort)
                             {
@@ -1031,25 +1031,25 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return null;
                 }
                 
-                HashSet<IDevice> value0 = null;
+                HashSet<IDevice> devices = null;
                 lock (this)
                 {
-                    if (m_deviceDictionary.TryGetValue(key, out value0))
+                    if (m_deviceDictionary.TryGetValue(key, out devices))
                     {
-                        if (value0.Count == 0)
+                        if (devices.Count == 0)
                         {
                             return null;
                         }
                         if(
                             macAddress == invalidMAC ||
                             string.IsNullOrEmpty(macAddress) ||
-                            (value0.Count == 1 && value0.FirstOrDefault().MacAddress == invalidMAC)
+                            (devices.Count == 1 && devices.FirstOrDefault().MacAddress == invalidMAC)
                         ) {
-                            return value0.FirstOrDefault();
+                            return devices.FirstOrDefault();
                         }
                         else
                         {
-                            foreach (var d in value0)
+                            foreach (var d in devices)
                             {
                                 if (string.Compare(d.MacAddress, macAddress, true) == 0)
                                 {
@@ -1130,17 +1130,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return list;
                 }
 
-                HashSet<IDevice> value0 = null;
+                HashSet<IDevice> devices = null;
                 lock (this)
                 {
-                    if (m_deviceDictionary.TryGetValue(key, out value0))
+                    if (m_deviceDictionary.TryGetValue(key, out devices))
                     {
-                        if (value0.Count == 0)
+                        if (devices.Count == 0)
                         {
                             return list;
                         }
                         // return all
-                        foreach (var d in value0)
+                        foreach (var d in devices)
                         {
                             list.Add(d);
                         }

@@ -235,12 +235,12 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                 return;
 
             OEPullMessagesResponse response = null;
-            foreach (XmlNode xmlNode2 in xmlNode.ChildNodes)
+            foreach (XmlNode messageNode in xmlNode.ChildNodes)
             {
-                if (xmlNode2.LocalName == "NotificationMessage")
+                if (messageNode.LocalName == "NotificationMessage")
                 {
                     string topic = "";
-                    XmlNode node = OnvifTools.GetNode(xmlNode2.ChildNodes, "Topic");
+                    XmlNode node = OnvifTools.GetNode(messageNode.ChildNodes, "Topic");
                     if (node != null)
                         topic = node.InnerText;
 
@@ -280,12 +280,12 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
 
                             notificationMessage.Topic = topic;
 
-                            node = OnvifTools.GetNode(xmlNode2.ChildNodes, "Message/Message/Source");
+                            node = OnvifTools.GetNode(messageNode.ChildNodes, "Message/Message/Source");
                             // Source ElementItems are dropped because no list is passed for them.
                             if (node != null)
                                 ParseSimpleAndElementItems(notificationMessage.Source, null, node.ChildNodes);
 
-                            node = OnvifTools.GetNode(xmlNode2.ChildNodes, "Message/Message/Data");
+                            node = OnvifTools.GetNode(messageNode.ChildNodes, "Message/Message/Data");
                             if (node != null)
                                 ParseSimpleAndElementItems(notificationMessage.Data.SimpleItems, notificationMessage.Data.ElementItems, node.ChildNodes);
                         }

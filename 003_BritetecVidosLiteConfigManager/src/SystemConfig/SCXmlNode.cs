@@ -77,13 +77,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             string value = "";
             m_attributes.TryGetValue(key, out value);
             if (value == null || value.Length == 0) return 0;
-            Int32 value1 = 0;
+            Int32 result = 0;
             try
             {
-                value1 = Convert.ToInt32(value);
+                result = Convert.ToInt32(value);
             }
             catch { }
-            return value1;
+            return result;
         }
 
         public SCXmlNode GetNode(string key)
@@ -114,13 +114,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             SCXmlNode node = null;
             if (!m_nodes.TryGetValue(key, out node)) return 0;
             if (node.InnerXml.Length == 0) return 0;
-            Int32 value1 = 0;
+            Int32 result = 0;
             try
             {
-                value1 = Convert.ToInt32(node.InnerXml);
+                result = Convert.ToInt32(node.InnerXml);
             }
             catch { }
-            return value1;
+            return result;
         }
 
         /// <summary>
@@ -131,13 +131,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             SCXmlNode node = null;
             if (!m_nodes.TryGetValue(key, out node)) return false;
             if (node.InnerXml.Length == 0) return false;
-            bool value1 = false;
+            bool result = false;
             try
             {
-                value1 = System.Convert.ToBoolean(node.InnerXml);
+                result = System.Convert.ToBoolean(node.InnerXml);
             }
             catch { }
-            return value1;
+            return result;
         }
 
         /// <summary>

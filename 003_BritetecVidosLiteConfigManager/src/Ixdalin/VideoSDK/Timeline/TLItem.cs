@@ -640,9 +640,9 @@ namespace Ixdalin.VideoSDK.Timeline
         //combine two arrays using AND
         private void combineAND(byte[] array1, byte[] array2)
 		{
-			int i2 = array1.Length < array2.Length ? array1.Length : array2.Length;
+			int commonLength = array1.Length < array2.Length ? array1.Length : array2.Length;
 
-			for (int i = 0; i < i2; i++)
+			for (int i = 0; i < commonLength; i++)
 				array1[i] = (byte)(array1[i] & array2[i]);
 		}
 

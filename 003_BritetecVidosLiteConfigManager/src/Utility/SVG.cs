@@ -28,32 +28,27 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
         public async static Task<Bitmap> ToBitmapFromFile( string file, Size size, SizeF scale )
         {
-            Bitmap b = await GetBitmapFromFile( file, size, scale );
-            return b;
+            return await GetBitmapFromFile( file, size, scale );
         }
 
         public async static Task<Bitmap> ToBitmapFromFile( string file, SizeF scale )
         {
-            Bitmap b = await GetBitmapFromFile( file, Size.Empty, scale );
-            return b;
+            return await GetBitmapFromFile( file, Size.Empty, scale );
         }
 
         public async static Task<Bitmap> ToBitmapFromFile( string file, Size size )
         {
-            Bitmap b = await GetBitmapFromFile( file, size, new SizeF(1, 1) );
-            return b;
+            return await GetBitmapFromFile( file, size, new SizeF(1, 1) );
         }
 
         public async static Task<Bitmap> ToBitmap( string svg, SizeF scale )
         {
-            Bitmap b = await ToBitmapFromSvg( svg, Size.Empty, scale );
-            return b;
+            return await ToBitmapFromSvg( svg, Size.Empty, scale );
         }
 
         public async static Task<Bitmap> ToBitmap( string svg, Size size )
         {
-            Bitmap b = await ToBitmapFromSvg( svg, size, new SizeF(1, 1) );
-            return b;
+            return await ToBitmapFromSvg( svg, size, new SizeF(1, 1) );
         }
 
         private static bool TryGetViewBox(XmlElement element, out List<float> vba)
@@ -131,8 +126,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static string GetCacheFilePath(string fileName, string sizeKey, string scaleKey)
         {
             fileName = fileName.Replace("/", "_");
-            string fn = string.Format("{0}\\{1}_{2}_{3}.png", Config.GetBitmapCachePath(), fileName, sizeKey, scaleKey );
-            return fn;
+            return string.Format("{0}\\{1}_{2}_{3}.png", Config.GetBitmapCachePath(), fileName, sizeKey, scaleKey );
         }
 
         // cache given bitmap

@@ -1173,8 +1173,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
         {
             // Quadratic curve: 1 gives 5 and 100 gives 4999.
             double result = 4.0 + 0.5 * (double)val + 0.4945 * (double)val * (double)val;
-            int result_int = (int)Math.Round(result);
-            return result_int;
+            return (int)Math.Round(result);
         }
 
         public int log2lin(int val)
@@ -1182,8 +1181,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
             // Solves the lin2log quadratic for val. 0.50556 is 0.5 / (2 × 0.4945). For example,
             // 4999 gives 100 and 5 gives 1.
             double result = -0.5055611729019212 + Math.Sqrt((((double)val - 4.0) / 0.4945 + (Math.Pow(0.5055611729019212, 2.0))));
-            int result_int = (int)Math.Round(result);
-            return result_int;
+            return (int)Math.Round(result);
         }
     }
 }

@@ -198,14 +198,12 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 		public T GetControlAsType<T>(StorageControl control) where T : class
 		{
 			IDynControl control_t = GetControlByCID(control.AbsoluteCID);
-			T control_tt = control_t as T;
-			return control_tt;
+			return control_t as T;
 		}
 
 		protected IDynControl GetControlByCID(string cid)
 		{
-			IDynControl control = Info.IDynParentControl.GetControlByCID(cid);
-			return control;
+			return Info.IDynParentControl.GetControlByCID(cid);
 		}
 
 		public bool GetCheckBoxStatus(StorageControl control)

@@ -296,8 +296,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                     return null;
 
                 string[] protoStr = protocolAndStream.Split("&".ToCharArray());
-                MediaItem mi = new MediaItem("", protoStr[0], protoStr.Length > 1 ? protoStr[1] : "");
-                return mi;
+                return new MediaItem("", protoStr[0], protoStr.Length > 1 ? protoStr[1] : "");
             }
         }
 

@@ -10,8 +10,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 		{
 			get
 			{
-				string[,] temp = new string[0, 0];
-				return temp;
+				return new string[0, 0];
 
 			}
 		}

@@ -246,8 +246,7 @@ namespace Britetec.VidosLite.ConfigManager.VdnAppearance
                     Assembly a = ResourceAssembly;
                     // A missing cursor resource makes the Cursor constructor throw, which the
                     // catch turns into null.
-                    Cursor c = new Cursor(a.GetManifestResourceStream(prefixCur + n));
-                    return c;
+                    return new Cursor(a.GetManifestResourceStream(prefixCur + n));
                 }
                 catch
                 {

@@ -121,8 +121,7 @@ namespace Britetec.Forms
         {
             // Frame i starts at x = width * i. Example: 15-pixel frames at index 3 start at x 45.
             int width = ImageSize.Width;
-            Rectangle rectangle = new Rectangle(new Point(width * index, 0), ImageSize);
-            return rectangle;
+            return new Rectangle(new Point(width * index, 0), ImageSize);
         }
 
         public void Draw(Graphics g, int index)

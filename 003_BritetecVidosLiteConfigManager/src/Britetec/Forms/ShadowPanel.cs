@@ -36,8 +36,7 @@ namespace Britetec.Forms {
 			// for null.
 			if(stream == null) return null;
 
-			Image i = Image.FromStream(stream);
-			return i;
+			return Image.FromStream(stream);
 		}
 		public override Rectangle DisplayRectangle {
 			get {

@@ -215,8 +215,7 @@ namespace Britetec.Forms
         private int getSliderTop()
         {
             int sliderHeight = getSliderHeight();
-            int y = up.Height + sliderHeight * (m_value - m_minimum);
-            return y;
+            return up.Height + sliderHeight * (m_value - m_minimum);
         }
 
         /// <summary>

@@ -115,8 +115,7 @@ namespace Britetec.SystemData.SQL.DAO
 
         public static Device FromXML(XmlElement element, Encryption key)
         {
-            Device dev = new Device(element, key);
-            return dev;
+            return new Device(element, key);
         }
     }
 }

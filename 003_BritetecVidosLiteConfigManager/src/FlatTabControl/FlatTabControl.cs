@@ -1014,8 +1014,8 @@ namespace FlatTabControl
       Rectangle tabDrawrect = this.GetTabDrawrect(nIndex, out textRect);
       // 43 is '+'. Only a last tab whose text is exactly that, in an appendable control, is drawn
       // as a 27-pixel add button.
-      bool flag = this.m_tabsAppendable && nIndex == this.TabPages.Count - 1 && tabPage.Text.Length == 1 && (int) tabPage.Text[0] == 43;
-      if (flag)
+      bool isPlusTab = this.m_tabsAppendable && nIndex == this.TabPages.Count - 1 && tabPage.Text.Length == 1 && (int) tabPage.Text[0] == 43;
+      if (isPlusTab)
       {
         tabDrawrect.Width = 27;
         this.DrawPlus(g, tabDrawrect, false);
@@ -1053,9 +1053,9 @@ namespace FlatTabControl
         background.Dispose();
         if (tabPage.ImageIndex >= 0 && this.ImageList != null && (this.ImageList.Images.Count > tabPage.ImageIndex && this.ImageList.Images[tabPage.ImageIndex] != null))
         {
-          int num = 8;
+          int imageMargin = 8;
           Image image = this.ImageList.Images[tabPage.ImageIndex];
-          Rectangle destRect = new Rectangle(tabDrawrect.X + num, tabDrawrect.Y + 1, image.Width, image.Height);
+          Rectangle destRect = new Rectangle(tabDrawrect.X + imageMargin, tabDrawrect.Y + 1, image.Width, image.Height);
           destRect.Y += (tabDrawrect.Height - image.Height) / 2;
           // The text is moved right by the image width so the two do not overlap.
           textRect.X += (float) image.Width;
@@ -1063,7 +1063,7 @@ namespace FlatTabControl
           g.DrawImage(image, destRect);
           image.Dispose();
         }
-        if (this.TabsRemovable & selected && this.m_mouseHoverIndex == nIndex && !flag)
+        if (this.TabsRemovable & selected && this.m_mouseHoverIndex == nIndex && !isPlusTab)
         {
           Image image = this.editImages.Images[this.m_mouseHoverDelete ? 1 : 3];
           Rectangle tabDeleteRect = this.GetTabDeleteRect(tabDrawrect);
@@ -1588,25 +1588,25 @@ namespace FlatTabControl
           imageArray = new Image[((IEnumerable<FlatTabControl.Square>) squares).Max<FlatTabControl.Square>((Func<FlatTabControl.Square, int>) (x => x.Frames.Count))];
           for (int index = 0; index < imageArray.Length; ++index)
           {
-            bool flag = false;
+            bool hasFrame = false;
             Bitmap bitmap = new Bitmap(FlatTabControl.IxdalinActivity.Unit * 3 + FlatTabControl.IxdalinActivity.Spacing * 2, FlatTabControl.IxdalinActivity.Unit * 3 + FlatTabControl.IxdalinActivity.Spacing * 2);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-              flag = false;
+              hasFrame = false;
               graphics.Clear(bgColor);
               graphics.SmoothingMode = SmoothingMode.None;
               FlatTabControl.Square square1 = squares[0];
               FlatTabControl.Square square2 = squares[1];
               if (index < square1.Frames.Count && index < square2.Frames.Count)
               {
-                flag = true;
+                hasFrame = true;
                 FlatTabControl.SquereData frame1 = square1.Frames[index];
                 FlatTabControl.SquereData frame2 = square2.Frames[index];
-                Color color1 = frame1.OverlapColor;
+                Color overlapColor = frame1.OverlapColor;
                 // Where the two squares overlap, the second square's overlap colour wins unless it
                 // is transparent.
                 if (frame2.OverlapColor != Color.Transparent)
-                  color1 = frame2.OverlapColor;
+                  overlapColor = frame2.OverlapColor;
                 if (frame1.Color != Color.Transparent)
                 {
                   using (SolidBrush solidBrush = new SolidBrush(frame1.Color))
@@ -1617,16 +1617,16 @@ namespace FlatTabControl
                   using (SolidBrush solidBrush = new SolidBrush(frame2.Color))
                     graphics.FillRectangle(solidBrush, frame2.Rect);
                 }
-                if (color1 != Color.Transparent && frame1.Rect.IntersectsWith(frame2.Rect))
+                if (overlapColor != Color.Transparent && frame1.Rect.IntersectsWith(frame2.Rect))
                 {
                   Rectangle rect = frame1.Rect;
                   rect.Intersect(frame2.Rect);
-                  using (SolidBrush solidBrush = new SolidBrush(color1))
+                  using (SolidBrush solidBrush = new SolidBrush(overlapColor))
                     graphics.FillRectangle(solidBrush, rect);
                 }
               }
             }
-            if (flag)
+            if (hasFrame)
               imageArray[index] = bitmap;
           }
           // If another thread cached this colour first, this call replaces that entry with its own

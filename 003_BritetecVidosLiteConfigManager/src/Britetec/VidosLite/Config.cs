@@ -1346,14 +1346,14 @@ namespace Britetec.VidosLite
                 {
                     foreach (System.Security.AccessControl.AuthorizationRule rule in rules)
                     {
-                        var obj = rule.IdentityReference.Translate(typeof(System.Security.Principal.SecurityIdentifier)) as System.Security.Principal.SecurityIdentifier;
+                        var ruleSid = rule.IdentityReference.Translate(typeof(System.Security.Principal.SecurityIdentifier)) as System.Security.Principal.SecurityIdentifier;
                         bool current = false;
 
-                        if (obj == user) current = true;
+                        if (ruleSid == user) current = true;
                         if (!current && groups != null)
                         {
                             foreach (System.Security.Principal.SecurityIdentifier sid in groups)
-                                if (sid == obj) { current = true; break; }
+                                if (sid == ruleSid) { current = true; break; }
                         }
 
                         if (current)
@@ -1397,14 +1397,14 @@ namespace Britetec.VidosLite
                 {
                     foreach (System.Security.AccessControl.AuthorizationRule rule in rules)
                     {
-                        var obj = rule.IdentityReference.Translate(typeof(System.Security.Principal.SecurityIdentifier)) as System.Security.Principal.SecurityIdentifier;
+                        var ruleSid = rule.IdentityReference.Translate(typeof(System.Security.Principal.SecurityIdentifier)) as System.Security.Principal.SecurityIdentifier;
                         bool current = false;
 
-                        if (obj == user) current = true;
+                        if (ruleSid == user) current = true;
                         if (!current && groups != null)
                         {
                             foreach (System.Security.Principal.SecurityIdentifier sid in groups)
-                                if (sid == obj) { current = true; break; }
+                                if (sid == ruleSid) { current = true; break; }
                         }
 
                         if (current)

@@ -768,7 +768,7 @@ namespace FlatTabControl
       before = 0;
       // With no measured characters, the caret sits just inside the text area and 'before' stays
       // 0.
-      if (this.m_characterRegions == null || ((IEnumerable<RectangleF>) this.m_characterRegions).Count<RectangleF>() == 0)
+      if (this.m_characterRegions == null || this.m_characterRegions.Count<RectangleF>() == 0)
         return Convert.ToInt32((double) this.m_activeTextArea.X + 2.0);
       float x = (float) targetPos;
       for (int index = 0; index < this.m_characterRegions.Length; ++index)
@@ -1097,15 +1097,15 @@ namespace FlatTabControl
             float left = textRect.Left;
             if (this.m_characterRegions.Length != 0)
             {
-              left = ((IEnumerable<RectangleF>) this.m_characterRegions).First<RectangleF>().Left;
-              right = ((IEnumerable<RectangleF>) this.m_characterRegions).Last<RectangleF>().Right;
+              left = this.m_characterRegions.First<RectangleF>().Left;
+              right = this.m_characterRegions.Last<RectangleF>().Right;
               RectangleF characterRegion = this.m_characterRegions[this.m_characterRegions.Length - 1];
               // Measuring gives trailing whitespace a zero-width region. The right edge then falls
               // back to the last visible character plus 2, or to the centre of the tab if every
               // region is empty.
-              if ((double) characterRegion.Width == 0.0 && tabPage.Text.Length > 0 && char.IsWhiteSpace(((IEnumerable<char>) tabPage.Text).Last<char>()))
+              if ((double) characterRegion.Width == 0.0 && tabPage.Text.Length > 0 && char.IsWhiteSpace(tabPage.Text.Last<char>()))
               {
-                RectangleF rectangleF = ((IEnumerable<RectangleF>) this.m_characterRegions).Where<RectangleF>((Func<RectangleF, bool>) (rect => (double) rect.Width > 0.0)).DefaultIfEmpty<RectangleF>(RectangleF.Empty).Last<RectangleF>();
+                RectangleF rectangleF = this.m_characterRegions.Where<RectangleF>((Func<RectangleF, bool>) (rect => (double) rect.Width > 0.0)).DefaultIfEmpty<RectangleF>(RectangleF.Empty).Last<RectangleF>();
                 right = (double) rectangleF.Right == 0.0 ? textRect.X + textRect.Width / 2f : rectangleF.Right + 2f;
               }
               // A selection index at or past the character count maps to the text's right edge.
@@ -1585,7 +1585,7 @@ namespace FlatTabControl
         if (!FlatTabControl.IxdalinActivity.bitmspsMap.TryGetValue(bgColor, out imageArray))
         {
           FlatTabControl.Square[] squares = FlatTabControl.IxdalinActivity.GetSquares();
-          imageArray = new Image[((IEnumerable<FlatTabControl.Square>) squares).Max<FlatTabControl.Square>((Func<FlatTabControl.Square, int>) (x => x.Frames.Count))];
+          imageArray = new Image[squares.Max<FlatTabControl.Square>((Func<FlatTabControl.Square, int>) (x => x.Frames.Count))];
           for (int index = 0; index < imageArray.Length; ++index)
           {
             bool hasFrame = false;

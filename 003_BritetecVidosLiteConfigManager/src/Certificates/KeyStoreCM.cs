@@ -1997,7 +1997,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             SetValuesForRegistredControls(KnownValues.Location, KnownValues.Path, KnownValues.SmartCard);
         }
 
-		private void OnStoreKeyListChanged(Store.KeyLocation arg1, string arg2)
+		private void OnStoreKeyListChanged(Store.KeyLocation location, string target)
         {
             // For file and cache locations, key-list events are ignored while app config drives
             // the values. Any location other than smart card or personal store is always ignored.
@@ -2011,7 +2011,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             // Same thread marshalling as OnStoreListChanged.
             if (this.Info.Sync.InvokeRequired)
             {
-                this.Info.Sync.BeginInvoke(new Action(() => { OnStoreKeyListChanged(arg1, arg2); }));
+                this.Info.Sync.BeginInvoke(new Action(() => { OnStoreKeyListChanged(location, target); }));
                 return;
             }
             SetValuesForRegistredControls(KnownValues.Location, KnownValues.Path, KnownValues.SmartCard, KnownValues.Provider);

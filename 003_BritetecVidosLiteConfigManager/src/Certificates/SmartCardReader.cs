@@ -114,10 +114,10 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             }
         }
 
-        private void m_card_keyListChanged(Store.KeyLocation arg1, string arg2)
+        private void m_card_keyListChanged(Store.KeyLocation location, string target)
         {
             if (keyListChanged != null)
-                keyListChanged(arg1, arg2);
+                keyListChanged(location, target);
         }
 
         public event Action<Store.KeyLocation, string> keyListChanged;

@@ -515,10 +515,10 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             reader.keyListChanged -= OnKeyListChanged;
         }
 
-        private void OnKeyListChanged(KeyLocation arg1, string arg2)
+        private void OnKeyListChanged(KeyLocation location, string target)
         {
             if (keyListChanged != null)
-                keyListChanged(arg1, arg2);
+                keyListChanged(location, target);
         }
 
         /// <summary>

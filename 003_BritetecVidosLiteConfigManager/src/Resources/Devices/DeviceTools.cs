@@ -2684,21 +2684,21 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			}
 		}
 
-		private static void IConfigView_pageValuesSaved(IConfigView arg1, LogicDynTabPage arg2, bool arg3, string arg4)
+		private static void IConfigView_pageValuesSaved(IConfigView configView, LogicDynTabPage arg2, bool arg3, string arg4)
 		{
-			if (arg1 != null)
+			if (configView != null)
 			{
-				arg1.pageValuesSaved -= IConfigView_pageValuesSaved;
+				configView.pageValuesSaved -= IConfigView_pageValuesSaved;
 			}
 
-			arg1.DynTabControl.ResourceView.Reload();
+			configView.DynTabControl.ResourceView.Reload();
 		}
 
-		private static void IConfigView_pageValuesSaved1(IConfigView arg1, LogicDynTabPage arg2, bool arg3, string arg4)
+		private static void IConfigView_pageValuesSaved1(IConfigView configView, LogicDynTabPage arg2, bool arg3, string arg4)
 		{
-			if (arg1 != null)
+			if (configView != null)
 			{
-				arg1.pageValuesSaved -= IConfigView_pageValuesSaved1;
+				configView.pageValuesSaved -= IConfigView_pageValuesSaved1;
 			}
 
 			CompleteReloadInitialValuesFromSelectedResourceViewS1();

@@ -231,11 +231,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             device.m_driveIndex = m_subdevices.Count - 1;
         }
 
-        private void IscsiDevice_propertiesChanged(IDeviceBase arg1, DBProperty[] properties)
+        private void IscsiDevice_propertiesChanged(IDeviceBase source, DBProperty[] properties)
         {
             if (properties.Contains(DBProperty.Name))
             {
-                Name = arg1.Name;
+                Name = source.Name;
             }
             SendPropertyChangedEvent(properties);
         }

@@ -431,7 +431,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (String.IsNullOrEmpty(feature)) return false;
             BoolValueContainer res = new BoolValueContainer();
 
-            //RCT-12700: For old cameras cameras is null, thus we need to give out a default value back.
+            //For old cameras cameras is null, thus we need to give out a default value back.
             foreach (ISubDevice camera in iResourceView.Targets.Cameras)
             {
                 // Cameras come from the resource view, not from the devices argument. Cameras
@@ -613,7 +613,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                 if (baseType == unchecked((byte)DeviceType.SURVEILLANCE_GENERIC_ONVIF_CAMERA))
                     baseTypeIndicatesFlexidome = true;
-                if (baseType == unchecked((byte)DeviceType.SURVEILLANCE_PLAYER))   //332767 (RCT-25605, RCT-25610, RCT-25607, RCT-25613)
+                if (baseType == unchecked((byte)DeviceType.SURVEILLANCE_PLAYER))   //332767
                     baseTypeIndicatesFlexidome = true;
                 // A "flexidome" name excludes the device even when its base type is in the list
                 // above. Every device must pass for True.

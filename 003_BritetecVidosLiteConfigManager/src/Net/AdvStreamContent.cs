@@ -29,7 +29,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
             get 
             {
                 if (m_stream == null) return null;
-                //JIRA-18298: Set the seek pointer to the beginning of the stream.
+                //Set the seek pointer to the beginning of the stream.
                 m_stream.Seek(0, System.IO.SeekOrigin.Begin);
                 return m_stream; 
             } 

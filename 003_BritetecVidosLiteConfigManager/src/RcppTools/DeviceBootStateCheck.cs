@@ -25,7 +25,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         public Action<bool> finished;
 
-        //VCCM-969: Change variable type from Timer to System.Windows.Forms.Timer
+        //Change variable type from Timer to System.Windows.Forms.Timer
         //Problem: If firmware update is on the way and build in the script limits are triggered or the device has network problems it might take more
         //than 1 minute until the read value response of the devide is handled. This caues the timer thread to call CheckBootTime more than once.
         //This caues another read value request for the device not handling any response of the device and causing a time out of the RCPP Device class.

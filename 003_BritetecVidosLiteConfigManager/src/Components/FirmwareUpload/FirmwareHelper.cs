@@ -435,7 +435,6 @@ namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
 							var platformeds = behindLegacy.Select(h => h.Platform).Distinct();
 							if (platformeds.Count() == 1)
 							{
-								// BRS-7091, BRS-11673
 								// There is only the second loader, must also have firmware images for that platform. Legacy firmware.
 								markAsLegacy = true;
 							}

@@ -732,7 +732,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				switch (id)
 				{
 					case "bicom:0006012001a":
-						ValueWritten(id, vo); // change: 2019-02-12(4.29) TP / Feature #9125
+						ValueWritten(id, vo);
 						return;
 					case "bicom:0006011A01us":
 						ReceivedCount += 1;

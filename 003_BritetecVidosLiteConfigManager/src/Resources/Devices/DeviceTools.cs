@@ -87,7 +87,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		}
 
 		/// <summary>
-		/// Blink a LED on the device (bug #17183).
+		/// Blink a LED on the device.
 		/// </summary>
 		public static void BlinkPowerLed(IEnumerable<IDevice> devices)
 		{
@@ -101,7 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				}
 				else
 				{
-					// workaround for bug #4547
+					// workaround
 					if (device is RcppDevice)
 					{
 						byte[] ledblink = new byte[4];
@@ -406,7 +406,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				poolEditor.Dispose();
 			}
 			
-			// bug #3152 (sometimes ID was used before)
+			// sometimes ID was used before
 
 			systemConfig = SystemConfigCollection.Get(systemConfigID);
 			if (systemConfig == null)
@@ -430,7 +430,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			systemConfig.SCPoolCollection.Add(pool);
 			// Sync is called straight after Add so the new pool reaches the stored configuration.
-			systemConfig.SCPoolCollection.Sync(); //bug #9670
+			systemConfig.SCPoolCollection.Sync();
 		}
 
 		public static void DeletePool(ISystemConfig systemConfig, int poolID)
@@ -462,7 +462,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					//only search devices by url if they are really not found with mac
 					IDevice device = DeviceManager.GetDeviceByUrlIDAndMacAddress(coll.URL.ID, coll.MAC);
 
-					//bug 10270
 					if (device == null)
 					{
 						device = DeviceManager.GetDeviceByAllPossibleUrlID(coll.URL);
@@ -709,7 +708,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 					if (dev.DeviceClassType == DeviceClassType.Rcpp)
 					{
-						// bug #9445
 						dev.ReadDeviceValue(OpCode.AUTH_CONFIRM, ScopeID.SCOPE_ID_DRIVER, new ValueOptions(reposen, null));
 					}
 				}
@@ -1931,7 +1929,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			if (drslt != DialogResult.OK) return;
 
 			AddDevicesToDeviceManager(filenames);
-            // Bug 14508
             NetworkScanRcpPlusDevices.Scan();
 		}
 
@@ -2492,7 +2489,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         {
                             return false;
                         }
-                        // bug #3198
                         if (devices.IsDeviceFirmwareVersion("<", 1426))
                             return false;
                         break;
@@ -2713,7 +2709,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		}
 
 		/// <summary>
-		/// bug #21077 if device is not found in any other cofig, clear the password
+		/// if device is not found in any other cofig, clear the password
 		/// </summary>
 		/// <param name="deviceUrl"></param>
 		/// <param name="systemConfig"></param>

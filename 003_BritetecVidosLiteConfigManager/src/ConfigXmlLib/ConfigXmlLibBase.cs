@@ -1029,11 +1029,11 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				{
 					switch ((dev.Type))
 					{
-						case (DeviceType)0x200008B:
-						case (DeviceType)0x200008D:
-						case (DeviceType)0x200008E:
-						case (DeviceType)0x200018B:
-						case (DeviceType)0x200018D:
+						case DeviceType.FLEXIDOME_IP_panoramic_5000_MP:
+						case DeviceType.FLEXIDOME_IP_panoramic_5000_MP_VANDAL:
+						case DeviceType.FLEXIDOME_IP_panoramic_5000_MP_MSI:
+						case DeviceType.FLEXIDOME_IP_panoramic_3000:
+						case DeviceType.FLEXIDOME_IP_panoramic_3000_VANDAL:
 							hdCodeJcameras = true;
 							break;
 					}

@@ -145,7 +145,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     // Among OEM devices only these two device types pass, and they skip the
                     // platform check below.
-                    if (device.Type == (DeviceType)0x12000095 || (DeviceType)0x2000095 == device.Type) 
+                    if (device.Type == DeviceType.FireEye || DeviceType.VideoBasedFireDetection == device.Type) 
                     {
                         continue;
                     }

@@ -211,7 +211,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
         }
 
-        public IscsiDevice(IscsiDbInfo info) : this((DeviceType)0x05000000, info.deviceType, info.MgmtAddress, BuildUrl(info.ip, info))
+        public IscsiDevice(IscsiDbInfo info) : this(DeviceType.Iscsi, info.deviceType, info.MgmtAddress, BuildUrl(info.ip, info))
         {
             m_data = new IscsiNodeData(info);
         }
@@ -327,7 +327,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // itself as controller.
                     if (controller == null)
                     {
-                        controller = new IscsiDevice((DeviceType)0x05000000, info.deviceType, string.Empty, BuildUrl(info.mgmtips[0], info));
+                        controller = new IscsiDevice(DeviceType.Iscsi, info.deviceType, string.Empty, BuildUrl(info.mgmtips[0], info));
                         DeviceManager.Add(controller);
                     }
                 }
@@ -347,7 +347,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // The owner is a storage-manager device on the same IP. If none is known yet,
                     // the handler waits for the next RCP+ scan; it detaches itself on the first
                     // call, so it fires once whether or not a match is found.
-                    var vrms = DeviceManager.GetDeviceListByIpAddress(info.ip).Where(d => d.IsStorageManagerFamily || d.TypeInfo.BaseType == (DeviceType)0x020000F6);
+                    var vrms = DeviceManager.GetDeviceListByIpAddress(info.ip).Where(d => d.IsStorageManagerFamily || d.TypeInfo.BaseType == DeviceType.PureStorageService);
                     if (0 < vrms.Count())
                     {
                         iscsi.OwnerVRM = vrms.First() as Device;
@@ -359,7 +359,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         handler = dev =>
                         {
                             NetworkScanRcpPlusDevices.networkScanDone -= handler;
-                            vrms = dev.Where(d => d.URL.IpAddress == info.ip && (d.IsStorageManagerFamily || d.TypeInfo.BaseType == (DeviceType)0x020000F6));
+                            vrms = dev.Where(d => d.URL.IpAddress == info.ip && (d.IsStorageManagerFamily || d.TypeInfo.BaseType == DeviceType.PureStorageService));
                             if (0 < vrms.Count())
                             {
                                 iscsi.OwnerVRM = vrms.First() as Device;

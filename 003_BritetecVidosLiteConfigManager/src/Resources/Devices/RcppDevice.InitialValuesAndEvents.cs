@@ -30,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		private const OpCode OpCodeDevicePing = (OpCode)0x09E30830;
 		private const OpCode OpCodeVsmUpdateContent = (OpCode)0x09A50C31;
 		private const ushort SnapShotCountTag = 2550;
-		private const DeviceType NoCameraCheckDeviceType = (DeviceType)0x030000FC;
+		private const DeviceType NoCameraCheckDeviceType = DeviceType.Storage_Manager;
 
 		private void ProcessReceivedInitialValues(string id, object val, ValueOptions vo)
 		{

@@ -169,12 +169,12 @@ public class VCAReferenceImage : DynControl<VCAReferenceImageControl>
 
         switch (m_device.Type)
         {
-            case (DeviceType)0x0200000E:
-            case (DeviceType)0x02000023:
-            case (DeviceType)0x02000024:
-            case (DeviceType)0x0200002E:
-            case (DeviceType)0x02000041:
-            case (DeviceType)0x02000042:
+            case DeviceType.Gen4_Auto_Dome:
+            case DeviceType.Auto_Dome_Easy_IP_2:
+            case DeviceType.Auto_Dome_Easy_IP_2_E:
+            case DeviceType.VG4_AutoDome:
+            case DeviceType.Auto_Dome_Jr_800_HD:
+            case DeviceType.Auto_Dome_Jr_800_HD_Fixed:
                 if (hasVCADataService)
                     device_encoder = true;
                 else

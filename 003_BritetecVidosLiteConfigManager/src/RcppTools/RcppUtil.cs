@@ -1134,7 +1134,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             if (devices.Count == 0) // no device
                 return false;
 
-            DeviceType localTag = (DeviceType)0;
+            DeviceType localTag = DeviceType.Unknown;
             foreach (IDevice device in devices)
             {
                 if (device == null)
@@ -1684,8 +1684,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 return false;
 
             bool stateOK = false;
-            DeviceType localTag = (DeviceType)0;
-            DeviceType localTagOEM = (DeviceType)0;
+            DeviceType localTag = DeviceType.Unknown;
+            DeviceType localTagOEM = DeviceType.Unknown;
 
             foreach (IDevice device in devices)
             {
@@ -2365,7 +2365,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             if (devType.Length == 0)  // no case
                 return false;
 
-            DeviceType localTag = (DeviceType)0;
+            DeviceType localTag = DeviceType.Unknown;
             foreach (IDevice device in devices)
             {
                 if (device == null)
@@ -2402,7 +2402,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             if (devType.Length == 0)  // no case
                 return false;
 
-            DeviceType localTag = (DeviceType)0;
+            DeviceType localTag = DeviceType.Unknown;
             foreach (IDevice device in devices)
             {
                 if (device == null)

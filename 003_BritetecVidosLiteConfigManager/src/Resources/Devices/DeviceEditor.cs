@@ -72,7 +72,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				ComboBoxItem cbitem = (ComboBoxItem) m_comboBoxType.SelectedItem;
 
 				if (cbitem == null)
-					return (DeviceType) 0;
+					return DeviceType.Unknown;
 
 				return (DeviceType) cbitem.Tag;
 			}
@@ -158,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if (kvp.Key == (DeviceType.GenericGartevo))// covered by a top entry
                     continue;
 
-                if (kvp.Key == ((DeviceType) 0)) 
+                if (kvp.Key == (DeviceType.Unknown)) 
                     continue;
 
                 if (kvp.Key == (DeviceType.VRMVideoSecurityClient)) 
@@ -245,7 +245,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			// The top entries form single-variant groups keyed by their own text. They are listed
 			// first and skipped in the sorted list below.
-			AddTypeTreeItem(m_typeTree, topEntries[0], topEntries[0], (DeviceType)0);
+			AddTypeTreeItem(m_typeTree, topEntries[0], topEntries[0], DeviceType.Unknown);
 			AddTypeTreeItem(m_typeTree, topEntries[1], topEntries[1], DeviceType.Generic);
 			AddTypeTreeItem(m_typeTree, topEntries[2], topEntries[2], DeviceType.GenericGartevo);
 

@@ -58,9 +58,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 vo.Device = this;
             }
-            // Stays 0 unless a Ping reply is read. Then num == 100 is false, so the caller gets a
+            // Stays 0 unless a Ping reply is read. Then pingReply == 100 is false, so the caller gets a
             // negative response on the error path.
-            uint num = 0u;
+            uint pingReply = 0u;
             if (hdr.status != 0)
             {
                 // Status 160 is treated as "booting": the device answers but is not ready, so it
@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     {
                         vo.IsReadOperation = true;
                         vo.Status = hdr.status;
-                        vo.SendResponse(num == 100, null);
+                        vo.SendResponse(pingReply == 100, null);
                     }
                 }
                 // Every nonzero status is raised as an event and logged as an error, whatever
@@ -114,15 +114,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // Set to false when the reply shows the device is not fully up. It decides the
                 // privilege check, the response sent to the caller and whether a pending reload
                 // may run.
-                bool flag = true;
+                bool deviceReady = true;
                 if (m_pingProtocol == PingProtocolEn.Ping)
                 {
                     if (!base.IsStorageManagerFamily)
                     {
                         try
                         {
-                            num = ris.readULong();
-                            LogNet(LoggingType.InCom, hdr, num, vo);
+                            pingReply = ris.readULong();
+                            LogNet(LoggingType.InCom, hdr, pingReply, vo);
                         }
                         catch (Exception ex)
                         {
@@ -131,12 +131,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         // Any value other than 100 means not ready; the timer is restarted to ping
                         // again. Values of 100 or more also show the booting warning, so exactly
                         // 100 counts as ready and still warns.
-                        if (num != 100 && m_pingTimer != null)
+                        if (pingReply != 100 && m_pingTimer != null)
                         {
-                            flag = false;
+                            deviceReady = false;
                             m_pingTimer.Enabled = true;
                         }
-                        if (num >= 100)
+                        if (pingReply >= 100)
                         {
                             SetMessage(MessageType.WarningBooting, null);
                         }
@@ -144,43 +144,43 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
                 else if (m_pingProtocol == PingProtocolEn.BiCom)
                 {
-                    byte[] array = null;
-                    bool flag2 = true;
+                    byte[] reply = null;
+                    bool replyRead = true;
                     try
                     {
                         // The whole remaining payload is taken as the BiCom reply frame.
-                        int num2 = ris.available();
-                        array = new byte[num2];
-                        ris.read(array, 0, num2);
+                        int length = ris.available();
+                        reply = new byte[length];
+                        ris.read(reply, 0, length);
                     }
                     catch
                     {
                         SendValueResponse(vo, null);
                         LogNetBiCom(LoggingType.Error, "rcpp:09A50C31n0", vo, "Corrupt BiCom command reply received.");
-                        flag2 = false;
+                        replyRead = false;
                     }
                     // A reply shorter than 5 bytes, or one that failed to read, counts as a failed
                     // ping. Byte 4 is the result flag, and when it is 0, byte 5, if present, holds
                     // an error code.
-                    if (flag2 && array != null && array.Length >= 5)
+                    if (replyRead && reply != null && reply.Length >= 5)
                     {
-                        if (array[4] == 0)
+                        if (reply[4] == 0)
                         {
-                            if (array.Length > 5)
+                            if (reply.Length > 5)
                             {
-                                LogNetBiComError(array[5], vo.CommandID, vo);
+                                LogNetBiComError(reply[5], vo.CommandID, vo);
                             }
                             SendValueResponse(vo, null);
-                            flag = false;
+                            deviceReady = false;
                         }
-                        else if (array.Length >= 5)
+                        else if (reply.Length >= 5)
                         {
                             BiComValue biComValue = new BiComValue("bicom:0002011001ul", this);
                             // Only bytes from index 5 on hold the value, so a frame of exactly 5
                             // bytes is accepted but carries nothing to parse.
-                            if (biComValue != null && array.Length > 5)
+                            if (biComValue != null && reply.Length > 5)
                             {
-                                biComValue.SetValue(array, 5);
+                                biComValue.SetValue(reply, 5);
                                 if (CmLog.Active.HasFlag(LoggingCategory.NetReceived))
                                 {
                                     LogNet(LoggingType.InCom, hdr, biComValue.GetValueString(), vo);
@@ -190,10 +190,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     else
                     {
-                        flag = false;
+                        deviceReady = false;
                     }
                 }
-                if (flag)
+                if (deviceReady)
                 {
                     CheckRcppPrivilegeLevel();
                 }
@@ -203,13 +203,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // the reply status, and success means the read value was exactly 100.
                     if (m_pingProtocol == PingProtocolEn.BiCom)
                     {
-                        vo.SendResponse(flag, null);
+                        vo.SendResponse(deviceReady, null);
                     }
                     else
                     {
                         vo.IsReadOperation = true;
                         vo.Status = hdr.status;
-                        vo.SendResponse(num == 100, null);
+                        vo.SendResponse(pingReply == 100, null);
                     }
                 }
                 // The reload runs once. The flag is cleared before LoadInitialValues, and the
@@ -217,7 +217,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // it.
                 if (m_reloadWhenOnline)
                 {
-                    if (flag)
+                    if (deviceReady)
                     {
                         m_reloadWhenOnline = false;
                         if (m_reloadInitialValues)
@@ -252,33 +252,33 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_messageSync[receiver] = sync;
             // Set when an opcode gets its first consumer, meaning the client-side subscription
             // must be rebuilt to take in the new opcode list.
-            bool flag = false;
+            bool newOpcode = false;
             foreach (OpCode opcode in opcodes)
             {
-                IMessageConsumer[] array;
-                if (!m_messageSubscriptions.TryGetValue(opcode, out array))
+                IMessageConsumer[] consumers;
+                if (!m_messageSubscriptions.TryGetValue(opcode, out consumers))
                 {
                     m_messageSubscriptions.TryAdd(opcode, new IMessageConsumer[] { receiver });
-                    flag = true;
+                    newOpcode = true;
                     continue;
                 }
-                if (array.Length == 0)
+                if (consumers.Length == 0)
                 {
-                    flag = true;
+                    newOpcode = true;
                 }
                 // Arrays are replaced and never changed in place, so enumerating them in
                 // MessageCallback stays consistent while subscribers change.
-                if (!array.Contains(receiver))
+                if (!consumers.Contains(receiver))
                 {
-                    IMessageConsumer[] newValue = new IMessageConsumer[array.Length + 1];
-                    Array.Copy(array, newValue, array.Length);
-                    newValue[array.Length] = receiver;
+                    IMessageConsumer[] newValue = new IMessageConsumer[consumers.Length + 1];
+                    Array.Copy(consumers, newValue, consumers.Length);
+                    newValue[consumers.Length] = receiver;
                     m_messageSubscriptions[opcode] = newValue;
                 }
             }
             lock (this)
             {
-                if (flag)
+                if (newOpcode)
                 {
                     RcpClient client = m_rcpClient;
                     // An existing client subscription is dropped and made again with the full
@@ -305,7 +305,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// <param name="opcodes"></param>
         public override void UnSubscribeMessage(IMessageConsumer receiver, OpCode[] opcodes = null)
         {
-            bool flag = false;
+            bool consumerListEmptied = false;
             // Removing an unknown receiver or opcode leaves everything unchanged.
             if (m_messageSubscriptions == null)
             {
@@ -324,7 +324,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         m_messageSubscriptions[item.Key] = list.ToArray();
                         if (list.Count == 0)
                         {
-                            flag = true;
+                            consumerListEmptied = true;
                         }
                     }
                 }
@@ -333,7 +333,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 // Set when the receiver was not subscribed to one of the given opcodes. The sync
                 // entry is then kept, because the receiver may still be subscribed elsewhere.
-                bool flag2 = false;
+                bool notSubscribed = false;
                 OpCode[] array = opcodes;
                 foreach (OpCode opcode in array)
                 {
@@ -344,28 +344,28 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     if (value.Contains(receiver))
                     {
-                        List<IMessageConsumer> list2 = value.ToList();
-                        list2.Remove(receiver);
-                        m_messageSubscriptions[opcode] = list2.ToArray();
-                        if (list2.Count == 0)
+                        List<IMessageConsumer> list = value.ToList();
+                        list.Remove(receiver);
+                        m_messageSubscriptions[opcode] = list.ToArray();
+                        if (list.Count == 0)
                         {
-                            flag = true;
+                            consumerListEmptied = true;
                         }
                     }
                     else
                     {
-                        flag2 = true;
+                        notSubscribed = true;
                     }
                 }
-                if (!flag2)
+                if (!notSubscribed)
                 {
-                    ISynchronizeInvoke sync2;
-                    m_messageSync.TryRemove(receiver, out sync2);
+                    ISynchronizeInvoke sync;
+                    m_messageSync.TryRemove(receiver, out sync);
                 }
             }
             // When some opcode has lost its last consumer, the client subscription is rebuilt
             // without it. Without a current subscription nothing is resubscribed.
-            if (flag)
+            if (consumerListEmptied)
             {
                 RcpClient client = m_rcpClient;
                 if (client != null && m_rcpClientSubscribedMessageId != 0L)
@@ -404,8 +404,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// </summary>
         internal static object ReadInputStream(OpCode opCode, RcpInputStream ris)
         {
-            object obj = null;
-            byte[] array = null;
+            object result = null;
+            byte[] bytes = null;
             if (ris.available() > 0)
             {
                 try
@@ -413,33 +413,33 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     switch (RcpPlusValue.GetRcppDataType(opCode))
                     {
                         case RcppDataType.Flag:
-                            obj = ris.readFlag();
+                            result = ris.readFlag();
                             break;
                         case RcppDataType.TOctet:
-                            obj = ris.readOctet();
+                            result = ris.readOctet();
                             break;
                         case RcppDataType.TWord:
-                            obj = ris.readUShort();
+                            result = ris.readUShort();
                             break;
                         case RcppDataType.TInt:
-                            obj = ris.readInt();
+                            result = ris.readInt();
                             break;
                         case RcppDataType.TDWord:
-                            obj = ris.readULong();
+                            result = ris.readULong();
                             break;
                         case RcppDataType.POctet:
                             {
-                                int num = ris.available();
-                                array = new byte[num];
-                                ris.read(array, 0, num);
-                                obj = array;
+                                int length = ris.available();
+                                bytes = new byte[length];
+                                ris.read(bytes, 0, length);
+                                result = bytes;
                                 break;
                             }
                         case RcppDataType.PString:
-                            obj = ris.readString();
+                            result = ris.readString();
                             break;
                         case RcppDataType.PUnicode:
-                            obj = ris.readWString();
+                            result = ris.readWString();
                             break;
                     }
                 }
@@ -448,7 +448,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     CmLog.Log(LoggingType.MessageRelated, "Exception in Device.ReadInputStream, OpCode 0x" + $"{(uint)opCode:X8}" + ": " + ex.Message);
                 }
             }
-            return obj;
+            return result;
         }
 
         /// <summary>
@@ -529,9 +529,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             // Internal opcodes are registered with a single null consumer. This check skips
             // dispatch to subscribers when that placeholder is all there is.
-            if (m_messageSubscriptions.TryGetValue(header.opCode, out var value2) && ((value2.Length != 0 && value2[0] != null) || value2.Length > 1))
+            if (m_messageSubscriptions.TryGetValue(header.opCode, out var consumers) && ((consumers.Length != 0 && consumers[0] != null) || consumers.Length > 1))
             {
-                IMessageConsumer[] array = value2;
+                IMessageConsumer[] array = consumers;
                 foreach (IMessageConsumer mc in array)
                 {
                     if (mc == null)
@@ -541,11 +541,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // Consumers subscribed without their own sync object fall back to the
                     // DeviceManager's. BeginInvoke does not wait, so slow consumers do not block
                     // the receive thread.
-                    if (!m_messageSync.TryGetValue(mc, out var value3))
+                    if (!m_messageSync.TryGetValue(mc, out var sync))
                     {
-                        value3 = DeviceManager.SynchronizingObject;
+                        sync = DeviceManager.SynchronizingObject;
                     }
-                    value3.BeginInvoke(new System.Action(delegate
+                    sync.BeginInvoke(new System.Action(delegate
                     {
                         mc.MessageReceived(this, header.opCode, header.num, value);
                     }), null);
@@ -1055,21 +1055,21 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             vo.Device = this;
             vo.Value = val;
-            bool flag = false;
+            bool refused = false;
             int status = 0;
             // Writes are refused with status 592 before the encryption check passes, and with 529
             // while the device is locked. The caller still gets an error reply.
             if (!EncryptionPassed())
             {
-                flag = true;
+                refused = true;
                 status = 592;
             }
             else if (m_locked)
             {
-                flag = true;
+                refused = true;
                 status = 529;
             }
-            if (flag)
+            if (refused)
             {
                 LogNet(LoggingType.RcpWRelated, opCode, numDescr, val, vo);
                 RcpHeader h = new RcpHeader
@@ -1112,9 +1112,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 RcpOutputStream rcpOutputStream = null;
                 // Types without a converter are sent with no payload.
-                if (Converters.TryGetValue(GetDataType(opCode), out var value) && value != null)
+                if (Converters.TryGetValue(GetDataType(opCode), out var converter) && converter != null)
                 {
-                    rcpOutputStream = value(val);
+                    rcpOutputStream = converter(val);
                 }
                 client.sendRequest(sendTimeout, opCode, 0u, numDescr, rcpOutputStream, rcpCallbackWrite, vo);
             }

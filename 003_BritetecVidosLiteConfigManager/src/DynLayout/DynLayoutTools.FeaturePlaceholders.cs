@@ -40,7 +40,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             RcpPlusValue value;
             foreach (IDevice device in devices)
             {
-                value = device.GetDeviceValue((OpCode)0xB100C30);
+                value = device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r);
                 // Replies shorter than four bytes are skipped, so such a device does not change
                 // the result.
                 byte[] enabled_value = value.GetByteArray(1);
@@ -78,7 +78,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             RcpPlusValue value = null;
             foreach (IDevice device in devices)
             {
-                value = device.GetDeviceValue((OpCode)0xC7E0C30);
+                value = device.GetDeviceValue(RcppOpCodes.CONF_ROI_OPTIONS);
 
                 byte[] maxwin_value = value.GetByteArray(1);
                 if ((maxwin_value != null) && (maxwin_value.Length >= 1))
@@ -109,9 +109,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (devices.Count != 1)
                 return bool.FalseString;
             RcppDeviceIpAddress thisDeviceIp = new RcppDeviceIpAddress(((IDevice)devices[0])
-                .GetDeviceValue((OpCode)0xD0520C30).GetByteArray(0));
+                .GetDeviceValue(RcppOpCodes.DEVICE_IP_ADDRESS_r).GetByteArray(0));
             ConfDecoderGroup grps = new ConfDecoderGroup(((IDevice)devices[0])
-                .GetDeviceValue((OpCode)0xE21D0C30).GetByteArray(0));
+                .GetDeviceValue(RcppOpCodes.CONF_DECODER_GROUP_r).GetByteArray(0));
             // True only when the first decoder-group entry carries this device's own IPv4 address.
             // An empty group list gives False.
             if ((grps.Items.Count > 0) && (grps.Items[0].IP == thisDeviceIp.Ipv4Address))
@@ -134,7 +134,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             RcpPlusValue rcpvalue;
             foreach (IDevice dev in devices)
             {
-                rcpvalue = dev.GetDeviceValue((OpCode)0xAF0130);
+                rcpvalue = dev.GetDeviceValue(RcppOpCodes.CONF_DHCP_VAL_r);
                 if (rcpvalue.GetByte(0) == 0)
                     return bool.FalseString;
             }
@@ -180,7 +180,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 int alarm_nbr = 0;
                 int list_entry = 0;
-                value = dev.GetDeviceValue((OpCode)0xAF10830);
+                value = dev.GetDeviceValue(RcppOpCodes.CONF_NBR_OF_MANIPULATION_ALARMS);
                 alarm_nbr = value.GetInt(0);
                 // TryGetValue leaves list_entry at 0 when the key is missing. The first sighting
                 // is therefore stored as 1, and later ones are incremented.
@@ -272,7 +272,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             bool hasIntelligentStreaming = true;
             foreach (IDevice device in devices)
             {
-                RcpPlusValue rcpvalue = device.GetDeviceValue((OpCode)0xCB70C30);
+                RcpPlusValue rcpvalue = device.GetDeviceValue(RcppOpCodes.CONF_ENC_DYN_SCENE_CTRL_OPTIONS);
                 byte[] supported = rcpvalue.GetByteArray(0);
                 // A missing, empty or zero first byte marks the device as lacking the feature. The
                 // flag starts true, so every device must report support.
@@ -345,7 +345,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             RcpPlusValue rcpvalue = null;
             foreach (IDevice device in devices)
             {
-                rcpvalue = device.GetDeviceValue((OpCode)0xE2260830);
+                rcpvalue = device.GetDeviceValue(RcppOpCodes.SSD_CAPABILITIES);
                 // A zero 32-bit value from any one device makes the whole selection False.
                 if (rcpvalue.GetUInt32(0) == 0) return bool.FalseString;
             }

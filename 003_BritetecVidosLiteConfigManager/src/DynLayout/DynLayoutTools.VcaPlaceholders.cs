@@ -90,7 +90,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 // The operation mode value is indexed by the camera ID cast to ushort; the same
                 // opcode is read in the other VCA checks here.
-                var vcaOperationMode = camera.Device.GetDeviceValue((OpCode)0x0A650130);
+                var vcaOperationMode = camera.Device.GetDeviceValue(RcppOpCodes.CONF_VIPROC_MODE_r);
 
                 if (vcaOperationMode.TryGetValue((ushort)camera.ID, out _))
                 {
@@ -136,7 +136,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 if (!cameraValues.ContainsKey(camera))
                 {
-                    cameraValues[camera] = camera.Device.GetDeviceValue((OpCode)0x0A650130);
+                    cameraValues[camera] = camera.Device.GetDeviceValue(RcppOpCodes.CONF_VIPROC_MODE_r);
                 }
             }
 
@@ -405,9 +405,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             foreach (var camera in cameras)
             {
                 // This value is read but never used in this method.
-                var cameraRoutingInput = camera.Device.GetDeviceValue((OpCode)0x08041030);
+                var cameraRoutingInput = camera.Device.GetDeviceValue(RcppOpCodes.CONF_VIPROC_DLL_NAME_r);
 
-                var vcaOperationMode = camera.Device.GetDeviceValue((OpCode)0x0A650130);
+                var vcaOperationMode = camera.Device.GetDeviceValue(RcppOpCodes.CONF_VIPROC_MODE_r);
                 // Add throws on a duplicate key, so a camera yielded twice by VCACameras would
                 // raise an exception here, unlike the ContainsKey guard used in the other caches.
                 cameraValues.Add(camera, vcaOperationMode);
@@ -535,7 +535,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (!cameraValues.ContainsKey(camera))
                 {
                     // cache it 
-                    RcpPlusValue vcaOperationMode = camera.Device.GetDeviceValue((OpCode)0x0A650130);
+                    RcpPlusValue vcaOperationMode = camera.Device.GetDeviceValue(RcppOpCodes.CONF_VIPROC_MODE_r);
                     cameraValues[camera] = vcaOperationMode;
                 }
             }
@@ -591,7 +591,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             foreach (Camera camera in VCACameras(iResourceView))
             {
-                var vcaOperationMode = camera.Device.GetDeviceValue((OpCode)0x0A650130);
+                var vcaOperationMode = camera.Device.GetDeviceValue(RcppOpCodes.CONF_VIPROC_MODE_r);
 
                 if (vcaOperationMode.TryGetValue((ushort)camera.ID, out var modeValue))
                 {
@@ -1139,7 +1139,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             foreach (IDevice device in devices)
             {
-                rp = device.GetDeviceValue((OpCode)0x01F10130);
+                rp = device.GetDeviceValue(RcppOpCodes.CONF_SERIAL_PORT_APP_VAL_r);
                 // Byte 1 of each device's value is stored in the container, which records whether
                 // the devices disagree.
                 svc.Value = rp.GetByte(1);

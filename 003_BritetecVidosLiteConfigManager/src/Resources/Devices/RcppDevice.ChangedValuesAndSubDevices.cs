@@ -109,13 +109,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         // Descriptor 0 is treated as camera 1. The name is then read with the
                         // adjusted number and events are sent with it, so callers never see camera
                         // 0.
-                        ushort num = numDesc;
-                        if (num == 0)
+                        ushort cameraNumber = numDesc;
+                        if (cameraNumber == 0)
                         {
-                            num = 1;
+                            cameraNumber = 1;
                         }
-                        SCUtil.SynchronizeVDBDeviceCameraName(this, num, rcppValue.GetString(num), isWrite);
-                        SendCameraPropertyChangedEvent(rcppValue, num);
+                        SCUtil.SynchronizeVDBDeviceCameraName(this, cameraNumber, rcppValue.GetString(cameraNumber), isWrite);
+                        SendCameraPropertyChangedEvent(rcppValue, cameraNumber);
                         break;
                     }
                 case 0xFF10:  // device capability

@@ -539,18 +539,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             int j = 0;
             foreach (string s in temp)
             {
-                string[] temp2 = s.Split("=".ToCharArray());
-                if (temp2.Length != 2)
+                string[] pair = s.Split("=".ToCharArray());
+                if (pair.Length != 2)
                 {
                     // A part without "=" is appended at the next position; a part with more than
                     // one "=" is dropped.
-                    if (temp2.Length == 1)
+                    if (pair.Length == 1)
                     {
-                        headList.Add(temp2[0]);
+                        headList.Add(pair[0]);
                     }
                     continue;
                 }
-                int y = GuardedConvert.ToInt32(temp2[0]);
+                int y = GuardedConvert.ToInt32(pair[0]);
                 // If an index is not above the previous one no padding is added and the text is
                 // simply appended.
                 for (int x = j; x < y; x++)
@@ -559,7 +559,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 }
                 j = y;
                 j++;
-                headList.Add(temp2[1]);
+                headList.Add(pair[1]);
             }
             return headList.ToArray();
         }

@@ -785,7 +785,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // The sub-device is matched by reference or by URL ID. The SortedList key is the
                 // camera id used to look up the profile URL.
                 var device = m_devices.FirstOrDefault(x => x.Value == subDevice ||
-                    (x.Value.URL).Equals(((IDevice)subDevice).URL.ID));
+                    (x.Value.URL).Equals(subDevice.URL.ID));
                 CameraItem item = null;
                 if (device.Value != null && m_vsgCameraCollection.CameraByID.TryGetValue((ushort)device.Key, out item))
                 {

@@ -258,7 +258,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             yield return delete;
         }
         public TargetControlRow(StorageManager parent, ConcurrentDictionary<string, IDynControl> dict,
-                ConcurrentDictionary<string, List<AttributeInfo>> dict2, StorageManager.RecData recording, StorageManager.Target target, int deviceCount)
+                ConcurrentDictionary<string, List<AttributeInfo>> attributesByKey, StorageManager.RecData recording, StorageManager.Target target, int deviceCount)
         {
             m_parent = parent;
             m_recording = recording;
@@ -278,8 +278,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             // before the click handler is attached.
             edit = m_parent.getButton(attach(dict, "edit", ctlIndex));
 
-            this.LunInfoPassword = attach(dict2, "password", ctlIndex);
-            this.LunInfoURL = attach(dict2, "addr", ctlIndex);
+            this.LunInfoPassword = attach(attributesByKey, "password", ctlIndex);
+            this.LunInfoURL = attach(attributesByKey, "addr", ctlIndex);
 
             // When no address control is registered a detached text box is used, so addr is never
             // null after construction and the members that use it (IsShared, ToString, edit_click)

@@ -633,7 +633,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_initialValuesState = InitialValuesState.Off;
             if (sendCommand)
             {
-                WriteDeviceValue((RcpPlus.OpCode)0x08110031, 0, true, new Utility.ValueOptions());
+                WriteDeviceValue(RcppOpCodes.CONF_BOARD_RESET, 0, true, new Utility.ValueOptions());
             }
 
             // This must run even when no command was sent, so that the online check picks up the
@@ -683,7 +683,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             else
             {
-                WriteDeviceValue(factory ? (RcpPlus.OpCode)0x09A00031 : (RcpPlus.OpCode)0x093D0031, 0, true, new Utility.ValueOptions());
+                WriteDeviceValue(factory ? RcppOpCodes.CONF_FACTORY_DEFAULTS : RcppOpCodes.CONF_DEFAULTS, 0, true, new Utility.ValueOptions());
             }
 
             // No reset command is sent here, because the defaults command itself restarts the
@@ -1101,7 +1101,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             SortedList<int, IDevice> list = new SortedList<int, IDevice>();
 
-            RcpPlusValue value = GetDeviceValue((RcpPlus.OpCode)0x0D4A1030); //Linked IP
+            RcpPlusValue value = GetDeviceValue(RcppOpCodes.CONF_LINKED_DEVICE_IP_STRING_r); //Linked IP
             if (value != null)
             {
                 string ipAddress = value.GetString(0);

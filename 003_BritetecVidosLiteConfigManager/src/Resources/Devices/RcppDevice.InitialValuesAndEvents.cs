@@ -22,12 +22,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
 	public partial class RcppDevice : Device
 	{
-		private const OpCode OpCodeSealStatus = (OpCode)0x0C8A0130;
+		private const OpCode OpCodeSealStatus = RcppOpCodes.CONF_CONFIG_SEALING_ENABLED_r;
 		private const OpCode OpCodeStreamCount = (OpCode)0x09000830;
 		private const OpCode OpCodeStreamConfiguration = (OpCode)0x090B0C30;
 		private const OpCode OpCodeSecondaryStreamConfiguration = (OpCode)0x09130030;
 		private const OpCode OpCodeExternalStreamConfiguration = (OpCode)0x0A460030;
-		private const OpCode OpCodeDevicePing = (OpCode)0x09E30830;
+		private const OpCode OpCodeDevicePing = OpCode.Ping;
 		private const OpCode OpCodeVsmUpdateContent = (OpCode)0x09A50C31;
 		private const ushort SnapShotCountTag = 2550;
 		private const DeviceType NoCameraCheckDeviceType = DeviceType.Storage_Manager;

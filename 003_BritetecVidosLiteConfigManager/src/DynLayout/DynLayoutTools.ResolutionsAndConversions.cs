@@ -251,7 +251,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (format == 21
                     || (format >= 21
                     && format <= 25)
-                    || ((int)format > 29))
+                    || (format > 29))
                 {
                     if (c_map.Length > 0)
                         c_map.Append("|");

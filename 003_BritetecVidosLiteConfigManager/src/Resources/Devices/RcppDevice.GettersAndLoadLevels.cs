@@ -62,7 +62,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return string.Format("p{0}{1}i{2}-sw{3}", this.TypeInfo.PlatformVersion,  (char)this.TypeInfo.DeviceClass, this.TypeInfo.ProductID, this.SWVersion);
             }
 
-            if (((DTProtocol)this.TypeInfo.Protocol).HasFlag(DTProtocol.BiCom) && this.m_biComDeviceProperties != null)
+            if (this.TypeInfo.Protocol.HasFlag(DTProtocol.BiCom) && this.m_biComDeviceProperties != null)
             {
                 return "hw" + this.HWVersion + "-sw" + this.SWVersion + "-type" + this.m_biComDeviceProperties.TypeStringAsciiHex;
             }

@@ -523,7 +523,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (lunNrSelector.SelectedIndex >= 0) // means abort, lun# user selected in lunidx
                 {
                     
-                        int selectedIndex = (int)lunNrSelector.SelectedIndex;
+                        int selectedIndex = lunNrSelector.SelectedIndex;
                         // update iscsi meida info  ui
                         lun.ValueString = selectedIndex.ToString();
                         m_parent.IsValueChanged = true;

@@ -334,8 +334,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // Set when the receiver was not subscribed to one of the given opcodes. The sync
                 // entry is then kept, because the receiver may still be subscribed elsewhere.
                 bool notSubscribed = false;
-                OpCode[] array = opcodes;
-                foreach (OpCode opcode in array)
+                foreach (OpCode opcode in opcodes)
                 {
                     IMessageConsumer[] value = null;
                     if (!m_messageSubscriptions.TryGetValue(opcode, out value))
@@ -531,8 +530,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // dispatch to subscribers when that placeholder is all there is.
             if (m_messageSubscriptions.TryGetValue(header.opCode, out var consumers) && ((consumers.Length != 0 && consumers[0] != null) || consumers.Length > 1))
             {
-                IMessageConsumer[] array = consumers;
-                foreach (IMessageConsumer mc in array)
+                foreach (IMessageConsumer mc in consumers)
                 {
                     if (mc == null)
                     {

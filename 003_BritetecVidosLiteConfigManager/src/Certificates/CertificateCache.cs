@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Certificates
 {
@@ -87,7 +88,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             bool isCA = false;
             foreach (var ext in cert.Extensions)
             {
-                if ("2.5.29.15" == ext.Oid.Value)
+                if (CryptoConstants.KeyUsageOid == ext.Oid.Value)
                 {
                     var keyUsage = ext as X509KeyUsageExtension;
                     // Key usage must allow signing certificates, and basic constraints must say
@@ -97,7 +98,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         isCAValue = true;
                     }
                 }
-                if ("2.5.29.19" == ext.Oid.Value)
+                if (CryptoConstants.BasicConstraintsOid == ext.Oid.Value)
                 {
                     var basicConstraints = ext as X509BasicConstraintsExtension;
                     isCA = basicConstraints.CertificateAuthority;

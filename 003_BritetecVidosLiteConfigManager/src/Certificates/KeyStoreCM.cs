@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Design.IxdalinStyle2018;
 using Britetec.VidosLite.ConfigManager.Dialogs;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Certificates
 {
@@ -1209,13 +1210,13 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             while (extensionsList.MoveNext())
             {
                 var extension = extensionsList.Current;
-                if ("2.5.29.15" == extension.Oid.Value)
+                if (CryptoConstants.KeyUsageOid == extension.Oid.Value)
                 {
                     var ext = extension as X509KeyUsageExtension;
                     if (ext.KeyUsages.HasFlag(X509KeyUsageFlags.KeyCertSign))
                         noFlags = true;
                 }
-                if ("2.5.29.19" == extension.Oid.Value)
+                if (CryptoConstants.BasicConstraintsOid == extension.Oid.Value)
                 {
                     var ext = extension as X509BasicConstraintsExtension;
                     CA = ext.CertificateAuthority;

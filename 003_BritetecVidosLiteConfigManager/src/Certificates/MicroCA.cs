@@ -13,6 +13,7 @@ using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.Logging;
 using System.Text;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Certificates
 {
@@ -582,9 +583,9 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     path += ".pem";
 
                 StringBuilder builder = new StringBuilder();
-                builder.AppendLine("-----BEGIN CERTIFICATE-----");
+                builder.AppendLine(CryptoConstants.BeginCert);
                 builder.AppendLine(Convert.ToBase64String(cert.Export(X509ContentType.Cert), System.Base64FormattingOptions.InsertLineBreaks));
-                builder.AppendLine("-----END CERTIFICATE-----");
+                builder.AppendLine(CryptoConstants.EndCert);
 
                 System.IO.File.WriteAllText(path, builder.ToString());
             }
@@ -1148,7 +1149,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         X509KeyUsageExtension keyExtension = null;
                         foreach (var ext in cert.Extensions)
                         {
-                            if (ext.Oid.Value == "2.5.29.15")
+                            if (ext.Oid.Value == CryptoConstants.KeyUsageOid)
                             {
                                 keyExtension = ext as X509KeyUsageExtension;
                             }

@@ -33,6 +33,7 @@ using Britetec.VidosLite.ConfigManager.OnlineUpdate;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using System.IO.Compression;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Utility
 {
@@ -735,7 +736,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 if (certificate.Extensions != null)
                 {
 
-                    var nameExtension = certificate.Extensions.Cast<X509Extension>().FirstOrDefault(e => e.Oid.Value.Equals("2.5.29.17"));
+                    var nameExtension = certificate.Extensions.Cast<X509Extension>().FirstOrDefault(e => e.Oid.Value.Equals(CryptoConstants.SanOid));
                     if (nameExtension != null)
                     {
                         // Name extension needs to parsed manually (unfortunately):

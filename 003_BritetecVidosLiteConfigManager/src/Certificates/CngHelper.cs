@@ -170,7 +170,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         }
 
         public static IEnumerable<string> GetSupportedAlgorithm(SafeNCryptProviderHandle handle,
-                                                                int operation = 16)
+                                                                int operation = Crypto.NCRYPT_ALGORITHM_OPERATION.NCRYPT_SIGNATURE_OPERATION)
         {
             List<string> result = new List<string>();
 
@@ -444,7 +444,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
             // For the generic EC public key OID, the curve OID is read from the key algorithm
             // parameters instead.
-            if (oid == "1.2.840.10045.2.1")
+            if (oid == CryptoConstants.EccPublicKeyOid)
             {
                 var reader = new Asn1Stream(cert.GetKeyAlgorithmParameters(), 0, -1);
                 oid = reader.ReadOID();
@@ -626,11 +626,11 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     }
                 }
 
-                foreach (var alg in CngHelper.GetSupportedAlgorithm(providerHandle, 16))
+                foreach (var alg in CngHelper.GetSupportedAlgorithm(providerHandle, Crypto.NCRYPT_ALGORITHM_OPERATION.NCRYPT_SIGNATURE_OPERATION))
                 {
                     // for now we just now support RSA and ECC.
-                    if (alg.StartsWith("DSA") || alg == "ECDSA") continue;
-                    bool isRsa = alg == "RSA";
+                    if (alg.StartsWith(CngAlgorithmName.DSA) || alg == CngAlgorithmName.ECDSA) continue;
+                    bool isRsa = alg == CngAlgorithmName.RSA;
 
 
                     // A temporary persisted key with no name is created only to read its Lengths

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Certificates
 {
@@ -123,7 +124,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             string friendlyName = sigAlgorithm.FriendlyName;
             int keysize = 0;
             // This OID is id-ecPublicKey from RFC 5480; the curve OID sits in the key parameters.
-            if (sigAlgorithm.Value == "1.2.840.10045.2.1")
+            if (sigAlgorithm.Value == CryptoConstants.EccPublicKeyOid)
             {
                 algGroup = Crypto.GetAlgorithmGroup(cert);
                 var params1 = new Asn1Stream(cert.GetKeyAlgorithmParameters());
@@ -165,7 +166,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             var sigAlgorithm = Oid.FromOidValue(cert.GetKeyAlgorithm(), OidGroup.All);
             string friendlyName = sigAlgorithm.FriendlyName;
             uint keysize = 0;
-            if (sigAlgorithm.Value == "1.2.840.10045.2.1")
+            if (sigAlgorithm.Value == CryptoConstants.EccPublicKeyOid)
             {
                 var algGroup = Crypto.GetAlgorithmGroup(cert);
                 var params1 = new Asn1Stream(cert.GetKeyAlgorithmParameters());
@@ -206,7 +207,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             var sigAlgorithm = Oid.FromOidValue(cert.GetKeyAlgorithm(), OidGroup.All);
             string friendlyName = sigAlgorithm.FriendlyName;
             uint keysize = 0;
-            if (sigAlgorithm.Value == "1.2.840.10045.2.1")
+            if (sigAlgorithm.Value == CryptoConstants.EccPublicKeyOid)
             {
                 var algGroup = Crypto.GetAlgorithmGroup(cert);
                 var params1 = new Asn1Stream(cert.GetKeyAlgorithmParameters());

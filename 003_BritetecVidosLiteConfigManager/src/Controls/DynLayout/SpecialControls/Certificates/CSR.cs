@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Runtime.InteropServices;
 using Britetec.VidosLite.ConfigManager.Certificates;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Certificates
 {
@@ -177,7 +178,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ce
             // EC keys need the ecPublicKey OID followed by the curve OID, while other keys carry
             // just their own algorithm OID.
             if (key.AlgorithmGroup == CngAlgorithmGroup.ECDsa || key.AlgorithmGroup == CngAlgorithmGroup.ECDiffieHellman)
-                keyinfo.WriteOid(new string[] { "1.2.840.10045.2.1", pKeyAlgOid.Value });
+                keyinfo.WriteOid(new string[] { CryptoConstants.EccPublicKeyOid, pKeyAlgOid.Value });
             else
                 keyinfo.WriteOid(pKeyAlgOid.Value, true, false);
 

@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.Certificates;
+using Garnerex.DormeTra.ConfigManager.Shared.Constants;
 
 namespace Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop
 {
@@ -108,15 +109,13 @@ namespace Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop
                 return false;
             }
 
-            const string enhancedKeyUsageOID = "2.5.29.37";
-
             var extention = certificate.Extensions.GetEnumerator();
 
             // iterate extensions
             while (extention.MoveNext())
             {
                 var oid = extention.Current.Oid;
-                if (oid.Value == enhancedKeyUsageOID)
+                if (oid.Value == CryptoConstants.ExtendedKeyUsageOid)
                 {
                     var enhancedKeyUsage = extention.Current as X509EnhancedKeyUsageExtension;
                     if (enhancedKeyUsage != null)

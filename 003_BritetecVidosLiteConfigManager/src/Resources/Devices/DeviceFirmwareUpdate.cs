@@ -8,6 +8,7 @@ using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
@@ -583,7 +584,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		private Task<BootState> GetBootState()
 		{
 			TaskCompletionSource<BootState> tcs = new TaskCompletionSource<BootState>();
-			Device.ReadDeviceValue((OpCode)0x09E30830, 0, new ValueOptions(OnValueResponseBootStatus, tcs));
+			Device.ReadDeviceValue(RcppOpCodes.CONF_BOOT_STATE, 0, new ValueOptions(OnValueResponseBootStatus, tcs));
 			return tcs.Task;
 		}
 
@@ -592,7 +593,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			TaskCompletionSource<System.Version> tcs = new TaskCompletionSource<System.Version>();
 			if (Device.DeviceClassType == DeviceClassType.Rcpp)
 			{
-				Device.ReadDeviceValue((OpCode)0x002F1030, 0, new ValueOptions(OnFwVersion, tcs));
+				Device.ReadDeviceValue(RcppOpCodes.CONF_SOFTWARE_VERSION, 0, new ValueOptions(OnFwVersion, tcs));
 			}
 			else
 			{
@@ -608,7 +609,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			{
 				if (State <= FirmwareUpdateState.Inited || State >= FirmwareUpdateState.Done)
 				{
-					Device.ReadDeviceValue((OpCode)0x0BAB0830, 0, new ValueOptions(OnFwVersion, tcs));
+					Device.ReadDeviceValue(RcppOpCodes.CONF_FW_MIN_VERSION, 0, new ValueOptions(OnFwVersion, tcs));
 				}
 				else
 				{

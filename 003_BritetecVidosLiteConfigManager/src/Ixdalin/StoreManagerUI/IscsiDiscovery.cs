@@ -10,6 +10,7 @@ using Britetec.RcpPlus;
 using Britetec.Util;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
@@ -574,7 +575,7 @@ namespace Ixdalin.StoreManagerUI
 							rcpOutputStream.writeOctet(Convert.ToByte(diskNode.GetDiskID()));
 							if (m_client != null)
 							{
-								m_client.sendRequest(7000, (OpCode)166071344u, rcpOutputStream, receiveGetFormatFsSpan, diskNode);
+								m_client.sendRequest(7000, RcppOpCodes.CONF_FORMAT_FS_SPAN_r, rcpOutputStream, receiveGetFormatFsSpan, diskNode);
 							}
 						}
 						// Waits for the reply callback or Dispose before the next disk; a missing

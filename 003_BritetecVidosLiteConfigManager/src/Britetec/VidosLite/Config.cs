@@ -2194,17 +2194,17 @@ namespace Britetec.VidosLite
                 case App.ArchivePlayer:
                     {
                         RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
-                        object obj = null;
+                        object registryValue = null;
                         if (rk != null)
-                            obj = rk.GetValue("ArchivePlayerExe");
-                        if (obj == null)
+                            registryValue = rk.GetValue("ArchivePlayerExe");
+                        if (registryValue == null)
                         {
                             rk = Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                             if (rk != null)
-                                obj = rk.GetValue("ArchivePlayerExe");
+                                registryValue = rk.GetValue("ArchivePlayerExe");
                         }
-                        if (obj != null)
-                            path = obj.ToString();
+                        if (registryValue != null)
+                            path = registryValue.ToString();
                         else
                             path = Application.StartupPath + "\\VL_ArchivePlayer.exe";
                     }
@@ -2212,17 +2212,17 @@ namespace Britetec.VidosLite
                 case App.ConfigManager:
                     {
                         RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
-                        object obj = null;
+                        object registryValue = null;
                         if (rk != null)
-                            obj = rk.GetValue("ConfigManagerExe");
-                        if (obj == null)
+                            registryValue = rk.GetValue("ConfigManagerExe");
+                        if (registryValue == null)
                         {
                             rk = Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                             if (rk != null)
-                                obj = rk.GetValue("ConfigManagerExe");
+                                registryValue = rk.GetValue("ConfigManagerExe");
                         }
-                        if (obj != null)
-                            path = obj.ToString();
+                        if (registryValue != null)
+                            path = registryValue.ToString();
                         else
                             path = GetBinPath();
                     }
@@ -2230,17 +2230,17 @@ namespace Britetec.VidosLite
                 case App.Viewer:
                     {
                         RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
-                        object obj = null;
+                        object registryValue = null;
                         if (rk != null)
-                            obj = rk.GetValue("ViewerExe");
-                        if (obj == null)
+                            registryValue = rk.GetValue("ViewerExe");
+                        if (registryValue == null)
                         {
                             rk = Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                             if (rk != null)
-                                obj = rk.GetValue("ViewerExe");
+                                registryValue = rk.GetValue("ViewerExe");
                         }
-                        if (obj != null)
-                            path = obj.ToString();
+                        if (registryValue != null)
+                            path = registryValue.ToString();
                         else
                             path = Application.StartupPath + "\\VL_Viewer.exe";
                     }
@@ -2248,17 +2248,17 @@ namespace Britetec.VidosLite
                 case App.MonitorWall:
                     {
                         RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
-                        object obj = null;
+                        object registryValue = null;
                         if (rk != null)
-                            obj = rk.GetValue("MonitorWallExe");
-                        if (obj == null)
+                            registryValue = rk.GetValue("MonitorWallExe");
+                        if (registryValue == null)
                         {
                             rk = Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                             if (rk != null)
-                                obj = rk.GetValue("MonitorWallExe");
+                                registryValue = rk.GetValue("MonitorWallExe");
                         }
-                        if (obj != null)
-                            path = obj.ToString();
+                        if (registryValue != null)
+                            path = registryValue.ToString();
                         else
                             path = Application.StartupPath + "\\VL_MonitorWall.exe";
                     }
@@ -2266,17 +2266,17 @@ namespace Britetec.VidosLite
                 case App.VIDOS:
                     {
                         RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
-                        object obj = null;
+                        object registryValue = null;
                         if (rk != null)
-                            obj = rk.GetValue("VIDOSExe");
-                        if (obj == null)
+                            registryValue = rk.GetValue("VIDOSExe");
+                        if (registryValue == null)
                         {
                             rk = Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                             if (rk != null)
-                                obj = rk.GetValue("VIDOSExe");
+                                registryValue = rk.GetValue("VIDOSExe");
                         }
-                        if (obj != null)
-                            path = obj.ToString();
+                        if (registryValue != null)
+                            path = registryValue.ToString();
                         else
                         {
                             string strAppRoot = GetAppRootDirectory();

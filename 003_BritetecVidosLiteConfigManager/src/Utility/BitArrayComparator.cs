@@ -93,10 +93,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
 			if( oVal.GetType() == typeof(byte[]) )
 			{
-				byte[] array = (byte[])oVal; 
-				if( array == null ) return;
+				byte[] bytes = (byte[])oVal; 
+				if( bytes == null ) return;
 
-				Add( array );
+				Add( bytes );
 				return;
 			}
 		}
@@ -226,10 +226,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
 			if( oVal.GetType() == typeof(byte[]) )
 			{
-				byte[] array = (byte[])oVal; 
-				if( array == null ) return null;
+				byte[] bytes = (byte[])oVal; 
+				if( bytes == null ) return null;
 
-				return GetMerged( array );
+				return GetMerged( bytes );
 			}
 
 			return null;
@@ -255,9 +255,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 				else if( flag == 1 ) bitArr.Set( i, true );
 			}
 	
-			Array val1 = Array.CreateInstance( typeof( System.Int32 ), 1 );
-			bitArr.CopyTo( val1, 0 );
-			return (uint)((System.Int32)val1.GetValue(0));
+			Array resultArr = Array.CreateInstance( typeof( System.Int32 ), 1 );
+			bitArr.CopyTo( resultArr, 0 );
+			return (uint)((System.Int32)resultArr.GetValue(0));
 		}
 
 		/// <summary>

@@ -532,7 +532,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
             saveQueue[cp].Enqueue(vo);
         }
 
-        private void saveTagInfo(object obj, Camera camera, uint profile, string id, ValueOptions vo)
+        private void saveTagInfo(object value, Camera camera, uint profile, string id, ValueOptions vo)
         {
             string? s = null;
             ushort tag = Convert.ToUInt16(id.Substring(5, 4), 16);
@@ -557,14 +557,14 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
             if (val_tag == null || offset >= val_tag.Length)
                 s = "Tag mismatch";
             else if (id.Length < 10) // no type
-                camera.Vca[profile].VcaTags[tag] = (byte[])obj;
+                camera.Vca[profile].VcaTags[tag] = (byte[])value;
             else
             {
                 // Returns without queueing or answering, so this request gets no response.
                 if (id[9] == 'e') // triggerlines/polygons unsupported
                     return;
 
-                string inp = obj.ToString();
+                string inp = value.ToString();
                 int bitofs = 0;
                 byte mask = 0xff;
                 if (id.Length > 12) // + sub offset
@@ -1053,9 +1053,9 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                 if (camera.Lock.CurrentProfile != profile)
                 {
                     oldProfile = camera.Lock.CurrentProfile;
-                    bool res = await LockProfile(camera, profile);
+                    bool locked = await LockProfile(camera, profile);
 
-                    if (!res)
+                    if (!locked)
                     {
                         SendError(target.Value, "Camera profile not locked");
                         continue;
@@ -1087,9 +1087,9 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                         tcs.SetResult((rc, buffer));
                     }, null);
 
-                (bool, byte[]) ret = await tcs.Task;
+                (bool, byte[]) writeResult = await tcs.Task;
                 // On a write failure the lock on the target profile is left as is.
-                if (!ret.Item1)
+                if (!writeResult.Item1)
                 {
                     SendError(target.Value, "Configuration can not be written");
                     continue;
@@ -1099,15 +1099,15 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                 // Skipped when no profile was locked before.
                 if (oldProfile != -1)
                 {
-                    bool res1 = await UnlockProfile(camera, profile);
-                    if (!res1)
+                    bool unlocked = await UnlockProfile(camera, profile);
+                    if (!unlocked)
                     {
                         SendError(target.Value, "Camera profile unlock failed");
                         continue;
                     }
 
-                    bool res2 = await LockProfile(camera, (uint)oldProfile);
-                    if (!res2)
+                    bool relocked = await LockProfile(camera, (uint)oldProfile);
+                    if (!relocked)
                     {
                         SendError(target.Value, "Camera profile lock failed");
                         continue;
@@ -1116,7 +1116,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                 foreach (ValueOptions vo in target.Value)
                 {
                     vo.IsReadOperation = false;
-                    vo.SendResponse(ret.Item2, null);
+                    vo.SendResponse(writeResult.Item2, null);
                 }
                 
                 // Drops the cache, so the next read fetches what the device actually stored.

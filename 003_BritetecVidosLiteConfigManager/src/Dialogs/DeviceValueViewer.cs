@@ -501,27 +501,27 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 // before the null check, so it stays equal to the position in Values even when
                 // null entries are skipped. That position is the num. descr. used later to read
                 // the value back.
-                int numI = -1;
+                int numDescr = -1;
                 foreach (var v in rcpPlusValue.Values)
                 {
-                    numI++;
+                    numDescr++;
                     if (v != null)
                     {
                         // The tag code is shown as four upper-case hex digits; for example, tag
                         // 161 is shown as "0x00A1".
-                        ListViewItem item1 = new ListViewItem(String.Format("0x{0:X4}", rcpPlusValue.TagCode));
+                        ListViewItem item = new ListViewItem(String.Format("0x{0:X4}", rcpPlusValue.TagCode));
                         // The position is stored as a ushort num. descr. Every later GetByteArray,
                         // GetString or GetValue call on this row uses it to pick the same entry.
-                        var dv = new DeviceValue(DeviceValue.ProtocolEnum.RcpPlus, rcpPlusValue, (ushort)numI);
-                        item1.Tag = dv;
-                        item1.SubItems.Add(RcppOpCodeTranslator.GetFromInt((int)rcpPlusValue.opCode));
-                        item1.SubItems.Add(rcpPlusValue.DataType.ToString());
-                        item1.SubItems.Add(numI.ToString());
+                        var dv = new DeviceValue(DeviceValue.ProtocolEnum.RcpPlus, rcpPlusValue, (ushort)numDescr);
+                        item.Tag = dv;
+                        item.SubItems.Add(RcppOpCodeTranslator.GetFromInt((int)rcpPlusValue.opCode));
+                        item.SubItems.Add(rcpPlusValue.DataType.ToString());
+                        item.SubItems.Add(numDescr.ToString());
                         // The text is formatted with the current decimal/hex setting, so toggling
                         // the Hex button only takes effect after a reload.
-                        item1.SubItems.Add(GetValue(v));
+                        item.SubItems.Add(GetValue(v));
 
-                        m_listViewRcpPlus.Items.Add(item1);
+                        m_listViewRcpPlus.Items.Add(item);
                     }
                 }
             }
@@ -546,16 +546,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 if (biComValue == null)
                     continue;
 
-                ListViewItem item1 = new ListViewItem(biComValue.OpCodeString);
+                ListViewItem item = new ListViewItem(biComValue.OpCodeString);
                 var dv = new DeviceValue(DeviceValue.ProtocolEnum.BiCom, biComValue);
-                item1.Tag = dv;
-                item1.SubItems.Add(biComValue.GetDataType().ToString());
+                item.Tag = dv;
+                item.SubItems.Add(biComValue.GetDataType().ToString());
                 // The Index cell is left empty for BiCom. It still has to be added so the value
                 // lands under the fourth header, "Value".
-                item1.SubItems.Add(string.Empty);
-                item1.SubItems.Add(GetValue(biComValue.GetTypedValue()));
+                item.SubItems.Add(string.Empty);
+                item.SubItems.Add(GetValue(biComValue.GetTypedValue()));
 
-                m_listViewBiCom.Items.Add(item1);
+                m_listViewBiCom.Items.Add(item);
             }
 
             // The BiCom list is sorted by column 0 (op code). It shares the same toggle rule as
@@ -971,11 +971,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             if (m_listViewBiCom.SelectedItems.Count != 1)
                 return;
 
-            ListViewItem item1 = m_listViewBiCom.SelectedItems[0];
-            if (item1 == null)
+            ListViewItem item = m_listViewBiCom.SelectedItems[0];
+            if (item == null)
                 return;
 
-            DeviceValue deviceValue = (DeviceValue)item1.Tag;
+            DeviceValue deviceValue = (DeviceValue)item.Tag;
             if (deviceValue == null)
                 return;
 
@@ -1302,11 +1302,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                     return;
 
                 // Show/hide popup Menu
-                ListViewItem item1 = m_listViewBiCom.SelectedItems[0];
-                if (item1 == null)
+                ListViewItem item = m_listViewBiCom.SelectedItems[0];
+                if (item == null)
                     return;
 
-                DeviceValue deviceValue = (DeviceValue)item1.Tag;
+                DeviceValue deviceValue = (DeviceValue)item.Tag;
                 if (deviceValue == null)
                     return;
 
@@ -1488,11 +1488,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                         Clipboard.SetText(str);
                     break;
                 default:
-                    object val2;
+                    object value;
                     // For other types, the value is copied only when TryGetValue finds one for
                     // this num. descr.
-                    if (deviceValue.RcppValue.TryGetValue(deviceValue.NumDescr, out val2))
-                        Clipboard.SetText(val2.ToString());
+                    if (deviceValue.RcppValue.TryGetValue(deviceValue.NumDescr, out value))
+                        Clipboard.SetText(value.ToString());
                     break;
             }
         }

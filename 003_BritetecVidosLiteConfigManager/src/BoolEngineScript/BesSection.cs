@@ -104,9 +104,9 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 					}
 				default:
 					{
-						BesSection ret = new BesSection(version);
-						ret.m_name = name;
-						return ret;
+						BesSection section = new BesSection(version);
+						section.m_name = name;
+						return section;
 					}
 			}
 		}

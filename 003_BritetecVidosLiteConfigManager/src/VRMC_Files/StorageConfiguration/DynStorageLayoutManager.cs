@@ -266,8 +266,8 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 			if (control_t != null)
 			{
 				int val = 0;
-				bool val_b = int.TryParse(control_t.ValueString, out val);
-				if(!val_b)
+				bool parsed = int.TryParse(control_t.ValueString, out val);
+				if(!parsed)
 				{ 
 					return 0; 
 				}
@@ -578,16 +578,16 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 				// Only arrays whose type supports disk pools offer DDP. Without IscsiNodeData,
 				// DDP is not offered.
 				TypeInfo typeInfo = m_validator.IscsiNodeData != null ? TypeCollection.get(m_validator.IscsiNodeData.IscsiDbInfo.deviceType) : null;
-				string options1 = "1=RAID 5|2=RAID 6 (reliability focused)";
+				string raidOptions = "1=RAID 5|2=RAID 6 (reliability focused)";
 				if(typeInfo != null && typeInfo.DiskpoolSupport)
 				{
-					options1 += "|3=DDP";
+					raidOptions += "|3=DDP";
 				}
 
 				IDynControl ctrl = GetControlAsType<IDynControl>(StorageControl.cRaidDP);
 				if (ctrl != null)
 				{
-					ctrl.SetAttribute("valuemap", options1);
+					ctrl.SetAttribute("valuemap", raidOptions);
 
 					ESeriesStorageLogicalDrive iscsi2Dataset = this.IscsiStorageLogicalDrive as ESeriesStorageLogicalDrive;
 					if (iscsi2Dataset != null && iscsi2Dataset.ESeriesIscsiStorageSystem != null)
@@ -743,12 +743,12 @@ namespace Britetec.VidosLite.ConfigManager.VRMC_Files.StorageConfiguration
 					{
 						// The management addresses of both controllers, or null when absent,
 						// select which storage entries in the local database belong to this array.
-						var macAddress = m_validator.IscsiNodeData.IscsiDbInfo.mgmtips != null && m_validator.IscsiNodeData.IscsiDbInfo.mgmtips.Count > 0 ? m_validator.IscsiNodeData.IscsiDbInfo.mgmtips[0] : null;
-						var macAddress2 = m_validator.IscsiNodeData.IscsiDbInfo.mgmtips != null &&  m_validator.IscsiNodeData.IscsiDbInfo.mgmtips.Count > 1 ? m_validator.IscsiNodeData.IscsiDbInfo.mgmtips[1] : null;
+						var mgmtIp = m_validator.IscsiNodeData.IscsiDbInfo.mgmtips != null && m_validator.IscsiNodeData.IscsiDbInfo.mgmtips.Count > 0 ? m_validator.IscsiNodeData.IscsiDbInfo.mgmtips[0] : null;
+						var partnerMgmtIp = m_validator.IscsiNodeData.IscsiDbInfo.mgmtips != null &&  m_validator.IscsiNodeData.IscsiDbInfo.mgmtips.Count > 1 ? m_validator.IscsiNodeData.IscsiDbInfo.mgmtips[1] : null;
 						foreach (SCiSCSI scIscsiElement in CurrentISystemConfig.SCStorageCollection.Elements)
 						{
-							var testMac = scIscsiElement.ManagementIP;
-							if (testMac != null && (testMac == macAddress || testMac == macAddress2))
+							var elementMgmtIp = scIscsiElement.ManagementIP;
+							if (elementMgmtIp != null && (elementMgmtIp == mgmtIp || elementMgmtIp == partnerMgmtIp))
 							{
 								if (isDeleteLuns)
 								{

@@ -391,9 +391,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             ushort val = 0;
 
             // Big-endian read: bytes 12 34 give 0x1234.
-            val = (byte)(arr[start]);
+            val = arr[start];
             val <<= 8;
-            val |= (byte)(arr[start + 1]);
+            val |= arr[start + 1];
 
             // The cast keeps the bit pattern, so FF FE gives -2.
             return (Int16)val;
@@ -408,9 +408,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             ushort val = 0;
 
-            val = (byte)(arr[start]);
+            val = arr[start];
             val <<= 8;
-            val |= (byte)(arr[start + 1]);
+            val |= arr[start + 1];
 
             return val;
         }
@@ -425,13 +425,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             uint val = 0;
 
-            val = (byte)(arr[start]);
+            val = arr[start];
             val <<= 8;
-            val |= (byte)(arr[start + 1]);
+            val |= arr[start + 1];
             val <<= 8;
-            val |= (byte)(arr[start + 2]);
+            val |= arr[start + 2];
             val <<= 8;
-            val |= (byte)(arr[start + 3]);
+            val |= arr[start + 3];
             // Big-endian read. The cast keeps the bit pattern, so FF FF FF FF gives -1.
             return (int)val;
         }
@@ -473,7 +473,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 for (int i = 0; i < length; i++)
                 {
                     val <<= 8;
-                    val |= (byte)(arr[start + i]);
+                    val |= arr[start + i];
                 }
             }
             else
@@ -482,7 +482,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 for (int i = length - 1; i >= 0; i--)
                 {
                     val <<= 8;
-                    val |= (byte)(arr[start + i]);
+                    val |= arr[start + i];
                 }
             }
             return (int)val;
@@ -500,13 +500,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             uint val = 0;
 
-            val = (byte)(arr[start]);
+            val = arr[start];
             val <<= 8;
-            val |= (byte)(arr[start + 1]);
+            val |= arr[start + 1];
             val <<= 8;
-            val |= (byte)(arr[start + 2]);
+            val |= arr[start + 2];
             val <<= 8;
-            val |= (byte)(arr[start + 3]);
+            val |= arr[start + 3];
             return val;
         }
 
@@ -522,14 +522,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             ulong val = 0;
 
-            val = (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
-            val = (val << 8) | (byte)(arr[start++]);
+            val = arr[start++];
+            val = (val << 8) | arr[start++];
+            val = (val << 8) | arr[start++];
+            val = (val << 8) | arr[start++];
+            val = (val << 8) | arr[start++];
+            val = (val << 8) | arr[start++];
+            val = (val << 8) | arr[start++];
+            val = (val << 8) | arr[start++];
             return val;
         }
 

@@ -121,10 +121,10 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                 .SelectMany(
                     v =>
                         {
-                            var array = BitConverter.GetBytes(v);
+                            var bytes = BitConverter.GetBytes(v);
                             if (BitConverter.IsLittleEndian)
-                                array = array.Reverse().ToArray();
-                            return array;
+                                bytes = bytes.Reverse().ToArray();
+                            return bytes;
                         }).ToArray();
 
             int bwLength = this.BWList.Length + this.BWListExtension.Length;

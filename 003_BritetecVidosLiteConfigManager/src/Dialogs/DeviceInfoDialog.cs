@@ -2403,12 +2403,12 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
         private ListViewItem CreateListViewItem(string val1, string val2, string val3, string val4, string val5)
         {
-            var i = new ListViewItem(val1);
-            i.SubItems.Add(val2);
-            i.SubItems.Add(val3);
-            i.SubItems.Add(val4);
-            i.SubItems.Add(val5);
-            return i;
+            var item = new ListViewItem(val1);
+            item.SubItems.Add(val2);
+            item.SubItems.Add(val3);
+            item.SubItems.Add(val4);
+            item.SubItems.Add(val5);
+            return item;
         }
 
         private DBTreeListViewNode CreateTreeListViewNode(string name, string val)

@@ -2388,9 +2388,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         private ListViewItem
             CreateListViewItem(string name, string val)
         {
-            var i = new ListViewItem(name);
-            i.SubItems.Add(val);
-            return i;
+            var item = new ListViewItem(name);
+            item.SubItems.Add(val);
+            return item;
         }
 
         private ListViewItem CreateListViewItem(string name, string val, Color bgColor)

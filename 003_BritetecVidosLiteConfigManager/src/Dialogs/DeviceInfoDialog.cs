@@ -2381,8 +2381,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
         private ListViewItem CreateListViewItem(string val)
         {
-            var i = new ListViewItem(val);
-            return i;
+            return new ListViewItem(val);
         }
 
         private ListViewItem

@@ -1184,9 +1184,9 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
                 if (!(obj is string))
                     visitedObjects.Add(obj);
 
-                Type t1 = obj.GetType();
+                Type objType = obj.GetType();
 
-                if (t1 == typeof(string))
+                if (objType == typeof(string))
                 {
                     string addString = obj.ToString();
                     if (!string.IsNullOrEmpty(addString) && texts.Contains(addString) == false)
@@ -1208,7 +1208,7 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
 
                 // For a collection, the Reverse values of its value map items are also joined with
                 // '|' into one extra text, besides the texts of each element.
-                if (typeof(System.Collections.IEnumerable).IsAssignableFrom(t1))
+                if (typeof(System.Collections.IEnumerable).IsAssignableFrom(objType))
                 {
                     System.Collections.IEnumerable originalList = obj as System.Collections.IEnumerable;
 
@@ -1233,15 +1233,15 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
                     return;
                 }
 
-                if (t1.IsClass)
+                if (objType.IsClass)
                 {
                     // These two types are not walked at all.
-                    if (t1.Name == "DynControlInstanceInfo" || t1.Name == "ClassInfo")
+                    if (objType.Name == "DynControlInstanceInfo" || objType.Name == "ClassInfo")
                         return;
 
                     object propValue = null;
 
-                    foreach (FieldInfo prop in t1.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Instance).ToList())
+                    foreach (FieldInfo prop in objType.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Instance).ToList())
                     {
                         // Members named in excluded are skipped, so names such as the product name
                         // and font names are not collected.
@@ -1262,7 +1262,7 @@ namespace Britetec.VidosLite.ConfigManager.VDN_Files.Util
                             FindStringValue(propValue, visitedObjects, texts, level + 1);
                     }
 
-                    PropertyInfo[] props = t1.GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Instance);
+                    PropertyInfo[] props = objType.GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Instance);
 
                     foreach (PropertyInfo prop in props)
                     {

@@ -133,19 +133,19 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 {
                     if (m_defectiveServers.Count > 0)
                     {
-                        string s = "";
+                        string serverNames = "";
                         foreach (KeyValuePair<string, string> kv in m_defectiveServers)
                         {
-                            if (s.Length > 0)
+                            if (serverNames.Length > 0)
                             {
-                                s += ",";
+                                serverNames += ",";
                             }
-                            s += "'" + kv.Value + "'";
+                            serverNames += "'" + kv.Value + "'";
                         }
                         m_defectiveServers.Clear();
                         if (MainStartup.m_library == false)
                         {
-                            string msg = tr("Recordings can only be stored when block allocation has finished.\nBlock allocation is pending for the following VRM servers:") + " " + s + "\n"
+                            string msg = tr("Recordings can only be stored when block allocation has finished.\nBlock allocation is pending for the following VRM servers:") + " " + serverNames + "\n"
                                 + tr("To force block allocation click 'Check Now' at General>VRM Settings>Global settings for the respective VRM server.");
                             // Tick counts make each dialog key unique, so a new message does not
                             // replace an earlier one.
@@ -709,12 +709,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 // Each iSCSI login entry is 4 bytes after the 16-byte header. Leftover bytes that
                 // are not a multiple of 4 are ignored. A 26-byte report gives (26-16)/4 = 2
                 // entries.
-                int arrLength = (arr.Length - 16) / 4;
-                if (arrLength > 0)
+                int loginCount = (arr.Length - 16) / 4;
+                if (loginCount > 0)
                 {
-                    m_iSCSILoginConnection = new UInt16PairObject[arrLength];
+                    m_iSCSILoginConnection = new UInt16PairObject[loginCount];
                     int pos = 16;
-                    for (int i = 0; i < arrLength; i++)
+                    for (int i = 0; i < loginCount; i++)
                     {
                         m_iSCSILoginConnection[i] = new UInt16PairObject(0, 0);
                         m_iSCSILoginConnection[i].V1 = ConvertArray.ToUInt16(arr, pos);
@@ -843,34 +843,34 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             // If conversion throws, WriteTag returns 0, and the code below then works with an
             // empty tag. An existing tag is removed and nothing is appended.
             int tagSize = WriteTag(ms, tagID, value);
-            byte[] res = null;
+            byte[] newConfig = null;
 
             if (tag == null)
             {
-                res = new byte[Config.Length + tagSize];
-                Array.Copy(Config, res, Config.Length);
-                Array.Copy(ms.ToArray(), 0, res, Config.Length, tagSize);
+                newConfig = new byte[Config.Length + tagSize];
+                Array.Copy(Config, newConfig, Config.Length);
+                Array.Copy(ms.ToArray(), 0, newConfig, Config.Length, tagSize);
             }
             else
             {
                 // The new buffer length is the old length minus the whole old tag plus the new
                 // tag. Example: Config of 40 bytes, old tag of 8 bytes, new tag of 12 bytes gives
                 // 44.
-                res = new byte[Config.Length - tag.CompleateTag.Count + tagSize];
-                Array.Copy(Config, res, tag.CompleateTag.Offset);
-                Array.Copy(ms.ToArray(), 0, res, tag.CompleateTag.Offset, tagSize);
+                newConfig = new byte[Config.Length - tag.CompleateTag.Count + tagSize];
+                Array.Copy(Config, newConfig, tag.CompleateTag.Offset);
+                Array.Copy(ms.ToArray(), 0, newConfig, tag.CompleateTag.Offset, tagSize);
 
                 int tailOldEnd = tag.CompleateTag.Offset + tag.CompleateTag.Count;
                 int tailNewStart = tag.CompleateTag.Offset + tagSize;
 
                 // This copies everything after the old tag, shifted by the size difference, so
                 // later tags keep their order.
-                Array.Copy(Config, tailOldEnd, res, tailNewStart, Config.Length - tailOldEnd);
+                Array.Copy(Config, tailOldEnd, newConfig, tailNewStart, Config.Length - tailOldEnd);
             }
 
             // Re-parsing rebuilds Tags from the new buffer, because the offsets of every tag after
             // the changed one have moved.
-            Parse(res);
+            Parse(newConfig);
         }
 
         public int WriteTag(MemoryStream ms, ushort tagID, object value)

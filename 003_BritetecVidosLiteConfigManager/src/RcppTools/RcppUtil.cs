@@ -480,16 +480,16 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                 if (device.Capabilities.TryGetRcpp(out capabilities))
                 {
-                    int oc = (int)capabilities.DeviceOptimizationProfiles;
-                    if (oc != 0)
+                    int profiles = (int)capabilities.DeviceOptimizationProfiles;
+                    if (profiles != 0)
                     {
-                        if ((oc & 0x01) > 0)
+                        if ((profiles & 0x01) > 0)
                             valueMap.Add(tr("Balanced"), "1");
 
-                        if ((oc & 0x02) > 0)
+                        if ((profiles & 0x02) > 0)
                             valueMap.Add(tr("Streaming optimized"), "2");
 
-                        if ((oc & 0x04) > 0)
+                        if ((profiles & 0x04) > 0)
                             valueMap.Add(tr("IVA optimized"), "3");
                     }
                 }

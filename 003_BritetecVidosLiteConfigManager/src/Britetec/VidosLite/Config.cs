@@ -987,15 +987,15 @@ namespace Britetec.VidosLite
                         // A file that is not open returns the default without error, so values
                         // read before OpenConfigFile silently come from defaults.
                         if (m_sdAppConfig == null) return defVal;
-                        var retv = m_sdAppConfig.GetElement(path, ref inSync);
-                        if ((!inSync) || (string.IsNullOrEmpty(retv) && overrule))
-                            retv = defVal;
-                        return retv;
+                        var appConfigValue = m_sdAppConfig.GetElement(path, ref inSync);
+                        if ((!inSync) || (string.IsNullOrEmpty(appConfigValue) && overrule))
+                            appConfigValue = defVal;
+                        return appConfigValue;
                     case ConfigFile.System:
                         if (m_sdSystemLocal == null) return defVal;
-                        var val_ = m_sdSystemLocal.GetElement(path, ref inSync);
-                        if (!inSync) val_ = defVal;
-                        return val_;
+                        var systemValue = m_sdSystemLocal.GetElement(path, ref inSync);
+                        if (!inSync) systemValue = defVal;
+                        return systemValue;
                 }
             }
             catch { }

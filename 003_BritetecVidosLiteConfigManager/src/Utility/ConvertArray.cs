@@ -1162,13 +1162,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 return null;
             }
 
-            byte[] tmp = new byte[len];
+            byte[] sub = new byte[len];
             for (int i = 0; i < len; i++)
             {
-                tmp[i] = arr[index + i];
+                sub[i] = arr[index + i];
             }
 
-            return tmp;
+            return sub;
         }
 
         public static byte[]? GetSub(byte[] arr, int indexByte, int lenByte, int indexBit, int lenBit)
@@ -1178,7 +1178,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 return null;
             }
 
-            byte[] tmp = null;
+            byte[] sub = null;
             // When lenBit > 0, lenBit bits are taken from indexBit within the selected bytes.
             // BitArray numbers bits from the lowest bit of the first byte.
             if (lenBit > 0)
@@ -1199,19 +1199,19 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     len++;
                 }
 
-                tmp = new byte[len];
-                bitsSub.CopyTo(tmp, 0);
+                sub = new byte[len];
+                bitsSub.CopyTo(sub, 0);
             }
             else
             {
-                tmp = new byte[lenByte];
+                sub = new byte[lenByte];
                 for (int i = 0; i < lenByte; i++)
                 {
-                    tmp[i] = arr[indexByte + i];
+                    sub[i] = arr[indexByte + i];
                 }
             }
 
-            return tmp;
+            return sub;
         }
 
 
@@ -1262,21 +1262,21 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 return "";
             }
 
-            string val = "";
-            byte[] tmp = (byte[])byteArr;
-            if (tmp == null)
+            string serialNumber = "";
+            byte[] bytes = (byte[])byteArr;
+            if (bytes == null)
             {
                 return "";
             }
 
-            int len = tmp.Length;
+            int len = bytes.Length;
             for (int i = 0; i < len; i++)
             {
                 // Each byte is offset from '0' (48). For example, bytes 1 2 3 give "123".
-                val += ((char)(48 + tmp[i])).ToString();
+                serialNumber += ((char)(48 + bytes[i])).ToString();
             }
 
-            return val;
+            return serialNumber;
         }
 
 

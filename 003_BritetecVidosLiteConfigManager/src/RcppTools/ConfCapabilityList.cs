@@ -431,7 +431,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 		{
 			foreach (SectionVideo section in m_sectionVideo)
 			{
-				if (section.InputNo == inputNo && section.Identifier == (ushort)id && (Compression)(section.Compression & (ushort)compression) > 0)
+				if (section.InputNo == inputNo && section.Identifier == (ushort)id && (Compression)(section.Compression & compression) > 0)
 					return true;
 			}
 

@@ -41,7 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 				return;
 
 			// Each record is 16 bytes, so a 64-byte block gives 4 records.
-			m_count = (int)(arr.Length / 16);
+			m_count = arr.Length / 16;
 
 			// A length that is not a multiple of 16 leaves no records.
 			if (m_count*16 != arr.Length)

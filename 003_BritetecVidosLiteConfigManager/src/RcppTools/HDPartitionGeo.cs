@@ -26,7 +26,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			if (arr==null || arr.Length==0)
 				return;
 
-			int count = (int)(arr.Length / 2);
+			int count = arr.Length / 2;
 			
 			// An odd byte count is rejected and the previous sizes are kept.
 			if (count*2 != arr.Length)
@@ -167,7 +167,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 		/// </summary>
 		public static UInt16 GetSizeGBMByte(UInt32 size)
 		{
-			UInt32 sz = (UInt32)size;
+			UInt32 sz = size;
 
 			if (sz > 0x7fff)
 			{

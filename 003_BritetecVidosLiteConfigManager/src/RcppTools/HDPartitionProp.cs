@@ -154,7 +154,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 			res[79] = m_videoPreset;
 			ConvertArray.FromUInt32(ref res, 80, m_alarmTracks);
 			ConvertArray.FromUInt32(ref res, 84, m_alarmTrackSizeMb);
-			ConvertArray.FromUInt32(ref res, 88, (UInt32)m_videoInputChannel);
+			ConvertArray.FromUInt32(ref res, 88, m_videoInputChannel);
 			res[92] = m_encoder;
 
 			for (int i=93;i<128;i++)

@@ -147,7 +147,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
 
             m_entry[index / 2] &= 0xF0;
-            m_entry[index / 2] |= (byte)val;
+            m_entry[index / 2] |= val;
         }
 
         // Simple extractor, value is connected to the color, mapping is done in the application

@@ -297,7 +297,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                     // An entry always has at least one variant here, since ItemCompleteToAdd
                     // requires it; the 0 fallback is only a guard.
-                    DeviceTypeInfo dti = new DeviceTypeInfo(DeviceTypes.ComposeDeviceType(dbItem.ProductId, (uint)(dbItem.VariantId.Count > 0 ? dbItem.VariantId[0] : 0)), 
+                    DeviceTypeInfo dti = new DeviceTypeInfo(DeviceTypes.ComposeDeviceType(dbItem.ProductId, dbItem.VariantId.Count > 0 ? dbItem.VariantId[0] : 0), 
                                                             dtPl, secInfo, dbItem);
                     // DeviceTypeInfo is the key, so two entries producing an equal key make Add
                     // throw.

@@ -143,7 +143,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 ushort vc = cam.Device.GetVideoCoderId((ushort)(cam.ID), vo.StreamID);
 
                 // if compressor channel and preset opcode, or not camera, set numDescr to videoundercontrol
-                if (ProfilePresetCommands.Contains((OpCode)(opCode & (uint)0xfffffff0)) && externalNumDesc >= 0)
+                if (ProfilePresetCommands.Contains((OpCode)(opCode & 0xfffffff0)) && externalNumDesc >= 0)
                 {
                     // Preset opcodes that have an external index keep that index in the low byte
                     // and put the coder id in the high byte. For example, index 2 with coder 3

@@ -104,7 +104,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             // bar covers the whole control.
             m_ledBar.Width = Width;
             m_ledBar.Height = Height;
-            m_ledBar.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right));
+            m_ledBar.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             m_ledBar.Visible = false;
             m_ledBar.MouseClick += m_ledBar_MouseClick;
             m_ledBar.MouseUp += m_ledBar_MouseUp;

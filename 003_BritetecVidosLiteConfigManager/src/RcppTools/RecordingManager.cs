@@ -97,7 +97,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                     if (acrmgr != null && profileMode != null)
                     {
-                        byte profmode = (byte) profileMode.GetByte(0);
+                        byte profmode = profileMode.GetByte(0);
                         bool trackmode = false;
                         if (acrmgr != null)
                         {

@@ -809,7 +809,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 				IDevice first = targets.Devices.First();
 				// Only the first device decides the LED layout. For a recorder, the rows collapse
 				// to a single cumulative LED.
-				switch ((DeviceType)first.Type)
+				switch (first.Type)
 				{
 					case DeviceType.Recorder:
 						LedCols = 1;

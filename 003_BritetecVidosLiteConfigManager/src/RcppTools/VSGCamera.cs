@@ -47,15 +47,15 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                         OnvifVideoToken = GetStringUTF8(arr, ref startindex, itemSize - 4);
                         break;
                     case VSGDevicesTagEn.JpegFrameRate:
-                        JpegFrameRate = (byte)arr[startindex];
+                        JpegFrameRate = arr[startindex];
                         startindex += 1;
                         break;
                     case VSGDevicesTagEn.RcpLineNumber:
-                        RcpLineNumber = (byte)arr[startindex];
+                        RcpLineNumber = arr[startindex];
                         startindex += 1;
                         break;
                     case VSGDevicesTagEn.RcpStreamNumber:
-                        RcpStreamNumber = (byte)arr[startindex];
+                        RcpStreamNumber = arr[startindex];
                         startindex += 1;
                         break;
                     default:

@@ -48,7 +48,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                         startindex += 1;
                         break;
                     case VSGDevicesTagEn.SubscribeToEvent:
-                        SubscribeToEvent = (byte)arr[startindex];
+                        SubscribeToEvent = arr[startindex];
                         startindex += 1;
                         break;
                     case VSGDevicesTagEn.Camera:
@@ -91,7 +91,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 result.AddRange(CreateTagItem((ushort)VSGDevicesTagEn.DeviceProtocol, new byte[] { (byte)Protocol }));
                 // The value 0xFF means not set, so only 0 or 1 is written.
                 if (SubscribeToEvent <= 1)
-                    result.AddRange(CreateTagItem((ushort)VSGDevicesTagEn.SubscribeToEvent, new byte[] { (byte)SubscribeToEvent }));
+                    result.AddRange(CreateTagItem((ushort)VSGDevicesTagEn.SubscribeToEvent, new byte[] { SubscribeToEvent }));
                 foreach (KeyValuePair<int, VSGCamera> camera in Cameras)
                     result.AddRange(camera.Value.GetByteArray(this));
                 // Inputs and relays are written only for ONVIF devices, even though they may have

@@ -1673,7 +1673,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // Timeout is computed in whole seconds: a ReadTimeout of 7500 ms becomes 7, and 0
                 // falls back to 5000 ms, which becomes 5. Any value below 1000 ms integer-divides
                 // to 0.
-                m_httpClient.Timeout = (int) (request.ValueOptions.ReadTimeout != 0 ? request.ValueOptions.ReadTimeout : 5000) / 1000;
+                m_httpClient.Timeout = (request.ValueOptions.ReadTimeout != 0 ? request.ValueOptions.ReadTimeout : 5000) / 1000;
             }
 
             try

@@ -882,7 +882,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             var enmrt = m_devices.GetEnumerator();
             while (enmrt.MoveNext())
             {
-                IDevice dev = (IDevice)enmrt.Current;
+                IDevice dev = enmrt.Current;
                 if (dev != null && dev.URL.IpAddress == device.URL.IpAddress)
                 {
                     return true;
@@ -896,7 +896,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             var enmrt = m_devices.GetEnumerator();
             while (enmrt.MoveNext())
             {
-                IDevice dev = (IDevice)enmrt.Current;
+                IDevice dev = enmrt.Current;
                 if (dev != null &&
                     ((dev.Type == DeviceType.VRM1) || (dev.Type == DeviceType.VRM2) || (dev.Type == DeviceType.VRM3) || (dev.Type == DeviceType.VRM4)) &&
                     (dev.RcppDeviceClass.ClusterID == 1))

@@ -63,7 +63,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 TagHeader vcaTag = new TagHeader();
                 // The first four bytes are skipped; each tag is a four-byte header followed by
                 // size data bytes, and a zero size ends the list.
-                for (int idx = 4; vcaTag.set(VcaConfig, idx).size != 0; idx += (int)(vcaTag.size + 4))
+                for (int idx = 4; vcaTag.set(VcaConfig, idx).size != 0; idx += vcaTag.size + 4)
                 {                   
                         // A tag whose data would run past the end of the buffer stops parsing, so
                         // later tags are dropped.

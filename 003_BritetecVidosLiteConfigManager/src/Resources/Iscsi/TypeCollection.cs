@@ -96,7 +96,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Iscsi
         doc.Load(textReader);
         textReader.Close();
 
-        XmlElement elem = doc.DocumentElement as XmlElement;
+        XmlElement elem = doc.DocumentElement;
         if (elem.Name == "storages")
         {
           foreach (XmlNode node in elem.ChildNodes)
@@ -271,7 +271,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Iscsi
 
               // Composes the DeviceType from Storage_Any, the iSCSI id and the subfamily shifted
               // left by 8. For example subfamily 3 adds 0x300.
-              DeviceType deviceType = (DeviceType)DeviceType.Storage_Any | (DeviceType)info.IscsiDeviceType | (DeviceType)(r << 8);
+              DeviceType deviceType = DeviceType.Storage_Any | (DeviceType)info.IscsiDeviceType | (DeviceType)(r << 8);
 
 
               DeviceTypeInfo devTypeInfo = new DeviceTypeInfo(deviceType, 0x0000, DTPlatform.ISCSI, info.GuiName, protocol);

@@ -310,7 +310,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices.ConfigService
             // remove all unwanted nodes
             List<XmlNode> unwantedNodes = new List<XmlNode>();
             // The url is cloned so parsing and credential updates below never change scDevice.URL.
-            Url url = scDevice.URL.Clone() as Url;
+            Url url = scDevice.URL.Clone();
             bool foundCredentials = false;
             List<KeyValuePair<XmlElement, XmlElement>> transformedCameraNodes = new List<KeyValuePair<XmlElement, XmlElement>>();
             foreach (XmlNode child in retValue.ChildNodes)

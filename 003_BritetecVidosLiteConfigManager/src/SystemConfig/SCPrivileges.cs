@@ -102,7 +102,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 				{
 					permUint = Convert.ToUInt32(priv);
 					scPrivileges = new SCPrivileges();
-					scPrivileges.R = (uint)permUint;
+					scPrivileges.R = permUint;
 					scPrivileges.PermParsed = PermParsedEn.R;
 				}
 				catch

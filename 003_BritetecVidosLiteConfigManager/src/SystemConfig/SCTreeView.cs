@@ -725,14 +725,14 @@ public class SCTreeView : DBTreeListView
         foreach (var group in groups)
         {
 
-            SCTreeNode tmp = new SCTreeNode((group as SCDeviceGroup).Name, (uint)SCTreeNodeType.Group, null);
-            tmp.ID = (group as SCDeviceGroup).ID;
+            SCTreeNode tmp = new SCTreeNode(group.Name, (uint)SCTreeNodeType.Group, null);
+            tmp.ID = group.ID;
             SCTreeNode node = AddNode(nodeParent, tmp, true) as SCTreeNode;
             node.ImageIndex = folderIconIndex;
             node.SelectGroupID = m_selectGroupIDMap.Get(systemConfig.RuntimeID + (uint)node.Level, node.Type); /* node.Level is max five bit = 32, so far enough.*/
-            if ((group as SCDeviceGroup).ChildGroups.Count > 0)
+            if (group.ChildGroups.Count > 0)
             {
-                CreateDeviceGroups(systemConfig, node, folderIconIndex, (group as SCDeviceGroup).ChildGroups);
+                CreateDeviceGroups(systemConfig, node, folderIconIndex, group.ChildGroups);
             }
         }
     }
@@ -784,7 +784,7 @@ public class SCTreeView : DBTreeListView
         node.GroupID = nodeParent.GroupID;
         // Adding 100 to the node type keeps the video input select-group key apart from the other
         // node types under the same runtime ID.
-        node.SelectGroupID = m_selectGroupIDMap.Get(systemConfig.RuntimeID, (uint)(node.Type + 100));
+        node.SelectGroupID = m_selectGroupIDMap.Get(systemConfig.RuntimeID, node.Type + 100);
         node.Text = camera.Name;
         node.SetDataSource(camera);
         node.ImageIndex = node.IconID;
@@ -2854,7 +2854,7 @@ public class SCTreeView : DBTreeListView
             node = (SCTreeNode)AddNode(selectedNode, nodeNew, true);
             node.ImageIndex = IconList.getFolderIndex();
 
-            SendChangedForDb(node as SCTreeNode);
+            SendChangedForDb(node);
         }
 
         stringDlg.Dispose();
@@ -3327,11 +3327,11 @@ public class SCTreeView : DBTreeListView
                         parentDevs.Add(parentDevice);
                     }
                 }
-                var asScDevice = ((node as SCTreeNode)?.DBSourceObject) as IscsiDevice;
+                var asScDevice = node?.DBSourceObject as IscsiDevice;
                 if (asScDevice != null)
                 {
-                    var iscsiPw = (node as SCTreeNode)?.ScElement is Britetec.VidosLite.ConfigManager.SystemConfig.SCElements.SCiSCSI ?
-                    ((node as SCTreeNode).ScElement as Britetec.VidosLite.ConfigManager.SystemConfig.SCElements.SCiSCSI).SecurePassword : null;
+                    var iscsiPw = node?.ScElement is Britetec.VidosLite.ConfigManager.SystemConfig.SCElements.SCiSCSI ?
+                    (node.ScElement as Britetec.VidosLite.ConfigManager.SystemConfig.SCElements.SCiSCSI).SecurePassword : null;
                     if( iscsiPw != null && !SecureStringTools.IsEqual(asScDevice.URL.SecurePassword, iscsiPw) )
                     {
                         asScDevice.URL.SecurePassword = iscsiPw;

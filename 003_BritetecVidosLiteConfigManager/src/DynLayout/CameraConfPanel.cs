@@ -202,7 +202,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                 // Make sure that table header will be small enough to fit
                 m_tableHeader.Width = (int)(MeasureString.MeasureStringAndFont(m_tableHeader.Text, m_tableHeader.Font).ToSize().Width * 1.05);
-                m_tableHeader.Height = (int)(MeasureString.MeasureStringAndFont(m_tableHeader.Text, m_tableHeader.Font).ToSize().Height);
+                m_tableHeader.Height = MeasureString.MeasureStringAndFont(m_tableHeader.Text, m_tableHeader.Font).ToSize().Height;
 
                 int sizeOfTableHeaderFont = 12;
                 // Shrink the font one point at a time until the measured text fits the header
@@ -365,7 +365,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             // The extra 10% of measured width gives padding so the label text is not clipped.
             m_deviceMacLabel.Width = (int)(MeasureString.MeasureStringAndFont(m_deviceMacLabel.Text, m_deviceMacLabel.Font).ToSize().Width * 1.1);
-            m_deviceMacLabel.Height = (int)(MeasureString.MeasureStringAndFont(m_deviceMacLabel.Text, m_deviceMacLabel.Font).ToSize().Height);
+            m_deviceMacLabel.Height = MeasureString.MeasureStringAndFont(m_deviceMacLabel.Text, m_deviceMacLabel.Font).ToSize().Height;
             // The vertical position centers the label in a row. A 25-pixel row and a 15-pixel
             // label give y = 5.
             m_deviceMacLabel.Location = new Point(3, (m_cameraTableRowHeight - m_deviceMacLabel.Height) / 2);
@@ -376,7 +376,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_deviceNameLabel.Text = m_deviceLabelsNames[1];
 
             m_deviceNameLabel.Width = (int)(MeasureString.MeasureStringAndFont(m_deviceNameLabel.Text, m_deviceNameLabel.Font).ToSize().Width * 1.1);
-            m_deviceNameLabel.Height = (int)(MeasureString.MeasureStringAndFont(m_deviceNameLabel.Text, m_deviceNameLabel.Font).ToSize().Height);
+            m_deviceNameLabel.Height = MeasureString.MeasureStringAndFont(m_deviceNameLabel.Text, m_deviceNameLabel.Font).ToSize().Height;
             m_deviceNameLabel.Location = new Point(3, (m_cameraTableRowHeight - m_deviceNameLabel.Height) / 2);
             m_deviceNameLabel.MouseClick += OnClickOnAnyComponent;
             m_deviceNameLabel.GotFocus += OnFocusOnAnyComponent;
@@ -385,7 +385,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_devicePasswordLabel.Text = m_deviceLabelsNames[2];
 
             m_devicePasswordLabel.Width = (int)(MeasureString.MeasureStringAndFont(m_devicePasswordLabel.Text, m_devicePasswordLabel.Font).ToSize().Width * 1.1);
-            m_devicePasswordLabel.Height = (int)(MeasureString.MeasureStringAndFont(m_devicePasswordLabel.Text, m_devicePasswordLabel.Font).ToSize().Height);
+            m_devicePasswordLabel.Height = MeasureString.MeasureStringAndFont(m_devicePasswordLabel.Text, m_devicePasswordLabel.Font).ToSize().Height;
             m_devicePasswordLabel.Location = new Point(3, (m_cameraTableRowHeight - m_devicePasswordLabel.Height) / 2);
             m_devicePasswordLabel.MouseClick += OnClickOnAnyComponent;
             m_devicePasswordLabel.GotFocus += OnFocusOnAnyComponent;

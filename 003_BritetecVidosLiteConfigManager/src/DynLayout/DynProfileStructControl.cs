@@ -262,7 +262,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							{
 								// "prev" must name a cid from an earlier section; a later or
 								// unknown one is logged and the field keeps no predecessor.
-								i.Previous = (StructInfo)m_structInfoByKey[pair[1]];
+								i.Previous = m_structInfoByKey[pair[1]];
 							}
 							catch
 							{
@@ -326,7 +326,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							{
 								if (m_structInfoByKey.ContainsKey (target))
 								{
-									StructInfo structInfo	= (StructInfo)m_structInfoByKey[target];
+									StructInfo structInfo	= m_structInfoByKey[target];
 									string valueString		= "";
 									if (GetValue (value, structInfo, 0, ref valueString))
 									{

@@ -100,7 +100,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
     protected int CalcStringXPos(string text, int x2)
     {
-      return (int) (x2 - TextRenderer.MeasureText(text, Control.DefaultFont).Width);
+      return x2 - TextRenderer.MeasureText(text, Control.DefaultFont).Width;
     }
 
     protected virtual bool DrawBandValue(int band)

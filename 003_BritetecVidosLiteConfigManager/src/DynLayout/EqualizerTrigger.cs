@@ -127,7 +127,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				// Only a box the user ticks takes the default level; the CheckState setter (the load) keeps the levels read.
 				if(sender == m_box[i] && m_enableEvents)
 				{
-					SetTriggerLevel((byte) (((CheckBox) sender).Checked ? ((byte) 50) : ((byte) 0)), i);
+					SetTriggerLevel(((CheckBox) sender).Checked ? ((byte) 50) : ((byte) 0), i);
           return;
 				}
 			}

@@ -595,9 +595,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 					{
 						Url addedUrl = new Url(kvp.Value.URL);
 						if (kvp.Value.HttpRemotePort != 0)
-							addedUrl.Port = (ushort)kvp.Value.HttpRemotePort;
+							addedUrl.Port = kvp.Value.HttpRemotePort;
 						else if (kvp.Value.HttpsRemotePort != 0)
-							addedUrl.Port = (ushort)kvp.Value.HttpsRemotePort;
+							addedUrl.Port = kvp.Value.HttpsRemotePort;
 						tempStrList.Add(new DeviceForComboBox(addedUrl.ID, addedUrl.IpAddressV4, addedUrl.IpAddressV6, addedUrl.ID + " (" + m_NoInNetworkScan + ")"));
 						index = tempStrList.Count - 1;
 					}

@@ -192,7 +192,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (m_nodes.Count == 0)
                 return null;
 
-            return m_nodes[0] as CNode;
+            return m_nodes[0];
         }
 
         public CNode GetFirstNode(int level)

@@ -555,7 +555,7 @@ namespace Ixdalin.StoreManagerUI
                     do
                     {
                         remainingLuns++;
-                        sizePerLun = (ulong)(availableSpace / (ulong)remainingLuns);
+                        sizePerLun = availableSpace / (ulong)remainingLuns;
                     }
                     while (sizePerLun > ((ulong)2000 * GB));
 
@@ -596,7 +596,7 @@ namespace Ixdalin.StoreManagerUI
                         // In MB, the remaining free space split evenly over the disks still to
                         // create on this drive. For example, 3000 GB with two disks left gives
                         // 1500 GB for the next one.
-                        ulong size = (ulong)(freeSpace / ((ulong)(y - x) * MB));
+                        ulong size = freeSpace / ((ulong)(y - x) * MB);
                         string vhdBaseName = BOSCHVHDNAME + actualNbrOfLuns;
                         string file = letter + "\\" + vhdBaseName + ".vhd";
                         // VHDX is used from Windows 6.2 onward. Older servers get a .vhd file.

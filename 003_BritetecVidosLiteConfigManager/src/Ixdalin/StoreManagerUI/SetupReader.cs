@@ -73,7 +73,7 @@ namespace Ixdalin.StoreManagerUI
 				pb.Height = m_outputWindow.m_treeViewSteps.View.LineHeight;
 				// Sized to fill from the third column tab to the right edge, less 4 pixels.
 				pb.Width = m_outputWindow.m_treeViewSteps.Width - m_outputWindow.m_treeViewSteps.View.ColumnTabs[2] - 4;
-				pb.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right)));
+				pb.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
 				node.Controls[2] = pb;
 			}
 			if ((node.Controls[2] as ProgressBar).InvokeRequired)

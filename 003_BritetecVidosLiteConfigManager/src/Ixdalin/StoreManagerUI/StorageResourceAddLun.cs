@@ -95,7 +95,7 @@ namespace Ixdalin.StoreManagerUI
         public StorageResourceAddLun(IscsiNode iNode, ISystemConfig systemConfig)
         {
             m_systemConfig = systemConfig;
-            IFormsResourceView parentViewResource = (Britetec.VidosLite.ConfigManager.Controls.IFormsResourceView)GlobalState.Instance.MainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices);
+            IFormsResourceView parentViewResource = GlobalState.Instance.MainViewResource.GetFormsIResourceView(CM_Resource.SystemDevices);
 
             if (parentViewResource == null)
                 return;

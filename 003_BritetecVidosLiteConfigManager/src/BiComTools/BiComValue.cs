@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
                 cmd += BiComConverter.GetString(m_dataType);
                 if (m_extension)
                 {
-                    cmd = cmd + '&' + $"{(byte)m_mode:X2}";
+                    cmd = cmd + '&' + $"{m_mode:X2}";
                 }
                 return cmd;
             }

@@ -445,7 +445,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			{
 				// -1 picks the last byte: "0A0B0C" has 3 bytes, so index 2 gives 0x0C. An index
 				// past the end returns 0 instead of throwing.
-				index = (int)(str.Length / 2 - 1);
+				index = str.Length / 2 - 1;
 			}
 
 			if ((str.Length < (index * 2 + 2)))
@@ -478,7 +478,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			}
 
 			// An odd trailing byte is dropped: 5 bytes give 2 ushorts.
-			int nrUshorts = ((int)(arr.Length / 2));
+			int nrUshorts = arr.Length / 2;
 			int index = 0;
 			for (int i = 0; (i < nrUshorts); (i)++)
 			{
@@ -2518,7 +2518,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 								var newIP = ipValue?.GetString(0);
 								if (null != newIP && oldIPArray[i] != newIP)
 								{
-									originalURL = (Url)targetDevice.URL.Clone();
+									originalURL = targetDevice.URL.Clone();
 									originalURL.IpAddress = newIP;
 								}
 							}

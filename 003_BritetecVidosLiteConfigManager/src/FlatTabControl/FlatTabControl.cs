@@ -374,7 +374,7 @@ namespace FlatTabControl
       base.OnCreateControl();
       this.OnFontChanged(EventArgs.Empty);
       this.ItemSize = new Size(this.ItemSize.Width, WinUtil.REM_3_0 - 4);
-      this.Padding = new Point((int) WinUtil.REM_1, 0);
+      this.Padding = new Point(WinUtil.REM_1, 0);
       this.FindUpDown();
     }
 

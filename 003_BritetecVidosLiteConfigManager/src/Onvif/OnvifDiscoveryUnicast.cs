@@ -62,8 +62,8 @@ namespace Britetec.VidosLite.ConfigManager.Onvif {
 
             // Packs the four bytes big-endian, most significant first, so the loop below can test
             // from bit 31 down.
-            UInt32 ip = (UInt32)(System.Convert.ToUInt32(x[0]) * 0x1000000 + System.Convert.ToUInt32(x[1]) * 0x10000 +
-                                 System.Convert.ToUInt32(x[2]) * 0x100 + System.Convert.ToUInt32(x[3]) * 0x1);
+            UInt32 ip = System.Convert.ToUInt32(x[0]) * 0x1000000 + System.Convert.ToUInt32(x[1]) * 0x10000 +
+                                 System.Convert.ToUInt32(x[2]) * 0x100 + System.Convert.ToUInt32(x[3]) * 0x1;
             UInt32 mask = 0x80000000;
             UInt32 cidr = 0;
             for (int i = 0; i < 32; i++) {

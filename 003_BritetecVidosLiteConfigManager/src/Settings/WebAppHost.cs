@@ -103,7 +103,7 @@ public class WebAppHost
     {
         // The stored default for the port is 0. A port of 0 makes StartWebserver log a warning and
         // return, so by default the server stays off until a port is configured.
-        Settings.Add(XPaths.Server, (int)0, async (p, v) =>
+        Settings.Add(XPaths.Server, 0, async (p, v) =>
         {
             WebServerPort = Convert.ToInt32(v);
             // The restart runs on a thread pool task, so the handler does not do the dispose,

@@ -151,7 +151,7 @@ namespace Britetec.Network
                 RequestState rs = new RequestState();
                 rs.request = request;
 
-                IAsyncResult r = (IAsyncResult)request.BeginGetResponse(new AsyncCallback(RespCallback), rs);
+                IAsyncResult r = request.BeginGetResponse(new AsyncCallback(RespCallback), rs);
                 // Aborts the request if no response arrives within the timeout; the single-shot
                 // registration fires once only.
                 ThreadPool.RegisterWaitForSingleObject(r.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), request, m_defaultTimeout, true);
@@ -208,7 +208,7 @@ namespace Britetec.Network
             try
             {
                 RequestState rs = (RequestState)asynchronousResult.AsyncState;
-                HttpWebRequest request = (HttpWebRequest)rs.request;
+                HttpWebRequest request = rs.request;
 
                 rs.response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
 
@@ -216,7 +216,7 @@ namespace Britetec.Network
                 rs.streamResponse = responseStream;
 
                 // Reading continues in ReadCallBack in buffer-sized chunks.
-                IAsyncResult ar = (IAsyncResult)responseStream.BeginRead(rs.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), rs);
+                IAsyncResult ar = responseStream.BeginRead(rs.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), rs);
                 
             }
             catch (Exception e)

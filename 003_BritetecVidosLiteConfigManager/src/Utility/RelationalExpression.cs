@@ -187,16 +187,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		    // Get previous non-whitespace (might be left operand)
 		    while(j >= 0)
             {
-                if(IsDigit(expression[j]))
+                if(IsDigit(expression[j]) || char.IsLetter(expression[j]))
                 {
 		            operand = operand.Insert(0, expression[j].ToString());
 		            j--;
 			    }
-                else if(char.IsLetter(expression[j]))
-                {
-		            operand = operand.Insert(0, expression[j].ToString());
-		            j--;
-                }
                 else if(expression[j] == '-')
                 {
 		            operand = operand.Insert(0, expression[j].ToString());
@@ -234,16 +229,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 		    // Get next non-whitespace (might be right operand)
 		    while(j < expression.Length)
             {
-		        if(IsDigit(expression[j]))
+		        if(IsDigit(expression[j]) || char.IsLetter(expression[j]))
                 {
 		            operand += expression[j].ToString();
 		            j++;
 		        }
-                else if(char.IsLetter(expression[j]))
-                {
-		            operand += expression[j].ToString();
-		            j++;
-                }
                 else if(expression[j] == '-' && !foundMinus)
                 {
 		            operand += expression[j].ToString();

@@ -99,13 +99,13 @@ namespace Garnerex.DormeTra.ConfigManager.Shared.Tools
                                                        string organizationUnitName = null,
                                                        string localityName = null,
                                                        string stateOrProvinceName = null,
-                                                       string cityName = null)
+                                                       string countryName = null)
         {
             return string.Join(" ", new[]
             {
                 "CN=" + commonName, organizationName == null ? null : "O=" + organizationName,
                 organizationUnitName == null ? null : "OU=" + organizationUnitName, localityName == null ? null : "L=" + localityName,
-                stateOrProvinceName == null ? null : "S=" + stateOrProvinceName, cityName == null ? null : "C=" + cityName
+                stateOrProvinceName == null ? null : "S=" + stateOrProvinceName, countryName == null ? null : "C=" + countryName
             }.Where(part => part != null));
         }
 

@@ -599,6 +599,19 @@ namespace ConfigManager.Tests
             Assert.Equal("2", box.ValueString);
         }
 
+        /// <summary>
+        /// An equalizer that no one listens to takes a mouse release on a band.
+        /// </summary>
+        [Fact]
+        public void AnEqualizerWithoutListenersTakesAMouseRelease()
+        {
+            using (var equalizer = new EqualizerTrigger())
+            {
+                typeof(System.Windows.Forms.Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(equalizer, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 10, 10, 0) });
+            }
+        }
+
         [Fact]
         public void PageKeysPickTheDevicePageTheMessagePageOrNone()
         {

@@ -246,7 +246,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         AdjustTriggerLevels(value, this.Average);
 
       CalcAverageTriggerLevel();
-      OnValueChanged(m_mouseThreshold, m_mouseBand);
+      OnValueChanged?.Invoke(m_mouseThreshold, m_mouseBand);
     }
 
     protected override void OnPaint(PaintEventArgs e)

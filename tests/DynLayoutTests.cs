@@ -600,6 +600,20 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// Two devices that hold the same text with bare line feeds give a text box that text, not a multiple value.
+        /// </summary>
+        [Fact]
+        public void ATextBoxTakesTheSameMultiLineTextOfTwoDevicesAsOneValue()
+        {
+            IDynControl box = DynControlCollection.Control["textbox"].CreateControl(null);
+            box.SetAttribute("multiline", "true");
+            box.RequestCount = 2;
+            box.AddValue("a", "line 1\nline 2", null);
+            box.AddValue("b", "line 1\nline 2", null);
+            Assert.False(box.MultipleValue);
+        }
+
+        /// <summary>
         /// An equalizer that no one listens to takes a mouse release on a band.
         /// </summary>
         [Fact]

@@ -104,17 +104,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 strVal = UnicodeConverter.DefaultToEncodingType(strVal, m_encoding);
             }
 
+            // Bare LF line breaks become CRLF so the text box shows them as line breaks. Every
+            // value is converted, so later values are compared in the same form as the first.
+            if (strVal.Contains("\n") && !strVal.Contains("\r\n"))
+            {
+                strVal = strVal.Replace("\n", "\r\n");
+            }
 
             if (++ReceivedCount == 1)
             {
-                // Bare LF line breaks become CRLF so the text box shows them as line breaks. This
-                // happens only for the first value, so later values are compared against the
-                // converted text.
-                if (strVal.Contains("\n") && !strVal.Contains("\r\n"))
-                {
-                    strVal = strVal.Replace("\n", "\r\n");
-                }
-
                 m_value = strVal;
             }
             else

@@ -600,6 +600,19 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A spin box kept as an ISO duration in minutes (isoDuration="M") gives back the duration it took.
+        /// </summary>
+        [Fact]
+        public void ASpinBoxWithAnIsoDurationInMinutesGivesBackTheDurationItTook()
+        {
+            IDynControl box = DynControlCollection.Control["spinbox"].CreateControl(null);
+            box.SetAttribute("max", "1000");
+            box.SetAttribute("isoDuration", "M");
+            box.ValueString = "PT5M";
+            Assert.Equal("PT5M", box.ValueString);
+        }
+
+        /// <summary>
         /// Two devices that hold the same text with bare line feeds give a text box that text, not a multiple value.
         /// </summary>
         [Fact]

@@ -137,12 +137,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
     private string ToPT(string val)
     {
-      // Seconds need no division, so the text is wrapped as is, including non-integer text.
+      // Seconds wrap the text as is, including non-integer text.
       if (m_isoDuration == 1) { return "PT" + val + "S"; }
       int i;
-      // Integer division truncates, e.g. 150 with minutes gives "PT2"; unparsable text is passed
-      // through undivided.
-      val = "PT" + (int.TryParse(val, out i) ? ((i / m_isoDuration).ToString()) : val);
+      // The stored number is already a count of units, e.g. 5 with minutes gives "PT5";
+      // unparsable text is passed through as it is.
+      val = "PT" + (int.TryParse(val, out i) ? i.ToString() : val);
       switch (m_isoDuration)
       {
         case 60: return val + "M";

@@ -613,6 +613,21 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// Two devices that hold the same ISO duration give a spin box one value, not a multiple one.
+        /// </summary>
+        [Fact]
+        public void ASpinBoxWithAnIsoDurationTakesTheSameDurationOfTwoDevicesAsOneValue()
+        {
+            IDynControl box = DynControlCollection.Control["spinbox"].CreateControl(null);
+            box.SetAttribute("max", "1000");
+            box.SetAttribute("isoDuration", "M");
+            box.RequestCount = 2;
+            box.AddValue("a", "PT5M", null);
+            box.AddValue("b", "PT5M", null);
+            Assert.False(box.MultipleValue);
+        }
+
+        /// <summary>
         /// Two devices that hold the same text with bare line feeds give a text box that text, not a multiple value.
         /// </summary>
         [Fact]

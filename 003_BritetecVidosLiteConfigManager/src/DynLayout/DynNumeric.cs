@@ -161,11 +161,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     public override void AddValue(string id, object oval, ValueOptions vo)
     {
       string val = Convert.ToString(oval);
+      if (m_isoDuration > 0) { val = FromPT(val); }
       // The first received value is taken as the value; any later differing value only marks the
       // control as showing multiple values.
       if (++this.ReceivedCount == 1)
       {
-        if (m_isoDuration > 0) { val = FromPT(val); }
         m_mapper.ValueString = val;
       }
       else if (m_mapper.ValueString != val)

@@ -521,12 +521,12 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                 }
         }
         /// <summary>
-        /// After a successful read the reference is treated as not set, so deviation and alert are
+        /// When the read fails the reference is treated as not set, so deviation and alert are
         /// disabled until values arrive again.
         /// </summary>
         private void HK_24B1BEBF5D70C85EACE75549EC0EDDAE32B6D5E2__OnValuesReceived(Status status)
         {
-                if ( status == Status.Ok )
+                if ( status != Status.Ok )
                 {
                     Enable( false,"OrientationDeviation" ); // No deviation if not set yet
                     Set( tr("No reference position is set."), "OrientationDeviation");

@@ -176,6 +176,28 @@ namespace ConfigManager.Tests
             Assert.Equal(7u, tamper4.SensitiveArea.SensitivityPolygonMask.VertexX(0, 1));
         }
 
+        private class AnsweredReferenceImageMask : ReferenceImageMask
+        {
+            /// <summary>The answer to Load's one tagged config read.</summary>
+            public void Answer(byte[] taggedConfig)
+            {
+                m_toDo = 1;
+                Resp("rcpp:0A420C30", taggedConfig, new Britetec.VidosLite.ConfigManager.Utility.ValueOptions());
+            }
+        }
+
+        [Fact]
+        public void AReferenceImageAnswerWithoutTheMaskTagGivesTheImageFile()
+        {
+            var answer = new ViprocTaggedConfig(0u);
+            answer.AddItem(2054, System.Text.Encoding.ASCII.GetBytes("ref.jpg"));
+            var mask = new AnsweredReferenceImageMask();
+
+            mask.Answer(answer.GetByteArray());
+
+            Assert.Equal("/ext/vol_2/ref.jpg", mask.GetProperty("ImageQuery"));
+        }
+
         [Fact]
         public void EncoderModeWithCropIsDescribedAsCropped()
         {

@@ -182,8 +182,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 
                 ViprocTaggedConfigItem itemMask = viproc.GetItem(2988); // VcaConfigTag
-                // GetItem's result is dereferenced here without a null check, unlike item above.
-                if (itemMask.Payload == null) return;
+                if (itemMask == null || itemMask.Payload == null) return;
 
                 // m_opts is kept because Save later copies its enable flag bytes back unchanged;
                 // Save therefore depends on a successful load first.

@@ -1819,6 +1819,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_checkOnlineTimer.Stop();
             if (State == ControlState.Freeze)
                 return;
+            m_pingSuccessfull = 0;
             foreach (IDevice dev in m_devices)
             {
                 dev.Ping(PingProtocolEn.Default, new ValueOptions(OnPingResponseResponse) { ReadTimeout = 1000 });

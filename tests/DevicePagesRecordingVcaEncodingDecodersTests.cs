@@ -1006,6 +1006,49 @@ namespace ConfigManager.Tests
             }
         }
 
+        private class DeviceSystemConfig : Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfig
+        {
+            private readonly IDevice m_device;
+            public DeviceSystemConfig(IDevice device) : base(null) { m_device = device; }
+            public override IDevice Device => m_device;
+        }
+
+        private class SystemView : SystemDeviceResourceView
+        {
+            public Britetec.VidosLite.ConfigManager.SystemConfig.ISystemConfig Config;
+            public override Britetec.VidosLite.ConfigManager.SystemConfig.ISystemConfig CurrentISystemConfig => Config;
+        }
+
+        [Fact]
+        public async Task AStartedLunFormatSendsTheSpanSizeAndForcedFlag()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = await Connect(standIn);
+                var formatting = new Ixdalin.StoreManagerUI.Storage.LunFormatting(new SystemView { Config = new DeviceSystemConfig(device) }, null);
+                try
+                {
+                    var lun = new LunItem("127.0.0.1", "1", "2", "");
+                    formatting.StartFormating(new LunConfigTask { ip = "127.0.0.1", iscisId = "1", lunId = "2", format = true, view = lun });
+                    // The stand-in keeps the written request; a read on the same connection comes after the write.
+                    var read = new TaskCompletionSource<byte[]>();
+                    device.Client.sendRequest(5000, (Britetec.RcpPlus.OpCode)0x09E60C30, 0, 0, (o, hdr, payload) =>
+                    {
+                        var bytes = new byte[payload.available()];
+                        payload.read(bytes, 0, bytes.Length);
+                        read.TrySetResult(bytes);
+                    }, null);
+                    byte[] sent = await read.Task;
+                    Assert.Equal(new byte[] { 1, 2, 0x75, 0x30, 0, 0, 0x03, 0xE8 }, sent.Skip(4).ToArray());
+                }
+                finally
+                {
+                    formatting.Shutdown();
+                    device.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public void ATargetWithARepeatedElementIsPutInOrder()
         {

@@ -148,9 +148,9 @@ namespace Ixdalin.StoreManagerUI.Storage
             arr = BitConverter.GetBytes(Convert.ToUInt32(task.lunId));
             Array.Copy(arr, 0, data, 5, 1);
 
-            body.write(data, 0, data.Length);
             ConvertArray.Copy(ref data, 6, 2, ConvertArray.ToUInt16Arr(DefaultSpanSize));
             ConvertArray.Copy(ref data, 8, 4, ConvertArray.ToUInt32Arr(DefaultForcedFlag));
+            body.write(data, 0, data.Length);
             client.sendRequest(10000, FormatStartOpCode, body, new RcpCallback(cbFormatStart), task);
             Logger.Log("StorageResourceFormatLun", "StartFormating: lun: " + task.lunId);
         }

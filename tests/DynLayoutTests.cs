@@ -561,6 +561,18 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A device type rule (a page's alldevicetypesmatch, an address box's device type lists) that names a base type
+        /// with its variant id takes the OEM device of that base type, as the rule with the base type alone does.
+        /// </summary>
+        [Fact]
+        public void ATypeRuleWithTheBaseTypeAndVariantIdTakesItsOemDevice()
+        {
+            var device = new RcppDevice(DeviceType.RTCAM_7000D, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            Assert.True(RcppUtil.AllDeviceTypesMatch(device, new[] { "Dinion_HD_1080p_HDR" }));
+            Assert.True(RcppUtil.AllDeviceTypesMatch(device, new[] { "Dinion_HD_1080p_HDR_vid00" }));
+        }
+
+        /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>
         [Fact]

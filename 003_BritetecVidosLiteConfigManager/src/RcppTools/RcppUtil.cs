@@ -1649,7 +1649,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 {
                     typeOEM = DeviceTypes.GetTypeFromOEM(device.Type).ToString();
                     // Replace the type of the oem device with the type of the NOT OEM device.  e.g Display :iNBD21 ==> DINION_IP_FIG_4XFP_U_Z22_AR
-                    typeAndVIDOEM = Utility.StringTools.ReplacePrefix(GetTypeAndVID(device), type, "_vid");
+                    typeAndVIDOEM = Utility.StringTools.ReplacePrefix(GetTypeAndVID(device), typeOEM, "_vid");
                 }
 
                 stateOK = false;

@@ -573,6 +573,17 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A selection of an OEM device and a device of another type does not all match the OEM device's base type.
+        /// </summary>
+        [Fact]
+        public void ADeviceAfterAnOemDeviceIsMatchedByItsOwnType()
+        {
+            var oem = new RcppDevice(DeviceType.RTCAM_7000D, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var other = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            Assert.False(RcppUtil.AllDeviceTypesMatch(new System.Collections.ArrayList { oem, other }, new[] { DeviceType.Dinion_HD_1080p_HDR }));
+        }
+
+        /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>
         [Fact]

@@ -1694,6 +1694,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                 stateOK = false;
                 localTag = device.Type;
+                localTagOEM = DeviceType.Unknown;
                 if (DeviceTypes.IsOemDevice(device.Type))
                 {
                     localTagOEM = DeviceTypes.GetTypeFromOEM(device.Type);

@@ -546,6 +546,44 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The certificate dialog fills in the common name (the device's address) whether the device's DNS name and host
+        /// address are still to be read, which the dialog does as it is built, or are read already.
+        /// </summary>
+        [Fact]
+        public async Task TheCertificateDialogFillsInTheCommonNameWhetherTheDeviceAddressIsReadOrNot()
+        {
+            string dir = Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
+            string names = Path.GetTempFileName();
+            File.WriteAllText(names, "F0D61430 0 cam1.example.net\nF0D50C30 0 7F 00 00 01\n");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Path.Combine(dir, "device.txt") + "," + names }))
+            {
+                var device = Device(standIn);
+                await device.Connect();
+                var values = new Britetec.VidosLite.ConfigManager.Certificates.Certificates.DeviceValueCollection { { device, null } };
+                var keyTypes = new System.Collections.Generic.Dictionary<uint, string> { { 1, "RSA 2048" } };
+                var type = Britetec.VidosLite.ConfigManager.Certificates.CertificateDialogTypeEn.Certificate;
+                Assert.Equal("", device.GetDeviceValue(Britetec.RcpPlus.OpCode.UPDATE2_ID_TRANSMISSION_DNS_NAME)?.GetString() ?? "");
+                // Built on the thread that takes the answers (the program's window thread), as the page builds it on its own.
+                using (var dialog = (Britetec.VidosLite.ConfigManager.Certificates.CertificateDialog)Sync.Invoke(
+                    new Func<Britetec.VidosLite.ConfigManager.Certificates.CertificateDialog>(() => new Britetec.VidosLite.ConfigManager.Certificates.CertificateDialog(type, keyTypes, values))))
+                {
+                    for (int i = 0; i < 100 && dialog["CN"].Text != "127.0.0.1"; i++)
+                    {
+                        await Task.Delay(100);
+                    }
+                    Assert.Equal("127.0.0.1", dialog["CN"].Text);
+                }
+                Assert.Equal("cam1.example.net", device.GetDeviceValue(Britetec.RcpPlus.OpCode.UPDATE2_ID_TRANSMISSION_DNS_NAME).GetString());
+                using (var dialog = new Britetec.VidosLite.ConfigManager.Certificates.CertificateDialog(type, keyTypes, values))
+                {
+                    Assert.Equal("127.0.0.1", dialog["CN"].Text);
+                }
+                device.Dispose();
+            }
+            File.Delete(names);
+        }
+
+        /// <summary>
         /// An address box that allows a port (allowport="true") gives the address with its port to a Table View cell or
         /// CSV line and takes it back from one.
         /// </summary>

@@ -278,7 +278,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
         private void FinishInit()
         {
-            if (this.Disposing || this.IsDisposed || !this.IsHandleCreated || m_closing)
+            if (this.Disposing || this.IsDisposed || m_closing)
                 return;
             if (this.m_deviceValueCollection.Count == 1)
             {
@@ -347,7 +347,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
         private void UpdatePlaceholders(IDevice device )
         {
-            if (this.Disposing || this.IsDisposed || !this.IsHandleCreated || m_closing)
+            if (this.Disposing || this.IsDisposed || m_closing)
                 return;
             List<string> keys = m_contentPlaceholder.Keys.ToArray<string>().ToList<string>();
 
@@ -892,7 +892,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
 
         private void OnMissingValueResponse(string id, object val, ValueOptions vo)
         {
-            if (this.Disposing || this.IsDisposed || !this.IsHandleCreated || m_closing)
+            if (this.Disposing || this.IsDisposed || m_closing)
                 return;
             EventHandler callonmainthread =
             ((sender, args) =>
@@ -908,7 +908,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
             if (this.IsHandleCreated && !this.IsDisposed)
                 this.BeginInvoke(callonmainthread);
             else
-                Resources.Devices.DeviceManager.SynchronizingObject.BeginInvoke(callonmainthread, null);
+                Resources.Devices.DeviceManager.SynchronizingObject.BeginInvoke(callonmainthread, new object[] { this, EventArgs.Empty });
 
         }
         protected override void Dispose(bool disposing)

@@ -316,6 +316,28 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// A node with a child dragged from one tree of the double tree editor to the other (no handler of its own for the
+        /// drop) lands there with its child.
+        /// </summary>
+        [Fact]
+        public void ANodeDraggedToTheOtherTreeKeepsItsChildren()
+        {
+            var editor = new Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor(
+                new Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor.InitialParams(Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor.ControlCapabilitiesEn.CreateLabel),
+                new Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor.InitialParams(Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor.ControlCapabilitiesEn.CreateLabel));
+            var group = new Britetec.VidosLite.ConfigManager.Collections.CNode("Group", "g1");
+            group.AddChild(new Britetec.VidosLite.ConfigManager.Collections.CNode("Cam 1", "c1"));
+            editor.TreeControlLeft.AddNodes(new[] { group });
+            var dragged = new System.Collections.Generic.List<DevComponents.AdvTree.Node> { editor.TreeControlLeft.TreeView.Nodes[0] };
+            typeof(Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor).GetMethod("DoDragDropWork", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(editor, new object[] { Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor.TreeEn.Left, Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor.TreeEn.Right, dragged, null });
+            Assert.Null(editor.TreeControlLeft.GetNode("g1"));
+            Assert.NotNull(editor.TreeControlRight.GetNode("g1"));
+            Assert.Equal("Cam 1", editor.TreeControlRight.GetNode("c1")?.Name);
+            editor.Dispose();
+        }
+
         [Fact]
         public void TheHealthMonitorLocksAndUnlocksItsWindowUnderMono()
         {

@@ -517,7 +517,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
 		/// <summary>
 		/// Makes a detached copy with name, ID and its own copy of the column texts. The parent is
-		/// null and children are not copied.
+		/// null and the children are copied the same way.
 		/// </summary>
 		private CNode CreateNode(CNode nodeSrc)
 		{
@@ -525,6 +525,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 			if (nodeSrc.ColText != null)
 			{
 				node.ColText = new SortedList<int, string>(nodeSrc.ColText);
+			}
+			foreach (CNode child in nodeSrc.ChildNodes)
+			{
+				node.AddChild(CreateNode(child));
 			}
 
 			return node;

@@ -338,6 +338,37 @@ namespace ConfigManager.Tests
             editor.Dispose();
         }
 
+        /// <summary>
+        /// The device type list editor, asked to close while none is open, opens, closes and opens again as a new window.
+        /// </summary>
+        [Fact]
+        public void TheDeviceTypeListEditorOpensAgainAfterACloseWhileNoneWasOpen()
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    Britetec.VidosLite.ConfigManager.Dialogs.DeviceTypeListEditor.CloseDeviceTypeListEditor();
+                    var first = Britetec.VidosLite.ConfigManager.Dialogs.DeviceTypeListEditor.Instance;
+                    first.Show();
+                    first.Close();
+                    var second = Britetec.VidosLite.ConfigManager.Dialogs.DeviceTypeListEditor.Instance;
+                    Assert.NotSame(first, second);
+                    Assert.False(second.IsDisposed);
+                    Britetec.VidosLite.ConfigManager.Dialogs.DeviceTypeListEditor.CloseDeviceTypeListEditor();
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(30000));
+            Assert.Null(failure);
+        }
+
         [Fact]
         public void TheHealthMonitorLocksAndUnlocksItsWindowUnderMono()
         {

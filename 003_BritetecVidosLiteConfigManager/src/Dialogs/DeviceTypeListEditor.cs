@@ -150,11 +150,11 @@ public class DeviceTypeListEditor : Form
         {
             return;
         }
-        m_closeDialogRunning = true;
         if (m_instance == null)
         {
             return;
         }
+        m_closeDialogRunning = true;
         m_instance.Close();
         m_instance.Dispose();
         m_instance           = null;

@@ -263,6 +263,86 @@ namespace ConfigManager.Tests
             }
         }
 
+        [Fact]
+        public async Task ARecordingProfileNameThatDiffersBetweenCamerasIsKeptOnSave()
+        {
+            // Profile 1 is named "Profile 1" on one camera and "Night" on the other, so the profiles' index tab lists it
+            // by the multiple placeholder; the profiles that the save writes keep each camera's own name. Both record
+            // locally (a span of recording 1), so their profiles are written.
+            string recording = Path.Combine(Path.GetTempPath(), "recording_" + Guid.NewGuid().ToString("N") + ".txt");
+            string night = Path.Combine(Path.GetTempPath(), "night_" + Guid.NewGuid().ToString("N") + ".txt");
+            string profiles = File.ReadLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "camera.txt")).First(l => l.StartsWith("0AD00C30 1 "));
+            int name = profiles.IndexOf("50726f66696c652031");
+            File.WriteAllText(recording, "0A360C30 1 00 01\n");
+            File.WriteAllText(night, profiles.Substring(0, name) + "4e6967687400000000" + profiles.Substring(name + 18) + "\n");
+            try
+            {
+                using (var first = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera + "," + recording }))
+                using (var second = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera + "," + recording + "," + night }))
+                {
+                    var device = await Connect(first);
+                    var other = await Connect(second);
+                    // Off the thread that the connect was answered on, which the page's answers come in on too.
+                    await Task.Yield();
+                    try
+                    {
+                        foreach (RcppDevice camera in new[] { device, other })
+                        {
+                            // The recording's storage (management mode, span), which the profiles' save asks for.
+                            camera.RecordingManager.Init(camera);
+                            foreach (var (opCode, num) in new[] { (0x0A890130u, (ushort)0), (0x0A360C30u, (ushort)1) })
+                            {
+                                var read = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                                camera.ReadDeviceValue((Britetec.RcpPlus.OpCode)opCode, num, new ValueOptions((id, val, vo) => read.TrySetResult(!vo.Error)) { Sync = null });
+                                Assert.Same(read.Task, await Task.WhenAny(read.Task, Task.Delay(10000)));
+                            }
+                        }
+                        HDRecordProfile[] written = null;
+                        RunOnUiThread(() =>
+                        {
+                            // The recording page with an index tab of the profiles, whose value map names them.
+                            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                            var xml = new System.Xml.XmlDocument();
+                            xml.LoadXml(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "conf", "DeviceConfig", "pages", "recording.xml"))
+                                .Replace("<recordingprofiles3 id=\"RecordingProfiles\" fixedIndex=\"1\"/>", "<recordingprofiles3 id=\"RecordingProfiles\" fixedIndex=\"1\"/><dynindextab cid=\"Profiles\" valuemap=\"cm:RecordingProfiles:Profiles\">Profiles</dynindextab>"));
+                            var xmlPage = (ConfigXmlPage)typeof(ConfigXmlCollection).GetMethod("CreatePage", BindingFlags.Instance | BindingFlags.NonPublic)
+                                .Invoke(ConfigXmlCollectionFactory.ConfigXmlCollection, new object[] { configXml, xml.DocumentElement.SelectSingleNode("page"), new System.Collections.Generic.Dictionary<string, string>() });
+                            var page = new FormsDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device, other })), null), xmlPage, configXml.ConfigXmlPageGroups, new Size(1200, 900));
+                            IDynControl recordingProfiles = null;
+                            page.Sync.Invoke(new Action(() =>
+                            {
+                                page.CreatePage();
+                                // Only the profiles are loaded.
+                                recordingProfiles = page.GetControlByCID("/recording/profiles/RecordingProfiles");
+                                recordingProfiles.Freeze(false);
+                                recordingProfiles.LoadValues();
+                            }), null);
+                            Pump(10000, () => recordingProfiles.State == ControlState.Loaded);
+                            var names = (ValueMap)page.GetControlByCID("/recording/profiles/Profiles").Get("valuemap");
+                            Assert.Equal(RecordingProfiles3.GetProfileName(1, true), names.Single(n => n.Value == "1").DisplayString);
+                            Assert.True(((RecordingProfiles3)recordingProfiles).m_recordingEnabled[0]);
+                            // Profile 1 of each camera as the save fills it in and writes it (the device's answer to
+                            // the write replaces the profiles of the device afterwards).
+                            written = new[] { device, other }.Select(d => ((HDRecordProfiles)d.HDRecordProfiles[(ushort)1]).Profile[0]).ToArray();
+                            recordingProfiles.SaveValues();
+                            Pump(8000, () => recordingProfiles.State != ControlState.Saving);
+                        });
+                        Assert.Equal(new[] { "Profile 1", "Night" }, written.Select(p => p.ProfileName));
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                        other.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(recording);
+                File.Delete(night);
+            }
+        }
+
         /// <summary>The weekday or holiday sheet of the page's scheduler.</summary>
         private static TabPageRecScheduler Sheet(IDynControl scheduler, string name)
         {

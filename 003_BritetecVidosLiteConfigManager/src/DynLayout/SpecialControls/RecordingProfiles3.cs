@@ -672,7 +672,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                                     RecordingSettings recSettings = this.m_profileSettings[profile].RecordingSettings[i];
 
-                                    if (profileNames.ContainsKey(profile) && profileNames[profile] != GetProfileName(profile, true))
+                                    if (profileNames.ContainsKey(profile) && profileNames[profile] != GetProfileName(profile + 1, true))
                                         hdRecordProfile[profile].ProfileName = profileNames[profile];
 
                                     if (this.m_recordingEnabled[i])

@@ -879,6 +879,46 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task TheStreamModesOfACameraBeforeFirmware450AreLoadedAndChanged()
+        {
+            // Firmware 4.40: the stream modes offer the fixed modes of that firmware and show the base operation mode
+            // (0AD3: stream 1 mode 1, stream 2 mode 2); a mode picked for stream 2 is kept. Before 5.80 the load also
+            // reads the GOP structure (0A94) of the encoder profiles in use (1 and 4).
+            string old = Path.Combine(Path.GetTempPath(), "fw440_" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(old, "002F1030 0 00000440\n0A940130 1 0\n0A940130 4 0\n");
+            try
+            {
+                using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera + "," + old }))
+                {
+                    var device = await Connect(standIn);
+                    try
+                    {
+                        RunOnUiThread(() =>
+                        {
+                            FormsDynTabPage page = OpenPage(device, "/encoding");
+                            IDynControl streams = page.GetControlByCID("/encoding/streams/EncoderStreams");
+                            IDynControl mode = page.GetControlByCID("/encoding/streams/Stream2Mode");
+                            Pump(10000, () => streams.State == ControlState.Loaded && mode.ValueString == "2");
+                            Assert.Equal("1", page.GetControlByCID("/encoding/streams/Stream1Mode").ValueString);
+                            Assert.Equal("2", mode.ValueString);
+                            Assert.Equal(EncoderStreamsControlManager.VALMAP_OPERATION_MODE, mode.Get("valuemap").ToString());
+                            ((ComboBox)mode.Control).SelectedIndex = 1;
+                            Assert.Equal("3", mode.ValueString);
+                        });
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(old);
+            }
+        }
+
+        [Fact]
         public async Task TheReloadedEncodingPageLoadsOneMaskSnapshotAtATime()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))

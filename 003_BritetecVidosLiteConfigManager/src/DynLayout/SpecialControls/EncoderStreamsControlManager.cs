@@ -830,7 +830,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 		private bool LoadOperationMode()
 		{
-			if (this.m_fwVersionBe450 != this.Target.Devices.Count<IDevice>())
+			if (this.Target.Devices.Count<IDevice>() == 0)
 			{
 				return false;
 			}
@@ -2193,7 +2193,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			if (!this.m_updatingMainProperties)
 			{
 				this.m_updatingMainProperties = true;
-				int maxStreamCount = this.m_h264OperationModeCaps.Max((KeyValuePair<Camera, H264OperationModeCaps> x) => x.Value.StreamCount);
+				int maxStreamCount = this.m_h264OperationModeCaps.Select((KeyValuePair<Camera, H264OperationModeCaps> x) => x.Value.StreamCount).DefaultIfEmpty().Max();
 				for (int i = streamID + 1; i <= maxStreamCount; i++)
 				{
 					this.UpdateStream(streamID, i);

@@ -482,8 +482,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         if (!m_deviceValueCollection.RecordingTrackByIndex.ContainsKey(trackId))
                         {
                             m_deviceValueCollection.RecordingTrackByIndex.Add(trackId, kvtrack.Value);
-                            trackId++;
                         }
+                        trackId++;
                     }
                 }
             }

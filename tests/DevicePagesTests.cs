@@ -380,6 +380,65 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The SD card group of the network page on a camera (firmware 8.60) with a card in its one slot and the lifespan
+        /// check off: the card's state row shows, its lifespan row shows only once the check is switched on. Only this
+        /// control is loaded; the page's group holds the check box and the lifespan row of card 1.
+        /// </summary>
+        [Fact]
+        public async Task TheSdCardLifespanRowFollowsTheLifespanCheck()
+        {
+            string card = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sdcard_" + Guid.NewGuid().ToString("N") + ".txt");
+            // Firmware, storage list (one descriptor, type 0B: SD card inserted), slot count, system load (none), the
+            // lifespan check (off), its alarm threshold and the card's lifespan status (size, maker, product).
+            System.IO.File.WriteAllText(card, "002F1030 0 00000860\n09D40C30 0 00 00 00 0b\n0CB20830 0 1\n0CB50C30 0\n0C9C0030 0 0\n0C870130 0 80\n"
+                + "0C5A0C30 1 ff00003b9a" + string.Concat(System.Text.Encoding.ASCII.GetBytes("SanDisk".PadRight(16, '\0') + "Industrial".PadRight(16, ' ')).Select(b => b.ToString("x2"))) + "\n");
+            try
+            {
+                using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Data("device.txt", "camera.txt") + "," + card }))
+                {
+                    var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                    try
+                    {
+                        await device.Connect();
+                        await Task.Yield();
+                        ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                        // The network page with the check box and the lifespan row of card 1 in the SD card group.
+                        var xml = new System.Xml.XmlDocument();
+                        xml.LoadXml(System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "conf", "DeviceConfig", "pages", "network.xml"))
+                            .Replace("<cmsdcardstatus cid=\"sd\"/>", "<cmsdcardstatus cid=\"sd\"/><checkbox id=\"cm:sd:LifespanCheck\" cid=\"LifespanCheck\">Lifespan check</checkbox><label id=\"cm:sd:Lifespan1\" cid=\"Lifespan1\">Lifespan</label>"));
+                        var xmlPage = (ConfigXmlPage)typeof(ConfigXmlCollection).GetMethod("CreatePage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                            .Invoke(ConfigXmlCollectionFactory.ConfigXmlCollection, new object[] { configXml, xml.DocumentElement.SelectSingleNode("page"), new System.Collections.Generic.Dictionary<string, string>() });
+                        var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null), xmlPage, configXml.ConfigXmlPageGroups, Sync);
+                        page.CreatePage();
+                        var manager = (Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.CmSDCardStatus)page.GetControlByCID("/network/sdcard/sd");
+                        manager.Freeze(false);
+                        manager.LoadValues();
+                        for (int i = 0; i < 300 && manager.State != ControlState.Loaded; i++)
+                            await Task.Delay(100);
+                        Assert.Equal(ControlState.Loaded, manager.State);
+                        IDynControl check = page.GetControlByCID("/network/sdcard/LifespanCheck"), lifespan = page.GetControlByCID("/network/sdcard/Lifespan1");
+                        Assert.Equal("False", check.ValueString);
+                        Assert.Equal("SanDisk", manager.GetSlave("Manufacturer1").ValueString);
+                        Assert.True(manager.GetSlave("State1").Visible);
+                        Assert.False(lifespan.Visible);
+                        // Switching the check on shows the lifespan row.
+                        check.GuiValue = "True";
+                        check.IsValueChanged = true;
+                        Assert.True(lifespan.Visible);
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(card);
+            }
+        }
+
+        /// <summary>
         /// The storage manager of the storage page reads the recording's storage values (local address, management
         /// mode, media, storage list, span data, iSCSI authentication) and shows recording 1 as off, as the stand-in's
         /// storage list is empty. Only this control is loaded: the page's CHAP password needs an iSCSI device.

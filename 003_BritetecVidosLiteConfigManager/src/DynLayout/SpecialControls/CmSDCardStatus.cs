@@ -322,6 +322,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     var nbrOfSlots = v.GetUInt32(0);
 
                     dvc.NbrOfSDCardSlots = (int) nbrOfSlots;
+                    m_maxCards = nbrOfSlots;
                 }
 
                 v = i.GetDeviceValue(2516);
@@ -361,6 +362,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                     break;                                
                             }
                         }
+
+                        m_storageType = dvc.StorageType.Values.ToArray();
                     }
                 }
                 

@@ -77,8 +77,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public const OpCode CONF_RECORD_MODE_SPANS_w = (OpCode)0x09F60131;
         public const OpCode CONF_MANAGING_VRM_r = (OpCode)0x0AEB0C30;
         public const OpCode CONF_MANAGING_VRM_w = (OpCode)0x0AEB0C31;
-        public const OpCode CONF_HD_PARTITION_PROP_r = (OpCode)0x0AEB0C30;
-        public const OpCode CONF_HD_PARTITION_PROP_w = (OpCode)0x0AEB0C31;
+        public const OpCode CONF_HD_PARTITION_PROP_r = (OpCode)0x090B0C30;
+        public const OpCode CONF_HD_PARTITION_PROP_w = (OpCode)0x090B0C31;
         public const OpCode CONF_HD_PARTITION_RECORDING = (OpCode)0x0A030830;
         public const OpCode CONF_HD_PARTITION_PROP_SECONDARY_r = (OpCode)0x0A4E0C30;
         public const OpCode CONF_HD_PARTITION_PROP_SECONDARY_w = (OpCode)0x0A4E0C31;

@@ -622,6 +622,19 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A type rule with a variant id takes the device of that variant, also after a device of the same type and
+        /// another variant was matched.
+        /// </summary>
+        [Fact]
+        public void ATypeRuleWithAVariantIdTakesEachDeviceByItsOwnVariant()
+        {
+            var first = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1")) { XmlDeviceDetails = new XmlDeviceDetails { VariantID = 1 } };
+            var second = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1")) { XmlDeviceDetails = new XmlDeviceDetails { VariantID = 2 } };
+            Assert.True(RcppUtil.AllDeviceTypesMatch(first, new[] { "Dinion_HD_720p_vid01" }));
+            Assert.True(RcppUtil.AllDeviceTypesMatch(second, new[] { "Dinion_HD_720p_vid02" }));
+        }
+
+        /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>
         [Fact]

@@ -53,6 +53,15 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void AStorageAccountValueThatCannotBeWrittenKeepsTheOldTag()
+        {
+            byte[] payload = { 0, 13, 0, 4, 0, 0, 0x03, 0xE8, 0, 2, 0, 4, (byte)'F', (byte)'T', (byte)'P', 0 };
+            ConfAccountSettings2 account = new ConfAccountSettings2(payload);
+            Assert.Throws<System.IO.InvalidDataException>(() => account[Britetec.VidosLite.ConfigManager.DynLayout.StorageAccounts.TagID.MaxBitrate] = "");
+            Assert.Equal(payload, account.ConfigData);
+        }
+
+        [Fact]
         public void CameraLocationItemsReadWhatTheyWrite()
         {
             ConfCameraPositionItem position = new ConfCameraPositionItem { Tag = ConfCameraPositionTagEn.Wgs1984String, LatitudeString = "48.1", LongitudeString = "11.5", HeightString = "520" };

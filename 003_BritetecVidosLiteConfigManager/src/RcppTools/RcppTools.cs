@@ -840,9 +840,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             Tag tag = Tags.FirstOrDefault(t => t.TagID == tagID);
             MemoryStream ms = new MemoryStream();
 
-            // If conversion throws, WriteTag returns 0, and the code below then works with an
-            // empty tag. An existing tag is removed and nothing is appended.
+            // If conversion throws, WriteTag returns 0; the value cannot be written, so this throws
+            // as WriteTag does for a tag without a converter, and Config keeps the old tag.
             int tagSize = WriteTag(ms, tagID, value);
+            if (tagSize == 0)
+                throw new InvalidDataException();
             byte[] newConfig = null;
 
             if (tag == null)

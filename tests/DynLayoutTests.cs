@@ -674,6 +674,15 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A value list entry with a negative value reads as no unsigned number instead of throwing.
+        /// </summary>
+        [Fact]
+        public void AValueMapItemWithANegativeValueReadsAsNoUnsignedNumber()
+        {
+            Assert.Equal(0u, new ValueMapItem("-1=Off").ValueAsUInt);
+        }
+
+        /// <summary>
         /// A spin box kept as an ISO duration in minutes (isoDuration="M") gives back the duration it took.
         /// </summary>
         [Fact]

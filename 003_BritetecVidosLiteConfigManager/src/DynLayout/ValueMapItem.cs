@@ -142,11 +142,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             System.Globalization.NumberStyles.Any,
             System.Globalization.CultureInfo.CurrentCulture,
             out outVal);
-         // Same fallback as for int. A negative or too large double makes Convert.ToUInt32 throw.
+         // Same fallback as for int; a negative or too large double fails like unparsable text.
          if (!tryParse)
          {
             double asDouble = double.NaN;
-            tryParse = TryParseAsDouble(value, out asDouble);
+            tryParse = TryParseAsDouble(value, out asDouble) && asDouble >= 0 && asDouble <= uint.MaxValue;
             if (tryParse)
                outVal = Convert.ToUInt32(asDouble);
             else

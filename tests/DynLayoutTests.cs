@@ -696,6 +696,19 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A count of minutes entered in a spin box kept as an ISO duration is given out as that duration.
+        /// </summary>
+        [Fact]
+        public void ASpinBoxWithAnIsoDurationGivesOutTheCountEnteredAsTheDuration()
+        {
+            IDynControl box = DynControlCollection.Control["spinbox"].CreateControl(null);
+            box.SetAttribute("max", "1000");
+            box.SetAttribute("isoDuration", "M");
+            box.GuiValue = "5";
+            Assert.Equal("PT5M", box.ValueString);
+        }
+
+        /// <summary>
         /// Two devices that hold the same ISO duration give a spin box one value, not a multiple one.
         /// </summary>
         [Fact]

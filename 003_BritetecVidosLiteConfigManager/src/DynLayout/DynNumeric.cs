@@ -47,7 +47,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
       get { return m_mapper.DisplayString; }
       // The display text is parsed first so ValueString then round-trips through the same ISO
       // conversion as external writes.
-      set { m_mapper.DisplayString = value; this.ValueString = m_mapper.ValueString; }
+      set { m_mapper.DisplayString = value; this.ValueString = m_isoDuration > 0 ? ToPT(m_mapper.ValueString) : m_mapper.ValueString; }
     }
     public decimal ValueDecimal
     {
@@ -58,7 +58,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
       get { return m_mapper.FormatString(m_mapper.DisplayValue, GridViewCSV.NumberDecimalSeparator); }
       // CSV uses the grid's decimal separator, not the UI culture, so exported and imported files
       // agree.
-      set { m_mapper.UpdateFromDisplay(value, GridViewCSV.NumberDecimalSeparator); ValueString = m_mapper.ValueString; SendEventValueChanged(); }
+      set { m_mapper.UpdateFromDisplay(value, GridViewCSV.NumberDecimalSeparator); ValueString = m_isoDuration > 0 ? ToPT(m_mapper.ValueString) : m_mapper.ValueString; SendEventValueChanged(); }
     }
 
     public void UpdateValueString()

@@ -292,6 +292,18 @@ namespace ConfigManager.Tests
             });
         }
 
+        /// <summary>
+        /// A node read from XML whose attribute holds an ampersand, a less-than sign or a quote is written out as XML that reads back with that value.
+        /// </summary>
+        [Fact]
+        public void ANodeWritesAnAttributeWithMarkupCharactersAsXmlThatReadsBack()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<node name='A &amp; &lt;B&gt; &quot;C&quot;'/>");
+            doc.LoadXml(new SCXmlNode(doc.DocumentElement).GetXMLString());
+            Assert.Equal("A & <B> \"C\"", doc.DocumentElement.GetAttribute("name"));
+        }
+
         private static void XmlElementGroups(ISystemConfig sc, string id, string name)
         {
             var root = SCFactory.Instance.Doc.CreateElement("deviceGroups");

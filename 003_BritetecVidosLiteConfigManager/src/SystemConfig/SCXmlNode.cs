@@ -14,8 +14,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     public class SCXmlNode : IDisposable
     {
         /// <summary>
-        /// Setters and GetXMLString do not escape names or values; text is written exactly as
-        /// stored.
+        /// Setters and GetXMLString do not escape names or InnerXml, which are written exactly as
+        /// stored; attribute values are escaped when written.
         /// </summary>
         public string NodeName { get { return m_nodeName; } set { m_nodeName = value; } }
         public Dictionary<string, string> Attributes { get { return m_attributes; } }
@@ -164,7 +164,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             string value = "";
             foreach (KeyValuePair<string, string> keyPair in m_attributes)
             {
-                value = value + " " + keyPair.Key + "=\"" + keyPair.Value + "\"";
+                value = value + " " + keyPair.Key + "=\"" + System.Security.SecurityElement.Escape(keyPair.Value) + "\"";
             }
 
             return value;

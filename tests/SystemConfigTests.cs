@@ -293,6 +293,19 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A group given a new name keeps it in the file it is saved to.
+        /// </summary>
+        [Fact]
+        public void AGroupGivenANewNameIsSavedWithIt()
+        {
+            ISystemConfig sc = Open();
+            XmlElementGroups(sc, "g1", "Group 1");
+            sc.SCDeviceGroupCollection.GetGroup("g1").Name = "Lobby";
+            sc.Flush(true);
+            Assert.Equal("Lobby", Open().SCDeviceGroupCollection.GetGroup("g1").Name);
+        }
+
+        /// <summary>
         /// A node read from XML whose attribute holds an ampersand, a less-than sign or a quote is written out as XML that reads back with that value.
         /// </summary>
         [Fact]

@@ -8,8 +8,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
     public string Name
     {
       get { return this.GetAttribute("name", null); }
-      // The arguments are (value, "name"), so this calls GetAttribute and does not set the name.
-      set{ GetAttribute(value, "name"); }
+      set{ SetAttribute("name", value); }
     }
 
     List<SCDeviceGroup> m_childGroups = new List<SCDeviceGroup>();

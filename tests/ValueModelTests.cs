@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Britetec.VidosLite.ConfigManager.BiComTools;
+using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Garnerex.DormeTra.ConfigManager.Shared.Enumerators.BiCom;
@@ -187,6 +188,16 @@ namespace ConfigManager.Tests
             Assert.True(linked.IsValid);
             Assert.Equal((ushort)443, linked.HttpsPort);
             Assert.False(new ConfLinkedDeviceDiscover(null).IsValid);
+        }
+
+        [Fact]
+        public void AnInt32ContainerResetForNewValuesListsOnlyThose()
+        {
+            Int32ValueContainer values = new Int32ValueContainer();
+            values.Value = 1;
+            values.Reset();
+            values.Value = 2;
+            Assert.Equal(new[] { 2 }, values.ValuesList);
         }
 
         [Fact]

@@ -99,7 +99,8 @@ namespace Britetec.VidosLite.ConfigManager.Collections.ValueContainer
         /// </summary>
         public new void Reset()
         {
-            // Reset does not clear the value list; FromString also bypasses it.
+            // FromString bypasses the value list.
+            m_values.Clear();
             base.Reset();
             m_value = 0;
         }

@@ -141,6 +141,25 @@ namespace ConfigManager.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await http.GetAsync("oauth2/OtherId?code=abc")).StatusCode);
         }
 
+        /// <summary>
+        /// A cloud service's sign-in (discovery and token calls) goes through the provider's named HttpClient with the
+        /// host's client settings, as the service's own calls do (here a header that ConfigureHttpClient adds).
+        /// </summary>
+        [Fact]
+        public async Task TheTokenCallsOfACloudServiceTakeTheHostsHttpClientSettings()
+        {
+            var port = FreePort();
+            var requests = new List<string>();
+            using var server = TokenServer(port, "first", requests);
+            var (provider, web) = await OAuth2Host(port);
+            using (provider)
+            {
+                var reply = await web.GetRequiredService<IHttpClientFactory>().CreateClient("custom-ai").GetAsync($"http://127.0.0.1:{port}/data");
+                Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
+                Assert.Contains(requests, r => r.StartsWith("/token 1"));
+            }
+        }
+
         [Fact]
         public async Task WebAppInTheAppsFolderIsServedOnlyWhenItsSignedCatalogMatches()
         {
@@ -307,6 +326,65 @@ namespace ConfigManager.Tests
             return services.BuildServiceProvider();
         }
 
+        /// <summary>
+        /// The web host (on a free loopback port) whose built-in cloud services sign in with the test provider at the
+        /// token server on <paramref name="port"/>; its clients add the header X-Host: 1. Gives the outer services and
+        /// the web host's own (its named HttpClients).
+        /// </summary>
+        private static async Task<(ServiceProvider, IServiceProvider)> OAuth2Host(int port)
+        {
+            var services = new ServiceCollection().AddLogging().AddSingleton<IOAuth2Provider>(new CodeProvider(port));
+            var kestrel = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>()).Build();
+            kestrel.SetHttpUri(new Uri("http://127.0.0.1:0"));
+            services.AddWebAppHost<NoCameras>(HostType.FromString("configurationManager"), o =>
+            {
+                o.ContentRootPath = NewFolder();
+                o.KestrelConfig = kestrel;
+                o.WebAppAutoUpdateEnabled = false;
+                o.ConfigureHttpClient = client => client.DefaultRequestHeaders.Add("X-Host", "1");
+            });
+            var provider = services.BuildServiceProvider();
+            var server = provider.GetRequiredService<IWebServer>();
+            await server.InitializeAsync(CancellationToken.None);
+            var webHost = (Microsoft.AspNetCore.Hosting.IWebHost)server.GetType().GetField("webHost", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(server);
+            return (provider, webHost.Services);
+        }
+
+        /// <summary>
+        /// A sign-in server on 127.0.0.1: discovery, an empty key set, the token endpoint (the code gives the token
+        /// "first", a refresh "second") and /data, which answers 401 to any token but <paramref name="accepted"/>. Each
+        /// request is noted as its path and X-Host header.
+        /// </summary>
+        private static HttpListener TokenServer(int port, string accepted, List<string> requests)
+        {
+            var server = new HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            Task.Run(async () =>
+            {
+                while (server.IsListening)
+                {
+                    var context = await server.GetContextAsync();
+                    var path = context.Request.Url.AbsolutePath;
+                    lock (requests)
+                        requests.Add(path + " " + context.Request.Headers["X-Host"]);
+                    var form = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    var authority = $"http://127.0.0.1:{port}";
+                    var body = Encoding.UTF8.GetBytes(path == "/.well-known/openid-configuration"
+                        ? $"{{\"issuer\":\"{authority}\",\"authorization_endpoint\":\"{authority}/authorize\",\"token_endpoint\":\"{authority}/token\",\"jwks_uri\":\"{authority}/jwks\"}}"
+                        : path == "/jwks" ? "{\"keys\":[]}"
+                        : path == "/token" ? $"{{\"access_token\":\"{(form.Contains("grant_type=refresh_token") ? "second" : "first")}\",\"refresh_token\":\"r\",\"token_type\":\"Bearer\",\"expires_in\":3600}}"
+                        : "data");
+                    if (path == "/data" && context.Request.Headers["Authorization"] != "Bearer " + accepted)
+                        context.Response.StatusCode = 401;
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            return server;
+        }
+
         private static (X509Certificate, AsymmetricKeyParameter) NewSigner()
         {
             var generator = new RsaKeyPairGenerator();
@@ -439,6 +517,25 @@ namespace ConfigManager.Tests
             public Task<System.Drawing.Image> GetDeviceImage(CancellationToken cancellationToken) => Task.FromResult<System.Drawing.Image>(null);
             public Task<IDisposable> Stream(int line, Action<byte[]> receiveFrame, CancellationToken cancellationToken) => Task.FromResult<IDisposable>(null);
             public Task<WebSocket> GetRtspWebSocket(int line, CancellationToken cancellationToken) => Task.FromResult<WebSocket>(null);
+        }
+
+        /// <summary>The sign-in of the token server on the port: the browser step answers with a code at once.</summary>
+        private sealed class CodeProvider(int port) : IOAuth2Provider
+        {
+            public OAuth2Provider GetOAuth2Provider(ICallbackBrowser browser) =>
+                new OAuth2Provider("TestId", $"http://127.0.0.1:{port}", "config-manager", "api offline_access", new CodeBrowser(), new Uri("http://127.0.0.1/oauth2/TestId"));
+        }
+
+        private sealed class CodeBrowser : ICallbackBrowser
+        {
+            public Task<Duende.IdentityModel.OidcClient.Browser.BrowserResult> InvokeAsync(Duende.IdentityModel.OidcClient.Browser.BrowserOptions options, CancellationToken cancellationToken = default) =>
+                Task.FromResult(new Duende.IdentityModel.OidcClient.Browser.BrowserResult
+                {
+                    ResultType = Duende.IdentityModel.OidcClient.Browser.BrowserResultType.Success,
+                    Response = options.EndUrl + "?code=c&state=" + System.Text.RegularExpressions.Regex.Match(options.StartUrl, "[?&]state=([^&]+)").Groups[1].Value
+                });
+
+            public void SetCallbackResult(string result) { }
         }
 
         private sealed class TestOAuth2 : IOAuth2

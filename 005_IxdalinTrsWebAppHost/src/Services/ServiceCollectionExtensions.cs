@@ -67,6 +67,10 @@ internal static class ServiceCollectionExtensions
     private static IServiceCollection AddOAuth2Services(this IServiceCollection services, OAuth2Provider provider, Action<HttpClient> configureHttpClient, Action<IHttpClientBuilder> configureHttpClientBuilder)
     {
         services.AddKeyedSingleton(provider.ProviderId, provider);
+        // The provider's named HttpClient is registered here, before the container is built, so
+        // its settings reach the token calls below.
+        var httpClientBuilder = services.AddHttpClient(provider.ProviderId, configureHttpClient);
+        configureHttpClientBuilder?.Invoke(httpClientBuilder);
         services.AddKeyedSingleton(provider.ProviderId, (s, serviceKey) =>
         {
             var oAuth2Provider = s.GetRequiredKeyedService<OAuth2Provider>(serviceKey);
@@ -87,11 +91,6 @@ internal static class ServiceCollectionExtensions
                 Browser = oAuth2Provider.Browser,
                 LoggerFactory = loggerFactory
             };
-            // This registers the provider's named HttpClient while the factory runs, after the
-            // container was built, so it only counts if the service collection is still read when
-            // the client is created.
-            var httpClientBuilder = services.AddHttpClient(provider.ProviderId, configureHttpClient);
-            configureHttpClientBuilder?.Invoke(httpClientBuilder);
             // Token calls reuse the host's configured HttpClient by provider id, so the same base
             // settings and builder hooks apply to them as to proxied calls.
             options.HttpClientFactory = _ => s.GetRequiredService<IHttpClientFactory>()

@@ -160,6 +160,23 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// A token that the service rejects before it expires (401, e.g. revoked) is refreshed for the one retry, which
+        /// then carries the new token.
+        /// </summary>
+        [Fact]
+        public async Task ACloudServiceRequestWhoseTokenIsRejectedIsRetriedWithARefreshedToken()
+        {
+            var port = FreePort();
+            using var server = TokenServer(port, "second", new List<string>());
+            var (provider, web) = await OAuth2Host(port);
+            using (provider)
+            {
+                var reply = await web.GetRequiredService<IHttpClientFactory>().CreateClient("custom-ai").GetAsync($"http://127.0.0.1:{port}/data");
+                Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
+            }
+        }
+
         [Fact]
         public async Task WebAppInTheAppsFolderIsServedOnlyWhenItsSignedCatalogMatches()
         {

@@ -54,7 +54,7 @@ namespace Ixdalin.Trs.WebApp.Host.Services
 
     public interface IOAuth2Service
     {
-        Task<SecureString> GetAccessTokenAsync(CancellationToken cancellationToken = default);
+        Task<SecureString> GetAccessTokenAsync(CancellationToken cancellationToken = default, bool refresh = false);
     }
 
     public interface IWebSocketWrapper : IDisposable

@@ -49,10 +49,10 @@ namespace Ixdalin.Trs.WebApp.Host.Services
           request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", tokenValue);
 
           response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-          // Only one retry: a second 401 is returned to the caller as is.
+          // Only one retry, with a refreshed token: a second 401 is returned to the caller as is.
           if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
           {
-            var newAccessToken = await oAuth2Service.GetAccessTokenAsync(cancellationToken).ConfigureAwait(false);
+            var newAccessToken = await oAuth2Service.GetAccessTokenAsync(cancellationToken, true).ConfigureAwait(false);
 
             await newAccessToken.UseAsync(async newTokenValue =>
             {

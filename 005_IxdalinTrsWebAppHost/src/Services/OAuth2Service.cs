@@ -57,12 +57,13 @@ internal class OAuth2Service : IOAuth2Service, IDisposable
     }
 
     /// <summary>
-    /// Returns a valid access token, logging in on first use and refreshing once it has expired.
+    /// Returns a valid access token, logging in on first use and refreshing once it has expired
+    /// or when refresh is asked for (the server rejected the current token).
     /// Throws AuthenticationException if no token can be obtained; cancellation while waiting for
     /// the lock throws before the lock is taken, so Release is never called without a matching
     /// wait.
     /// </summary>
-    public async Task<SecureString> GetAccessTokenAsync(CancellationToken cancellationToken = default)
+    public async Task<SecureString> GetAccessTokenAsync(CancellationToken cancellationToken = default, bool refresh = false)
     {
         // Wait for the lock to be released before accessing the shared token state or writing to it.
         await tokenSemaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
@@ -74,10 +75,10 @@ internal class OAuth2Service : IOAuth2Service, IDisposable
                 await LoginAsync(cancellationToken).ConfigureAwait(false);
             }
 
-            // The null-conditional makes this false when tokenState is null, so a failed login
-            // falls through to the null check below instead of refreshing. A token expiring
-            // exactly now is still treated as valid.
-            if (tokenState?.AccessTokenExpiration < DateTimeOffset.UtcNow)
+            // Without refresh, the null-conditional makes this false when tokenState is null, so
+            // a failed login falls through to the null check below instead of refreshing. A token
+            // expiring exactly now is still treated as valid.
+            if (refresh || tokenState?.AccessTokenExpiration < DateTimeOffset.UtcNow)
             {
                 await RefreshAsync(cancellationToken).ConfigureAwait(false);
             }

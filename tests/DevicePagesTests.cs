@@ -293,6 +293,54 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// The relay section of the alarm task script: relay 1 set to remote idle and relay 2 set to follow its motion
+        /// are both written, in whichever order the save takes the two controls (remote idle cleared the whole section,
+        /// so a relay rule written before it in the same save was lost).
+        /// </summary>
+        [Fact]
+        public async Task ARelaySetToRemoteIdleKeepsTheRuleOfAnotherRelayInTheScript()
+        {
+            string dir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "relais-" + Guid.NewGuid().ToString("N"))).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "relais.xml"), "<config match=\"^hw\"><page name=\"Relays\" id=\"relais\" pgroup=\"Alarm\"><group name=\"Relays\" id=\"r\">"
+                + "<boolenginescript cid=\"Script\"/><combobox id=\"cm:Script:relais.OperationMode[1].Idle\" cid=\"Idle1\" valuemap=\"open=Open|remote=Remote\">Idle</combobox>"
+                + "<combobox id=\"cm:Script:relais.OperationMode[2].High\" cid=\"High2\" valuemap=\"0=Off|1=On\">High</combobox>"
+                + "<combobox id=\"cm:Script:relais.$RelayFollows[2]\" cid=\"Follows2\" valuemap=\"0=Off|3=Motion\">Follows</combobox>"
+                + "<textbox id=\"cm:Script:$SourceCode\" cid=\"SourceCode\" multiline=\"true\">Script</textbox></group></page></config>");
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = new ConfigXmlCollection(new[] { dir }).GetConfigXml(device.GetHwSwKey());
+                    var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null), configXml.ConfigXmlPages.Single(), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    page.Freeze(false);
+                    page.LoadValues(_ => { });
+                    IDynControl idle = page.GetControlByCID("/relais/r/Idle1"), follows = page.GetControlByCID("/relais/r/Follows2");
+                    Assert.Equal("open", await Value(idle, v => v == "open"));
+                    await Value(follows, v => v == "0");
+                    idle.GuiValue = "remote";
+                    idle.IsValueChanged = true;
+                    follows.GuiValue = "3";
+                    follows.IsValueChanged = true;
+                    var saved = new TaskCompletionSource<bool>();
+                    page.SaveValues(_ => saved.TrySetResult(true));
+                    await Task.WhenAny(saved.Task, Task.Delay(5000));
+                    IDynControl source = page.GetControlByCID("/relais/r/SourceCode");
+                    source.Reset();
+                    page.LoadValues(_ => { });
+                    Assert.Contains("Relay(2):=Motion(2);", await Value(source, v => v.Contains("Motion(2)")));
+                }
+                finally
+                {
+                    device.Dispose();
+                    System.IO.Directory.Delete(dir, true);
+                }
+            }
+        }
+
+        /// <summary>
         /// The alarm task script as written (version 3: sections, checksum line, then the user's own lines) reads back with a
         /// valid checksum and writes back as it was: a word of a trailing comment holding "if" is no statement, and an
         /// assignment keeps its value.

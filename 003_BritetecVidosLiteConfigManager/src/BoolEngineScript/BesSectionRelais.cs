@@ -215,6 +215,21 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 			return val;
 		}
 
+		/// <summary>
+		/// Removes relay n's OperationMode keyword and the assignment of its mode, so the other
+		/// relays and the rules written earlier in the same save stay in the section.
+		/// </summary>
+		private void RemoveOperationMode(string key)
+		{
+			BesKeyword besKeyword = GetKeyword("operationmode", ParseIndex(key));
+			Objects.Remove(besKeyword);
+			for (int i = Objects.Count - 1; i >= 0; i--)
+			{
+				if (Objects[i] is BesAssignment besAssignment && besKeyword.InstName.Length > 0 && besAssignment.Value.ToLower() == besKeyword.InstName.ToLower())
+					Objects.RemoveAt(i);
+			}
+		}
+
 		private void SetBesOperationModeHigh(string key, string val)
 		{
 			// "0" is the default, so the parameter is removed instead of being written.
@@ -480,9 +495,8 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 						case "relais.OperationMode[2].Idle":
 						case "relais.OperationMode[3].Idle":
 						case "relais.OperationMode[4].Idle":
-							// Leaf and virtual relays use "1" for open. Any other value clears the
-							// whole section, and Objects.Clear() removes all Objects, not only the
-							// Idle entry.
+							// Leaf and virtual relays use "1" for open. Any other value removes this
+							// relay's OperationMode and its Relay assignment, not the other entries.
 							if (device.Type == DeviceType.VS_LEAF_RELAY || // VS_LEAF_RELAY verwendet OperationMode für Idle
 								device.Type == DeviceType.VS_VIRTUAL_RELAY)
 							{
@@ -502,7 +516,7 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 									}
 									else // Idle = remote
 									{
-										Objects.Clear();  // delete open and add motion
+										RemoveOperationMode(kvp.Key);  // delete open and add motion
 									}
 								}
 							}
@@ -514,12 +528,12 @@ namespace Britetec.VidosLite.ConfigManager.BoolEngineScript
 								else
 								{
 									// "0", "2" and "remote" all mean remote idle, and for these
-									// the whole section is cleared.
+									// this relay's OperationMode is removed.
 									if (dynControl.ValueString == "0" ||
 										dynControl.ValueString == "2" ||
 										dynControl.ValueString == "remote")
 									{ // remove OperationMode
-										Objects.Clear();
+										RemoveOperationMode(kvp.Key);
 									}
 									else
 									{

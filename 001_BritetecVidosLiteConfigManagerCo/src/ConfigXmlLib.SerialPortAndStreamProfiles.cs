@@ -529,10 +529,9 @@ private void HK_EF9D3F0C5D953A42356E1A1A4663FD3B0B9A4A7C__OnValuesReceived()
      }
       }
 
-      // Substring(1) drops the leading "|" that every entry adds. It throws when map is empty,
-      // which happens when the count is 0 or no code matched a case, so any new format code needs
-      // its own case.
-      SetValueMap ( map.Substring( 1 ), "BaseFramerate" );
+      // TrimStart drops the leading "|" that every entry adds. When the count is 0 or no code
+      // matched a case, the map stays empty and the list gets no entries.
+      SetValueMap ( map.TrimStart( '|' ), "BaseFramerate" );
 
       if ( !MultipleValue ( "CONF_VIDEO_INPUT_FORMAT_EX" ) )
       {

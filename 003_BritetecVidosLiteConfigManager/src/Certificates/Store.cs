@@ -45,7 +45,9 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
         private Dictionary<string, FileKeyStore> m_files = new Dictionary<string, FileKeyStore>();
         private Dictionary<string, SoftwareKeyStore> m_softwareStores = new Dictionary<string, SoftwareKeyStore>();
 
-        private Dictionary<string, SCRState> _lastReaderStates = new Dictionary<string, SCRState>();
+        // GetStore adds to this map under m_readers while a poll tick reads and writes it under
+        // its own lock, so it is a concurrent map.
+        private System.Collections.Concurrent.ConcurrentDictionary<string, SCRState> _lastReaderStates = new System.Collections.Concurrent.ConcurrentDictionary<string, SCRState>();
 
         private int m_usageCount;
 
@@ -180,7 +182,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 {
                     // Starting at Unaware means the next UpdateStates sees any real state as a
                     // change and raises the status event.
-                    _lastReaderStates.Add(o, SCRState.Unaware);
+                    ((IDictionary<string, SCRState>)_lastReaderStates).Add(o, SCRState.Unaware);
 
                     var r = new SmartCardReader(o);
                     AttachEventHandlers(r);
@@ -220,7 +222,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     var readerState = SCRState.Unaware;
                     if (_lastReaderStates.TryGetValue(o, out readerState))
                     {
-                        _lastReaderStates.Remove(o);
+                        _lastReaderStates.TryRemove(o, out readerState);
                     }
                 }
                 if (sendEvent && (readers.Count() > 0))

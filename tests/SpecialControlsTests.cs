@@ -284,5 +284,31 @@ namespace ConfigManager.Tests
             Assert.Equal("\u0100 1", action.Name);
             Assert.Equal(read, action.CreatePayload());
         }
+
+        private class GatewayAssignment : CmVSGDeviceAssignment
+        {
+            public int Fill(byte[] value, params IDevice[] cameras)
+            {
+                foreach (IDevice camera in cameras)
+                    m_deviceValueCollection.CreateAddValueCollection(camera).StreamingGatewayDevices = new ConfStreamingGatewayDevices(value);
+                InitGUI();
+                return m_vaDevices.Count;
+            }
+        }
+
+        [Fact]
+        public void TwoCamerasWithTheSameGatewayEntryLoadIt()
+        {
+            // The mode record, then entry 1: its ID and its protocol (ONVIF).
+            byte[] value = { 0x00, 0x05, 0x10, 0x00, 0x01, 0x00, 0x0F, 0x20, 0x00, 0x00, 0x06, 0x20, 0x01, 0x00, 0x01, 0x00, 0x05, 0x20, 0x04, 0x01 };
+            if (DeviceTypes.DeviceTypeInfo.Count == 0)
+                DeviceTypes.Init();
+            var first = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("127.0.0.1:1"));
+            var second = new RcppDevice(DeviceTypes.GetDeviceType(0xF0009100, 0, 0, null), "", new Url("127.0.0.2:1"));
+
+            Assert.Equal(1, new GatewayAssignment().Fill(value, first, second));
+            first.Dispose();
+            second.Dispose();
+        }
     }
 }

@@ -375,9 +375,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     continue;
                 foreach (KeyValuePair<int, VSGDevice> vsgDevices in vc.StreamingGatewayDevices.Devices)
                 {
-                    // Only ONVIF entries become VADevices. Add throws if two cameras report the
-                    // same entry ID.
-                    if (vsgDevices.Value.Protocol == VSGDeviceProtocolEn.Onvif)
+                    // Only ONVIF entries become VADevices. When two cameras report the same
+                    // entry ID, the first one is kept.
+                    if (vsgDevices.Value.Protocol == VSGDeviceProtocolEn.Onvif && !m_vaDevices.ContainsKey(vsgDevices.Value.ID))
                     {
                         VADevice vaDevice = new VADevice(vsgDevices.Value);
                         m_vaDevices.Add(vaDevice.ID, vaDevice);

@@ -242,6 +242,33 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>
+        /// The alarm controls of the PTZ page load while the target list holds no device (the load took the BiCom
+        /// properties of the first device of the empty list).
+        /// </summary>
+        [Fact]
+        public async Task ThePtzAlarmControlsLoadWithoutATargetDevice()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw" }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    OnFormsPage(device, "ptz", (page, pump) =>
+                    {
+                        IDynControl inputs = page.GetControlByCID("/ptz/g4adalarminputs/AlarmInputs");
+                        inputs.Info.IDynParentControl.IResourceView.Targets.Devices = new IDevice[0];
+                        inputs.LoadValues();
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public async Task TheAlarmActionNameIsReadAndWritten()
         {

@@ -273,7 +273,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 
 
-            if (((IDevice)m_devices[0]).Capabilities.TryGetBiCom(out var deviceBicomProperties))
+            if (m_devices.Count > 0 && ((IDevice)m_devices[0]).Capabilities.TryGetBiCom(out var deviceBicomProperties))
             {
                 m_sysCtrlVersion = deviceBicomProperties.SubcomponentCollection.GetSysCtrlVersion();
             }

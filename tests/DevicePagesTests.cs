@@ -244,7 +244,7 @@ namespace ConfigManager.Tests
 
         /// <summary>
         /// The alarm controls of the PTZ page load while the target list holds no device (the load took the BiCom
-        /// properties of the first device of the empty list).
+        /// properties, or the capabilities, of the first device of the empty list).
         /// </summary>
         [Fact]
         public async Task ThePtzAlarmControlsLoadWithoutATargetDevice()
@@ -260,6 +260,7 @@ namespace ConfigManager.Tests
                         IDynControl inputs = page.GetControlByCID("/ptz/g4adalarminputs/AlarmInputs");
                         inputs.Info.IDynParentControl.IResourceView.Targets.Devices = new IDevice[0];
                         inputs.LoadValues();
+                        page.GetControlByCID("/ptz/g4adalarmoutputs/AlarmOutputs").LoadValues();
                     });
                 }
                 finally

@@ -270,7 +270,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_textBoxRelaisName.RequestCount = m_parent.RequestCount;
 
             int dio = 0;
-            if (((IDevice)m_devices[0]).Capabilities != null)
+            if (m_devices.Count > 0 && ((IDevice)m_devices[0]).Capabilities != null)
             {
                 dio = ((IDevice)m_devices[0]).Capabilities.DigitalOutputCount;
             }

@@ -58,10 +58,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 new DeviceValueRequest("onvif:/Uplink/GetUplinks", new VOOnvif(this)),
             };
-            m_cpHelper.Load(this);
-            OnvifRequest.RequestInOwnThread(requests, Info.IDynParentControl.IResourceView.Targets.Devices);
             SetState(ControlState.Loading);
-            // The counter and values are reset after the requests start. Responses are only
+            // The counter and values are reset before the requests start. Responses are only
             // handled when ReceivedCount reaches RequestCount.
             ReceivedCount = 0;
             m_values.Clear();
@@ -76,6 +74,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     m_max = n;
                 }
             }
+            m_cpHelper.Load(this);
+            OnvifRequest.RequestInOwnThread(requests, Info.IDynParentControl.IResourceView.Targets.Devices);
         }
 
         // Variable containing connection parameters. The outer key is the name of the

@@ -196,6 +196,21 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public void ABatchLoadOfDevicesThatAnswerAtOnceReportsDoneOnce()
+        {
+            // Devices still on the factory address fail their load at once, inside the batch's own loop.
+            var devices = new[] { 1, 2 }.Select(n => new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@" + RcppDevice.DefaultIP))).ToArray();
+            var results = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+            var manager = new LoadInitialValuesManager();
+            manager.done += ok => results.Enqueue(ok);
+            manager.LoadInitialValues(devices, LoadInitialValuesMode.All);
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(new[] { false }, results);
+            foreach (var device in devices)
+                device.Dispose();
+        }
+
+        [Fact]
         public async Task AReloadOfTheNetworkScanLoadsTheSelectedDevicesAgain()
         {
             // Set Session Authentication ends with the view's Reload: the selected devices load again with the new credentials.

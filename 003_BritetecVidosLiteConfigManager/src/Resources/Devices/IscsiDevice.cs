@@ -682,6 +682,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private LoadInitialValuesMode m_mode;
         private int m_receivedCount;
         private int m_errorCount;
+        private int m_doneSent;
 
         public delegate void DoneEvent(bool succeeded);
         public event DoneEvent done;
@@ -691,6 +692,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_devices.Clear();
             m_receivedCount = 0;
             m_errorCount = 0;
+            m_doneSent = 0;
 
             foreach (var d in devices)
             {
@@ -736,15 +738,19 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
 
-            // Covers the case where every device was skipped or answered synchronously. The
-            // counters are not synchronized, so a device answering on another thread can also
-            // reach the final count, which can raise done more than once.
+            // Covers the case where every device was skipped; a device answering synchronously may
+            // reach the final count first, and done is raised only once. The counters are not
+            // synchronized, so a device answering on another thread can lose a count.
             CheckReceived();
         }
 
         private void CheckReceived()
         {
             // An empty batch satisfies 0 == 0 and reports success at once.
+            if (m_receivedCount + m_errorCount != m_devices.Count || 0 != System.Threading.Interlocked.Exchange(ref m_doneSent, 1))
+            {
+                return;
+            }
             if (m_receivedCount == m_devices.Count)
             {
                 SendEventDone(true);

@@ -727,7 +727,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         {
                             // Devices that are already loaded count as received without any
                             // request being made.
-                            ++m_receivedCount;
+                            System.Threading.Interlocked.Increment(ref m_receivedCount);
                         }
                         break;
 
@@ -738,9 +738,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
 
-            // Covers the case where every device was skipped; a device answering synchronously may
-            // reach the final count first, and done is raised only once. The counters are not
-            // synchronized, so a device answering on another thread can lose a count.
+            // Covers the case where every device was skipped; a device answering synchronously or
+            // on another thread may reach the final count first, and done is raised only once.
             CheckReceived();
         }
 
@@ -776,11 +775,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             device.initialValuesReceived -= this.device_initialValuesReceived;
             if (succeeded)
             {
-                ++m_receivedCount;
+                System.Threading.Interlocked.Increment(ref m_receivedCount);
             }
             else
             {
-                ++m_errorCount;
+                System.Threading.Interlocked.Increment(ref m_errorCount);
             }
             CheckReceived();
         }

@@ -774,16 +774,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             LoadInitialValuesBiCom();
 
-            // The flag is cleared before the two image-setting reads, and
-            // ProcessReceivedInitialValues is then called by hand so that a level whose replies
-            // have all come in already still moves on.
-            this.m_waitForAllInitialValuesSend = false;
             if (this.m_loadInitialValuesMode == LoadInitialValuesMode.All && TypeInfo.IsCPPxCamera)
             {
                 this.ReadDeviceValue(OpCode.eDevBasicImgSettings, 0, this.GetValueOption());
                 this.ReadDeviceValue(OpCode.eDevPixelImgSettings, 0, this.GetValueOption());
             }
 
+            // The flag is cleared after the two image-setting reads, and
+            // ProcessReceivedInitialValues is then called by hand so that a level whose replies
+            // have all come in already still moves on.
+            this.m_waitForAllInitialValuesSend = false;
             this.ProcessReceivedInitialValues();
         }
 

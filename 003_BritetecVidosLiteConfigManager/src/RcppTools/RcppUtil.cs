@@ -1595,16 +1595,16 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return AllDeviceTypesMatch(new ArrayList() { device }, devType);
         }
 
-        private static Dictionary<KeyValuePair<DeviceType, uint>, string> m_TypeAndVidCache = new Dictionary<KeyValuePair<DeviceType, uint>, string>();
+        private static Dictionary<(DeviceType, uint), string> m_TypeAndVidCache = new Dictionary<(DeviceType, uint), string>();
         private static string GetTypeAndVID(IDevice device)
         {
             string typeAndVID;
             uint vid = device.GetVariantIdOrSubmodelType() & 0xFF;
-            if (!m_TypeAndVidCache.TryGetValue(new KeyValuePair<DeviceType, uint>(device.Type, vid), out typeAndVID))
+            if (!m_TypeAndVidCache.TryGetValue((device.Type, vid), out typeAndVID))
             {
                 string svid = vid.ToString("X2");
                 typeAndVID = device.Type.ToString() + "_vid" + svid;
-                m_TypeAndVidCache.Add(new KeyValuePair<DeviceType, uint>(device.Type, vid), typeAndVID);
+                m_TypeAndVidCache.Add((device.Type, vid), typeAndVID);
             }
             
 

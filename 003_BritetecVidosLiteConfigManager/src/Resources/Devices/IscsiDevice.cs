@@ -754,7 +754,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 SendEventDone(true);
             }
-            else if (m_receivedCount + m_errorCount == m_devices.Count)
+            else
             {
                 SendEventDone(false);
             }

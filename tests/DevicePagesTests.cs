@@ -344,7 +344,10 @@ namespace ConfigManager.Tests
                     var page = new WebDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null), configXml.ConfigXmlPages.Single(), configXml.ConfigXmlPageGroups, Sync);
                     page.CreatePage();
                     page.Freeze(false);
-                    page.LoadValues(_ => { });
+                    // The relay section is marked for saving by the change events, which a control sends only once loaded.
+                    var loaded = new TaskCompletionSource<bool>();
+                    page.LoadValues(_ => loaded.TrySetResult(true));
+                    await Task.WhenAny(loaded.Task, Task.Delay(5000));
                     IDynControl idle = page.GetControlByCID("/relais/r/Idle1"), follows = page.GetControlByCID("/relais/r/Follows2");
                     Assert.Equal("open", await Value(idle, v => v == "open"));
                     await Value(follows, v => v == "0");

@@ -137,6 +137,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		private void CreateStructInfoItems()
 		{
 			string[] parts = m_structInfo.Split(";".ToCharArray());
+			int nextByteIndex = 0;
 
 			foreach (string section in parts)
 			{
@@ -147,7 +148,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				{
 					continue;
 				}
-				int nextByteIndex = 0;
 
 				StructInfo i = new StructInfo();
 				foreach (string s in values)
@@ -271,8 +271,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 							break;
 					}
 				}
-				// A field with no positive ibyte is placed straight after the previous field of
-				// the same section, using the running offset plus its length.
+				// A field with no positive ibyte is placed straight after the previous field in
+				// the structinfo, using the running offset plus its length.
 				if (i.Ibyte > 0)
 				{
 					nextByteIndex = i.Ibyte;

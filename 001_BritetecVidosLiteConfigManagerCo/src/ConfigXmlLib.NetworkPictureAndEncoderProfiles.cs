@@ -344,7 +344,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 				// resolution within the new list.
 				Set(Get("CONF_MPEG4_RESOLUTION"), "Resolution");
 				}
-				SetValueMap(resolutions, GetIFrameDistnaceMap("", "CONF_VIN_BASE_FRAMERATE", "FrameRate"));
+				SetValueMap(GetIFrameDistnaceMap("", "CONF_VIN_BASE_FRAMERATE", "FrameRate"), "IFrameDistance");
 		}
 		private void HK_F7637AEF93D3F08C256615F6B1A1521A922F8B3A__OnValuesReceivedCtrl()
 		{

@@ -360,13 +360,15 @@ namespace Britetec.VidosLite.ConfigManager
         }
 
         /// <summary>
-        /// Renders into a 120×120 bitmap and scans for non-white pixels. The result is the inked
-        /// row span, bottom − top + 1, and offset receives the top row.
+        /// Renders into a square bitmap of 120 pixels, or of the font's line height where that is
+        /// larger, and scans for non-white pixels. The result is the inked row span,
+        /// bottom − top + 1, and offset receives the top row.
         /// </summary>
         private float GetLetterHeight(Font f, out float offset)
         {
             offset = -1;
-            Bitmap bm = new Bitmap(120, 120);
+            int side = Math.Max(120, (int)Math.Ceiling(f.GetHeight()));
+            Bitmap bm = new Bitmap(side, side);
 
             Graphics g = Graphics.FromImage(bm);
             SolidBrush brush = new SolidBrush(Color.Black);

@@ -699,6 +699,50 @@ namespace ConfigManager.Tests
             }
         }
 
+        /// <summary>The file database of a recorder: registered under the recorder's address, as its server database is.</summary>
+        private class RecorderDatabase : Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfig
+        {
+            public RecorderDatabase(string file, string id) : base(file) { ID = id; }
+        }
+
+        /// <summary>
+        /// The VRM user management loads the recorder's groups; loaded again while the recorder's database cannot be
+        /// opened, it shows an error and does not take the emptied lists as loaded.
+        /// </summary>
+        [Fact]
+        public void TheVrmUserManagementShowsAnErrorWhenItsDatabaseCannotBeReadAgain()
+        {
+            string dir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vrmusers-" + Guid.NewGuid().ToString("N"))).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "vdb.xml"), "<system><devices></devices><users><group id=\"1\"><name>Operators</name><priority>2</priority><permissions>2</permissions></group></users></system>");
+            // The file database asks the start's options when it writes; here they are those of a plain start.
+            typeof(Britetec.VidosLite.ConfigManager.CommandLineOptions).Assembly.GetType("Britetec.VidosLite.ConfigManager.MainStartup").GetField("Options").SetValue(null, new Britetec.VidosLite.ConfigManager.CommandLineOptions());
+            var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@127.0.0.9:1"));
+            var database = new RecorderDatabase(System.IO.Path.Combine(dir, "vdb.xml"), device.URL.ID);
+            Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfigCollection.Add(database);
+            try
+            {
+                ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml("hwF0001300-sw00000610");
+                var page = new FormsDynTabPage(new LogicDynTabControl(new LineResourceView(CM_Resource.Devices, null, new IoTarget(device)), null),
+                    configXml.ConfigXmlPages.Single(p => p.ID == "users"), configXml.ConfigXmlPageGroups, new System.Drawing.Size(1200, 900));
+                page.CreatePage();
+                IDynControl users = page.GetControlByCID("/users/vrmusers/vrmusers");
+                users.Freeze(false);
+                users.LoadValues();
+                Assert.Equal(ControlState.Loaded, users.State);
+
+                // The folder of the database goes, so it cannot be opened again.
+                database.Disconnect();
+                System.IO.Directory.Delete(dir, true);
+                users.LoadValues();
+                Assert.True(users.ReadWriteError);
+            }
+            finally
+            {
+                Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfigCollection.Remove(database, true);
+                device.Dispose();
+            }
+        }
+
         private static async Task<string> OnvifValue(OnvifDevice onvif, string path, string value)
         {
             for (int i = 0; i < 300 && onvif.GetOnvifValue(path) != value; i++)

@@ -268,9 +268,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
     /// <summary>
     /// Clearing first drops accounts deleted from the database, which a plain ReadDatabase keeps.
-    /// The nested lock in ReadDatabase works because Monitor locks are reentrant.
+    /// The nested lock in ReadDatabase works because Monitor locks are reentrant. Returns
+    /// ReadDatabase's result.
     /// </summary>
-    public void ReloadDatabase(ISystemConfig systemConfig)
+    public bool ReloadDatabase(ISystemConfig systemConfig)
     {
       lock (m_management)
       {
@@ -281,7 +282,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
           m_management[systemConfig].Users.Clear();
         }
         // reload 
-        ReadDatabase(systemConfig);
+        return ReadDatabase(systemConfig);
       }
     }
 

@@ -269,9 +269,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Reads the groups and users of the first target device into the lists. It returns false
-        /// when there is no device, no system configuration or no user management data. On those
-        /// paths the control stays disabled, because Enabled is cleared first. On success the
-        /// control is enabled unless the group list came out empty.
+        /// when there is no device, no system configuration or no readable user management data.
+        /// On those paths the control stays disabled, because Enabled is cleared first. On success
+        /// the control is enabled unless the group list came out empty.
         /// </summary>
         public bool LoadValues()
         {
@@ -301,13 +301,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             // get user management data.
-            m_userMgmtAssi.ReloadDatabase(m_systemconfig);
+            bool read = m_userMgmtAssi.ReloadDatabase(m_systemconfig);
             m_listBoxGroups.Items.Clear();
             m_groups.Clear();
 
-            // ReloadDatabase may leave no entry for this configuration. The lists were already
-            // cleared above, so they stay empty.
-            if (m_userMgmtAssi.UserManagementData.ContainsKey(m_systemconfig) == false)
+            // ReloadDatabase may fail or leave no entry for this configuration. The lists were
+            // already cleared above, so they stay empty.
+            if (!read || m_userMgmtAssi.UserManagementData.ContainsKey(m_systemconfig) == false)
             {
                 return false;
             }

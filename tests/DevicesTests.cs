@@ -211,6 +211,33 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task ADeviceSkippedByANewDevicesOnlyBatchDoesNotAnswerForTheNextBatch()
+        {
+            // A device already loaded (here failed, on the factory address) is skipped by a new-devices-only batch; its
+            // next report came to the manager still and was counted for the next batch, which ended before its device.
+            var skipped = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url("rcpp://service:pw@" + RcppDevice.DefaultIP));
+            skipped.LoadInitialValues(LoadInitialValuesMode.All);
+            using (var standIn = StartStandIn())
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                var results = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+                var manager = new LoadInitialValuesManager();
+                manager.done += ok => results.Enqueue(ok);
+                manager.LoadInitialValues(new[] { skipped }, LoadInitialValuesMode.NewDevicesOlny);
+                for (int i = 0; i < 100 && results.IsEmpty; i++)
+                    await Task.Delay(100);
+                manager.LoadInitialValues(new[] { device }, LoadInitialValuesMode.All);
+                skipped.LoadInitialValues(LoadInitialValuesMode.All);
+                Assert.Equal(new[] { true }, results);
+                for (int i = 0; i < 200 && results.Count < 2; i++)
+                    await Task.Delay(100);
+                Assert.Equal(2, results.Count);
+                device.Dispose();
+            }
+            skipped.Dispose();
+        }
+
+        [Fact]
         public async Task AReloadOfTheNetworkScanLoadsTheSelectedDevicesAgain()
         {
             // Set Session Authentication ends with the view's Reload: the selected devices load again with the new credentials.

@@ -726,7 +726,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         else
                         {
                             // Devices that are already loaded count as received without any
-                            // request being made.
+                            // request being made, so their later reports are not listened to.
+                            d.initialValuesReceived -= this.device_initialValuesReceived;
                             System.Threading.Interlocked.Increment(ref m_receivedCount);
                         }
                         break;

@@ -551,6 +551,40 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A device that answers the span data reads of its recordings with an error fails the storage manager's load:
+        /// it was loaded as a success, showing the targets as off, which a save would then have written to the device.
+        /// </summary>
+        [Fact]
+        public async Task TheStorageManagerFailsItsLoadWhenTheSpanDataCannotBeRead()
+        {
+            string data = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(data, System.IO.File.ReadAllLines(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Where(l => !l.StartsWith("0A360C30")));
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", data }))
+            {
+                var device = new RcppDevice(DeviceType.Camera_RcpPlus_Installer, "", new Url($"rcpp://service:pw@127.0.0.1:{standIn.RcpPort}"));
+                try
+                {
+                    await device.Connect();
+                    ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+                    var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(device));
+                    var page = new WebDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(p => p.ID == "storage"), configXml.ConfigXmlPageGroups, Sync);
+                    page.CreatePage();
+                    IDynControl manager = page.GetControlByCID("/storage/manager/sm");
+                    manager.Freeze(false);
+                    manager.LoadValues();
+                    for (int i = 0; i < 300 && manager.State == ControlState.Loading; i++)
+                        await Task.Delay(100);
+                    Assert.Equal(ControlState.Error, manager.State);
+                }
+                finally
+                {
+                    device.Dispose();
+                    System.IO.File.Delete(data);
+                }
+            }
+        }
+
+        /// <summary>
         /// The ONVIF page's settings read and write the device service through the ONVIF device that the RCP+ device
         /// opens (RcppDevice.RequestAsync); the page itself needs the main window's config view (ONVIF events), so
         /// the host name is read and set here through that ONVIF device as the network interface settings do.

@@ -471,6 +471,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 		private void OnRecSpanReadDone(RecSpanManager sender, bool success, RecSpanManager.RecSpanMgrData[] info, ushort rec, Britetec.VidosLite.ConfigManager.Resources.Devices.IDevice device)
 		{
+			if (Info.IDynParentControl.Sync.InvokeRequired)
+			{
+				Info.IDynParentControl.Sync.BeginInvoke(new Action(() => OnRecSpanReadDone(sender, success, info, rec, device)), null);
+				return;
+			}
+
+			// A failed span read fails the load before it is counted, so the page does not show
+			// the targets as off and a save does not write them over the device's span data.
+			if (!success && !IsDisposed)
+			{
+				ReadWriteError = true;
+				SetErrorMessageInGroup(ParentControl);
+			}
 			OnValueResponse("", null, null);
 		}
 

@@ -782,12 +782,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         string secondaryAddressString = GetSlave(Controls.Secondary).ValueString;
 
                         // For Restricted or Failover with both targets "Off", the mode is switched
-                        // to Preferred, which is the only mode that allows this.
+                        // to All, the only mode that needs no primary target (see ValidGuiValues).
                         if (intval != (int)Modes.Preferred && primaryValueString == secondaryAddressString)
                         {
                             if (primaryValueString == ((int)Modes.Off).ToString())
                             {
-                                iDynControl.ValueString = ((int)Modes.Preferred).ToString();
+                                iDynControl.ValueString = ((int)Modes.All).ToString();
                             }
                         }
                     }

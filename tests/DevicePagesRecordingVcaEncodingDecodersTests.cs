@@ -849,6 +849,45 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task TwoVcaProfilesLoadedTogetherAreEachAnsweredWithTheirOwnConfiguration()
+        {
+            // camera.txt holds profile 1's VCA block (0802: 8 zero bytes); profile 2 gets one with id 2.
+            string profile2 = Path.Combine(Path.GetTempPath(), "vca2_" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(profile2, "vca 1 00000002 0802 0000000200000000\n");
+            try
+            {
+                using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera + "," + profile2 }))
+                {
+                    var device = await Connect(standIn);
+                    try
+                    {
+                        // The second load is asked before the first one's reply arrives.
+                        var answers = new[] { new TaskCompletionSource<object>(), new TaskCompletionSource<object>() };
+                        var target = new IoTarget(device);
+                        var vca = new Britetec.VidosLite.ConfigManager.VcaTools.VcaProtocolManager(new LineResourceView(CM_Resource.Devices, null, target));
+                        for (int i = 0; i < 2; i++)
+                        {
+                            var answer = answers[i];
+                            vca.LoadValue("vca:B000000000p" + (i + 1), new ValueOptions((id, val, vo) => answer.TrySetResult(val)) { Sync = null }, target);
+                        }
+                        Task all = Task.WhenAll(answers[0].Task, answers[1].Task);
+                        Assert.Same(all, await Task.WhenAny(all, Task.Delay(10000)));
+                        Assert.Equal(new byte[8], await answers[0].Task);
+                        Assert.Equal(new byte[] { 0, 0, 0, 2, 0, 0, 0, 0 }, await answers[1].Task);
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(profile2);
+            }
+        }
+
+        [Fact]
         public async Task TheImageAndEncodingPageIsPlaced()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))

@@ -114,13 +114,14 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     ValueOptions vo2 = new ValueOptions(vo);
                     vo2.CommandID = id;
                     vo2.Device = camera.Device;
+                    vo2.ProtocolManagerTag = profile;
 
-                    // Only the first caller sends a read request. Later callers just enqueue while
-                    // the queue is non-empty, so one reply answers them all.
-                    if (camera.VcaLoadQueue == null || camera.VcaLoadQueue.IsEmpty)
+                    // Only the first caller of a profile sends a read request. Later callers of it
+                    // just enqueue while one of its waiters is queued, so one reply answers them all.
+                    if (camera.VcaLoadQueue == null || !camera.VcaLoadQueue.Any(w => Equals(w.ProtocolManagerTag, profile)))
                     {
                         // Created and filled before sending, so an early reply finds this waiter.
-                        camera.VcaLoadQueue = new ConcurrentQueue<ValueOptions>();
+                        camera.VcaLoadQueue ??= new ConcurrentQueue<ValueOptions>();
                         camera.VcaLoadQueue.Enqueue(vo2);
 
                         if (!camera.Vca.ContainsKey(profile))
@@ -188,11 +189,14 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     ConcurrentQueue<ValueOptions>? queue = camera.VcaLoadQueue;
                     if (queue != null)
                     {
-                        while (queue.TryDequeue(out ValueOptions? vo))
+                        // Waiters of another profile stay queued for the reply of their own read.
+                        for (int n = queue.Count; n > 0 && queue.TryDequeue(out ValueOptions? vo); n--)
                         {
-                            // With an error status every waiter gets the error and the tags stay
-                            // unloaded, so the next LoadValue reads again.
-                            if (hdr.status != 0)
+                            if (!Equals(vo.ProtocolManagerTag, configId))
+                                queue.Enqueue(vo);
+                            // With an error status every waiter of the profile gets the error and
+                            // the tags stay unloaded, so the next LoadValue reads again.
+                            else if (hdr.status != 0)
                                 vo.SendError(hdr.status, "");
                             else
                             {

@@ -635,6 +635,16 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A device family rule with a version (vj8000 with an operator) takes only a device of that family.
+        /// </summary>
+        [Fact]
+        public void AFamilyRuleWithAVersionTakesOnlyADeviceOfItsFamily()
+        {
+            var device = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1")) { SWVersion = "00000610" };
+            Assert.False(RcppUtil.AllDeviceFamilyMatch(device, "vj8000_>=_v400"));
+        }
+
+        /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>
         [Fact]

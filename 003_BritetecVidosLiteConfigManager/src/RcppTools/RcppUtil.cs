@@ -1493,6 +1493,24 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                         { return false; }
                         break;
                     }
+                case VersionTools.DeviceFamilyType.VJ8000:
+                    {
+                        if (device.Type != DeviceType.VIDEOJET_8000)
+                        { return false; }
+                        break;
+                    }
+                case VersionTools.DeviceFamilyType.VJ8004:
+                    {
+                        if (device.Type != DeviceType.VIDEOJET_8004)
+                        { return false; }
+                        break;
+                    }
+                case VersionTools.DeviceFamilyType.VJ8008:
+                    {
+                        if (device.Type != DeviceType.VIDEOJET_8008)
+                        { return false; }
+                        break;
+                    }
             }
             return VersionTools.IsFirmwareVersion(device.SWVersionInt, versionOperator, version);
         }

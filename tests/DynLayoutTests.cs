@@ -645,6 +645,17 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// A family rule's parameter with a version and no operator is not compared with the operator of the parameter
+        /// before it (all_v100 takes firmware 1.00 to 1.49 only).
+        /// </summary>
+        [Fact]
+        public void AFamilyParameterWithoutOperatorTakesNoOperatorOfTheOneBefore()
+        {
+            var device = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1")) { SWVersion = "00000610" };
+            Assert.False(RcppUtil.AllDeviceFamilyMatch(device, "vrm_proxy_>=_v400", "all_v100"));
+        }
+
+        /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>
         [Fact]

@@ -2769,6 +2769,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
 
             int bpos = param.IndexOf("_v");
+            versionOperator = "";
+            version = 0;
             if (bpos > 0)
             {
                 try

@@ -656,6 +656,24 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>
+        /// Bits that are the same on every selected device are no mixed state, also where the value is only as long as
+        /// the bytes that hold them (byte 0 of the video input format).
+        /// </summary>
+        [Fact]
+        public void EqualBitsOfAShortValueAreNoMixedState()
+        {
+            var devices = new System.Collections.ArrayList();
+            var formatEx = (Britetec.RcpPlus.OpCode)0x0B100C30; // CONF_VIDEO_INPUT_FORMAT_EX
+            for (int i = 0; i < 2; i++)
+            {
+                var device = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+                device.GetDeviceValue(formatEx).SetValue(1, new byte[] { 1, 0 });
+                devices.Add(device);
+            }
+            Assert.False(RcppUtil.MultipleBits(devices, 0, 0, 7, RcpPlusValue.GetCmd(formatEx, 1)));
+        }
+
+        /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>
         [Fact]

@@ -1582,7 +1582,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 if (val != null)
                 {
                     byte[] ba = val.GetByteArray(nd);
-                    if (ba != null && ba.Length >= len8 + len)
+                    if (ba != null && ba.Length >= len8)
                     {
                         if (indexByte == -1)
                         {

@@ -673,6 +673,27 @@ namespace ConfigManager.Tests
             Assert.False(RcppUtil.MultipleBits(devices, 0, 0, 7, RcpPlusValue.GetCmd(formatEx, 1)));
         }
 
+        private class ShutterListDevice : RcppDevice
+        {
+            public ShutterListDevice() : base(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1")) { }
+
+            public override Britetec.VidosLite.ConfigManager.BiComTools.BiComValue GetBiComValue(string opCode)
+            {
+                var value = new Britetec.VidosLite.ConfigManager.BiComTools.BiComValue(opCode, this);
+                value.SetValue(new byte[] { 0, 0, 0, 1, 0, 0, 0, 8 }); // one entry: 8/1024 s
+                return value;
+            }
+        }
+
+        /// <summary>
+        /// The longest automatic shutter list names each time by its fraction of a second: 8 (in 1/1024 s) is 1/128.
+        /// </summary>
+        [Fact]
+        public void TheAutoShutterListNamesEachTimeByItsFractionOfASecond()
+        {
+            Assert.Equal("8=1/128", RcppUtil.GetValueMap(new System.Collections.ArrayList { new ShutterListDevice() }, new[] { "bicom:0004011C0Da", "ValueArray", "ItemLength", "4", "FirstItemIsCount" }));
+        }
+
         /// <summary>
         /// A link label whose text attribute holds no link ("text|link") shows the text.
         /// </summary>

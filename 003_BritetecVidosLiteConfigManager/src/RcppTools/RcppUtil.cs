@@ -749,7 +749,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                         if (cmd == "bicom:0004011C0Da")
                         {
                             // 2 Byte value: 1 == 1/1024 sec., 1024 == 1s
-                            s = string.Format("1/{0}", ((float)val / 1024));
+                            s = string.Format("1/{0}", (1024 / (float)val));
                             valMap.Add(s, val.ToString());
                         }
                         else

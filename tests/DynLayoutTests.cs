@@ -673,6 +673,19 @@ namespace ConfigManager.Tests
             Assert.False(RcppUtil.MultipleBits(devices, 0, 0, 7, RcpPlusValue.GetCmd(formatEx, 1)));
         }
 
+        /// <summary>
+        /// The wide hue range (capability 1) lists -4 and -2 for the steps 7 and 8, below 0.
+        /// </summary>
+        [Fact]
+        public void TheWideHueRangeListsTheStepsBelowZeroAsNegative()
+        {
+            var device = new RcppDevice(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1"));
+            var caps = new ConfDeviceCapabilities();
+            caps.BiComDeviceCapabilities.Set(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }); // byte 14 as sent last
+            typeof(RcppDevice).GetProperty("ConfDeviceCapabilities", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(device, caps);
+            Assert.Contains("|6=-6|7=-4|8=-2|9=0|", RcppUtil.GetValueMap(new System.Collections.ArrayList { device }, new[] { "ColorHueRange" }));
+        }
+
         private class ShutterListDevice : RcppDevice
         {
             public ShutterListDevice() : base(DeviceType.Dinion_HD_720p, "", new Url("rcpp://service:pw@127.0.0.1:1")) { }

@@ -328,6 +328,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             this.Reset();
+            this.m_cpp14DevicesCount = 0;
+            this.m_rtosDevicesCount = 0;
             m_readError = false;
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
 
@@ -603,8 +605,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_frameRatesForResolution.Clear();
             m_deviceValueCollection.Clear();
             this.m_rotationButtonActive = false;
-            this.m_cpp14DevicesCount = 0;
-            this.m_rtosDevicesCount = 0;
             this.m_reloadTimerInterval = DefaultReloadTimerInterval;
             this.m_cropChanged = false;
             base.Reset();

@@ -111,6 +111,30 @@ namespace ConfigManager.Tests
             Pump(20000, () => loaded);
         }
 
+        /// <summary>Builds and loads a page of one group (CIDs /p/g/...) of the given controls for the device, as OpenPage does.</summary>
+        private static FormsDynTabPage OpenGroup(RcppDevice device, string controls)
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "group-" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "p.xml"), "<config match=\"^hw\"><page name=\"P\" id=\"p\" pgroup=\"Camera\"><group name=\"G\" id=\"g\">" + controls + "</group></page></config>");
+                ConfigXml configXml = new ConfigXmlCollection(new[] { dir }).GetConfigXml(device.GetHwSwKey());
+                var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
+                var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(), configXml.ConfigXmlPageGroups, new Size(1200, 900));
+                page.Sync.Invoke(new Action(() =>
+                {
+                    page.CreatePage();
+                    page.Freeze(false);
+                }), null);
+                Load(page);
+                return page;
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         private static void Save(LogicDynTabPage page)
         {
             bool saved = false;
@@ -943,6 +967,44 @@ namespace ConfigManager.Tests
                             Assert.Equal(EncoderStreamsControlManager.VALMAP_OPERATION_MODE, mode.Get("valuemap").ToString());
                             ((ComboBox)mode.Control).SelectedIndex = 1;
                             Assert.Equal("3", mode.ValueString);
+                        });
+                    }
+                    finally
+                    {
+                        device.Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(old);
+            }
+        }
+
+        [Fact]
+        public async Task TheResolutionsOfASingleOldCameraWithoutCapabilityListFollowItsInputFormat()
+        {
+            // The camera with firmware 6.10, without capability list (no FF10) and with its streams' current profiles
+            // (0AD4): no profile resolution options are read before 6.50, so stream 1's resolutions follow the input
+            // format (0504: 7, so CIF and 4CIF), also for one such camera alone.
+            string old = Path.Combine(Path.GetTempPath(), "old_" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllLines(old, Camera.Split(',').SelectMany(File.ReadAllLines).Where(l => !l.StartsWith("FF100C30")).Concat(new[] { "0AD40C30 1 00000001 00000004" }));
+            try
+            {
+                using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", old }))
+                {
+                    var device = await Connect(standIn);
+                    try
+                    {
+                        RunOnUiThread(() =>
+                        {
+                            FormsDynTabPage page = OpenGroup(device, "<EncoderStreamsControlManager id=\"EncoderStreams\"/>"
+                                + "<combobox id=\"cm:EncoderStreams:1.value\" cid=\"Mode\" valuemap=\"cm:EncoderStreams:1.valueMap\">Mode</combobox>"
+                                + "<combobox id=\"cm:EncoderStreams:1.frameRate\" cid=\"FrameRate\" valuemap=\"cm:EncoderStreams:1.frameRateValueMap\">Frame rate</combobox>"
+                                + "<combobox id=\"cm:EncoderStreams:1.resolution\" cid=\"Resolution\" valuemap=\"cm:EncoderStreams:1.resolutionValueMap\">Resolution</combobox>");
+                            IDynControl resolution = page.GetControlByCID("/p/g/Resolution");
+                            Pump(10000, () => resolution.Get("valuemap")?.ToString() == "1=CIF|3=4CIF/D1");
+                            Assert.Equal("1=CIF|3=4CIF/D1", resolution.Get("valuemap")?.ToString());
                         });
                     }
                     finally

@@ -266,7 +266,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             LoadDeviceValue(GopStructOpt, null, 1);
             LoadDeviceValue(MaxGopLen, null, 0);
             LoadVideoLineValue(BaseOperationModeTypeReq);
-            if (Target.Devices.Where((d) => d.SWVersionInt < 1808).Count() > 1)
+            if (Target.Devices.Where((d) => d.SWVersionInt < 1808).Count() > 0)
             {
                 LoadVideoLineValue(VidoInputFormat);
             }

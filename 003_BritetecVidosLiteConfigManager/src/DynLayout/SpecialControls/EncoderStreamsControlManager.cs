@@ -1092,7 +1092,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			if (this.m_streamControls.Any((KeyValuePair<int, EncoderStreamsControlManager.StreamControls> sc) => sc.Value.FrameRate != null))
 			{
-				if (this.Target.Devices.Where((IDevice d) => d.SWVersionInt < 1808u).Count<IDevice>() > 1)
+				if (this.Target.Devices.Where((IDevice d) => d.SWVersionInt < 1808u).Count<IDevice>() > 0)
 				{
 					this.LoadVideoLineValue(VidoInputFormat, null);
 				}

@@ -1020,6 +1020,32 @@ namespace ConfigManager.Tests
         }
 
         [Fact]
+        public async Task ASecondEncoderProfileShowsTheProfileNamesItsMasterRead()
+        {
+            using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))
+            {
+                var device = await Connect(standIn);
+                try
+                {
+                    RunOnUiThread(() =>
+                    {
+                        // The slave (key Master) reads nothing itself: its profile list takes the names the master read (0602).
+                        FormsDynTabPage page = OpenGroup(device, "<encoderprofile id=\"EncoderProfile\"/><encoderprofile id=\"cm:EncoderProfile:Master\" cid=\"Slave\"/>"
+                            + "<textbox id=\"cm:Slave:Name\" cid=\"1/Name\">Profile name</textbox>"
+                            + "<combobox id=\"cm:Slave:Profiles\" cid=\"Profiles\" valuemap=\"cm:Slave:profilesVM\">Profiles</combobox>");
+                        IDynControl profiles = page.GetControlByCID("/p/g/Profiles");
+                        Pump(10000, () => profiles.Get("valuemap")?.ToString().StartsWith("1=HD Image Optimized|") == true);
+                        Assert.StartsWith("1=HD Image Optimized|2=HD Balanced|", profiles.Get("valuemap")?.ToString());
+                    });
+                }
+                finally
+                {
+                    device.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public async Task TheReloadedEncodingPageLoadsOneMaskSnapshotAtATime()
         {
             using (var standIn = StandIn.Start(new[] { "--user", "service", "--password", "pw", "--data", Camera }))

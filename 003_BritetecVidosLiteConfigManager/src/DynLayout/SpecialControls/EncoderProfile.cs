@@ -1824,7 +1824,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             tempValue |= (ushort)(cam.Device.GetVideoCoderId((ushort)cam.ID, stream) << 8);
                         Dictionary<ushort, string> current;
                         string value;
-                        if (m_mpeg4Names.TryGetValue(cam as Camera, out current) && current.TryGetValue(tempValue, out value))
+                        if ((m_master ?? this).m_mpeg4Names.TryGetValue(cam as Camera, out current) && current.TryGetValue(tempValue, out value))
                             svc.Value = value;
                     }
                 }

@@ -1494,20 +1494,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                         break;
                     }
                 case VersionTools.DeviceFamilyType.VJ8000:
-                    {
-                        if (device.Type != DeviceType.VIDEOJET_8000)
-                        { return false; }
-                        break;
-                    }
                 case VersionTools.DeviceFamilyType.VJ8004:
-                    {
-                        if (device.Type != DeviceType.VIDEOJET_8004)
-                        { return false; }
-                        break;
-                    }
                 case VersionTools.DeviceFamilyType.VJ8008:
                     {
-                        if (device.Type != DeviceType.VIDEOJET_8008)
+                        if (!IsDeviceFamily(device, devFam))
                         { return false; }
                         break;
                     }

@@ -85,9 +85,9 @@ namespace ConfigManager.Tests
         }
 
         /// <summary>Builds the page with that absolute CID for the device as the main window does and waits for its values.</summary>
-        private static FormsDynTabPage OpenPage(RcppDevice device, string pageCid)
+        private static FormsDynTabPage OpenPage(RcppDevice device, string pageCid, ConfigXml configXml = null)
         {
-            ConfigXml configXml = ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
+            configXml ??= ConfigXmlCollectionFactory.ConfigXmlCollection.GetConfigXml(device.GetHwSwKey());
             ConfigXmlPage xmlPage = configXml.ConfigXmlPages.Single(p => p.AbsoluteCID == pageCid);
             // The device as the tree selects it (Devices mode: the VCA page's live video finds its device only so).
             var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
@@ -111,23 +111,14 @@ namespace ConfigManager.Tests
             Pump(20000, () => loaded);
         }
 
-        /// <summary>Builds and loads a page of one group (CIDs /p/g/...) of the given controls for the device, as OpenPage does.</summary>
+        /// <summary>Builds and loads a page of one group (CIDs /p/g/...) of the given controls for the device through OpenPage.</summary>
         private static FormsDynTabPage OpenGroup(RcppDevice device, string controls)
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "group-" + Guid.NewGuid().ToString("N"))).FullName;
             try
             {
                 File.WriteAllText(Path.Combine(dir, "p.xml"), "<config match=\"^hw\"><page name=\"P\" id=\"p\" pgroup=\"Camera\"><group name=\"G\" id=\"g\">" + controls + "</group></page></config>");
-                ConfigXml configXml = new ConfigXmlCollection(new[] { dir }).GetConfigXml(device.GetHwSwKey());
-                var resourceView = new LineResourceView(CM_Resource.Devices, null, new IoTarget(new[] { device }));
-                var page = new FormsDynTabPage(new LogicDynTabControl(resourceView, null), configXml.ConfigXmlPages.Single(), configXml.ConfigXmlPageGroups, new Size(1200, 900));
-                page.Sync.Invoke(new Action(() =>
-                {
-                    page.CreatePage();
-                    page.Freeze(false);
-                }), null);
-                Load(page);
-                return page;
+                return OpenPage(device, "/p", new ConfigXmlCollection(new[] { dir }).GetConfigXml(device.GetHwSwKey()));
             }
             finally
             {
